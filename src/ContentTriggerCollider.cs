@@ -1,0 +1,25 @@
+using UnityEngine;
+
+public class ContentTriggerCollider : MonoBehaviour 
+{
+    public ContentTrigger m_myContentTrigger;
+
+	/// <summary>
+	/// Forwards any entering collider; team filtering happens in ContentTrigger.OnTriggered.
+	/// </summary>
+	void OnTriggerEnter(Collider other)
+	{
+		if (null != m_myContentTrigger)
+			m_myContentTrigger.OnTriggered(ref other);
+	}
+
+	// Use this for initialization
+	void Start () {
+	
+	}
+	
+	// Update is called once per frame
+	void Update () {
+	
+	}
+}

@@ -1,0 +1,13 @@
+/// <summary>
+/// Both methods have empty bodies, so calls schedule and remove nothing.
+/// </summary>
+public class NotificationManager
+{
+	public static void AddNewLocalIOSNotification(string NotificationKey, string NotificationValue, float SecondsToSendNotification, string AlertMessage, string BodyMessage)
+	{
+	}
+
+	public static void RemoveLocalIOSNotification(string NotificationKey)
+	{
+	}
+}

@@ -1,0 +1,57 @@
+using UnityEngine;
+
+public class UITooltip_Loadout_BattleChop : UITooltip_Loadout
+{
+	protected override string GetTooltipStatString(Loadout LoadoutInstance, UITooltip.StatFields EnumIndex)
+	{
+		if (null == LoadoutInstance)
+		{
+			return null;
+		}
+		LoadoutLauncher loadoutLauncher = (LoadoutLauncher)LoadoutInstance;
+		Projectile projectile = ((!(null != loadoutLauncher)) ? null : loadoutLauncher.m_ProjectilePrefab);
+		// The heal lives on the loadout fired when another dies, and that loadout must be a
+		// LoadoutMulti.
+		LoadoutMulti value = ((!(null != loadoutLauncher && null != loadoutLauncher.m_FireOnOthersDeath.LoadoutToFire)) ? null : ((LoadoutMulti)loadoutLauncher.m_FireOnOthersDeath.LoadoutToFire));
+		LoadoutHeal loadoutHeal = null;
+		float num = 0f;
+		if (null != value)
+		{
+			// The first LoadoutHeal among its direct children wins. Its fraction becomes a
+			// percent, so 0.25 gives 25.
+			foreach (Transform item in value.transform)
+			{
+				if (null == loadoutHeal)
+				{
+					loadoutHeal = item.GetComponent<LoadoutHeal>();
+					if (null != loadoutHeal)
+					{
+						num = loadoutHeal.m_PercentageHeal * 100f;
+					}
+				}
+			}
+		}
+		UITooltip.StatFields statFields = EnumIndex;
+		switch (statFields)
+		{
+		case UITooltip.StatFields.Text_Stats1:
+		{
+			if (LoadoutInstance.m_IsPlaceholder || null == projectile)
+			{
+				return "---";
+			}
+			return projectile.m_EnergyDamage.ToString("G4");
+		}
+		case UITooltip.StatFields.Text_Stats2:
+		{
+			if (LoadoutInstance.m_IsPlaceholder)
+			{
+				return "---";
+			}
+			// With no heal found the value stays 0, so this slot shows "0%" rather than dashes.
+			return num.ToString("G4") + "%";
+		}
+		}
+		return base.GetTooltipStatString(LoadoutInstance, EnumIndex);
+	}
+}

@@ -1,0 +1,10 @@
+public class UITooltip_Loadout_TorrentBreath : UITooltip_Loadout
+{
+	/// <summary>
+	/// The explicit cast throws unless the loadout is a LoadoutLauncher. The sticky projectile's
+	/// first target effect must be a StatusEffectEnergyDeltaAdjust. Stats1 is damage per second of
+	/// cooldown: 60 damage on a 2 s cooldown shows "30/" plus the seconds suffix. Fractions become
+	/// percentages, so 0.25 shows "25%".
+	/// </summary>
+	protected override string GetTooltipStatString(Loadout LoadoutInstance, UITooltip.StatFields EnumIndex) { if ((null == LoadoutInstance)) { return null; } LoadoutLauncher loadoutLauncher = (LoadoutLauncher)LoadoutInstance; Projectile projectile = ((null != loadoutLauncher) ? loadoutLauncher.m_ProjectilePrefab : null); Projectile projectile2 = ((null != projectile) ? projectile.m_SpawnStickyProjectile : null); StatusEffectEnergyDeltaAdjust statusEffectEnergyDeltaAdjust = ((null != projectile2) ? ((StatusEffectEnergyDeltaAdjust)projectile2.m_TargetStatusEffects[0]) : null); switch (EnumIndex) { case UITooltip.StatFields.Text_Stats1: { return ((!LoadoutInstance.m_IsPlaceholder && !(null == projectile)) ? ((projectile.m_EnergyDamage / LoadoutInstance.m_Cooldown).ToString("G4") + "/" + LocalizationManager.Translate("Tooltip_s")) : "---"); } case UITooltip.StatFields.Text_Stats2: { return ((!LoadoutInstance.m_IsPlaceholder && !(null == statusEffectEnergyDeltaAdjust)) ? ((statusEffectEnergyDeltaAdjust.m_DeltaAdjust * 100f).ToString("G4") + "%") : "---"); } case UITooltip.StatFields.Text_Stats3: { return ((!LoadoutInstance.m_IsPlaceholder && !(null == statusEffectEnergyDeltaAdjust)) ? (statusEffectEnergyDeltaAdjust.m_Duration.ToString("G4") + "/" + LocalizationManager.Translate("Tooltip_s")) : "---"); } case UITooltip.StatFields.Text_Stats4: { return ((!LoadoutInstance.m_IsPlaceholder && !(null == projectile2)) ? ((projectile2.m_ChanceToApplyStatusEffects * 100f).ToString("G4") + "%") : "---"); } default: { return base.GetTooltipStatString(LoadoutInstance, EnumIndex); } } }
+}
