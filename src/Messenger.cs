@@ -43,6 +43,17 @@ public static class Messenger
 		MessengerInternal.OnListenerRemoving(key, Handler);
 	}
 	
+	// A listener without a GameObject is global: only BroadcastToAllListeners reaches it.
+	public static void AddListener(string EventName, Callback Handler)
+	{
+		AddListener(null, EventName, Handler);
+	}
+	
+	public static void RemoveListener(string EventName, Callback Handler)
+	{
+		RemoveListener(null, EventName, Handler);
+	}
+	
 	public static bool Broadcast(UnityEngine.GameObject GameObject, string EventName, bool ignoreChildren)
 	{
 		var broadcastSuccessful = false;

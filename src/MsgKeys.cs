@@ -380,4 +380,31 @@ public MsgKeys()
 
 	//end tag stuff
 	public static string ENDTagIsA = "ENDTagIsA";
+
+	// Keys whose senders use the bare string; the DrameLor ones are the web API service's events.
+	public static string APIGetOptionsByType = "DrameLor:GetOptionsByType";
+	public static string DrameLor_LoadFriendsComplete = "DrameLor:LoadFriendsComplete";
+	public static string LoadFriendsComplete = "DrameLor:LoadFriendsComplete";
+	public static string LoadOptionsComplete = "DrameLor:LoadOptionsComplete";
+	public static string PreloadComplete = "DrameLor:PreloadComplete";
+	public static string GetAllFriendInfo = "GetAllFriendInfo";
+	public static string LobbyPlayerStatus = "LobbyPlayerStatus";
+	public static string OnGetAlreadyFriend = "OnGetAlreadyFriend";
+	public static string PartyCreate = "PartyCreate";
+	public static string RequestFriendRefresh = "RequestFriendRefresh";
+	public static string SetFriendList = "SetFriendList";
+	public static string SetLoginInfo = "SetLoginInfo";
+	public static string AddRespawnTimeReduce = "AddRespawnTimeReduce";
+	public static string GetRespawnTimeReduction = "GetRespawnTimeReduction";
+	public static string BringInActPanel = "BringInActPanel";
+	public static string BringInActChallengePanel = "BringInActChallengePanel";
+	public static string LoadGameScene = "LoadGameScene";
+	public static string GlobalMapVoteEnabled = "GlobalMapVoteEnabled";
+	public static string GlobalMapVoteInformation = "GlobalMapVoteInformation";
+	public static string SendPingToTeam = "SendPingToTeam";
+	public static string ChangeTeamTexture = "ChangeTeamTexture";
+	public static string GetMaterialColor = "GetMaterialColor";
+	public static string SetCapturingTeam = "SetCapturingTeam";
+	public static string SetLocalTeam = "SetLocalTeam";
+	public static string GetIsAnyRuneSlotEmpty = "GetIsAnyRuneSlotEmpty";
 }
