@@ -1,6 +1,6 @@
 using UnityEngine;
 using System;
-using QuavaVoAPIModels;
+using static QuavaVoAPIModels;
 
 /// <summary>
 /// This class holds a list of definitions for all the AI players that should spawn.  It's placed on an AIPlayerSpawner prefab, and is a component of it.

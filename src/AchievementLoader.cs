@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using QuavaVoAPIModels;
+using static QuavaVoAPIModels;
 
 /// <summary>
 /// Per-player component that turns a ship's achievement options into AchievementTrigger components
@@ -125,7 +125,7 @@ public class AchievementLoader : uLink.MonoBehaviour {
 
 		// Load up the options
 		bool bLoadFresh					= (uLink.Network.isClient == false || uLink.Network.status != uLink.NetworkStatus.Connected) && (uLink.Network.isServerOrCellServer == false);
-		Dictionary<int, UserOption> ShipUserOptions	= QuavaVoAPI.GetUserOptionChildren(m_ShipOptionID, ref m_PlayerOptions);
+		Dictionary<int, UserOption> ShipUserOptions	= EndGamesAPI.GetUserOptionChildren(m_ShipOptionID, ref m_PlayerOptions);
 
 		// Get the gamemode as well
 		GameMode.GameModeEnum CurrentGameMode	= GameMode.GameModeEnum.All;

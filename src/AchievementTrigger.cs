@@ -11,8 +11,8 @@ public class AchievementTrigger : MonoBehaviour
 {
 	/// Instance specific variables set dynamically (NOT from inspector)
 	private PlayerNode m_PlayerNode = null;
-	private EndGamesAPIModels.UserOption m_Progress = null;
-	private EndGamesAPIModels.Option m_Option = null;
+	private QuavaVoAPIModels.UserOption m_Progress = null;
+	private QuavaVoAPIModels.Option m_Option = null;
 	private Achievement m_Achievement = null;
 	private AchievementList m_AchievementList = null;
 	private bool m_HasBeenAwardedThisMatch = false;
@@ -87,7 +87,7 @@ public class AchievementTrigger : MonoBehaviour
 		// client. Connected clients therefore never accumulate progress here. Completed
 		// achievements skip the per-frame checks.
 		if (ManagesAchievements() && m_Achievement != null && 
-			m_Progress.Progress != EndGamesAPIModels.UserOption.s_ProgressCompleted)
+			m_Progress.Progress != QuavaVoAPIModels.UserOption.s_ProgressCompleted)
 		{
 			// Perform accumulate-in-time checks
 			UpdateDamageAchievement();
@@ -114,7 +114,7 @@ public class AchievementTrigger : MonoBehaviour
 
 // Start: Methods regarding publicly exposed events @{
 
-	public void InitDynamic(PlayerNode MyPlayer, Achievement MyAchieve, EndGamesAPIModels.Option MyOption, EndGamesAPIModels.UserOption MyProgress)
+	public void InitDynamic(PlayerNode MyPlayer, Achievement MyAchieve, QuavaVoAPIModels.Option MyOption, QuavaVoAPIModels.UserOption MyProgress)
 	{
 		// All four references must be set before Start and before any message arrives. Handlers
 		// guard m_Achievement against null but dereference m_Progress and m_Option without checks.
@@ -245,7 +245,7 @@ public class AchievementTrigger : MonoBehaviour
 		}
 
 		// Show solid badge now we unlocked the achievement
-		m_Progress.Progress = EndGamesAPIModels.UserOption.s_ProgressCompleted;
+		m_Progress.Progress = QuavaVoAPIModels.UserOption.s_ProgressCompleted;
 		
 		// Find AchievementList on demand in case we didn't find it when ins match started.
 		if (null == m_AchievementList)
@@ -418,7 +418,7 @@ public class AchievementTrigger : MonoBehaviour
 	{
 		// A KillCount of zero or less turns kill tracking off for this achievement.
 		if (!ManagesAchievements() ||
-			m_Progress.Progress == EndGamesAPIModels.UserOption.s_ProgressCompleted ||
+			m_Progress.Progress == QuavaVoAPIModels.UserOption.s_ProgressCompleted ||
 			m_Achievement.m_KillCount <= 0)
 		{
 			return;
@@ -730,7 +730,7 @@ public class AchievementTrigger : MonoBehaviour
 		// Bail out if Loadout upgrade task is ignoreable or not to the specified level, or not the correct achievement type, or already unlocked
 		if (!ManagesAchievements() ||
 			null == m_Achievement ||
-			m_Progress.Progress == EndGamesAPIModels.UserOption.s_ProgressCompleted ||
+			m_Progress.Progress == QuavaVoAPIModels.UserOption.s_ProgressCompleted ||
 			m_Achievement.m_AchievementType != Achievement.AchievementType.Upgrade ||
 			m_Achievement.m_UpgradeLevel <= 0)
 		{
@@ -775,7 +775,7 @@ public class AchievementTrigger : MonoBehaviour
 		// Bail out if there is no deposit amount to reach, or not the correct achievement type, or already unlocked
 		if (!ManagesAchievements() ||
 			null == m_Achievement ||
-			m_Progress.Progress == EndGamesAPIModels.UserOption.s_ProgressCompleted ||
+			m_Progress.Progress == QuavaVoAPIModels.UserOption.s_ProgressCompleted ||
 			m_Achievement.m_AchievementType != Achievement.AchievementType.Deposit ||
 			m_Achievement.m_DepositAmount <= 0)
 		{
@@ -799,7 +799,7 @@ public class AchievementTrigger : MonoBehaviour
 		// Bail out if Special upgrade task is ignorable or not to the specified level, or not the correct achievement type, or already unlocked
 		if (!ManagesAchievements() ||
 			null == m_Achievement ||
-			m_Progress.Progress == EndGamesAPIModels.UserOption.s_ProgressCompleted ||
+			m_Progress.Progress == QuavaVoAPIModels.UserOption.s_ProgressCompleted ||
 			m_Achievement.m_AchievementType != Achievement.AchievementType.Special ||
 			m_Achievement.m_OptionIndex != AchievementID)
 		{
@@ -807,7 +807,7 @@ public class AchievementTrigger : MonoBehaviour
 		}
 
 		// Special achievements complete on a single matching event.
-		m_Progress.Progress = EndGamesAPIModels.UserOption.s_ProgressCompleted;
+		m_Progress.Progress = QuavaVoAPIModels.UserOption.s_ProgressCompleted;
 		DoAchievement();
 	}
 
@@ -819,7 +819,7 @@ public class AchievementTrigger : MonoBehaviour
 	{
 		if (!ManagesAchievements() ||
 			null == m_Achievement ||
-			m_Progress.Progress == EndGamesAPIModels.UserOption.s_ProgressCompleted ||
+			m_Progress.Progress == QuavaVoAPIModels.UserOption.s_ProgressCompleted ||
 			m_Achievement.m_AchievementType != Achievement.AchievementType.MatchEnd ||
 			m_Achievement.m_OptionIndex != AchievementID)
 		{
@@ -829,7 +829,7 @@ public class AchievementTrigger : MonoBehaviour
 		// Match win achievements - negative count means it blindly wins each match 
 		if (m_Achievement.m_MatchEndCount < 0.0f)
 		{
-			m_Progress.Progress = EndGamesAPIModels.UserOption.s_ProgressCompleted;
+			m_Progress.Progress = QuavaVoAPIModels.UserOption.s_ProgressCompleted;
 		}
 
 		// Match win achievement will only reward if winning several times
@@ -862,7 +862,7 @@ public class AchievementTrigger : MonoBehaviour
 		// Bail out if progress met, or not damaged type, or not to specified damage level, or only done upon death
 		if (!ManagesAchievements() ||
 			null == m_Achievement ||
-			m_Progress.Progress == EndGamesAPIModels.UserOption.s_ProgressCompleted ||
+			m_Progress.Progress == QuavaVoAPIModels.UserOption.s_ProgressCompleted ||
 			m_Achievement.m_AchievementType != Achievement.AchievementType.Damage ||
 			Utilities.AreFloatsEqual(0.0f, EnergyDelta) ||
 			Utilities.AreFloatsEqual(0, m_Achievement.m_DamageCount) ||
@@ -994,7 +994,7 @@ public class AchievementTrigger : MonoBehaviour
 		// Preliminary checks
 		if (!ManagesAchievements() ||
 			null == m_Achievement ||
-			m_Progress.Progress == EndGamesAPIModels.UserOption.s_ProgressCompleted ||
+			m_Progress.Progress == QuavaVoAPIModels.UserOption.s_ProgressCompleted ||
 			m_Achievement.m_AchievementType != Achievement.AchievementType.Hit ||
 			m_Achievement.m_HitTime < 0.0f ||
 			null == m_Achievement.m_HitGroups ||
@@ -1075,7 +1075,7 @@ public class AchievementTrigger : MonoBehaviour
 		if (EnergyPool.Type.HEALTH == EnergyType &&
 			ManagesAchievements() &&
 			null != m_Achievement &&
-			m_Progress.Progress != EndGamesAPIModels.UserOption.s_ProgressCompleted &&
+			m_Progress.Progress != QuavaVoAPIModels.UserOption.s_ProgressCompleted &&
 			m_Achievement.m_AchievementType == Achievement.AchievementType.Energy &&
 			m_Achievement.m_EnergyMinPercent > 0.0f &&
 			m_Achievement.m_EnergyTime > 0.0f &&
@@ -1101,7 +1101,7 @@ public class AchievementTrigger : MonoBehaviour
 	{
 		if (!ManagesAchievements() ||
 			null == m_Achievement ||
-			m_Progress.Progress == EndGamesAPIModels.UserOption.s_ProgressCompleted ||
+			m_Progress.Progress == QuavaVoAPIModels.UserOption.s_ProgressCompleted ||
 			m_Achievement.m_AchievementType != Achievement.AchievementType.Damaged ||
 			Utilities.AreFloatsEqual(0.0f, EnergyDelta) ||
 			Utilities.AreFloatsEqual(0, m_Achievement.m_DamagedCount) ||
@@ -1198,7 +1198,7 @@ public class AchievementTrigger : MonoBehaviour
 	{
 		if (!ManagesAchievements() ||
 			null == m_Achievement ||
-			m_Progress.Progress == EndGamesAPIModels.UserOption.s_ProgressCompleted)
+			m_Progress.Progress == QuavaVoAPIModels.UserOption.s_ProgressCompleted)
 		{
 			return;
 		}
@@ -1246,7 +1246,7 @@ public class AchievementTrigger : MonoBehaviour
 		// Reset damaged kill achievements if applicable
 		if (ManagesAchievements() &&
 			null != m_Achievement  &&
-			m_Progress.Progress != EndGamesAPIModels.UserOption.s_ProgressCompleted  &&
+			m_Progress.Progress != QuavaVoAPIModels.UserOption.s_ProgressCompleted  &&
 			m_Achievement.m_AchievementType == Achievement.AchievementType.Damaged &&
 			!Utilities.AreFloatsEqual(0.0f, m_Achievement.m_DamagedCount) &&
 			m_Achievement.m_DamagedResetProgressOnDepotHealing == true &&
@@ -1357,7 +1357,7 @@ public class AchievementTrigger : MonoBehaviour
 
 			if (m_Achievement.GetEnergyTimeElapsed() > m_Achievement.m_EnergyTime)
 			{
-				m_Progress.Progress = EndGamesAPIModels.UserOption.s_ProgressCompleted;
+				m_Progress.Progress = QuavaVoAPIModels.UserOption.s_ProgressCompleted;
 				DoAchievement();
 				m_Achievement.SetEnergyTimeElapsed(-1.0f);
 			}

@@ -50,7 +50,7 @@ public class ActMapDisplay : MonoBehaviour {
 	
 	void OnUserOptionsUpdated (ref QuavaVoAPIModels.UserOptionUpdateList list)
 	{
-		QuavaVoAPIModels.Option myAct = QuavaVoAPIUtilities.GetActOption(m_ActNumber);
+		QuavaVoAPIModels.Option myAct = EndGamesAPIUtilities.GetActOption(m_ActNumber);
 		if (null == myAct)
 			return;
 		
@@ -77,7 +77,7 @@ public class ActMapDisplay : MonoBehaviour {
 		// Acts up to the cutoff are open without a completed previous act. Example: on non-mobile,
 		// act 1 is open, but act 2 needs act 1 complete.
 		int actCutoff = PlatformExtraInfo.IsMobile(true) ? 0 : 1;
-		QuavaVoAPIModels.Option myAct = QuavaVoAPIUtilities.GetActOption(m_ActNumber);
+		QuavaVoAPIModels.Option myAct = EndGamesAPIUtilities.GetActOption(m_ActNumber);
 		if (myAct == null)
 		{
 			// Deleted server-side
@@ -92,7 +92,7 @@ public class ActMapDisplay : MonoBehaviour {
 			}
 			
 			// This local hides the component's enabled property within this method.
-			bool enabled = myAct != null && myAct.Visible && (m_ActNumber <= actCutoff || QuavaVoAPIUtilities.IsActComplete(m_ActNumber - 1));
+			bool enabled = myAct != null && myAct.Visible && (m_ActNumber <= actCutoff || EndGamesAPIUtilities.IsActComplete(m_ActNumber - 1));
 			// force makes the first pass apply visuals even when the result equals the default
 			// m_Unlocked of false.
 			if (enabled != m_Unlocked || force)

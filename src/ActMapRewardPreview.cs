@@ -50,7 +50,7 @@ public class ActMapRewardPreview : MonoBehaviour
 		if (m_CreatedPreview)
 			return;
 		
-		QuavaVoAPIModels.Option myAct = QuavaVoAPIUtilities.GetActOption(m_ActNumber);
+		QuavaVoAPIModels.Option myAct = EndGamesAPIUtilities.GetActOption(m_ActNumber);
 		// Without the "actComplete" extra there is no reward to show, and nothing is marked
 		// created, so later loads try again.
 		if (null == myAct || !myAct.HasExtra("actComplete"))
@@ -67,7 +67,7 @@ public class ActMapRewardPreview : MonoBehaviour
 		{
 			// If rewards are not found or the preview is hidden, m_CreatedPreview stays false, and
 			// a later load can still build it.
-			if ( !m_HideIfActComplete || !QuavaVoAPIUtilities.IsActComplete(m_ActNumber) )
+			if ( !m_HideIfActComplete || !EndGamesAPIUtilities.IsActComplete(m_ActNumber) )
 			{
 				// Player info with Unset skins and zero mastery and tier, so only the ship choice
 				// varies.

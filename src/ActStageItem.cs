@@ -199,7 +199,7 @@ public class ActStageItem : MonoBehaviour
 		// An unowned prerequisite keeps the stage locked regardless of purchases.
 		if (m_OptionPrereq > 0)
 		{
-			bEvenNotLocked = QuavaVoAPIUtilities.GetHasOption(m_OptionPrereq);
+			bEvenNotLocked = EndGamesAPIUtilities.GetHasOption(m_OptionPrereq);
 		}
 		
 		QuavaVoAPIModels.UserOption uo = m_Option == null ? null : m_Option.GetSiblingValues(m_Option.OptionID);
@@ -209,7 +209,7 @@ public class ActStageItem : MonoBehaviour
 		{
 			int totalStars = m_StageProgress == null ? 0 : m_StageProgress.TotalCount();
 			// Example: 3 difficulties and 4 challenges give "0/12" before any stars.
-			int totalPossibleStars = QuavaVoAPIUtilities.GetNumDifficulties(m_ActIndex) * QuavaVoAPIUtilities.GetNumChallenges(m_ActIndex);
+			int totalPossibleStars = EndGamesAPIUtilities.GetNumDifficulties(m_ActIndex) * EndGamesAPIUtilities.GetNumChallenges(m_ActIndex);
 			m_StarProgress.Text = totalStars.ToString() + "/" + totalPossibleStars.ToString();
 			if (totalStars == 0)
 			{
@@ -235,7 +235,7 @@ public class ActStageItem : MonoBehaviour
 			{ // Parent act is unlocked
 				// If no stage m_StageIndex-1 exists, this stage cannot enter unlock mode and stays
 				// locked unless bought or auto-set.
-				QuavaVoAPIModels.Option prevStage = QuavaVoAPIUtilities.GetStageOption(m_ActIndex, m_StageIndex-1);
+				QuavaVoAPIModels.Option prevStage = EndGamesAPIUtilities.GetStageOption(m_ActIndex, m_StageIndex-1);
 				QuavaVoAPIModels.UserOption prevData = null == prevStage ? null : prevStage.GetSiblingValues(prevStage.OptionID);
 				if (prevStage != null && (prevStage.AutoSet || (null != prevData && prevData.Unlocked)))
 				{ // Previous stage is unlocked

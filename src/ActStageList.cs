@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using EndGamesAPIModels;
+using static QuavaVoAPIModels;
 
 /// <summary>
 /// Lists the stages of m_CurrentAct in the scroll list, one item per visible stage. It builds only
@@ -162,7 +162,7 @@ public class ActStageList : MonoBehaviour
         // Stays false if no listener answers, which is treated as not logged in.
         Messenger<bool>.BroadcastToAllListeners("DrameLor:IsUserLoaded", ref loggedIn);
 
-		EndGamesAPIModels.Option act = EndGamesAPIUtilities.GetActOption(m_CurrentAct);
+		QuavaVoAPIModels.Option act = EndGamesAPIUtilities.GetActOption(m_CurrentAct);
 
         // Returns before m_OptionsLoaded is set, so a later load-complete event retries.
         if (act == null || loggedIn == false)
@@ -170,11 +170,11 @@ public class ActStageList : MonoBehaviour
             return;
         }
 
-        Dictionary<int, EndGamesAPIModels.Option> stages = act.Children;
+        Dictionary<int, QuavaVoAPIModels.Option> stages = act.Children;
 
         if (stages == null)
         {
-            stages = new Dictionary<int, EndGamesAPIModels.Option>();
+            stages = new Dictionary<int, QuavaVoAPIModels.Option>();
         }
 
 		// Set before the prefab and list check, so missing references also stop any retry.
@@ -248,7 +248,7 @@ public class ActStageList : MonoBehaviour
 			// The stopped coroutine never reaches its own decrement, so the loading count is
 			// balanced here.
 			StopCoroutine("BuildScrollList");
-			EndGamesStartup.DecrementLoadingCount();
+			QuavaVoStartup.DecrementLoadingCount();
 			m_BuildingScrollList = false;
 		}
 	}
@@ -264,7 +264,7 @@ public class ActStageList : MonoBehaviour
 	{
 		// Paired with the decrement at the end or in CancelBuildScrollList.
 		m_BuildingScrollList = true;
-		EndGamesStartup.IncrementLoadingCount();
+		QuavaVoStartup.IncrementLoadingCount();
 
 		var sortedEntries = (ArrayList)args[0];
 		// Unboxing needs the exact type, so args[1] must hold a float.
@@ -324,7 +324,7 @@ public class ActStageList : MonoBehaviour
 		// Restored after repositioning, so the position applies to the final layout.
 		m_ScrollList.ScrollPosition = scrollPosition;
 		
-		EndGamesStartup.DecrementLoadingCount();
+		QuavaVoStartup.DecrementLoadingCount();
 		m_BuildingScrollList = false;
     }
 

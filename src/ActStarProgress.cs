@@ -1,6 +1,6 @@
 using UnityEngine;
 
-using EndGamesAPIModels;
+using static QuavaVoAPIModels;
 
 /// <summary>
 /// Shows "earned/possible" stars for act m_ActNumber. A negative number leaves the text untouched.
@@ -20,7 +20,7 @@ public class ActStarProgress : MonoBehaviour
 
 	private void ProcessText()
 	{
-		EndGamesAPIModels.Option option = EndGamesAPIUtilities.GetActOption(m_ActNumber);
+		QuavaVoAPIModels.Option option = EndGamesAPIUtilities.GetActOption(m_ActNumber);
 
 		if (option == null)
 		{
@@ -60,7 +60,7 @@ public class ActStarProgress : MonoBehaviour
 		// Throws if the act option's "act" extra is not numeric.
 		int actNum = int.Parse(actOption.GetExtra ("act"));
 		
-		foreach (EndGamesAPIModels.Option option in actOption.Children.Values)
+		foreach (QuavaVoAPIModels.Option option in actOption.Children.Values)
 		{
 			if (option.Type != "stage")
 			{

@@ -30,8 +30,8 @@ public class ApiResponseTester : MonoBehaviour
 		Messenger<long>.AddListener(gameObject, "DrameLor:UserInfoRefreshedForUser", OnUserInfoLoaded);
 		
 		long						currentUserID	= 1;
-		EndGamesAPIModels.LoadAccountFlags	loadUserInfoFlags 	= new EndGamesAPIModels.LoadAccountFlags(true, true);
-		Messenger<long, EndGamesAPIModels.LoadAccountFlags>.BroadcastToAllListeners("DrameLor:LoadAccount", ref currentUserID, ref loadUserInfoFlags);
+		QuavaVoAPIModels.LoadAccountFlags	loadUserInfoFlags 	= new QuavaVoAPIModels.LoadAccountFlags(true, true);
+		Messenger<long, QuavaVoAPIModels.LoadAccountFlags>.BroadcastToAllListeners("DrameLor:LoadAccount", ref currentUserID, ref loadUserInfoFlags);
 	}
 	
 	private void OnUserInfoLoaded(ref long userID)

@@ -89,11 +89,11 @@ public class AssetBundleList : MonoBehaviour
 	protected IEnumerator Start()
 	{
 		// Wait till the Game Info is retrieved.
-		EndGamesAPIModels.GameRecord gameInfo = null;
+		QuavaVoAPIModels.GameRecord gameInfo = null;
 		// Polls once per frame until game info is available.
 		while (true)
 		{
-			Messenger<EndGamesAPIModels.GameRecord>.BroadcastToAllListeners("DrameLor:GetGameInfo", ref gameInfo);
+			Messenger<QuavaVoAPIModels.GameRecord>.BroadcastToAllListeners("DrameLor:GetGameInfo", ref gameInfo);
 			if (gameInfo != null)
 			{
 				break;

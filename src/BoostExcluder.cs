@@ -1,5 +1,5 @@
 using UnityEngine;
-using Arbiter;
+using static Arbiter;
 
 /// <summary>
 /// This script will toggle the static enabled state of a specified list of boost by checking PlayerMode switch status.

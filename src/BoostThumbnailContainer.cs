@@ -41,8 +41,8 @@ public class BoostThumbnailContainer : UIListItemContainer
 
 				Messenger.AddListener( this.gameObject, "DrameLor:LoadUserInfoComplete", OnLoadUserInfoComplete );
 				Messenger.AddListener( this.gameObject, "DrameLor:UserInfoRefreshed", OnLoadUserInfoComplete );
-				Messenger<int, EndGamesAPI.PurchaseResponse, string, EndGamesAPIModels.TransactionResult>.AddListener( this.gameObject, "DrameLor:PurchaseResponse", OnPurchaseResponse );
-				Messenger<EndGamesAPIModels.UserOptionUpdateList>.AddListener( this.gameObject, "DrameLor:UserOptionsUpdated", OnOptionUpdate );
+				Messenger<int, EndGamesAPI.PurchaseResponse, string, QuavaVoAPIModels.TransactionResult>.AddListener( this.gameObject, "DrameLor:PurchaseResponse", OnPurchaseResponse );
+				Messenger<QuavaVoAPIModels.UserOptionUpdateList>.AddListener( this.gameObject, "DrameLor:UserOptionsUpdated", OnOptionUpdate );
 				Messenger.AddListener( this.gameObject, "DoAutoSelectBoost", OnDoAutoSelectBoost );
 			}
 		}
@@ -61,8 +61,8 @@ public class BoostThumbnailContainer : UIListItemContainer
 	
 				Messenger.RemoveListener( this.gameObject, "DrameLor:LoadUserInfoComplete", OnLoadUserInfoComplete );
 				Messenger.RemoveListener( this.gameObject, "DrameLor:UserInfoRefreshed", OnLoadUserInfoComplete );
-				Messenger<int, EndGamesAPI.PurchaseResponse, string, EndGamesAPIModels.TransactionResult>.RemoveListener( this.gameObject, "DrameLor:PurchaseResponse", OnPurchaseResponse );
-				Messenger<EndGamesAPIModels.UserOptionUpdateList>.RemoveListener( this.gameObject, "DrameLor:UserOptionsUpdated", OnOptionUpdate );
+				Messenger<int, EndGamesAPI.PurchaseResponse, string, QuavaVoAPIModels.TransactionResult>.RemoveListener( this.gameObject, "DrameLor:PurchaseResponse", OnPurchaseResponse );
+				Messenger<QuavaVoAPIModels.UserOptionUpdateList>.RemoveListener( this.gameObject, "DrameLor:UserOptionsUpdated", OnOptionUpdate );
 				Messenger.RemoveListener( this.gameObject, "DoAutoSelectBoost", OnDoAutoSelectBoost );
 			}
 		}
@@ -93,14 +93,14 @@ public class BoostThumbnailContainer : UIListItemContainer
 	}
 
 
-	protected void OnPurchaseResponse( ref int optionID, ref EndGamesAPI.PurchaseResponse response, ref string message, ref EndGamesAPIModels.TransactionResult result )
+	protected void OnPurchaseResponse( ref int optionID, ref EndGamesAPI.PurchaseResponse response, ref string message, ref QuavaVoAPIModels.TransactionResult result )
 	{
 		m_ListLoaded = false;
 		ProcessList();
 	}
 
 
-	private void OnOptionUpdate( ref EndGamesAPIModels.UserOptionUpdateList optionList )
+	private void OnOptionUpdate( ref QuavaVoAPIModels.UserOptionUpdateList optionList )
 	{
 		m_ListLoaded = false;
 		ProcessList();

@@ -9,8 +9,8 @@ public class ButtonFriendNeighbor : MonoBehaviour
 	public void SetAccountInfo( string PlatformID )
 	{
 		// User info must already be loaded; if no record is returned, the next line fails.
-		EndGamesAPIModels.UserRecord userRecord = null;
-		Messenger<EndGamesAPIModels.UserRecord>.BroadcastToAllListeners( "DrameLor:GetUserInfo", ref userRecord );
+		QuavaVoAPIModels.UserRecord userRecord = null;
+		Messenger<QuavaVoAPIModels.UserRecord>.BroadcastToAllListeners( "DrameLor:GetUserInfo", ref userRecord );
 		m_PlatformIDOfPresser = userRecord.PlatformUserID;
 		
 		m_PlatformIDOfButton = PlatformID;

@@ -32,8 +32,8 @@ public class ButtonShowComboSplash : MonoBehaviour {
 	/// the combo pack splash.
 	/// </summary>
 	void ButtonPressed() {
-		EndGamesAPIModels.UserRecord userRecord = null;
-		Messenger<EndGamesAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref userRecord);
+		QuavaVoAPIModels.UserRecord userRecord = null;
+		Messenger<QuavaVoAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref userRecord);
 		if (JavaScriptCommunicator.VideosAvailable()){
 			JavaScriptCommunicator.ShowVideo();
 		}

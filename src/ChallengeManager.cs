@@ -62,7 +62,7 @@ public class ChallengeManager : MonoBehaviour
         return null;
     }
 
-    public bool ParseChallenges( EndGamesAPIModels.Option option, int challengeIndex, int difficulty, out ChallengeBase challengeResult, out string challengeData )
+    public bool ParseChallenges( QuavaVoAPIModels.Option option, int challengeIndex, int difficulty, out ChallengeBase challengeResult, out string challengeData )
     {
         // Difficulty 0 maps to 'A', 1 to 'B', and so on. For example, difficulty 1 with
         // challengeIndex 0 gives the key "cB1".
@@ -119,7 +119,7 @@ public class ChallengeManager : MonoBehaviour
 
     public bool ActivateChallenges( int actNum, int stageNum, int challengeIndex, int difficulty )
     {
-        EndGamesAPIModels.Option option = EndGamesAPIUtilities.GetStageOption( actNum, stageNum );
+        QuavaVoAPIModels.Option option = EndGamesAPIUtilities.GetStageOption( actNum, stageNum );
 
         ChallengeBase challenge;
         string challengeData;

@@ -43,7 +43,7 @@ public class ChallengeRequire : ChallengeBase
         {
             // IDs with no matching option are left out of the title. The found names are joined
             // with " + ".
-            EndGamesAPIModels.Option option;
+            QuavaVoAPIModels.Option option;
             if ( EndGamesAPIUtilities.GetOption( optArray[ loop ], out option ) )
             {
                 if ( loop > 0 )

@@ -332,8 +332,8 @@ public class ChatManager : uLink.MonoBehaviour
     {
         // Each lookup stays null when nothing answers. The commands below check playerShip or
         // playerNode before use.
-        EndGamesAPIModels.UserRecord userInfo = null;
-        Messenger<EndGamesAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref userInfo);
+        QuavaVoAPIModels.UserRecord userInfo = null;
+        Messenger<QuavaVoAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref userInfo);
 
         GameObject playerShip = null;
         Messenger<GameObject>.BroadcastToAllListeners("GetPlayerShip", ref playerShip);
@@ -700,8 +700,8 @@ public class ChatManager : uLink.MonoBehaviour
         // Check for Slash Commands
         if ((Str != null) && (Str.Length > 0) && (Str[0] == '/') && (Sender != null))
         {
-            EndGamesAPIModels.UserRecord userInfo = null;
-            Messenger<long, EndGamesAPIModels.UserRecord>.BroadcastToAllListeners
+            QuavaVoAPIModels.UserRecord userInfo = null;
+            Messenger<long, QuavaVoAPIModels.UserRecord>.BroadcastToAllListeners
             (
                 "DrameLor:GetSpecificUserInfo", ref Sender.Metrics.EndAccountID, ref userInfo
             );
@@ -1088,18 +1088,18 @@ public class ChatManager : uLink.MonoBehaviour
     /// <summary>
     /// The match ends after delay seconds, and the player's team is read only then.
     /// </summary>
-    IEnumerator DelayEndMatch(PlayerNode Player, bool Win, EndGamesAPIModels.UserRecord userInfo, float delay)
+    IEnumerator DelayEndMatch(PlayerNode Player, bool Win, QuavaVoAPIModels.UserRecord userInfo, float delay)
     {
         yield return new WaitForSeconds(delay);
         EndMatch(Player, Win, userInfo);
     }
 
-    void EndMatch(PlayerNode Player, bool Win, EndGamesAPIModels.UserRecord userInfo)
+    void EndMatch(PlayerNode Player, bool Win, QuavaVoAPIModels.UserRecord userInfo)
     {
         StartCoroutine(EndMatchCoroutine(Player, Win, userInfo));
     }
 
-    IEnumerator EndMatchCoroutine(PlayerNode Player, bool Win, EndGamesAPIModels.UserRecord userInfo)
+    IEnumerator EndMatchCoroutine(PlayerNode Player, bool Win, QuavaVoAPIModels.UserRecord userInfo)
     {
         // Waits one frame before ending the match.
         yield return null;
@@ -1257,12 +1257,12 @@ public class ChatManager : uLink.MonoBehaviour
         }
     }
 
-    public void FillLogWithSpam(EndGamesAPIModels.UserRecord userRecord, float delayBetweenMessages)
+    public void FillLogWithSpam(QuavaVoAPIModels.UserRecord userRecord, float delayBetweenMessages)
     {
         StartCoroutine(FillLogWithSpamDelay(userRecord, delayBetweenMessages));
     }
 
-    public IEnumerator FillLogWithSpamDelay(EndGamesAPIModels.UserRecord userRecord, float delayBetweenMessages)
+    public IEnumerator FillLogWithSpamDelay(QuavaVoAPIModels.UserRecord userRecord, float delayBetweenMessages)
     {
         string[] spamStrings = new string[]
         {

@@ -1,6 +1,6 @@
 using System;
 using Device;
-using EndGamesAPIModels;
+using static QuavaVoAPIModels;
 using UnityEngine;
 
 public class CurrencyListener : MonoBehaviour

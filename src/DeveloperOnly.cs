@@ -50,8 +50,8 @@ public class DeveloperOnly : MonoBehaviour
 
         // It has the user, it can continue with checking if we should destroy the object.
 
-        EndGamesAPIModels.UserRecord userInfo = null;
-        Messenger<EndGamesAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref userInfo);
+        QuavaVoAPIModels.UserRecord userInfo = null;
+        Messenger<QuavaVoAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref userInfo);
 
         // The loaded flag can be true while the record is still null, so polling continues.
         if (userInfo == null)

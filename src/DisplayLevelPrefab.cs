@@ -117,8 +117,8 @@ public class DisplayLevelPrefab : MonoBehaviour
 	
 	void UpdatePlayerLevel()
 	{
-		EndGamesAPIModels.UserRecord curUserInfo = null;
-		Messenger<EndGamesAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref curUserInfo);
+		QuavaVoAPIModels.UserRecord curUserInfo = null;
+		Messenger<QuavaVoAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref curUserInfo);
 		if (null != curUserInfo)
 		{
 			// Shows the level-up only when the level rose and either a level was already recorded
@@ -230,8 +230,8 @@ public class DisplayLevelPrefab : MonoBehaviour
 	{
 		if (!started) return;
 		
-		EndGamesAPIModels.UserRecord curUserInfo = null;
-		Messenger<EndGamesAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref curUserInfo);
+		QuavaVoAPIModels.UserRecord curUserInfo = null;
+		Messenger<QuavaVoAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref curUserInfo);
 		if ((null != curUserInfo) && (curUserInfo.Lvl > 0))
 		{
 			OnLevel(curUserInfo.Lvl);
@@ -302,7 +302,7 @@ public class DisplayLevelPrefab : MonoBehaviour
 		// Levels beyond LevelRewardOptionIDs fall back to option 0.
 		if (level < LevelRewardOptionIDs.Length) optionID = LevelRewardOptionIDs[level];
 
-		EndGamesAPIModels.Option rewardOption;
+		QuavaVoAPIModels.Option rewardOption;
 		EndGamesAPIUtilities.GetOption(optionID, out rewardOption, Locale.xx);
 		
 		if (null != rewardOption)

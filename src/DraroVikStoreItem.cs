@@ -3,7 +3,7 @@ using ENDGames.Localization;
 using UnityEngine;
 
 
-public class DraroVikStoreItem : DraroVikUsuableItem
+public class DraroVikStoreItem : EndGamesAPIUsuableItem
 {
 	#region Exposed to editor
 	// the iap ID prefix for this game
@@ -65,13 +65,13 @@ public class DraroVikStoreItem : DraroVikUsuableItem
 	public int m_HideTillLevel;
 	
 	// what to do with the buy button when it can't be bought due to missing requirements
-	public DraroVikUtilities.InvalidButtonBehavior m_BuyButtonCantBuyBehavior;
+	public EndGamesAPIUtilities.InvalidButtonBehavior m_BuyButtonCantBuyBehavior;
 	
 	// what to do with the buy button when its owned and not repeatable
-	public DraroVikUtilities.InvalidButtonBehavior m_BuyButtonCantBuyAnotherBehavior;
+	public EndGamesAPIUtilities.InvalidButtonBehavior m_BuyButtonCantBuyAnotherBehavior;
 	
 	// what to do with the use button when its unowned
-	public DraroVikUtilities.InvalidButtonBehavior m_UseButtonCantUseBehavior;
+	public EndGamesAPIUtilities.InvalidButtonBehavior m_UseButtonCantUseBehavior;
 	
 	// the gameobject that masks off the buybutton when this button is not buyble, usually a locked gameobject
 	public GameObject m_CantBuyMask;
@@ -201,7 +201,7 @@ public class DraroVikStoreItem : DraroVikUsuableItem
 		
 		Messenger.AddListener(gameObject, "UpdateOptionStoreItems", OnUpdateOptionStoreItems);
 		Messenger.AddListener(gameObject, "DrameLor:LoadOptionsComplete", OnLoadOptionsComplete);
-		Messenger<DraroVikModels.UserOptionUpdateList>.AddListener(gameObject, "DrameLor:UserOptionsUpdated", OnOptionUpdate);
+		Messenger<QuavaVoAPIModels.UserOptionUpdateList>.AddListener(gameObject, "DrameLor:UserOptionsUpdated", OnOptionUpdate);
 		
 		if (m_UpdateNeeded || (!m_ParentUpdates && m_Started))
 		{
@@ -216,12 +216,12 @@ public class DraroVikStoreItem : DraroVikUsuableItem
 		
 		Messenger.RemoveListener(gameObject, "UpdateOptionStoreItems", OnUpdateOptionStoreItems);
 		Messenger.RemoveListener(gameObject, "DrameLor:LoadOptionsComplete", OnLoadOptionsComplete);
-		Messenger<DraroVikModels.UserOptionUpdateList>.RemoveListener(gameObject, "DrameLor:UserOptionsUpdated", OnOptionUpdate);
+		Messenger<QuavaVoAPIModels.UserOptionUpdateList>.RemoveListener(gameObject, "DrameLor:UserOptionsUpdated", OnOptionUpdate);
 	}
 	
-	private void OnOptionUpdate(ref DraroVikModels.UserOptionUpdateList optionList)
+	private void OnOptionUpdate(ref QuavaVoAPIModels.UserOptionUpdateList optionList)
 	{
-		foreach (DraroVikModels.UserOptionUpdate update in optionList.Updates)
+		foreach (QuavaVoAPIModels.UserOptionUpdate update in optionList.Updates)
 		{
 			if (update.UserOption.OptionID == m_OptionID)
 			{
@@ -266,13 +266,13 @@ public class DraroVikStoreItem : DraroVikUsuableItem
 	/// <param name='HasOption'>
 	/// Whether the player owns this option
 	/// </param>
-	protected virtual void UpdateItemBuyButton(DraroVikModels.Option Option, bool HasOption)
+	protected virtual void UpdateItemBuyButton(QuavaVoAPIModels.Option Option, bool HasOption)
 	{
 		if (null == m_BuyButton) {return;}
 		
 		// whether they can buy
 		bool canBuy = false;
-		DraroVikUtilities.InvalidButtonBehavior cantBuyBehavior = DraroVikUtilities.InvalidButtonBehavior.Hide;
+		EndGamesAPIUtilities.InvalidButtonBehavior cantBuyBehavior = EndGamesAPIUtilities.InvalidButtonBehavior.Hide;
 		if (null != Option)
 		{
 			if (!(Option.IsPurchasableViaIap() || Option.IsPurchasableViaIgc() || Option.IsPurchasableViaPc()) || !Option.IsParentUnlocked())
@@ -299,24 +299,24 @@ public class DraroVikStoreItem : DraroVikUsuableItem
 		if (canBuy)
 		{
 			// the user can buy this, show and enable the button
-			DraroVikUtilities.HideControl(m_BuyButton.gameObject, false);
+			EndGamesAPIUtilities.HideControl(m_BuyButton.gameObject, false);
 			if (!m_BuyButton.controlIsEnabled) 
 			{
 				m_BuyButton.controlIsEnabled = true;
 			}
-			DraroVikUtilities.SetControlAlpha(m_BuyButton.gameObject, m_EnabledControlAlpha);
+			EndGamesAPIUtilities.SetControlAlpha(m_BuyButton.gameObject, m_EnabledControlAlpha);
 		}
 		else
 		{
 			// the user cant buy this, hide or disable the button
 			switch (cantBuyBehavior)
 			{
-			case DraroVikUtilities.InvalidButtonBehavior.Hide:
-				DraroVikUtilities.HideControl(m_BuyButton.gameObject, true);
+			case EndGamesAPIUtilities.InvalidButtonBehavior.Hide:
+				EndGamesAPIUtilities.HideControl(m_BuyButton.gameObject, true);
 				break;
 				
-			case DraroVikUtilities.InvalidButtonBehavior.Disable:
-				DraroVikUtilities.HideControl(m_BuyButton.gameObject, false);
+			case EndGamesAPIUtilities.InvalidButtonBehavior.Disable:
+				EndGamesAPIUtilities.HideControl(m_BuyButton.gameObject, false);
 				if (m_BuyButton.controlIsEnabled)
 				{
 					m_BuyButton.controlIsEnabled = false;
@@ -325,7 +325,7 @@ public class DraroVikStoreItem : DraroVikUsuableItem
 			}
 			
 			// apply alpha
-			DraroVikUtilities.SetControlAlpha(m_BuyButton.gameObject, m_DisabledControlAlpha);
+			EndGamesAPIUtilities.SetControlAlpha(m_BuyButton.gameObject, m_DisabledControlAlpha);
 		}
 	}
 	/// <summary>
@@ -337,7 +337,7 @@ public class DraroVikStoreItem : DraroVikUsuableItem
 	/// <param name='HasOption'>
 	/// Whether the player owns this option
 	/// </param>
-	protected virtual void UpdateItemUseButton(DraroVikModels.Option Option, bool HasOption)
+	protected virtual void UpdateItemUseButton(QuavaVoAPIModels.Option Option, bool HasOption)
 	{
 		if (null == m_UseButton) {return;}
 		
@@ -352,21 +352,21 @@ public class DraroVikStoreItem : DraroVikUsuableItem
 		if (canUse)
 		{
 			// the user can use this, show and enable the button
-			DraroVikUtilities.HideControl(m_UseButton.gameObject, false);
+			EndGamesAPIUtilities.HideControl(m_UseButton.gameObject, false);
 			if (!m_UseButton.controlIsEnabled) 
 			{
 				m_UseButton.controlIsEnabled = true;
 			}
-			DraroVikUtilities.SetControlAlpha(m_UseButton.gameObject, m_EnabledControlAlpha);
+			EndGamesAPIUtilities.SetControlAlpha(m_UseButton.gameObject, m_EnabledControlAlpha);
 		}
 		else
 		{
 			// the user cant use this, hide or disable the button
-			if (m_UseButtonCantUseBehavior == DraroVikUtilities.InvalidButtonBehavior.Hide)
+			if (m_UseButtonCantUseBehavior == EndGamesAPIUtilities.InvalidButtonBehavior.Hide)
 			{
-				DraroVikUtilities.HideControl(m_UseButton.gameObject, true);
+				EndGamesAPIUtilities.HideControl(m_UseButton.gameObject, true);
 			}
-			else if (m_UseButtonCantUseBehavior == DraroVikUtilities.InvalidButtonBehavior.Disable)
+			else if (m_UseButtonCantUseBehavior == EndGamesAPIUtilities.InvalidButtonBehavior.Disable)
 			{
 				if (m_UseButton.controlIsEnabled)
 				{
@@ -375,7 +375,7 @@ public class DraroVikStoreItem : DraroVikUsuableItem
 			}
 			
 			// apply alpha
-			DraroVikUtilities.SetControlAlpha(m_UseButton.gameObject, m_DisabledControlAlpha);
+			EndGamesAPIUtilities.SetControlAlpha(m_UseButton.gameObject, m_DisabledControlAlpha);
 		}
 	}
 	
@@ -388,7 +388,7 @@ public class DraroVikStoreItem : DraroVikUsuableItem
 	/// <param name='HasOption'>
 	/// Whether the player owns this option
 	/// </param>
-	protected virtual void UpdateCantBuyMask(DraroVikModels.Option Option, bool HasOption)
+	protected virtual void UpdateCantBuyMask(QuavaVoAPIModels.Option Option, bool HasOption)
 	{
 		if (null != m_CantBuyMask)
 		{
@@ -400,7 +400,7 @@ public class DraroVikStoreItem : DraroVikUsuableItem
 					displayMask = true;
 				}
 			}
-			DraroVikUtilities.HideControl(m_CantBuyMask.gameObject, !displayMask);
+			EndGamesAPIUtilities.HideControl(m_CantBuyMask.gameObject, !displayMask);
 		}
 	}
 	
@@ -413,7 +413,7 @@ public class DraroVikStoreItem : DraroVikUsuableItem
 	/// <param name='HasOption'>
 	/// Whether the player owns this option
 	/// </param>
-	protected virtual void UpdateItemIapCost(DraroVikModels.Option Option, bool HasOption)
+	protected virtual void UpdateItemIapCost(QuavaVoAPIModels.Option Option, bool HasOption)
 	{
 		// skip if we dont have anything to place it in
 		if (null == m_IapCostSpriteText && null == m_IapCostIcon) {return;}
@@ -446,13 +446,13 @@ public class DraroVikStoreItem : DraroVikUsuableItem
 			}
 			
 			// apply alpha
-			DraroVikUtilities.SetControlAlpha(m_IapCostSpriteText.gameObject, (!hasOption) ? m_DisabledControlAlpha : m_EnabledControlAlpha);
+			EndGamesAPIUtilities.SetControlAlpha(m_IapCostSpriteText.gameObject, (!hasOption) ? m_DisabledControlAlpha : m_EnabledControlAlpha);
 		}
 		
 		if (null != m_IapCostIcon)
 		{			
 			// apply alpha
-			DraroVikUtilities.SetControlAlpha(m_IapCostIcon.gameObject, (!hasOption) ? m_DisabledControlAlpha : m_EnabledControlAlpha);
+			EndGamesAPIUtilities.SetControlAlpha(m_IapCostIcon.gameObject, (!hasOption) ? m_DisabledControlAlpha : m_EnabledControlAlpha);
 		}
 	}
 	
@@ -465,7 +465,7 @@ public class DraroVikStoreItem : DraroVikUsuableItem
 	/// <param name='HasOption'>
 	/// Whether the player owns this option
 	/// </param>
-	protected virtual void UpdateItemIgcCost(DraroVikModels.Option Option, bool HasOption)
+	protected virtual void UpdateItemIgcCost(QuavaVoAPIModels.Option Option, bool HasOption)
 	{	
 		// skip if we dont have anything to place it in
 		if (null == m_IgcCostSpriteText && null == m_IgcCostIcon) {return;}
@@ -498,13 +498,13 @@ public class DraroVikStoreItem : DraroVikUsuableItem
 			}
 			
 			// apply alpha
-			DraroVikUtilities.SetControlAlpha(m_IgcCostSpriteText.gameObject, (!hasOption) ? m_DisabledControlAlpha : m_EnabledControlAlpha);
+			EndGamesAPIUtilities.SetControlAlpha(m_IgcCostSpriteText.gameObject, (!hasOption) ? m_DisabledControlAlpha : m_EnabledControlAlpha);
 		}
 		
 		if (null != m_IgcCostIcon)
 		{			
 			// apply alpha
-			DraroVikUtilities.SetControlAlpha(m_IgcCostIcon.gameObject, (!hasOption) ? m_DisabledControlAlpha : m_EnabledControlAlpha);
+			EndGamesAPIUtilities.SetControlAlpha(m_IgcCostIcon.gameObject, (!hasOption) ? m_DisabledControlAlpha : m_EnabledControlAlpha);
 		}
 	}
 
@@ -517,7 +517,7 @@ public class DraroVikStoreItem : DraroVikUsuableItem
 	/// <param name='HasOption'>
 	/// Whether the player owns this option
 	/// </param>
-	protected virtual void UpdateItemPcCost(DraroVikModels.Option Option, bool HasOption)
+	protected virtual void UpdateItemPcCost(QuavaVoAPIModels.Option Option, bool HasOption)
 	{	
 		// skip if we dont have anything to place it in
 		if (null == m_PcCostSpriteText && null == m_PcCostIcon) {return;}
@@ -550,13 +550,13 @@ public class DraroVikStoreItem : DraroVikUsuableItem
 			}
 			
 			// apply alpha
-			DraroVikUtilities.SetControlAlpha(m_PcCostSpriteText.gameObject, (!hasOption) ? m_DisabledControlAlpha : m_EnabledControlAlpha);
+			EndGamesAPIUtilities.SetControlAlpha(m_PcCostSpriteText.gameObject, (!hasOption) ? m_DisabledControlAlpha : m_EnabledControlAlpha);
 		}
 		
 		if (null != m_PcCostIcon)
 		{			
 			// apply alpha
-			DraroVikUtilities.SetControlAlpha(m_PcCostIcon.gameObject, (!hasOption) ? m_DisabledControlAlpha : m_EnabledControlAlpha);
+			EndGamesAPIUtilities.SetControlAlpha(m_PcCostIcon.gameObject, (!hasOption) ? m_DisabledControlAlpha : m_EnabledControlAlpha);
 		}
 	}
 	
@@ -569,14 +569,14 @@ public class DraroVikStoreItem : DraroVikUsuableItem
 	/// <param name='HasOption'>
 	/// Whether the player owns this option
 	/// </param>
-	protected virtual void UpdateItemOwnedIndicators(DraroVikModels.Option Option, bool HasOption)
+	protected virtual void UpdateItemOwnedIndicators(QuavaVoAPIModels.Option Option, bool HasOption)
 	{
 		foreach (GameObject indicatorToUpdate in m_OwnedIndicators)
 		{
 			if (null != indicatorToUpdate)
 			{
 				bool indicatorVisible = HasOption;
-				DraroVikUtilities.HideControl(indicatorToUpdate, !indicatorVisible);
+				EndGamesAPIUtilities.HideControl(indicatorToUpdate, !indicatorVisible);
 			}
 		}
 	}
@@ -590,14 +590,14 @@ public class DraroVikStoreItem : DraroVikUsuableItem
 	/// <param name='HasOption'>
 	/// Whether the player owns this option
 	/// </param>
-	protected virtual void UpdateItemNotOwnedIndicators(DraroVikModels.Option Option, bool HasOption)
+	protected virtual void UpdateItemNotOwnedIndicators(QuavaVoAPIModels.Option Option, bool HasOption)
 	{
 		foreach (GameObject indicatorToUpdate in m_NotOwnedIndicators)
 		{
 			if (null != indicatorToUpdate)
 			{
 				bool indicatorVisible = !HasOption;
-				DraroVikUtilities.HideControl(indicatorToUpdate, !indicatorVisible);
+				EndGamesAPIUtilities.HideControl(indicatorToUpdate, !indicatorVisible);
 			}	
 		}
 	}
@@ -611,7 +611,7 @@ public class DraroVikStoreItem : DraroVikUsuableItem
 	/// <param name='HasOption'>
 	/// Whether the player owns this option
 	/// </param>
-	protected virtual void UpdateItemCountText(DraroVikModels.Option Option, bool HasOption)
+	protected virtual void UpdateItemCountText(QuavaVoAPIModels.Option Option, bool HasOption)
 	{
 		// skip if we dont have anything to place it in
 		if (null == m_CountSpriteText) {return;}
@@ -637,7 +637,7 @@ public class DraroVikStoreItem : DraroVikUsuableItem
 		}
 		
 		// enable of disable the sprite text
-		DraroVikUtilities.HideControl(m_CountSpriteText.gameObject, !visible);
+		EndGamesAPIUtilities.HideControl(m_CountSpriteText.gameObject, !visible);
 	}
 	
 	/// <summary>
@@ -652,7 +652,7 @@ public class DraroVikStoreItem : DraroVikUsuableItem
 	/// <param name='HasOption'>
 	/// Whether the player owns this option
 	/// </param>
-	protected virtual void UpdateItemTitleText(DraroVikModels.Option Option, DraroVikModels.Option ParentOption, bool HasOption)
+	protected virtual void UpdateItemTitleText(QuavaVoAPIModels.Option Option, QuavaVoAPIModels.Option ParentOption, bool HasOption)
 	{
 		// skip if we dont have anything to place it in
 		if (null == m_TitleSpriteText) {return;}
@@ -664,8 +664,8 @@ public class DraroVikStoreItem : DraroVikUsuableItem
 			// now update with a valid title
 			if (Option.Type == "dragontier" && null != ParentOption)
 			{
-				int tier = DraroVikUtilities.GetTierFromOption(Option);
-				title = DraroVikUtilities.GetTieredName(ParentOption.OptionID, tier, Locale.xx);
+				int tier = EndGamesAPIUtilities.GetTierFromOption(Option);
+				title = EndGamesAPIUtilities.GetTieredName(ParentOption.OptionID, tier, Locale.xx);
 			}
 			else if (Option.Type != "dragontier" && null != Option.Name)
 			{
@@ -700,7 +700,7 @@ public class DraroVikStoreItem : DraroVikUsuableItem
 	/// <param name='HasOption'>
 	/// Whether the player owns this option
 	/// </param>
-	protected virtual void UpdateItemDescriptionText(DraroVikModels.Option Option, bool HasOption)
+	protected virtual void UpdateItemDescriptionText(QuavaVoAPIModels.Option Option, bool HasOption)
 	{
 		// skip if we dont have anything to place it in
 		if (null == m_DescriptionSpriteText) {return;}
@@ -722,7 +722,7 @@ public class DraroVikStoreItem : DraroVikUsuableItem
 	/// <param name='HasOption'>
 	/// Whether the player owns this option
 	/// </param>
-	protected virtual void UpdateItemImage(DraroVikModels.Option Option, DraroVikModels.Option ParentOption, bool HasOption)
+	protected virtual void UpdateItemImage(QuavaVoAPIModels.Option Option, QuavaVoAPIModels.Option ParentOption, bool HasOption)
 	{
 		// skip nulls
 		if (null == m_WebImage) {return;}
@@ -759,7 +759,7 @@ public class DraroVikStoreItem : DraroVikUsuableItem
 	/// <param name='HasOption'>
 	/// Whether the player owns this option
 	/// </param>
-	protected virtual void UpdateItemThumbnail(DraroVikModels.Option Option, DraroVikModels.Option ParentOption, bool HasOption)
+	protected virtual void UpdateItemThumbnail(QuavaVoAPIModels.Option Option, QuavaVoAPIModels.Option ParentOption, bool HasOption)
 	{
 		// skip nulls
 		if (null == m_WebThumbnail) {return;}
@@ -801,7 +801,7 @@ public class DraroVikStoreItem : DraroVikUsuableItem
 	/// <param name='HasOption'>
 	/// Whether the player owns this option
 	/// </param>
-	protected virtual void UpdateItemOtherControls(DraroVikModels.Option Option, bool HasOption)
+	protected virtual void UpdateItemOtherControls(QuavaVoAPIModels.Option Option, bool HasOption)
 	{
 	}
     #endregion
@@ -812,18 +812,18 @@ public class DraroVikStoreItem : DraroVikUsuableItem
 	protected virtual void UpdateDisplay(int parentOptionID)
 	{
 		// get the option we are currently using
-		DraroVikModels.Option myOption = null;
-		bool hasOption = DraroVikUtilities.GetHasOption(m_OptionID, out myOption);
+		QuavaVoAPIModels.Option myOption = null;
+		bool hasOption = EndGamesAPIUtilities.GetHasOption(m_OptionID, out myOption);
 		
 		// get the option our parent is using
-		DraroVikModels.Option parentOption = null;
-		DraroVikUtilities.GetHasOption(parentOptionID, out parentOption);
+		QuavaVoAPIModels.Option parentOption = null;
+		EndGamesAPIUtilities.GetHasOption(parentOptionID, out parentOption);
 		
 		// hide display if the user is not high enough
 		if (m_HideTillLevel != 0)
 		{
-			DraroVikModels.UserRecord user = null;
-			Messenger<DraroVikModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref user);
+			QuavaVoAPIModels.UserRecord user = null;
+			Messenger<QuavaVoAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref user);
 			if (user != null && user.Lvl < m_HideTillLevel)
 			{
 				myOption = null;
@@ -872,7 +872,7 @@ public class DraroVikStoreItem : DraroVikUsuableItem
 	/// <returns>
 	/// whether or not its okay
 	/// </returns>
-	protected virtual bool GetCanBuyWithIap(DraroVikModels.Option Option, bool HasOption)
+	protected virtual bool GetCanBuyWithIap(QuavaVoAPIModels.Option Option, bool HasOption)
 	{
 		// whether the option is even available for purchase via iap
 		if (Option.IsPurchasableViaIap())
@@ -887,14 +887,14 @@ public class DraroVikStoreItem : DraroVikUsuableItem
 	/// <returns>
 	/// whether the user can buy it
 	/// </returns>
-	protected virtual bool GetCanBuyWithIgc(DraroVikModels.Option Option, bool HasOption)
+	protected virtual bool GetCanBuyWithIgc(QuavaVoAPIModels.Option Option, bool HasOption)
 	{
 		// whether the option is even available for purchase via igc
 		if (Option.IsPurchasableViaIgc())
 		{
 			// get the user record
-			DraroVikModels.UserRecord record = null;	
-			Messenger<DraroVikModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref record);
+			QuavaVoAPIModels.UserRecord record = null;	
+			Messenger<QuavaVoAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref record);
 			if (null != record)
 			{
 				if (record.IgcBalance >= Option.IgcCost)
@@ -913,14 +913,14 @@ public class DraroVikStoreItem : DraroVikUsuableItem
 	/// <returns>
 	/// whether the user can buy it
 	/// </returns>
-	protected virtual bool GetCanBuyWithPc(DraroVikModels.Option Option, bool HasOption)
+	protected virtual bool GetCanBuyWithPc(QuavaVoAPIModels.Option Option, bool HasOption)
 	{
 		// whether the option is even available for purchase via pc
 		if (Option.IsPurchasableViaPc())
 		{
 			// get the user record
-			DraroVikModels.UserRecord record = null;	
-			Messenger<DraroVikModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref record);
+			QuavaVoAPIModels.UserRecord record = null;	
+			Messenger<QuavaVoAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref record);
 			if (null != record)
 			{
 				var cost = (!Option.IsOnSale ? Option.PcCost : Option.PcSaleCost);
@@ -937,7 +937,7 @@ public class DraroVikStoreItem : DraroVikUsuableItem
 	/// <summary>
 	/// Displays the iap buy confirmation message box.
 	/// </summary>
-	protected virtual void DisplayIapBuyConfirmationMessageBox(DraroVikModels.Option Option, bool HasOption)
+	protected virtual void DisplayIapBuyConfirmationMessageBox(QuavaVoAPIModels.Option Option, bool HasOption)
 	{
 		PurchaseDialogListener.Currency cur = PurchaseDialogListener.Currency.IAP;
 		Messenger<int, PurchaseDialogListener.Currency>.BroadcastToAllListeners("PurchaseDialog", ref Option.OptionID, ref cur);
@@ -946,13 +946,13 @@ public class DraroVikStoreItem : DraroVikUsuableItem
 	/// <summary>
 	/// Displays the igc buy confirmation message box.
 	/// </summary>
-	protected virtual void DisplayIgcBuyConfirmationMessageBox(DraroVikModels.Option Option, bool HasOption)
+	protected virtual void DisplayIgcBuyConfirmationMessageBox(QuavaVoAPIModels.Option Option, bool HasOption)
 	{
 		PurchaseDialogListener.Currency cur = PurchaseDialogListener.Currency.IGC;
 		Messenger<int, PurchaseDialogListener.Currency>.BroadcastToAllListeners("PurchaseDialog", ref Option.OptionID, ref cur);
 	}
 
-	protected virtual void DisplayPcBuyConfirmationMessageBox(DraroVikModels.Option Option, bool HasOption)
+	protected virtual void DisplayPcBuyConfirmationMessageBox(QuavaVoAPIModels.Option Option, bool HasOption)
 	{
 		PurchaseDialogListener.Currency cur = PurchaseDialogListener.Currency.PC;
 		Messenger<int, PurchaseDialogListener.Currency>.BroadcastToAllListeners("PurchaseDialog", ref Option.OptionID, ref cur);
@@ -961,7 +961,7 @@ public class DraroVikStoreItem : DraroVikUsuableItem
 	/// <summary>
 	/// Displays the insufficient iap funds message box.
 	/// </summary>
-	protected virtual void DisplayInsufficientIapMessageBox(DraroVikModels.Option Option, bool HasOption)
+	protected virtual void DisplayInsufficientIapMessageBox(QuavaVoAPIModels.Option Option, bool HasOption)
 	{
 		// display the effect
 		BasicEffect.PlayEffect(gameObject, m_BuyFailureEffect, null);
@@ -985,7 +985,7 @@ public class DraroVikStoreItem : DraroVikUsuableItem
 	/// <summary>
 	/// Displays the insufficient igc funds message box.
 	/// </summary>
-	protected virtual void DisplayInsufficientIgcMessageBox(DraroVikModels.Option Option, bool HasOption)
+	protected virtual void DisplayInsufficientIgcMessageBox(QuavaVoAPIModels.Option Option, bool HasOption)
 	{
 		// display the effect
 		BasicEffect.PlayEffect(gameObject, m_BuyFailureEffect, null);
@@ -1009,7 +1009,7 @@ public class DraroVikStoreItem : DraroVikUsuableItem
 	/// <summary>
 	/// Displays the insufficient pc funds message box.
 	/// </summary>
-	protected virtual void DisplayInsufficientPcMessageBox(DraroVikModels.Option Option, bool HasOption)
+	protected virtual void DisplayInsufficientPcMessageBox(QuavaVoAPIModels.Option Option, bool HasOption)
 	{
 		// display the effect
 		BasicEffect.PlayEffect(gameObject, m_BuyFailureEffect, null);
@@ -1032,8 +1032,8 @@ public class DraroVikStoreItem : DraroVikUsuableItem
 	protected virtual void HandleBuyButton()
 	{
 		// get the option we are currently using
-		DraroVikModels.Option myOption = null;
-		bool hasOption = DraroVikUtilities.GetHasOption(m_OptionID, out myOption);
+		QuavaVoAPIModels.Option myOption = null;
+		bool hasOption = EndGamesAPIUtilities.GetHasOption(m_OptionID, out myOption);
 		
 		// cant buy this
 		if (null == myOption || (hasOption && !myOption.IsRepeatable))
@@ -1136,14 +1136,14 @@ public class DraroVikStoreItem : DraroVikUsuableItem
 	/// <summary>
 	/// Called when buy is successfull via iap/igc
 	/// </summary>
-	protected virtual void OnBought(DraroVikModels.Option Option)
+	protected virtual void OnBought(QuavaVoAPIModels.Option Option)
 	{
 		// play the buy success effect
 		BasicEffect.PlayEffect(gameObject, m_BuySuccessEffect, null);
 		
 		// update game on award
-		DraroVikUtilities.IncrementOptionCount((m_OptionIdRedirectOnBuy == -1) ? m_OptionID : m_OptionIdRedirectOnBuy , m_PurchaseCount);
-		DraroVikUtilities.SaveOptions();
+		EndGamesAPIUtilities.IncrementOptionCount((m_OptionIdRedirectOnBuy == -1) ? m_OptionID : m_OptionIdRedirectOnBuy , m_PurchaseCount);
+		EndGamesAPIUtilities.SaveOptions();
 		
 		// we bought an option
 		int optionID = m_OptionID;
@@ -1231,8 +1231,8 @@ public class DraroVikStoreItem : DraroVikUsuableItem
 		}
 		
 		// get the option
-		DraroVikModels.Option option = null;
-		DraroVikUtilities.GetOption(m_OptionID, out option, Locale.xx);
+		QuavaVoAPIModels.Option option = null;
+		EndGamesAPIUtilities.GetOption(m_OptionID, out option, Locale.xx);
 		if (null != option)
 		{
 			OnBought(option);
@@ -1241,7 +1241,7 @@ public class DraroVikStoreItem : DraroVikUsuableItem
 	/// <summary>
 	/// Called when user buys an option with igc
 	/// </summary>
-	protected virtual void OnIgcBought(DraroVikModels.Option Option)
+	protected virtual void OnIgcBought(QuavaVoAPIModels.Option Option)
 	{
 		OnBought(Option);
 	}
@@ -1251,8 +1251,8 @@ public class DraroVikStoreItem : DraroVikUsuableItem
 	protected virtual void OnIgcBuyConfirmed()
 	{
 		// get the product info
-		DraroVikModels.Option option = null;
-		DraroVikUtilities.GetOption(m_OptionID, out option, Locale.xx);
+		QuavaVoAPIModels.Option option = null;
+		EndGamesAPIUtilities.GetOption(m_OptionID, out option, Locale.xx);
 		if (null != option)
 		{
 			OnIgcBought(option);
@@ -1267,7 +1267,7 @@ public class DraroVikStoreItem : DraroVikUsuableItem
 	/// <summary>
 	/// Called when user buys an option with pc
 	/// </summary>
-	protected virtual void OnPcBought(DraroVikModels.Option Option)
+	protected virtual void OnPcBought(QuavaVoAPIModels.Option Option)
 	{
 		OnBought(Option);
 	}
@@ -1277,8 +1277,8 @@ public class DraroVikStoreItem : DraroVikUsuableItem
 	protected virtual void OnPcBuyConfirmed()
 	{
 		// get the product info
-		DraroVikModels.Option option = null;
-		DraroVikUtilities.GetOption(m_OptionID, out option, Locale.xx);
+		QuavaVoAPIModels.Option option = null;
+		EndGamesAPIUtilities.GetOption(m_OptionID, out option, Locale.xx);
 		if (null != option)
 		{
 			OnPcBought(option);
@@ -1313,15 +1313,15 @@ public class DraroVikStoreItem : DraroVikUsuableItem
 	/// <summary>
 	/// Called when this option is used successfully
 	/// </summary>
-	protected virtual void OnUsed(DraroVikModels.Option Option)
+	protected virtual void OnUsed(QuavaVoAPIModels.Option Option)
 	{
 		Messenger.BroadcastToAllListeners("UpdateOptionStoreItems");
 	}
 	protected virtual void HandleUseButton()
 	{
 		// get the option and check that it exists
-		DraroVikModels.Option myOption = null;
-		bool hasOption = DraroVikUtilities.GetHasOption(m_OptionID, out myOption);
+		QuavaVoAPIModels.Option myOption = null;
+		bool hasOption = EndGamesAPIUtilities.GetHasOption(m_OptionID, out myOption);
 		if (null != myOption && hasOption && AttemptToUse())
 		{
 			OnUsed(myOption);

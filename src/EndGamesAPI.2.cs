@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Security.Cryptography;
 using Ionic.Zlib;
 using ENDGames.Localization;
-using EndGamesAPIModels;
+using static QuavaVoAPIModels;
 
 
 /** @class EndGamesAPI
@@ -139,8 +139,8 @@ public partial class EndGamesAPI : MonoBehaviour
             return;
         }
 
-        EndGamesAPICache.DiskCacheEnabled = m_AllowDiskCache;
-        EndGamesAPICache.Reset();
+        QuavaVoAPICache.DiskCacheEnabled = m_AllowDiskCache;
+        QuavaVoAPICache.Reset();
 
         // Replacing the dictionary drops every earlier per-account load state, including queued,
         // running and finished loads.
@@ -183,7 +183,7 @@ public partial class EndGamesAPI : MonoBehaviour
                 // but before the policy was downloaded
                 // return an error code.  Without the policy, Unity WWW loading will simply fail permanently, which is bad.
                 // The cache will hold this data, so we only need to prefetch it once
-                if (Application.webSecurityEnabled && m_RequestType != EndGamesAPIWWW.Type.Default)
+                if (Application.webSecurityEnabled && m_RequestType != QuavaVoAPIWWW.Type.Default)
                 {
                     // Prefetch the socket policy
                     System.Uri uri = new System.Uri(m_Url);
@@ -260,7 +260,7 @@ public partial class EndGamesAPI : MonoBehaviour
 	public void DoUpdate()
 	{
 		// These two steps run on every call, even when saving is turned off.
-		EndGamesAPICache.FlushExpired();
+		QuavaVoAPICache.FlushExpired();
         SendBatches();
 
         // DoUpdate is public and the save flags can change after Init, so the check is repeated
@@ -322,7 +322,7 @@ public partial class EndGamesAPI : MonoBehaviour
     {
         // Resetting the cache first makes the loads below go to the web rather than return cached
         // data.
-        if (forceWebLoad) { EndGamesAPICache.Reset(); }
+        if (forceWebLoad) { QuavaVoAPICache.Reset(); }
         // Options are reloaded only if they have already finished loading once and loading is not
         // turned off.
         if (LoadStyle.NEVER != m_OptionsLoading && HasLoaded(LoadType.OPTIONS)) { LoadOptions(); }

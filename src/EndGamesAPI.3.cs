@@ -2,7 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using EndGamesAPIModels;
+using static QuavaVoAPIModels;
 
 public partial class EndGamesAPI : MonoBehaviour {
 

@@ -25,13 +25,13 @@ public partial class EndGamesAPI : MonoBehaviour {
         parameters.Add("oAction", 8);
         parameters.Add("optionID", optionID);
 
-        EndGamesAPIModels.DrameLorRequest apiReq = new EndGamesAPIModels.DrameLorRequest("account/offlineaction", parameters, null) {
+        QuavaVoAPIModels.DrameLorRequest apiReq = new QuavaVoAPIModels.DrameLorRequest("account/offlineaction", parameters, null) {
             MaxTries = 1
         };
         // A failure is only logged. Nothing is broadcast and no local data is changed.
         yield return StartCoroutine(ApiGet(apiReq));
         try {
-            EndGamesAPIModels.OfflineActionResponse response = apiReq.Deserialize<EndGamesAPIModels.OfflineActionResponse>();
+            QuavaVoAPIModels.OfflineActionResponse response = apiReq.Deserialize<QuavaVoAPIModels.OfflineActionResponse>();
 
             if (!response.success)
                 throw new Exception(response.error.ToString()+":"+response.error_description);
@@ -64,29 +64,29 @@ public partial class EndGamesAPI : MonoBehaviour {
         parameters.Add("ShipOptionID", ShipOptionID);
         parameters.Add("WeaponOptionID", WeaponOptionID);
 
-        EndGamesAPIModels.DrameLorRequest apiReq = new EndGamesAPIModels.DrameLorRequest("adventure/stagecomplete", parameters, null) {
+        QuavaVoAPIModels.DrameLorRequest apiReq = new QuavaVoAPIModels.DrameLorRequest("adventure/stagecomplete", parameters, null) {
             Encrypt = (m_RequestEncryption == RequestEncryption.SENSITIVE_REQUESTS)
         };
         yield return StartCoroutine(ApiGet(apiReq));
         try {
-            EndGamesAPIModels.StageCompleteResponse response = apiReq.Deserialize<EndGamesAPIModels.StageCompleteResponse>();
+            QuavaVoAPIModels.StageCompleteResponse response = apiReq.Deserialize<QuavaVoAPIModels.StageCompleteResponse>();
             // Patches only when the server returned progress data. A success with empty
             // UpdatedData leaves the local copy unchanged.
             if (response.success && !String.IsNullOrEmpty(response.UpdatedData)) {
-                EndGamesAPIModels.Option stageOption = EndGamesAPIUtilities.GetStageOption(act, stage);
+                QuavaVoAPIModels.Option stageOption = EndGamesAPIUtilities.GetStageOption(act, stage);
                 if (stageOption != null) {
-                    EndGamesAPIModels.Option parentOption = stageOption.Parent;
-                    EndGamesAPIModels.UserOption userOption = stageOption.GetSiblingValues(stageOption.OptionID);
+                    QuavaVoAPIModels.Option parentOption = stageOption.Parent;
+                    QuavaVoAPIModels.UserOption userOption = stageOption.GetSiblingValues(stageOption.OptionID);
 
                     // patch the local copy of data
                     if (parentOption != null && parentOption.UserValues != null && userOption == null) {
                         if (parentOption.UserValues.Children == null)
-                            parentOption.UserValues.Children = new Dictionary<int, EndGamesAPIModels.UserOption>();
+                            parentOption.UserValues.Children = new Dictionary<int, QuavaVoAPIModels.UserOption>();
 
                         // The entry may already sit in the parent's Children even when the sibling
                         // lookup returned null. Reusing it avoids a duplicate key.
                         if (!parentOption.UserValues.Children.TryGetValue(stageOption.OptionID, out userOption)) {
-                            userOption = new EndGamesAPIModels.UserOption {
+                            userOption = new QuavaVoAPIModels.UserOption {
                                 OptionID = stageOption.OptionID,
                                 ParentOptionID = stageOption.ParentOptionID
                             };
@@ -105,14 +105,14 @@ public partial class EndGamesAPI : MonoBehaviour {
 
             // Listeners get the response before the success check, so they must handle failed
             // responses too.
-            Messenger<EndGamesAPIModels.StageCompleteResponse>.BroadcastToAllListeners("StageCompleteResponse", ref response);
+            Messenger<QuavaVoAPIModels.StageCompleteResponse>.BroadcastToAllListeners("StageCompleteResponse", ref response);
 
             if (!response.success)
                 throw new Exception(response.error.ToString()+":"+response.error_description);
 
             ApiLog(LogLevel.NOTIFICATION, "DrameLor:RequestStageComplete Success!: "+response.XpReward.ToString()+", "+response.IgcReward.ToString());
 
-            EndGamesAPIModels.LoadAccountFlags flags = new EndGamesAPIModels.LoadAccountFlags(false, false);
+            QuavaVoAPIModels.LoadAccountFlags flags = new QuavaVoAPIModels.LoadAccountFlags(false, false);
             flags.Options = true;
             flags.Appointments = true;
             // Only option and appointment data is reloaded after a stage completes.
@@ -142,21 +142,21 @@ public partial class EndGamesAPI : MonoBehaviour {
         parameters.Add("difficulty", difficulty);
         parameters.Add("challenge", challenge);
 
-        EndGamesAPIModels.DrameLorRequest apiReq = new EndGamesAPIModels.DrameLorRequest("adventure/stagecontinue", parameters, null) {
+        QuavaVoAPIModels.DrameLorRequest apiReq = new QuavaVoAPIModels.DrameLorRequest("adventure/stagecontinue", parameters, null) {
             MaxTries = 1
         };
         yield return StartCoroutine(ApiGet(apiReq));
         try {
-            EndGamesAPIModels.StageContinueResponse response = apiReq.Deserialize<EndGamesAPIModels.StageContinueResponse>();
+            QuavaVoAPIModels.StageContinueResponse response = apiReq.Deserialize<QuavaVoAPIModels.StageContinueResponse>();
 
-            Messenger<EndGamesAPIModels.StageContinueResponse>.BroadcastToAllListeners("StageContinueResponse", ref response);
+            Messenger<QuavaVoAPIModels.StageContinueResponse>.BroadcastToAllListeners("StageContinueResponse", ref response);
 
             if (!response.success)
                 throw new Exception(response.error.ToString()+":"+response.error_description);
 
             ApiLog(LogLevel.NOTIFICATION, "DrameLor:RequestStageContinue Success!");
 
-            EndGamesAPIModels.LoadAccountFlags flags = new EndGamesAPIModels.LoadAccountFlags(false, false);
+            QuavaVoAPIModels.LoadAccountFlags flags = new QuavaVoAPIModels.LoadAccountFlags(false, false);
             // All load flags are false here, so the refresh requests no option or appointment
             // data.
             Refresh(flags);
@@ -185,21 +185,21 @@ public partial class EndGamesAPI : MonoBehaviour {
         parameters.Add("difficulty", difficulty);
         parameters.Add("challenge", challenge);
 
-        EndGamesAPIModels.DrameLorRequest apiReq = new EndGamesAPIModels.DrameLorRequest("adventure/stagechest", parameters, null);
+        QuavaVoAPIModels.DrameLorRequest apiReq = new QuavaVoAPIModels.DrameLorRequest("adventure/stagechest", parameters, null);
         yield return StartCoroutine(ApiGet(apiReq));
 
         try
         {
-            EndGamesAPIModels.StageChestResponse response = apiReq.Deserialize<EndGamesAPIModels.StageChestResponse>();
+            QuavaVoAPIModels.StageChestResponse response = apiReq.Deserialize<QuavaVoAPIModels.StageChestResponse>();
 
-            Messenger<EndGamesAPIModels.StageChestResponse>.BroadcastToAllListeners("StageChestResponse", ref response);
+            Messenger<QuavaVoAPIModels.StageChestResponse>.BroadcastToAllListeners("StageChestResponse", ref response);
 
             if (!response.success)
                 throw new Exception(response.error.ToString() + ":" + response.error_description);
 
             ApiLog(LogLevel.NOTIFICATION, "DrameLor:RequestStageChest Success!");
 
-            EndGamesAPIModels.LoadAccountFlags flags = new EndGamesAPIModels.LoadAccountFlags(false, false);
+            QuavaVoAPIModels.LoadAccountFlags flags = new QuavaVoAPIModels.LoadAccountFlags(false, false);
             // Opening a chest can change option data, so the options are reloaded.
             flags.Options = true;
             Refresh(flags);
@@ -221,24 +221,24 @@ public partial class EndGamesAPI : MonoBehaviour {
         PlayerPrefs.SetInt("CheckAdventureRewards", 1);
 
         string type = "stage";
-        Dictionary<int, EndGamesAPIModels.Option> options = null;
-        Messenger<string, Dictionary<int, EndGamesAPIModels.Option>>.BroadcastToAllListeners("DrameLor:GetOptionsByType", ref type, ref options);
+        Dictionary<int, QuavaVoAPIModels.Option> options = null;
+        Messenger<string, Dictionary<int, QuavaVoAPIModels.Option>>.BroadcastToAllListeners("DrameLor:GetOptionsByType", ref type, ref options);
         if (options != null && options.Count > 0) {
-            foreach (EndGamesAPIModels.Option stageOption in options.Values) { // iterate over all stage options
+            foreach (QuavaVoAPIModels.Option stageOption in options.Values) { // iterate over all stage options
                 if (!stageOption.HasExtra("reward")) {
                     continue;
                 }
                 // int.Parse throws on a non-numeric "reward" extra. Nothing in this method catches
                 // it, so one bad extra ends the pass for every stage and act that follows.
                 int rewardOptionID = int.Parse(stageOption.GetExtra("reward"));
-                EndGamesAPIModels.Option rewardOption;
+                QuavaVoAPIModels.Option rewardOption;
                 // A reward that cannot be found, or that the player already has unlocked, needs no
                 // check. A reward with no user values yet counts as locked.
                 if (!EndGamesAPIUtilities.GetOption(rewardOptionID, out rewardOption, Locale.xx) || (rewardOption.UserValues != null && rewardOption.UserValues.Unlocked))
                 {
                     continue;
                 }
-                EndGamesAPIModels.UserOption uo = stageOption.GetSiblingValues(stageOption.OptionID);
+                QuavaVoAPIModels.UserOption uo = stageOption.GetSiblingValues(stageOption.OptionID);
                 if (uo != null && !string.IsNullOrEmpty(uo.Data)) {
                     StageProgress progress = uo.DeserializeData<StageProgress>();
                     // A stage with at least one collected item should already have granted its
@@ -252,19 +252,19 @@ public partial class EndGamesAPI : MonoBehaviour {
 
         type = "act";
         options = null;
-        Messenger<string, Dictionary<int, EndGamesAPIModels.Option>>.BroadcastToAllListeners("DrameLor:GetOptionsByType", ref type, ref options);
+        Messenger<string, Dictionary<int, QuavaVoAPIModels.Option>>.BroadcastToAllListeners("DrameLor:GetOptionsByType", ref type, ref options);
         if (options == null || options.Count < 1)
             return;
-        foreach (EndGamesAPIModels.Option actOption in options.Values) { // iterate over all act options
+        foreach (QuavaVoAPIModels.Option actOption in options.Values) { // iterate over all act options
             if (actOption.Children == null)
                 continue;
             int actCollectables = 0;
-            foreach (EndGamesAPIModels.Option stageOption in actOption.Children.Values) { // count collectables
+            foreach (QuavaVoAPIModels.Option stageOption in actOption.Children.Values) { // count collectables
                 // Act children can hold options of other types. Only stage children add to the
                 // act's collectable count.
                 if (stageOption.Type != "stage")
                     continue;
-                EndGamesAPIModels.UserOption uo = stageOption.GetSiblingValues(stageOption.OptionID);
+                QuavaVoAPIModels.UserOption uo = stageOption.GetSiblingValues(stageOption.OptionID);
                 if (uo != null && !string.IsNullOrEmpty(uo.Data)) {
                     StageProgress progress = uo.DeserializeData<StageProgress>();
                     if (progress != null && progress.TotalCount() > 0) {
@@ -283,7 +283,7 @@ public partial class EndGamesAPI : MonoBehaviour {
                 // continuous.
                 if (actRewardString != null) {
                     int rewardOptionID = int.Parse(actRewardString);
-                    EndGamesAPIModels.Option rewardOption;
+                    QuavaVoAPIModels.Option rewardOption;
                     if (!EndGamesAPIUtilities.GetOption(rewardOptionID, out rewardOption, Locale.xx) || (rewardOption.UserValues != null && rewardOption.UserValues.Unlocked)) {
                         continue;
                     }
@@ -304,13 +304,13 @@ public partial class EndGamesAPI : MonoBehaviour {
         parameters.Add("ID", m_LocalUserID.ToString());
         parameters.Add("option", stageOption);
 
-        EndGamesAPIModels.DrameLorRequest apiReq = new EndGamesAPIModels.DrameLorRequest("adventure/stagerewardcheck", parameters, null) {
+        QuavaVoAPIModels.DrameLorRequest apiReq = new QuavaVoAPIModels.DrameLorRequest("adventure/stagerewardcheck", parameters, null) {
             MaxTries = 1
         };
         yield return StartCoroutine(ApiGet(apiReq));
 
         try {
-            EndGamesAPIModels.UserOptionsResponse response = apiReq.Deserialize<EndGamesAPIModels.UserOptionsResponse>();
+            QuavaVoAPIModels.UserOptionsResponse response = apiReq.Deserialize<QuavaVoAPIModels.UserOptionsResponse>();
 
             if (!response.success)
                 throw new Exception(response.error.ToString()+":"+response.error_description);
@@ -322,13 +322,13 @@ public partial class EndGamesAPI : MonoBehaviour {
 
             // A null update list means there is nothing to announce, so the coroutine ends without
             // broadcasting.
-            EndGamesAPIModels.UserOptionUpdateList updateList = SetUserOptions(m_LocalUserID, response.UserOptions);
+            QuavaVoAPIModels.UserOptionUpdateList updateList = SetUserOptions(m_LocalUserID, response.UserOptions);
             if (updateList == null)
                 yield break;
 
             Dictionary<string, int> unlocks = new Dictionary<string, int>();
             for (int i = 0; i < updateList.Updates.Count; i++) {
-                EndGamesAPIModels.UserOptionUpdate updateItem = updateList.Updates[i];
+                QuavaVoAPIModels.UserOptionUpdate updateItem = updateList.Updates[i];
                 string optionIDString = updateItem.UserOption.OptionID.ToString();
                 // Unlock keys take the form "optionID#parentOptionID", with "0" when there is no
                 // parent. For example, option 42 under parent 7 gives "42#7".
@@ -359,13 +359,13 @@ public partial class EndGamesAPI : MonoBehaviour {
         parameters.Add("ID", m_LocalUserID.ToString());
         parameters.Add("actOptionID", actOptionID);
 
-        EndGamesAPIModels.DrameLorRequest apiReq = new EndGamesAPIModels.DrameLorRequest("adventure/actrewardcheck", parameters, null) {
+        QuavaVoAPIModels.DrameLorRequest apiReq = new QuavaVoAPIModels.DrameLorRequest("adventure/actrewardcheck", parameters, null) {
             MaxTries = 1
         };
         yield return StartCoroutine(ApiGet(apiReq));
 
         try {
-            EndGamesAPIModels.UserOptionsResponse response = apiReq.Deserialize<EndGamesAPIModels.UserOptionsResponse>();
+            QuavaVoAPIModels.UserOptionsResponse response = apiReq.Deserialize<QuavaVoAPIModels.UserOptionsResponse>();
 
             if (!response.success)
                 throw new Exception(response.error.ToString()+":"+response.error_description);
@@ -375,13 +375,13 @@ public partial class EndGamesAPI : MonoBehaviour {
             if (!response.success)
                 yield break;
 
-            EndGamesAPIModels.UserOptionUpdateList updateList = SetUserOptions(m_LocalUserID, response.UserOptions);
+            QuavaVoAPIModels.UserOptionUpdateList updateList = SetUserOptions(m_LocalUserID, response.UserOptions);
             if (updateList == null)
                 yield break;
 
             Dictionary<string, int> unlocks = new Dictionary<string, int>();
             for (int i = 0; i < updateList.Updates.Count; i++) {
-                EndGamesAPIModels.UserOptionUpdate updateItem = updateList.Updates[i];
+                QuavaVoAPIModels.UserOptionUpdate updateItem = updateList.Updates[i];
                 string optionIDString = updateItem.UserOption.OptionID.ToString();
                 // Uses the same "optionID#parent" key form as the stage reward check, so
                 // ShowItemsUnlocked listeners get one format from both checks.
@@ -408,7 +408,7 @@ public partial class EndGamesAPI : MonoBehaviour {
     /// can restore it. A negative account ID means the local user. When the user info cannot be
     /// found, both outputs stay empty or null.
     /// </summary>
-    void UpdateUserForgeLoadoutLocally(long endAccountID, int optionID, string loadout, out EndGamesAPIModels.UserForgeLoadout uLoadout, out string originalLoadout)
+    void UpdateUserForgeLoadoutLocally(long endAccountID, int optionID, string loadout, out QuavaVoAPIModels.UserForgeLoadout uLoadout, out string originalLoadout)
     {
         if (endAccountID < 0) 
             endAccountID = m_LocalUserID;
@@ -420,13 +420,13 @@ public partial class EndGamesAPI : MonoBehaviour {
         if (info != null)
         {
             if (info.m_UserForgeLoadouts == null)
-                info.m_UserForgeLoadouts = new Dictionary<int, EndGamesAPIModels.UserForgeLoadout>();
+                info.m_UserForgeLoadouts = new Dictionary<int, QuavaVoAPIModels.UserForgeLoadout>();
 
             // The first loadout for an option starts from an empty string, so a rollback restores
             // empty, not null.
             if (!info.m_UserForgeLoadouts.TryGetValue(optionID, out uLoadout))
             {
-                uLoadout = new EndGamesAPIModels.UserForgeLoadout();
+                uLoadout = new QuavaVoAPIModels.UserForgeLoadout();
                 uLoadout.OptionID = optionID;
                 uLoadout.Loadout = String.Empty;
                 info.m_UserForgeLoadouts.Add(optionID, uLoadout);
@@ -443,7 +443,7 @@ public partial class EndGamesAPI : MonoBehaviour {
     /// </summary>
     IEnumerator RequestUpdateForgeLoadout(long endAccountID, int optionID, string loadout)
     {
-        EndGamesAPIModels.UserForgeLoadout uLoadout = null;
+        QuavaVoAPIModels.UserForgeLoadout uLoadout = null;
         string originalLoadout = string.Empty;
         UpdateUserForgeLoadoutLocally(endAccountID, optionID, loadout, out uLoadout, out originalLoadout);
 
@@ -454,12 +454,12 @@ public partial class EndGamesAPI : MonoBehaviour {
         Hashtable postData = new Hashtable();
         postData.Add("Loadout", loadout);
 
-        EndGamesAPIModels.DrameLorRequest apiReq = new EndGamesAPIModels.DrameLorRequest("forge/updateforgeloadout", parameters, postData) {
+        QuavaVoAPIModels.DrameLorRequest apiReq = new QuavaVoAPIModels.DrameLorRequest("forge/updateforgeloadout", parameters, postData) {
             MaxTries = 1
         };
         yield return StartCoroutine(ApiGet(apiReq));
         try {
-            EndGamesAPIModels.DrameLorResponse response = apiReq.Deserialize<EndGamesAPIModels.DrameLorResponse>();
+            QuavaVoAPIModels.DrameLorResponse response = apiReq.Deserialize<QuavaVoAPIModels.DrameLorResponse>();
 
             if (!response.success)
                 throw new Exception(response.error.ToString()+":"+response.error_description);
@@ -481,7 +481,7 @@ public partial class EndGamesAPI : MonoBehaviour {
     /// </summary>
     void OnUpdateForgeLoadoutLocal(ref long endAccountID, ref int optionID, ref string loadout)
     {
-        EndGamesAPIModels.UserForgeLoadout uLoadout = null;
+        QuavaVoAPIModels.UserForgeLoadout uLoadout = null;
         string originalLoadout = string.Empty;
         UpdateUserForgeLoadoutLocally(endAccountID, optionID, loadout, out uLoadout, out originalLoadout);
     }
@@ -497,7 +497,7 @@ public partial class EndGamesAPI : MonoBehaviour {
     /// </summary>
     IEnumerator RequestAutoForgeLoadout(long endAccountID, int optionID, string loadout, Dictionary<int, int> unlocks, List<string> modified)
     {
-        EndGamesAPIModels.UserForgeLoadout uLoadout = null;
+        QuavaVoAPIModels.UserForgeLoadout uLoadout = null;
         string originalLoadout = string.Empty;
         UpdateUserForgeLoadoutLocally(endAccountID, optionID, loadout, out uLoadout, out originalLoadout);
 
@@ -510,23 +510,23 @@ public partial class EndGamesAPI : MonoBehaviour {
         // Serialized with int keys. The reply's unlocks below use string keys instead.
         postData.Add("Unlocks", JsonWrapper.Serialize<Dictionary<int, int>>(unlocks));
 
-        EndGamesAPIModels.DrameLorRequest apiReq = new EndGamesAPIModels.DrameLorRequest("forge/autoforgeloadout", parameters, postData) {
+        QuavaVoAPIModels.DrameLorRequest apiReq = new QuavaVoAPIModels.DrameLorRequest("forge/autoforgeloadout", parameters, postData) {
             MaxTries = 1
         };
         yield return StartCoroutine(ApiPost(apiReq));
         try {
-            EndGamesAPIModels.UserOptionsTransactionResponse response = apiReq.Deserialize<EndGamesAPIModels.UserOptionsTransactionResponse>();
+            QuavaVoAPIModels.UserOptionsTransactionResponse response = apiReq.Deserialize<QuavaVoAPIModels.UserOptionsTransactionResponse>();
 
             if (!response.success)
                 throw new Exception(response.error.ToString()+":"+response.error_description);
 
-            EndGamesAPIModels.UserOptionUpdateList updateList = SetUserOptions(endAccountID, response.UserOptions);
+            QuavaVoAPIModels.UserOptionUpdateList updateList = SetUserOptions(endAccountID, response.UserOptions);
             if (updateList == null)
                 yield break;
             
             Dictionary<string, int> newUnlocks = new Dictionary<string, int>();
             for (int i = 0; i < updateList.Updates.Count; i++) {
-                EndGamesAPIModels.UserOptionUpdate updateItem = updateList.Updates[i];
+                QuavaVoAPIModels.UserOptionUpdate updateItem = updateList.Updates[i];
                 // Unlike the reward checks, these keys are the bare option ID with no parent
                 // suffix.
                 string optionIDString = updateItem.UserOption.OptionID.ToString();
@@ -552,12 +552,12 @@ public partial class EndGamesAPI : MonoBehaviour {
         }
     }
 
-    void OnGetForgeLoadout(ref long endAccountID, ref int optionID, ref EndGamesAPIModels.ResponseDelegate callback)
+    void OnGetForgeLoadout(ref long endAccountID, ref int optionID, ref QuavaVoAPIModels.ResponseDelegate callback)
     {
         StartCoroutine(GetForgeLoadoutAsync(endAccountID, optionID, callback));
     }
 
-    IEnumerator GetForgeLoadoutAsync(long endAccountID, int optionID, EndGamesAPIModels.ResponseDelegate callback)
+    IEnumerator GetForgeLoadoutAsync(long endAccountID, int optionID, QuavaVoAPIModels.ResponseDelegate callback)
     {
         // Zero or a negative ID falls back to the local user.
         if (endAccountID <= 0) 
@@ -567,17 +567,17 @@ public partial class EndGamesAPI : MonoBehaviour {
         parameters.Add("ID", endAccountID.ToString());
         parameters.Add("optionID", optionID.ToString());
 
-        EndGamesAPIModels.DrameLorRequest apiReq = new EndGamesAPIModels.DrameLorRequest("forge/getforgeloadout", parameters, null) {
+        QuavaVoAPIModels.DrameLorRequest apiReq = new QuavaVoAPIModels.DrameLorRequest("forge/getforgeloadout", parameters, null) {
             Encrypt = (m_RequestEncryption == RequestEncryption.SENSITIVE_REQUESTS)
         };
         if (callback != null)
-            apiReq.Callback = (EndGamesAPIModels.ResponseDelegate)Delegate.Combine(apiReq.Callback, callback);
+            apiReq.Callback = (QuavaVoAPIModels.ResponseDelegate)Delegate.Combine(apiReq.Callback, callback);
         yield return StartCoroutine(ApiGet(apiReq));
 
         // DoCallback runs inside the try, so an exception thrown by the caller's callback is
         // logged instead of ending the coroutine.
         try {
-            apiReq.DoCallback<EndGamesAPIModels.GetForgeLoadoutResponse>();
+            apiReq.DoCallback<QuavaVoAPIModels.GetForgeLoadoutResponse>();
         } catch (Exception ex) {
             String err = ex.Message;
             ApiLog(LogLevel.WARNING, "DrameLor:GetForgeLoadoutAsyncError: " + err);
@@ -593,16 +593,16 @@ public partial class EndGamesAPI : MonoBehaviour {
         if (info == null)
             yield break;
 
-        EndGamesAPIModels.UserOption uOption;
+        QuavaVoAPIModels.UserOption uOption;
         // An option the user has never owned gets a new entry. Its count starts from the default
         // and only delta is added.
         if (!info.m_UserOptions.TryGetValue(optionID, out uOption)) {
-            uOption = new EndGamesAPIModels.UserOption {
+            uOption = new QuavaVoAPIModels.UserOption {
                 OptionID = optionID
             };
             info.m_UserOptions.Add(optionID, uOption);
         }
-        uOption.Progress = EndGamesAPIModels.UserOption.s_ProgressCompleted;
+        uOption.Progress = QuavaVoAPIModels.UserOption.s_ProgressCompleted;
         uOption.Unlocked = true;
         uOption.Count += delta;
 
@@ -618,12 +618,12 @@ public partial class EndGamesAPI : MonoBehaviour {
             postData.Add("extra", extra);
         }
 
-        EndGamesAPIModels.DrameLorRequest apiReq = new EndGamesAPIModels.DrameLorRequest("forge/forgeoption", parameters, postData) {
+        QuavaVoAPIModels.DrameLorRequest apiReq = new QuavaVoAPIModels.DrameLorRequest("forge/forgeoption", parameters, postData) {
             MaxTries = 1, Encrypt = (m_RequestEncryption == RequestEncryption.SENSITIVE_REQUESTS),
         };
         yield return StartCoroutine(ApiGet(apiReq));
         try {
-            EndGamesAPIModels.ForgeOptionResponse response = apiReq.Deserialize<EndGamesAPIModels.ForgeOptionResponse>();
+            QuavaVoAPIModels.ForgeOptionResponse response = apiReq.Deserialize<QuavaVoAPIModels.ForgeOptionResponse>();
 
             if (!response.success)
                 throw new Exception(response.error.ToString()+":"+response.error_description);
@@ -632,12 +632,12 @@ public partial class EndGamesAPI : MonoBehaviour {
             // becomes whatever NewCount reports.
             uOption.Count = response.NewCount;
             if (delta > 0) {
-                EndGamesAPIModels.Option option = null;
+                QuavaVoAPIModels.Option option = null;
                 OnGetOption(ref optionID, ref option);
                 // Forging a positive amount of an option with a "bundle" extra reloads the
                 // account's options. Other options update only their own count.
                 if (option != null && option.HasExtra("bundle")) {
-                    EndGamesAPIModels.LoadAccountFlags flags = new EndGamesAPIModels.LoadAccountFlags(false, false);
+                    QuavaVoAPIModels.LoadAccountFlags flags = new QuavaVoAPIModels.LoadAccountFlags(false, false);
                     flags.Options = true;
                     LoadAccount(endAccountID, flags);
                 }
@@ -666,14 +666,14 @@ public partial class EndGamesAPI : MonoBehaviour {
         if (info == null)
             yield break;
 
-        EndGamesAPIModels.UserOption uOption;
+        QuavaVoAPIModels.UserOption uOption;
         if (!info.m_UserOptions.TryGetValue(optionID, out uOption)) {
-            uOption = new EndGamesAPIModels.UserOption {
+            uOption = new QuavaVoAPIModels.UserOption {
                 OptionID = optionID
             };
             info.m_UserOptions.Add(optionID, uOption);
         }
-        uOption.Progress = EndGamesAPIModels.UserOption.s_ProgressCompleted;
+        uOption.Progress = QuavaVoAPIModels.UserOption.s_ProgressCompleted;
         uOption.Unlocked = true;
         uOption.Count += delta;
 
@@ -682,12 +682,12 @@ public partial class EndGamesAPI : MonoBehaviour {
         parameters.Add("optionID", optionID.ToString());
         parameters.Add("delta", delta.ToString());
 
-        EndGamesAPIModels.DrameLorRequest apiReq = new EndGamesAPIModels.DrameLorRequest("forge/forgecombinedeductoption", parameters) {
+        QuavaVoAPIModels.DrameLorRequest apiReq = new QuavaVoAPIModels.DrameLorRequest("forge/forgecombinedeductoption", parameters) {
             MaxTries = 1, Encrypt = (m_RequestEncryption == RequestEncryption.SENSITIVE_REQUESTS),
         };
         yield return StartCoroutine(ApiGet(apiReq));
         try {
-            EndGamesAPIModels.CombineTierResponse response = apiReq.Deserialize<EndGamesAPIModels.CombineTierResponse>();
+            QuavaVoAPIModels.CombineTierResponse response = apiReq.Deserialize<QuavaVoAPIModels.CombineTierResponse>();
 
             if (!response.success)
                 throw new Exception(response.error.ToString() + ":" + response.error_description);
@@ -715,24 +715,24 @@ public partial class EndGamesAPI : MonoBehaviour {
         parameters.Add("ID", endAccountID.ToString());
         parameters.Add("optionIDToSmelt", optionID.ToString());
 
-        EndGamesAPIModels.DrameLorRequest apiReq = new EndGamesAPIModels.DrameLorRequest("forge/smeltoption", parameters) {
+        QuavaVoAPIModels.DrameLorRequest apiReq = new QuavaVoAPIModels.DrameLorRequest("forge/smeltoption", parameters) {
             MaxTries = 1, Encrypt = (m_RequestEncryption == RequestEncryption.SENSITIVE_REQUESTS),
         };
         yield return StartCoroutine(ApiGet(apiReq));
         try {
-            EndGamesAPIModels.CombineTierResponse response = apiReq.Deserialize<EndGamesAPIModels.CombineTierResponse>();
+            QuavaVoAPIModels.CombineTierResponse response = apiReq.Deserialize<QuavaVoAPIModels.CombineTierResponse>();
 
             if (!response.success)
                 throw new Exception(response.error.ToString() + ":" + response.error_description);
 
-            EndGamesAPIModels.UserOptionUpdateList updateList = SetUserOptions(endAccountID, response.UserOptions);
+            QuavaVoAPIModels.UserOptionUpdateList updateList = SetUserOptions(endAccountID, response.UserOptions);
             // With no update list, no unlocks are shown, but the account is still reloaded below.
             if (updateList != null)
             {
                 Dictionary<String, int> unlocks = new Dictionary<String, int>();
                 for (int i = 0; i < updateList.Updates.Count; i++)
                 {
-                    EndGamesAPIModels.UserOptionUpdate updateItem = updateList.Updates[i];
+                    QuavaVoAPIModels.UserOptionUpdate updateItem = updateList.Updates[i];
                     string optionIDString = updateItem.UserOption.OptionID.ToString();
                     int countDelta = updateItem.CountDelta;
 
@@ -743,7 +743,7 @@ public partial class EndGamesAPI : MonoBehaviour {
                 Messenger<Dictionary<string, int>>.BroadcastToAllListeners("ShowItemsUnlocked", ref unlocks);
             }
 
-            EndGamesAPIModels.LoadAccountFlags flags = new EndGamesAPIModels.LoadAccountFlags(false, false);
+            QuavaVoAPIModels.LoadAccountFlags flags = new QuavaVoAPIModels.LoadAccountFlags(false, false);
             // All load flags are false here.
             LoadAccount(endAccountID, flags);
         } catch (Exception ex) {

@@ -6,7 +6,7 @@ using System;
 using System.Text;
 using System.Security.Cryptography;
 using System.IO;
-using EndGamesAPIModels;
+using static QuavaVoAPIModels;
 using System.Linq;
 
 public partial class EndGamesAPI : MonoBehaviour
@@ -21,6 +21,7 @@ public partial class EndGamesAPI : MonoBehaviour
 		Server = 0x1,
 		PcStore = 0x2,
 		IgcStore = 0x3,
+		UNITY_WEB_OR_EDITOR = 0x4,
 	}
 
 	public enum CurrencyType : int
@@ -30,11 +31,6 @@ public partial class EndGamesAPI : MonoBehaviour
 		IAP = 0x2,
 		NONE = 0x3,
 	}
-
-	/// <summary>
-	/// This is the upper bound on concurrent DoWebRequestInternal workers.
-	/// </summary>
-	private static int m_MaxRequests = 3;
 
 	public class QueuedRequest
 	{
@@ -46,21 +42,21 @@ public partial class EndGamesAPI : MonoBehaviour
 	private class QueuedURLRequest : QueuedRequest
 	{
 		public string url;
-		public EndGamesAPIModels.DrameLorRequest request;
+		public QuavaVoAPIModels.DrameLorRequest request;
 	}
 
 	private class UserInfo
 	{
-		public EndGamesAPIModels.UserRecord m_UserInfo = new EndGamesAPIModels.UserRecord();
+		public QuavaVoAPIModels.UserRecord m_UserInfo = new QuavaVoAPIModels.UserRecord();
 		public string m_UserToken = string.Empty;
 		public string m_OfflineMatchToken = string.Empty;
-		public Dictionary<int, EndGamesAPIModels.UserOption> m_UserOptions = new Dictionary<int, EndGamesAPIModels.UserOption>();
-		public Dictionary<int, EndGamesAPIModels.UserMastery> m_UserMasteries = new Dictionary<int, EndGamesAPIModels.UserMastery>();
-		public List<EndGamesAPIModels.UserAppointment> m_UserAppointments = new List<EndGamesAPIModels.UserAppointment>();
-		public EndGamesAPIModels.UserRecentRequests m_UserRecentRequests = new EndGamesAPIModels.UserRecentRequests();
-		public EndGamesAPIModels.UserStreamLockouts m_UserStreamLockouts = new EndGamesAPIModels.UserStreamLockouts();
-		public List<EndGamesAPIModels.UserDiscipline> m_UserDisciplines = new List<EndGamesAPIModels.UserDiscipline>();
-		public Dictionary<int, EndGamesAPIModels.UserForgeLoadout> m_UserForgeLoadouts = new Dictionary<int, EndGamesAPIModels.UserForgeLoadout>();
+		public Dictionary<int, QuavaVoAPIModels.UserOption> m_UserOptions = new Dictionary<int, QuavaVoAPIModels.UserOption>();
+		public Dictionary<int, QuavaVoAPIModels.UserMastery> m_UserMasteries = new Dictionary<int, QuavaVoAPIModels.UserMastery>();
+		public List<QuavaVoAPIModels.UserAppointment> m_UserAppointments = new List<QuavaVoAPIModels.UserAppointment>();
+		public QuavaVoAPIModels.UserRecentRequests m_UserRecentRequests = new QuavaVoAPIModels.UserRecentRequests();
+		public QuavaVoAPIModels.UserStreamLockouts m_UserStreamLockouts = new QuavaVoAPIModels.UserStreamLockouts();
+		public List<QuavaVoAPIModels.UserDiscipline> m_UserDisciplines = new List<QuavaVoAPIModels.UserDiscipline>();
+		public Dictionary<int, QuavaVoAPIModels.UserForgeLoadout> m_UserForgeLoadouts = new Dictionary<int, QuavaVoAPIModels.UserForgeLoadout>();
 
 		public bool AccountIsLoaded;
 		/// <summary>
@@ -69,7 +65,7 @@ public partial class EndGamesAPI : MonoBehaviour
 		public List<EndGamesAPI.LoadType> m_HasLoaded = new List<EndGamesAPI.LoadType>();
 		public List<EndGamesAPI.LoadType> m_IsLoading = new List<EndGamesAPI.LoadType>();
 		public HashSet<EndGamesAPI.LoadType> m_QueueLoading = new HashSet<EndGamesAPI.LoadType>();
-		public EndGamesAPIModels.FriendList m_FriendList;
+		public QuavaVoAPIModels.FriendList m_FriendList;
 		public bool IsDirty;
 		/// <summary>
 		/// While this stays UNKNOWN, PrepareRequest adds no PlatformKey for this user.
@@ -93,7 +89,7 @@ public partial class EndGamesAPI : MonoBehaviour
 
 		try
 		{
-			var response = apiReq.Deserialize<EndGamesAPIModels.DragonShopDetailsModel>();
+			var response = apiReq.Deserialize<QuavaVoAPIModels.DragonShopDetailsModel>();
 			if( !response.success )
 				throw new Exception( response.error + ":" + response.error_description );
 			if( response.Details == null || response.Details.Length == 0 )
@@ -128,15 +124,15 @@ public partial class EndGamesAPI : MonoBehaviour
 	}
 
 	// games/dragon/shopdetail
-	public void DragonLoadShopDetail( ref int optionID, ref EndGamesAPIModels.ResponseDelegate callback )
+	public void DragonLoadShopDetail( ref int optionID, ref QuavaVoAPIModels.ResponseDelegate callback )
 	{
 		StartCoroutine( DragonLoadShopDetailAsync( optionID, callback ) );
 	}
-	IEnumerator DragonLoadShopDetailAsync( int optionID, EndGamesAPIModels.ResponseDelegate callback )
+	IEnumerator DragonLoadShopDetailAsync( int optionID, QuavaVoAPIModels.ResponseDelegate callback )
 	{
 		var parameters = new Hashtable() { { "optionID", optionID.ToString() }, { "getText", true } };
 		// This cache lifetime, 9999, differs from the bulk load, and this request asks for text.
-		var apiReq = new EndGamesAPIModels.DrameLorRequest( "games/dragon/shopdetail".ToString(), parameters, null, 9999 );
+		var apiReq = new QuavaVoAPIModels.DrameLorRequest( "games/dragon/shopdetail".ToString(), parameters, null, 9999 );
 		if( callback != null )
 			apiReq.Callback += callback;
 		yield return StartCoroutine( ApiGet( apiReq ) );
@@ -145,7 +141,7 @@ public partial class EndGamesAPI : MonoBehaviour
 		{
 			// Exceptions thrown by callbacks are caught and logged here instead of stopping the
 			// coroutine.
-			apiReq.DoCallback<EndGamesAPIModels.DragonShopDetailsModel>();
+			apiReq.DoCallback<QuavaVoAPIModels.DragonShopDetailsModel>();
 		}
 		catch( Exception ex )
 		{
@@ -153,7 +149,7 @@ public partial class EndGamesAPI : MonoBehaviour
 			ApiLog( LogLevel.WARNING, "DrameLor:LoadShopDetailError: " + err );
 		}
 	}
-	public void DragonLoadPlayerStats( ref long endAccountID, ref int leaderboardID, ref EndGamesAPIModels.ResponseDelegate callback )
+	public void DragonLoadPlayerStats( ref long endAccountID, ref int leaderboardID, ref QuavaVoAPIModels.ResponseDelegate callback )
 	{
 		if( endAccountID == -1 && m_LocalUser == null )
 		{
@@ -169,14 +165,14 @@ public partial class EndGamesAPI : MonoBehaviour
 	IEnumerator DragonLoadPlayerStatsAsync( long endAccountID, int leaderboardID, ResponseDelegate callback )
 	{
 		var parameters = new Hashtable() { { "endAccountID", endAccountID.ToString() }, { "leaderboardID", leaderboardID.ToString() } };
-		var apiReq = new EndGamesAPIModels.DrameLorRequest( "games/dragon/playerstats".ToString(), parameters, null, 60f );
+		var apiReq = new QuavaVoAPIModels.DrameLorRequest( "games/dragon/playerstats".ToString(), parameters, null, 60f );
 		if( callback != null )
 			apiReq.Callback += callback;
 		yield return StartCoroutine( ApiGet( apiReq ) );
 
 		try
 		{
-			apiReq.DoCallback<EndGamesAPIModels.PlayerStatsResponse>();
+			apiReq.DoCallback<QuavaVoAPIModels.PlayerStatsResponse>();
 		}
 		catch( Exception ex )
 		{
@@ -184,7 +180,7 @@ public partial class EndGamesAPI : MonoBehaviour
 			ApiLog( LogLevel.WARNING, "DrameLor:LoadPlayerStatsError: " + err );
 		}
 	}
-	public void DragonLoadPlayerMatches( ref long endAccountID, ref EndGamesAPIModels.ResponseDelegate callback )
+	public void DragonLoadPlayerMatches( ref long endAccountID, ref QuavaVoAPIModels.ResponseDelegate callback )
 	{
 		if( endAccountID == -1 && m_LocalUser == null )
 		{
@@ -198,14 +194,14 @@ public partial class EndGamesAPI : MonoBehaviour
 	IEnumerator DragonLoadPlayerMatchesAsync( long endAccountID, ResponseDelegate callback )
 	{
 		var parameters = new Hashtable() { { "endAccountID", endAccountID.ToString() } };
-		var apiReq = new EndGamesAPIModels.DrameLorRequest( "games/dragon/playermatches".ToString(), parameters, null, 60f );
+		var apiReq = new QuavaVoAPIModels.DrameLorRequest( "games/dragon/playermatches".ToString(), parameters, null, 60f );
 		if( callback != null )
 			apiReq.Callback += callback;
 		yield return StartCoroutine( ApiGet( apiReq ) );
 
 		try
 		{
-			apiReq.DoCallback<EndGamesAPIModels.PlayerMatchesResponse>();
+			apiReq.DoCallback<QuavaVoAPIModels.PlayerMatchesResponse>();
 		}
 		catch( Exception ex )
 		{
@@ -213,7 +209,7 @@ public partial class EndGamesAPI : MonoBehaviour
 			ApiLog( LogLevel.WARNING, "DrameLor:LoadPlayerMatchesError: " + err );
 		}
 	}
-	public void DragonLoadPlayerAchievements( ref long endAccountID, ref EndGamesAPIModels.ResponseDelegate callback )
+	public void DragonLoadPlayerAchievements( ref long endAccountID, ref QuavaVoAPIModels.ResponseDelegate callback )
 	{
 		if( endAccountID == -1 && m_LocalUser == null )
 		{
@@ -227,14 +223,14 @@ public partial class EndGamesAPI : MonoBehaviour
 	IEnumerator DragonLoadPlayerAchievementsAsync( long endAccountID, ResponseDelegate callback )
 	{
 		var parameters = new Hashtable() { { "endAccountID", endAccountID.ToString() } };
-		var apiReq = new EndGamesAPIModels.DrameLorRequest( "games/dragon/playerachievements".ToString(), parameters, null, 60f );
+		var apiReq = new QuavaVoAPIModels.DrameLorRequest( "games/dragon/playerachievements".ToString(), parameters, null, 60f );
 		if( callback != null )
 			apiReq.Callback += callback;
 		yield return StartCoroutine( ApiGet( apiReq ) );
 
 		try
 		{
-			apiReq.DoCallback<EndGamesAPIModels.PlayerAchievementsResponse>();
+			apiReq.DoCallback<QuavaVoAPIModels.PlayerAchievementsResponse>();
 		}
 		catch( Exception ex )
 		{
@@ -242,21 +238,21 @@ public partial class EndGamesAPI : MonoBehaviour
 			ApiLog( LogLevel.WARNING, "DrameLor:LoadPlayerAchievementsError: " + err );
 		}
 	}
-	public void DragonLoadMatch( ref long matchID, ref EndGamesAPIModels.ResponseDelegate callback )
+	public void DragonLoadMatch( ref long matchID, ref QuavaVoAPIModels.ResponseDelegate callback )
 	{
 		StartCoroutine( DragonLoadMatchAsync( matchID, callback ) );
 	}
 	IEnumerator DragonLoadMatchAsync( long matchID, ResponseDelegate callback )
 	{
 		var parameters = new Hashtable() { { "matchID", matchID.ToString() } };
-		var apiReq = new EndGamesAPIModels.DrameLorRequest( "games/dragon/match".ToString(), parameters, null, 60f );
+		var apiReq = new QuavaVoAPIModels.DrameLorRequest( "games/dragon/match".ToString(), parameters, null, 60f );
 		if( callback != null )
 			apiReq.Callback += callback;
 		yield return StartCoroutine( ApiGet( apiReq ) );
 
 		try
 		{
-			apiReq.DoCallback<EndGamesAPIModels.MatchResponse>();
+			apiReq.DoCallback<QuavaVoAPIModels.MatchResponse>();
 		}
 		catch( Exception ex )
 		{
@@ -264,22 +260,22 @@ public partial class EndGamesAPI : MonoBehaviour
 			ApiLog( LogLevel.WARNING, "DrameLor:LoadMatchError: " + err );
 		}
 	}
-	public void DragonLoadLeaderboard( ref EndGamesAPIModels.ResponseDelegate callback )
+	public void DragonLoadLeaderboard( ref QuavaVoAPIModels.ResponseDelegate callback )
 	{
 		StartCoroutine( DragonLoadLeaderboardAsync( callback ) );
 	}
-	IEnumerator DragonLoadLeaderboardAsync( EndGamesAPIModels.ResponseDelegate callback )
+	IEnumerator DragonLoadLeaderboardAsync( QuavaVoAPIModels.ResponseDelegate callback )
 	{
 		// The leaderboard is cached for only 14, much shorter than the 60 used by the other player
 		// and match requests.
-		var apiReq = new EndGamesAPIModels.DrameLorRequest( "games/dragon/leaderboard".ToString(), null, null, 14f );
+		var apiReq = new QuavaVoAPIModels.DrameLorRequest( "games/dragon/leaderboard".ToString(), null, null, 14f );
 		if( callback != null )
 			apiReq.Callback += callback;
 		yield return StartCoroutine( ApiGet( apiReq ) );
 
 		try
 		{
-			apiReq.DoCallback<EndGamesAPIModels.LeaderboardResponse>();
+			apiReq.DoCallback<QuavaVoAPIModels.LeaderboardResponse>();
 		}
 		catch( Exception ex )
 		{
@@ -287,20 +283,20 @@ public partial class EndGamesAPI : MonoBehaviour
 			ApiLog( LogLevel.WARNING, "DrameLor:LoadLeaderboardError: " + err );
 		}
 	}
-	public void DragonLoadRotations( ref EndGamesAPIModels.ResponseDelegate callback )
+	public void DragonLoadRotations( ref QuavaVoAPIModels.ResponseDelegate callback )
 	{
 		StartCoroutine( DragonLoadRotationsAsync( callback ) );
 	}
-	IEnumerator DragonLoadRotationsAsync( EndGamesAPIModels.ResponseDelegate callback )
+	IEnumerator DragonLoadRotationsAsync( QuavaVoAPIModels.ResponseDelegate callback )
 	{
-		EndGamesAPIModels.DrameLorRequest apiReq = new EndGamesAPIModels.DrameLorRequest( "games/dragon/freerotation".ToString(), null, null, 60f );
+		QuavaVoAPIModels.DrameLorRequest apiReq = new QuavaVoAPIModels.DrameLorRequest( "games/dragon/freerotation".ToString(), null, null, 60f );
 		if( callback != null )
 			apiReq.Callback += callback;
 		yield return StartCoroutine( ApiGet( apiReq ) );
 
 		try
 		{
-			apiReq.DoCallback<EndGamesAPIModels.FreeRotationResponse>();
+			apiReq.DoCallback<QuavaVoAPIModels.FreeRotationResponse>();
 		}
 		catch( Exception ex )
 		{
@@ -327,14 +323,14 @@ public partial class EndGamesAPI : MonoBehaviour
 			{ "restingOptionID", restingOptionID },
 			{ "isDragon", isDragon },
 		};
-		var apiReq = new EndGamesAPIModels.DrameLorRequest( "adventure/AwakeRestingOption".ToString(),
+		var apiReq = new QuavaVoAPIModels.DrameLorRequest( "adventure/AwakeRestingOption".ToString(),
 			parameters, null );
 
 		yield return StartCoroutine( ApiGet( apiReq ) );
 
 		try
 		{
-			var response = apiReq.Deserialize<EndGamesAPIModels.AwakenOptionResponse>();
+			var response = apiReq.Deserialize<QuavaVoAPIModels.AwakenOptionResponse>();
 			if( !response.success )
 				throw new Exception( response.error + ":" + response.error_description );
 
@@ -374,14 +370,14 @@ public partial class EndGamesAPI : MonoBehaviour
 			{ "restingOptionID", restingOptionID },
 			{ "isDragon", isDragon },
 		};
-		var apiReq = new EndGamesAPIModels.DrameLorRequest( "adventure/RequestAwakeRestingOption".ToString(),
+		var apiReq = new QuavaVoAPIModels.DrameLorRequest( "adventure/RequestAwakeRestingOption".ToString(),
 			parameters, null );
 
 		yield return StartCoroutine( ApiGet( apiReq ) );
 
 		try
 		{
-			var response = apiReq.Deserialize<EndGamesAPIModels.AwakenOptionResponse>();
+			var response = apiReq.Deserialize<QuavaVoAPIModels.AwakenOptionResponse>();
 			if( !response.success )
 				throw new Exception( response.error + ":" + response.error_description );
 
@@ -446,7 +442,7 @@ public partial class EndGamesAPI : MonoBehaviour
 		}
 	}
 
-	private void PrepareRequest( EndGamesAPIModels.DrameLorRequest request )
+	private void PrepareRequest( QuavaVoAPIModels.DrameLorRequest request )
 	{
 		request.Format = m_ResponseFormat;
 		request.Language = LocalizationManager.GetLocaleCode();
@@ -483,7 +479,7 @@ public partial class EndGamesAPI : MonoBehaviour
 		}
 	}
 
-	private IEnumerator ApiGet( EndGamesAPIModels.DrameLorRequest request )
+	private IEnumerator ApiGet( QuavaVoAPIModels.DrameLorRequest request )
 	{
 		// PrepareRequest may add PlatformKey to the parameters. It must run before GetQueryString
 		// so that key is both sent and signed.
@@ -516,7 +512,7 @@ public partial class EndGamesAPI : MonoBehaviour
 		}
 	}
 
-	private IEnumerator ApiPost( EndGamesAPIModels.DrameLorRequest request )
+	private IEnumerator ApiPost( QuavaVoAPIModels.DrameLorRequest request )
 	{
 		if( !PlatformExtraInfo.IsInternetReachable() )
 		{
@@ -544,7 +540,7 @@ public partial class EndGamesAPI : MonoBehaviour
 	/// fewer than m_MaxRequests workers run. The caller then polls the finished flag once per
 	/// frame.
 	/// </summary>
-	private IEnumerator DoWebRequest( string url, EndGamesAPIModels.DrameLorRequest request )
+	private IEnumerator DoWebRequest( string url, QuavaVoAPIModels.DrameLorRequest request )
 	{
 		QueuedURLRequest requestPack = new QueuedURLRequest()
 		{
@@ -583,7 +579,7 @@ public partial class EndGamesAPI : MonoBehaviour
 			if( m_QueuedRequests.Count > 0 )
 			{
 				QueuedURLRequest requestPack = m_QueuedRequests.Dequeue();
-				EndGamesAPIModels.DrameLorRequest request = requestPack.request;
+				QuavaVoAPIModels.DrameLorRequest request = requestPack.request;
 				string url = requestPack.url;
 
 				if( PlatformExtraInfo.IsTestMode() )
@@ -605,7 +601,7 @@ public partial class EndGamesAPI : MonoBehaviour
 					for( int retry = 0; retry < request.MaxTries; retry++ )
 					{
 						yield return null;
-						EndGamesAPIWWW wwwReq = new EndGamesAPIWWW( m_RequestType );
+						QuavaVoAPIWWW wwwReq = new QuavaVoAPIWWW( m_RequestType );
 						if( request.PostData != null )
 						{
 							WWWForm form = request.GetPostForm();

@@ -86,10 +86,10 @@ public partial class EndGamesAPI : MonoBehaviour {
     private static bool m_Init = false;
     private bool m_Enabled = false;
     private bool m_Ready = false;
-    private Dictionary<short, EndGamesAPIModels.GameLevel> m_GameLevels;
-    private Dictionary<short, EndGamesAPIModels.GameLevel> m_MasteryLevels;
-    private Dictionary<int, EndGamesAPIModels.Option> m_Options;
-    private Dictionary<int, EndGamesAPIModels.DragonShopDetail> m_ShopDetails;
+    private Dictionary<short, QuavaVoAPIModels.GameLevel> m_GameLevels;
+    private Dictionary<short, QuavaVoAPIModels.GameLevel> m_MasteryLevels;
+    private Dictionary<int, QuavaVoAPIModels.Option> m_Options;
+    private Dictionary<int, QuavaVoAPIModels.DragonShopDetail> m_ShopDetails;
     private DateTime m_ServerTimeAtLoadFinished = default(DateTime);
 
     public string m_TestUserToken;
@@ -101,7 +101,7 @@ public partial class EndGamesAPI : MonoBehaviour {
     /// Ignored in test mode, where Start always goes on to broadcast the settings itself.
     /// </summary>
     public bool m_WaitForExternalSettings = false;
-    public EndGamesAPIWWW.Type m_RequestType = EndGamesAPIWWW.Type.WWW;
+    public QuavaVoAPIWWW.Type m_RequestType = QuavaVoAPIWWW.Type.WWW;
     public string m_IapIdPrefix = "";
     public bool m_CompressResponses = false;
     public float m_ApiVersion = 1f;
@@ -113,6 +113,9 @@ public partial class EndGamesAPI : MonoBehaviour {
     /// </summary>
     public static string sIAPPrefix;
 
+    /// <summary>
+    /// This is the upper bound on concurrent DoWebRequestInternal workers.
+    /// </summary>
     private static int m_MaxRequests = 10;
 
     /// <summary>
@@ -215,7 +218,7 @@ public partial class EndGamesAPI : MonoBehaviour {
     /// </summary>
     void OnApplicationPause(bool paused) {
         if(!paused) {
-            EndGamesAPICache.FlushExpired();
+            QuavaVoAPICache.FlushExpired();
             // Passed by ref because the refresh handler shares the DrameLor:Refresh listener
             // signature.
             bool softLoad = false;
@@ -223,7 +226,7 @@ public partial class EndGamesAPI : MonoBehaviour {
         }
     }
 
-    [System.NonSerializedAttribute] public static EndGamesAPIModels.GameRecord m_GameInfo;
+    [System.NonSerializedAttribute] public static QuavaVoAPIModels.GameRecord m_GameInfo;
 
     #region REQUEST QUEUEING
     private Queue<QueuedURLRequest> m_QueuedRequests = new Queue<QueuedURLRequest>();
@@ -263,41 +266,41 @@ public partial class EndGamesAPI : MonoBehaviour {
 
             Messenger.AddListener(gameObject, "DrameLor:LoadFriends", OnLoadFriends);
             Messenger<long>.AddListener(gameObject, "DrameLor:LoadFriendsForUser", OnLoadFriendsForUser);
-            Messenger<EndGamesAPIModels.FriendList>.AddListener(gameObject, "DrameLor:GetFriends", OnGetFriends);
-            Messenger<long, EndGamesAPIModels.FriendList>.AddListener(gameObject, "DrameLor:GetFriendsForUser", OnGetFriendsForUser);
+            Messenger<QuavaVoAPIModels.FriendList>.AddListener(gameObject, "DrameLor:GetFriends", OnGetFriends);
+            Messenger<long, QuavaVoAPIModels.FriendList>.AddListener(gameObject, "DrameLor:GetFriendsForUser", OnGetFriendsForUser);
 
-            Messenger<long, EndGamesAPIModels.LoadAccountFlags>.AddListener(gameObject, "DrameLor:LoadAccount", OnLoadAccount);
+            Messenger<long, QuavaVoAPIModels.LoadAccountFlags>.AddListener(gameObject, "DrameLor:LoadAccount", OnLoadAccount);
 
-            Messenger<EndGamesAPIModels.GameRecord>.AddListener(gameObject, "DrameLor:GetGameInfo", OnGetGameInfo);
-            Messenger<Dictionary<short, EndGamesAPIModels.GameLevel>>.AddListener(gameObject, "DrameLor:GetGameLevels", OnGetGameLevels);
-            Messenger<short, EndGamesAPIModels.GameLevel>.AddListener(gameObject, "DrameLor:GetGameLevel", OnGetGameLevel);
-            Messenger<Dictionary<short, EndGamesAPIModels.GameLevel>>.AddListener(gameObject, "DrameLor:GetMasteryLevels", OnGetMasteryLevels);
-            Messenger<short, EndGamesAPIModels.GameLevel>.AddListener(gameObject, "DrameLor:GetMasteryLevel", OnGetMasteryLevel);
+            Messenger<QuavaVoAPIModels.GameRecord>.AddListener(gameObject, "DrameLor:GetGameInfo", OnGetGameInfo);
+            Messenger<Dictionary<short, QuavaVoAPIModels.GameLevel>>.AddListener(gameObject, "DrameLor:GetGameLevels", OnGetGameLevels);
+            Messenger<short, QuavaVoAPIModels.GameLevel>.AddListener(gameObject, "DrameLor:GetGameLevel", OnGetGameLevel);
+            Messenger<Dictionary<short, QuavaVoAPIModels.GameLevel>>.AddListener(gameObject, "DrameLor:GetMasteryLevels", OnGetMasteryLevels);
+            Messenger<short, QuavaVoAPIModels.GameLevel>.AddListener(gameObject, "DrameLor:GetMasteryLevel", OnGetMasteryLevel);
 
-            Messenger<EndGamesAPIModels.UserRecord>.AddListener(gameObject, "DrameLor:GetUserInfo", OnGetUserInfo);
-            Messenger<long, EndGamesAPIModels.UserRecord>.AddListener(gameObject, "DrameLor:GetSpecificUserInfo", OnGetSpecificUserInfo);
+            Messenger<QuavaVoAPIModels.UserRecord>.AddListener(gameObject, "DrameLor:GetUserInfo", OnGetUserInfo);
+            Messenger<long, QuavaVoAPIModels.UserRecord>.AddListener(gameObject, "DrameLor:GetSpecificUserInfo", OnGetSpecificUserInfo);
 
-            Messenger<int, EndGamesAPIModels.UserMastery>.AddListener(gameObject, "DrameLor:GetUserMastery", OnGetUserMastery);
-            Messenger<long, int, EndGamesAPIModels.UserMastery>.AddListener(gameObject, "DrameLor:GetSpecificUserMastery", OnGetSpecificUserMastery);
-            Messenger<Dictionary<int, EndGamesAPIModels.UserMastery>>.AddListener(gameObject, "DrameLor:GetUserMasteries", OnGetUserMasteries);
-            Messenger<long, Dictionary<int, EndGamesAPIModels.UserMastery>>.AddListener(gameObject, "DrameLor:GetSpecificUserMasteries", OnGetSpecificUserMasteries);
-            Messenger<List<EndGamesAPIModels.UserAppointment>, int>.AddListener(gameObject, "DrameLor:GetUserAppointments", OnGetUserAppointments);
-            Messenger<long, List<EndGamesAPIModels.UserAppointment>, int>.AddListener(gameObject, "DrameLor:GetSpecificUserAppointments", OnGetSpecificUserAppointments);
-            Messenger<long, EndGamesAPIModels.UserRecentRequests>.AddListener(gameObject, "DrameLor:GetUserRecentRequests", OnGetUserRecentRequests);
+            Messenger<int, QuavaVoAPIModels.UserMastery>.AddListener(gameObject, "DrameLor:GetUserMastery", OnGetUserMastery);
+            Messenger<long, int, QuavaVoAPIModels.UserMastery>.AddListener(gameObject, "DrameLor:GetSpecificUserMastery", OnGetSpecificUserMastery);
+            Messenger<Dictionary<int, QuavaVoAPIModels.UserMastery>>.AddListener(gameObject, "DrameLor:GetUserMasteries", OnGetUserMasteries);
+            Messenger<long, Dictionary<int, QuavaVoAPIModels.UserMastery>>.AddListener(gameObject, "DrameLor:GetSpecificUserMasteries", OnGetSpecificUserMasteries);
+            Messenger<List<QuavaVoAPIModels.UserAppointment>, int>.AddListener(gameObject, "DrameLor:GetUserAppointments", OnGetUserAppointments);
+            Messenger<long, List<QuavaVoAPIModels.UserAppointment>, int>.AddListener(gameObject, "DrameLor:GetSpecificUserAppointments", OnGetSpecificUserAppointments);
+            Messenger<long, QuavaVoAPIModels.UserRecentRequests>.AddListener(gameObject, "DrameLor:GetUserRecentRequests", OnGetUserRecentRequests);
             Messenger<long, string, string[]>.AddListener(gameObject, "DrameLor:SetUserRecentRequests", OnSetUserRecentRequests);
 
-            Messenger<long, EndGamesAPIModels.UserStreamLockouts>.AddListener(gameObject, "DrameLor:GetUserStreamLockouts", OnGetUserStreamLockouts);
+            Messenger<long, QuavaVoAPIModels.UserStreamLockouts>.AddListener(gameObject, "DrameLor:GetUserStreamLockouts", OnGetUserStreamLockouts);
 
-            Messenger<long, List<EndGamesAPIModels.UserDiscipline>>.AddListener(gameObject, "DrameLor:GetUserDisciplines", OnGetUserDisciplines);
+            Messenger<long, List<QuavaVoAPIModels.UserDiscipline>>.AddListener(gameObject, "DrameLor:GetUserDisciplines", OnGetUserDisciplines);
 
-            Messenger<long, Dictionary<int, EndGamesAPIModels.UserForgeLoadout>>.AddListener(gameObject, "DrameLor:GetUserForgeLoadouts", OnGetUserForgeLoadouts);
+            Messenger<long, Dictionary<int, QuavaVoAPIModels.UserForgeLoadout>>.AddListener(gameObject, "DrameLor:GetUserForgeLoadouts", OnGetUserForgeLoadouts);
             Messenger<long, int, string>.AddListener(gameObject, "DrameLor:GetUserForgeLoadout", OnGetUserForgeLoadout);
 
-            Messenger<int, EndGamesAPIModels.Option>.AddListener(gameObject, "DrameLor:GetOption", OnGetOption);
-            Messenger<int, EndGamesAPIModels.UserOption>.AddListener(gameObject, "DrameLor:GetUserOption", OnGetUserOption);
-            Messenger<long, int, EndGamesAPIModels.UserOption>.AddListener(gameObject, "DrameLor:GetSpecificUserOption", OnGetSpecificUserOption);
-            Messenger<string, Dictionary<int, EndGamesAPIModels.Option>>.AddListener(gameObject, "DrameLor:GetOptionsByType", OnGetOptionsByType);
-            Messenger<Dictionary<int, EndGamesAPIModels.Option>>.AddListener(gameObject, "DrameLor:GetAllOptions", OnGetAllOptions);
+            Messenger<int, QuavaVoAPIModels.Option>.AddListener(gameObject, "DrameLor:GetOption", OnGetOption);
+            Messenger<int, QuavaVoAPIModels.UserOption>.AddListener(gameObject, "DrameLor:GetUserOption", OnGetUserOption);
+            Messenger<long, int, QuavaVoAPIModels.UserOption>.AddListener(gameObject, "DrameLor:GetSpecificUserOption", OnGetSpecificUserOption);
+            Messenger<string, Dictionary<int, QuavaVoAPIModels.Option>>.AddListener(gameObject, "DrameLor:GetOptionsByType", OnGetOptionsByType);
+            Messenger<Dictionary<int, QuavaVoAPIModels.Option>>.AddListener(gameObject, "DrameLor:GetAllOptions", OnGetAllOptions);
 
             Messenger<int, int, float, string>.AddListener(gameObject, "DrameLor:SetOption", OnSetOption);
             Messenger<int, int, float, string>.AddListener(gameObject, "DrameLor:SaveOption", OnSaveOption);
@@ -309,17 +312,17 @@ public partial class EndGamesAPI : MonoBehaviour {
 
             Messenger<int, int, bool>.AddListener(gameObject, "DrameLor:HasOption", OnHasOption);
             Messenger<long, int, int, bool>.AddListener(gameObject, "DrameLor:UserHasOption", OnUserHasOption);
-            Messenger<Dictionary<int, EndGamesAPIModels.UserOption>>.AddListener(gameObject, "DrameLor:GetUserOptions", OnGetUserOptions);
-            Messenger<long, Dictionary<int, EndGamesAPIModels.UserOption>>.AddListener(gameObject, "DrameLor:GetSpecificUserOptions", OnGetSpecificUserOptions);
+            Messenger<Dictionary<int, QuavaVoAPIModels.UserOption>>.AddListener(gameObject, "DrameLor:GetUserOptions", OnGetUserOptions);
+            Messenger<long, Dictionary<int, QuavaVoAPIModels.UserOption>>.AddListener(gameObject, "DrameLor:GetSpecificUserOptions", OnGetSpecificUserOptions);
 
             Messenger.AddListener(gameObject, "DrameLor:SaveUserOptions", SaveUserOptions);
             Messenger.AddListener(gameObject, "DrameLor:SaveAllUserOptions", SaveAllUserOptions);
             Messenger<long>.AddListener(gameObject, "DrameLor:SaveSpecificUserOptions", SaveSpecificUserOptions);
 
-            Messenger<string, int?, int?, int, EndGamesAPIModels.ResponseDelegate>.AddListener(gameObject, "DrameLor:GetNewsByCategory", OnGetNewsByCategory);
+            Messenger<string, int?, int?, int, QuavaVoAPIModels.ResponseDelegate>.AddListener(gameObject, "DrameLor:GetNewsByCategory", OnGetNewsByCategory);
 
             Messenger<int>.AddListener(gameObject, "DrameLor:InitPurchase", OnInitPurchase);
-            Messenger<EndGamesAPIModels.IapFinalizeRequest>.AddListener(gameObject, "DrameLor:FinalizePurchase", OnFinalizePurchase);
+            Messenger<QuavaVoAPIModels.IapFinalizeRequest>.AddListener(gameObject, "DrameLor:FinalizePurchase", OnFinalizePurchase);
             Messenger<int, string>.AddListener(gameObject, "DrameLor:VerifyPurchase", OnVerifyPurchase);
             Messenger.AddListener(gameObject, "DrameLor:RefreshPurchase", OnRefreshPurchases);
 
@@ -331,7 +334,7 @@ public partial class EndGamesAPI : MonoBehaviour {
             Messenger<string>.AddListener(gameObject, "DrameLor:SetUserHandle", OnSetUserHandle);
 
             Messenger<long, EndGamesAPI.QueuedRequest>.AddListener(gameObject, "DrameLor:SafeSaveUser", OnSafeSaveUser);
-            Messenger<EndGamesAPIModels.PlayerReportData>.AddListener(gameObject, "DrameLor:PlayerReport", OnPlayerReport);
+            Messenger<QuavaVoAPIModels.PlayerReportData>.AddListener(gameObject, "DrameLor:PlayerReport", OnPlayerReport);
 
             Messenger<int, int, bool>.AddListener(gameObject, "DrameLor:RequestOfflineAchievement", OnRequestOfflineAchievement);
             Messenger.AddListener(gameObject, "DrameLor:RequestOfflineMatchStart", OnRequestOfflineMatchStart);
@@ -353,30 +356,30 @@ public partial class EndGamesAPI : MonoBehaviour {
 
             Messenger<long, int, string>.AddListener(gameObject, "DrameLor:UpdateForgeLoadout", OnUpdateForgeLoadout);
             Messenger<long, int, string>.AddListener(gameObject, "DrameLor:UpdateForgeLoadoutLocal", OnUpdateForgeLoadoutLocal);
-            Messenger<long, int, EndGamesAPIModels.ResponseDelegate>.AddListener(gameObject, "DrameLor:GetForgeLoadout", OnGetForgeLoadout);
+            Messenger<long, int, QuavaVoAPIModels.ResponseDelegate>.AddListener(gameObject, "DrameLor:GetForgeLoadout", OnGetForgeLoadout);
             Messenger<long, int, int, string>.AddListener(gameObject, "DrameLor:ForgeOption", OnForgeOption);
             Messenger<long, int, int>.AddListener(gameObject, "DrameLor:ForgeCombineOption", OnForgeCombineOption);
             Messenger<long, int>.AddListener(gameObject, "DrameLor:ForgeSmeltOption", OnForgeSmeltOption);
             Messenger<long, int, string, Dictionary<int, int>, List<string>>.AddListener(gameObject, "DrameLor:AutoForgeLoadout", OnAutoForgeLoadout);
 
-            Messenger<string, EndGamesAPIModels.ResponseDelegate>.AddListener(gameObject, "DrameLor:GetSocialRequests", OnGetSocialRequests);
-            Messenger<string, SocialRequestAction, EndGamesAPIModels.ResponseDelegate>.AddListener(gameObject, "DrameLor:AcceptSocialRequest", OnAcceptSocialRequest);
+            Messenger<string, QuavaVoAPIModels.ResponseDelegate>.AddListener(gameObject, "DrameLor:GetSocialRequests", OnGetSocialRequests);
+            Messenger<string, SocialRequestAction, QuavaVoAPIModels.ResponseDelegate>.AddListener(gameObject, "DrameLor:AcceptSocialRequest", OnAcceptSocialRequest);
 
             Messenger<JavaScriptCommunicator.SocialRequest, Dictionary<string, string>, SocialRequestSource>.AddListener(gameObject, "DrameLor:LogSocialRequest", OnLogSocialRequest);
 
-            Messenger<EndGamesAPIModels.CreateAccountRequest, EndGamesAPIModels.ResponseDelegate>.AddListener(gameObject, "DrameLor:CreateAccount", CreateAccount);
+            Messenger<QuavaVoAPIModels.CreateAccountRequest, QuavaVoAPIModels.ResponseDelegate>.AddListener(gameObject, "DrameLor:CreateAccount", CreateAccount);
 
             Messenger<string, short>.AddListener(gameObject, "DrameLor:MetricsStartMatch", StartMetricsMatch);
-            Messenger<EndGamesAPIModels.SaveMatch, EndGamesAPI.QueuedRequest>.AddListener(gameObject, "DrameLor:MetricsSaveMatch", SaveMetricsMatch);
+            Messenger<QuavaVoAPIModels.SaveMatch, EndGamesAPI.QueuedRequest>.AddListener(gameObject, "DrameLor:MetricsSaveMatch", SaveMetricsMatch);
 
-            Messenger<int, EndGamesAPIModels.ResponseDelegate>.AddListener(gameObject, "DrameLor:LoadDragonShopDetail", DragonLoadShopDetail);
-            Messenger<int, EndGamesAPIModels.DragonShopDetail>.AddListener(gameObject, "DrameLor:GetDragonShopDetail", OnGetShopDetail);
-            Messenger<long, int, EndGamesAPIModels.ResponseDelegate>.AddListener(gameObject, "DrameLor:LoadDragonPlayerStats", DragonLoadPlayerStats);
-            Messenger<long, EndGamesAPIModels.ResponseDelegate>.AddListener(gameObject, "DrameLor:LoadDragonPlayerMatches", DragonLoadPlayerMatches);
-            Messenger<long, EndGamesAPIModels.ResponseDelegate>.AddListener(gameObject, "DrameLor:LoadDragonPlayerAchievements", DragonLoadPlayerAchievements);
-            Messenger<long, EndGamesAPIModels.ResponseDelegate>.AddListener(gameObject, "DrameLor:LoadDragonMatch", DragonLoadMatch);
-            Messenger<EndGamesAPIModels.ResponseDelegate>.AddListener(gameObject, "DrameLor:LoadDragonLeaderboard", DragonLoadLeaderboard);
-            Messenger<EndGamesAPIModels.ResponseDelegate>.AddListener(gameObject, "DrameLor:LoadDragonRotations", DragonLoadRotations);
+            Messenger<int, QuavaVoAPIModels.ResponseDelegate>.AddListener(gameObject, "DrameLor:LoadDragonShopDetail", DragonLoadShopDetail);
+            Messenger<int, QuavaVoAPIModels.DragonShopDetail>.AddListener(gameObject, "DrameLor:GetDragonShopDetail", OnGetShopDetail);
+            Messenger<long, int, QuavaVoAPIModels.ResponseDelegate>.AddListener(gameObject, "DrameLor:LoadDragonPlayerStats", DragonLoadPlayerStats);
+            Messenger<long, QuavaVoAPIModels.ResponseDelegate>.AddListener(gameObject, "DrameLor:LoadDragonPlayerMatches", DragonLoadPlayerMatches);
+            Messenger<long, QuavaVoAPIModels.ResponseDelegate>.AddListener(gameObject, "DrameLor:LoadDragonPlayerAchievements", DragonLoadPlayerAchievements);
+            Messenger<long, QuavaVoAPIModels.ResponseDelegate>.AddListener(gameObject, "DrameLor:LoadDragonMatch", DragonLoadMatch);
+            Messenger<QuavaVoAPIModels.ResponseDelegate>.AddListener(gameObject, "DrameLor:LoadDragonLeaderboard", DragonLoadLeaderboard);
+            Messenger<QuavaVoAPIModels.ResponseDelegate>.AddListener(gameObject, "DrameLor:LoadDragonRotations", DragonLoadRotations);
 
             Messenger<int, bool>.AddListener(gameObject, "DrameLor:WakeUpRestingOption", OnRequestWakeUpRestingOption);
             Messenger<int, bool>.AddListener(gameObject, "DrameLor:RequestWakeUpRestingOption", OnRequestWakeUpRestingOptionElapsed);
@@ -387,7 +390,7 @@ public partial class EndGamesAPI : MonoBehaviour {
 
             Messenger<string, Locale>.AddListener(gameObject, "DrameLor:LoadLocalOptions", LoadOptionsLocal);
 
-            Messenger<string, EndGamesAPI.ResponseFormat, int, EndGamesAPIModels.ResponseDelegate>.AddListener(gameObject, "DrameLor:LoadDataFile", OnLoadDataFile);
+            Messenger<string, EndGamesAPI.ResponseFormat, int, QuavaVoAPIModels.ResponseDelegate>.AddListener(gameObject, "DrameLor:LoadDataFile", OnLoadDataFile);
             Messenger<DateTime>.AddListener(gameObject, "DrameLor:GetGameInfoTimeStamp", OnGetGameInfoTimeStamp);
 
             Messenger<long, int, int>.AddListener(gameObject, "DrameLor:RequestTierCombineOption", OnRequestTierCombineOption);
@@ -399,14 +402,14 @@ public partial class EndGamesAPI : MonoBehaviour {
 
         // Starts a fresh load of game and account data each time the component is enabled, using
         // the configured forge-loadout flag.
-        Refresh(new EndGamesAPIModels.LoadAccountFlags(true, m_LoadForgeLoadouts));
+        Refresh(new QuavaVoAPIModels.LoadAccountFlags(true, m_LoadForgeLoadouts));
         // Set after Refresh is called, and reported through DrameLor:IsAwaitingSceneChangeRefresh.
         m_SceneChangeAwaitingRefresh = true;
     }
 
     [NonSerialized] public static EndGamesAPI s_Instance;
-    private Dictionary<string, Dictionary<int, EndGamesAPIModels.Option>> m_OptionsByType = new Dictionary<string, Dictionary<int, EndGamesAPIModels.Option>>();
-    public static Dictionary<Locale, Dictionary<int, EndGamesAPIModels.Option>> m_OptionsLocal = new Dictionary<Locale, Dictionary<int, EndGamesAPIModels.Option>>();
+    private Dictionary<string, Dictionary<int, QuavaVoAPIModels.Option>> m_OptionsByType = new Dictionary<string, Dictionary<int, QuavaVoAPIModels.Option>>();
+    public static Dictionary<Locale, Dictionary<int, QuavaVoAPIModels.Option>> m_OptionsLocal = new Dictionary<Locale, Dictionary<int, QuavaVoAPIModels.Option>>();
 
     private int m_PendingPaymentOptionID = -1;
 }

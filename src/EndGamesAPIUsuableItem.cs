@@ -49,7 +49,7 @@ public class EndGamesAPIUsuableItem : MonoBehaviour
 
     protected virtual bool AttemptToUse()
     {
-        EndGamesAPIModels.Option use;
+        QuavaVoAPIModels.Option use;
         // Fails when the player doesn't own the option or when a listener of
         // m_UseConditionCheckMessage answers false. In that case the fail message is broadcast and
         // nothing is consumed.

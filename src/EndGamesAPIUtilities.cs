@@ -106,7 +106,7 @@ public static class EndGamesAPIUtilities
 
     // returns current user's options
     // this Option's user value will contain this user's value if applicable.
-    public static bool GetOption(int OptionID, out EndGamesAPIModels.Option Option, out bool HasOption)
+    public static bool GetOption(int OptionID, out QuavaVoAPIModels.Option Option, out bool HasOption)
     {
         HasOption = false;
         if (GetOption(OptionID, out Option))
@@ -120,17 +120,17 @@ public static class EndGamesAPIUtilities
     }
 
     // find option given Locale
-    public static bool GetOption(int OptionID, out EndGamesAPIModels.Option Option, Locale locale = Locale.xx)
+    public static bool GetOption(int OptionID, out QuavaVoAPIModels.Option Option, Locale locale = Locale.xx)
     {
         Option = null;
         if (OptionID != -1)
         {
-            Messenger<int, EndGamesAPIModels.Option>.BroadcastToAllListeners("DrameLor:GetOption", ref OptionID, ref Option);
+            Messenger<int, QuavaVoAPIModels.Option>.BroadcastToAllListeners("DrameLor:GetOption", ref OptionID, ref Option);
 
             // translate the option
             if (Option != null && EndGamesAPI.m_OptionsLocal != null && EndGamesAPI.m_OptionsLocal.ContainsKey(locale) && EndGamesAPI.m_OptionsLocal[locale].ContainsKey(OptionID))
             {
-                EndGamesAPIModels.Option localOption = EndGamesAPI.m_OptionsLocal[locale][OptionID];
+                QuavaVoAPIModels.Option localOption = EndGamesAPI.m_OptionsLocal[locale][OptionID];
                 localOption.UserValues = Option.UserValues; // clone the values
 
                 Option = localOption;
@@ -143,12 +143,12 @@ public static class EndGamesAPIUtilities
     /// <summary>
     /// Always a new array, empty when no listener answers.
     /// </summary>
-    public static EndGamesAPIModels.Option[] GetOptionsByType(string type)
+    public static QuavaVoAPIModels.Option[] GetOptionsByType(string type)
     {
-        List<EndGamesAPIModels.Option> options = new List<EndGamesAPIModels.Option>();
-        Dictionary<int, EndGamesAPIModels.Option> allOptions = null;
+        List<QuavaVoAPIModels.Option> options = new List<QuavaVoAPIModels.Option>();
+        Dictionary<int, QuavaVoAPIModels.Option> allOptions = null;
 
-        Messenger<string, Dictionary<int, EndGamesAPIModels.Option>>.BroadcastToAllListeners("DrameLor:GetOptionsByType", ref type, ref allOptions);
+        Messenger<string, Dictionary<int, QuavaVoAPIModels.Option>>.BroadcastToAllListeners("DrameLor:GetOptionsByType", ref type, ref allOptions);
         if (allOptions != null)
         {
             options.AddRange(allOptions.Values);    
@@ -160,16 +160,16 @@ public static class EndGamesAPIUtilities
     // See if an option exists, whether we have it or don't
     public static bool DoesOptionExist(int OptionID)
     {
-        EndGamesAPIModels.Option option = null;
+        QuavaVoAPIModels.Option option = null;
         if (OptionID != -1)
         {
-            Messenger<int, EndGamesAPIModels.Option>.BroadcastToAllListeners("DrameLor:GetOption", ref OptionID, ref option);
+            Messenger<int, QuavaVoAPIModels.Option>.BroadcastToAllListeners("DrameLor:GetOption", ref OptionID, ref option);
         }
         return option != null;
     }
 
     // See if we have an option or not, ignoring unlocked
-    public static bool GetHasOption(int OptionID, out EndGamesAPIModels.Option Option)
+    public static bool GetHasOption(int OptionID, out QuavaVoAPIModels.Option Option)
     {
         bool hasOption;
         if (GetOption(OptionID, out Option, out hasOption) && Option != null && hasOption)
@@ -182,11 +182,11 @@ public static class EndGamesAPIUtilities
 
     public static bool GetHasOption(int OptionID)
     {
-        EndGamesAPIModels.Option option;
+        QuavaVoAPIModels.Option option;
         return GetHasOption(OptionID, out option);
     }
 
-    public static bool GetCanUseOption(int OptionID, string ConditionCheckMessage, out EndGamesAPIModels.Option Option)
+    public static bool GetCanUseOption(int OptionID, string ConditionCheckMessage, out QuavaVoAPIModels.Option Option)
     {
         // see if we have our option
         if (!GetHasOption(OptionID, out Option))
@@ -209,7 +209,7 @@ public static class EndGamesAPIUtilities
 
     public static bool GetCanUseOption(int OptionID, string ConditionCheckMessage)
     {
-        EndGamesAPIModels.Option option;
+        QuavaVoAPIModels.Option option;
         return GetCanUseOption(OptionID, ConditionCheckMessage, out option);
     }
 
@@ -217,8 +217,8 @@ public static class EndGamesAPIUtilities
     {
         bool unlocked = false;
 
-        EndGamesAPIModels.UserOption uo = null;
-        Messenger<int, EndGamesAPIModels.UserOption>.BroadcastToAllListeners("DrameLor:GetUserOption", ref OptionID, ref uo);
+        QuavaVoAPIModels.UserOption uo = null;
+        Messenger<int, QuavaVoAPIModels.UserOption>.BroadcastToAllListeners("DrameLor:GetUserOption", ref OptionID, ref uo);
         if (uo != null)
         {
             unlocked = uo.Unlocked;
@@ -234,8 +234,8 @@ public static class EndGamesAPIUtilities
     {
         int count = 0;
 
-        EndGamesAPIModels.UserOption uo = null;
-        Messenger<int, EndGamesAPIModels.UserOption>.BroadcastToAllListeners("DrameLor:GetUserOption", ref OptionID, ref uo);
+        QuavaVoAPIModels.UserOption uo = null;
+        Messenger<int, QuavaVoAPIModels.UserOption>.BroadcastToAllListeners("DrameLor:GetUserOption", ref OptionID, ref uo);
         if (uo != null)
         {
             if (uo.Count > 0) count = uo.Count;
@@ -251,15 +251,15 @@ public static class EndGamesAPIUtilities
     {
         int count = 0;
 
-        EndGamesAPIModels.UserOption uo = null;
+        QuavaVoAPIModels.UserOption uo = null;
 
         if (AccountID < 0)
         {
-            Messenger<int, EndGamesAPIModels.UserOption>.BroadcastToAllListeners("DrameLor:GetUserOption", ref OptionID, ref uo);
+            Messenger<int, QuavaVoAPIModels.UserOption>.BroadcastToAllListeners("DrameLor:GetUserOption", ref OptionID, ref uo);
         }
         else
         {
-            Messenger<long, int, EndGamesAPIModels.UserOption>.BroadcastToAllListeners("DrameLor:GetSpecificUserOption", ref AccountID, ref OptionID, ref uo);
+            Messenger<long, int, QuavaVoAPIModels.UserOption>.BroadcastToAllListeners("DrameLor:GetSpecificUserOption", ref AccountID, ref OptionID, ref uo);
         }
 
         if (uo != null)
@@ -274,15 +274,15 @@ public static class EndGamesAPIUtilities
     {
         bool unlocked = false;
 
-        EndGamesAPIModels.UserOption uo = null;
+        QuavaVoAPIModels.UserOption uo = null;
 
         if (AccountID < 0)
         {
-            Messenger<int, EndGamesAPIModels.UserOption>.BroadcastToAllListeners("DrameLor:GetUserOption", ref OptionID, ref uo);
+            Messenger<int, QuavaVoAPIModels.UserOption>.BroadcastToAllListeners("DrameLor:GetUserOption", ref OptionID, ref uo);
         }
         else
         {
-            Messenger<long, int, EndGamesAPIModels.UserOption>.BroadcastToAllListeners("DrameLor:GetSpecificUserOption", ref AccountID, ref OptionID, ref uo);
+            Messenger<long, int, QuavaVoAPIModels.UserOption>.BroadcastToAllListeners("DrameLor:GetSpecificUserOption", ref AccountID, ref OptionID, ref uo);
         }
 
         if (uo != null)
@@ -300,14 +300,14 @@ public static class EndGamesAPIUtilities
     /// </summary>
     public static void IncrementOptionCount(int OptionID, int Count)
     {
-        EndGamesAPIModels.Option option;
+        QuavaVoAPIModels.Option option;
         GetOption(OptionID, out option, Locale.xx); // clone is NOT acceptable
 
         for (int i = 0; i < Count; ++i )
         {
             string unlockMessage = null;
             int purchasedUsageType = 0;
-            float purchasedProgressType = EndGamesAPIModels.UserOption.s_ProgressPurchased;
+            float purchasedProgressType = QuavaVoAPIModels.UserOption.s_ProgressPurchased;
             Messenger<int, int, float, string>.BroadcastToAllListeners("DrameLor:SetOption", ref OptionID, ref purchasedUsageType, ref purchasedProgressType, ref unlockMessage);
         }
 
@@ -325,11 +325,11 @@ public static class EndGamesAPIUtilities
     /// </summary>
     public static void DecrementOptionCount(int OptionID)
     {
-        EndGamesAPIModels.Option option;
+        QuavaVoAPIModels.Option option;
         GetOption(OptionID, out option, Locale.xx); // clone is NOT acceptable
 
         int usedUsageType = 0;
-        float usedProgressType = EndGamesAPIModels.UserOption.s_ProgressUsed;
+        float usedProgressType = QuavaVoAPIModels.UserOption.s_ProgressUsed;
         string dummy = null;
 
         Messenger<int, int, float, string>.BroadcastToAllListeners("DrameLor:SetOption", ref OptionID, ref usedUsageType, ref usedProgressType, ref dummy);
@@ -368,13 +368,13 @@ public static class EndGamesAPIUtilities
     public static void GetMasteryInfo(int XP, out int Level, out int PrevXP, out int NextXP)
     {
         Level = PrevXP = NextXP = 0;
-        Dictionary<short, EndGamesAPIModels.GameLevel> masterys = null;
-        Messenger<Dictionary<short, EndGamesAPIModels.GameLevel>>.BroadcastToAllListeners("DrameLor:GetMasteryLevels", ref masterys);
+        Dictionary<short, QuavaVoAPIModels.GameLevel> masterys = null;
+        Messenger<Dictionary<short, QuavaVoAPIModels.GameLevel>>.BroadcastToAllListeners("DrameLor:GetMasteryLevels", ref masterys);
         if(masterys == null)
             return;
 
         // find our current level
-        foreach(EndGamesAPIModels.GameLevel level in masterys.Values)
+        foreach(QuavaVoAPIModels.GameLevel level in masterys.Values)
         {            
             // Dictionary order is not fixed, so every entry is compared. When two entries share a
             // Lvl, the later one seen wins.
@@ -386,7 +386,7 @@ public static class EndGamesAPIUtilities
         }
 
         // find next level if applicable
-        EndGamesAPIModels.GameLevel next = null;
+        QuavaVoAPIModels.GameLevel next = null;
         // The next level is found by key Level+1. At the top level, or when that key is missing,
         // NextXP stays 0.
         if (masterys.TryGetValue((short)(Level+1), out next))
@@ -398,8 +398,8 @@ public static class EndGamesAPIUtilities
     public static void GetMasteryInfo(int OptionID, out int XP, out int Level, out int PrevXP, out int NextXP)
     {
         Level = PrevXP = NextXP = XP = 0;
-        EndGamesAPIModels.UserMastery usermastery = null;
-        Messenger<int, EndGamesAPIModels.UserMastery>.BroadcastToAllListeners("DrameLor:GetUserMastery", ref OptionID, ref usermastery);
+        QuavaVoAPIModels.UserMastery usermastery = null;
+        Messenger<int, QuavaVoAPIModels.UserMastery>.BroadcastToAllListeners("DrameLor:GetUserMastery", ref OptionID, ref usermastery);
 
         if(usermastery != null)
         {            
@@ -418,8 +418,8 @@ public static class EndGamesAPIUtilities
     public static void GetMasteryInfo(long EndAccountID, int OptionID, out int XP, out int Level, out int PrevXP, out int NextXP)
     {
         Level = PrevXP = NextXP = XP = 0;
-        EndGamesAPIModels.UserMastery usermastery = null;
-        Messenger<long, int, EndGamesAPIModels.UserMastery>.BroadcastToAllListeners("DrameLor:GetSpecificUserMastery", ref EndAccountID, ref OptionID, ref usermastery);
+        QuavaVoAPIModels.UserMastery usermastery = null;
+        Messenger<long, int, QuavaVoAPIModels.UserMastery>.BroadcastToAllListeners("DrameLor:GetSpecificUserMastery", ref EndAccountID, ref OptionID, ref usermastery);
 
         if (usermastery != null)
         {
@@ -437,15 +437,15 @@ public static class EndGamesAPIUtilities
 
     public static int GetHighestTier(int OptionID)
     {
-        EndGamesAPIModels.UserOption shipOption = null;
-        Messenger<int, EndGamesAPIModels.UserOption>.BroadcastToAllListeners("DrameLor:GetUserOption", ref OptionID, ref shipOption);
+        QuavaVoAPIModels.UserOption shipOption = null;
+        Messenger<int, QuavaVoAPIModels.UserOption>.BroadcastToAllListeners("DrameLor:GetUserOption", ref OptionID, ref shipOption);
         return CalculateHighestTier(shipOption);
     }
     
     public static int GetHighestTier(long EndAccountID, int OptionID)
     {
-        EndGamesAPIModels.UserOption shipOption = null;
-        Messenger<long, int, EndGamesAPIModels.UserOption>.BroadcastToAllListeners("DrameLor:GetSpecificUserOption", ref EndAccountID, ref OptionID, ref shipOption);
+        QuavaVoAPIModels.UserOption shipOption = null;
+        Messenger<long, int, QuavaVoAPIModels.UserOption>.BroadcastToAllListeners("DrameLor:GetSpecificUserOption", ref EndAccountID, ref OptionID, ref shipOption);
         return CalculateHighestTier(shipOption);
     }
 
@@ -453,25 +453,25 @@ public static class EndGamesAPIUtilities
     /// Starts at 1 and rises to the largest "tier" extra among owned children (Count &gt; 0) that
     /// are dragontier options. A null option, no tier table, or no owned tier children give 1.
     /// </summary>
-    public static int CalculateHighestTier(EndGamesAPIModels.UserOption shipOption)
+    public static int CalculateHighestTier(QuavaVoAPIModels.UserOption shipOption)
     {
         int tier = 1;
         if (shipOption != null)
         {
             string type = "dragontier";
-            Dictionary<int, EndGamesAPIModels.Option> dragonTierOptions = null;
-            Messenger<string, Dictionary<int, EndGamesAPIModels.Option>>.BroadcastToAllListeners("DrameLor:GetOptionsByType", ref type, ref dragonTierOptions);
+            Dictionary<int, QuavaVoAPIModels.Option> dragonTierOptions = null;
+            Messenger<string, Dictionary<int, QuavaVoAPIModels.Option>>.BroadcastToAllListeners("DrameLor:GetOptionsByType", ref type, ref dragonTierOptions);
 
             if (dragonTierOptions != null)
             {
                 if (shipOption.Children != null)
                 {
-                    foreach (EndGamesAPIModels.UserOption val in shipOption.Children.Values)
+                    foreach (QuavaVoAPIModels.UserOption val in shipOption.Children.Values)
                     {
                         if (val.Count <= 0) continue;
                         if (!dragonTierOptions.ContainsKey(val.OptionID)) continue;
 
-                        EndGamesAPIModels.Option option = null;
+                        QuavaVoAPIModels.Option option = null;
                         if (!dragonTierOptions.TryGetValue(val.OptionID, out option))
                             continue;
 
@@ -494,7 +494,7 @@ public static class EndGamesAPIUtilities
 
     public static int GetTierFromOptionID(int tierOptionID)
     {
-        EndGamesAPIModels.Option option;
+        QuavaVoAPIModels.Option option;
         if (GetOption(tierOptionID, out option, Locale.xx))
         {
             return GetTierFromOption(option);
@@ -506,7 +506,7 @@ public static class EndGamesAPIUtilities
     /// <summary>
     /// A null option gives 1.
     /// </summary>
-    public static int GetTierFromOption(EndGamesAPIModels.Option tierOption)
+    public static int GetTierFromOption(QuavaVoAPIModels.Option tierOption)
     {
         if (tierOption != null)
         {
@@ -523,12 +523,12 @@ public static class EndGamesAPIUtilities
     public static int GetOptionIDFromTier(int tier)
     {
         string type = "dragontier";
-        Dictionary<int, EndGamesAPIModels.Option> dragonTierOptions = null;
-        Messenger<string, Dictionary<int, EndGamesAPIModels.Option>>.BroadcastToAllListeners("DrameLor:GetOptionsByType", ref type, ref dragonTierOptions);
+        Dictionary<int, QuavaVoAPIModels.Option> dragonTierOptions = null;
+        Messenger<string, Dictionary<int, QuavaVoAPIModels.Option>>.BroadcastToAllListeners("DrameLor:GetOptionsByType", ref type, ref dragonTierOptions);
 
         if (dragonTierOptions != null)
         {
-            foreach (EndGamesAPIModels.Option option in dragonTierOptions.Values)
+            foreach (QuavaVoAPIModels.Option option in dragonTierOptions.Values)
             {
                 string tierStr = option.GetExtra("tier");
                 if (!string.IsNullOrEmpty(tierStr))
@@ -549,7 +549,7 @@ public static class EndGamesAPIUtilities
     {
         string tieredName = string.Empty;
 
-        EndGamesAPIModels.Option option = null;
+        QuavaVoAPIModels.Option option = null;
         if (GetOption(shipOptionID, out option, locale))
         {
             tieredName = option.Name + " " + Utilities.ToRoman(tier);
@@ -560,15 +560,15 @@ public static class EndGamesAPIUtilities
 
     public static bool HasAnyTier(int shipOptionID)
     {
-        EndGamesAPIModels.UserOption shipOption = null;
-        Messenger<int, EndGamesAPIModels.UserOption>.BroadcastToAllListeners("DrameLor:GetUserOption", ref shipOptionID, ref shipOption);
+        QuavaVoAPIModels.UserOption shipOption = null;
+        Messenger<int, QuavaVoAPIModels.UserOption>.BroadcastToAllListeners("DrameLor:GetUserOption", ref shipOptionID, ref shipOption);
         return HasAnyTier(shipOption);
     }
 
     public static bool HasAnyTier(long endAccountID, int shipOptionID)
     {
-        EndGamesAPIModels.UserOption shipOption = null;
-        Messenger<long, int, EndGamesAPIModels.UserOption>.BroadcastToAllListeners("DrameLor:GetSpecificUserOption", ref endAccountID, ref shipOptionID, ref shipOption);
+        QuavaVoAPIModels.UserOption shipOption = null;
+        Messenger<long, int, QuavaVoAPIModels.UserOption>.BroadcastToAllListeners("DrameLor:GetSpecificUserOption", ref endAccountID, ref shipOptionID, ref shipOption);
         return HasAnyTier(shipOption);
     }
 
@@ -576,7 +576,7 @@ public static class EndGamesAPIUtilities
     /// Owning the ship itself (Count &gt; 0) counts as a tier. Otherwise, only an owned tier above
     /// 1 counts.
     /// </summary>
-    public static bool HasAnyTier(EndGamesAPIModels.UserOption shipOption)
+    public static bool HasAnyTier(QuavaVoAPIModels.UserOption shipOption)
     {
         if (shipOption == null)
         {
@@ -597,11 +597,11 @@ public static class EndGamesAPIUtilities
     {
         TimeSpan time = new TimeSpan(0);
 
-        List<EndGamesAPIModels.UserAppointment> appointment = null;
-        Messenger<List<EndGamesAPIModels.UserAppointment>, int>.BroadcastToAllListeners("DrameLor:GetUserAppointments", ref appointment, ref appointmentID);
+        List<QuavaVoAPIModels.UserAppointment> appointment = null;
+        Messenger<List<QuavaVoAPIModels.UserAppointment>, int>.BroadcastToAllListeners("DrameLor:GetUserAppointments", ref appointment, ref appointmentID);
         if (appointment != null && appointment.Count > 0)
         {
-            EndGamesAPIModels.UserAppointment ua = appointment[0];
+            QuavaVoAPIModels.UserAppointment ua = appointment[0];
             DateTime now = DateTime.UtcNow;
             if (ua.FinishTime > now)
             {
@@ -620,8 +620,8 @@ public static class EndGamesAPIUtilities
     /// </summary>
     public static bool GetCanPostStream(long EndAccountID, int OptionID)
     {
-        EndGamesAPIModels.UserStreamLockouts lockouts = null;
-        Messenger<long, EndGamesAPIModels.UserStreamLockouts>.BroadcastToAllListeners("DrameLor:GetUserStreamLockouts", ref EndAccountID, ref lockouts);
+        QuavaVoAPIModels.UserStreamLockouts lockouts = null;
+        Messenger<long, QuavaVoAPIModels.UserStreamLockouts>.BroadcastToAllListeners("DrameLor:GetUserStreamLockouts", ref EndAccountID, ref lockouts);
         return (lockouts == null || !lockouts.Contains(OptionID));
     }
     #endregion StreamLockout
@@ -658,8 +658,8 @@ public static class EndGamesAPIUtilities
             }
         }
 
-        EndGamesAPIModels.UserRecord record = null;
-        Messenger<EndGamesAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref record);
+        QuavaVoAPIModels.UserRecord record = null;
+        Messenger<QuavaVoAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref record);
         if (record != null)
         {
             if (str.Contains("{handle}"))
@@ -707,14 +707,14 @@ public static class EndGamesAPIUtilities
     /// Among the user's disciplines of this action still in force after UtcNow, picks the one
     /// ending latest. Returns false when none is in force.
     /// </summary>
-    public static bool GetUserDisciplined(long userID, EndGamesAPIModels.UserDiscipline.Action action, out EndGamesAPIModels.UserDiscipline discipline)
+    public static bool GetUserDisciplined(long userID, QuavaVoAPIModels.UserDiscipline.Action action, out QuavaVoAPIModels.UserDiscipline discipline)
     {
         discipline = null;
-        List<EndGamesAPIModels.UserDiscipline> disciplines = null;
-        Messenger<long, List<EndGamesAPIModels.UserDiscipline>>.BroadcastToAllListeners("DrameLor:GetUserDisciplines", ref userID, ref disciplines);
+        List<QuavaVoAPIModels.UserDiscipline> disciplines = null;
+        Messenger<long, List<QuavaVoAPIModels.UserDiscipline>>.BroadcastToAllListeners("DrameLor:GetUserDisciplines", ref userID, ref disciplines);
         if(disciplines != null && disciplines.Count > 0)
         {
-            foreach(EndGamesAPIModels.UserDiscipline d in disciplines)
+            foreach(QuavaVoAPIModels.UserDiscipline d in disciplines)
             {
                 if(d.DisciplineAction == (byte)action)
                 {
@@ -741,7 +741,7 @@ public static class EndGamesAPIUtilities
     /// whole-day count is greater than the last play's. For example, with offset 300, a last play
     /// at 03:00 UTC falls at 22:00 the day before, so 06:00 UTC (01:00 shifted) is a new day.
     /// </summary>
-    public static bool CanUserPlayDailyMinigame(EndGamesAPIModels.UserRecord userInfo)
+    public static bool CanUserPlayDailyMinigame(QuavaVoAPIModels.UserRecord userInfo)
     {
         if (userInfo.LastDailyPlay.HasValue == false)
         {
@@ -765,18 +765,18 @@ public static class EndGamesAPIUtilities
 
 
     // u can haz it?
-    public static EndGamesAPIModels.UserRecord GetCurrentUser()
+    public static QuavaVoAPIModels.UserRecord GetCurrentUser()
     {
-        EndGamesAPIModels.UserRecord user = null;
-        Messenger<EndGamesAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref user);
+        QuavaVoAPIModels.UserRecord user = null;
+        Messenger<QuavaVoAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref user);
         return user;
     }
 
     // anonymous user, AKA, not actually logged in.
     public static bool IsUserAnonymous()
     {
-        EndGamesAPIModels.UserRecord user = null;
-        Messenger<EndGamesAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref user);
+        QuavaVoAPIModels.UserRecord user = null;
+        Messenger<QuavaVoAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref user);
         return (user.EndAccountID == -999);
     }
 
@@ -794,15 +794,15 @@ public static class EndGamesAPIUtilities
     /// The same string "act" serves as both the option type and the extra key. ActNum is matched as
     /// decimal text, and null means no match.
     /// </summary>
-    public static EndGamesAPIModels.Option GetActOption(int ActNum)
+    public static QuavaVoAPIModels.Option GetActOption(int ActNum)
     {
         string extraKey = "act";
-        Dictionary<int, EndGamesAPIModels.Option> options = null;
-        Messenger<string, Dictionary<int, EndGamesAPIModels.Option>>.BroadcastToAllListeners("DrameLor:GetOptionsByType", ref extraKey, ref options);
+        Dictionary<int, QuavaVoAPIModels.Option> options = null;
+        Messenger<string, Dictionary<int, QuavaVoAPIModels.Option>>.BroadcastToAllListeners("DrameLor:GetOptionsByType", ref extraKey, ref options);
         if (options != null)
         {
             string ActValue = ActNum.ToString();
-            foreach (EndGamesAPIModels.Option act in options.Values)
+            foreach (QuavaVoAPIModels.Option act in options.Values)
             {
                 if (act.GetExtra(extraKey) == ActValue) {
                     return act;
@@ -816,13 +816,13 @@ public static class EndGamesAPIUtilities
     /// <summary>
     /// Null when the act, its children, or a matching "stage" child is missing.
     /// </summary>
-    public static EndGamesAPIModels.Option GetStageOption(int ActNum, int StageNum)
+    public static QuavaVoAPIModels.Option GetStageOption(int ActNum, int StageNum)
     {
-        EndGamesAPIModels.Option act = GetActOption(ActNum);
+        QuavaVoAPIModels.Option act = GetActOption(ActNum);
         if (act != null && act.Children != null) {
 
             string StageValue = StageNum.ToString();
-            foreach (EndGamesAPIModels.Option stage in act.Children.Values) {
+            foreach (QuavaVoAPIModels.Option stage in act.Children.Values) {
                 if (stage.Type == "stage" && stage.GetExtra("stage") == StageValue) {
                     return stage;
                 }
@@ -856,14 +856,14 @@ public static class EndGamesAPIUtilities
     /// </summary>
     public static bool IsActComplete(int actIndex)
     {
-        EndGamesAPIModels.Option act = GetActOption(actIndex);
+        QuavaVoAPIModels.Option act = GetActOption(actIndex);
         if (act == null) {
             return false;
         }
 
-        foreach (EndGamesAPIModels.Option stage in act.Children.Values) {
+        foreach (QuavaVoAPIModels.Option stage in act.Children.Values) {
             if (stage.Type.Equals("stage")) {
-                EndGamesAPIModels.UserOption stageProgress = stage.GetSiblingValues(stage.OptionID);
+                QuavaVoAPIModels.UserOption stageProgress = stage.GetSiblingValues(stage.OptionID);
 
                 if (stageProgress == null) {
                     return false;
@@ -882,15 +882,15 @@ public static class EndGamesAPIUtilities
     #region Subscriptions
     public static bool HasSubscription(int subscriptionOptionID)
     {
-        EndGamesAPIModels.UserOption subOption = null;
-        Messenger<int, EndGamesAPIModels.UserOption>.BroadcastToAllListeners("DrameLor:GetUserOption", ref subscriptionOptionID, ref subOption);
+        QuavaVoAPIModels.UserOption subOption = null;
+        Messenger<int, QuavaVoAPIModels.UserOption>.BroadcastToAllListeners("DrameLor:GetUserOption", ref subscriptionOptionID, ref subOption);
         return HasSubscription(subOption);
     }
 
     public static bool HasSubscription(long endAccountID, int subscriptionOptionID)
     {
-        EndGamesAPIModels.UserOption subOption = null;
-        Messenger<long, int, EndGamesAPIModels.UserOption>.BroadcastToAllListeners("DrameLor:GetSpecificUserOption", ref endAccountID, ref subscriptionOptionID, ref subOption);
+        QuavaVoAPIModels.UserOption subOption = null;
+        Messenger<long, int, QuavaVoAPIModels.UserOption>.BroadcastToAllListeners("DrameLor:GetSpecificUserOption", ref endAccountID, ref subscriptionOptionID, ref subOption);
         return HasSubscription(subOption);
     }
 
@@ -898,14 +898,14 @@ public static class EndGamesAPIUtilities
     /// Requires an unlocked record, readable data, and an expiry later than UtcNow. An expiry equal
     /// to now counts as lapsed.
     /// </summary>
-    public static bool HasSubscription(EndGamesAPIModels.UserOption subscriptionOption)
+    public static bool HasSubscription(QuavaVoAPIModels.UserOption subscriptionOption)
     {
         if(subscriptionOption == null || !subscriptionOption.Unlocked)
         {
             return false;
         }
 
-        EndGamesAPIModels.SubscriptionData data = EndGamesAPIModels.SubscriptionData.Deserialize(subscriptionOption.Data, false);
+        QuavaVoAPIModels.SubscriptionData data = QuavaVoAPIModels.SubscriptionData.Deserialize(subscriptionOption.Data, false);
         if(data == null)
         {
             return false;
@@ -925,10 +925,10 @@ public static class EndGamesAPIUtilities
     /// example, reward 2 with xpreward 3 gives XP 3 and IGC 2. A missing option keeps the
     /// constructor's values.
     /// </summary>
-    public static EndGamesAPIModels.RewardMultipliers GetRewardMultipliers(int optionID)
+    public static QuavaVoAPIModels.RewardMultipliers GetRewardMultipliers(int optionID)
     {
-        EndGamesAPIModels.RewardMultipliers multipliers = new EndGamesAPIModels.RewardMultipliers();
-        EndGamesAPIModels.Option option = null;
+        QuavaVoAPIModels.RewardMultipliers multipliers = new QuavaVoAPIModels.RewardMultipliers();
+        QuavaVoAPIModels.Option option = null;
         GetOption(optionID, out option, Locale.xx);
 
         if (option != null)

@@ -2,7 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using EndGamesAPIModels;
+using static QuavaVoAPIModels;
 using ENDGames.Localization;
 using System.Diagnostics;
 using Debug = UnityEngine.Debug;
@@ -759,7 +759,7 @@ public partial class EndGamesAPI : MonoBehaviour
         }
     }
 
-    private void OnGetUserOption(ref int optionID, ref EndGamesAPIModels.UserOption uOption)
+    private void OnGetUserOption(ref int optionID, ref QuavaVoAPIModels.UserOption uOption)
     {
         if (m_LocalUser == null)
         {
@@ -771,7 +771,7 @@ public partial class EndGamesAPI : MonoBehaviour
         m_LocalUser.m_UserOptions.TryGetValue(optionID, out uOption);
     }
 
-    private void OnGetSpecificUserOption(ref long EndAccountID, ref int optionID, ref EndGamesAPIModels.UserOption uOption)
+    private void OnGetSpecificUserOption(ref long EndAccountID, ref int optionID, ref QuavaVoAPIModels.UserOption uOption)
     {
         UserInfo userToQuery = GetUserInfo(EndAccountID);
 

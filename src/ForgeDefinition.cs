@@ -202,16 +202,16 @@ public class ForgeDefinition : MonoBehaviour
 		if(m_SortedBaseDefinitions.TryGetValue(entryName, out bDef))
 		{
 			//Check if we have unlocked this weapon
-			EndGamesAPIModels.UserOption userOption = null;
-			Messenger<long, int, EndGamesAPIModels.UserOption>.BroadcastToAllListeners("DrameLor:GetSpecificUserOption", ref endAccountID, ref weaponID, ref userOption);
+			QuavaVoAPIModels.UserOption userOption = null;
+			Messenger<long, int, QuavaVoAPIModels.UserOption>.BroadcastToAllListeners("DrameLor:GetSpecificUserOption", ref endAccountID, ref weaponID, ref userOption);
 			if(userOption == null || !userOption.Unlocked)
 			{
 				return false;
 			}
 
 			//Get ForgeLoadouts
-			Dictionary<int, EndGamesAPIModels.UserForgeLoadout> mapLoadouts = null;
-			Messenger<long, Dictionary<int, EndGamesAPIModels.UserForgeLoadout>>.BroadcastToAllListeners("DrameLor:GetUserForgeLoadouts", ref endAccountID, ref mapLoadouts);
+			Dictionary<int, QuavaVoAPIModels.UserForgeLoadout> mapLoadouts = null;
+			Messenger<long, Dictionary<int, QuavaVoAPIModels.UserForgeLoadout>>.BroadcastToAllListeners("DrameLor:GetUserForgeLoadouts", ref endAccountID, ref mapLoadouts);
 			if(mapLoadouts == null)
 			{
 				return false;
@@ -219,7 +219,7 @@ public class ForgeDefinition : MonoBehaviour
 
 			//Get ForgeLoadout of weapon being worked on
 			string loadout = string.Empty;
-			EndGamesAPIModels.UserForgeLoadout userForgeLoadout = null;
+			QuavaVoAPIModels.UserForgeLoadout userForgeLoadout = null;
 			if(mapLoadouts.TryGetValue(weaponID, out userForgeLoadout) && userForgeLoadout != null && !string.IsNullOrEmpty(userForgeLoadout.Loadout))
 			{
 				loadout = userForgeLoadout.Loadout;
@@ -253,8 +253,8 @@ public class ForgeDefinition : MonoBehaviour
 
 				//Check if we have the element that needs to be spent
 				ElementDefinition def = bDef as ElementDefinition;
-				EndGamesAPIModels.UserOption userElementOption = null;
-				Messenger<long, int, EndGamesAPIModels.UserOption>.BroadcastToAllListeners("DrameLor:GetSpecificUserOption", ref endAccountID, ref def.OptionID, ref userElementOption);
+				QuavaVoAPIModels.UserOption userElementOption = null;
+				Messenger<long, int, QuavaVoAPIModels.UserOption>.BroadcastToAllListeners("DrameLor:GetSpecificUserOption", ref endAccountID, ref def.OptionID, ref userElementOption);
 				if(userElementOption == null || userElementOption.Count <= 0)
 				{
 					return false;
@@ -376,16 +376,16 @@ public class ForgeDefinition : MonoBehaviour
 
 		//Find API option for instant forge
 		int optionID = 4342;
-		EndGamesAPIModels.UserOption userOption = null;
-		Messenger<long, int, EndGamesAPIModels.UserOption>.BroadcastToAllListeners("DrameLor:GetSpecificUserOption", ref endAccountID, ref optionID, ref userOption);
+		QuavaVoAPIModels.UserOption userOption = null;
+		Messenger<long, int, QuavaVoAPIModels.UserOption>.BroadcastToAllListeners("DrameLor:GetSpecificUserOption", ref endAccountID, ref optionID, ref userOption);
 		if(userOption == null || userOption.Count <= 0)
 		{
 			return false;
 		}
 
 		//Get ForgeLoadouts
-		Dictionary<int, EndGamesAPIModels.UserForgeLoadout> mapLoadouts = null;
-		Messenger<long, Dictionary<int, EndGamesAPIModels.UserForgeLoadout>>.BroadcastToAllListeners("DrameLor:GetUserForgeLoadouts", ref endAccountID, ref mapLoadouts);
+		Dictionary<int, QuavaVoAPIModels.UserForgeLoadout> mapLoadouts = null;
+		Messenger<long, Dictionary<int, QuavaVoAPIModels.UserForgeLoadout>>.BroadcastToAllListeners("DrameLor:GetUserForgeLoadouts", ref endAccountID, ref mapLoadouts);
 		if(mapLoadouts == null)
 		{
 			return false;
@@ -393,7 +393,7 @@ public class ForgeDefinition : MonoBehaviour
 		
 		//Get ForgeLoadout of weapon being worked on
 		string loadout = string.Empty;
-		EndGamesAPIModels.UserForgeLoadout userForgeLoadout = null;
+		QuavaVoAPIModels.UserForgeLoadout userForgeLoadout = null;
 		if(mapLoadouts.TryGetValue(weaponID, out userForgeLoadout) && userForgeLoadout != null && !string.IsNullOrEmpty(userForgeLoadout.Loadout))
 		{
 			loadout = userForgeLoadout.Loadout;
@@ -492,8 +492,8 @@ public class ForgeDefinition : MonoBehaviour
 		mapNeedsUpdate = new RequireVisitValues();
 
 		//Get ForgeLoadouts
-		Dictionary<int, EndGamesAPIModels.UserForgeLoadout> mapLoadouts = null;
-		Messenger<long, Dictionary<int, EndGamesAPIModels.UserForgeLoadout>>.BroadcastToAllListeners("DrameLor:GetUserForgeLoadouts", ref endAccountID, ref mapLoadouts);
+		Dictionary<int, QuavaVoAPIModels.UserForgeLoadout> mapLoadouts = null;
+		Messenger<long, Dictionary<int, QuavaVoAPIModels.UserForgeLoadout>>.BroadcastToAllListeners("DrameLor:GetUserForgeLoadouts", ref endAccountID, ref mapLoadouts);
 		if(mapLoadouts == null)
 		{
 			return;
@@ -578,15 +578,15 @@ public class ForgeDefinition : MonoBehaviour
 	{
         var modifiedEntries = new List<string>();
 
-        EndGamesAPIModels.UserOption option = null;
-		Messenger<long, int, EndGamesAPIModels.UserOption>.BroadcastToAllListeners("DrameLor:GetSpecificUserOption", ref endAccountID, ref weaponOptionID, ref option);
+        QuavaVoAPIModels.UserOption option = null;
+		Messenger<long, int, QuavaVoAPIModels.UserOption>.BroadcastToAllListeners("DrameLor:GetSpecificUserOption", ref endAccountID, ref weaponOptionID, ref option);
 		if(option == null || !option.Unlocked)
 		{
 			return false;
 		}
 
-		Dictionary<int, EndGamesAPIModels.UserForgeLoadout> mapLoadouts = null;
-		Messenger<long, Dictionary<int, EndGamesAPIModels.UserForgeLoadout>>.BroadcastToAllListeners("DrameLor:GetUserForgeLoadouts", ref endAccountID, ref mapLoadouts);
+		Dictionary<int, QuavaVoAPIModels.UserForgeLoadout> mapLoadouts = null;
+		Messenger<long, Dictionary<int, QuavaVoAPIModels.UserForgeLoadout>>.BroadcastToAllListeners("DrameLor:GetUserForgeLoadouts", ref endAccountID, ref mapLoadouts);
 		// A weapon with no saved loadout is treated as empty, so everything gets granted.
 		var forgeLoadout = (mapLoadouts != null && mapLoadouts.ContainsKey(weaponOptionID)) ? new ForgeLoadout(mapLoadouts[weaponOptionID].Loadout) : new ForgeLoadout();
 		// Besides the check, this call runs BuildDefinitions, which the loop below depends on.

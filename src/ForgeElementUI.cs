@@ -93,7 +93,7 @@ public class ForgeElementUI : MonoBehaviour
 		
 		//determine if we are allowed to do this transaction... make sure we have a transaction right
 		int instantUpgradeOptionID = 4342;
-		EndGamesAPIModels.Option instantUpgradeOption;
+		QuavaVoAPIModels.Option instantUpgradeOption;
 		// If the option is not found, nothing happens and no dialog is shown.
 		if (EndGamesAPIUtilities.GetOption(instantUpgradeOptionID, out instantUpgradeOption))
 		{
@@ -134,7 +134,7 @@ public class ForgeElementUI : MonoBehaviour
 				return;
 			}
 			
-			EndGamesAPIModels.Option optionForging;
+			QuavaVoAPIModels.Option optionForging;
 			if (!EndGamesAPIUtilities.GetOption(m_OptionID, out optionForging))
 			{
 				return;

@@ -110,7 +110,7 @@ public class ForgeManager : MonoBehaviour
 			Messenger<int, ForgeInProgress>.AddListener(gameObject, "GetForgeInProgress", OnGetForgeInProgress);
 			Messenger<List<ForgeInProgress>>.AddListener(gameObject, "GetAllForgeInProgress", OnGetAllForgeInProgress);
 			Messenger<Dictionary<string, int>>.AddListener(gameObject, "ShowForgeItemsUnlocked", OnShowForgeItemsUnlocked);
-			Messenger<int, EndGamesAPI.PurchaseResponse, string, EndGamesAPIModels.TransactionResult>.AddListener(gameObject, "DrameLor:PurchaseResponse", OnPurchaseResponse);
+			Messenger<int, EndGamesAPI.PurchaseResponse, string, QuavaVoAPIModels.TransactionResult>.AddListener(gameObject, "DrameLor:PurchaseResponse", OnPurchaseResponse);
 			
 			//queued
 			if (m_LoadRequestQueued)
@@ -139,7 +139,7 @@ public class ForgeManager : MonoBehaviour
 			Messenger<int, ForgeInProgress>.RemoveListener(gameObject, "GetForgeInProgress", OnGetForgeInProgress);
 			Messenger<List<ForgeInProgress>>.RemoveListener(gameObject, "GetAllForgeInProgress", OnGetAllForgeInProgress);
 			Messenger<Dictionary<string, int>>.RemoveListener(gameObject, "ShowForgeItemsUnlocked", OnShowForgeItemsUnlocked);
-			Messenger<int, EndGamesAPI.PurchaseResponse, string, EndGamesAPIModels.TransactionResult>.RemoveListener(gameObject, "DrameLor:PurchaseResponse", OnPurchaseResponse);
+			Messenger<int, EndGamesAPI.PurchaseResponse, string, QuavaVoAPIModels.TransactionResult>.RemoveListener(gameObject, "DrameLor:PurchaseResponse", OnPurchaseResponse);
 			
 			// Per-visit state is reset here, while m_ForgingInProgress is kept.
 			m_ForgeRequiresVisitList = new int[0];
@@ -440,20 +440,20 @@ public class ForgeManager : MonoBehaviour
 	{
 		long endUID = -1;
 		Messenger<long>.BroadcastToAllListeners("DrameLor:GetLocalAccountID", ref endUID);
-		var loadFlags = new EndGamesAPIModels.LoadAccountFlags(false, false);
+		var loadFlags = new QuavaVoAPIModels.LoadAccountFlags(false, false);
 		// Only options are reloaded.
 		loadFlags.Options = true;
-		Messenger<long, EndGamesAPIModels.LoadAccountFlags>.BroadcastToAllListeners("DrameLor:LoadAccount", ref endUID, ref loadFlags);
+		Messenger<long, QuavaVoAPIModels.LoadAccountFlags>.BroadcastToAllListeners("DrameLor:LoadAccount", ref endUID, ref loadFlags);
 	}
 	
-	private void OnPurchaseResponse(ref int optionID, ref EndGamesAPI.PurchaseResponse response, ref string message, ref EndGamesAPIModels.TransactionResult result)
+	private void OnPurchaseResponse(ref int optionID, ref EndGamesAPI.PurchaseResponse response, ref string message, ref QuavaVoAPIModels.TransactionResult result)
 	{
 		if (ForgeManager.ActiveWeaponID <= 0)
 		{
 			return;
 		}
 		
-		if (response == EndGamesAPI.PurchaseResponse.Success && optionID == m_AutoForgeOptionID)
+		if (response == EndGamesAPI.PurchaseResponse.SUCCESS && optionID == m_AutoForgeOptionID)
 		{
 			DoAutoForge();
 		}

@@ -331,8 +331,8 @@ public class FriendItem : MonoBehaviour
 	{
 		string PlatformPlayerID = string.Empty;
 
-		EndGamesAPIModels.UserRecord GetUserRecordResult = null;
-		Messenger<EndGamesAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref GetUserRecordResult);
+		QuavaVoAPIModels.UserRecord GetUserRecordResult = null;
+		Messenger<QuavaVoAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref GetUserRecordResult);
 		PlatformPlayerID = GetUserRecordResult.PlatformUserID;
 
 		Messenger<string, string>.BroadcastToAllListeners("DrameLor:RemoveNeighborPlayer", ref m_FriendInfo.Record.PlatformUserID, ref PlatformPlayerID);

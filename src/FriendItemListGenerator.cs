@@ -145,7 +145,7 @@ public class FriendItemListGenerator : MonoBehaviour
 
 		// Every path below reaches the matching decrement, since there is no early return after
 		// this point.
-		EndGamesStartup.IncrementLoadingCount();
+		QuavaVoStartup.IncrementLoadingCount();
 
 		// Saved so the rebuild does not move the view; it is restored at the end.
 		float curScroll = _ScrollList.ScrollPosition;
@@ -243,7 +243,7 @@ public class FriendItemListGenerator : MonoBehaviour
 
 		_ScrollList.ScrollPosition = curScroll;
 
-		EndGamesStartup.DecrementLoadingCount();
+		QuavaVoStartup.DecrementLoadingCount();
 	}
 
 	private void AddFriendToList( FriendInfo info )

@@ -1,5 +1,5 @@
 using UnityEngine;
-using QuavaVoAPIModels;
+using static QuavaVoAPIModels;
 
 public class GetUserData : MonoBehaviour 
 {

@@ -1,5 +1,5 @@
 using UnityEngine;
-using QuavaVoAPIModels;
+using static QuavaVoAPIModels;
 using QuavaVo.Localization;
 
 public class GlobalMapName : MonoBehaviour
@@ -56,7 +56,7 @@ public class GlobalMapName : MonoBehaviour
     {
         Option candidateMap;
         // An id with no matching option leaves the previous name and the text untouched.
-        if (QuavaVoAPIUtilities.GetOption(currentMap, out candidateMap, Locale.xx))
+        if (EndGamesAPIUtilities.GetOption(currentMap, out candidateMap, Locale.xx))
         {
             m_GlobalMapName = candidateMap.Name;
             UpdateText();
@@ -66,7 +66,7 @@ public class GlobalMapName : MonoBehaviour
     void OnSinglePlayerMapSelected(ref int mapSelected)
     {
         Option candidateMap;
-        if (QuavaVoAPIUtilities.GetOption(mapSelected, out candidateMap, Locale.xx))
+        if (EndGamesAPIUtilities.GetOption(mapSelected, out candidateMap, Locale.xx))
         {
             m_SinglePlayerMapName = candidateMap.Name;
             UpdateText();

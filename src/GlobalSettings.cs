@@ -3,7 +3,7 @@ using UnityEngine;
 using System.Collections;
 using System.IO;
 using System;
-using QuavaVoAPIModels;
+using static QuavaVoAPIModels;
 using QuavaVo.Localization;
 
 //------------------------------------------

@@ -119,7 +119,7 @@ public class HasHelpMenu : PanelUtility
 		{
 			// A player who already has the option has seen or completed this help, so the panel
 			// stays hidden.
-			if (! QuavaVoAPIUtilities.GetHasOption(UtilityOptionToTestForOnlyShowOnce))
+			if (! EndGamesAPIUtilities.GetHasOption(UtilityOptionToTestForOnlyShowOnce))
 			{
 				HelpPanelManager.BringIn(0);
 			}
@@ -134,7 +134,7 @@ public class HasHelpMenu : PanelUtility
 	{
 		if (0 != UtilityOptionToTestForOnlyShowOnce)
 		{
-			if (! QuavaVoAPIUtilities.GetHasOption(UtilityOptionToTestForOnlyShowOnce))
+			if (! EndGamesAPIUtilities.GetHasOption(UtilityOptionToTestForOnlyShowOnce))
 			{
 				int Id						= UtilityOptionToTestForOnlyShowOnce;
 				int Value					= 0;

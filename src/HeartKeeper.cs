@@ -333,7 +333,7 @@ public class HeartKeeper : MonoBehaviour
 			QuavaVoAPIModels.Option option = null;
 			// The continue cost is read from option 4513. If the user record or the option is
 			// missing, nothing happens.
-			QuavaVoAPIUtilities.GetOption(4513, out option, LocaleConstants.xx);
+			EndGamesAPIUtilities.GetOption(4513, out option, LocaleConstants.xx);
 			
 			if (userRecord != null && option != null && userRecord.PcBalance >= option.PcCost)
 			{

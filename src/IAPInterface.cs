@@ -63,14 +63,14 @@ public class IAPInterface : MonoBehaviour
 
         ///// populate products
 		
-		Dictionary<int, EndGamesAPIModels.Option> options = null;
-		Messenger<Dictionary<int, EndGamesAPIModels.Option>>.BroadcastToAllListeners("DrameLor:GetAllOptions", ref options);	// ask MainMenu for an options list
+		Dictionary<int, QuavaVoAPIModels.Option> options = null;
+		Messenger<Dictionary<int, QuavaVoAPIModels.Option>>.BroadcastToAllListeners("DrameLor:GetAllOptions", ref options);	// ask MainMenu for an options list
 		
         if (options == null || options.Count <= 0)
             return;
 
         List<string> products = new List<string>();
-        foreach (EndGamesAPIModels.Option option in options.Values)
+        foreach (QuavaVoAPIModels.Option option in options.Values)
         {
             if (option.IapCost > 0)
             {
@@ -120,10 +120,10 @@ public class IAPInterface : MonoBehaviour
 	
 	//==========================================================
 	//==========================================================	
-    static void OnPurchaseSuccess(EndGamesAPIModels.IapFinalizeRequest purchase)
+    static void OnPurchaseSuccess(QuavaVoAPIModels.IapFinalizeRequest purchase)
     {
-		EndGamesAPIModels.IapFinalizeRequest details = purchase;
-        Messenger<EndGamesAPIModels.IapFinalizeRequest>.BroadcastToAllListeners("DrameLor:FinalizePurchase", ref details);
+		QuavaVoAPIModels.IapFinalizeRequest details = purchase;
+        Messenger<QuavaVoAPIModels.IapFinalizeRequest>.BroadcastToAllListeners("DrameLor:FinalizePurchase", ref details);
     }
     static void OnPurchaseFail(string error)
     {

@@ -15,7 +15,7 @@ public class InboxItemThumbnail : MonoBehaviour
 	
 	protected string m_RequestID;
 	protected JavaScriptCommunicator.SocialRequest	m_MyRequest;
-	protected EndGamesAPIModels.FriendRecord		m_MyFriend;
+	protected QuavaVoAPIModels.FriendRecord		m_MyFriend;
 	protected int m_MyOptionID = -1;
 	
 	public delegate void ButtonPressDelegate(string requestID);
@@ -73,7 +73,7 @@ public class InboxItemThumbnail : MonoBehaviour
 	
 	void UpdateFromOption()
 	{
-		EndGamesAPIModels.Option panelOption;
+		QuavaVoAPIModels.Option panelOption;
 		if (EndGamesAPIUtilities.GetOption(m_MyOptionID, out panelOption))
 		{
 			if (null != m_ItemImage)

@@ -92,7 +92,7 @@ public class InputHandler : MonoBehaviour
       // be available yet at Start.
       ParseSettings();
 
-      if (QuavaVoAPIUtilities.GetHasOption(m_UnlockedSpellsMissionOptionID))
+      if (EndGamesAPIUtilities.GetHasOption(m_UnlockedSpellsMissionOptionID))
          m_OKToUseSpells = true;
    }
 	
@@ -881,7 +881,7 @@ public class InputHandler : MonoBehaviour
    protected void ParseSettings()
    {
       QuavaVoAPIModels.Option resOption = null;
-      if (!QuavaVoAPIUtilities.GetOption(4537, out resOption, QuavaVo.Localization.Locale.xx) || !resOption.HasExtra("touchthrust"))
+      if (!EndGamesAPIUtilities.GetOption(4537, out resOption, QuavaVo.Localization.Locale.xx) || !resOption.HasExtra("touchthrust"))
          return;
 
       List<TouchRange> touchRanges = new List<TouchRange>();

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System;
-using Constants;
+using static Constants;
 
 public class InputHandlerManager : MonoBehaviour 
 {

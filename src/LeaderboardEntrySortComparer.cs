@@ -1,5 +1,5 @@
 using System.Collections;
-using QuavaVoAPIModels;
+using static QuavaVoAPIModels;
 using UnityEngine;
 
 /// <summary>

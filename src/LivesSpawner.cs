@@ -166,8 +166,8 @@ public class LivesSpawner : Spawner
 			metadata.Metrics.Team = m_Team;
 
 			// Are we having fun yet? 
-            EndGamesAPIModels.UserRecord record = null;
-            Messenger<EndGamesAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref record);
+            QuavaVoAPIModels.UserRecord record = null;
+            Messenger<QuavaVoAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref record);
             if (record == null)
             {
                 Debug.LogWarning("userInfo not found, anonymous user.");
@@ -344,7 +344,7 @@ public class LivesSpawner : Spawner
 		metadata.UpdatePerkCooldownsOnRespawn();
 
         // Pass the options to the spawned ship (so everything has access to it if they need it much easier)
-        Messenger<Dictionary<int, EndGamesAPIModels.UserOption>>.BroadcastToAllListeners("DrameLor:GetUserOptions", ref metadata.m_PlayerOptions);
+        Messenger<Dictionary<int, QuavaVoAPIModels.UserOption>>.BroadcastToAllListeners("DrameLor:GetUserOptions", ref metadata.m_PlayerOptions);
 
 		// Set as the local player
 		Messenger<PlayerNode>.BroadcastToAllListeners("PlayerSpawned", ref metadata);
@@ -379,7 +379,7 @@ public class LivesSpawner : Spawner
             float resOffset_perShip = 0;
             int loadoutIndex = 0;
             int allyOption = 4446;
-            EndGamesAPIModels.Option Opt = null;
+            QuavaVoAPIModels.Option Opt = null;
 
             //0. ally
             EndGamesAPIUtilities.GetOption(allyOption, out Opt, Locale.xx);

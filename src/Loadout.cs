@@ -364,7 +364,7 @@ public class Loadout : uLink.MonoBehaviour
                     // for the owner's account.
                     int useCount = -1;
                     long endAccount = m_OwnerPlayerNode.Metrics.EndAccountID;
-                    float progressUsed = EndGamesAPIModels.UserOption.s_ProgressUsed;
+                    float progressUsed = QuavaVoAPIModels.UserOption.s_ProgressUsed;
                     string none = null;
                     Messenger<long, int, int, float, string>.BroadcastToAllListeners("DrameLor:SetOptionForUser", ref endAccount, ref m_Perk.m_OptionID, ref useCount, ref progressUsed, ref none);
                     Messenger<long>.BroadcastToAllListeners("DrameLor:SaveSpecificUserOptions", ref endAccount);

@@ -1,5 +1,5 @@
 using UnityEngine;
-using EndGamesAPIModels;
+using static QuavaVoAPIModels;
 
 /// <summary>
 /// Shows map vote counts and a countdown while voting is open, then the single locked map.

@@ -9,7 +9,7 @@ public class LocalizationManager : MonoBehaviour {
 	public static ENDGames.Localization.Locale CurrentLocale = ENDGames.Localization.Locale.en;
 	public static ENDGames.Localization.Locale CurrentChatLocale = ENDGames.Localization.Locale.xx;
 	public bool m_UseDebugLocale = false;
-	public static EndGamesAPIModels.Currency Currency = null;
+	public static QuavaVoAPIModels.Currency Currency = null;
 
 	public bool m_LogErrors = false;
 	public LocaleOverrides[] m_LocaleOverrides;
@@ -267,11 +267,11 @@ public class LocalizationManager : MonoBehaviour {
 		return LocalizationManager.CurrentLocale;
 	}
 
-	public static void SetCurrency(EndGamesAPIModels.Currency currency)
+	public static void SetCurrency(QuavaVoAPIModels.Currency currency)
 	{
 		if(currency == null)
 		{
-			currency = new EndGamesAPIModels.Currency()
+			currency = new QuavaVoAPIModels.Currency()
 			{
 				Code = "USD",
 				MinorUnit = 2,
@@ -282,7 +282,7 @@ public class LocalizationManager : MonoBehaviour {
 		Currency = currency;
 	}
 
-	public static EndGamesAPIModels.Currency GetCurrency()
+	public static QuavaVoAPIModels.Currency GetCurrency()
 	{
 		if(Currency == null)
 		{
@@ -408,7 +408,7 @@ public class LocalizationManager : MonoBehaviour {
         }
         else
         {
-            EndGamesAPIModels.Currency currency = LocalizationManager.GetCurrency();
+            QuavaVoAPIModels.Currency currency = LocalizationManager.GetCurrency();
             return string.Format(currency.Format, currency.Symbol, price);
         }
 	}
@@ -427,8 +427,8 @@ public class LocalizationManager : MonoBehaviour {
 		UnityEngine.Debug.Log("LoadLanguageFile: " + path);
 		var format = EndGamesAPI.ResponseFormat.JSON;
 		int seconds = 30 * 24 * 60 * 60; // One month
-		EndGamesAPIModels.ResponseDelegate onResult = OnLanguageFileLoaded;
-		Messenger<string, EndGamesAPI.ResponseFormat, int, EndGamesAPIModels.ResponseDelegate>.BroadcastToAllListeners("DrameLor:LoadDataFile", ref path, ref format, ref seconds, ref onResult);
+		QuavaVoAPIModels.ResponseDelegate onResult = OnLanguageFileLoaded;
+		Messenger<string, EndGamesAPI.ResponseFormat, int, QuavaVoAPIModels.ResponseDelegate>.BroadcastToAllListeners("DrameLor:LoadDataFile", ref path, ref format, ref seconds, ref onResult);
 	}
 
 	#region Chat languages
@@ -481,7 +481,7 @@ public class LocalizationManager : MonoBehaviour {
 
 	public static void OnLanguageFileLoaded(object response)
 	{
-		EndGamesAPIModels.DrameLorRequest request = response as EndGamesAPIModels.DrameLorRequest;
+		QuavaVoAPIModels.DrameLorRequest request = response as QuavaVoAPIModels.DrameLorRequest;
 		if(request.Success)
 		{
 			s_LocalizedStrings = request.Deserialize<Dictionary<string, string>>();

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using QuavaVo.Localization;
-using QuavaVoAPIModels;
+using static QuavaVoAPIModels;
 using UnityEngine;
 
 public class MainMenuManager : MonoBehaviour
@@ -263,7 +263,7 @@ public class MainMenuManager : MonoBehaviour
 		Messenger.AddListener(gameObject, "ShowComboPackSplash", ShowSplashForNonPremium);
 		Messenger.AddListener(gameObject, "HideComboPackSplash", HideSplashForNonPremium);
 
-		Messenger<int, QuavaVoAPI.PurchaseResponse, string, QuavaVoAPIModels.TransactionResult>.AddListener( gameObject, QuavaVoAPIMsgKeys.PurchaseResponse, OnMadePurchase );
+		Messenger<int, EndGamesAPI.PurchaseResponse, string, QuavaVoAPIModels.TransactionResult>.AddListener( gameObject, QuavaVoAPIMsgKeys.PurchaseResponse, OnMadePurchase );
 		// These three are registered without a gameObject, so they are global. They must be
 		// removed the same way in OnDisable.
 		Messenger.AddListener("ShowBundlesShopPage", ShowBundlesShopPage);
@@ -338,7 +338,7 @@ public class MainMenuManager : MonoBehaviour
 		Messenger.RemoveListener(gameObject, "ShowComboPackSplash", ShowSplashForNonPremium);
 		Messenger.RemoveListener(gameObject, "HideComboPackSplash", HideSplashForNonPremium);
 
-		Messenger<int, QuavaVoAPI.PurchaseResponse, string, QuavaVoAPIModels.TransactionResult>.RemoveListener( gameObject, QuavaVoAPIMsgKeys.PurchaseResponse, OnMadePurchase );
+		Messenger<int, EndGamesAPI.PurchaseResponse, string, QuavaVoAPIModels.TransactionResult>.RemoveListener( gameObject, QuavaVoAPIMsgKeys.PurchaseResponse, OnMadePurchase );
 		Messenger.RemoveListener("ShowBundlesShopPage", ShowBundlesShopPage);
 		Messenger.RemoveListener("ShowRunesPage", OnShowRunesPage);
 		Messenger.RemoveListener("ShowAvatarSelect", OnShowAvatarSelect);
@@ -416,7 +416,7 @@ public class MainMenuManager : MonoBehaviour
 			PopupDirector.DirectorParameters parms = new PopupDirector.DirectorParameters();
 			bool isBasicCompleted = PlayerHasPlayedBasicTutorial();
 			bool isAdvCompleted = PlayerHasPassedAdvTutorial();
-			bool isDailyAvailable = QuavaVoAPIUtilities.CanUserPlayDailyMinigame( m_CurrentUserRecord );
+			bool isDailyAvailable = EndGamesAPIUtilities.CanUserPlayDailyMinigame( m_CurrentUserRecord );
 			parms.firstTimeThisSession = MainMenuManager.m_FirstTimeThisSession;
 			parms.hasPlayedBasicTutorial = isBasicCompleted;
 			// The old "had" flags are sent to the popup director before being overwritten, so it
@@ -1468,7 +1468,7 @@ public class MainMenuManager : MonoBehaviour
 		// so tutorials count as done until then.
 		if ( m_CurrentUserRecord != null )
 		{
-			return QuavaVoAPIUtilities.GetHasOption( optionID );
+			return EndGamesAPIUtilities.GetHasOption( optionID );
 		}
 		return defaultIfNotLoaded;
 	}
@@ -1997,18 +1997,18 @@ public class MainMenuManager : MonoBehaviour
 	}
 
 	//-------------------------------------------------------------
-	private void OnMadePurchase(ref int optionID, ref QuavaVoAPI.PurchaseResponse response, ref string message, ref QuavaVoAPIModels.TransactionResult result)
+	private void OnMadePurchase(ref int optionID, ref EndGamesAPI.PurchaseResponse response, ref string message, ref QuavaVoAPIModels.TransactionResult result)
 	{
 		switch (response)
 		{
-			case QuavaVoAPI.PurchaseResponse.ALREADY_OWNED:
+			case EndGamesAPI.PurchaseResponse.ALREADY_OWNED:
 				ShowMessageBox(string.Empty, string.Empty,  LocalizationManager.Translate("Purchasing_Itemisalreadyowned"), LocalizationManager.Translate("UImainmenuassets_OK"));
 				break;
-			case QuavaVoAPI.PurchaseResponse.NOT_ENOUGH_CASH:
+			case EndGamesAPI.PurchaseResponse.NOT_ENOUGH_CASH:
 				ShowMessageBox(string.Empty, string.Empty, LocalizationManager.Translate("Purchasing_Youdonthaveenoughmoney"), LocalizationManager.Translate("UImainmenuassets_OK"));
 				break;
-			case QuavaVoAPI.PurchaseResponse.FAILED:
-			case QuavaVoAPI.PurchaseResponse.NOT_FOUND:
+			case EndGamesAPI.PurchaseResponse.FAILED:
+			case EndGamesAPI.PurchaseResponse.NOT_FOUND:
 				// Failed and not-found purchases show the server's message as is.
 				ShowMessageBox(string.Empty, string.Empty, message, LocalizationManager.Translate("UImainmenuassets_OK"));
 				break;
@@ -2022,12 +2022,12 @@ public class MainMenuManager : MonoBehaviour
 	}
 
 	//-------------------------------------------------------------
-	private void OnPurchaseSuccess(ref int optionID, ref QuavaVoAPI.PurchaseResponse response, ref string message, ref QuavaVoAPIModels.TransactionResult result)
+	private void OnPurchaseSuccess(ref int optionID, ref EndGamesAPI.PurchaseResponse response, ref string message, ref QuavaVoAPIModels.TransactionResult result)
 	{
 		//booleans would be true if there exists at least one uncolored item in the list
 		//cases set to false if the "uncolored item" which was detected was just the base skin
 		QuavaVoAPIModels.Option option = null;
-		QuavaVoAPIUtilities.GetOption(optionID, out option);
+		EndGamesAPIUtilities.GetOption(optionID, out option);
 		if (option != null && option.Type== "ship")
 		{
 			//colors
@@ -2044,7 +2044,7 @@ public class MainMenuManager : MonoBehaviour
 					if (skinInfo.optionID != optionID)
 					{
 						QuavaVoAPIModels.Option skinOption = null;
-						if (QuavaVoAPIUtilities.GetOption(skinInfo.optionID, out skinOption) && skinOption.Visible)			
+						if (EndGamesAPIUtilities.GetOption(skinInfo.optionID, out skinOption) && skinOption.Visible)			
 						{
 							uc = true;
 							break;
@@ -2061,7 +2061,7 @@ public class MainMenuManager : MonoBehaviour
 			// Avatar options 0, 1 and 4341 are not counted.
 			foreach (QuavaVoAPIModels.Option avatarOption in avatarOptions.Values)
 			{
-				if ((QuavaVoAPIUtilities.GetHasOption(avatarOption.OptionID)) && (avatarOption.OptionID > 1) && (avatarOption.OptionID != 4341))
+				if ((EndGamesAPIUtilities.GetHasOption(avatarOption.OptionID)) && (avatarOption.OptionID > 1) && (avatarOption.OptionID != 4341))
 				{
 					ua = true;
 					break;
@@ -2098,7 +2098,7 @@ public class MainMenuManager : MonoBehaviour
 		foreach ( QuavaVoAPIModels.UserOptionUpdate updated in optionList.Updates )
 		{
 			QuavaVoAPIModels.Option option = null;
-			if ( QuavaVoAPIUtilities.GetOption( updated.UserOption.OptionID, out option ) && updated.CountDelta > 0 )
+			if ( EndGamesAPIUtilities.GetOption( updated.UserOption.OptionID, out option ) && updated.CountDelta > 0 )
 			{
 				if(option.Type == "ship")
 				{

@@ -1,6 +1,6 @@
 using System;
 using System.Collections;
-using QuavaVoAPIModels;
+using static QuavaVoAPIModels;
 
 /// <summary>
 /// Orders zone options by ascending OptionID. Both arguments must be Option or the cast throws.

@@ -1,5 +1,5 @@
 using UnityEngine;
-using QuavaVoAPIModels;
+using static QuavaVoAPIModels;
 using QuavaVo.Localization;
 
 /// <summary>
@@ -79,7 +79,7 @@ public class MasteryThumbnail : MonoBehaviour
 			Messenger.AddListener(gameObject, "DrameLor:UserInfoRefreshed", OnLoadUserOptions);
 			Messenger.AddListener(gameObject, "DrameLor:LoadUserInfoComplete", OnLoadUserOptions);
 			Messenger.AddListener(gameObject, "DrameLor:LoadOptionsComplete", OnLoadOptionsComplete);
-			Messenger<int, QuavaVoAPI.PurchaseResponse, string, TransactionResult>.AddListener(gameObject, "DrameLor:PurchaseResponse", OnMadePurchase);
+			Messenger<int, EndGamesAPI.PurchaseResponse, string, TransactionResult>.AddListener(gameObject, "DrameLor:PurchaseResponse", OnMadePurchase);
 			controlsAreDirty = true;
 		}
 	}
@@ -92,7 +92,7 @@ public class MasteryThumbnail : MonoBehaviour
 			Messenger.RemoveListener(gameObject, "DrameLor:UserInfoRefreshed", OnLoadUserOptions);
 			Messenger.RemoveListener(gameObject, "DrameLor:LoadUserInfoComplete", OnLoadUserOptions);
 			Messenger.RemoveListener(gameObject, "DrameLor:LoadOptionsComplete", OnLoadOptionsComplete);
-			Messenger<int, QuavaVoAPI.PurchaseResponse, string, TransactionResult>.RemoveListener(gameObject, "DrameLor:PurchaseResponse", OnMadePurchase);
+			Messenger<int, EndGamesAPI.PurchaseResponse, string, TransactionResult>.RemoveListener(gameObject, "DrameLor:PurchaseResponse", OnMadePurchase);
 		}
 	}
 
@@ -119,7 +119,7 @@ public class MasteryThumbnail : MonoBehaviour
 		}
 	}	
 
-	private void OnMadePurchase(ref int optionID, ref QuavaVoAPI.PurchaseResponse response, ref string message, ref QuavaVoAPIModels.TransactionResult result)
+	private void OnMadePurchase(ref int optionID, ref EndGamesAPI.PurchaseResponse response, ref string message, ref QuavaVoAPIModels.TransactionResult result)
 	{
 		RefreshOwnedStatus();
 	}
@@ -150,13 +150,13 @@ public class MasteryThumbnail : MonoBehaviour
 		if (optionID >= 0)
 		{
 			Option tempOption = null;
-			if (QuavaVoAPIUtilities.GetOption(optionID, out tempOption, Locale.xx) && QuavaVoAPIUtilities.HasAnyTier(tempOption.UserValues))
+			if (EndGamesAPIUtilities.GetOption(optionID, out tempOption, Locale.xx) && EndGamesAPIUtilities.HasAnyTier(tempOption.UserValues))
 			{
 				isOwned = true;
 			}
 
 			int xp, mastery, minMasteryXP, maxMasteryXP;
-			QuavaVoAPIUtilities.GetMasteryInfo(optionID, out xp, out mastery, out minMasteryXP, out maxMasteryXP);
+			EndGamesAPIUtilities.GetMasteryInfo(optionID, out xp, out mastery, out minMasteryXP, out maxMasteryXP);
 			SetMasteryLevel(mastery);
 			if (null != textXp)
 			{

@@ -1,5 +1,5 @@
 using System.Collections;
-using QuavaVoAPIModels;
+using static QuavaVoAPIModels;
 
 public class MasteryThumbnailSortComparer : IComparer
 {

@@ -20,7 +20,7 @@ public class MetricsAPI : MonoBehaviour
         public string ApiKey = string.Empty;
         public bool LogEvents = true;
         public bool ForIpad = false;
-        public QuavaVoAPI.Environment Environment;
+        public EndGamesAPI.Environment Environment;
     }
 
     public bool m_MetricsEnabled = true;
@@ -324,19 +324,19 @@ public class MetricsAPI : MonoBehaviour
             // The game type name is the key and the area is the value. Each option below is added
             // only if its lookup succeeds.
             eventValues.Add(gameType.ToString(), s_PendingArea);
-            if (QuavaVoAPIUtilities.GetOption(playerInfo.SelectedShip, out option, QuavaVo.Localization.Locale.xx))
+            if (EndGamesAPIUtilities.GetOption(playerInfo.SelectedShip, out option, QuavaVo.Localization.Locale.xx))
             {
                 eventValues.Add("Dragon", option.MetricKey);
             }
-            if (QuavaVoAPIUtilities.GetOption(playerInfo.SelectedShipSkin, out option, QuavaVo.Localization.Locale.xx))
+            if (EndGamesAPIUtilities.GetOption(playerInfo.SelectedShipSkin, out option, QuavaVo.Localization.Locale.xx))
             {
                 eventValues.Add("DragonSkin", option.MetricKey);
             }
-            if (QuavaVoAPIUtilities.GetOption(playerInfo.SelectedWeapon, out option, QuavaVo.Localization.Locale.xx))
+            if (EndGamesAPIUtilities.GetOption(playerInfo.SelectedWeapon, out option, QuavaVo.Localization.Locale.xx))
             {
                 eventValues.Add("Weapon", option.MetricKey);
             }
-            if (QuavaVoAPIUtilities.GetOption(playerInfo.SelectedAvatar, out option, QuavaVo.Localization.Locale.xx))
+            if (EndGamesAPIUtilities.GetOption(playerInfo.SelectedAvatar, out option, QuavaVo.Localization.Locale.xx))
             {
                 eventValues.Add("Avatar", option.MetricKey);
             }
@@ -368,7 +368,7 @@ public class MetricsAPI : MonoBehaviour
         }
     }
 
-    public static void FinishMatch(float matchLength, int winningTeam, bool conceded, System.Collections.ArrayList players, QuavaVoAPI.QueuedRequest request)
+    public static void FinishMatch(float matchLength, int winningTeam, bool conceded, System.Collections.ArrayList players, EndGamesAPI.QueuedRequest request)
     {
 		if (!s_MetricsEnabled || !uLink.Network.isServerOrCellServer)
 		{
@@ -420,7 +420,7 @@ public class MetricsAPI : MonoBehaviour
 
 		// The queued request goes with the match so the backend listener can send it with the
 		// save.
-		Messenger<QuavaVoAPIModels.SaveMatch, QuavaVoAPI.QueuedRequest>.BroadcastToAllListeners("DrameLor:MetricsSaveMatch", ref match, ref request);
+		Messenger<QuavaVoAPIModels.SaveMatch, EndGamesAPI.QueuedRequest>.BroadcastToAllListeners("DrameLor:MetricsSaveMatch", ref match, ref request);
     }
 
     public static void SetMatchID(long matchID)
@@ -517,7 +517,7 @@ public class MetricsAPI : MonoBehaviour
         }
 
         QuavaVoAPIModels.Option option = null;
-        if (QuavaVoAPIUtilities.GetOption(optionID, out option, QuavaVo.Localization.Locale.xx))
+        if (EndGamesAPIUtilities.GetOption(optionID, out option, QuavaVo.Localization.Locale.xx))
         {
             double cost = 0;
             string currency = null;
@@ -565,20 +565,20 @@ public class MetricsAPI : MonoBehaviour
         }
     }
 
-    public static void LogInGamePurchase(int optionID, QuavaVoAPI.CurrencyType currency)
+    public static void LogInGamePurchase(int optionID, EndGamesAPI.CurrencyType currency)
     {
         // Purchases made with real money are reported by LogIapPurchase, so they are skipped here.
-        if (!s_MetricsEnabled || QuavaVoAPI.CurrencyType.IAP == currency)
+        if (!s_MetricsEnabled || EndGamesAPI.CurrencyType.IAP == currency)
         {
             return;
         }
 
         QuavaVoAPIModels.Option option = null;
-        if (QuavaVoAPIUtilities.GetOption(optionID, out option, QuavaVo.Localization.Locale.xx))
+        if (EndGamesAPIUtilities.GetOption(optionID, out option, QuavaVo.Localization.Locale.xx))
         {
             float localCurrency;
             // Every currency other than PC is priced with IgcCost.
-            if (QuavaVoAPI.CurrencyType.PC == currency)
+            if (EndGamesAPI.CurrencyType.PC == currency)
             {
                 localCurrency = (float)option.PcCost;
             } 
@@ -695,12 +695,12 @@ public class MetricsAPI : MonoBehaviour
         if (null != settingsList)
         {
             PlatformExtraInfo.Platform platform = PlatformExtraInfo.GetPlatform(true);
-            QuavaVoAPI.Environment environment = QuavaVoAPI.s_Instance.m_Environment;
+            EndGamesAPI.Environment environment = EndGamesAPI.s_Instance.m_Environment;
             bool isIpad = PlatformExtraInfo.IsIpad();
             foreach (MetricsApiSettings settings in settingsList)
             {
                 if (settings.Platform == platform
-                    && (settings.Environment == QuavaVoAPI.Environment.Default || settings.Environment == environment)
+                    && (settings.Environment == EndGamesAPI.Environment.DEFAULT || settings.Environment == environment)
                     && (apiSettings == null || (isIpad && settings.ForIpad)))
                 {
                     apiSettings = settings;

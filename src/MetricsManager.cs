@@ -621,8 +621,8 @@ public class MetricsManager
 			{
 				Constants.Achievements firstWinOfTheDay = Constants.Achievements.FirstWinOfTheDay;
 				int tempID =(int)firstWinOfTheDay;
-				EndGamesAPIModels.UserOption optionInstance = null;
-				Messenger<long,int,EndGamesAPIModels.UserOption>.BroadcastToAllListeners("DrameLor:GetSpecificUserOption", ref EndAccountID, ref tempID, ref optionInstance);
+				QuavaVoAPIModels.UserOption optionInstance = null;
+				Messenger<long,int,QuavaVoAPIModels.UserOption>.BroadcastToAllListeners("DrameLor:GetSpecificUserOption", ref EndAccountID, ref tempID, ref optionInstance);
 				
 				
 				bool grant = true;
@@ -729,9 +729,9 @@ public class MetricsManager
 				AfkVal = -5;
 
 				// Tell API server we did this, we need to ban if necessary
-				EndGamesAPIModels.ResponseDelegate handler = new EndGamesAPIModels.ResponseDelegate(OnLoadDragonPlayerStats);
+				QuavaVoAPIModels.ResponseDelegate handler = new QuavaVoAPIModels.ResponseDelegate(OnLoadDragonPlayerStats);
 				int gameId = 0;
-				Messenger<long,int,EndGamesAPIModels.ResponseDelegate>.BroadcastToAllListeners("DrameLor:LoadDragonPlayerStats", ref EndAccountID, ref gameId, ref handler);
+				Messenger<long,int,QuavaVoAPIModels.ResponseDelegate>.BroadcastToAllListeners("DrameLor:LoadDragonPlayerStats", ref EndAccountID, ref gameId, ref handler);
 			}
 		}
 
@@ -794,9 +794,9 @@ public class MetricsManager
 		
 		foreach(PlayerNode player in Players)
 		{
-			EndGamesAPIModels.UserRecord userInfo = null; // single player data
+			QuavaVoAPIModels.UserRecord userInfo = null; // single player data
 
-			Messenger<long,EndGamesAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetSpecificUserInfo",
+			Messenger<long,QuavaVoAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetSpecificUserInfo",
 				ref player.Metrics.EndAccountID, ref userInfo);
 			
 			if (!player.m_IsBot)
@@ -1131,8 +1131,8 @@ public class MetricsManager
 		int winningTeam = -1;
 		Messenger<int>.BroadcastToAllListeners(MsgKeys.GetWinningTeam, ref winningTeam);
 		
-		EndGamesAPIModels.UserRecord myUser = null; // single player data
-		Messenger<long,EndGamesAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetSpecificUserInfo", ref EndAccountID, ref myUser);
+		QuavaVoAPIModels.UserRecord myUser = null; // single player data
+		Messenger<long,QuavaVoAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetSpecificUserInfo", ref EndAccountID, ref myUser);
 		if (myUser == null)
 		{
 			yield break;
@@ -1155,8 +1155,8 @@ public class MetricsManager
 					{
 						if (ExistingPlayer.Metrics.Team != Team)
 						{
-							EndGamesAPIModels.UserRecord userInfo = null; // single player data
-							Messenger<long,EndGamesAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetSpecificUserInfo", ref ExistingPlayer.Metrics.EndAccountID, ref userInfo);
+							QuavaVoAPIModels.UserRecord userInfo = null; // single player data
+							Messenger<long,QuavaVoAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetSpecificUserInfo", ref ExistingPlayer.Metrics.EndAccountID, ref userInfo);
 							if (userInfo != null)
 							{
 								// Don't rate against low-level opponents unless we are low level too
@@ -1283,7 +1283,7 @@ public class MetricsManager
 	
 	protected void AddScore_Achievement(UnlockedAchievement AchievementInstance, int Count = 1)
 	{
-		EndGamesAPIModels.Option achievementOption;
+		QuavaVoAPIModels.Option achievementOption;
 		if (EndGamesAPIUtilities.GetOption(AchievementInstance.OptionID, out achievementOption, Locale.xx))
 		{
 			Score += (int)achievementOption.AchievementScore * Count;  
@@ -1358,7 +1358,7 @@ public class MetricsManager
 	
 	private class PlayerRatingInfo
 	{
-		public EndGamesAPIModels.UserRecord userInfo;
+		public QuavaVoAPIModels.UserRecord userInfo;
 		public PlayerNode playerNode;
 		
 		public bool leaver;
@@ -1439,8 +1439,8 @@ public class MetricsManager
 	
 	private void OnLoadDragonPlayerStats(object objResponse)
 	{
-		EndGamesAPIModels.PlayerStatsResponse response = (objResponse as EndGamesAPIModels.PlayerStatsResponse);
-		EndGamesAPIModels.PlayerStats playerStatsForDragon = response.Stats;
+		QuavaVoAPIModels.PlayerStatsResponse response = (objResponse as QuavaVoAPIModels.PlayerStatsResponse);
+		QuavaVoAPIModels.PlayerStats playerStatsForDragon = response.Stats;
 		// Responses for another account, or with no stats, are ignored and no ban is issued.
 		if (playerStatsForDragon != null && playerStatsForDragon.EndAccountID == EndAccountID)
 		{

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using ENDGames.UI;
 using ENDGames.Localization;
-using EndGamesAPIModels;
+using static QuavaVoAPIModels;
 
 public class MissionManager : MonoBehaviour {
 

@@ -124,7 +124,7 @@ public class MobileObjectivePopup : UnityEngine.MonoBehaviour
                     else
                     {
                         string ActLongName = string.Empty;
-                        EndGamesAPIModels.Option ActOption = EndGamesAPIUtilities.GetActOption(GlobalSettings.sAdventureAct);
+                        QuavaVoAPIModels.Option ActOption = EndGamesAPIUtilities.GetActOption(GlobalSettings.sAdventureAct);
                         if (null != ActOption)
                         {
                             ActLongName = ActOption.LongName;
@@ -147,7 +147,7 @@ public class MobileObjectivePopup : UnityEngine.MonoBehaviour
                     else
                     {
                         string StageLongName = string.Empty;
-                        EndGamesAPIModels.Option QuestOption = EndGamesAPIUtilities.GetStageOption(GlobalSettings.sAdventureAct, GlobalSettings.sAdventureStage);
+                        QuavaVoAPIModels.Option QuestOption = EndGamesAPIUtilities.GetStageOption(GlobalSettings.sAdventureAct, GlobalSettings.sAdventureStage);
                         if (null != QuestOption)
                         {
                             StageLongName = QuestOption.LongName;
@@ -168,7 +168,7 @@ public class MobileObjectivePopup : UnityEngine.MonoBehaviour
                 if (null != MissionPanel.MissionStageTitleText)
                 {
                     string StageName = string.Empty;
-                    EndGamesAPIModels.Option QuestOption = EndGamesAPIUtilities.GetStageOption(GlobalSettings.sAdventureAct, GlobalSettings.sAdventureStage);
+                    QuavaVoAPIModels.Option QuestOption = EndGamesAPIUtilities.GetStageOption(GlobalSettings.sAdventureAct, GlobalSettings.sAdventureStage);
                     if (null != QuestOption)
                     {
                         StageName = QuestOption.Name;

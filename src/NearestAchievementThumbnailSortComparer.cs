@@ -1,5 +1,5 @@
 using System.Collections;
-using EndGamesAPIModels;
+using static QuavaVoAPIModels;
 
 /// <summary>
 /// Sorting comparer for achievement thumbnails based on unlocked and repeatable status.

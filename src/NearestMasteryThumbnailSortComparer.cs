@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections;
-using PanelLord;
+using static PanelLord;
 
 /// <summary>
 /// Orders mastery entries: unfinished ones with some XP come first, then the closest to the next

@@ -165,8 +165,8 @@ public class NetworkLobby_Client : NetworkLobbyPeer
 		Messenger<HashSet<int>>.AddListener( gameObject, MsgKeys.GetFreeShipList, OnGetFreeShipList );
 		Messenger<HashSet<int>>.AddListener( gameObject, MsgKeys.GetFreeWeaponList, OnGetFreeWeaponList );
 		Messenger<HashSet<int>>.AddListener( gameObject, MsgKeys.GetFreeAvatarList, OnGetFreeAvatarList );
-		Messenger <int, EndGamesAPI.PurchaseResponse, string, EndGamesAPIModels.TransactionResult> .AddListener( gameObject, "DrameLor:PurchaseResponse", OnMadePurchase );
-		Messenger<EndGamesAPIModels.CombineTierResponse, long, int, int>.AddListener( gameObject, "DrameLor:CombineTierResponse", OnCombineTierResponse );
+		Messenger <int, EndGamesAPI.PurchaseResponse, string, QuavaVoAPIModels.TransactionResult> .AddListener( gameObject, "DrameLor:PurchaseResponse", OnMadePurchase );
+		Messenger<QuavaVoAPIModels.CombineTierResponse, long, int, int>.AddListener( gameObject, "DrameLor:CombineTierResponse", OnCombineTierResponse );
 		Messenger.AddListener( gameObject, MsgKeys.RequestJoinOfflineQueue, OnRequestJoinOfflineQueue );
 		Messenger<int>.AddListener( gameObject, "SinglePlayerMapSelected", OnMapSelected );
 		Messenger<long>.AddListener( gameObject, "RequestInviteToParty", OnRequestInviteToParty );
@@ -234,8 +234,8 @@ public class NetworkLobby_Client : NetworkLobbyPeer
 		Messenger<HashSet<int>>.RemoveListener( gameObject, MsgKeys.GetFreeShipList, OnGetFreeShipList );
 		Messenger<HashSet<int>>.RemoveListener( gameObject, MsgKeys.GetFreeWeaponList, OnGetFreeWeaponList );
 		Messenger<HashSet<int>>.RemoveListener( gameObject, MsgKeys.GetFreeAvatarList, OnGetFreeAvatarList );
-		Messenger <int, EndGamesAPI.PurchaseResponse, string, EndGamesAPIModels.TransactionResult> .RemoveListener( gameObject, "DrameLor:PurchaseResponse", OnMadePurchase );
-		Messenger<EndGamesAPIModels.CombineTierResponse, long, int, int>.RemoveListener( gameObject, "DrameLor:CombineTierResponse", OnCombineTierResponse );
+		Messenger <int, EndGamesAPI.PurchaseResponse, string, QuavaVoAPIModels.TransactionResult> .RemoveListener( gameObject, "DrameLor:PurchaseResponse", OnMadePurchase );
+		Messenger<QuavaVoAPIModels.CombineTierResponse, long, int, int>.RemoveListener( gameObject, "DrameLor:CombineTierResponse", OnCombineTierResponse );
 		Messenger.RemoveListener( gameObject, MsgKeys.RequestJoinOfflineQueue, OnRequestJoinOfflineQueue );
 		Messenger<int>.RemoveListener( gameObject, "SinglePlayerMapSelected", OnMapSelected );
 		Messenger<long>.RemoveListener( gameObject, "RequestInviteToParty", OnRequestInviteToParty );
@@ -277,8 +277,8 @@ public class NetworkLobby_Client : NetworkLobbyPeer
 	// Overridden Lobby Functions
 	protected override bool ConnectToLobby()
 	{
-		EndGamesAPIModels.GameRecord gameInfo = null;
-		Messenger<EndGamesAPIModels.GameRecord>.BroadcastToAllListeners("DrameLor:GetGameInfo", ref gameInfo);
+		QuavaVoAPIModels.GameRecord gameInfo = null;
+		Messenger<QuavaVoAPIModels.GameRecord>.BroadcastToAllListeners("DrameLor:GetGameInfo", ref gameInfo);
 		// This polls every 0.01 s until game info is available, returning false meanwhile. Invoke
 		// looks the method up by name, so renaming ConnectToLobby breaks the retry.
 		if (null == gameInfo)
@@ -1567,9 +1567,9 @@ public class NetworkLobby_Client : NetworkLobbyPeer
 	void UsedOption( int optionID )
 	{
 		// Update Local Option
-		EndGamesAPIModels.UserOptionUpdateList list = new EndGamesAPIModels.UserOptionUpdateList();
-		list.Updates = new List<EndGamesAPIModels.UserOptionUpdate>();
-		EndGamesAPIModels.UserOptionUpdate update = new EndGamesAPIModels.UserOptionUpdate();
+		QuavaVoAPIModels.UserOptionUpdateList list = new QuavaVoAPIModels.UserOptionUpdateList();
+		list.Updates = new List<QuavaVoAPIModels.UserOptionUpdate>();
+		QuavaVoAPIModels.UserOptionUpdate update = new QuavaVoAPIModels.UserOptionUpdate();
 		list.Updates.Add(update);
 
 		// The cached count is decremented locally without going below zero, and listeners receive
@@ -1577,7 +1577,7 @@ public class NetworkLobby_Client : NetworkLobbyPeer
 		update.CountDelta = -1;
 		update.ProgressChanged = false;
 		update.UnlockChanged = false;
-		Messenger<int, EndGamesAPIModels.UserOption>.BroadcastToAllListeners( "DrameLor:GetUserOption", ref optionID, ref update.UserOption );
+		Messenger<int, QuavaVoAPIModels.UserOption>.BroadcastToAllListeners( "DrameLor:GetUserOption", ref optionID, ref update.UserOption );
 		if ( null != update.UserOption )
 		{
 			// Note: This might not be needed because we're probably about to receive an update from the server...
@@ -1586,7 +1586,7 @@ public class NetworkLobby_Client : NetworkLobbyPeer
 				update.UserOption.Count--;
 			}
 
-			Messenger<EndGamesAPIModels.UserOptionUpdateList>.BroadcastToAllListeners( "DrameLor:UserOptionsUpdated", ref list );
+			Messenger<QuavaVoAPIModels.UserOptionUpdateList>.BroadcastToAllListeners( "DrameLor:UserOptionsUpdated", ref list );
 		}
 	}
 
@@ -2028,7 +2028,7 @@ public class NetworkLobby_Client : NetworkLobbyPeer
 	                    for (int skinIter = 0; skinIter < shipInfo.skinInfo.Length; ++skinIter)
 	                    {
 	                        PlayerShipListUI.SSkinInfo skinInfo = shipInfo.skinInfo[skinIter];
-	                        EndGamesAPIModels.Option skinOption;
+	                        QuavaVoAPIModels.Option skinOption;
 	                        if ( EndGamesAPIUtilities.GetOption( skinInfo.optionID, out skinOption, ENDGames.Localization.Locale.xx ) && skinOption.Visible )
 	                        {
 	                            unlockedSkins.Add( skinIter );
@@ -2350,8 +2350,8 @@ public class NetworkLobby_Client : NetworkLobbyPeer
 			// map vote is off.
 			if (!m_GlobalMapVoteEnabled)
 			{
-				EndGamesAPIModels.UserRecord userInfo = null;
-				Messenger<EndGamesAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref userInfo);
+				QuavaVoAPIModels.UserRecord userInfo = null;
+				Messenger<QuavaVoAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref userInfo);
 				if (userInfo != null && userInfo.IsDeveloper)
 				{
 					UIPanel menuPanel = null;
@@ -2611,7 +2611,7 @@ public class NetworkLobby_Client : NetworkLobbyPeer
 		optionIDs = m_AvailableAvatars;
 	}
 
-	void OnMadePurchase( ref int optionID, ref EndGamesAPI.PurchaseResponse response, ref string message, ref EndGamesAPIModels.TransactionResult result )
+	void OnMadePurchase( ref int optionID, ref EndGamesAPI.PurchaseResponse response, ref string message, ref QuavaVoAPIModels.TransactionResult result )
 	{
 		if ( response == EndGamesAPI.PurchaseResponse.SUCCESS )
 		{
@@ -2619,7 +2619,7 @@ public class NetworkLobby_Client : NetworkLobbyPeer
 		}
 	}
 
-	void OnCombineTierResponse( ref EndGamesAPIModels.CombineTierResponse response, ref long endAccountID, ref int optionID, ref int parentID )
+	void OnCombineTierResponse( ref QuavaVoAPIModels.CombineTierResponse response, ref long endAccountID, ref int optionID, ref int parentID )
 	{
 		if ( response.success )
 		{
@@ -2682,8 +2682,8 @@ public class NetworkLobby_Client : NetworkLobbyPeer
 
 		ClearLocalPlayerSettings();
 		Messenger.BroadcastToAllListeners( MsgKeys.JoinedLobbyQueue );
-		EndGamesAPIModels.UserRecord userInfo = null;
-		Messenger<EndGamesAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref userInfo);
+		QuavaVoAPIModels.UserRecord userInfo = null;
+		Messenger<QuavaVoAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref userInfo);
         // ID 0 must be set before AddPlayer, so the entry is marked local and m_OurTeam is taken
         // from it.
         m_OurID = 0;
@@ -2721,7 +2721,7 @@ public class NetworkLobby_Client : NetworkLobbyPeer
 			for ( int i = 0; i < GlobalSettings.sAdventureRequiredOptions.Length; ++i )
 			{
 				int index = 0;
-				EndGamesAPIModels.Option option;
+				QuavaVoAPIModels.Option option;
 				if ( EndGamesAPIUtilities.GetOption( GlobalSettings.sAdventureRequiredOptions[i], out option, ENDGames.Localization.Locale.xx ) )
 				{
 					if ( option.Type == "ship" )
@@ -2752,7 +2752,7 @@ public class NetworkLobby_Client : NetworkLobbyPeer
 		bool showMapVotePanel = OfflineManager.IsOfflineMode();
 		if (showMapVotePanel && !TutorialManager.IsTutorialActive() && string.IsNullOrEmpty( GlobalSettings.sAdventureMapName ) )
 		{
-			EndGamesAPIModels.Option[] levels = Utilities.GetMapList(false);
+			QuavaVoAPIModels.Option[] levels = Utilities.GetMapList(false);
 			// With a single map there is nothing to vote on, so it is selected directly.
 			if (levels.Length == 1)
 			{
@@ -2777,7 +2777,7 @@ public class NetworkLobby_Client : NetworkLobbyPeer
 
 		// Set the ship if Singleplayer ARAM mode. Might change this into its own callback later.
 		int lastShip = -1;
-		EndGamesAPIModels.Option option;
+		QuavaVoAPIModels.Option option;
 		// Only maps with the "rndship" extra force a ship. Otherwise -1 is broadcast, and
 		// OnSetLobbyShipType ignores negative values, so the current ship stays.
 		if (EndGamesAPIUtilities.GetOption(selectedMapID, out option, ENDGames.Localization.Locale.xx) && option.HasExtra("rndship"))
@@ -2799,8 +2799,8 @@ public class NetworkLobby_Client : NetworkLobbyPeer
 		for (int i = 0; i < numIds; ++i)
 		{
 			int id = optionIds[i];
-			EndGamesAPIModels.UserOption option = null;
-			Messenger<int, EndGamesAPIModels.UserOption>.BroadcastToAllListeners("DrameLor:GetUserOption", ref id, ref option);
+			QuavaVoAPIModels.UserOption option = null;
+			Messenger<int, QuavaVoAPIModels.UserOption>.BroadcastToAllListeners("DrameLor:GetUserOption", ref id, ref option);
 			if (option == null) continue;
 
 			// Each unlocked ship enters the pool once per unit of its Count, plus once per unit of
@@ -2813,7 +2813,7 @@ public class NetworkLobby_Client : NetworkLobbyPeer
 			}
 
 			// Check the Buy To Unlock designation and give a weight to the chance to select ship
-			EndGamesAPIModels.UserOption trial = null;
+			QuavaVoAPIModels.UserOption trial = null;
 			if (option.Children != null && option.Children.TryGetValue(5611, out trial))
 			{
 				for (int j = 0; j < trial.Count; ++j)
@@ -2859,11 +2859,11 @@ public class NetworkLobby_Client : NetworkLobbyPeer
 	void BuildAvailableSelectionList( string type, out HashSet<int> list )
 	{
 		list = new HashSet<int>();
-		Dictionary<int, EndGamesAPIModels.Option> options = null;
-		Messenger<string, Dictionary<int, EndGamesAPIModels.Option>>.BroadcastToAllListeners( "DrameLor:GetOptionsByType", ref type, ref options );
+		Dictionary<int, QuavaVoAPIModels.Option> options = null;
+		Messenger<string, Dictionary<int, QuavaVoAPIModels.Option>>.BroadcastToAllListeners( "DrameLor:GetOptionsByType", ref type, ref options );
 		// The options lookup must fill the dictionary, or the loop throws. Only auto-set options
 		// are kept.
-		foreach (EndGamesAPIModels.Option option in options.Values)
+		foreach (QuavaVoAPIModels.Option option in options.Values)
 		{
 			if (option.AutoSet)
 			{
@@ -2875,9 +2875,9 @@ public class NetworkLobby_Client : NetworkLobbyPeer
 	void BuildAvailableSelectionList( string type, out List<int> list )
 	{
 		list = new List<int>();
-		Dictionary<int, EndGamesAPIModels.Option> options = null;
-		Messenger<string, Dictionary<int, EndGamesAPIModels.Option>>.BroadcastToAllListeners( "DrameLor:GetOptionsByType", ref type, ref options );
-		foreach (EndGamesAPIModels.Option option in options.Values)
+		Dictionary<int, QuavaVoAPIModels.Option> options = null;
+		Messenger<string, Dictionary<int, QuavaVoAPIModels.Option>>.BroadcastToAllListeners( "DrameLor:GetOptionsByType", ref type, ref options );
+		foreach (QuavaVoAPIModels.Option option in options.Values)
 		{
 			// Only allow "free" ships
 			if (option.AutoSet)
@@ -2890,9 +2890,9 @@ public class NetworkLobby_Client : NetworkLobbyPeer
 	void AddUnlockedShips(ref List<int> list)
 	{
 		string ship = "ship";
-		Dictionary<int, EndGamesAPIModels.Option> options = null;
-		Messenger<string, Dictionary<int, EndGamesAPIModels.Option>>.BroadcastToAllListeners( "DrameLor:GetOptionsByType", ref ship, ref options );
-		foreach (EndGamesAPIModels.Option option in options.Values)
+		Dictionary<int, QuavaVoAPIModels.Option> options = null;
+		Messenger<string, Dictionary<int, QuavaVoAPIModels.Option>>.BroadcastToAllListeners( "DrameLor:GetOptionsByType", ref ship, ref options );
+		foreach (QuavaVoAPIModels.Option option in options.Values)
 		{
 			// A ship is unlocked if it is auto-set, has any tier, or the client runs as dev,
 			// unless it carries "hideAlways".
@@ -3298,9 +3298,9 @@ public class NetworkLobby_Client : NetworkLobbyPeer
 		long localPlayerId = -1L;
 		Messenger<long>.BroadcastToAllListeners("DrameLor:GetLocalAccountID", ref localPlayerId);
 		// Only user options are reloaded.
-		var flags = new EndGamesAPIModels.LoadAccountFlags(false, false);
+		var flags = new QuavaVoAPIModels.LoadAccountFlags(false, false);
 		flags.Options = true;
-		Messenger<long, EndGamesAPIModels.LoadAccountFlags>.BroadcastToAllListeners( "DrameLor:LoadAccount", ref localPlayerId, ref flags );
+		Messenger<long, QuavaVoAPIModels.LoadAccountFlags>.BroadcastToAllListeners( "DrameLor:LoadAccount", ref localPlayerId, ref flags );
 	}
 	
 	void AutoSelectWeaponSkin( int weaponID )
@@ -3382,7 +3382,7 @@ public class NetworkLobby_Client : NetworkLobbyPeer
 				// The notice is suppressed while the menu is in the Intro state.
 				if (gameState != MenuState.Intro)
 				{
-					EndGamesAPIModels.Option mapOption;
+					QuavaVoAPIModels.Option mapOption;
 					if (EndGamesAPIUtilities.GetOption(currentMap, out mapOption, ENDGames.Localization.Locale.xx))
 					{
 						DialogOK( LocalizationManager.Translate("UImainmenuassets_Newmapvotedis" , mapOption.Name), string.Empty, string.Empty);

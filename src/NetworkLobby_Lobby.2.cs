@@ -961,8 +961,8 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
 		int top = -1;
 		string notifyCategoryIDName = "notifications";
 
-		EndGamesAPIModels.ResponseDelegate maintenanceNewsLoadedEvent = new EndGamesAPIModels.ResponseDelegate(MaintenanceNewsLoaded);
-		Messenger<string, Nullable<int>, Nullable<int>, int, EndGamesAPIModels.ResponseDelegate>.BroadcastToAllListeners("DrameLor:GetNewsByCategory", ref notifyCategoryIDName, ref NotifyCategoryID, ref skip, ref top, ref maintenanceNewsLoadedEvent);
+		QuavaVoAPIModels.ResponseDelegate maintenanceNewsLoadedEvent = new QuavaVoAPIModels.ResponseDelegate(MaintenanceNewsLoaded);
+		Messenger<string, Nullable<int>, Nullable<int>, int, QuavaVoAPIModels.ResponseDelegate>.BroadcastToAllListeners("DrameLor:GetNewsByCategory", ref notifyCategoryIDName, ref NotifyCategoryID, ref skip, ref top, ref maintenanceNewsLoadedEvent);
 	}
 
 	/// <summary>
@@ -975,7 +975,7 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
 		if (null != response)
 		{
 			string oldMessage = m_MaintenanceMessage;
-			EndGamesAPIModels.NewsList newsResult = response as EndGamesAPIModels.NewsList;
+			QuavaVoAPIModels.NewsList newsResult = response as QuavaVoAPIModels.NewsList;
 
 			// Now that we have the result, we need to handle it.
 			if ( null != newsResult && null != newsResult.NewsItems && newsResult.NewsItems.Count > 0 && newsResult.success )

@@ -9,7 +9,7 @@ using RequestStatus = NetworkLobbyBase.RequestStatus;
 using ServerPlayerInfo = NetworkLobbyBase.ServerPlayerInfo;
 using ServerStatus = NetworkLobbyBase.ServerStatus;
 using Melnetra.AMQP.Connection;
-using Melnetra.AMQP.AMQPMessages;
+using static Melnetra.AMQP.AMQPMessages;
 
 public partial class NetworkLobby_Lobby : NetworkLobbyBase
 {
@@ -570,10 +570,10 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
 
     private void InitAvailableShipOptions(SelectionType sel, string optionType)
     {
-        Dictionary<int, EndGamesAPIModels.Option> temp = null;
+        Dictionary<int, QuavaVoAPIModels.Option> temp = null;
         // temp is filled only by a listener, and foreach over a null dictionary's Values throws.
-        Messenger<string, Dictionary<int, EndGamesAPIModels.Option>>.BroadcastToAllListeners("DrameLor:GetOptionsByType", ref optionType, ref temp);
-        foreach (EndGamesAPIModels.Option ship in temp.Values)
+        Messenger<string, Dictionary<int, QuavaVoAPIModels.Option>>.BroadcastToAllListeners("DrameLor:GetOptionsByType", ref optionType, ref temp);
+        foreach (QuavaVoAPIModels.Option ship in temp.Values)
         {
             if (ship.AutoSet)
             {
@@ -587,9 +587,9 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
         // Each call replaces the room's set for this selection type with the options that are
         // AutoSet.
         room.AvailableShips[(int)sel] = new HashSet<int>();
-        Dictionary<int, EndGamesAPIModels.Option> temp = null;
-        Messenger<string, Dictionary<int, EndGamesAPIModels.Option>>.BroadcastToAllListeners("DrameLor:GetOptionsByType", ref optionType, ref temp);
-        foreach (EndGamesAPIModels.Option ship in temp.Values)
+        Dictionary<int, QuavaVoAPIModels.Option> temp = null;
+        Messenger<string, Dictionary<int, QuavaVoAPIModels.Option>>.BroadcastToAllListeners("DrameLor:GetOptionsByType", ref optionType, ref temp);
+        foreach (QuavaVoAPIModels.Option ship in temp.Values)
         {
             if (ship.AutoSet)
             {

@@ -6,7 +6,7 @@ using System.IO;
 using System.Net.Sockets;
 using System.Security.Cryptography;
 using uLink;
-using EndGamesAPIModels;
+using static QuavaVoAPIModels;
 using TournamentModels;
 using TournamentAPIData;
 

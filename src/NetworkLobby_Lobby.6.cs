@@ -5,7 +5,7 @@ using uLink;
 using UnityEngine;
 using ENDGames.Localization;
 
-using EndGamesAPIModels;
+using static QuavaVoAPIModels;
 
 public partial class NetworkLobby_Lobby : NetworkLobbyBase {
 

@@ -22,14 +22,14 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
 				if ( Client.UserInfoWaitCounter == 0 && !Client.WaitingOnInitialLoad )
 				{
 					Debug.Log( "Reloading Client Account (" + Client.Uid + ")" );
-					EndGamesAPIModels.LoadAccountFlags flags = new EndGamesAPIModels.LoadAccountFlags( false, false );
+					QuavaVoAPIModels.LoadAccountFlags flags = new QuavaVoAPIModels.LoadAccountFlags( false, false );
 					// This starts with both constructor flags false, and only options are turned
 					// back on.
 					flags.Options = true; // Only pull the options
 					flags.Platform = Client.Platform;
 
 					//Send GetAccountTrigger
-					Messenger<long, EndGamesAPIModels.LoadAccountFlags>.BroadcastToAllListeners( "DrameLor:LoadAccount", ref Client.Uid, ref flags );
+					Messenger<long, QuavaVoAPIModels.LoadAccountFlags>.BroadcastToAllListeners( "DrameLor:LoadAccount", ref Client.Uid, ref flags );
 				}
 				
 				Client.UserInfoWaitCounter++;

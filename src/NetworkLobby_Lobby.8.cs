@@ -185,7 +185,7 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
 
     			if (info != null)
     			{
-    				return QuavaVoAPIUtilities.GetMasteryLevel(Uid, info.optionID);
+    				return EndGamesAPIUtilities.GetMasteryLevel(Uid, info.optionID);
     			}
             }
             return 0;
@@ -200,7 +200,7 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
             {
                 Messenger<int, int>.BroadcastToAllListeners(MsgKeys.GetShipIDFromIndex, ref shipIndex, ref shipId);
             }
-            return QuavaVoAPIUtilities.GetHighestTier(Uid, shipId);
+            return EndGamesAPIUtilities.GetHighestTier(Uid, shipId);
         }
 
         public string GetSelectedForgeLoadout()

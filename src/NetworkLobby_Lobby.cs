@@ -27,7 +27,7 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
     public Boolean debugModeAllowAllShips = false;
 
     // Reference to the backend API service
-    public QuavaVoAPI m_QuavaVoAPI;
+    public EndGamesAPI m_QuavaVoAPI;
 
     // List of AI Player Definitions, used for creating / migrating BOTS to rooms
     public AIPlayerDefinitions m_BotDefinitions;
@@ -598,11 +598,11 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
         // 0, nothing is.
         if (update.UserOption.OptionID == (Int32)QuavaVoAPIConstants.kBaseOptionID.DRAGON_REWARD_TIER_2 && m_AnnounceTierRandomRewards > 0 && m_AnnounceTierRandomRewards <= 2)
         {
-            msg = LocalizationManager.Translate("Misc_DragonRewardGlobal", null, cInfo.Username, QuavaVoAPIUtilities.GetTieredName(update.UserOption.ParentOptionID, 2, QuavaVo.Localization.Locale.xx));
+            msg = LocalizationManager.Translate("Misc_DragonRewardGlobal", null, cInfo.Username, EndGamesAPIUtilities.GetTieredName(update.UserOption.ParentOptionID, 2, QuavaVo.Localization.Locale.xx));
         }
         else if (update.UserOption.OptionID == (Int32)QuavaVoAPIConstants.kBaseOptionID.DRAGON_REWARD_TIER_3 && m_AnnounceTierRandomRewards > 0 && m_AnnounceTierRandomRewards <= 3)
         {
-            msg = LocalizationManager.Translate("Misc_DragonRewardGlobal", null, cInfo.Username, QuavaVoAPIUtilities.GetTieredName(update.UserOption.ParentOptionID, 3, QuavaVo.Localization.Locale.xx));
+            msg = LocalizationManager.Translate("Misc_DragonRewardGlobal", null, cInfo.Username, EndGamesAPIUtilities.GetTieredName(update.UserOption.ParentOptionID, 3, QuavaVo.Localization.Locale.xx));
         }
 
         // No valid "rare" messages, don't announce anything

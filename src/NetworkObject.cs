@@ -140,7 +140,7 @@ public class NetworkObject : uLink.MonoBehaviour
         public int PendingPlayerID;
         public LoginParameters Params;
         public PlayerNode PlayerNode;
-        public Dictionary<int, EndGamesAPIModels.UserOption> PlayerOptions;
+        public Dictionary<int, QuavaVoAPIModels.UserOption> PlayerOptions;
         public bool AlreadyLoggedIn;
     };
     private Dictionary<long, PendingPlayerContainer> m_PendingPlayers = new Dictionary<long, PendingPlayerContainer>();
@@ -2003,7 +2003,7 @@ public class NetworkObject : uLink.MonoBehaviour
         wasLastPVP = m_matchOverWasPVP;
     }
 
-    private void AddPlayerToServer(PlayerNode PlayNodeExisting, LoginParameters Params, Dictionary<int,EndGamesAPIModels.UserOption> PlayerOptions, bool AlreadyLoggedIn)
+    private void AddPlayerToServer(PlayerNode PlayNodeExisting, LoginParameters Params, Dictionary<int,QuavaVoAPIModels.UserOption> PlayerOptions, bool AlreadyLoggedIn)
     {
         uLink.NetworkViewID viewID = m_MyViewID;
         var container = new PendingPlayerContainer();
@@ -2094,7 +2094,7 @@ public class NetworkObject : uLink.MonoBehaviour
         }
         if( null == playerNode.m_PlayerOptions )
         {
-            playerNode.m_PlayerOptions = new Dictionary<int,EndGamesAPIModels.UserOption>();
+            playerNode.m_PlayerOptions = new Dictionary<int,QuavaVoAPIModels.UserOption>();
             Debug.Log( "Creating new playeroptions" );
         }
 
@@ -3023,8 +3023,8 @@ public class NetworkObject : uLink.MonoBehaviour
 
             Messenger<long, string, string>.BroadcastToAllListeners(MsgKeys.GetLoginInfo, ref uid, ref sessionID, ref token);
 
-            EndGamesAPIModels.UserRecord tempUser = null;
-            Messenger<EndGamesAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref tempUser);
+            QuavaVoAPIModels.UserRecord tempUser = null;
+            Messenger<QuavaVoAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref tempUser);
             m_UserHandle = (null != tempUser) ? tempUser.Handle : "Anonymous" + uid;
 
             int preferredPerkIndex0 = -1;
@@ -3203,8 +3203,8 @@ public class NetworkObject : uLink.MonoBehaviour
             playerNode.m_SpawnedObject.m_ShipInstance = shipInstance;
             playerNode.m_SpawnedObject.m_NView = shipInstance.networkView;
 
-            EndGamesAPIModels.UserRecord user = null;
-            Messenger<long, EndGamesAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetSpecificUserInfo", ref Params.uid, ref user);
+            QuavaVoAPIModels.UserRecord user = null;
+            Messenger<long, QuavaVoAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetSpecificUserInfo", ref Params.uid, ref user);
             if (null != user)
             {
                 playerNode.Metrics.AccountLevel = user.Lvl;
@@ -3724,8 +3724,8 @@ public class NetworkObject : uLink.MonoBehaviour
     {
         long endAccountID = Params.uid;
 
-        EndGamesAPIModels.UserRecord user = null;
-        Messenger<long, EndGamesAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetSpecificUserInfo", ref Params.uid, ref user);
+        QuavaVoAPIModels.UserRecord user = null;
+        Messenger<long, QuavaVoAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetSpecificUserInfo", ref Params.uid, ref user);
         
         if (null == user)
         {
@@ -3739,7 +3739,7 @@ public class NetworkObject : uLink.MonoBehaviour
                 m_PendingLogins.Add(endAccountID, Params);
             }
 
-            EndGamesAPIModels.LoadAccountFlags loadFlags = new EndGamesAPIModels.LoadAccountFlags(false, false)
+            QuavaVoAPIModels.LoadAccountFlags loadFlags = new QuavaVoAPIModels.LoadAccountFlags(false, false)
             {
                 Options = true,
                 Masteries = true,
@@ -3747,7 +3747,7 @@ public class NetworkObject : uLink.MonoBehaviour
                 Platform = Params.Platform
             };
 
-            Messenger<long, EndGamesAPIModels.LoadAccountFlags>.BroadcastToAllListeners("DrameLor:LoadAccount", ref endAccountID, ref loadFlags);
+            Messenger<long, QuavaVoAPIModels.LoadAccountFlags>.BroadcastToAllListeners("DrameLor:LoadAccount", ref endAccountID, ref loadFlags);
         }
         else
         {
@@ -3857,8 +3857,8 @@ public class NetworkObject : uLink.MonoBehaviour
             try
             {
                 long uid = Params.uid;
-                Dictionary<int, EndGamesAPIModels.UserOption> PlayerOptions = null;
-                Messenger<long, Dictionary<int, EndGamesAPIModels.UserOption>>.BroadcastToAllListeners("DrameLor:GetSpecificUserOptions", ref uid, ref PlayerOptions);
+                Dictionary<int, QuavaVoAPIModels.UserOption> PlayerOptions = null;
+                Messenger<long, Dictionary<int, QuavaVoAPIModels.UserOption>>.BroadcastToAllListeners("DrameLor:GetSpecificUserOptions", ref uid, ref PlayerOptions);
 
                 // Validate the tech loadouts on the server.  If we get sloppy, it can be a speedhack vector allowing you to use more tech than you're allowed or whatever.
                 if (null != Params.Tech && Params.Tech.Length > 0 && null != m_TechProgression)
@@ -3876,8 +3876,8 @@ public class NetworkObject : uLink.MonoBehaviour
 
                 playerNode.UpdateForgeLoadout(Params.ForgeLoadout);
 
-                EndGamesAPIModels.UserDiscipline disciplineMuted;
-                if (EndGamesAPIUtilities.GetUserDisciplined(uid, EndGamesAPIModels.UserDiscipline.Action.MUTED, out disciplineMuted))
+                QuavaVoAPIModels.UserDiscipline disciplineMuted;
+                if (EndGamesAPIUtilities.GetUserDisciplined(uid, QuavaVoAPIModels.UserDiscipline.Action.MUTED, out disciplineMuted))
                 {
                     playerNode.m_MutedUntil = new DateTime?(disciplineMuted.DisciplineEndDate);
                 }

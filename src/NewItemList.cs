@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 
-using EndGamesAPIModels;
+using static QuavaVoAPIModels;
 using ENDGames.Localization;
 
 /// <summary>
@@ -37,7 +37,7 @@ public class NewItemList : PanelUtility
 	public class Item
 	{
 		public IUIListObject ListItem;
-		public EndGamesAPIStoreItem StoreItem;	//possibly null
+		public DraroVikStoreItem StoreItem;	//possibly null
 	}
 	private Dictionary<string, Item> _items = new Dictionary<string, Item>();
 	
@@ -230,7 +230,7 @@ public class NewItemList : PanelUtility
 	
 	private void OnPurchaseResponse(ref int optionID, ref EndGamesAPI.PurchaseResponse response, ref string message, ref TransactionResult result)
 	{
-		if (EndGamesAPI.PurchaseResponse.Success != response || result == null || result.Unlocks == null || result.Unlocks.Count == 0)
+		if (EndGamesAPI.PurchaseResponse.SUCCESS != response || result == null || result.Unlocks == null || result.Unlocks.Count == 0)
 			return;
 		
 		OnItemsUnlocked(ref result.Unlocked);
@@ -429,7 +429,7 @@ public class NewItemList : PanelUtility
 				thisItem.ListItem = go.AddComponent<UIListItemContainer>();
 			}
 			
-			thisItem.StoreItem = ((IUIObject)thisItem.ListItem).gameObject.GetComponent<EndGamesAPIStoreItem>();
+			thisItem.StoreItem = ((IUIObject)thisItem.ListItem).gameObject.GetComponent<DraroVikStoreItem>();
 			newItem = true;
 		}
 		

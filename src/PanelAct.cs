@@ -28,7 +28,7 @@ public class PanelAct : PanelUtility
 		
 		//register Act panel messages
 		Messenger<int>.AddListener(gameObject, MsgKeys.BringInActPanel, OnBringInActPanel);				// Register and open the Act panel with a given act index
-		Messenger<EndGamesAPIModels.UserOptionUpdateList>.AddListener(gameObject, "DrameLor:UserOptionsUpdated", OnUserOptionsUpdated);
+		Messenger<QuavaVoAPIModels.UserOptionUpdateList>.AddListener(gameObject, "DrameLor:UserOptionsUpdated", OnUserOptionsUpdated);
 		Messenger<bool>.AddListener(gameObject, MsgKeys.JoinedLobbyRoom, OnJoinedLobbyRoom);			// Wait for multiplayer join before dismissing act panel
 	}
 
@@ -38,7 +38,7 @@ public class PanelAct : PanelUtility
 		
 		//unregister Act panel messages
 		Messenger<int>.RemoveListener(gameObject, MsgKeys.BringInActPanel, OnBringInActPanel);
-		Messenger<EndGamesAPIModels.UserOptionUpdateList>.RemoveListener(gameObject, "DrameLor:UserOptionsUpdated", OnUserOptionsUpdated);
+		Messenger<QuavaVoAPIModels.UserOptionUpdateList>.RemoveListener(gameObject, "DrameLor:UserOptionsUpdated", OnUserOptionsUpdated);
 		Messenger<bool>.RemoveListener(gameObject, MsgKeys.JoinedLobbyRoom, OnJoinedLobbyRoom);
 	}
 
@@ -46,7 +46,7 @@ public class PanelAct : PanelUtility
 	private void OnBringInActPanel(ref int actIndex)
 	{
 		// Get the act option object based on the passed act index
-		EndGamesAPIModels.Option actOption = EndGamesAPIUtilities.GetActOption(actIndex);
+		QuavaVoAPIModels.Option actOption = EndGamesAPIUtilities.GetActOption(actIndex);
 		if(actOption == null)
 		{
 			Debug.LogWarning("Trying to open panel for nonexistent Act (" + actIndex.ToString() + ")");
@@ -106,10 +106,10 @@ public class PanelAct : PanelUtility
 	{
 		// check to see if they have dash-shop tutorial run
 		bool doesntNeedTut = false;
-		EndGamesAPIModels.Option option = EndGamesAPIUtilities.GetStageOption(1, 1);
+		QuavaVoAPIModels.Option option = EndGamesAPIUtilities.GetStageOption(1, 1);
 		// The popup counts as needed once stage 1-1 is auto-set or the user's value for it is
 		// unlocked.
-		EndGamesAPIModels.UserOption userOption = option == null ? null : option.GetSiblingValues(option.OptionID);
+		QuavaVoAPIModels.UserOption userOption = option == null ? null : option.GetSiblingValues(option.OptionID);
 		if (option != null && (option.AutoSet || ( userOption != null && userOption.Unlocked ) ) )
 			doesntNeedTut = true;
 
@@ -125,7 +125,7 @@ public class PanelAct : PanelUtility
 		}
 	}
 
-	private void OnUserOptionsUpdated(ref EndGamesAPIModels.UserOptionUpdateList list)
+	private void OnUserOptionsUpdated(ref QuavaVoAPIModels.UserOptionUpdateList list)
 	{
 		// Without a tracked option, no update can affect the countdown.
 		if(m_UnlockTimerOptionID <= 0)
@@ -163,9 +163,9 @@ public class PanelAct : PanelUtility
 		m_UnlockTimerOptionID = 0;
 		bool displayUnlockTimer = false;
 		int userID = 9;
-		List<EndGamesAPIModels.UserAppointment> userAppointments = null;
+		List<QuavaVoAPIModels.UserAppointment> userAppointments = null;
 		// A listener fills the list through the ref. It stays null if nobody answers.
-		Messenger<List<EndGamesAPIModels.UserAppointment>, int>.BroadcastToAllListeners("DrameLor:GetUserAppointments", ref userAppointments, ref userID);
+		Messenger<List<QuavaVoAPIModels.UserAppointment>, int>.BroadcastToAllListeners("DrameLor:GetUserAppointments", ref userAppointments, ref userID);
 		if(userAppointments != null)
 		{
 			System.DateTime curTime = System.DateTime.UtcNow;
@@ -173,7 +173,7 @@ public class PanelAct : PanelUtility
 			
 			for(int i = 0; i < userAppointments.Count; ++i)
 			{
-				EndGamesAPIModels.UserAppointment userAppointment = userAppointments[i];
+				QuavaVoAPIModels.UserAppointment userAppointment = userAppointments[i];
 				// Only appointments whose extra option the user doesn't own yet and that finish in
 				// the future are counted.
 				if(!EndGamesAPIUtilities.GetHasOption(userAppointment.ExtraOptionID) && userAppointment.FinishTime > curTime)

@@ -16,7 +16,7 @@ public class PanelActChallenge : PanelUtility
 	protected int						m_ActIndex = 0;
 	protected int						m_StageIndex = 0;
 	protected StageProgress				m_StageProgress;
-	protected EndGamesAPIModels.Option	m_StageOption;	
+	protected QuavaVoAPIModels.Option	m_StageOption;	
 	/// <summary>
 	/// -1 means no difficulty is picked yet, and the list is not built until one is.
 	/// </summary>
@@ -42,7 +42,7 @@ public class PanelActChallenge : PanelUtility
 	{
 		base.OnEnable();
 		
-		Messenger<int, int, EndGamesAPIModels.Option>.AddListener(gameObject, MsgKeys.BringInActChallengePanel, OnBringInActChallengePanel);		// Bring in this panel
+		Messenger<int, int, QuavaVoAPIModels.Option>.AddListener(gameObject, MsgKeys.BringInActChallengePanel, OnBringInActChallengePanel);		// Bring in this panel
 		Messenger<bool>.AddListener(gameObject, MsgKeys.JoinedLobbyRoom, OnJoinedLobbyRoom);			// Wait for multiplayer join before dismissing act panel
 	}
 	
@@ -51,7 +51,7 @@ public class PanelActChallenge : PanelUtility
 	{
 		base.OnDisable();
 		
-		Messenger<int, int, EndGamesAPIModels.Option>.RemoveListener(gameObject, MsgKeys.BringInActChallengePanel, OnBringInActChallengePanel);
+		Messenger<int, int, QuavaVoAPIModels.Option>.RemoveListener(gameObject, MsgKeys.BringInActChallengePanel, OnBringInActChallengePanel);
 		Messenger<bool>.RemoveListener(gameObject, MsgKeys.JoinedLobbyRoom, OnJoinedLobbyRoom);
 	}
 	
@@ -78,12 +78,12 @@ public class PanelActChallenge : PanelUtility
 	/// <summary>
 	/// Bring the challenge panel in and set up the stage and its challenges
 	/// </summary>
-	private void OnBringInActChallengePanel(ref int actIndex, ref int stageIndex, ref EndGamesAPIModels.Option stageOption)
+	private void OnBringInActChallengePanel(ref int actIndex, ref int stageIndex, ref QuavaVoAPIModels.Option stageOption)
 	{
 		m_ActIndex = actIndex;
 		m_StageIndex = stageIndex;
 		m_StageOption = stageOption;
-		EndGamesAPIModels.UserOption userOption = m_StageOption == null ? null : m_StageOption.GetSiblingValues(m_StageOption.OptionID);
+		QuavaVoAPIModels.UserOption userOption = m_StageOption == null ? null : m_StageOption.GetSiblingValues(m_StageOption.OptionID);
 		// Without a stage option or stored data, progress is null and every count reads 0.
 		m_StageProgress = userOption == null ? null : userOption.DeserializeData<StageProgress>();
 		

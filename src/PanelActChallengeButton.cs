@@ -33,7 +33,7 @@ public class PanelActChallengeButton : MonoBehaviour
 	protected int						m_StageIndex;
 	protected int						m_ChallengeIndex;
 	protected int						m_Difficulty;
-	protected EndGamesAPIModels.Option	m_StageOption;
+	protected QuavaVoAPIModels.Option	m_StageOption;
 	protected StageProgress				m_StageProgress;
 	protected ChallengeBase				m_Challenge;
 	protected string					m_ChallengeData;
@@ -48,7 +48,7 @@ public class PanelActChallengeButton : MonoBehaviour
 	protected void OnEnable()
 	{
 		// Register for Endgames API updates
-		Messenger<EndGamesAPIModels.UserOptionUpdateList>.AddListener(gameObject, "DrameLor:UserOptionsUpdated", OnUserOptionsUpdated);
+		Messenger<QuavaVoAPIModels.UserOptionUpdateList>.AddListener(gameObject, "DrameLor:UserOptionsUpdated", OnUserOptionsUpdated);
 	}
 	
 	
@@ -57,11 +57,11 @@ public class PanelActChallengeButton : MonoBehaviour
 	/// </summary>
 	protected void OnDisable()
 	{
-		Messenger<EndGamesAPIModels.UserOptionUpdateList>.RemoveListener(gameObject, "DrameLor:UserOptionsUpdated", OnUserOptionsUpdated);
+		Messenger<QuavaVoAPIModels.UserOptionUpdateList>.RemoveListener(gameObject, "DrameLor:UserOptionsUpdated", OnUserOptionsUpdated);
 	}
 	
 	
-	protected void OnUserOptionsUpdated(ref EndGamesAPIModels.UserOptionUpdateList list)
+	protected void OnUserOptionsUpdated(ref QuavaVoAPIModels.UserOptionUpdateList list)
 	{
 		if(null == m_ChallengeOptionPrereqs || m_ChallengeOptionPrereqs.Length == 0)
 		{
@@ -100,7 +100,7 @@ public class PanelActChallengeButton : MonoBehaviour
 	}
 
 	
-	public void SetFromOption(EndGamesAPIModels.Option option, int actIndex, int stageIndex, int challengeIndex, int difficulty)
+	public void SetFromOption(QuavaVoAPIModels.Option option, int actIndex, int stageIndex, int challengeIndex, int difficulty)
 	{
 		m_StageOption = option;
 		m_ActIndex = actIndex;
@@ -224,7 +224,7 @@ public class PanelActChallengeButton : MonoBehaviour
 		
 		for(int i = 0; i < m_ChallengeOptionPrereqs.Length; ++i)
 		{
-			EndGamesAPIModels.Option option = null;
+			QuavaVoAPIModels.Option option = null;
 			// Acts only on the first prerequisite that passes HasAnyTier. Ships and weapons open
 			// their details, and other types open the purchase dialog.
 			if(EndGamesAPIUtilities.GetOption(m_ChallengeOptionPrereqs[i], out option, ENDGames.Localization.Locale.xx))
@@ -260,7 +260,7 @@ public class PanelActChallengeButton : MonoBehaviour
 		bool isLocked = true;
 		
 	//	Stage complete state
-		EndGamesAPIModels.UserOption userOption = m_StageOption == null ? null : m_StageOption.GetSiblingValues(m_StageOption.OptionID);
+		QuavaVoAPIModels.UserOption userOption = m_StageOption == null ? null : m_StageOption.GetSiblingValues(m_StageOption.OptionID);
 		m_StageProgress = userOption == null ? null : userOption.DeserializeData<StageProgress>();
 		
 		if(null != m_StageProgress)
@@ -280,7 +280,7 @@ public class PanelActChallengeButton : MonoBehaviour
 		{
 			for(int i = 0; i < m_ChallengeOptionPrereqs.Length; ++i)
 			{
-				EndGamesAPIModels.Option prerequisite = null;
+				QuavaVoAPIModels.Option prerequisite = null;
 				if(!EndGamesAPIUtilities.GetOption(m_ChallengeOptionPrereqs[i], out prerequisite, ENDGames.Localization.Locale.xx))
 				{
 					// An unknown prerequisite stops the refresh, so the display keeps its previous
@@ -348,7 +348,7 @@ public class PanelActChallengeButton : MonoBehaviour
 	{
 		if(null != webImage)
 		{
-			EndGamesAPIModels.Option option;
+			QuavaVoAPIModels.Option option;
 			if(EndGamesAPIUtilities.GetOption(optionID, out option, ENDGames.Localization.Locale.xx))
 			{
 				webImage.EndColor = Color.white;

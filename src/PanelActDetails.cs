@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using QuavaVoAPIModels;
+using static QuavaVoAPIModels;
 using QuavaVo.Localization;
 using QuavaVo.SPLite;
 
@@ -32,7 +32,7 @@ public class PanelActDetails : PanelUtility
 
 	  	Messenger<int>.AddListener(gameObject, "BringInActDetailsPanel", OnBringInActDetailsPanel);
 		Messenger.AddListener(gameObject, "OnContinuePressed", OnContinuePressed);
-		Messenger<int,QuavaVoAPI.PurchaseResponse,string,TransactionResult>.AddListener(gameObject, "DrameLor:PurchaseResponse", OnPurchaseResponse);
+		Messenger<int,EndGamesAPI.PurchaseResponse,string,TransactionResult>.AddListener(gameObject, "DrameLor:PurchaseResponse", OnPurchaseResponse);
 	}
 	
 	public override void OnDisable()
@@ -41,7 +41,7 @@ public class PanelActDetails : PanelUtility
 
 		Messenger<int>.RemoveListener(gameObject, "BringInActDetailsPanel", OnBringInActDetailsPanel);
 		Messenger.RemoveListener(gameObject, "OnContinuePressed", OnContinuePressed);
-		Messenger<int,QuavaVoAPI.PurchaseResponse,string,TransactionResult>.RemoveListener(gameObject, "DrameLor:PurchaseResponse", OnPurchaseResponse);
+		Messenger<int,EndGamesAPI.PurchaseResponse,string,TransactionResult>.RemoveListener(gameObject, "DrameLor:PurchaseResponse", OnPurchaseResponse);
 	}
 		
 	/* 
@@ -56,7 +56,7 @@ public class PanelActDetails : PanelUtility
 			return; // don't bring any panels if any other is being queued
 		
 		/* Get Option */
-		QuavaVoAPIModels.Option actOption = QuavaVoAPIUtilities.GetActOption(actIndex);
+		QuavaVoAPIModels.Option actOption = EndGamesAPIUtilities.GetActOption(actIndex);
 		if(actOption==null)
 		{
 			Debug.LogWarning("Trying to open details panel for" +
@@ -95,7 +95,7 @@ public class PanelActDetails : PanelUtility
 			if(GetRewards(rewardOptionID, out option, out tier, out igc))
 			{
 				if(null!=option && option.Type == "ship")
-				    m_50StarReward.Text = QuavaVoAPIUtilities.GetTieredName(option.OptionID, tier, Locale.xx);
+				    m_50StarReward.Text = EndGamesAPIUtilities.GetTieredName(option.OptionID, tier, Locale.xx);
 				else
 					m_50StarReward.Text = igc.ToString("N0");
 			}
@@ -111,7 +111,7 @@ public class PanelActDetails : PanelUtility
 			if(GetRewards(rewardOptionID, out option, out tier, out igc))
 			{
 				if(null!=option && option.Type == "ship")
-				    m_100StarReward.Text = QuavaVoAPIUtilities.GetTieredName(option.OptionID, tier, Locale.xx);
+				    m_100StarReward.Text = EndGamesAPIUtilities.GetTieredName(option.OptionID, tier, Locale.xx);
 				else
 					m_100StarReward.Text = igc.ToString("N0");
 			}
@@ -128,7 +128,7 @@ public class PanelActDetails : PanelUtility
 			{
 				if(null!=option && option.Type == "ship")
 				{
-				    m_150StarReward.Text = QuavaVoAPIUtilities.GetTieredName(option.OptionID, tier, Locale.xx);
+				    m_150StarReward.Text = EndGamesAPIUtilities.GetTieredName(option.OptionID, tier, Locale.xx);
 
 					// Only the 150-star ship reward is also sent to the paperdoll, as a local
 					// player with default avatar, skins and mastery.
@@ -171,7 +171,7 @@ public class PanelActDetails : PanelUtility
 	{
 		option = null; tier = 1; igc = 0;
 		Option rewardOption;
-		if(QuavaVoAPIUtilities.GetOption(rewardOptionID, out rewardOption))
+		if(EndGamesAPIUtilities.GetOption(rewardOptionID, out rewardOption))
 		{
 			igc = rewardOption.IgcReward;
 			if(rewardOption.HasExtra("bundle"))
@@ -186,11 +186,11 @@ public class PanelActDetails : PanelUtility
 					int shipOptionID = (shipInfo.Length<=1) ? int.Parse (shipInfo[0]) : int.Parse(shipInfo[1]);
 					// When the bundled option isn't a ship, tier stays 1 and only the reward's own
 					// IGC counts.
-					if(	QuavaVoAPIUtilities.GetOption(shipOptionID, out option) &&
+					if(	EndGamesAPIUtilities.GetOption(shipOptionID, out option) &&
 						option.Type == "ship")
 					{
 						igc += option.IgcReward;
-						tier = (shipInfo.Length <= 1) ? 1 : QuavaVoAPIUtilities.GetTierFromOptionID(int.Parse(shipInfo[0]));
+						tier = (shipInfo.Length <= 1) ? 1 : EndGamesAPIUtilities.GetTierFromOptionID(int.Parse(shipInfo[0]));
 					}
 				}
 			}
@@ -210,7 +210,7 @@ public class PanelActDetails : PanelUtility
 	private bool IsActComplete(int actIndex)
 	{
 		/* Get Option */
-		QuavaVoAPIModels.Option actOption = QuavaVoAPIUtilities.GetActOption(actIndex);
+		QuavaVoAPIModels.Option actOption = EndGamesAPIUtilities.GetActOption(actIndex);
 		if(actOption==null)
 			return false;
 
@@ -239,7 +239,7 @@ public class PanelActDetails : PanelUtility
 	private void OnBuyWithIAPPressed()
 	{
 		// Does nothing if no act option matches the stored index.
-		Option option = QuavaVoAPIUtilities.GetActOption(m_ShowingActIndex);
+		Option option = EndGamesAPIUtilities.GetActOption(m_ShowingActIndex);
 		if(null != option)
 		{
 			PurchaseDialogListener.Currency currency = PurchaseDialogListener.Currency.IAP;
@@ -249,7 +249,7 @@ public class PanelActDetails : PanelUtility
 	
 	private void OnBuyWithPCPressed()
 	{
-		Option option = QuavaVoAPIUtilities.GetActOption(m_ShowingActIndex);
+		Option option = EndGamesAPIUtilities.GetActOption(m_ShowingActIndex);
 		if(null != option)
 		{
 			PurchaseDialogListener.Currency currency = PurchaseDialogListener.Currency.PC;
@@ -298,10 +298,10 @@ public class PanelActDetails : PanelUtility
 		base.OnDismissStart(EZTFinished);
 	}
 	
-	void OnPurchaseResponse(ref int optionID, ref QuavaVoAPI.PurchaseResponse response, ref string message, ref TransactionResult result)
+	void OnPurchaseResponse(ref int optionID, ref EndGamesAPI.PurchaseResponse response, ref string message, ref TransactionResult result)
 	{
 		/* Check if panel is still showing, and if this actually refers to it */
-		QuavaVoAPIModels.Option actOption = QuavaVoAPIUtilities.GetActOption(m_ShowingActIndex);
+		QuavaVoAPIModels.Option actOption = EndGamesAPIUtilities.GetActOption(m_ShowingActIndex);
 		// Re-runs the whole bring-in with the stored index, whatever the response or result, so
 		// the star rewards are rebuilt. It also repeats the map-controls check.
 		if(null != actOption && optionID == actOption.OptionID)

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System;
-using QuavaVoAPIModels;
+using static QuavaVoAPIModels;
 using QuavaVo.Localization;
 using QuavaVo.SPLite;
 
@@ -55,7 +55,7 @@ public class PanelActIntro : PanelUtility
 
 	  	Messenger<int>.AddListener(gameObject, "BringInActIntroPanel", OnBringInActIntroPanel);
 		Messenger.AddListener(gameObject, "OnContinuePressed", OnContinuePressed);
-		Messenger<int,QuavaVoAPI.PurchaseResponse,string,TransactionResult>.AddListener(gameObject, "DrameLor:PurchaseResponse", OnPurchaseResponse);
+		Messenger<int,EndGamesAPI.PurchaseResponse,string,TransactionResult>.AddListener(gameObject, "DrameLor:PurchaseResponse", OnPurchaseResponse);
 		// Lets the challenge reward ship be shown again after the ship details panel closes.
 		Messenger.AddListener(gameObject, "ShipDetailsPanelDismissed", OnDetailsPanelDismissed);
 	}
@@ -66,7 +66,7 @@ public class PanelActIntro : PanelUtility
 
 		Messenger<int>.RemoveListener(gameObject, "BringInActIntroPanel", OnBringInActIntroPanel);
 		Messenger.RemoveListener(gameObject, "OnContinuePressed", OnContinuePressed);
-		Messenger<int,QuavaVoAPI.PurchaseResponse,string,TransactionResult>.RemoveListener(gameObject, "DrameLor:PurchaseResponse", OnPurchaseResponse);
+		Messenger<int,EndGamesAPI.PurchaseResponse,string,TransactionResult>.RemoveListener(gameObject, "DrameLor:PurchaseResponse", OnPurchaseResponse);
 		Messenger.RemoveListener(gameObject, "ShipDetailsPanelDismissed", OnDetailsPanelDismissed);
 	}
 		
@@ -81,7 +81,7 @@ public class PanelActIntro : PanelUtility
 			return; // don't bring any panels if any other is being queued
 
 		/* Get Option */
-		QuavaVoAPIModels.Option actOption = QuavaVoAPIUtilities.GetActOption(actIndex);
+		QuavaVoAPIModels.Option actOption = EndGamesAPIUtilities.GetActOption(actIndex);
 		if(actOption==null)
 		{
 			Debug.LogWarning("Trying to open details panel for" +
@@ -120,7 +120,7 @@ public class PanelActIntro : PanelUtility
 			m_ActRewardOptionID = int.Parse(val);
 			m_ActRewardTier = 1;
 			Option rewardOption;
-			if(QuavaVoAPIUtilities.GetOption(m_ActRewardOptionID, out rewardOption))
+			if(EndGamesAPIUtilities.GetOption(m_ActRewardOptionID, out rewardOption))
 			{
 			    ShowRewardPreview("reward1", m_ActRewardOptionID, m_ActRewardTier);
 				if(null != m_ActCompleteRewardLabel)
@@ -136,7 +136,7 @@ public class PanelActIntro : PanelUtility
 		    string val = actOption.GetExtra("challengeComplete");
 			int rewardOptionID = int.Parse(val);
 			Option rewardOption;
-			if(QuavaVoAPIUtilities.GetOption(rewardOptionID, out rewardOption))
+			if(EndGamesAPIUtilities.GetOption(rewardOptionID, out rewardOption))
 			{
 				// notice only handles 1 option reward, ship or weapon. no goods support
 				if(rewardOption.HasExtra("bundle"))
@@ -151,11 +151,11 @@ public class PanelActIntro : PanelUtility
 						// 123 at tier 1, and "x*45#123" gives option 123 with the tier from option
 						// 45. Every id must parse as an integer or int.Parse throws.
 						m_ChallengeRewardOptionID = (shipInfo.Length<=1) ? int.Parse (shipInfo[0]) : int.Parse(shipInfo[1]);
-						m_ChallengeRewardTier = (shipInfo.Length <= 1) ? 1 : QuavaVoAPIUtilities.GetTierFromOptionID(int.Parse(shipInfo[0]));
+						m_ChallengeRewardTier = (shipInfo.Length <= 1) ? 1 : EndGamesAPIUtilities.GetTierFromOptionID(int.Parse(shipInfo[0]));
 						Option rewardShipOption = null;
 						// Unlike GetRewards, the option's type isn't checked here, so any bundled
 						// option is previewed.
-						if(QuavaVoAPIUtilities.GetOption(m_ChallengeRewardOptionID, out rewardShipOption))
+						if(EndGamesAPIUtilities.GetOption(m_ChallengeRewardOptionID, out rewardShipOption))
 						{
 	                        //show ship preview
 						    ShowRewardPreview("reward3", m_ChallengeRewardOptionID, m_ChallengeRewardTier);
@@ -186,13 +186,13 @@ public class PanelActIntro : PanelUtility
 			m_ActDescriptions[actIndex].gameObject.HideAllRecursively(false);
 		
 		/* Enable appropriate controls */
-		bool actPurchased = QuavaVoAPIUtilities.GetOptionUnlocked(actOption.OptionID) || actOption.AutoSet;
+		bool actPurchased = EndGamesAPIUtilities.GetOptionUnlocked(actOption.OptionID) || actOption.AutoSet;
 		// The lock outranks ownership. An act is locked while the previous act (index minus one)
 		// isn't complete and order is enforced, even if it is already bought. Act 1 is exempt off
 		// mobile. For example, act 3 with act 2 unfinished shows only Locked. This branch leaves
 		// the IGC button, buy label and crystal groups as set before.
 		if((m_ShowingActIndex != 1 || PlatformExtraInfo.IsMobile(true))
-			&& !QuavaVoAPIUtilities.IsActComplete(m_ShowingActIndex-1)
+			&& !EndGamesAPIUtilities.IsActComplete(m_ShowingActIndex-1)
 			&& m_ActsMustBePurchasedInOrder)
 		{
 			/* Lock the act */
@@ -309,7 +309,7 @@ public class PanelActIntro : PanelUtility
 	
 	private void OnBuyWithIAPPressed()
 	{
-		Option option = QuavaVoAPIUtilities.GetActOption(m_ShowingActIndex);
+		Option option = EndGamesAPIUtilities.GetActOption(m_ShowingActIndex);
 		if(null != option)
 		{
 			PurchaseDialogListener.Currency currency = PurchaseDialogListener.Currency.IAP;
@@ -319,7 +319,7 @@ public class PanelActIntro : PanelUtility
 	
 	private void OnBuyWithPCPressed()
 	{
-		Option option = QuavaVoAPIUtilities.GetActOption(m_ShowingActIndex);
+		Option option = EndGamesAPIUtilities.GetActOption(m_ShowingActIndex);
 		if(null != option)
 		{
 			PurchaseDialogListener.Currency currency = PurchaseDialogListener.Currency.PC;
@@ -329,7 +329,7 @@ public class PanelActIntro : PanelUtility
 	
 	private void OnBuyWithIGCPressed()
 	{
-		Option option = QuavaVoAPIUtilities.GetActOption(m_ShowingActIndex);
+		Option option = EndGamesAPIUtilities.GetActOption(m_ShowingActIndex);
 		if(null != option)
 		{
 			PurchaseDialogListener.Currency currency = PurchaseDialogListener.Currency.IGC;
@@ -397,10 +397,10 @@ public class PanelActIntro : PanelUtility
 		EnableRewardDisplays(false);
 	}
 	
-	void OnPurchaseResponse(ref int optionID, ref QuavaVoAPI.PurchaseResponse response, ref string message, ref TransactionResult result)
+	void OnPurchaseResponse(ref int optionID, ref EndGamesAPI.PurchaseResponse response, ref string message, ref TransactionResult result)
 	{
 		/* Check if panel is still showing, and if this actually refers to it */
-		QuavaVoAPIModels.Option actOption = QuavaVoAPIUtilities.GetActOption(m_ShowingActIndex);
+		QuavaVoAPIModels.Option actOption = EndGamesAPIUtilities.GetActOption(m_ShowingActIndex);
 		if(null != actOption && optionID == actOption.OptionID)
 			OnBringInActIntroPanel(ref m_ShowingActIndex);
 	}

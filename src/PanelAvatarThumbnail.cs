@@ -18,7 +18,7 @@ public class PanelAvatarThumbnail : StoreItemThumbnail
 
         QuavaVoAPIModels.Option option;
 
-        if (QuavaVoAPIUtilities.GetHasOption(optionID, out option))
+        if (EndGamesAPIUtilities.GetHasOption(optionID, out option))
         {
             if (LockedObject != null)
             {
@@ -58,7 +58,7 @@ public class PanelAvatarThumbnail : StoreItemThumbnail
     {
         QuavaVoAPIModels.Option option;
 
-        if (QuavaVoAPIUtilities.GetHasOption(optionID, out option))
+        if (EndGamesAPIUtilities.GetHasOption(optionID, out option))
         {
             PlayerShipListUI.SShipInfo avatarInfo = null;
 

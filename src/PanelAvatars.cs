@@ -67,7 +67,7 @@ public class PanelAvatars : PanelUtility
         {
             QuavaVoAPIModels.Option option;
 
-            if (QuavaVoAPIUtilities.GetHasOption(selectedAvatarInfo.optionID, out option))
+            if (EndGamesAPIUtilities.GetHasOption(selectedAvatarInfo.optionID, out option))
             {
                 Utilities.UpdateTextOnParentAndChildren(m_SelectedAvatarName, option.Name, false);
                 Utilities.UpdateTextOnParentAndChildren(m_SelectedAvatarDescription, option.Description, false);

@@ -434,8 +434,8 @@ public class PanelBoostThumbnail : PanelUtility
 	{
 		bool owned = false;
 		bool dev = false;
-		EndGamesAPIModels.UserRecord userRecord = null;
-		Messenger<EndGamesAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref userRecord);
+		QuavaVoAPIModels.UserRecord userRecord = null;
+		Messenger<QuavaVoAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref userRecord);
 		if (userRecord != null)
 		{
 			// With no user record the boost counts as neither owned nor developer-unlocked.
@@ -622,8 +622,8 @@ public class PanelBoostThumbnail : PanelUtility
 			return;
 		}
 
-		EndGamesAPIModels.UserRecord userRecord = null;
-		Messenger<EndGamesAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref userRecord);
+		QuavaVoAPIModels.UserRecord userRecord = null;
+		Messenger<QuavaVoAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref userRecord);
 		if (userRecord != null)
 		{
 			// The balance is cast to int before it is compared with the cost.

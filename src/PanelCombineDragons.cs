@@ -1,6 +1,6 @@
 using System;
 using QuavaVo.Localization;
-using QuavaVoAPIModels;
+using static QuavaVoAPIModels;
 using Cymetec.MessageBoxServices;
 using UnityEngine;
  
@@ -177,7 +177,7 @@ public class PanelCombineDragons : PanelUtility
 		}
 		QuavaVoAPIModels.Option value4 = null;
 	    // If the option lookup fails, the method returns and the title keeps its previous text.
-	    if (!QuavaVoAPIUtilities.GetOption(shipOptionID, out value4, QuavaVo.Localization.Locale.xx))
+	    if (!EndGamesAPIUtilities.GetOption(shipOptionID, out value4, QuavaVo.Localization.Locale.xx))
 	    {
 	        return;
 	    }

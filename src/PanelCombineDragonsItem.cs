@@ -1,5 +1,5 @@
 using QuavaVo.Localization;
-using QuavaVoAPIModels;
+using static QuavaVoAPIModels;
 using Cymetec.MessageBoxServices;
 using UnityEngine;
  
@@ -109,8 +109,8 @@ public class PanelCombineDragonsItem : MonoBehaviour
 		// once the total exceeds 1. At a total of 1 or less, selling is turned off, so the
 		// player's only copy cannot be sold.
 		int num2 = 0;
-		QuavaVoAPIModels.Option[] optionsByType = QuavaVoAPIUtilities.GetOptionsByType("dragontier");
-		QuavaVoAPIModels.Option[] optionsByType2 = QuavaVoAPIUtilities.GetOptionsByType("ship");
+		QuavaVoAPIModels.Option[] optionsByType = EndGamesAPIUtilities.GetOptionsByType("dragontier");
+		QuavaVoAPIModels.Option[] optionsByType2 = EndGamesAPIUtilities.GetOptionsByType("ship");
 		for (int i = 0; i < optionsByType2.Length; i++)
 		{
 			if (num2 > 1)

@@ -76,8 +76,8 @@ public class PanelDaily : PanelUtility
     private int CheckRollStatus()
     {
         m_CurrentDayIndex = 0;
-        EndGamesAPIModels.UserRecord user = null;
-        Messenger<EndGamesAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref user);
+        QuavaVoAPIModels.UserRecord user = null;
+        Messenger<QuavaVoAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref user);
         if (user == null)
             return -1;
         if (user.LastDailyPlay != null)
@@ -271,14 +271,14 @@ public class PanelDaily : PanelUtility
     private IEnumerator CheckCurrentDate()
     {
         // Get user
-        EndGamesAPIModels.UserRecord userInfo = null;
+        QuavaVoAPIModels.UserRecord userInfo = null;
         while(true)
         {
             bool userLoaded = false;
             Messenger<bool>.BroadcastToAllListeners("DrameLor:IsUserLoaded", ref userLoaded);
             if(userLoaded)
             {
-                Messenger<EndGamesAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref userInfo);
+                Messenger<QuavaVoAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref userInfo);
                 if(userInfo != null)
                     break;
             }

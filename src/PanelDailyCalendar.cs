@@ -18,10 +18,10 @@ public class PanelDailyCalendar : PanelUtility
     public GameObject[] m_HideForClaim;
     public GameObject[] m_ShowForClaim;
     public SpriteText m_TimerText;
-    private EndGamesAPIModels.Option m_Option;
-    private EndGamesAPIModels.DailyProperties m_DailyRewardProperties;
+    private QuavaVoAPIModels.Option m_Option;
+    private QuavaVoAPIModels.DailyProperties m_DailyRewardProperties;
     private int m_TimemzoneOffset;
-    private EndGamesAPIModels.UserDailyData m_UserData;
+    private QuavaVoAPIModels.UserDailyData m_UserData;
     private bool m_CanClaim;
 
     public override void Start()
@@ -162,7 +162,7 @@ public class PanelDailyCalendar : PanelUtility
     /// Logs and returns false when the option or its "daily" extra cannot be loaded or parsed.
     /// Parse exceptions are swallowed.
     /// </summary>
-    public static bool TryGetOption(int optionID, out EndGamesAPIModels.Option option, out EndGamesAPIModels.DailyProperties properties)
+    public static bool TryGetOption(int optionID, out QuavaVoAPIModels.Option option, out QuavaVoAPIModels.DailyProperties properties)
     {
         option = null;
         properties = null;
@@ -172,7 +172,7 @@ public class PanelDailyCalendar : PanelUtility
             {
                 try
                 {
-                    properties = new EndGamesAPIModels.DailyProperties(option.GetExtra("daily"));
+                    properties = new QuavaVoAPIModels.DailyProperties(option.GetExtra("daily"));
                 }
                 catch
                 {}
@@ -190,9 +190,9 @@ public class PanelDailyCalendar : PanelUtility
     /// A missing or empty user value gives a fresh UserDailyData, and only malformed JSON returns
     /// false. timezoneOffset is always set.
     /// </summary>
-    static bool TryGetUserData(EndGamesAPIModels.Option option, out EndGamesAPIModels.UserDailyData userDailyData, out int timezoneOffset)
+    static bool TryGetUserData(QuavaVoAPIModels.Option option, out QuavaVoAPIModels.UserDailyData userDailyData, out int timezoneOffset)
     {
-        EndGamesAPIModels.UserRecord user = EndGamesAPIUtilities.GetCurrentUser();
+        QuavaVoAPIModels.UserRecord user = EndGamesAPIUtilities.GetCurrentUser();
         timezoneOffset = user.TimezoneOffset;
 
         userDailyData = null;
@@ -201,7 +201,7 @@ public class PanelDailyCalendar : PanelUtility
         {
             try
             {
-                userDailyData = JsonWrapper.Deserialize<EndGamesAPIModels.UserDailyData>(json);
+                userDailyData = JsonWrapper.Deserialize<QuavaVoAPIModels.UserDailyData>(json);
             }
             catch
             {
@@ -212,7 +212,7 @@ public class PanelDailyCalendar : PanelUtility
 
         if (userDailyData == null)
         {
-            userDailyData = new EndGamesAPIModels.UserDailyData();
+            userDailyData = new QuavaVoAPIModels.UserDailyData();
         }
 
         return true;
@@ -220,12 +220,12 @@ public class PanelDailyCalendar : PanelUtility
 
     public static bool CanClaimDaily(int optionID)
     {
-        EndGamesAPIModels.Option option = null;
-        EndGamesAPIModels.DailyProperties properties = null;
+        QuavaVoAPIModels.Option option = null;
+        QuavaVoAPIModels.DailyProperties properties = null;
         if (!TryGetOption(optionID, out option, out properties))
             return false;
 
-        EndGamesAPIModels.UserDailyData userData = null;
+        QuavaVoAPIModels.UserDailyData userData = null;
         int timeOffset = 0;
         if (!TryGetUserData(option, out userData, out timeOffset))
             return false;
@@ -238,7 +238,7 @@ public class PanelDailyCalendar : PanelUtility
     /// yesterday's claim finished every reward. With no Last, the gap counts from day 0, so Days
     /// resets.
     /// </summary>
-    public static bool CanClaimDaily(EndGamesAPIModels.UserDailyData userData, EndGamesAPIModels.DailyProperties properties, int timezoneOffset)
+    public static bool CanClaimDaily(QuavaVoAPIModels.UserDailyData userData, QuavaVoAPIModels.DailyProperties properties, int timezoneOffset)
     {
         if (userData == null || properties == null)
             return false;

@@ -22,7 +22,7 @@ public class PanelDailyCalendarDay : MonoBehaviour
             m_Overlay.gameObject.SetActive(true);
     }
     
-    public void SetReward(int day, EndGamesAPIModels.DailyProperties.DayReward reward, Color color)
+    public void SetReward(int day, QuavaVoAPIModels.DailyProperties.DayReward reward, Color color)
     {
         m_Day = day;
 

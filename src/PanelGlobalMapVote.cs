@@ -74,7 +74,7 @@ public class PanelGlobalMapVote : PanelUtility
     
     private void OnGlobalMapVoteInformation(ref int currentMap, ref int[] mapsToVoteOn, ref int[] currentVotes, ref float timeRemaining)
     {
-        EndGamesAPIModels.Option mapOption;
+        QuavaVoAPIModels.Option mapOption;
 
         // If the map option is not found, both the name and the timer are left as they were.
         if (EndGamesAPIUtilities.GetOption(currentMap, out mapOption, ENDGames.Localization.Locale.xx))

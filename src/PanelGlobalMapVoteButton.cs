@@ -85,7 +85,7 @@ public class PanelGlobalMapVoteButton : MonoBehaviour
             // zero. Votes {3,1,0} give slot 0 a share of 3/4 = 0.75.
             int numVoters = Mathf.Max(currentVote, totalVotes, 1);
 
-            EndGamesAPIModels.Option mapOption;
+            QuavaVoAPIModels.Option mapOption;
             if (EndGamesAPIUtilities.GetOption(m_MyMapID, out mapOption, ENDGames.Localization.Locale.xx))
             {
                 if (null != m_MapName && m_MapName.Text != mapOption.Name)

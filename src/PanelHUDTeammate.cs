@@ -226,7 +226,7 @@ public class PanelHUDTeammate : MonoBehaviour
       // load the icon
       if (null != m_IconWeb)
       {
-         EndGamesAPIModels.Option option = null;
+         QuavaVoAPIModels.Option option = null;
          // If the option lookup fails, the previous image stays.
          if (EndGamesAPIUtilities.GetOption(node.Metrics.ShipOptionID, out option))
          {

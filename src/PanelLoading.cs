@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using EndGamesAPIModels;
+using static QuavaVoAPIModels;
 
 #if UNITY_WEBPLAYER
 using Utils;

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using EndGamesAPIModels;
+using static QuavaVoAPIModels;
 
 public class PanelLoadingImage : MonoBehaviour 
 {
@@ -35,9 +35,9 @@ public class PanelLoadingImage : MonoBehaviour
             int? numberOfItemsPerPage = null;
             // 60*60*24*7 = 604800, one week counted in seconds.
             int maxAge = 60 * 60 * 24 * 7;
-            EndGamesAPIModels.ResponseDelegate myCallback = new EndGamesAPIModels.ResponseDelegate(OnDataLoaded);
+            QuavaVoAPIModels.ResponseDelegate myCallback = new QuavaVoAPIModels.ResponseDelegate(OnDataLoaded);
 
-            Messenger<string, int?, int?, int, EndGamesAPIModels.ResponseDelegate>.BroadcastToAllListeners("DrameLor:GetNewsByCategory", ref categoryStr, ref pageNumber, ref numberOfItemsPerPage, ref maxAge, ref myCallback);
+            Messenger<string, int?, int?, int, QuavaVoAPIModels.ResponseDelegate>.BroadcastToAllListeners("DrameLor:GetNewsByCategory", ref categoryStr, ref pageNumber, ref numberOfItemsPerPage, ref maxAge, ref myCallback);
         }
     }
 

@@ -1,4 +1,4 @@
-using EndGamesAPIModels;
+using static QuavaVoAPIModels;
 using UnityEngine;
 
 public class PanelLocked : PanelUtility 

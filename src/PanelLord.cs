@@ -132,7 +132,7 @@ public class PanelLord : PanelUtility
 		Messenger<int>.AddListener(gameObject, "GetFavoriteWeapon", OnGetFavoriteWeapon);
 		Messenger.AddListener(gameObject, "ShowComboPackSplash", OnShowComboPackSplash);
 		Messenger.AddListener(gameObject, "ShowAvatarSelect", OnShowAvatarSelect);
-		Messenger<int, QuavaVoAPI.PurchaseResponse, string, QuavaVoAPIModels.TransactionResult>.AddListener(gameObject, "DrameLor:PurchaseResponse", OnPurchaseResponse);
+		Messenger<int, EndGamesAPI.PurchaseResponse, string, QuavaVoAPIModels.TransactionResult>.AddListener(gameObject, "DrameLor:PurchaseResponse", OnPurchaseResponse);
 	}
 
 	public override void OnDisable()
@@ -145,7 +145,7 @@ public class PanelLord : PanelUtility
 		Messenger<int>.RemoveListener(gameObject, "GetFavoriteWeapon", OnGetFavoriteWeapon);
 		Messenger.RemoveListener(gameObject, "ShowComboPackSplash", OnShowComboPackSplash);
 		Messenger.RemoveListener(gameObject, "ShowAvatarSelect", OnShowAvatarSelect);
-		Messenger<int, QuavaVoAPI.PurchaseResponse, string, QuavaVoAPIModels.TransactionResult>.RemoveListener(gameObject, "DrameLor:PurchaseResponse", OnPurchaseResponse);
+		Messenger<int, EndGamesAPI.PurchaseResponse, string, QuavaVoAPIModels.TransactionResult>.RemoveListener(gameObject, "DrameLor:PurchaseResponse", OnPurchaseResponse);
 	}
 
 	public override void Start()
@@ -775,7 +775,7 @@ public class PanelLord : PanelUtility
 					// the null check in OnLoadUserInfo.
 					if (false == m_UserInfo.IsDeveloper)
 					{
-						if (false == option.AutoSet && false == QuavaVoAPIUtilities.HasAnyTier(option.UserValues))
+						if (false == option.AutoSet && false == EndGamesAPIUtilities.HasAnyTier(option.UserValues))
 						{
 							continue;
 						}
@@ -785,7 +785,7 @@ public class PanelLord : PanelUtility
 				// collect mastery data for sorting
 				MasterySortInfo sortInfo = new MasterySortInfo();
 				sortInfo.option = option;
-				QuavaVoAPIUtilities.GetMasteryInfo(option.OptionID, out sortInfo.MasteryXP, out sortInfo.MasteryLevel, out sortInfo.MasteryPrevXP, out sortInfo.MasteryNextXP);
+				EndGamesAPIUtilities.GetMasteryInfo(option.OptionID, out sortInfo.MasteryXP, out sortInfo.MasteryLevel, out sortInfo.MasteryPrevXP, out sortInfo.MasteryNextXP);
 				sortInfo.category = c;
 				sortedEntries.Add(sortInfo);
 			}
@@ -912,10 +912,10 @@ public class PanelLord : PanelUtility
 		QuavaVoStartup.DecrementLoadingCount();
 	}
 
-	void OnPurchaseResponse(ref int optionID, ref QuavaVoAPI.PurchaseResponse response, ref string message, ref QuavaVoAPIModels.TransactionResult result)
+	void OnPurchaseResponse(ref int optionID, ref EndGamesAPI.PurchaseResponse response, ref string message, ref QuavaVoAPIModels.TransactionResult result)
 	{
 		// Reacts only to a successful purchase that unlocked something.
-		if (response != QuavaVoAPI.PurchaseResponse.Success
+		if (response != EndGamesAPI.PurchaseResponse.SUCCESS
 			|| result == null
 			|| result.Unlocks == null
 			|| result.Unlocks.Count == 0
@@ -926,7 +926,7 @@ public class PanelLord : PanelUtility
 
 		MissionManager.Mission mission = MissionManager.GetCurrentMission();
 
-		QuavaVoAPIModels.Option[] options = QuavaVoAPIUtilities.GetOptionsByType("avatar");
+		QuavaVoAPIModels.Option[] options = EndGamesAPIUtilities.GetOptionsByType("avatar");
 		bool bIsAvatar = false;
 		for(int i = 0; i < options.Length; ++i)
 		{

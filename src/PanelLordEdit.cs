@@ -1,6 +1,6 @@
 using UnityEngine;
 using System;
-using QuavaVoAPIModels;
+using static QuavaVoAPIModels;
 using QuavaVo.UI;
 using QuavaVo.Localization;
 
@@ -88,7 +88,7 @@ public class PanelLordEdit : PanelUtility
         // Both events reload the info, but only while visible and only once per bring-in.
         Messenger.AddListener(gameObject, "DrameLor:LoadUserInfoComplete", OnUserInfoRefreshed);
         Messenger.AddListener(gameObject, "DrameLor:UserInfoRefreshed", OnUserInfoRefreshed);
-        Messenger<int, QuavaVoAPI.PurchaseResponse, string, QuavaVoAPIModels.TransactionResult>.AddListener(gameObject, "DrameLor:PurchaseResponse", OnPurchaseResponse);
+        Messenger<int, EndGamesAPI.PurchaseResponse, string, QuavaVoAPIModels.TransactionResult>.AddListener(gameObject, "DrameLor:PurchaseResponse", OnPurchaseResponse);
     }
 
     public override void OnDisable()
@@ -97,7 +97,7 @@ public class PanelLordEdit : PanelUtility
 
         Messenger.RemoveListener(gameObject, "DrameLor:LoadUserInfoComplete", OnUserInfoRefreshed);
         Messenger.RemoveListener(gameObject, "DrameLor:UserInfoRefreshed", OnUserInfoRefreshed);
-        Messenger<int, QuavaVoAPI.PurchaseResponse, string, QuavaVoAPIModels.TransactionResult>.RemoveListener(gameObject, "DrameLor:PurchaseResponse", OnPurchaseResponse);
+        Messenger<int, EndGamesAPI.PurchaseResponse, string, QuavaVoAPIModels.TransactionResult>.RemoveListener(gameObject, "DrameLor:PurchaseResponse", OnPurchaseResponse);
     }
 
     // __________
@@ -191,7 +191,7 @@ public class PanelLordEdit : PanelUtility
         }
         m_IsChangingName = true;
         QuavaVoAPIModels.Option option = null;
-        if (QuavaVoAPIUtilities.GetOption(m_NameChangeOptionID, out option))
+        if (EndGamesAPIUtilities.GetOption(m_NameChangeOptionID, out option))
         {
             MissionManager.Mission mission = MissionManager.GetCurrentMission();
             // The rename is free when the option is AutoSet or the current mission is the
@@ -228,7 +228,7 @@ public class PanelLordEdit : PanelUtility
     {
         // Looked up again because the message box calls this back with no arguments.
         QuavaVoAPIModels.Option option = null;
-        if (!QuavaVoAPIUtilities.GetOption(m_NameChangeOptionID, out option))
+        if (!EndGamesAPIUtilities.GetOption(m_NameChangeOptionID, out option))
             return;
 
         QuavaVoAPIModels.UserRecord user = null;
@@ -262,8 +262,8 @@ public class PanelLordEdit : PanelUtility
         ShowMessageBox(string.Empty, string.Empty, LocalizationManager.Translate("Misc_PleaseWait", null), null);
 
         // Must match the currency checked above: IGC when TitanPass exists, otherwise PC.
-        QuavaVoAPI.CurrencyType currency = TitanPassExcluder.DoesTitanPassExist() ? QuavaVoAPI.CurrencyType.IGC : QuavaVoAPI.CurrencyType.PC;
-        Messenger<int, int, QuavaVoAPI.CurrencyType>.BroadcastToAllListeners("DrameLor:PurchaseOption",
+        EndGamesAPI.CurrencyType currency = TitanPassExcluder.DoesTitanPassExist() ? EndGamesAPI.CurrencyType.IGC : EndGamesAPI.CurrencyType.PC;
+        Messenger<int, int, EndGamesAPI.CurrencyType>.BroadcastToAllListeners("DrameLor:PurchaseOption",
                ref option.OptionID, ref option.ParentOptionID, ref currency);
     }
 	
@@ -272,14 +272,14 @@ public class PanelLordEdit : PanelUtility
     {}
 
     // __________
-    private void OnPurchaseResponse(ref int optionID, ref QuavaVoAPI.PurchaseResponse response, ref string message,
+    private void OnPurchaseResponse(ref int optionID, ref EndGamesAPI.PurchaseResponse response, ref string message,
         ref QuavaVoAPIModels.TransactionResult result)
     {
         // The box is dismissed for every response to this option, but the name is posted only on
         // SUCCESS.
         if (optionID == m_NameChangeOptionID)
         {
-            if (response == QuavaVoAPI.PurchaseResponse.SUCCESS)
+            if (response == EndGamesAPI.PurchaseResponse.SUCCESS)
             {
                 ChangeName();
             }
@@ -425,7 +425,7 @@ public class PanelLordEdit : PanelUtility
             int state = 0;
             // Hidden and forced off when posting is not allowed. Otherwise it is on by default
             // only in the web player.
-            if (!QuavaVoAPIUtilities.GetCanPostStream(-1L, m_FacebookFeedOptionID))
+            if (!EndGamesAPIUtilities.GetCanPostStream(-1L, m_FacebookFeedOptionID))
             {
                 state = (int)FacebookPanel.FacebookEnabled.False;
                 Utilities.HideAllRecursively(m_SendToFacebookCheck.gameObject, true);

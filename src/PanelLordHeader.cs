@@ -1,5 +1,5 @@
 using UnityEngine;
-using QuavaVoAPIModels;
+using static QuavaVoAPIModels;
 
 /// <summary>
 /// Shows the player's profile picture and reloads it only when the URL changes.

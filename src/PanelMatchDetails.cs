@@ -1,5 +1,5 @@
 using UnityEngine;
-using QuavaVoAPIModels;
+using static QuavaVoAPIModels;
 
 /// <summary>
 /// Requests a match by ID on DisplayMatchDetails and brings the panel in when the matching response

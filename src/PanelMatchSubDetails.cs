@@ -1,6 +1,6 @@
 using UnityEngine;
 
-using QuavaVoAPIModels;
+using static QuavaVoAPIModels;
 
 /// <summary>
 /// Fills one player's row of match stats and images.
@@ -92,7 +92,7 @@ public class PanelMatchSubDetails : MonoBehaviour
         {
             Option option = null;
             // The image loads only when the option is known. Otherwise the previous image stays.
-            if (QuavaVoAPIUtilities.GetOption(mplayer.ShipOptionID, out option))
+            if (EndGamesAPIUtilities.GetOption(mplayer.ShipOptionID, out option))
             {
                 webShip.LoadImage(option.ThumbnailUrl);
             }
@@ -102,7 +102,7 @@ public class PanelMatchSubDetails : MonoBehaviour
         if (null != webWeapon)
         {
             Option option = null;
-            if (QuavaVoAPIUtilities.GetOption(mplayer.WeaponOptionID, out option))
+            if (EndGamesAPIUtilities.GetOption(mplayer.WeaponOptionID, out option))
             {
                 webWeapon.LoadImage(option.ThumbnailUrl);
             }

@@ -1,5 +1,5 @@
 using UnityEngine;
-using QuavaVoAPIModels;
+using static QuavaVoAPIModels;
 using QuavaVo.UI;
 using QuavaVo.Localization;
 

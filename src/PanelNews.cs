@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections;
-using QuavaVoAPIModels;
+using static QuavaVoAPIModels;
 
 public class PanelNews : PanelUtility
 {
@@ -24,7 +24,7 @@ public class PanelNews : PanelUtility
 	{
 		// Polls once per frame until the API has a URL, so the news request is never broadcast
 		// before the service is configured.
-		while (QuavaVoAPI.m_Url == null) 
+		while (EndGamesAPI.m_Url == null) 
 		{
 			yield return null;		
 		}

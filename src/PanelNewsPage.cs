@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using QuavaVo.Localization;
-using QuavaVoAPIModels;
+using static QuavaVoAPIModels;
 
 public class PanelNewsPage : PanelUtility
 {
@@ -210,7 +210,7 @@ public class PanelNewsPage : PanelUtility
 		m_ExtraOption = null;
 		// Polls every frame until the option is available. It stops early if the ID has been reset
 		// to 0 or below in the meantime.
-		while (!QuavaVoAPIUtilities.GetOption(m_ExtraOptionID, out m_ExtraOption, Locale.xx)) {
+		while (!EndGamesAPIUtilities.GetOption(m_ExtraOptionID, out m_ExtraOption, Locale.xx)) {
 			yield return null;
 			if (m_ExtraOptionID <= 0) { yield break; } //if the request still hasn't processed - give it the edge case that the user already navigated	away
 		}

@@ -338,8 +338,8 @@ public class PanelOpsThumbnail : PanelUtility{
 		//First refresh the status of unlocked op types
 		bool _isOwned = false;
 		bool _isDev = false;
-		EndGamesAPIModels.UserRecord UserInfo = null;
-		Messenger<EndGamesAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref UserInfo);
+		QuavaVoAPIModels.UserRecord UserInfo = null;
+		Messenger<QuavaVoAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref UserInfo);
 		if(null != UserInfo){
 			// Owned means level >= requirement. With no op info the requirement is 0, so any
 			// loaded user owns it. With no user info, both flags become false.

@@ -42,7 +42,7 @@ public class PanelOptions : MonoBehaviour
 		}
 		if( null != m_TextUID )
 		{
-			QuavaVoAPIModels.UserRecord user = QuavaVoAPIUtilities.GetCurrentUser();
+			QuavaVoAPIModels.UserRecord user = EndGamesAPIUtilities.GetCurrentUser();
 			m_TextUID.Text = "UID: "+(user==null? "<unknown>" : user.EndAccountID.ToString());
 		}
 		
@@ -359,9 +359,9 @@ public class PanelOptions : MonoBehaviour
 			Messenger<bool>.BroadcastToAllListeners( "DrameLor:IsUserLoaded", ref isUserLoaded );
 			
 			if( isUserLoaded &&
-              !QuavaVoAPIUtilities.GetHasOption( 172 ) &&
-              !QuavaVoAPIUtilities.GetHasOption(  94 ) &&
-              !QuavaVoAPIUtilities.GetHasOption( 4538 ) )
+              !EndGamesAPIUtilities.GetHasOption( 172 ) &&
+              !EndGamesAPIUtilities.GetHasOption(  94 ) &&
+              !EndGamesAPIUtilities.GetHasOption( 4538 ) )
 			{
 				return true;
 			}

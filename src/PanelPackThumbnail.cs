@@ -23,7 +23,7 @@ public class PanelPackThumbnail : MonoBehaviour
 		if( m_OptionID != -1 )
 		{
 			QuavaVoAPIModels.Option option = null;
-			if( QuavaVoAPIUtilities.GetOption( m_OptionID, out option, Locale.xx ) )
+			if( EndGamesAPIUtilities.GetOption( m_OptionID, out option, Locale.xx ) )
 			{
 				if( null != option 	&&	m_WebThumbnail )
 				{

@@ -116,7 +116,7 @@ public class PanelPlayerReport : MonoBehaviour
 		{
 			return;
 		}
-		EndGamesAPIModels.PlayerReportData data = new EndGamesAPIModels.PlayerReportData();
+		QuavaVoAPIModels.PlayerReportData data = new QuavaVoAPIModels.PlayerReportData();
 		if (this.m_ReportedEndAccountID >= 0L)
 		{
 			data.ReportedEndAccountID = new long?(this.m_ReportedEndAccountID);
@@ -132,7 +132,7 @@ public class PanelPlayerReport : MonoBehaviour
 			data.Subtype = new short?((short)this.m_CurrentSubType);
 		}
 		data.Message = ((!string.IsNullOrEmpty(text)) ? text : string.Empty);
-		Messenger<EndGamesAPIModels.PlayerReportData>.BroadcastToAllListeners("DrameLor:PlayerReport", ref data);
+		Messenger<QuavaVoAPIModels.PlayerReportData>.BroadcastToAllListeners("DrameLor:PlayerReport", ref data);
 		// The ID is cleared so a later send is not tied to the previous player.
 		this.m_ReportedEndAccountID = -1L;
 	}

@@ -42,7 +42,7 @@ public class PanelRewardReclaimConfirm : MonoBehaviour
 	private void OnShowRewardReclaimConfirm(ref int IgcReward, ref int XpReward, ref long MatchID)
 	{
 		// With no WarMark count, a message box is shown instead of this dialog.
-		if(0 >= QuavaVoAPIUtilities.GetOptionCount((int)ECustomizedOptionTypes.WarMark))
+		if(0 >= EndGamesAPIUtilities.GetOptionCount((int)ECustomizedOptionTypes.WarMark))
 		{
 			MonoBehaviour[] clickObj = new MonoBehaviour[] { this };
 			// These are method names on this object for the message box. GetMoreMarks is bound by

@@ -67,7 +67,7 @@ public class PanelRewardReclaimResult : MonoBehaviour
 		if(null != m_SendToFacebookCheck)
 		{
 			//----CHECK IF SHARE IS POSSIBLE FIRST
-			if( ! QuavaVoAPIUtilities.GetCanPostStream(-1, m_FacebookFeedOptionID))
+			if( ! EndGamesAPIUtilities.GetCanPostStream(-1, m_FacebookFeedOptionID))
 			{
 				Utilities.HideAllRecursively(m_SendToFacebookCheck.gameObject, true);
 			}

@@ -53,7 +53,7 @@ public class PanelRewardSelect : PanelUtility
     /// to a default instance on each display and on skip, so it is never null once the panel has
     /// been shown.
     /// </summary>
-    public static EndGamesAPIModels.RewardMultipliers RewardMultiplers = null;
+    public static QuavaVoAPIModels.RewardMultipliers RewardMultiplers = null;
 
     public override void Awake()
     {
@@ -84,7 +84,7 @@ public class PanelRewardSelect : PanelUtility
         base.OnEnable();
 
         Messenger<string, string>.AddListener(gameObject, MsgKeys.DisplayRewardSelectPanel, OnDisplayRewardSelectPanel);
-        Messenger<EndGamesAPIModels.UserOptionUpdateList>.AddListener(gameObject, "DrameLor:UserOptionsUpdated", OnOptionUpdate);
+        Messenger<QuavaVoAPIModels.UserOptionUpdateList>.AddListener(gameObject, "DrameLor:UserOptionsUpdated", OnOptionUpdate);
     }
 
     public override void OnDisable()
@@ -92,7 +92,7 @@ public class PanelRewardSelect : PanelUtility
         base.OnDisable();
 
         Messenger<string, string>.RemoveListener(gameObject, MsgKeys.DisplayRewardSelectPanel, OnDisplayRewardSelectPanel);
-        Messenger<EndGamesAPIModels.UserOptionUpdateList>.RemoveListener(gameObject, "DrameLor:UserOptionsUpdated", OnOptionUpdate);
+        Messenger<QuavaVoAPIModels.UserOptionUpdateList>.RemoveListener(gameObject, "DrameLor:UserOptionsUpdated", OnOptionUpdate);
     }
 
     public override void OnBringInEnd(EZTransition EZTFinished)
@@ -117,7 +117,7 @@ public class PanelRewardSelect : PanelUtility
         int XpReward = GetXpReward();
         int IgcReward = GetIgcReward();
 
-        RewardMultiplers = new EndGamesAPIModels.RewardMultipliers();
+        RewardMultiplers = new QuavaVoAPIModels.RewardMultipliers();
 
         // Despite its name, this is true only in offline mode when no offline match is reported in
         // progress. inProgress starts true, so if no listener answers, the panel is kept.
@@ -158,7 +158,7 @@ public class PanelRewardSelect : PanelUtility
 
                 // Display only: the plain IGC reward is scaled by this option's IGC multiplier, so
                 // 50 × 1.5 rounds to 75. A multiplier of 0 or less shows the unscaled amount.
-                EndGamesAPIModels.RewardMultipliers rewards = EndGamesAPIUtilities.GetRewardMultipliers(5733);
+                QuavaVoAPIModels.RewardMultipliers rewards = EndGamesAPIUtilities.GetRewardMultipliers(5733);
                 if ( rewards.IGC > 0 )
                 {
                     igc = Mathf.RoundToInt( igc * rewards.IGC );
@@ -199,7 +199,7 @@ public class PanelRewardSelect : PanelUtility
         }
         else
         {
-            RewardMultiplers = new EndGamesAPIModels.RewardMultipliers();
+            RewardMultiplers = new QuavaVoAPIModels.RewardMultipliers();
         }
     }
 
@@ -263,14 +263,14 @@ public class PanelRewardSelect : PanelUtility
         }
     }
 
-    private void OnOptionUpdate(ref EndGamesAPIModels.UserOptionUpdateList optionList)
+    private void OnOptionUpdate(ref QuavaVoAPIModels.UserOptionUpdateList optionList)
     {
         bool updateOptions = false;
 
         // look at Option ids in payload
-        foreach (EndGamesAPIModels.UserOptionUpdate optionUpdate in optionList.Updates)
+        foreach (QuavaVoAPIModels.UserOptionUpdate optionUpdate in optionList.Updates)
         {
-            EndGamesAPIModels.UserOption option = optionUpdate.UserOption;
+            QuavaVoAPIModels.UserOption option = optionUpdate.UserOption;
 
             // only care about battle marks
             if (option.OptionID == 127 || option.OptionID == 128)
@@ -410,8 +410,8 @@ public class PanelRewardSelect : PanelUtility
     {
         int IgcToReward = 0;
 
-        EndGamesAPIModels.UserRecord cachedLocalUser = null;
-        Messenger<EndGamesAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref cachedLocalUser);
+        QuavaVoAPIModels.UserRecord cachedLocalUser = null;
+        Messenger<QuavaVoAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref cachedLocalUser);
 
         PlayerNode playerNode = null;
 
@@ -426,8 +426,8 @@ public class PanelRewardSelect : PanelUtility
             // nothing adds none.
             foreach (MetricsManager.UnlockedAchievement unlockedAchievements in playerNode.Metrics.UnlockedAchievements.Values)
             {
-                EndGamesAPIModels.Option optionData = null;
-                Messenger<int, EndGamesAPIModels.Option>.BroadcastToAllListeners("DrameLor:GetOption", ref unlockedAchievements.OptionID, ref optionData);
+                QuavaVoAPIModels.Option optionData = null;
+                Messenger<int, QuavaVoAPIModels.Option>.BroadcastToAllListeners("DrameLor:GetOption", ref unlockedAchievements.OptionID, ref optionData);
 
                 if (optionData != null)
                 {

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 using VectorExtension;
 
-using AchievementTID = EndGamesAPIModels.Option;
+using AchievementTID = QuavaVoAPIModels.Option;
 
 using DataMap = System.Collections.Generic.Dictionary<string, object>;
 
@@ -30,7 +30,7 @@ public class PanelScoreboard : PanelUtility
     private ArrayList           m_PlayerStats = null;
     private string              m_Gamedata = null;
 
-    private EndGamesAPIModels.UserRecord m_LocalPlayer = null;
+    private QuavaVoAPIModels.UserRecord m_LocalPlayer = null;
 
     private int                 m_MultiAchievementWallPostID = 30;
 
@@ -92,7 +92,7 @@ public class PanelScoreboard : PanelUtility
     {
         if ( m_LocalPlayer == null )
         {
-            Messenger<EndGamesAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref m_LocalPlayer);
+            Messenger<QuavaVoAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref m_LocalPlayer);
         }
 
         base.OnToggle();
@@ -242,7 +242,7 @@ public class PanelScoreboard : PanelUtility
         {
             if ( m_LocalPlayer == null )
             {
-                Messenger<EndGamesAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref m_LocalPlayer);
+                Messenger<QuavaVoAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref m_LocalPlayer);
             }
 
             // A listener may replace m_PlayerStats through the ref before the local player's node

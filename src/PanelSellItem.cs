@@ -29,7 +29,7 @@ public class PanelSellItem : MonoBehaviour
         {
             return;
         }
-        EndGamesAPIModels.Option option;
+        QuavaVoAPIModels.Option option;
         if (EndGamesAPIUtilities.GetOption(optionID, out option) && null != m_Thumbnail)
             m_Thumbnail.LoadImage(option.ThumbnailUrl);
 

@@ -164,10 +164,10 @@ public class PanelSendRequest : PanelUtility
         // The blacklist is loaded after Reset, which sets it to null, so Reset sorts entries
         // without it.
         long accountID = -1;
-        EndGamesAPIModels.UserRecentRequests requestLists = null;
+        QuavaVoAPIModels.UserRecentRequests requestLists = null;
         // Listeners fill requestLists through the ref argument. If no listener answers it stays
         // null and no blacklist is used.
-        Messenger<long, EndGamesAPIModels.UserRecentRequests>.BroadcastToAllListeners("DrameLor:GetUserRecentRequests", 
+        Messenger<long, QuavaVoAPIModels.UserRecentRequests>.BroadcastToAllListeners("DrameLor:GetUserRecentRequests", 
             ref accountID, ref requestLists);
 
         if (m_Request != null && requestLists != null && requestLists.ContainsKey(m_Request.OptionID.ToString()))
@@ -322,7 +322,7 @@ public class PanelSendRequest : PanelUtility
     /// A record matches when any one identifier agrees: EndAccountID unless it is -1, or either
     /// platform ID unless it is empty. The first match wins.
     /// </summary>
-    private bool    GetRequestEntry( EndGamesAPIModels.FriendRecord record, out RequestListEntry entry )
+    private bool    GetRequestEntry( QuavaVoAPIModels.FriendRecord record, out RequestListEntry entry )
     {
         foreach( RequestListEntry listEntry in m_RequestEntries )
         {
@@ -662,7 +662,7 @@ public class PanelSendRequest : PanelUtility
 
     protected class RequestListEntry
     {
-        public EndGamesAPIModels.FriendRecord   Record      = null;
+        public QuavaVoAPIModels.FriendRecord   Record      = null;
         public SendRequestItem                  SourceItem  = null;
         public SendRequestItem                  SendItem    = null;
 

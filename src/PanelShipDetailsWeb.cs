@@ -120,7 +120,7 @@ public class PanelShipDetailsWeb : PanelUtility
 			m_AutoForgeButton.scriptWithMethodToInvoke = this;
 			m_AutoForgeButton.methodToInvoke = "OnAutoForge";
 			
-			EndGamesAPIModels.Option autoForgeOption;
+			QuavaVoAPIModels.Option autoForgeOption;
 			// With no option data the button keeps its authored text.
 			if (EndGamesAPIUtilities.GetOption(m_AutoForgeOptionID, out autoForgeOption, ENDGames.Localization.Locale.xx))
 			{
@@ -168,12 +168,12 @@ public class PanelShipDetailsWeb : PanelUtility
 		// purchase.
 		if (m_HideOnPurchase || m_AutoForgeOptionID > 0)
 		{
-			Messenger<int, EndGamesAPI.PurchaseResponse, string, EndGamesAPIModels.TransactionResult>.AddListener(gameObject, "DrameLor:PurchaseResponse", new Callback<int, EndGamesAPI.PurchaseResponse, string, EndGamesAPIModels.TransactionResult>(OnPurchaseResponse));
+			Messenger<int, EndGamesAPI.PurchaseResponse, string, QuavaVoAPIModels.TransactionResult>.AddListener(gameObject, "DrameLor:PurchaseResponse", new Callback<int, EndGamesAPI.PurchaseResponse, string, QuavaVoAPIModels.TransactionResult>(OnPurchaseResponse));
 		}
 		// Panels that stay open after a purchase refresh from option updates instead.
 		if (!m_HideOnPurchase)
 		{
-			Messenger<EndGamesAPIModels.UserOptionUpdateList>.AddListener(gameObject, "DrameLor:UserOptionsUpdated", new Callback<EndGamesAPIModels.UserOptionUpdateList>(OnUserOptionsUpdated));			
+			Messenger<QuavaVoAPIModels.UserOptionUpdateList>.AddListener(gameObject, "DrameLor:UserOptionsUpdated", new Callback<QuavaVoAPIModels.UserOptionUpdateList>(OnUserOptionsUpdated));			
 		}
 		Messenger<bool>.AddListener(gameObject, MsgKeys.JoinedLobbyRoom, new Callback<bool>(OnJoinedLobbyRoom));
 		Messenger<Dictionary<string, int>>.AddListener(gameObject, "ShowForgeItemsUnlocked", new Callback<Dictionary<string, int>>(OnShowForgeItemsUnlocked));
@@ -222,11 +222,11 @@ public class PanelShipDetailsWeb : PanelUtility
 		}
 		if (m_HideOnPurchase || m_AutoForgeOptionID > 0)
 		{
-			Messenger<int, EndGamesAPI.PurchaseResponse, string, EndGamesAPIModels.TransactionResult>.RemoveListener(gameObject, "DrameLor:PurchaseResponse", new Callback<int, EndGamesAPI.PurchaseResponse, string, EndGamesAPIModels.TransactionResult>(OnPurchaseResponse));
+			Messenger<int, EndGamesAPI.PurchaseResponse, string, QuavaVoAPIModels.TransactionResult>.RemoveListener(gameObject, "DrameLor:PurchaseResponse", new Callback<int, EndGamesAPI.PurchaseResponse, string, QuavaVoAPIModels.TransactionResult>(OnPurchaseResponse));
 		}
 		if (!m_HideOnPurchase)
 		{
-			Messenger<EndGamesAPIModels.UserOptionUpdateList>.RemoveListener(gameObject, "DrameLor:UserOptionsUpdated", new Callback<EndGamesAPIModels.UserOptionUpdateList>(OnUserOptionsUpdated));
+			Messenger<QuavaVoAPIModels.UserOptionUpdateList>.RemoveListener(gameObject, "DrameLor:UserOptionsUpdated", new Callback<QuavaVoAPIModels.UserOptionUpdateList>(OnUserOptionsUpdated));
 		}
 		Messenger<bool>.RemoveListener(gameObject, MsgKeys.JoinedLobbyRoom, new Callback<bool>(OnJoinedLobbyRoom));
 		Messenger<Dictionary<string, int>>.RemoveListener(gameObject, "ShowForgeItemsUnlocked", new Callback<Dictionary<string, int>>(OnShowForgeItemsUnlocked));
@@ -250,7 +250,7 @@ public class PanelShipDetailsWeb : PanelUtility
 	private bool objIsEnabled = false;
 	private bool panelActive = false;
 	
-	private void OnPurchaseResponse(ref int optionID, ref EndGamesAPI.PurchaseResponse response, ref string message, ref EndGamesAPIModels.TransactionResult result)
+	private void OnPurchaseResponse(ref int optionID, ref EndGamesAPI.PurchaseResponse response, ref string message, ref QuavaVoAPIModels.TransactionResult result)
 	{
 		// Any response for the shown option closes the panel. A response for the auto-forge option
 		// starts forging.
@@ -265,7 +265,7 @@ public class PanelShipDetailsWeb : PanelUtility
 		}
 	}
 	
-	private void OnUserOptionsUpdated(ref EndGamesAPIModels.UserOptionUpdateList list)
+	private void OnUserOptionsUpdated(ref QuavaVoAPIModels.UserOptionUpdateList list)
 	{
 		if (!panelActive)
 			return;
@@ -323,7 +323,7 @@ public class PanelShipDetailsWeb : PanelUtility
 		// Stored even while the panel is hidden. Open resets it, so it applies only to the option
 		// now shown.
 		favoriteShipSkin = optionID;
-		EndGamesAPIModels.Option option;
+		QuavaVoAPIModels.Option option;
 		if (panelActive && DoDisplayModelUpdate && EndGamesAPIUtilities.GetOption(currentOption, out option, ENDGames.Localization.Locale.xx))
 		{
 			UpdateDisplayModel(option);
@@ -356,14 +356,14 @@ public class PanelShipDetailsWeb : PanelUtility
 			// A skin chosen for a previous option must not carry over.
 			favoriteShipSkin = -1;
 			
-			EndGamesAPIModels.ResponseDelegate theDelegate = OnDragonShopDetailComplete;
-			Messenger<int, EndGamesAPIModels.ResponseDelegate>.BroadcastToAllListeners("DrameLor:LoadDragonShopDetail", ref optionID, ref theDelegate);
+			QuavaVoAPIModels.ResponseDelegate theDelegate = OnDragonShopDetailComplete;
+			Messenger<int, QuavaVoAPIModels.ResponseDelegate>.BroadcastToAllListeners("DrameLor:LoadDragonShopDetail", ref optionID, ref theDelegate);
 		}
 	}
 	
 	private void OnDragonShopDetailComplete(object response)
 	{
-		EndGamesAPIModels.DragonShopDetailsModel info = response as EndGamesAPIModels.DragonShopDetailsModel;
+		QuavaVoAPIModels.DragonShopDetailsModel info = response as QuavaVoAPIModels.DragonShopDetailsModel;
 		if (info == null || info.Details == null || info.Details.Length == 0)
 		{
 			// Stay silent when the panel was closed with a non-positive ID.
@@ -374,7 +374,7 @@ public class PanelShipDetailsWeb : PanelUtility
 			return;
 		}
 		
-		EndGamesAPIModels.DragonShopDetail detailInfo = info.Details[0];
+		QuavaVoAPIModels.DragonShopDetail detailInfo = info.Details[0];
 		// Responses for an option other than the current one are ignored.
 		if (info.success && info.Details != null && detailInfo.OptionID == currentOption)
 		{
@@ -404,7 +404,7 @@ public class PanelShipDetailsWeb : PanelUtility
 		}
 	}
 	
-	protected void UpdatePanelFromDetails(EndGamesAPIModels.DragonShopDetail model)
+	protected void UpdatePanelFromDetails(QuavaVoAPIModels.DragonShopDetail model)
 	{
 		Utilities.UpdateTextOnParentAndChildren(textLore, (model.Lore == null) ? string.Empty : Utilities.ConvertHtmlForSpriteText(model.Lore));
 		Utilities.UpdateTextOnParentAndChildren(textRole, (model.Role == null) ? string.Empty : Utilities.ConvertHtmlForSpriteText(model.Role));
@@ -515,7 +515,7 @@ public class PanelShipDetailsWeb : PanelUtility
 		animValues.inProgress = false;
 	}
 
-	protected void UpdateAbilityValuesFromSubDetails(EndGamesAPIModels.DragonShopSubDetail[] SubDetails)
+	protected void UpdateAbilityValuesFromSubDetails(QuavaVoAPIModels.DragonShopSubDetail[] SubDetails)
 	{
 		// SubDetails beyond the slot arrays are ignored. Slots without a SubDetail keep their
 		// previous contents.
@@ -578,7 +578,7 @@ public class PanelShipDetailsWeb : PanelUtility
 			Utilities.HideParentAndChildrenButtonsSpritesAndText(buyWithIap.gameObject, true);
 		}
 		
-		EndGamesAPIModels.Option theOption;
+		QuavaVoAPIModels.Option theOption;
 		if (!EndGamesAPIUtilities.GetOption(currentOption, out theOption, ENDGames.Localization.Locale.xx))
 		{
 			// The option may not be cached yet. Retry shortly while the buy buttons stay hidden.
@@ -668,7 +668,7 @@ public class PanelShipDetailsWeb : PanelUtility
 			if (m_SmeltButton != null)
 			{		
 				int weaponCount = 0;
-				EndGamesAPIModels.Option[] weaponOptions = EndGamesAPIUtilities.GetOptionsByType("weapon");	
+				QuavaVoAPIModels.Option[] weaponOptions = EndGamesAPIUtilities.GetOptionsByType("weapon");	
 				
 				// Counts copies across all weapon options and stops once the total passes 1.
 				// Smelting is offered only when that total is at least 2.
@@ -702,7 +702,7 @@ public class PanelShipDetailsWeb : PanelUtility
 			UpdateDisplayModel(theOption);
 		}
 	}
-	protected void UpdateDisplayModel(EndGamesAPIModels.Option option)
+	protected void UpdateDisplayModel(QuavaVoAPIModels.Option option)
 	{
 		NetworkLobby_Client.PlayerInfo baseInfo = new NetworkLobby_Client.PlayerInfo();
 		baseInfo.IsLocalPlayer = true;
@@ -872,7 +872,7 @@ public class PanelShipDetailsWeb : PanelUtility
 			Messenger.BroadcastToAllListeners("ShipDetailsPanelDismissed");
 		}
 	}
-	protected void UpdateTierCount(SpriteText countText, EndGamesAPIModels.Option option, int tier)
+	protected void UpdateTierCount(SpriteText countText, QuavaVoAPIModels.Option option, int tier)
 	{
 		if (countText == null)
 			return;
@@ -890,7 +890,7 @@ public class PanelShipDetailsWeb : PanelUtility
 		else
 		{
 			int optionID = EndGamesAPIUtilities.GetOptionIDFromTier(tier);
-			EndGamesAPIModels.UserOption childOption;
+			QuavaVoAPIModels.UserOption childOption;
 			if (optionID >= 0 &&
 				option.UserValues.Children != null && 
 			    option.UserValues.Children.TryGetValue(optionID, out childOption))
@@ -964,7 +964,7 @@ public class PanelShipDetailsWeb : PanelUtility
 	
 	protected void GoToPacks()
 	{
-		EndGamesAPIModels.Option theOption;
+		QuavaVoAPIModels.Option theOption;
 		if (EndGamesAPIUtilities.GetOption(currentOption, out theOption, ENDGames.Localization.Locale.xx))
 		{
 			PanelPackThumbnail.PackType type = (theOption.Type == "weapon") ? PanelPackThumbnail.PackType.WEAPON : PanelPackThumbnail.PackType.SHIP;

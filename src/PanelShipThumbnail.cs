@@ -256,13 +256,13 @@ public class PanelShipThumbnail : MonoBehaviour
 		Messenger.AddListener(gameObject, "DrameLor:UserInfoRefreshed", OnLoadUserOptions);
 		Messenger.AddListener(gameObject, "DrameLor:LoadUserInfoComplete", OnLoadUserOptions);
 		Messenger.AddListener(gameObject, "DrameLor:LoadOptionsComplete", OnLoadOptionsComplete);
-		Messenger<EndGamesAPIModels.UserOptionUpdateList>.AddListener(gameObject, "DrameLor:UserOptionsUpdated", OnUserOptionsUpdated);
+		Messenger<QuavaVoAPIModels.UserOptionUpdateList>.AddListener(gameObject, "DrameLor:UserOptionsUpdated", OnUserOptionsUpdated);
 		Messenger<int,int>.AddListener(gameObject, c_SelectSkinByIndex[(int)m_Type], OnSelectShipSkinByIndex);
-		Messenger<int, EndGamesAPI.PurchaseResponse, string, EndGamesAPIModels.TransactionResult>.AddListener(gameObject, "DrameLor:PurchaseResponse", OnMadePurchase);
+		Messenger<int, EndGamesAPI.PurchaseResponse, string, QuavaVoAPIModels.TransactionResult>.AddListener(gameObject, "DrameLor:PurchaseResponse", OnMadePurchase);
 
 		Messenger<int[]>.AddListener(gameObject, "SetForgeRequiresVisitList", OnSetForgeRequiresVisitList);
 		Messenger<long, int, string>.AddListener(gameObject, "DrameLor:UpdateForgeLoadoutLocal", OnUpdateForgeLoadoutLocal);
-		Messenger<EndGamesAPIModels.AwakenOptionResponse>.AddListener(gameObject, "AwakenOptionResponse", OnWakeUpResponse);
+		Messenger<QuavaVoAPIModels.AwakenOptionResponse>.AddListener(gameObject, "AwakenOptionResponse", OnWakeUpResponse);
         
         // OnDisable reads mobileTapToRollover again when removing this listener, so the field must
         // not change while the tile is enabled.
@@ -304,13 +304,13 @@ public class PanelShipThumbnail : MonoBehaviour
     	Messenger.RemoveListener(gameObject, "DrameLor:UserInfoRefreshed", OnLoadUserOptions);
 	 	Messenger.RemoveListener(gameObject, "DrameLor:LoadUserInfoComplete", OnLoadUserOptions);
 	 	Messenger.RemoveListener(gameObject, "DrameLor:LoadOptionsComplete", OnLoadOptionsComplete);
-	 	Messenger<EndGamesAPIModels.UserOptionUpdateList>.RemoveListener(gameObject, "DrameLor:UserOptionsUpdated", OnUserOptionsUpdated);
+	 	Messenger<QuavaVoAPIModels.UserOptionUpdateList>.RemoveListener(gameObject, "DrameLor:UserOptionsUpdated", OnUserOptionsUpdated);
 	 	Messenger<int,int>.RemoveListener(gameObject, c_SelectSkinByIndex[(int)m_Type], OnSelectShipSkinByIndex);
-	 	Messenger<int, EndGamesAPI.PurchaseResponse, string, EndGamesAPIModels.TransactionResult>.RemoveListener(gameObject, "DrameLor:PurchaseResponse", OnMadePurchase);
+	 	Messenger<int, EndGamesAPI.PurchaseResponse, string, QuavaVoAPIModels.TransactionResult>.RemoveListener(gameObject, "DrameLor:PurchaseResponse", OnMadePurchase);
 
 		Messenger<int[]>.RemoveListener(gameObject, "SetForgeRequiresVisitList", OnSetForgeRequiresVisitList);
 		Messenger<long, int, string>.RemoveListener(gameObject, "DrameLor:UpdateForgeLoadoutLocal", OnUpdateForgeLoadoutLocal);
-		Messenger<EndGamesAPIModels.AwakenOptionResponse>.RemoveListener(gameObject, "AwakenOptionResponse", OnWakeUpResponse);
+		Messenger<QuavaVoAPIModels.AwakenOptionResponse>.RemoveListener(gameObject, "AwakenOptionResponse", OnWakeUpResponse);
 	 	
 	 	if (mobileTapToRollover)
 		{
@@ -464,8 +464,8 @@ public class PanelShipThumbnail : MonoBehaviour
 		{
 			if (!ComingSoon())
 			{
-				EndGamesAPIModels.UserRecord user = null;
-				Messenger<EndGamesAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref user);
+				QuavaVoAPIModels.UserRecord user = null;
+				Messenger<QuavaVoAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref user);
 
 				// If this ship is showing a rotation offer, is not for display only,
 				// and the player is not a premium user, prompt the player to buy
@@ -490,7 +490,7 @@ public class PanelShipThumbnail : MonoBehaviour
 			{
 				bool canSelectShip = true;
 				int optionID = GetShipID();
-				EndGamesAPIModels.Option option;
+				QuavaVoAPIModels.Option option;
 				if (EndGamesAPIUtilities.GetOption(optionID, out option))
 				{
 					// The required list is walked in order. If another required option of the same
@@ -504,7 +504,7 @@ public class PanelShipThumbnail : MonoBehaviour
 						{
 							break;
 						}
-						EndGamesAPIModels.Option otherOption;
+						QuavaVoAPIModels.Option otherOption;
 						if (EndGamesAPIUtilities.GetOption(GlobalSettings.sAdventureRequiredOptions[i], out otherOption))
 						{
 							if (otherOption.Type == option.Type)
@@ -663,14 +663,14 @@ public class PanelShipThumbnail : MonoBehaviour
 			LoadShip();
 	}
 
-	protected void OnUserOptionsUpdated(ref EndGamesAPIModels.UserOptionUpdateList updatedOptions)
+	protected void OnUserOptionsUpdated(ref QuavaVoAPIModels.UserOptionUpdateList updatedOptions)
 	{
 		if (updatedOptions == null || updatedOptions.Updates == null)
 		{
 			return;
 		}
 
-		foreach (EndGamesAPIModels.UserOptionUpdate update in updatedOptions.Updates)
+		foreach (QuavaVoAPIModels.UserOptionUpdate update in updatedOptions.Updates)
 		{
 			// Only updates for this item's ID trigger a refresh, and the first match ends the
 			// scan.
@@ -699,7 +699,7 @@ public class PanelShipThumbnail : MonoBehaviour
 		Messenger<int>.BroadcastToAllListeners("OpenWebDetails", ref optionID);
 	}
 
-	private void OnMadePurchase(ref int optionID, ref EndGamesAPI.PurchaseResponse response, ref string message, ref EndGamesAPIModels.TransactionResult result)
+	private void OnMadePurchase(ref int optionID, ref EndGamesAPI.PurchaseResponse response, ref string message, ref QuavaVoAPIModels.TransactionResult result)
 	{
 		RefreshOwnedStatus();
 		if (optionID == shipID)
@@ -746,7 +746,7 @@ public class PanelShipThumbnail : MonoBehaviour
 		}
 	}
 
-	private void OnWakeUpResponse(ref EndGamesAPIModels.AwakenOptionResponse response)
+	private void OnWakeUpResponse(ref QuavaVoAPIModels.AwakenOptionResponse response)
 	{
 		// Only a successful reply for this item clears the rest.
 		if (response.success && response.OptionIDAwoken == shipID)
@@ -1064,8 +1064,8 @@ public class PanelShipThumbnail : MonoBehaviour
 	void RefreshDragonControls()
 	{
 		int optiodID = GetShipID();
-		EndGamesAPIModels.Option option = null;
-		Messenger<int, EndGamesAPIModels.Option>.BroadcastToAllListeners("DrameLor:GetOption", ref optiodID, ref option);
+		QuavaVoAPIModels.Option option = null;
+		Messenger<int, QuavaVoAPIModels.Option>.BroadcastToAllListeners("DrameLor:GetOption", ref optiodID, ref option);
 
 		if (null != m_CombineButton)
 		{
@@ -1076,7 +1076,7 @@ public class PanelShipThumbnail : MonoBehaviour
 		{
 			m_NumOwnedByTier[0] = option.UserValues.Count;
 			
-			EndGamesAPIModels.UserOption tierOption = null;
+			QuavaVoAPIModels.UserOption tierOption = null;
 			if (option.UserValues != null && option.UserValues.Children != null
 				&& option.UserValues.Children.TryGetValue(m_Tier2Option, out tierOption))
 			{
@@ -1119,8 +1119,8 @@ public class PanelShipThumbnail : MonoBehaviour
 		}
 
 		int optionID = GetShipID();
-		EndGamesAPIModels.UserOption userOption = null;
-		Messenger<int, EndGamesAPIModels.UserOption>.BroadcastToAllListeners("DrameLor:GetUserOption", ref optionID, ref userOption);
+		QuavaVoAPIModels.UserOption userOption = null;
+		Messenger<int, QuavaVoAPIModels.UserOption>.BroadcastToAllListeners("DrameLor:GetUserOption", ref optionID, ref userOption);
 
 		if (null != userOption)
 		{
@@ -1203,8 +1203,8 @@ public class PanelShipThumbnail : MonoBehaviour
 			}
 			else
 			{
-				EndGamesAPIModels.UserOption userOption = null;
-				Messenger<int, EndGamesAPIModels.UserOption>.BroadcastToAllListeners("DrameLor:GetUserOption", ref optionID, ref userOption);
+				QuavaVoAPIModels.UserOption userOption = null;
+				Messenger<int, QuavaVoAPIModels.UserOption>.BroadcastToAllListeners("DrameLor:GetUserOption", ref optionID, ref userOption);
 				isItemOwned = (null != userOption) && userOption.Unlocked;
 				isItemOwned &= (null != userOption && userOption.Count > 0);
 			}
@@ -1244,7 +1244,7 @@ public class PanelShipThumbnail : MonoBehaviour
 		int optionID = GetShipID();
 		if (0 <= optionID)
 		{
-			EndGamesAPIModels.Option option = null;
+			QuavaVoAPIModels.Option option = null;
 
 			// In the lobby room, free means being on the room's free list; elsewhere it means the
 			// option's AutoSet flag.
@@ -1259,7 +1259,7 @@ public class PanelShipThumbnail : MonoBehaviour
 			}
 			else
 			{
-				Messenger<int, EndGamesAPIModels.Option>.BroadcastToAllListeners("DrameLor:GetOption", ref optionID, ref option);
+				Messenger<int, QuavaVoAPIModels.Option>.BroadcastToAllListeners("DrameLor:GetOption", ref optionID, ref option);
 				if (null != option)
 				{
 					isItemFree = option.AutoSet;
@@ -1276,7 +1276,7 @@ public class PanelShipThumbnail : MonoBehaviour
 			// The lobby path skips the option lookup, so the option is fetched here for prices.
 			if (null == option)
 			{
-				Messenger<int, EndGamesAPIModels.Option>.BroadcastToAllListeners("DrameLor:GetOption", ref optionID, ref option);
+				Messenger<int, QuavaVoAPIModels.Option>.BroadcastToAllListeners("DrameLor:GetOption", ref optionID, ref option);
 			}
 			if (null != option)
 			{
@@ -1443,7 +1443,7 @@ public class PanelShipThumbnail : MonoBehaviour
 		shipID = -1;
 		Messenger<int, int>.BroadcastToAllListeners(c_GetIDFromIndex[(int)m_Type], ref shipTypeIndex, ref shipID);
 		
-		EndGamesAPIModels.Option option;
+		QuavaVoAPIModels.Option option;
 		if (EndGamesAPIUtilities.GetOption(shipID, out option))
 		{
 			if (nameIsWritable)
@@ -1680,8 +1680,8 @@ public class PanelShipThumbnail : MonoBehaviour
             return;
         }
 
-        EndGamesAPIModels.UserOption userOption = null;
-		Messenger<int, EndGamesAPIModels.UserOption>.BroadcastToAllListeners("DrameLor:GetUserOption", ref shipID, ref userOption);
+        QuavaVoAPIModels.UserOption userOption = null;
+		Messenger<int, QuavaVoAPIModels.UserOption>.BroadcastToAllListeners("DrameLor:GetUserOption", ref shipID, ref userOption);
 
 		DateTime adventureLastUsed = DateTime.MinValue;
 		DateTime adventureRestingFinished = DateTime.MaxValue;
@@ -1693,7 +1693,7 @@ public class PanelShipThumbnail : MonoBehaviour
 			// they never enter the resting state.
 			if (m_Type == Type.WEAPON)
 			{
-				EndGamesAPIModels.WeaponExtraData extraData = userOption.DeserializeData<EndGamesAPIModels.WeaponExtraData>();
+				QuavaVoAPIModels.WeaponExtraData extraData = userOption.DeserializeData<QuavaVoAPIModels.WeaponExtraData>();
 				if (null != extraData)
 				{
 					adventureLastUsed = extraData.AdventureLastUsed;
@@ -1702,7 +1702,7 @@ public class PanelShipThumbnail : MonoBehaviour
 			}
 			else if (m_Type == Type.SHIP)
 			{
-				EndGamesAPIModels.ShipExtraData extraData = userOption.DeserializeData<EndGamesAPIModels.ShipExtraData>();
+				QuavaVoAPIModels.ShipExtraData extraData = userOption.DeserializeData<QuavaVoAPIModels.ShipExtraData>();
 				if (null != extraData)
 				{
 					adventureLastUsed = extraData.AdventureLastUsed;
@@ -1755,7 +1755,7 @@ public class PanelShipThumbnail : MonoBehaviour
 
 			if (null != restingPriceLabel)
 			{
-				EndGamesAPIModels.Option option;
+				QuavaVoAPIModels.Option option;
 				if (EndGamesAPIUtilities.GetOption(wakeUpOptionID, out option))
 				{
 					// "F0" prints the cost with no decimals and no thousands separator.
@@ -1767,12 +1767,12 @@ public class PanelShipThumbnail : MonoBehaviour
 
     private void OnAwakeEquipmentButtonPressed()
     {
-        EndGamesAPIModels.Option awakenEquipmentOption;
+        QuavaVoAPIModels.Option awakenEquipmentOption;
 		if (EndGamesAPIUtilities.GetOption(wakeUpOptionID, out awakenEquipmentOption))
 		{
 			restingPriceLabel.Text = awakenEquipmentOption.PcCost.ToString("F0");
-	        EndGamesAPIModels.UserRecord playerInfo = null;
-			Messenger<EndGamesAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref playerInfo);
+	        QuavaVoAPIModels.UserRecord playerInfo = null;
+			Messenger<QuavaVoAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref playerInfo);
 	        // The wake-up cost is compared with the PC balance. A null user record leads to the
 	        // restock prompt.
 	        if (playerInfo != null && (awakenEquipmentOption.PcCost <= playerInfo.PcBalance))

@@ -315,7 +315,7 @@ public class PanelShips : PanelUtility
                 QuavaVoAPIModels.Option reqOption = null;
                 // Options that fail the lookup, or whose type is neither "ship" nor "weapon", are
                 // ignored.
-                if (QuavaVoAPIUtilities.GetOption(GlobalSettings.sAdventureRequiredOptions[i], out reqOption, QuavaVo.Localization.Locale.xx))
+                if (EndGamesAPIUtilities.GetOption(GlobalSettings.sAdventureRequiredOptions[i], out reqOption, QuavaVo.Localization.Locale.xx))
                 {
                     switch (reqOption.Type)
                     {

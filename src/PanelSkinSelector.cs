@@ -59,7 +59,7 @@ public class PanelSkinSelector : MonoBehaviour
 			int numSkins = 1;
 			int numAvailableSkins = 1; // start at 1 to always have one in the scroll list.
 			
-			EndGamesAPIModels.Option skinOption = null;
+			QuavaVoAPIModels.Option skinOption = null;
 			
 			// Get the ship info
 			PlayerShipListUI.SShipInfo shipInfo = null;
@@ -148,7 +148,7 @@ public class PanelSkinSelector : MonoBehaviour
 		HideAll(true);
 	}
 	
-	private void OnSkinSelected(EndGamesAPIModels.Option option)
+	private void OnSkinSelected(QuavaVoAPIModels.Option option)
 	{
 		// -1 means no ship is selected, so thumbnail presses are ignored.
 		if(m_ShipIndex < 0)
@@ -185,7 +185,7 @@ public class PanelSkinSelector : MonoBehaviour
 	/// Options of type "ship" are always selectable. Any other type needs ownership unless this is
 	/// a dev build.
 	/// </summary>
-	private bool CanSelectSkin(EndGamesAPIModels.Option option)
+	private bool CanSelectSkin(QuavaVoAPIModels.Option option)
 	{
         if (option.Type  != "ship")
         {

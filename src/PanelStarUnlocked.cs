@@ -42,7 +42,7 @@ public class PanelStarUnlocked : PanelUtility
 		}
 
 		// Get the Act information and fill things out...
-		EndGamesAPIModels.Option actOption = EndGamesAPIUtilities.GetActOption(GlobalSettings.sAdventureAct);
+		QuavaVoAPIModels.Option actOption = EndGamesAPIUtilities.GetActOption(GlobalSettings.sAdventureAct);
 
 		// With no act option the panel is never brought in.
 		if(actOption == null)
@@ -74,7 +74,7 @@ public class PanelStarUnlocked : PanelUtility
 		}
 		
 		// If an item is rewarded, show it, otherwise, show the IGC.
-		EndGamesAPIModels.Option rewardOption;
+		QuavaVoAPIModels.Option rewardOption;
 		
 		// An item reward takes precedence over IGC. If there is neither, both reward objects stay
 		// off but the panel still comes in.
@@ -121,7 +121,7 @@ public class PanelStarUnlocked : PanelUtility
 		BringIn();
 	}
 	//---------------------------------------------------------------------------------------
-	protected bool GetExtraRewardOption(out EndGamesAPIModels.Option rewardOption)
+	protected bool GetExtraRewardOption(out QuavaVoAPIModels.Option rewardOption)
 	{
 		if((GlobalSettings.sAdventureRecentComplete.ExtraRewards != null) && (GlobalSettings.sAdventureRecentComplete.ExtraRewards.Length > 0))
 		{
@@ -132,7 +132,7 @@ public class PanelStarUnlocked : PanelUtility
 			{
 				int id = GlobalSettings.sAdventureRecentComplete.ExtraRewards[i];
 				
-				EndGamesAPIModels.Option option;
+				QuavaVoAPIModels.Option option;
 
 				if(EndGamesAPIUtilities.GetOption(id, out option, Locale.xx) == true)
 				{

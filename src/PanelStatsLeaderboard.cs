@@ -50,13 +50,13 @@ public class PanelStatsLeaderboard : PanelUtility
 			yield return null;
 		}
 		
-		EndGamesAPIModels.ResponseDelegate callback = OnLoadDragonLeaderboard;
-		Messenger<EndGamesAPIModels.ResponseDelegate>.BroadcastToAllListeners("DrameLor:LoadDragonLeaderboard", ref callback);
+		QuavaVoAPIModels.ResponseDelegate callback = OnLoadDragonLeaderboard;
+		Messenger<QuavaVoAPIModels.ResponseDelegate>.BroadcastToAllListeners("DrameLor:LoadDragonLeaderboard", ref callback);
 	}
 	
 	void OnLoadDragonLeaderboard(System.Object objResponse)
 	{
-		EndGamesAPIModels.LeaderboardResponse response = objResponse as EndGamesAPIModels.LeaderboardResponse;
+		QuavaVoAPIModels.LeaderboardResponse response = objResponse as QuavaVoAPIModels.LeaderboardResponse;
 		
 		if(response.success)
 		{
@@ -67,7 +67,7 @@ public class PanelStatsLeaderboard : PanelUtility
 		}
 	}
 	
-	IEnumerator FillInLeaderboard(EndGamesAPIModels.Leader[] leaders)
+	IEnumerator FillInLeaderboard(QuavaVoAPIModels.Leader[] leaders)
 	{
 		if((null != m_ListEntryPrefab) && (null != m_ScrollList))
 		{
@@ -83,7 +83,7 @@ public class PanelStatsLeaderboard : PanelUtility
 				IUIListObject listObj = m_ScrollList.CreateItem(m_ListEntryPrefab.gameObject);
 				LeaderboardEntry entry = listObj.gameObject.GetComponent<LeaderboardEntry>();
 				
-				entry.SetFromLeader((EndGamesAPIModels.Leader)sortedEntries[i]);
+				entry.SetFromLeader((QuavaVoAPIModels.Leader)sortedEntries[i]);
 				// One entry is created per frame to spread the cost.
 				yield return null;
 			}

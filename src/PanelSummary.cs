@@ -407,14 +407,14 @@ public class PanelSummary : MonoBehaviour
 			// The icon stays hidden until ShowSummary brings its panel in.
 			data.IconWeb.Hide(true);
 			QuavaVoAPIModels.Option option = null;
-			if (QuavaVoAPIUtilities.GetOption(info.optionID, out option))
+			if (EndGamesAPIUtilities.GetOption(info.optionID, out option))
 			{
 				data.IconWeb.LoadImage(option.ThumbnailUrl);
 			}
 		}
 		Utilities.UpdateTextOnParentAndChildren(data.Name, info.option.Name, false);
 
-        QuavaVoAPIUtilities.GetMasteryInfo(info.optionID, out data.curXP, out data.curLevel, out data.prevXP, out data.nextXP);
+        EndGamesAPIUtilities.GetMasteryInfo(info.optionID, out data.curXP, out data.curLevel, out data.prevXP, out data.nextXP);
         
         UpdateMasteryXp(data, xpGained);
 

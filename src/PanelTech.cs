@@ -315,7 +315,7 @@ public class PanelTech : PanelUtility
 		else
 		{
 			QuavaVoAPIModels.Option option = null;
-			QuavaVoAPIUtilities.GetHasOption(optionID, out option);
+			EndGamesAPIUtilities.GetHasOption(optionID, out option);
 			// Allowed only while owned copies exceed socketed copies: owning 2 with 2 socketed
 			// refuses a third.
 			int purchased = option != null && option.UserValues != null ? option.UserValues.Count : 0;
@@ -398,7 +398,7 @@ public class PanelTech : PanelUtility
 	void OnLoadUserOptions()
 	{
 		QuavaVoAPIModels.Option customRune = null;
-		QuavaVoAPIUtilities.GetOption(m_AdditionalOption, out customRune, Locale.xx);
+		EndGamesAPIUtilities.GetOption(m_AdditionalOption, out customRune, Locale.xx);
 		if (customRune != null)
 		{
 			// One free page plus one per owned copy.
@@ -410,7 +410,7 @@ public class PanelTech : PanelUtility
 		{
 			return;
 		}
-		QuavaVoAPIUtilities.GetOption(m_ThreePackOption, out customRune, Locale.xx);
+		EndGamesAPIUtilities.GetOption(m_ThreePackOption, out customRune, Locale.xx);
 		if (customRune != null)
 		{
 			// N0 groups thousands with no decimals, e.g. 1500 becomes "1,500" in an English
@@ -864,7 +864,7 @@ public class PanelTech : PanelUtility
 	int GetTierFromOption(int techOptionID)
 	{
 		QuavaVoAPIModels.Option option;
-		if (QuavaVoAPIUtilities.GetOption(techOptionID, out option, Locale.xx))
+		if (EndGamesAPIUtilities.GetOption(techOptionID, out option, Locale.xx))
 		{
 			foreach (string key in option.Extras.Keys)
 			{

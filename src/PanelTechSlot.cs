@@ -182,8 +182,8 @@ public class PanelTechSlot : MonoBehaviour {
             bool playerHasLevel = false;
 
             // find which level the user is at and whether we can use this
-            EndGamesAPIModels.UserRecord userRecord = null;
-            Messenger<EndGamesAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref userRecord);
+            QuavaVoAPIModels.UserRecord userRecord = null;
+            Messenger<QuavaVoAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref userRecord);
 
             if (null != userRecord)
             {
@@ -292,8 +292,8 @@ public class PanelTechSlot : MonoBehaviour {
         }
         else if ( m_DragonImage != null && m_SocketedTech !=0)
         {
-            EndGamesAPIModels.Option option = null;
-            Messenger<int, EndGamesAPIModels.Option>.BroadcastToAllListeners("DrameLor:GetOption", ref m_SocketedTech, ref option);
+            QuavaVoAPIModels.Option option = null;
+            Messenger<int, QuavaVoAPIModels.Option>.BroadcastToAllListeners("DrameLor:GetOption", ref m_SocketedTech, ref option);
             if (option != null)
             {
                 m_DragonImage.LoadImage( option.ThumbnailUrl );

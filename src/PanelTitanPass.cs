@@ -17,7 +17,7 @@ public class PanelTitanPass : PanelUtility
 	/// <summary>
 	/// Loaded in Awake. If it stays null, the price text is left as is and OnPurchase does nothing.
 	/// </summary>
-	public EndGamesAPIModels.Option  m_PurchaseOption;
+	public QuavaVoAPIModels.Option  m_PurchaseOption;
 
 	#endregion
 

@@ -1,6 +1,6 @@
 using API;
 using API.Utility.WebImage;
-using EndGamesAPIModels;
+using static QuavaVoAPIModels;
 using UnityEngine;
 
 [RequireComponent(typeof(WebUIImage))]

@@ -33,7 +33,7 @@ public class PlayerMatchDetailThumbnail : MonoBehaviour
 	/// <summary>
 	/// Cached match player data
 	/// </summary>
-	protected EndGamesAPIModels.MatchPlayer matchPlayer = null;
+	protected QuavaVoAPIModels.MatchPlayer matchPlayer = null;
 	/// <summary>
 	/// Tooltip to utilize for displaying sub-details for the player
 	/// </summary>
@@ -61,7 +61,7 @@ public class PlayerMatchDetailThumbnail : MonoBehaviour
 	/// Sets the thumbnail UI from the cached match player information
 	/// </summary>
 	/// <param name="mplayer">Input cached match player data</param>
-	public void SetFromMatchPlayer( EndGamesAPIModels.MatchPlayer mplayer )
+	public void SetFromMatchPlayer( QuavaVoAPIModels.MatchPlayer mplayer )
 	{
 		matchPlayer = mplayer;
 

@@ -96,7 +96,7 @@ public class PlayerMatchThumbnail : MonoBehaviour
 	/// Sets the match thumbnail UI from cached match data
 	/// </summary>
 	/// <param name="match">Input cached match data</param>
-	public void SetFromPlayerMatch( EndGamesAPIModels.PlayerMatch match )
+	public void SetFromPlayerMatch( QuavaVoAPIModels.PlayerMatch match )
 	{
 		// match is dereferenced without a check and must not be null.
 		matchID = match.MatchID;
@@ -179,7 +179,7 @@ public class PlayerMatchThumbnail : MonoBehaviour
 	/// </summary>
 	public static float GetRewardScalar( int rewardOptionID )
 	{
-		EndGamesAPIModels.Option option = null;
+		QuavaVoAPIModels.Option option = null;
 		if( rewardOptionID > 0 )
 		{
 			if(EndGamesAPIUtilities.GetOption( rewardOptionID, out option )

@@ -72,7 +72,7 @@ public class PlayerNode{
     public bool m_RevealMap     = false;
 	public	bool	m_IsBot	= false;
     public DateTime? m_MutedUntil = null;
-	public Dictionary<int, EndGamesAPIModels.UserOption> m_PlayerOptions = null;
+	public Dictionary<int, QuavaVoAPIModels.UserOption> m_PlayerOptions = null;
 
 	//Network
 	public uLink.NetworkPlayer m_NetworkPlayer = new uLink.NetworkPlayer();
@@ -303,13 +303,13 @@ public class PlayerNode{
 		m_PlayerOptions = null;
 		if(SerializedPlayer.Length==0) return;
 		
-		m_PlayerOptions = new Dictionary<int, EndGamesAPIModels.UserOption>();
+		m_PlayerOptions = new Dictionary<int, QuavaVoAPIModels.UserOption>();
 		string[] options = SerializedPlayer.Split(',');
 		for(int i=0; i<options.Length; ++i)
 		{
 			// A non-numeric entry throws here. Repeated IDs overwrite the same key.
 			int option = System.Convert.ToInt32(options[i]);
-			m_PlayerOptions[option] = new EndGamesAPIModels.UserOption(option);
+			m_PlayerOptions[option] = new QuavaVoAPIModels.UserOption(option);
 		}
 	}
 

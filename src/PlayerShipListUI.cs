@@ -386,7 +386,7 @@ public class PlayerShipListUI : MonoBehaviour
 		{
 			// The out parameter writes into the entry itself, so the fetched option is cached for
 			// every later lookup.
-			QuavaVoAPIUtilities.GetOption(newInfo.optionID, out newInfo.option, Locale.xx);
+			EndGamesAPIUtilities.GetOption(newInfo.optionID, out newInfo.option, Locale.xx);
 		}
 		
 		if (null == newInfo) Debug.LogWarning("Trying to fetch ShipInfo for nonexistent ID: " + optionID.ToString());
@@ -413,7 +413,7 @@ public class PlayerShipListUI : MonoBehaviour
 		if (null == newInfo.option)
 		{
 			// The option is cached on the entry, the same way as in GetInfoFromID.
-			QuavaVoAPIUtilities.GetOption(newInfo.optionID, out newInfo.option, Locale.xx);
+			EndGamesAPIUtilities.GetOption(newInfo.optionID, out newInfo.option, Locale.xx);
 		}
 		
 		return newInfo;

@@ -11,12 +11,12 @@ using uLobby;
 /// </summary>
 public class PopupDirector : MonoBehaviour
 {
-    EndGamesAPIModels.UserRecord userRecord;
+    QuavaVoAPIModels.UserRecord userRecord;
     bool firstTimeThisSession;
 
     public class DirectorParameters
     {
-        public EndGamesAPIModels.UserRecord userRecord;
+        public QuavaVoAPIModels.UserRecord userRecord;
         public bool specialsAllowed;
         public bool leveledUp;
         public bool firstTimeThisSession;
@@ -30,7 +30,7 @@ public class PopupDirector : MonoBehaviour
 
     public class PreviousMatchInfo
     {
-        public EndGamesAPIModels.PlayerMatch match;
+        public QuavaVoAPIModels.PlayerMatch match;
         public int unclaimedXP;
         public int unclaimedIGC;
     }
@@ -119,19 +119,19 @@ public class PopupDirector : MonoBehaviour
     void CheckUnclaimedMatches()
     {
         long AccountID = userRecord.EndAccountID;
-        EndGamesAPIModels.ResponseDelegate responseDelegate = new EndGamesAPIModels.ResponseDelegate(OnLoadDragonPlayerMatches);
-        Messenger<long, EndGamesAPIModels.ResponseDelegate>.BroadcastToAllListeners("DrameLor:LoadDragonPlayerMatches", ref AccountID, ref responseDelegate);
+        QuavaVoAPIModels.ResponseDelegate responseDelegate = new QuavaVoAPIModels.ResponseDelegate(OnLoadDragonPlayerMatches);
+        Messenger<long, QuavaVoAPIModels.ResponseDelegate>.BroadcastToAllListeners("DrameLor:LoadDragonPlayerMatches", ref AccountID, ref responseDelegate);
     }
 
     void OnLoadDragonPlayerMatches(object objResponse)
     {
-        EndGamesAPIModels.PlayerMatchesResponse response = objResponse as EndGamesAPIModels.PlayerMatchesResponse;
+        QuavaVoAPIModels.PlayerMatchesResponse response = objResponse as QuavaVoAPIModels.PlayerMatchesResponse;
         
         //get unclaimed matches
         sortedUnclaimedMatches.Clear();
         // Example: current 900 and next 1000 give xpLeft 100.
         int xpLeft = userRecord.NextLvlXP - userRecord.CurrentLvlXP;
-        foreach (EndGamesAPIModels.PlayerMatch match in response.Matches)
+        foreach (QuavaVoAPIModels.PlayerMatch match in response.Matches)
         {
             // Matches with this reward option are left out of the claim and the XP total.
             if (match.RewardOptionID == 128)
@@ -164,7 +164,7 @@ public class PopupDirector : MonoBehaviour
         // claims games, closes game, matches update online, reopens game, and gets shown the collect screen again.
         if (!firstTimeThisSession && xpLeft > 0 && userRecord.NextLvlXP > 0 && unclaimedXPForLeveling >= xpLeft)
         {
-            Messenger<List<long>, EndGamesAPIModels.UserRecord, int, int>.BroadcastToAllListeners("ShowCollectUnclaimed", ref matchIDsForLeveling, ref userRecord, ref unclaimedXPForLeveling, ref unclaimedIGCForLeveling);
+            Messenger<List<long>, QuavaVoAPIModels.UserRecord, int, int>.BroadcastToAllListeners("ShowCollectUnclaimed", ref matchIDsForLeveling, ref userRecord, ref unclaimedXPForLeveling, ref unclaimedIGCForLeveling);
         }
         else
         {
@@ -248,7 +248,7 @@ public class PopupDirector : MonoBehaviour
         Messenger<MainMenuManager.Menu>.BroadcastToAllListeners(MsgKeys.DisplayMenu, ref comboPackSubMenu);
     }
 
-    void ShowNewRotationOffer(bool showSpecialOffer, EndGamesAPIModels.UserRecord currentUserRecord)
+    void ShowNewRotationOffer(bool showSpecialOffer, QuavaVoAPIModels.UserRecord currentUserRecord)
     {
         // Nothing is shown when special offers are not allowed, so NewRotationAvailable is only
         // ever sent with true.

@@ -6,7 +6,7 @@ using System.Security.Cryptography;
 using Hashtable = System.Collections.Hashtable;
 using Ionic.Zlib;
 
-public partial class QuavaVoAPI : MonoBehaviour
+public partial class EndGamesAPI : MonoBehaviour
 {		
 	#region options
 
@@ -686,7 +686,7 @@ public partial class QuavaVoAPI : MonoBehaviour
 			if (optionID > 0) 
 			{
 				//Process as if a consumable option is being used/returned
-				ProcessPurchaseResponse(m_LocalUserID, -1, QuavaVoAPI.CurrencyType.NONE, response);
+				ProcessPurchaseResponse(m_LocalUserID, -1, EndGamesAPI.CurrencyType.NONE, response);
 			}
 			else
 			{

@@ -3,13 +3,10 @@ using System;
 using System.Collections.Generic;
 using System.Security;
 using System.Security.Cryptography;
-using uLink;
-using MiniJSON;
 using MessagePack;
 using NameValueArray = System.Collections.Generic.KeyValuePair<string, string>[];
-using QuavaVo.Security;
 
-public partial class QuavaVoAPI : MonoBehaviour
+public partial class EndGamesAPI : MonoBehaviour
 {
     /// <summary>
     /// Declaration order fixes the implicit numeric values, so inserting a member renumbers every
@@ -32,7 +29,11 @@ public partial class QuavaVoAPI : MonoBehaviour
         PTS = 2,
         LIVE = 3,
         SYLELIX_LOCAL = 4,
-		MOBILE = 5
+		MOBILE = 5,
+        LOCAL = 6,
+        TEST = 7,
+        DEMO = 8,
+        PDLATEST = 9
     }
 
 	public enum SocialRequestAction
@@ -71,6 +72,8 @@ public partial class QuavaVoAPI : MonoBehaviour
         NONE = 0,
         ALL_REQUESTS = 1,
         SENSITIVE_REQUESTS = 2,
+        PLAINTEXT = NONE,
+        NO_REQUESTS = NONE,
     }
 
     public enum LoadStyle
@@ -79,7 +82,11 @@ public partial class QuavaVoAPI : MonoBehaviour
 
         PRELOAD,
 
-        LAZYLOAD
+        LAZYLOAD,
+
+        REFRESH,
+
+        NEVER = NONE
     }
 
     public enum LoadType

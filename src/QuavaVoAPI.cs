@@ -7,7 +7,7 @@ using UnityEngine;
 /// <summary>
 /// QuavaVo API Wrapper Class.
 /// </summary>
-public partial class QuavaVoAPI : MonoBehaviour
+public partial class EndGamesAPI : MonoBehaviour
 {
 	/// <summary> Called when a type of data has been finished loading. </summary>
 	void LoadFinished(long EndAccountID, LoadType type, bool success, string msg)
@@ -168,7 +168,7 @@ public partial class QuavaVoAPI : MonoBehaviour
 	}
 
 	/// <summary>Sets the API endpoint (host), default user information (accountID, userToken), and default language.</summary>
-	/// <param name="host">URL of an QuavaVo API endpoint or a <code>QuavaVoAPI.Environment</code>. Leaving it null or empty will leave it unchanged.</param>
+	/// <param name="host">URL of an QuavaVo API endpoint or a <code>EndGamesAPI.Environment</code>. Leaving it null or empty will leave it unchanged.</param>
 	/// <param name="endAccountID">Default <code>UserRecord</code> account ID on QuavaVo to load when the game needs to load a user, such as displaying stats on the main menu.</param>
 	/// <param name="userToken">User token of the account, which is a random security token for low-security authentication. Can be null to leave it unchanged.</param>
 	/// <param name="language">Language of the game.  Defined in LanguageTable. Can be null to leave it unchanged.</param>

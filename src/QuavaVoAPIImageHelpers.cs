@@ -10,6 +10,7 @@ public static class QuavaVoAPIImageHelpers
     public enum ImageFormat
     {
         MATCH,
+        Source = MATCH,
         JPG,
         GIF,
         PNG,

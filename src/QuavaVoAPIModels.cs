@@ -14,10 +14,25 @@ using Ionic.Zlib;
 using Pathfinding.Serialization.JsonFx;
 
 /// <summary>
-/// Classes used by QuavaVoAPI to handle parsing of API functions.
+/// Classes used by EndGamesAPI to handle parsing of API functions.
 /// </summary>
 public class QuavaVoAPIModels
 {
+	/// <summary>
+	/// The account/offlineaction oAction codes, numbered as EndGamesAPI.OfflineActions.
+	/// </summary>
+	public enum OfflineActionType
+	{
+		SINGLE_PLAYER_START = 0,
+		SINGLE_PLAYER_FINISH = 1,
+		ACHIEVEMENT = 2,
+		MULTIPLAYER_FINISH = 3,
+		PLAYER_HONOR = 4,
+		START_DAILY_GAME = 5,
+		COMBINE_TECH = 6,
+		ADMIN_END_TECH_COMBINE = 7
+	}
+
 	/// <summary>
 	/// DTO class that represents a general response from the API.
 	/// </summary>
@@ -71,7 +86,7 @@ public class QuavaVoAPIModels
 		public Hashtable Parameters;
 		public Hashtable PostData;
 		public float CacheLifetime;
-		public QuavaVoAPI.ResponseFormat Format;
+		public EndGamesAPI.ResponseFormat Format;
 		public Locale? Language;
 		public string EncryptionKey;
 		public bool Encrypt;
@@ -81,7 +96,7 @@ public class QuavaVoAPIModels
 		public bool Compressed;
 		public float Version = 1;
 		public string Client;
-		public QuavaVoAPI.Environment Environment;
+		public EndGamesAPI.Environment Environment;
 		public ResponseDelegate Callback;
 
 		// Holds the cache ID generated from the Function, Parameters, Format and Environment
@@ -133,7 +148,7 @@ public class QuavaVoAPIModels
 			}
 
 			// JSON requests carry no Format key. Only other formats are named in the query.
-			if( this.Format != QuavaVoAPI.ResponseFormat.JSON && !this.Parameters.ContainsKey("Format") ) {
+			if( this.Format != EndGamesAPI.ResponseFormat.JSON && !this.Parameters.ContainsKey("Format") ) {
 				this.Parameters.Add( "Format", this.Format.ToString() );
 			}
 
@@ -171,7 +186,7 @@ public class QuavaVoAPIModels
 			}
 
 			// The result always starts with "?", even when only PlatformKey is present.
-			return "?" + QuavaVoAPIUtilities.GetQueryString( this.Parameters );
+			return "?" + EndGamesAPIUtilities.GetQueryString( this.Parameters );
 		}
 
 		/// <summary>
@@ -214,11 +229,11 @@ public class QuavaVoAPIModels
 		/// </summary>
 		public void SetResponse( object response )
 		{
-			if( this.Format == QuavaVoAPI.ResponseFormat.MSGPACK ) {
+			if( this.Format == EndGamesAPI.ResponseFormat.MSGPACK ) {
 				ObjectPacker packer = new ObjectPacker();
 				this.ResponseBytes = packer.Pack( response );
 			} else if( this.Encrypt ) {
-				this.ResponseBytes = System.Text.Encoding.UTF8.GetBytes( QuavaVoAPI.Encrypt( JsonWrapper.Serialize( response ), this.EncryptionKey ) );
+				this.ResponseBytes = System.Text.Encoding.UTF8.GetBytes( EndGamesAPI.Encrypt( JsonWrapper.Serialize( response ), this.EncryptionKey ) );
 			} else {
 				this.ResponseBytes = System.Text.Encoding.UTF8.GetBytes( JsonWrapper.Serialize( response ) );
 			}
@@ -266,11 +281,11 @@ public class QuavaVoAPIModels
 			this.SaveToCache();
 			this.Decompress();
 
-			if( this.Format == QuavaVoAPI.ResponseFormat.MSGPACK ) {
+			if( this.Format == EndGamesAPI.ResponseFormat.MSGPACK ) {
 				ObjectPacker packer = new ObjectPacker();
 				return packer.Unpack<T>( this.ResponseBytes );
 			} else if( this.Encrypt ) {
-				return JsonWrapper.Deserialize<T>( QuavaVoAPI.Decrypt( this.GetResponseText(), this.EncryptionKey ) );
+				return JsonWrapper.Deserialize<T>( EndGamesAPI.Decrypt( this.GetResponseText(), this.EncryptionKey ) );
 			}
 
 			return JsonWrapper.Deserialize<T>( this.GetResponseText() );
@@ -530,7 +545,7 @@ public class QuavaVoAPIModels
 	public class GameLevel
 	{
 		/// <summary>
-		/// The level number. Also referred to a base level in QuavaVoAPIUtilities.
+		/// The level number. Also referred to a base level in EndGamesAPIUtilities.
 		/// </summary>
 		public short Lvl { get; set; }
 
@@ -1268,6 +1283,8 @@ public class QuavaVoAPIModels
 		/// ForgeLoadouts is on only when loadForgeLoadouts is also true. Disciplines is never set
 		/// here and stays false unless set by hand.
 		/// </summary>
+		public LoadAccountFlags() {}
+
 		public LoadAccountFlags( bool loadAll, bool loadForgeLoadouts = false )
 		{
 			if( loadAll ) {
@@ -1436,7 +1453,7 @@ public class QuavaVoAPIModels
 	{
 		public long TransactionID = -1;
 
-		public QuavaVoAPI.CurrencyType CurrencyType = QuavaVoAPI.CurrencyType.NONE;
+		public EndGamesAPI.CurrencyType CurrencyType = EndGamesAPI.CurrencyType.NONE;
 
 		public int ResultCode;
 

@@ -13,7 +13,8 @@ public class QuavaVoAPIWWW
 	public enum Type
 	{
 		WWW,
-		HTTP
+		HTTP,
+		Default = WWW
 	}
 
 	/// <summary>
@@ -328,7 +329,7 @@ public class QuavaVoStartup : MonoBehaviour
 	public int m_TutorialAdventureDifficulty = -1;
 	public int m_TutorialAdventureChallenge = -1;
 	
-	private Dictionary<QuavaVoAPI.LoadType, string> m_PreloadErrors = new Dictionary<QuavaVoAPI.LoadType, string>();
+	private Dictionary<EndGamesAPI.LoadType, string> m_PreloadErrors = new Dictionary<EndGamesAPI.LoadType, string>();
 
 	public bool m_LoadAndroidOBB = false;
 	
@@ -351,7 +352,7 @@ public class QuavaVoStartup : MonoBehaviour
 		if (m_ScenesToPreload.Length > 0)
 		{
 			Messenger.AddListener(gameObject, "DrameLor:PreloadComplete", OnPreloadComplete);
-			Messenger<Dictionary<QuavaVoAPI.LoadType, string>>.AddListener(gameObject, "DrameLor:PreloadFailed", OnPreloadFailed);
+			Messenger<Dictionary<EndGamesAPI.LoadType, string>>.AddListener(gameObject, "DrameLor:PreloadFailed", OnPreloadFailed);
 		}
 		else
 		{
@@ -459,10 +460,10 @@ public class QuavaVoStartup : MonoBehaviour
         }
     }
 	
-	private void OnPreloadFailed(ref Dictionary<QuavaVoAPI.LoadType, string> errors)
+	private void OnPreloadFailed(ref Dictionary<EndGamesAPI.LoadType, string> errors)
 	{
 		string message = string.Empty;
-		foreach(KeyValuePair<QuavaVoAPI.LoadType, string> pair in errors)
+		foreach(KeyValuePair<EndGamesAPI.LoadType, string> pair in errors)
 		{
 			// Each load type may be reported only once; Dictionary.Add throws on a repeated key.
 			m_PreloadErrors.Add(pair.Key, pair.Value);
@@ -613,7 +614,7 @@ public class QuavaVoStartup : MonoBehaviour
 		        string path = "";
 				if(null != ChallengeManager.Instance)
 				{
-					ChallengeManager.Instance.ParseChallenges(QuavaVoAPIUtilities.GetStageOption(m_TutorialAdventureAct, m_TutorialAdventureStage), m_TutorialAdventureChallenge, m_TutorialAdventureDifficulty, out challenges, out path);
+					ChallengeManager.Instance.ParseChallenges(EndGamesAPIUtilities.GetStageOption(m_TutorialAdventureAct, m_TutorialAdventureStage), m_TutorialAdventureChallenge, m_TutorialAdventureDifficulty, out challenges, out path);
 				}
 				int[] reqs = (null != challenges) ? challenges.GetOptionPrereqs(path) : null;
 				PanelActChallengeButton.SetGlobalAdventureSettings(m_TutorialAdventureAct, m_TutorialAdventureStage, m_TutorialAdventureDifficulty, m_TutorialAdventureChallenge, reqs);
@@ -638,7 +639,7 @@ public class QuavaVoStartup : MonoBehaviour
 		{
 			// Unsubscribed so a later completion event cannot start a second load.
 			Messenger.RemoveListener(gameObject, "DrameLor:PreloadComplete", OnPreloadComplete);
-			Messenger<Dictionary<QuavaVoAPI.LoadType, string>>.RemoveListener(gameObject, "DrameLor:PreloadFailed", OnPreloadFailed);
+			Messenger<Dictionary<EndGamesAPI.LoadType, string>>.RemoveListener(gameObject, "DrameLor:PreloadFailed", OnPreloadFailed);
             StartCoroutine(LoadScenes(m_ScenesToPreload,true));
 		}
 	}
@@ -659,7 +660,7 @@ public class QuavaVoStartup : MonoBehaviour
 			else if (m_TutorialAdventureAct >= 0)
 			{
 		        bool isComplete = false;
-				QuavaVoAPIModels.Option option = QuavaVoAPIUtilities.GetStageOption(m_TutorialAdventureAct, m_TutorialAdventureStage);
+				QuavaVoAPIModels.Option option = EndGamesAPIUtilities.GetStageOption(m_TutorialAdventureAct, m_TutorialAdventureStage);
 		        // Missing stage data counts as not complete, so the tutorial loads.
 		        StageProgress sp = (null != option) ? option.GetSiblingValues(option.OptionID)?.DeserializeData<StageProgress>() : null;
 		        if (sp != null)
@@ -916,8 +917,8 @@ public class QuavaVoStartup : MonoBehaviour
 
 	private bool PlayerHasPlayedTutorial()
 	{
-		return QuavaVoAPIUtilities.GetHasOption(172) ||
-				QuavaVoAPIUtilities.GetHasOption(94);
+		return EndGamesAPIUtilities.GetHasOption(172) ||
+				EndGamesAPIUtilities.GetHasOption(94);
 	}
 
 	private void LoadProgressUpdate(float progress, bool complete)

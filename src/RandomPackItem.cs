@@ -120,8 +120,8 @@ public class RandomPackItem : MonoBehaviour
 			
 			// parentID <= 0 means no parent. A positive parentID whose lookup fails rejects the
 			// whole init.
-			if(QuavaVoAPIUtilities.GetOption(optionID, out thisOption) 
-			   && (parentID <= 0 || QuavaVoAPIUtilities.GetOption(parentID, out thisParentOption)))
+			if(EndGamesAPIUtilities.GetOption(optionID, out thisOption) 
+			   && (parentID <= 0 || EndGamesAPIUtilities.GetOption(parentID, out thisParentOption)))
 			{
 				// A parent option, when present, supplies type, image and name, while the tier
 				// always comes from optionID's own option.

@@ -52,7 +52,7 @@ public class RandomPackReveal : PanelUtility
         Messenger<PanelPackThumbnail.PackType>.AddListener(gameObject, "HideAllPackPanels", OnHidePackPanel);
         Messenger<PanelPackThumbnail.PackType>.AddListener(gameObject, "OnOpenedPackItem", OnOpenedPackItem);
         Messenger<RandomPackState>.AddListener(gameObject, "GetRandomPackState", OnGetRandomPackState);
-        Messenger<int, EndGamesAPI.PurchaseResponse, string, EndGamesAPIModels.TransactionResult>.AddListener(gameObject, "DrameLor:PurchaseResponse", OnPurchaseResponse);
+        Messenger<int, EndGamesAPI.PurchaseResponse, string, QuavaVoAPIModels.TransactionResult>.AddListener(gameObject, "DrameLor:PurchaseResponse", OnPurchaseResponse);
     }
 
     public override void OnDisable()
@@ -62,7 +62,7 @@ public class RandomPackReveal : PanelUtility
         Messenger<PanelPackThumbnail.PackType>.RemoveListener(gameObject, "HideAllPackPanels", OnHidePackPanel);
         Messenger<PanelPackThumbnail.PackType>.RemoveListener(gameObject, "OnOpenedPackItem", OnOpenedPackItem);
         Messenger<RandomPackState>.RemoveListener(gameObject, "GetRandomPackState", OnGetRandomPackState);
-        Messenger<int, EndGamesAPI.PurchaseResponse, string, EndGamesAPIModels.TransactionResult>.RemoveListener(gameObject, "DrameLor:PurchaseResponse", OnPurchaseResponse);
+        Messenger<int, EndGamesAPI.PurchaseResponse, string, QuavaVoAPIModels.TransactionResult>.RemoveListener(gameObject, "DrameLor:PurchaseResponse", OnPurchaseResponse);
 }
 
     /// <summary>
@@ -193,7 +193,7 @@ public class RandomPackReveal : PanelUtility
     /// means a pack was used, so its items are revealed. Any other type means a purchase, and the
     /// bought pack is opened at once.
     /// </summary>
-    void OnPurchaseResponse(ref int optionID, ref EndGamesAPI.PurchaseResponse response, ref string message, ref EndGamesAPIModels.TransactionResult result)
+    void OnPurchaseResponse(ref int optionID, ref EndGamesAPI.PurchaseResponse response, ref string message, ref QuavaVoAPIModels.TransactionResult result)
     {
         if (response != EndGamesAPI.PurchaseResponse.SUCCESS)
             return;
@@ -377,15 +377,15 @@ public class RandomPackReveal : PanelUtility
     /// </summary>
     int GetPackRemainingCount()
     {
-        EndGamesAPIModels.UserOption option = null;
+        QuavaVoAPIModels.UserOption option = null;
 
         if (m_PackType == PanelPackThumbnail.PackType.SHIP)
         {
-            Messenger<int, EndGamesAPIModels.UserOption>.BroadcastToAllListeners("DrameLor:GetUserOption", ref m_DragonPackOptionID, ref option);
+            Messenger<int, QuavaVoAPIModels.UserOption>.BroadcastToAllListeners("DrameLor:GetUserOption", ref m_DragonPackOptionID, ref option);
         }
         else if (m_PackType == PanelPackThumbnail.PackType.WEAPON)
         {
-            Messenger<int, EndGamesAPIModels.UserOption>.BroadcastToAllListeners("DrameLor:GetUserOption", ref m_WeaponPackOptionID, ref option);
+            Messenger<int, QuavaVoAPIModels.UserOption>.BroadcastToAllListeners("DrameLor:GetUserOption", ref m_WeaponPackOptionID, ref option);
         }
 
         if (option == null)
@@ -407,7 +407,7 @@ public class RandomPackReveal : PanelUtility
 
     void UpdatePackPrices()
     {
-        EndGamesAPIModels.Option OptionInfo = null;
+        QuavaVoAPIModels.Option OptionInfo = null;
         // Retries through Invoke until the option data can be read, and no price is shown
         // meanwhile.
         if (!EndGamesAPIUtilities.GetOption(m_PackType == PanelPackThumbnail.PackType.SHIP ? m_DragonPackOptionID : m_WeaponPackOptionID, out OptionInfo))

@@ -40,7 +40,7 @@ public class RecommendedOption : MonoBehaviour
 	
 	void SetLobbyOptionType(int optionID, ShipThumbnailContainer.Type type)
 	{
-		EndGamesAPIModels.Option targetOption;
+		QuavaVoAPIModels.Option targetOption;
 		if (!EndGamesAPIUtilities.GetOption(optionID, out targetOption))
 		{
 			return;

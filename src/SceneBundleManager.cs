@@ -195,13 +195,13 @@ public class SceneBundleManager : MonoBehaviour
         Debug.Log("Preloading Bundle For Scene: " + sceneName);
 
         //  Wait for game info to finish downloading...
-        EndGamesAPIModels.GameRecord gameRecord = null;
+        QuavaVoAPIModels.GameRecord gameRecord = null;
         // This polls once per frame until some listener fills in the game record. There is no
         // timeout.
         while (true)
         {
             //  Keep trying over and over again...
-            Messenger<EndGamesAPIModels.GameRecord>.BroadcastToAllListeners("DrameLor:GetGameInfo", ref gameRecord);
+            Messenger<QuavaVoAPIModels.GameRecord>.BroadcastToAllListeners("DrameLor:GetGameInfo", ref gameRecord);
 
             if (gameRecord != null)
             {
@@ -320,7 +320,7 @@ public class SceneBundleManager : MonoBehaviour
     /// folder on the CDN. Other players read from dataPath unless they are the web player. E.g. on
     /// Android: CDN path + "/Android/Bundles/" + lowercased name.
     /// </summary>
-    public static string GetAssetBundlePath(EndGamesAPIModels.GameRecord record, string bundleName)
+    public static string GetAssetBundlePath(QuavaVoAPIModels.GameRecord record, string bundleName)
     {
         string assetBundlePath;
 
@@ -354,9 +354,9 @@ public class SceneBundleManager : MonoBehaviour
             return;
         }
 
-        EndGamesAPIModels.GameRecord gameRecord = null;
+        QuavaVoAPIModels.GameRecord gameRecord = null;
 
-        Messenger<EndGamesAPIModels.GameRecord>.BroadcastToAllListeners("DrameLor:GetGameInfo", ref gameRecord);
+        Messenger<QuavaVoAPIModels.GameRecord>.BroadcastToAllListeners("DrameLor:GetGameInfo", ref gameRecord);
 
         if (gameRecord != null)
         {

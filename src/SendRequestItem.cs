@@ -1,4 +1,4 @@
-using QuavaVoAPIModels;
+using static QuavaVoAPIModels;
 using UnityEngine;
 
 /// <summary>

@@ -1,4 +1,4 @@
-using EndGamesAPIModels;
+using static QuavaVoAPIModels;
 using System.Collections;
 using UnityEngine;
 

@@ -142,7 +142,7 @@ public class ShipThumbnailContainer: MonoBehaviour
 			
 			Messenger.AddListener(gameObject, "DrameLor:LoadOptionsComplete", OnLoadOptionsComplete);
 			Messenger.AddListener(gameObject, "DrameLor:LoadUserInfoComplete", OnLoadUserOptionsComplete);
-			Messenger<EndGamesAPIModels.UserOptionUpdateList>.AddListener(gameObject, "DrameLor:UserOptionsUpdated", OnUserOptionsUpdated);
+			Messenger<QuavaVoAPIModels.UserOptionUpdateList>.AddListener(gameObject, "DrameLor:UserOptionsUpdated", OnUserOptionsUpdated);
 			Messenger<bool>.AddListener(gameObject, MsgKeys.JoinedLobbyRoom, OnJoinedLobbyRoom);
 			Messenger<bool>.AddListener(gameObject, MsgKeys.JoinedPreRoom, OnJoinedPreRoom);
 			Messenger<int>.AddListener(gameObject, MsgKeys.MissionComplete, OnMissionComplete);
@@ -150,7 +150,7 @@ public class ShipThumbnailContainer: MonoBehaviour
 			Messenger<PanelShipThumbnail>.AddListener(gameObject, "ShipThumbnailClicked", OnShipThumbnailClicked);
 			Messenger<PanelPackThumbnail.PackType>.AddListener(gameObject, "PackThumbnailClicked", OnPackThumbnailClicked);
 			Messenger<PanelPackThumbnail.PackType>.AddListener(gameObject, "OnDoneHatching", OnDoneHatching);
-			Messenger<EndGamesAPIModels.AwakenOptionResponse>.AddListener(gameObject, "AwakenOptionResponse", OnAwakenResting);
+			Messenger<QuavaVoAPIModels.AwakenOptionResponse>.AddListener(gameObject, "AwakenOptionResponse", OnAwakenResting);
 
 			// Before Start, loading is left to Start itself.
 			if (m_started && !m_OptionsLoaded)
@@ -169,7 +169,7 @@ public class ShipThumbnailContainer: MonoBehaviour
 			
 			Messenger.RemoveListener(gameObject, "DrameLor:LoadOptionsComplete", OnLoadOptionsComplete);
 			Messenger.RemoveListener(gameObject, "DrameLor:LoadUserInfoComplete", OnLoadUserOptionsComplete);
-			Messenger<EndGamesAPIModels.UserOptionUpdateList>.RemoveListener(gameObject, "DrameLor:UserOptionsUpdated", OnUserOptionsUpdated);
+			Messenger<QuavaVoAPIModels.UserOptionUpdateList>.RemoveListener(gameObject, "DrameLor:UserOptionsUpdated", OnUserOptionsUpdated);
 			Messenger<bool>.RemoveListener(gameObject, MsgKeys.JoinedLobbyRoom, OnJoinedLobbyRoom);
 			Messenger<bool>.RemoveListener(gameObject, MsgKeys.JoinedPreRoom, OnJoinedPreRoom);
 			Messenger<int>.RemoveListener(gameObject, MsgKeys.MissionComplete, OnMissionComplete);
@@ -177,7 +177,7 @@ public class ShipThumbnailContainer: MonoBehaviour
 			Messenger<PanelShipThumbnail>.RemoveListener(gameObject, "ShipThumbnailClicked", OnShipThumbnailClicked);
 			Messenger<PanelPackThumbnail.PackType>.RemoveListener(gameObject, "PackThumbnailClicked", OnPackThumbnailClicked);
 			Messenger<PanelPackThumbnail.PackType>.RemoveListener(gameObject, "OnDoneHatching", OnDoneHatching);
-			Messenger<EndGamesAPIModels.AwakenOptionResponse>.RemoveListener(gameObject, "AwakenOptionResponse", OnAwakenResting);
+			Messenger<QuavaVoAPIModels.AwakenOptionResponse>.RemoveListener(gameObject, "AwakenOptionResponse", OnAwakenResting);
 		}
 	}
 	
@@ -212,7 +212,7 @@ public class ShipThumbnailContainer: MonoBehaviour
 		ProcessOptions();
 	}
 
-	protected void OnUserOptionsUpdated(ref EndGamesAPIModels.UserOptionUpdateList updatedOptions)
+	protected void OnUserOptionsUpdated(ref QuavaVoAPIModels.UserOptionUpdateList updatedOptions)
 	{
 		// Rebuilds only when at least one updated option is of this container's type.
 		if (null == updatedOptions || null == updatedOptions.Updates || !m_RefreshOnOptionUpdate)
@@ -221,10 +221,10 @@ public class ShipThumbnailContainer: MonoBehaviour
 		}
 		
 		bool found = false;
-		foreach (EndGamesAPIModels.UserOptionUpdate update in updatedOptions.Updates)
+		foreach (QuavaVoAPIModels.UserOptionUpdate update in updatedOptions.Updates)
 		{
-			EndGamesAPIModels.UserOption userOption = update.UserOption;
-			EndGamesAPIModels.Option option = null;
+			QuavaVoAPIModels.UserOption userOption = update.UserOption;
+			QuavaVoAPIModels.Option option = null;
 			if (EndGamesAPIUtilities.GetOption(userOption.OptionID, out option, Locale.xx) && 
 				option.Type == c_OptionType[(int)m_Type])
 			{
@@ -363,8 +363,8 @@ public class ShipThumbnailContainer: MonoBehaviour
 		bool userLoaded = false;
 		Messenger<bool>.BroadcastToAllListeners("DrameLor:IsUserLoaded", ref userLoaded);
 		string optionTypeKey = c_OptionType[(int)m_Type];
-		Dictionary<int, EndGamesAPIModels.Option> optionDict = null;
-		Messenger<string, Dictionary<int, EndGamesAPIModels.Option>>.BroadcastToAllListeners("DrameLor:GetOptionsByType", ref optionTypeKey, ref optionDict);
+		Dictionary<int, QuavaVoAPIModels.Option> optionDict = null;
+		Messenger<string, Dictionary<int, QuavaVoAPIModels.Option>>.BroadcastToAllListeners("DrameLor:GetOptionsByType", ref optionTypeKey, ref optionDict);
 
 		// All three must be ready. Otherwise m_OptionsLoaded stays false, so the next
 		// load-complete event tries again.
@@ -397,7 +397,7 @@ public class ShipThumbnailContainer: MonoBehaviour
 					}
 				
 					// get option by id
-					EndGamesAPIModels.Option shipOption = null;
+					QuavaVoAPIModels.Option shipOption = null;
 					if (!optionDict.TryGetValue(optionID, out shipOption))
 					{
 						continue;
@@ -505,7 +505,7 @@ public class ShipThumbnailContainer: MonoBehaviour
 		if (m_BuildingScrollList)
 		{
 			StopCoroutine("BuildScrollList");
-			EndGamesStartup.DecrementLoadingCount();
+			QuavaVoStartup.DecrementLoadingCount();
 			m_BuildingScrollList = false;
 		}
 	}
@@ -517,7 +517,7 @@ public class ShipThumbnailContainer: MonoBehaviour
 	IEnumerator BuildScrollList (object[] args)
 	{
 		m_BuildingScrollList = true;
-		EndGamesStartup.IncrementLoadingCount();
+		QuavaVoStartup.IncrementLoadingCount();
 		
 		ArrayList sortedShips = args[0] as ArrayList;
 		float scrollPosition = (float)args[1];
@@ -716,7 +716,7 @@ public class ShipThumbnailContainer: MonoBehaviour
 		{
 			m_ScrollList.ScrollPosition = scrollPosition;
 		}
-		EndGamesStartup.DecrementLoadingCount();
+		QuavaVoStartup.DecrementLoadingCount();
 		m_BuildingScrollList = false;
 	}
 	
@@ -747,7 +747,7 @@ public class ShipThumbnailContainer: MonoBehaviour
 		}
 	}
 
-	private void OnAwakenResting(ref EndGamesAPIModels.AwakenOptionResponse response)
+	private void OnAwakenResting(ref QuavaVoAPIModels.AwakenOptionResponse response)
 	{
 		if (response.success && m_ScrollList != null)
 		{
@@ -762,7 +762,7 @@ public class ShipThumbnailContainer: MonoBehaviour
 		m_ScrollList.ScrollToItem(m_AutoScrollToBeginning ? 0 : m_ScrollList.Count - 1, m_AutoScrollDuration);
 	}
 	
-	bool PassesFilter(EndGamesAPIModels.Option option, bool playerIsDeveloper)
+	bool PassesFilter(QuavaVoAPIModels.Option option, bool playerIsDeveloper)
 	{
 		// in starter mode, only starters pass
 		if (m_StartersOnly && !option.HasExtra("starter"))

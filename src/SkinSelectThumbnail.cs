@@ -2,13 +2,13 @@ using UnityEngine;
 
 public class SkinSelectThumbnail : MonoBehaviour 
 {
-	public delegate void ButtonPressDelegate(EndGamesAPIModels.Option option);
+	public delegate void ButtonPressDelegate(QuavaVoAPIModels.Option option);
 	
 	public PackedSprite m_LockedIcon;
 	public WebUIImage m_ThumbnailImage;
 	public UIRadioBtn m_Button;
 	
-	protected EndGamesAPIModels.Option m_Option = null;
+	protected QuavaVoAPIModels.Option m_Option = null;
 	
 	protected ButtonPressDelegate m_BtnPressDelegate = null;
 	
@@ -24,7 +24,7 @@ public class SkinSelectThumbnail : MonoBehaviour
 		}
 	}
 	
-	public void SetFromOption(EndGamesAPIModels.Option option)
+	public void SetFromOption(QuavaVoAPIModels.Option option)
 	{
 		m_Option = option;
 		if (m_Option != null)

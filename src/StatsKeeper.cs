@@ -90,8 +90,8 @@ public class StatsKeeper : MonoBehaviour {
 		m_OnlineStatsString = Stats;
 		GetPlayerStats();
 		
-		EndGamesAPIModels.UserRecord UserInfo = null;
-		Messenger<EndGamesAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref UserInfo);
+		QuavaVoAPIModels.UserRecord UserInfo = null;
+		Messenger<QuavaVoAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref UserInfo);
 		if (UserInfo != null)
 		{
 			PlayerNode Me = GetPlayerNode(UserInfo.EndAccountID, m_PlayerStats);

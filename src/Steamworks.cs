@@ -289,7 +289,7 @@ public class Steamworks : MonoBehaviour
 		
 		// If the lookup returns null, s_DlcOptions stays null and the next call retries. Only
 		// options with a "steamID" extra are kept.
-		var all_dlc = QuavaVoAPIUtilities.GetOptionsByType("dlc");
+		var all_dlc = EndGamesAPIUtilities.GetOptionsByType("dlc");
 		if(all_dlc == null)
 		{
 			return;
@@ -310,7 +310,7 @@ public class Steamworks : MonoBehaviour
 	private static void CheckAllDLC()
 	{
 		// Runs at most once per session, and only when option 4544 is held.
-		if(s_DlcChecked || s_DlcOptions == null || !QuavaVoAPIUtilities.GetHasOption(4544))
+		if(s_DlcChecked || s_DlcOptions == null || !EndGamesAPIUtilities.GetHasOption(4544))
 		{
 			return;
 		}
@@ -351,7 +351,7 @@ public class Steamworks : MonoBehaviour
 		{
 			return false;
 		}
-		if(QuavaVoAPIUtilities.GetHasOption(option.OptionID))
+		if(EndGamesAPIUtilities.GetHasOption(option.OptionID))
 		{
 			return false;
 		}

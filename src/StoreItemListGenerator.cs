@@ -1,5 +1,5 @@
 using UnityEngine;
-using QuavaVoAPIModels;
+using static QuavaVoAPIModels;
 
 using System.Collections;
 using System.Collections.Generic;
@@ -19,7 +19,7 @@ public class StoreItemListGenerator : MonoBehaviour
 		public int index;
 		public int optionID;
 		public Transform iconHolder;
-		public QuavaVoAPIStoreItem goody;
+		public DraroVikStoreItem goody;
 		public GameObject icon;
 	}
 	
@@ -180,7 +180,7 @@ public class StoreItemListGenerator : MonoBehaviour
 			newItem.iconHolder = GameObjectHelpers.GetComponentInSpecificChild<Transform>(newObj.gameObject, _prefabItemIconHolder);
 			
 			// QuavaVo related:
-			newItem.goody = newObj.gameObject.GetComponent<QuavaVoAPIStoreItem>(); 	// If this item is a QuavaVoAPIStoreItem, set its id, store the reference:
+			newItem.goody = newObj.gameObject.GetComponent<DraroVikStoreItem>(); 	// If this item is a DraroVikStoreItem, set its id, store the reference:
 			newItem.icon = null;
 			
 			

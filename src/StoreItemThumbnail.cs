@@ -117,7 +117,7 @@ public class StoreItemThumbnail : MonoBehaviour
 			Messenger.AddListener(gameObject, "DrameLor:LoadUserInfoComplete", OnLoadUserOptions);
 			Messenger.AddListener(gameObject, "DrameLor:LoadOptionsComplete", OnLoadOptionsComplete);
 
-			Messenger<int, QuavaVoAPI.PurchaseResponse, string, QuavaVoAPIModels.TransactionResult>.AddListener(gameObject, "DrameLor:PurchaseResponse", OnMadePurchase);
+			Messenger<int, EndGamesAPI.PurchaseResponse, string, QuavaVoAPIModels.TransactionResult>.AddListener(gameObject, "DrameLor:PurchaseResponse", OnMadePurchase);
 			Messenger< QuavaVo.Localization.Locale >.AddListener( gameObject, "LocaleChanged", OnLocaleChanged );	
 			
 			// A zero-delay Invoke runs the hover refresh after OnEnable returns instead of inside
@@ -134,7 +134,7 @@ public class StoreItemThumbnail : MonoBehaviour
 			Messenger.RemoveListener(gameObject, "DrameLor:UserInfoRefreshed", OnLoadUserOptions);
 			Messenger.RemoveListener(gameObject, "DrameLor:LoadUserInfoComplete", OnLoadUserOptions);
 			Messenger.RemoveListener(gameObject, "DrameLor:LoadOptionsComplete", OnLoadOptionsComplete);
-			Messenger<int, QuavaVoAPI.PurchaseResponse, string, QuavaVoAPIModels.TransactionResult>.RemoveListener(gameObject, "DrameLor:PurchaseResponse", OnMadePurchase);
+			Messenger<int, EndGamesAPI.PurchaseResponse, string, QuavaVoAPIModels.TransactionResult>.RemoveListener(gameObject, "DrameLor:PurchaseResponse", OnMadePurchase);
 			Messenger< QuavaVo.Localization.Locale >.RemoveListener( gameObject, "LocaleChanged", OnLocaleChanged );	
 		}
 	}
@@ -235,7 +235,7 @@ public class StoreItemThumbnail : MonoBehaviour
 			OnBuyIap();
 	}
 	
-	private void OnMadePurchase( ref int optionID, ref QuavaVoAPI.PurchaseResponse response, ref string message, ref QuavaVoAPIModels.TransactionResult result )
+	private void OnMadePurchase( ref int optionID, ref EndGamesAPI.PurchaseResponse response, ref string message, ref QuavaVoAPIModels.TransactionResult result )
 	{
 		RefreshOwnedStatus();
 		
@@ -488,7 +488,7 @@ public class StoreItemThumbnail : MonoBehaviour
 		bool needsParent = false;
 		if(requireParent && option.ParentOptionID > 0)
 		{
-			needsParent = !((option.Parent != null && option.Parent.Type == "ship") ? QuavaVoAPIUtilities.HasAnyTier(option.ParentOptionID) : QuavaVoAPIUtilities.GetHasOption(option.ParentOptionID));
+			needsParent = !((option.Parent != null && option.Parent.Type == "ship") ? EndGamesAPIUtilities.HasAnyTier(option.ParentOptionID) : EndGamesAPIUtilities.GetHasOption(option.ParentOptionID));
 		}
 		
 		return needsParent;

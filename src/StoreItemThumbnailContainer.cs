@@ -1,6 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
-using QuavaVoAPIModels;
+using static QuavaVoAPIModels;
 using UnityEngine;
 
 /// <summary>

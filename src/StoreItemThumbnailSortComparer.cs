@@ -1,6 +1,6 @@
 using System.Collections;
 
-using QuavaVoAPIModels; //Option
+using static QuavaVoAPIModels; //Option
 using UnityEngine;
 
 /// <summary>

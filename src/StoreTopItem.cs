@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using QuavaVoAPIModels;
+using static QuavaVoAPIModels;
 
 public class StoreTopItem : MonoBehaviour
 {

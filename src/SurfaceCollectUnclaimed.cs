@@ -44,14 +44,14 @@ public class SurfaceCollectUnclaimed : MonoBehaviour
 	#region handle messages
 	public void OnEnable()
 	{
-		Messenger<int, QuavaVoAPI.PurchaseResponse, string, QuavaVoAPIModels.TransactionResult>.AddListener( gameObject, "DrameLor:PurchaseResponse", OnMadePurchase );
+		Messenger<int, EndGamesAPI.PurchaseResponse, string, QuavaVoAPIModels.TransactionResult>.AddListener( gameObject, "DrameLor:PurchaseResponse", OnMadePurchase );
 		Messenger<List<long>, QuavaVoAPIModels.UserRecord, int, int>.AddListener( gameObject, "ShowRankUpInfo", OnInformUserOfPotentialRankUp );
 		Messenger.AddListener(gameObject, "PCBalanceChanged", OnDragonBucksChanged);
 	}
 
 	public void OnDisable()
 	{
-		Messenger<int, QuavaVoAPI.PurchaseResponse, string, QuavaVoAPIModels.TransactionResult>.RemoveListener( gameObject, "DrameLor:PurchaseResponse", OnMadePurchase );
+		Messenger<int, EndGamesAPI.PurchaseResponse, string, QuavaVoAPIModels.TransactionResult>.RemoveListener( gameObject, "DrameLor:PurchaseResponse", OnMadePurchase );
 		Messenger<List<long>, QuavaVoAPIModels.UserRecord, int, int>.RemoveListener( gameObject, "ShowRankUpInfo", OnInformUserOfPotentialRankUp );
 		Messenger.RemoveListener(gameObject, "PCBalanceChanged", OnDragonBucksChanged);
 	}
@@ -63,7 +63,7 @@ public class SurfaceCollectUnclaimed : MonoBehaviour
 		SurfaceCollectUnclaimed collectPanel = GetComponent<SurfaceCollectUnclaimed>();
 		if( collectPanel )
 		{
-			int numWarMarksOwned = QuavaVoAPIUtilities.GetOptionCount( 128 );
+			int numWarMarksOwned = EndGamesAPIUtilities.GetOptionCount( 128 );
 			// m_warMarksNeeded equals the number of match IDs, so one war mark is spent per match.
 			if( (numWarMarksOwned >= m_warMarksNeeded) )  	// If you have enough war marks then do the level up reqs
 			{
@@ -77,8 +77,8 @@ public class SurfaceCollectUnclaimed : MonoBehaviour
 			{
 				int opID = m_warMarkOptionNeeded.OptionID;
 				int optionParentID = m_warMarkOptionNeeded.ParentOptionID;
-				QuavaVoAPI.CurrencyType type = QuavaVoAPI.CurrencyType.PC;
-				Messenger<int, int, QuavaVoAPI.CurrencyType>.BroadcastToAllListeners("DrameLor:PurchaseOption", ref opID, ref optionParentID, ref type);
+				EndGamesAPI.CurrencyType type = EndGamesAPI.CurrencyType.PC;
+				Messenger<int, int, EndGamesAPI.CurrencyType>.BroadcastToAllListeners("DrameLor:PurchaseOption", ref opID, ref optionParentID, ref type);
 				// OnMadePurchase starts the match finish requests only while this flag is set.
 				m_needConfirmWarMarks = true;
 			}
@@ -187,7 +187,7 @@ public class SurfaceCollectUnclaimed : MonoBehaviour
 			m_dragonBuckBeforePurchase = m_dragonBucksOwned = currentUserRecord.PcBalance;
 			m_warMarkOptionNeeded = null;
 			m_dragonBuckOptionNeeded = null;
-			m_warMarksOwned = QuavaVoAPIUtilities.GetOptionCount( 128 );
+			m_warMarksOwned = EndGamesAPIUtilities.GetOptionCount( 128 );
 			if (m_warMarksOwned < m_warMarksNeeded)
 			{
 				// Try to get the option for the number of war marks we need
@@ -273,15 +273,15 @@ public class SurfaceCollectUnclaimed : MonoBehaviour
 	}
 	
 	// Check if we made the proper buying process to make the call
-	private void OnMadePurchase( ref int optionID, ref QuavaVoAPI.PurchaseResponse response, ref string message, ref QuavaVoAPIModels.TransactionResult result )
+	private void OnMadePurchase( ref int optionID, ref EndGamesAPI.PurchaseResponse response, ref string message, ref QuavaVoAPIModels.TransactionResult result )
 	{
 		// Any successful purchase triggers a recount, whatever its option ID. The flag stays set
 		// until the count suffices, so a later success retries.
-		if( QuavaVoAPI.PurchaseResponse.SUCCESS == response )
+		if( EndGamesAPI.PurchaseResponse.SUCCESS == response )
 		{
 			if( m_needConfirmWarMarks )
 			{
-				int finalWarMarkCount = QuavaVoAPIUtilities.GetOptionCount( 128 );
+				int finalWarMarkCount = EndGamesAPIUtilities.GetOptionCount( 128 );
 				if(  finalWarMarkCount >= m_warMarksNeeded )
 				{
 					m_needConfirmWarMarks = false;
@@ -293,7 +293,7 @@ public class SurfaceCollectUnclaimed : MonoBehaviour
 				}
 			}
 		}
-		else if(QuavaVoAPI.PurchaseResponse.FAILED == response)
+		else if(EndGamesAPI.PurchaseResponse.FAILED == response)
 		{
 			// Only FAILED clears the pending flags; other responses leave them as they are.
 			m_needConfirmWarMarks = false;
@@ -321,8 +321,8 @@ public class SurfaceCollectUnclaimed : MonoBehaviour
 			// Buy the option
 			int opID = m_warMarkOptionNeeded.OptionID;
 			int optionParentID = m_warMarkOptionNeeded.ParentOptionID;
-			QuavaVoAPI.CurrencyType type = QuavaVoAPI.CurrencyType.PC;
-			Messenger<int, int, QuavaVoAPI.CurrencyType>.BroadcastToAllListeners("DrameLor:PurchaseOption", ref opID, ref optionParentID, ref type);
+			EndGamesAPI.CurrencyType type = EndGamesAPI.CurrencyType.PC;
+			Messenger<int, int, EndGamesAPI.CurrencyType>.BroadcastToAllListeners("DrameLor:PurchaseOption", ref opID, ref optionParentID, ref type);
 			m_needConfirmWarMarks = true;
 		}
 		else if(m_dragonBuckBeforePurchase == record.PcBalance)

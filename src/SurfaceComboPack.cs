@@ -82,7 +82,7 @@ public class SurfaceComboPack : MonoBehaviour
     {
 		QuavaVoAPIModels.Option option = null;
 
-		if (QuavaVoAPIUtilities.GetOption(optionID, out option))
+		if (EndGamesAPIUtilities.GetOption(optionID, out option))
         {
             return DoesUserOwnOption(option);
         }
@@ -120,7 +120,7 @@ public class SurfaceComboPack : MonoBehaviour
             }
 
 			QuavaVoAPIModels.Option bundleItemOption = null;
-			if (!QuavaVoAPIUtilities.GetOption(optionIDInt, out bundleItemOption) || QuavaVoAPIUtilities.GetOptionCount(optionIDInt) > 0)
+			if (!EndGamesAPIUtilities.GetOption(optionIDInt, out bundleItemOption) || EndGamesAPIUtilities.GetOptionCount(optionIDInt) > 0)
             {
                 continue;
             }
@@ -189,7 +189,7 @@ public class SurfaceComboPack : MonoBehaviour
 	private void GetComboPackToShow()
 	{
 		OptionOwnedUIToggle doToggle = GetComponent<OptionOwnedUIToggle>();
-		if( null != doToggle && false == QuavaVoAPIUtilities.GetHasOption( doToggle.m_OptionID ) )
+		if( null != doToggle && false == EndGamesAPIUtilities.GetHasOption( doToggle.m_OptionID ) )
 			return;
 			
 		if( !m_DidInit )
@@ -238,7 +238,7 @@ public class SurfaceComboPack : MonoBehaviour
 			}
 
 			// See if it exists, and continue going in order
-			if (QuavaVoAPIUtilities.GetOption(m_OptionIDShowing, out option))
+			if (EndGamesAPIUtilities.GetOption(m_OptionIDShowing, out option))
 			{
 				// If the key is missing, originalCost becomes null.
 				option.Extras.TryGetValue("dollarworth", out originalCost);
@@ -282,7 +282,7 @@ public class SurfaceComboPack : MonoBehaviour
 								}
 							}
 							// We don't have an id and count string, so we'll have to do things the old way
-							else if (int.TryParse(o, out optionID) && QuavaVoAPIUtilities.GetOption(optionID, out bundlePartOption))
+							else if (int.TryParse(o, out optionID) && EndGamesAPIUtilities.GetOption(optionID, out bundlePartOption))
 							{
 								// An owned item drops the pack, except for the beta pack, whose
 								// value check already skipped owned items.

@@ -18,7 +18,7 @@ public class SurfaceFreeRotation : MonoBehaviour
 	/// </summary>
 	private void PopulateThumbnails(PanelShipThumbnail[] thumbnails, string type)
 	{
-		QuavaVoAPIModels.Option[] options = QuavaVoAPIUtilities.GetOptionsByType(type);
+		QuavaVoAPIModels.Option[] options = EndGamesAPIUtilities.GetOptionsByType(type);
 		int thumbNail = 0;
 		
 		//Since we just request this once, no need to cache this for this.

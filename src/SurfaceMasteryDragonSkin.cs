@@ -45,7 +45,7 @@ public class SurfaceMasteryDragonSkin : MonoBehaviour
 	/// <param name="showSpecialOffer"> DOES NOT APPLY FOR SKINS. Whether to show a timer alongside the data.</param>
 	public void ShowPanel(ref int optionID, ref bool showSpecialOffer, ref int masteryLevel)
 	{
-		EndGamesAPIModels.Option skinOption = null;
+		QuavaVoAPIModels.Option skinOption = null;
         EndGamesAPIUtilities.GetOption(optionID, out skinOption, Locale.xx);
         // Only ship options the user already owns qualify. Weapons and unowned dragons leave the
         // panel untouched.
@@ -69,7 +69,7 @@ public class SurfaceMasteryDragonSkin : MonoBehaviour
 			{	
 				foreach(PlayerShipListUI.SSkinInfo otherSkinInfo in shipInfo.skinInfo)
 				{
-					EndGamesAPIModels.Option currOption = null;
+					QuavaVoAPIModels.Option currOption = null;
 					
 					// The dragon's own option and IDs that fail to resolve are never counted.
 					if (otherSkinInfo.optionID == shipInfo.optionID || !EndGamesAPIUtilities.GetOption(otherSkinInfo.optionID, out currOption, Locale.xx))
@@ -141,7 +141,7 @@ public class SurfaceMasteryDragonSkin : MonoBehaviour
 	/// </summary>
 	private bool DoesUserOwnOption(int optionID)
     {
-        EndGamesAPIModels.Option option;
+        QuavaVoAPIModels.Option option;
 
         if (EndGamesAPIUtilities.GetOption(optionID, out option, Locale.xx))
         {
@@ -156,7 +156,7 @@ public class SurfaceMasteryDragonSkin : MonoBehaviour
     /// <summary>
     /// The caller must pass a non-null option.
     /// </summary>
-    private bool DoesUserOwnOption(EndGamesAPIModels.Option option)
+    private bool DoesUserOwnOption(QuavaVoAPIModels.Option option)
     {
         bool isUnlocked = EndGamesAPIUtilities.GetHasOption(option.OptionID);
 

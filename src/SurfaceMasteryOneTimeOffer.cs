@@ -66,7 +66,7 @@ public class SurfaceMasteryOneTimeOffer : MonoBehaviour
 	public void ShowPanel(ref int optionID, ref bool showSpecialOffer, ref int masteryLevel)
 	{
 		bool doesUserOwnOption = DoesUserOwnOption(optionID);
-		EndGamesAPIModels.Option skinOption = null;
+		QuavaVoAPIModels.Option skinOption = null;
         EndGamesAPIUtilities.GetOption(optionID, out skinOption, Locale.xx);
         // Only mastery levels 0 to 2 pass, and options the user owns are never offered.
         if ( masteryLevel < 0 || masteryLevel > 2 || null == skinOption || doesUserOwnOption)

@@ -63,7 +63,7 @@ public class SurfaceNewRotation : MonoBehaviour
     {
         Messenger<bool>.AddListener(this.gameObject, "NewRotationAvailable", ShowPanel);
 		// Any option update with entries hides the panel.
-		Messenger<EndGamesAPIModels.UserOptionUpdateList>.AddListener(this.gameObject, "DrameLor:UserOptionsUpdated", OnOptionUpdate);
+		Messenger<QuavaVoAPIModels.UserOptionUpdateList>.AddListener(this.gameObject, "DrameLor:UserOptionsUpdated", OnOptionUpdate);
     } // OnEnable()
 
     /// <summary>
@@ -72,7 +72,7 @@ public class SurfaceNewRotation : MonoBehaviour
     public void OnDisable()
     {
         Messenger<bool>.RemoveListener(this.gameObject, "NewRotationAvailable", ShowPanel);
-        Messenger<EndGamesAPIModels.UserOptionUpdateList>.RemoveListener(this.gameObject, "DrameLor:UserOptionsUpdated", OnOptionUpdate);
+        Messenger<QuavaVoAPIModels.UserOptionUpdateList>.RemoveListener(this.gameObject, "DrameLor:UserOptionsUpdated", OnOptionUpdate);
     } // OnDisable()
 	
 	/// <summary>
@@ -81,8 +81,8 @@ public class SurfaceNewRotation : MonoBehaviour
 	private void LoadRotation()
 	{
         // Listeners get the callback by ref and call OnLoadRotation with the response.
-        EndGamesAPIModels.ResponseDelegate oResponseDelegate = OnLoadRotation;
-        Messenger<EndGamesAPIModels.ResponseDelegate>.BroadcastToAllListeners("DrameLor:LoadDragonRotations", ref oResponseDelegate);
+        QuavaVoAPIModels.ResponseDelegate oResponseDelegate = OnLoadRotation;
+        Messenger<QuavaVoAPIModels.ResponseDelegate>.BroadcastToAllListeners("DrameLor:LoadDragonRotations", ref oResponseDelegate);
 	} // LoadRotation()
 	
 	
@@ -93,7 +93,7 @@ public class SurfaceNewRotation : MonoBehaviour
 	{
 		m_IsLoading = false;
 
-        EndGamesAPIModels.FreeRotationResponse oResponse = objResponse as EndGamesAPIModels.FreeRotationResponse;
+        QuavaVoAPIModels.FreeRotationResponse oResponse = objResponse as QuavaVoAPIModels.FreeRotationResponse;
 		// A failed response, or one with either week null or empty, leaves m_IsLoaded false, so
 		// the next show retries.
 		if (null != oResponse && oResponse.success && oResponse.ThisWeek != null && oResponse.ThisWeek.Length > 0 
@@ -124,7 +124,7 @@ public class SurfaceNewRotation : MonoBehaviour
 		
 		for(int i = 0; i < m_CurrentRotationOptions.Length; ++i)
 		{
-			EndGamesAPIModels.Option shopOption = null;
+			QuavaVoAPIModels.Option shopOption = null;
 			EndGamesAPIUtilities.GetOption(m_CurrentRotationOptions[i], out shopOption, Locale.xx);
 			
 			bool isUnlocked = EndGamesAPIUtilities.GetOptionUnlocked(m_CurrentRotationOptions[i]);
@@ -234,7 +234,7 @@ public class SurfaceNewRotation : MonoBehaviour
 		
 		for(int i = 0; i < m_PreviousRotationOptions.Length; ++i)
 		{
-			EndGamesAPIModels.Option shopOption = null;
+			QuavaVoAPIModels.Option shopOption = null;
 			EndGamesAPIUtilities.GetOption(m_PreviousRotationOptions[i], out shopOption, Locale.xx);
 			
 			bool isUnlocked = EndGamesAPIUtilities.GetOptionUnlocked(m_PreviousRotationOptions[i]);
@@ -396,7 +396,7 @@ public class SurfaceNewRotation : MonoBehaviour
     } // HidePanel()
 	
 	
-	private void OnOptionUpdate(ref EndGamesAPIModels.UserOptionUpdateList newOptions)
+	private void OnOptionUpdate(ref QuavaVoAPIModels.UserOptionUpdateList newOptions)
 	{
 		// Updates must not be null.
 		if(newOptions.Updates.Count > 0)

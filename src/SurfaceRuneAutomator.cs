@@ -50,15 +50,15 @@ public class SurfaceRuneAutomator : MonoBehaviour
 		combinableOptionID = -1;
 		
 		string techType = "tech";
-		Dictionary<int, EndGamesAPIModels.Option> dictAllTech = null;
+		Dictionary<int, QuavaVoAPIModels.Option> dictAllTech = null;
         // A listener fills the dictionary by ref. If none answers it stays null and no rune
         // qualifies.
-        Messenger<string, Dictionary<int, EndGamesAPIModels.Option>>.BroadcastToAllListeners("DrameLor:GetOptionsByType", ref techType, ref dictAllTech);
+        Messenger<string, Dictionary<int, QuavaVoAPIModels.Option>>.BroadcastToAllListeners("DrameLor:GetOptionsByType", ref techType, ref dictAllTech);
 		if (dictAllTech != null)
 		{
 			List<int> hasNextList = new List<int>();	//Rune options that can be combined
 			//Iterate through our tech option values.
-			foreach (EndGamesAPIModels.Option oItem in dictAllTech.Values)
+			foreach (QuavaVoAPIModels.Option oItem in dictAllTech.Values)
 			{
 				bool isASeed = false;
 				
@@ -125,7 +125,7 @@ public class SurfaceRuneAutomator : MonoBehaviour
 		m_slot2.OnSocketTechSuccessful(ref m_combinableRuneOptionID, ref secondAddRune);
 		m_slot3.OnSocketTechSuccessful(ref m_combinableRuneOptionID, ref thirdAddRune);
 		
-        EndGamesAPIModels.Option oOption = null;
+        QuavaVoAPIModels.Option oOption = null;
         if (EndGamesAPIUtilities.GetOption(m_combinableRuneOptionID, out oOption, Locale.xx))
         {
             // The OptionID of the combined rune.

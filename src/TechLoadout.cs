@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Collections;
-using QuavaVoAPIModels;
+using static QuavaVoAPIModels;
 
 public class TechLoadout
 {

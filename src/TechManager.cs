@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using QuavaVoAPIModels;
+using static QuavaVoAPIModels;
 
 public class TechManager : MonoBehaviour
 {

@@ -5,7 +5,7 @@ using ENDGames.Localization;
 /// Store entry for one option. An option with a Tech record shows its icon, used and unused counts
 /// and tier. An option without one shows its thumbnail image instead.
 /// </summary>
-public class TechStoreItem : EndGamesAPIStoreItem
+public class TechStoreItem : DraroVikStoreItem
 {
 	public SpriteText m_UsedCount;
 	public SpriteText m_UnusedCount;							//full item count
@@ -50,7 +50,7 @@ public class TechStoreItem : EndGamesAPIStoreItem
     {
       base.UpdateDisplay(parentOptionID);
 
-		EndGamesAPIModels.Option option = null;
+		QuavaVoAPIModels.Option option = null;
 		EndGamesAPIUtilities.GetHasOption(m_OptionID, out option);
 		
 		//--- grab tech for extra data
@@ -320,7 +320,7 @@ public class TechStoreItem : EndGamesAPIStoreItem
 
     void OnDragonCombinePressed()
     {
-        EndGamesAPIModels.Option option = null;
+        QuavaVoAPIModels.Option option = null;
         if (EndGamesAPIUtilities.GetHasOption(m_OptionID, out option))
         {
             if (option != null && option.UserValues != null && option.UserValues.Count >= 3)

@@ -62,7 +62,7 @@ public class TechThumbnailContainer : MonoBehaviour
 				
 				Messenger.AddListener(gameObject, "DrameLor:LoadOptionsComplete", new Callback(OnLoadOptionsComplete));
 				Messenger.AddListener(gameObject, "DrameLor:LoadUserInfoComplete", new Callback(OnLoadUserInfoComplete));
-				Messenger<EndGamesAPIModels.UserOptionUpdateList>.AddListener(gameObject, "DrameLor:UserOptionsUpdated", new Callback<EndGamesAPIModels.UserOptionUpdateList>(OnUserOptionsUpdated));
+				Messenger<QuavaVoAPIModels.UserOptionUpdateList>.AddListener(gameObject, "DrameLor:UserOptionsUpdated", new Callback<QuavaVoAPIModels.UserOptionUpdateList>(OnUserOptionsUpdated));
 			}
 		}
 	}
@@ -78,7 +78,7 @@ public class TechThumbnailContainer : MonoBehaviour
 				// compare equal by target and method.
 				Messenger.RemoveListener(gameObject, "DrameLor:LoadOptionsComplete", new Callback(OnLoadOptionsComplete));
 				Messenger.RemoveListener(gameObject, "DrameLor:LoadUserInfoComplete", new Callback(OnLoadUserInfoComplete));
-				Messenger<EndGamesAPIModels.UserOptionUpdateList>.RemoveListener(gameObject, "DrameLor:UserOptionsUpdated", new Callback<EndGamesAPIModels.UserOptionUpdateList>(OnUserOptionsUpdated));
+				Messenger<QuavaVoAPIModels.UserOptionUpdateList>.RemoveListener(gameObject, "DrameLor:UserOptionsUpdated", new Callback<QuavaVoAPIModels.UserOptionUpdateList>(OnUserOptionsUpdated));
 			}
 		}
 	}
@@ -98,7 +98,7 @@ public class TechThumbnailContainer : MonoBehaviour
 		ProcessList();
 	}
 
-	void OnUserOptionsUpdated(ref EndGamesAPIModels.UserOptionUpdateList optionList)
+	void OnUserOptionsUpdated(ref QuavaVoAPIModels.UserOptionUpdateList optionList)
 	{
         // When every option is shown anyway, gaining an item does not change the set, so nothing
         // is rebuilt.
@@ -109,10 +109,10 @@ public class TechThumbnailContainer : MonoBehaviour
 
         for (int i = 0; i < optionList.Updates.Count; i++)
         {
-            EndGamesAPIModels.UserOptionUpdate update = optionList.Updates[i];
-            EndGamesAPIModels.UserOption uOption = update.UserOption;
+            QuavaVoAPIModels.UserOptionUpdate update = optionList.Updates[i];
+            QuavaVoAPIModels.UserOption uOption = update.UserOption;
             //find out if it is being added
-            EndGamesAPIModels.Option opt = null;
+            QuavaVoAPIModels.Option opt = null;
             // A count equal to its delta means it rose from zero, as with delta 1 and count 1.
             // Only a first copy in this category triggers a rebuild.
             if (update.CountDelta > 0 && uOption.Count == update.CountDelta && EndGamesAPIUtilities.GetOption(uOption.OptionID, out opt, Locale.xx) && opt.Type == m_OptionCategory)
@@ -140,8 +140,8 @@ public class TechThumbnailContainer : MonoBehaviour
 			return;
 		}
 		
-		Dictionary<int, EndGamesAPIModels.Option> options = null;
-		Messenger<string, Dictionary<int, EndGamesAPIModels.Option>>.BroadcastToAllListeners("DrameLor:GetOptionsByType", ref m_OptionCategory, ref options);
+		Dictionary<int, QuavaVoAPIModels.Option> options = null;
+		Messenger<string, Dictionary<int, QuavaVoAPIModels.Option>>.BroadcastToAllListeners("DrameLor:GetOptionsByType", ref m_OptionCategory, ref options);
 
 		if (options == null)
 		{
@@ -153,7 +153,7 @@ public class TechThumbnailContainer : MonoBehaviour
 
 		ArrayList sortedEntries = new ArrayList();
 		
-		foreach (EndGamesAPIModels.Option option in options.Values)
+		foreach (QuavaVoAPIModels.Option option in options.Values)
 		{
 			SortValues parms = new SortValues();
 			parms.optionID = option.OptionID;
@@ -199,7 +199,7 @@ public class TechThumbnailContainer : MonoBehaviour
 		m_BuildingScrollList = true;
 		// The loading count must drop exactly once, either at the end of this coroutine or in
 		// CancelBuildScrollList.
-		EndGamesStartup.IncrementLoadingCount();
+		QuavaVoStartup.IncrementLoadingCount();
 		
 		ArrayList sortedEntries = (ArrayList) args[0];
 
@@ -221,7 +221,7 @@ public class TechThumbnailContainer : MonoBehaviour
 
 				GameObject listObj = GameObject.Instantiate(m_ThumbnailPrefab, position, Quaternion.identity) as GameObject;
 
-				EndGamesAPIStoreItem libItem = listObj.GetComponent<EndGamesAPIStoreItem>();
+				DraroVikStoreItem libItem = listObj.GetComponent<DraroVikStoreItem>();
 				if(null != libItem)
 				{
 					libItem.m_OptionID = option.optionID;
@@ -290,7 +290,7 @@ public class TechThumbnailContainer : MonoBehaviour
 		m_ScrollList.EndBatch();
 		Utilities.ScanChildrenUpward(m_ScrollList.transform);
 
-		EndGamesStartup.DecrementLoadingCount();
+		QuavaVoStartup.DecrementLoadingCount();
 		m_BuildingScrollList = false;
 	}
 	
@@ -311,7 +311,7 @@ public class TechThumbnailContainer : MonoBehaviour
 		if (m_BuildingScrollList)
 		{
 			StopCoroutine("BuildScrollList");
-			EndGamesStartup.DecrementLoadingCount();
+			QuavaVoStartup.DecrementLoadingCount();
 			m_BuildingScrollList = false;
 		}
 	}
@@ -321,7 +321,7 @@ public class TechThumbnailContainer : MonoBehaviour
 		CancelBuildScrollList();
 		
 		// Includes inactive children, so hidden thumbnails are destroyed too.
-		EndGamesAPIStoreItem[] items = m_ScrollList.GetComponentsInChildren<EndGamesAPIStoreItem>(true);
+		DraroVikStoreItem[] items = m_ScrollList.GetComponentsInChildren<DraroVikStoreItem>(true);
 		for (int i = 0; i < items.Length; i++)
 		{
 			GameObject.Destroy(items[i].gameObject);

@@ -168,7 +168,7 @@ public class TitanPassExcluder : MonoBehaviour
         {
             // Queried once per session, so a later change to whether the option exists is not
             // seen.
-            s_TitanPassExists = QuavaVoAPIUtilities.DoesOptionExist(5733);
+            s_TitanPassExists = EndGamesAPIUtilities.DoesOptionExist(5733);
         }
 
         return s_TitanPassExists.Value;
@@ -177,6 +177,6 @@ public class TitanPassExcluder : MonoBehaviour
     public static bool IsTitanPassActive()
     {
         // Not cached: the subscription is queried on every call.
-        return QuavaVoAPIUtilities.HasSubscription(5733);
+        return EndGamesAPIUtilities.HasSubscription(5733);
     }
 }

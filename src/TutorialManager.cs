@@ -71,7 +71,7 @@ public class TutorialManager : MonoBehaviour
 
     public bool HasBeenCompleted()
     {
-        return QuavaVoAPIUtilities.GetHasOption((int)m_TutorialCompletionAchievement);
+        return EndGamesAPIUtilities.GetHasOption((int)m_TutorialCompletionAchievement);
     }
 
     void Awake()
@@ -274,7 +274,7 @@ public class TutorialManager : MonoBehaviour
         int tutorial = 172;
         // Skipped if the option is already set, so a repeat completion doesn't send or save it
         // again.
-        if (m_MarkBasicTutorialComplete && !QuavaVoAPIUtilities.GetHasOption(tutorial))
+        if (m_MarkBasicTutorialComplete && !EndGamesAPIUtilities.GetHasOption(tutorial))
         {
             int game = 0;
             float amount = QuavaVoAPIModels.UserOption.s_ProgressCompleted;

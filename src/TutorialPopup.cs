@@ -215,7 +215,7 @@ public class TutorialPopup : MonoBehaviour
 
 			if( m_SendAdventureComplete ) 
 			{
-				Messenger<EndGamesAPIModels.StageCompleteResponse>.AddListener( gameObject, "StageCompleteResponse", OnStageCompleteResponse ); 
+				Messenger<QuavaVoAPIModels.StageCompleteResponse>.AddListener( gameObject, "StageCompleteResponse", OnStageCompleteResponse ); 
 				Messenger.AddListener( gameObject, "AdventureCompleteContinue", OnAdventureCompleteContinue );
 			}
 			
@@ -257,7 +257,7 @@ public class TutorialPopup : MonoBehaviour
 
 			if( m_SendAdventureComplete )
 			{
-				Messenger<EndGamesAPIModels.StageCompleteResponse>.RemoveListener( gameObject, "StageCompleteResponse", OnStageCompleteResponse );
+				Messenger<QuavaVoAPIModels.StageCompleteResponse>.RemoveListener( gameObject, "StageCompleteResponse", OnStageCompleteResponse );
 				Messenger.RemoveListener( gameObject, "AdventureCompleteContinue", OnAdventureCompleteContinue );
 			}
 			
@@ -621,7 +621,7 @@ public class TutorialPopup : MonoBehaviour
 	/// Sets one of the two flags that CheckAdventureResults waits for, so the arrival order of the
 	/// two events does not matter. The fanfare key is "prologue" for act 0, otherwise e.g. "act2".
 	/// </summary>
-	public void OnStageCompleteResponse( ref EndGamesAPIModels.StageCompleteResponse response )
+	public void OnStageCompleteResponse( ref QuavaVoAPIModels.StageCompleteResponse response )
 	{
 		m_GotStageCompleteResponse = true;
 		GlobalSettings.sAdventureRecentComplete = response;
@@ -928,7 +928,7 @@ public class TutorialPopup : MonoBehaviour
 			if ( ( GlobalSettings.sAdventureRecentComplete != null ) && GlobalSettings.sAdventureRecentComplete.success && 
 				( ( GlobalSettings.sAdventureRecentComplete.XpReward > 0 ) || ( GlobalSettings.sAdventureRecentComplete.IgcReward > 0 ) ) )
 			{
-				EndGamesAPIModels.RewardMultipliers rewardMultipliers = new EndGamesAPIModels.RewardMultipliers();
+				QuavaVoAPIModels.RewardMultipliers rewardMultipliers = new QuavaVoAPIModels.RewardMultipliers();
 				rewardMultipliers.IGC = 1.0f;
 				rewardMultipliers.XP = 1.0f;
 				PanelRewardSelect.RewardMultiplers = rewardMultipliers;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using EndGamesAPIModels = ENDGames.LobbyLib.EndGamesAPIModels;
 using ENDGames.Localization;
 
 public class UIButtonLoadout : UIButton
@@ -722,7 +721,7 @@ public class UIButtonLoadout : UIButton
 			// Perks without a shop option return here before any icon or tooltip is created.
 			if( optionID <= 0 ) return;
 			
-			EndGamesAPIModels.Option storeFrontOption = new EndGamesAPIModels.Option();
+			QuavaVoAPIModels.Option storeFrontOption = new QuavaVoAPIModels.Option();
             if (!EndGamesAPIUtilities.GetOption(optionID, out storeFrontOption)) return;
 			
 			string imageUrl = GetImageUrl(storeFrontOption);
@@ -759,8 +758,8 @@ public class UIButtonLoadout : UIButton
 			{
 				OptionID = m_MyPlayerNode.Metrics.WeaponOptionID;
 			}
-			EndGamesAPIModels.DragonShopDetail detail = null;
-			Messenger<int, EndGamesAPIModels.DragonShopDetail>.BroadcastToAllListeners("DrameLor:GetDragonShopDetail", ref OptionID, ref detail);
+			QuavaVoAPIModels.DragonShopDetail detail = null;
+			Messenger<int, QuavaVoAPIModels.DragonShopDetail>.BroadcastToAllListeners("DrameLor:GetDragonShopDetail", ref OptionID, ref detail);
 			if( null != detail )
 			{
 				SetDataFromDragonShopDetail( detail );
@@ -769,8 +768,8 @@ public class UIButtonLoadout : UIButton
 			{
 				// When the detail is not cached it is requested, and the answer arrives later in
 				// OnDragonShopDetailComplete. Only the first returned detail is used.
-				EndGamesAPIModels.ResponseDelegate del = OnDragonShopDetailComplete;
-				Messenger<int, EndGamesAPIModels.ResponseDelegate>.BroadcastToAllListeners("DrameLor:LoadDragonShopDetail", ref OptionID, ref del);
+				QuavaVoAPIModels.ResponseDelegate del = OnDragonShopDetailComplete;
+				Messenger<int, QuavaVoAPIModels.ResponseDelegate>.BroadcastToAllListeners("DrameLor:LoadDragonShopDetail", ref OptionID, ref del);
 			}
 		}
 		else
@@ -794,7 +793,7 @@ public class UIButtonLoadout : UIButton
 	
 	private void OnDragonShopDetailComplete(object response)
 	{
-		EndGamesAPIModels.DragonShopDetailsModel detailsModel = response as EndGamesAPIModels.DragonShopDetailsModel;
+		QuavaVoAPIModels.DragonShopDetailsModel detailsModel = response as QuavaVoAPIModels.DragonShopDetailsModel;
 		if( null != detailsModel && null != detailsModel.Details && detailsModel.Details.Length > 0)
 		{
 			SetDataFromDragonShopDetail( detailsModel.Details[0] );
@@ -944,7 +943,7 @@ public class UIButtonLoadout : UIButton
 		}
 	}
 	
-	private void SetDataFromDragonShopDetail( EndGamesAPIModels.DragonShopDetail detail )
+	private void SetDataFromDragonShopDetail( QuavaVoAPIModels.DragonShopDetail detail )
 	{
 		if( null == detail ) return;
 
@@ -1012,7 +1011,7 @@ public class UIButtonLoadout : UIButton
 		}		
 	}
 	
-	private string GetImageUrl(EndGamesAPIModels.Option optionForImage)
+	private string GetImageUrl(QuavaVoAPIModels.Option optionForImage)
 	{
 		if (this.m_UseThumbnailWebImage)
 		{

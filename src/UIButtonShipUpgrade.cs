@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using QuavaVo.Localization;
-using QuavaVoAPIModels;
+using static QuavaVoAPIModels;
 using UnityEngine;
 
 /// <summary>
@@ -448,7 +448,7 @@ public class UIButtonShipUpgrade : UIButton
 		{
 			int ShipOptionID	= m_MyPlayerNode.Metrics.ShipOptionID;
 			Option option		= null;
-			if (QuavaVoAPIUtilities.GetOption(ShipOptionID, out option, Locale.xx) == true)
+			if (EndGamesAPIUtilities.GetOption(ShipOptionID, out option, Locale.xx) == true)
 			{
 				if (m_IconWeb.m_URL != option.ThumbnailUrl)
 				{

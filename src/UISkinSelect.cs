@@ -154,7 +154,7 @@ public class UISkinSelect : MonoBehaviour
 		}
 
 		// No option, an auto-set option, or any owned tier all count as owned.
-		m_IsOwned = (op == null || op.AutoSet || QuavaVoAPIUtilities.HasAnyTier(op.UserValues));
+		m_IsOwned = (op == null || op.AutoSet || EndGamesAPIUtilities.HasAnyTier(op.UserValues));
 			
 		EnableSkin(true);
 

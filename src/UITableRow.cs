@@ -197,7 +197,7 @@ public class UITableRow : MonoBehaviour
 			{
 				QuavaVoAPIModels.Option optionInfo = null;
 				// The thumbnail loads only when the ship option is found.
-				if (QuavaVoAPIUtilities.GetOption(PlayerToCopyFrom.Metrics.ShipOptionID, out optionInfo))
+				if (EndGamesAPIUtilities.GetOption(PlayerToCopyFrom.Metrics.ShipOptionID, out optionInfo))
 					shipImage.LoadImage(optionInfo.ThumbnailUrl);
 			}
 		}
@@ -208,7 +208,7 @@ public class UITableRow : MonoBehaviour
 		if (null != m_Cells[(int)DataColumns.AsPilot])
 		{
 			QuavaVoAPIModels.Option optionInfo1 = null;
-			if (QuavaVoAPIUtilities.GetOption(PlayerToCopyFrom.Metrics.WeaponOptionID, out optionInfo1))
+			if (EndGamesAPIUtilities.GetOption(PlayerToCopyFrom.Metrics.WeaponOptionID, out optionInfo1))
 			{
 				m_Cells[(int)DataColumns.AsPilot].SetText( LocalizationManager.Translate("Misc_withWeapon", null, optionInfo1.Name));
 			}

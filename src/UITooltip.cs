@@ -136,7 +136,7 @@ public class UITooltip : MonoBehaviour
             QuavaVoAPIModels.Option option = null;
             // A negative OptionID or a failed lookup both leave option null, which blanks the name
             // field.
-            if (OptionID < 0 || !QuavaVoAPIUtilities.GetOption(OptionID, out option, Locale.xx))
+            if (OptionID < 0 || !EndGamesAPIUtilities.GetOption(OptionID, out option, Locale.xx))
                 option = null;
 
             // Name

@@ -28,8 +28,8 @@ public class VignetteDragon : MonoBehaviour
 		// When options are in use, nothing is chosen until the option list has loaded.
 		if (null == m_Selector || m_Selector.m_UseOptions)
 		{
-			System.Collections.Generic.Dictionary<int, EndGamesAPIModels.Option> options = null;
-			Messenger<System.Collections.Generic.Dictionary<int, EndGamesAPIModels.Option>>.BroadcastToAllListeners("DrameLor:GetAllOptions", ref options);
+			System.Collections.Generic.Dictionary<int, QuavaVoAPIModels.Option> options = null;
+			Messenger<System.Collections.Generic.Dictionary<int, QuavaVoAPIModels.Option>>.BroadcastToAllListeners("DrameLor:GetAllOptions", ref options);
 			if (null == options || options.Count == 0)
 			{
 				// Options are not available yet, so retry on a later frame until the list is
@@ -114,7 +114,7 @@ public class VignetteDragon : MonoBehaviour
 			if (skinList.m_ShipOptionID == skinList.m_Skins[i].m_OptionID)
 				userOptionIndex = i;
 			
-			EndGamesAPIModels.Option option;
+			QuavaVoAPIModels.Option option;
 			if (null != m_Selector && m_Selector.m_UseOptions && 
 				(!EndGamesAPIUtilities.GetOption(skinList.m_Skins[i].m_OptionID, out option) || !option.Visible))
 				continue;

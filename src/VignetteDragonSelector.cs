@@ -22,13 +22,13 @@ public class VignetteDragonSelector : MonoBehaviour
 			if (m_UseOptions)
 			{
 				string shipType = "ship";
-				System.Collections.Generic.Dictionary<int, EndGamesAPIModels.Option> options = null;
-				Messenger<string, System.Collections.Generic.Dictionary<int, EndGamesAPIModels.Option>>.BroadcastToAllListeners("DrameLor:GetOptionsByType", ref shipType, ref options);
+				System.Collections.Generic.Dictionary<int, QuavaVoAPIModels.Option> options = null;
+				Messenger<string, System.Collections.Generic.Dictionary<int, QuavaVoAPIModels.Option>>.BroadcastToAllListeners("DrameLor:GetOptionsByType", ref shipType, ref options);
 				if (null == options)
 					return null;
 				
 				m_AvailableObjects = new System.Collections.Generic.List<GameObject>();
-				foreach (EndGamesAPIModels.Option option in options.Values)
+				foreach (QuavaVoAPIModels.Option option in options.Values)
 				{
 					if (!option.Visible)
 						continue;

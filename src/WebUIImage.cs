@@ -20,7 +20,7 @@ public class WebUIImage : MonoBehaviour
 		Fit,
 	};
 	public ScaleType m_ScaleType = ScaleType.Fit;
-	public EndGamesAPIImageHelpers.ImageFormat m_Format = EndGamesAPIImageHelpers.ImageFormat.JPG;
+	public QuavaVoAPIImageHelpers.ImageFormat m_Format = QuavaVoAPIImageHelpers.ImageFormat.JPG;
 	
 	public float m_FadeInSeconds = 1;
 	public bool m_NoFadeIfCached = true;
@@ -198,15 +198,15 @@ public class WebUIImage : MonoBehaviour
 			// Aspect ratio is kept when either dimension is zero or Fit is chosen. 256 by 0 keeps
 			// it; 256 by 128 with Stretch does not.
 			bool keepAspectRatio = !(m_PixelDimensions.x != 0 && m_PixelDimensions.y != 0) || m_ScaleType == ScaleType.Fit;
-			url = EndGamesAPIImageHelpers.ScaledImage(url, 
+			url = QuavaVoAPIImageHelpers.ScaledImage(url, 
 				(int)m_PixelDimensions.x, (int)m_PixelDimensions.y,
 				0, 0,
 				keepAspectRatio,
 				m_Format, m_Quality);
 		}
-		else if (m_Format != EndGamesAPIImageHelpers.ImageFormat.Source)
+		else if (m_Format != QuavaVoAPIImageHelpers.ImageFormat.Source)
 		{
-			url = EndGamesAPIImageHelpers.TranscodedImage(url, m_Format);
+			url = QuavaVoAPIImageHelpers.TranscodedImage(url, m_Format);
 		}
 		
 		return url;
@@ -297,20 +297,20 @@ public class WebUIImage : MonoBehaviour
 		switch (textureManagerFormat)
 		{
 		case TextureFormat.DXT1:
-			m_Format = EndGamesAPIImageHelpers.ImageFormat.DXT1;
+			m_Format = QuavaVoAPIImageHelpers.ImageFormat.DXT1;
 			break;
 		case TextureFormat.DXT5:
-			m_Format = EndGamesAPIImageHelpers.ImageFormat.DXT5;
+			m_Format = QuavaVoAPIImageHelpers.ImageFormat.DXT5;
 			break;
 		case TextureFormat.PVRTC_RGB4:
-			m_Format = EndGamesAPIImageHelpers.ImageFormat.PVRTC4;
+			m_Format = QuavaVoAPIImageHelpers.ImageFormat.PVRTC4;
 			break;
 		case TextureFormat.PVRTC_RGBA4:
-			m_Format = EndGamesAPIImageHelpers.ImageFormat.PVRTCA4;
+			m_Format = QuavaVoAPIImageHelpers.ImageFormat.PVRTCA4;
 			break;
 		case TextureFormat.ETC_RGB4:
 			if (!m_HasAlpha)
-				m_Format = EndGamesAPIImageHelpers.ImageFormat.ETC1;
+				m_Format = QuavaVoAPIImageHelpers.ImageFormat.ETC1;
 			break;
 		}
 	}

@@ -52,14 +52,14 @@ public class WebUIImageManager : MonoBehaviour {
 	private void Start() 
 	{
 		// Only the first Start creates the loader. Local caching is turned off when
-		// EndGamesAPICache.CanSaveToDisk() returns false.
+		// QuavaVoAPICache.CanSaveToDisk() returns false.
 		if (null == s_WebImageLoader) {
 			GameObject go = new GameObject("WebUIImageLoader");
 			DontDestroyOnLoad(go);
 			s_WebImageLoader = go.AddComponent<WebUIImageLoader>();
             if (m_CacheLocally)
             {
-                m_CacheLocally = EndGamesAPICache.CanSaveToDisk();
+                m_CacheLocally = QuavaVoAPICache.CanSaveToDisk();
             }
             s_WebImageLoader.m_CacheLocally = m_CacheLocally;
 		}

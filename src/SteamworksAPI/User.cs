@@ -29,9 +29,9 @@ namespace SteamworksAPI {
         private void Me_MicroTxnAuthorizationResponse(MicroTxnAuthorizationResponse value) {
             // Only Authorized == 1 is forwarded, and a denied order sends no message.
             if (value.Authorized == 1) {
-                var request = new EndGamesAPIModels.IapFinalizeRequest();
+                var request = new QuavaVoAPIModels.IapFinalizeRequest();
                 request.OrderID = value.OrderID.ToString();
-                Messenger<EndGamesAPIModels.IapFinalizeRequest>.BroadcastToAllListeners("DrameLor:FinalizePurchase", ref request);
+                Messenger<QuavaVoAPIModels.IapFinalizeRequest>.BroadcastToAllListeners("DrameLor:FinalizePurchase", ref request);
             }
         }
     }
