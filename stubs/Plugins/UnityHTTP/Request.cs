@@ -17,7 +17,7 @@ namespace HTTP
 		byte[] m_Bytes;
 		List<KeyValuePair<string, string>> m_Headers = new List<KeyValuePair<string, string>>();
 
-		public int maximumRetryCount = 8;
+		public int maximumRetryCount = 0;
 		public volatile bool isDone;
 		public Exception exception;
 		public Response response;
