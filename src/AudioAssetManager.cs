@@ -47,7 +47,7 @@ public class AudioAssetManager : MonoBehaviour
   [Serializable]
   public class AudioFileByLanguage
   {
-    public QuavaVo.Localization.Locale locale;
+    public ENDGames.Localization.Locale locale;
     public AudioClip clip;
     [HideInInspector] public string filename;
   }

@@ -36,7 +36,7 @@ public class BoostListUI : MonoBehaviour
 			// The option is fetched on first use and cached in the array element. If the fetch
 			// fails, null is returned and the next call tries again.
 			if( BoostInfo.option == null 
-				&& !EndGamesAPIUtilities.GetOption( BoostInfo.optionID, out BoostInfo.option, QuavaVo.Localization.Locale.xx) )
+				&& !EndGamesAPIUtilities.GetOption( BoostInfo.optionID, out BoostInfo.option, ENDGames.Localization.Locale.xx) )
 			{
 				return null;
 			}

@@ -131,8 +131,8 @@ public class ChatLog : MonoBehaviour
 	void LogChatLine( ChatEntry newChatLine )
 	{
 		// only show languages that are supported/selected
-		if( (newChatLine.LanguageCode == QuavaVo.Localization.Locale.zz ||
-				newChatLine.LanguageCode == QuavaVo.Localization.Locale.xx ||
+		if( (newChatLine.LanguageCode == ENDGames.Localization.Locale.zz ||
+				newChatLine.LanguageCode == ENDGames.Localization.Locale.xx ||
 				newChatLine.LanguageCode == LocalizationManager.CurrentChatLocale ) )
 		{
 			// Only lines tagged zz or xx, or matching the current chat locale, get a container.

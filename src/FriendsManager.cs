@@ -24,7 +24,7 @@ public class FriendsManager : MonoBehaviour {
     protected float _FriendListSpazTimer = 10.0f;
     protected float _LastFriendRequest;
 
-    protected List<QuavaVo.Localization.Locale> _FriendLocales = new List<QuavaVo.Localization.Locale>();
+    protected List<ENDGames.Localization.Locale> _FriendLocales = new List<ENDGames.Localization.Locale>();
     protected Dictionary<string, FriendInfo> _CachedFriendsList = new Dictionary<string, FriendInfo>();
     protected Dictionary<long, string> _EndAccountIDMap = new Dictionary<long, string>();
     protected long[] _RequestedStatusList;
@@ -329,7 +329,7 @@ public class FriendsManager : MonoBehaviour {
             float currentTime = Time.time;
             foreach (FriendInfo friend in _CachedFriendsList.Values)
             {
-                QuavaVo.Localization.Locale userLocale = LocalizationManager.GetLocaleFromString(friend.Record.Locale);
+                ENDGames.Localization.Locale userLocale = LocalizationManager.GetLocaleFromString(friend.Record.Locale);
                 // Locale options load once per distinct locale while this component lives. The set
                 // is never cleared.
                 if (!_FriendLocales.Contains(userLocale))
@@ -340,7 +340,7 @@ public class FriendsManager : MonoBehaviour {
                     if (userLocale != LocalizationManager.CurrentLocale)
                     {
                         string types = "requests,feedposts";
-                        Messenger<string, QuavaVo.Localization.Locale>.BroadcastToAllListeners("DrameLor:LoadLocalOptions", ref types, ref userLocale);                        
+                        Messenger<string, ENDGames.Localization.Locale>.BroadcastToAllListeners("DrameLor:LoadLocalOptions", ref types, ref userLocale);                        
                     }
                 }
 

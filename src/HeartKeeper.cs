@@ -1,4 +1,4 @@
-using LocaleConstants = QuavaVo.Localization.Locale;
+using LocaleConstants = ENDGames.Localization.Locale;
 using UnityEngine;
 
 /// <summary>

@@ -14,7 +14,7 @@ public class LocalizedObject : MonoBehaviour
     public class LocaleItem
     {
         public GameObject m_Object;
-        public QuavaVo.Localization.Locale m_Locale = QuavaVo.Localization.Locale.en;
+        public ENDGames.Localization.Locale m_Locale = ENDGames.Localization.Locale.en;
     }
 
     //
@@ -43,13 +43,13 @@ public class LocalizedObject : MonoBehaviour
     public void OnEnable()
     {
         // Register the messages that this object is listening for
-        Messenger<QuavaVo.Localization.Locale>.AddListener(this.gameObject, "LocaleChanged", OnLocaleChanged);
+        Messenger<ENDGames.Localization.Locale>.AddListener(this.gameObject, "LocaleChanged", OnLocaleChanged);
     }
 
     public void OnDisable()
     {
         // Unregister the messages that this object is listening for
-        Messenger<QuavaVo.Localization.Locale>.RemoveListener(this.gameObject, "LocaleChanged", OnLocaleChanged);
+        Messenger<ENDGames.Localization.Locale>.RemoveListener(this.gameObject, "LocaleChanged", OnLocaleChanged);
     }
 
     //--------------------------------------------------------------------------
@@ -60,7 +60,7 @@ public class LocalizedObject : MonoBehaviour
         // Sanity check
         if (m_IsHidden || (null == m_LocaleItems) || (m_LocaleItems.Length == 0)) { return; }
 
-        QuavaVo.Localization.Locale _currentLocale = LocalizationManager.CurrentLocale;
+        ENDGames.Localization.Locale _currentLocale = LocalizationManager.CurrentLocale;
         bool _foundLocale = false;
 
         // Iterate through each item
@@ -113,7 +113,7 @@ public class LocalizedObject : MonoBehaviour
     //--------------------------------------------------------------------------
     // Messages
     //--------------------------------------------------------------------------
-    protected void OnLocaleChanged(ref QuavaVo.Localization.Locale NewLocaleCode)
+    protected void OnLocaleChanged(ref ENDGames.Localization.Locale NewLocaleCode)
     {
         // The locale is read again from LocalizationManager rather than from the message argument.
         ApplyLocalization();

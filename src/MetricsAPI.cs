@@ -324,19 +324,19 @@ public class MetricsAPI : MonoBehaviour
             // The game type name is the key and the area is the value. Each option below is added
             // only if its lookup succeeds.
             eventValues.Add(gameType.ToString(), s_PendingArea);
-            if (EndGamesAPIUtilities.GetOption(playerInfo.SelectedShip, out option, QuavaVo.Localization.Locale.xx))
+            if (EndGamesAPIUtilities.GetOption(playerInfo.SelectedShip, out option, ENDGames.Localization.Locale.xx))
             {
                 eventValues.Add("Dragon", option.MetricKey);
             }
-            if (EndGamesAPIUtilities.GetOption(playerInfo.SelectedShipSkin, out option, QuavaVo.Localization.Locale.xx))
+            if (EndGamesAPIUtilities.GetOption(playerInfo.SelectedShipSkin, out option, ENDGames.Localization.Locale.xx))
             {
                 eventValues.Add("DragonSkin", option.MetricKey);
             }
-            if (EndGamesAPIUtilities.GetOption(playerInfo.SelectedWeapon, out option, QuavaVo.Localization.Locale.xx))
+            if (EndGamesAPIUtilities.GetOption(playerInfo.SelectedWeapon, out option, ENDGames.Localization.Locale.xx))
             {
                 eventValues.Add("Weapon", option.MetricKey);
             }
-            if (EndGamesAPIUtilities.GetOption(playerInfo.SelectedAvatar, out option, QuavaVo.Localization.Locale.xx))
+            if (EndGamesAPIUtilities.GetOption(playerInfo.SelectedAvatar, out option, ENDGames.Localization.Locale.xx))
             {
                 eventValues.Add("Avatar", option.MetricKey);
             }
@@ -517,7 +517,7 @@ public class MetricsAPI : MonoBehaviour
         }
 
         QuavaVoAPIModels.Option option = null;
-        if (EndGamesAPIUtilities.GetOption(optionID, out option, QuavaVo.Localization.Locale.xx))
+        if (EndGamesAPIUtilities.GetOption(optionID, out option, ENDGames.Localization.Locale.xx))
         {
             double cost = 0;
             string currency = null;
@@ -574,7 +574,7 @@ public class MetricsAPI : MonoBehaviour
         }
 
         QuavaVoAPIModels.Option option = null;
-        if (EndGamesAPIUtilities.GetOption(optionID, out option, QuavaVo.Localization.Locale.xx))
+        if (EndGamesAPIUtilities.GetOption(optionID, out option, ENDGames.Localization.Locale.xx))
         {
             float localCurrency;
             // Every currency other than PC is priced with IgcCost.

@@ -598,11 +598,11 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
         // 0, nothing is.
         if (update.UserOption.OptionID == (Int32)QuavaVoAPIConstants.kBaseOptionID.DRAGON_REWARD_TIER_2 && m_AnnounceTierRandomRewards > 0 && m_AnnounceTierRandomRewards <= 2)
         {
-            msg = LocalizationManager.Translate("Misc_DragonRewardGlobal", null, cInfo.Username, EndGamesAPIUtilities.GetTieredName(update.UserOption.ParentOptionID, 2, QuavaVo.Localization.Locale.xx));
+            msg = LocalizationManager.Translate("Misc_DragonRewardGlobal", null, cInfo.Username, EndGamesAPIUtilities.GetTieredName(update.UserOption.ParentOptionID, 2, ENDGames.Localization.Locale.xx));
         }
         else if (update.UserOption.OptionID == (Int32)QuavaVoAPIConstants.kBaseOptionID.DRAGON_REWARD_TIER_3 && m_AnnounceTierRandomRewards > 0 && m_AnnounceTierRandomRewards <= 3)
         {
-            msg = LocalizationManager.Translate("Misc_DragonRewardGlobal", null, cInfo.Username, EndGamesAPIUtilities.GetTieredName(update.UserOption.ParentOptionID, 3, QuavaVo.Localization.Locale.xx));
+            msg = LocalizationManager.Translate("Misc_DragonRewardGlobal", null, cInfo.Username, EndGamesAPIUtilities.GetTieredName(update.UserOption.ParentOptionID, 3, ENDGames.Localization.Locale.xx));
         }
 
         // No valid "rare" messages, don't announce anything
@@ -619,7 +619,7 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
 
         foreach (ClientInfo client in m_IdleClientList.Values)
         {
-            RPCtoPeer("IdleChat", client.Peer, fakeClient.Username, msg, QuavaVo.Localization.Locale.xx, fakeClient.IsDeveloper, fakeClient.IsPremium, fakeClient.Uid, fakeClient.PlatformUserID, false, fakeClient.IsAdmin, fakeClient.Platform);
+            RPCtoPeer("IdleChat", client.Peer, fakeClient.Username, msg, ENDGames.Localization.Locale.xx, fakeClient.IsDeveloper, fakeClient.IsPremium, fakeClient.Uid, fakeClient.PlatformUserID, false, fakeClient.IsAdmin, fakeClient.Platform);
         }
     }
     void OnReloadUserOptions(ref Int64 endAccountID)

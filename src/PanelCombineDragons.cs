@@ -177,7 +177,7 @@ public class PanelCombineDragons : PanelUtility
 		}
 		QuavaVoAPIModels.Option value4 = null;
 	    // If the option lookup fails, the method returns and the title keeps its previous text.
-	    if (!EndGamesAPIUtilities.GetOption(shipOptionID, out value4, QuavaVo.Localization.Locale.xx))
+	    if (!EndGamesAPIUtilities.GetOption(shipOptionID, out value4, ENDGames.Localization.Locale.xx))
 	    {
 	        return;
 	    }

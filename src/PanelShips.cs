@@ -315,7 +315,7 @@ public class PanelShips : PanelUtility
                 QuavaVoAPIModels.Option reqOption = null;
                 // Options that fail the lookup, or whose type is neither "ship" nor "weapon", are
                 // ignored.
-                if (EndGamesAPIUtilities.GetOption(GlobalSettings.sAdventureRequiredOptions[i], out reqOption, QuavaVo.Localization.Locale.xx))
+                if (EndGamesAPIUtilities.GetOption(GlobalSettings.sAdventureRequiredOptions[i], out reqOption, ENDGames.Localization.Locale.xx))
                 {
                     switch (reqOption.Type)
                     {
@@ -492,7 +492,7 @@ public class PanelShips : PanelUtility
     {
         if (null != m_RerollRemainingLabel)
         {
-            m_RerollRemainingLabel.Text = QuavaVo.Localization.LocalizationManager.Translate("UIMainMenuAssets_RerollsRemaining", null, rerollsRemaining);
+            m_RerollRemainingLabel.Text = LocalizationManager.Translate("UIMainMenuAssets_RerollsRemaining", null, rerollsRemaining);
         }
 
         aramRerollsRemaining = rerollsRemaining;

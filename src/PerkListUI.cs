@@ -54,7 +54,7 @@ public class PerkListUI : MonoBehaviour
             if (perk.option == null)
             {
                 // Get the endgame option for that ID
-                if (!EndGamesAPIUtilities.GetOption(perk.optionID, out perk.option, QuavaVo.Localization.Locale.xx))
+                if (!EndGamesAPIUtilities.GetOption(perk.optionID, out perk.option, ENDGames.Localization.Locale.xx))
                     return null;
             }
         }

@@ -118,7 +118,7 @@ public class StoreItemThumbnail : MonoBehaviour
 			Messenger.AddListener(gameObject, "DrameLor:LoadOptionsComplete", OnLoadOptionsComplete);
 
 			Messenger<int, EndGamesAPI.PurchaseResponse, string, QuavaVoAPIModels.TransactionResult>.AddListener(gameObject, "DrameLor:PurchaseResponse", OnMadePurchase);
-			Messenger< QuavaVo.Localization.Locale >.AddListener( gameObject, "LocaleChanged", OnLocaleChanged );	
+			Messenger< ENDGames.Localization.Locale >.AddListener( gameObject, "LocaleChanged", OnLocaleChanged );	
 			
 			// A zero-delay Invoke runs the hover refresh after OnEnable returns instead of inside
 			// it.
@@ -135,7 +135,7 @@ public class StoreItemThumbnail : MonoBehaviour
 			Messenger.RemoveListener(gameObject, "DrameLor:LoadUserInfoComplete", OnLoadUserOptions);
 			Messenger.RemoveListener(gameObject, "DrameLor:LoadOptionsComplete", OnLoadOptionsComplete);
 			Messenger<int, EndGamesAPI.PurchaseResponse, string, QuavaVoAPIModels.TransactionResult>.RemoveListener(gameObject, "DrameLor:PurchaseResponse", OnMadePurchase);
-			Messenger< QuavaVo.Localization.Locale >.RemoveListener( gameObject, "LocaleChanged", OnLocaleChanged );	
+			Messenger< ENDGames.Localization.Locale >.RemoveListener( gameObject, "LocaleChanged", OnLocaleChanged );	
 		}
 	}
 	
@@ -602,7 +602,7 @@ public class StoreItemThumbnail : MonoBehaviour
 		Messenger<int>.BroadcastToAllListeners("StoreSkinSelected", ref optionID );
 	}
 		
-	protected void OnLocaleChanged( ref QuavaVo.Localization.Locale NewLocaleCode )
+	protected void OnLocaleChanged( ref ENDGames.Localization.Locale NewLocaleCode )
 	{
 		RefreshCostStatus();
 	}
