@@ -1,0 +1,211 @@
+// Stands in for UnityEngine.Object, Component and Behaviour: names, instance ids, Destroy (at the frame's end),
+// Instantiate (deep copy of the GameObject tree), DontDestroyOnLoad, FindObjectOfType and the destroyed-equals-null rule.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace UnityEngine
+{
+	public partial class Object
+	{
+		static int s_nextId = 1;
+		readonly int m_id = s_nextId++;
+		internal bool m_destroyed;
+		string m_name;
+
+		public virtual string name { get { return m_name ?? ""; } set { m_name = value; } }
+		public HideFlags hideFlags { get; set; }
+		public int GetInstanceID() { return m_id; }
+		public override int GetHashCode() { return m_id; }
+		public override bool Equals(object other) { return other is Object o ? this == o : other == null && !Alive(this); }
+		public override string ToString() { return name + " (" + GetType().FullName + ")"; }
+
+		internal static bool Alive(Object o) { return (object)o != null && !o.m_destroyed; }
+		public static bool operator ==(Object a, Object b)
+		{
+			bool la = Alive(a), lb = Alive(b);
+			if (!la || !lb) return la == lb;
+			return ReferenceEquals(a, b);
+		}
+		public static bool operator !=(Object a, Object b) { return !(a == b); }
+		public static implicit operator bool(Object o) { return Alive(o); }
+
+		public static void Destroy(Object obj) { Destroy(obj, 0f); }
+		public static void Destroy(Object obj, float t) { if (Alive(obj)) EngineDriver.QueueDestroy(obj, t); }
+		public static void DestroyObject(Object obj) { Destroy(obj, 0f); }
+		public static void DestroyObject(Object obj, float t) { Destroy(obj, t); }
+		public static void DestroyImmediate(Object obj) { if (Alive(obj)) EngineDriver.DestroyNow(obj); }
+		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) { DestroyImmediate(obj); }
+
+		public static void DontDestroyOnLoad(Object target)
+		{
+			GameObject go = target as GameObject ?? (target as Component)?.gameObject;
+			if (go != null) go.transform.root.gameObject.m_dontDestroy = true;
+		}
+
+		public static Object FindObjectOfType(Type type) { foreach (Object o in FindObjectsOfType(type)) return o; return null; }
+		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
+		public static T[] FindObjectsOfType<T>() where T : Object { return Array.ConvertAll(FindObjectsOfType(typeof(T)), o => (T)o); }
+		public static Object[] FindObjectsOfType(Type type)
+		{
+			List<Object> found = new List<Object>();
+			foreach (GameObject go in EngineDriver.AllObjects())
+			{
+				if (!go.activeInHierarchy) continue;
+				if (type.IsInstanceOfType(go)) found.Add(go);
+				foreach (Component c in go.m_components)
+					if (Alive(c) && type.IsInstanceOfType(c)) found.Add(c);
+			}
+			return found.ToArray();
+		}
+
+		public static Object Instantiate(Object original) { return Clone(original, null, null, null); }
+		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Clone(original, position, rotation, null); }
+		public static Object Instantiate(Object original, Transform parent) { return Clone(original, null, null, parent); }
+		public static T Instantiate<T>(T original) where T : Object { return (T)Clone(original, null, null, null); }
+		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Clone(original, position, rotation, null); }
+		public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Clone(original, null, null, parent); }
+
+		static Object Clone(Object original, Vector3? position, Quaternion? rotation, Transform parent)
+		{
+			if (!Alive(original)) throw new ArgumentException("The Object you want to instantiate is null.");
+			GameObject srcGo = original as GameObject ?? (original as Component)?.gameObject;
+			if (srcGo == null)
+			{
+				Object copy = (Object)original.MemberwiseClone();
+				copy.m_destroyed = false;
+				typeof(Object).GetField("m_id", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(copy, s_nextId++);
+				copy.name = original.name + "(Clone)";
+				return copy;
+			}
+			Dictionary<object, object> map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
+			GameObject clone = CopyTree(srcGo, map);
+			clone.name = srcGo.name + "(Clone)";
+			foreach (KeyValuePair<object, object> kv in map)
+				if (kv.Key is Component c && !(c is Transform)) CopyFields(c, kv.Value, map);
+			if (parent != null) clone.transform.SetParent(parent, false);
+			if (position.HasValue) clone.transform.position = position.Value;
+			if (rotation.HasValue) clone.transform.rotation = rotation.Value;
+			clone.m_constructing = false;
+			foreach (KeyValuePair<object, object> kv in map)
+				if (kv.Value is GameObject g) g.m_constructing = false;
+			if (clone.activeInHierarchy) clone.Activate();
+			return (Object)map[original];
+		}
+
+		static GameObject CopyTree(GameObject src, Dictionary<object, object> map)
+		{
+			GameObject go = new GameObject(src.name, true);
+			map[src] = go;
+			go.tag = src.tag; go.layer = src.layer; go.m_activeSelf = src.m_activeSelf;
+			Transform st = src.transform, t = go.transform;
+			t.m_localPosition = st.m_localPosition; t.m_localRotation = st.m_localRotation; t.m_localScale = st.m_localScale;
+			map[st] = t;
+			foreach (Component c in src.m_components)
+			{
+				if (c is Transform || !Alive(c)) continue;
+				Component nc = (Component)Activator.CreateInstance(c.GetType(), true);
+				nc.name = c.name;
+				if (nc is Behaviour nb) nb.m_enabled = ((Behaviour)c).m_enabled;
+				go.AttachComponent(nc);
+				map[c] = nc;
+			}
+			foreach (Transform child in st.m_children)
+				CopyTree(child.gameObject, map).transform.SetParent(t, false);
+			return go;
+		}
+
+		const BindingFlags kFields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+		internal static void CopyFields(object src, object dst, Dictionary<object, object> map)
+		{
+			for (Type t = src.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(Component) && t != typeof(Object) && t != typeof(object); t = t.BaseType)
+				foreach (FieldInfo f in t.GetFields(kFields))
+				{
+					if (f.IsInitOnly || f.IsNotSerialized) continue;
+					if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
+					f.SetValue(dst, CopyValue(f.GetValue(src), map, 0));
+				}
+		}
+
+		static object CopyValue(object v, Dictionary<object, object> map, int depth)
+		{
+			if (v == null || depth > 8) return v;
+			if (v is Object o) return map.TryGetValue(o, out object m) ? m : v;
+			Type t = v.GetType();
+			if (t.IsPrimitive || t.IsEnum || v is string || v is Delegate) return v;
+			if (v is Array a)
+			{
+				Array na = (Array)a.Clone();
+				for (int i = 0; i < na.Length; i++) na.SetValue(CopyValue(a.GetValue(i), map, depth + 1), i);
+				return na;
+			}
+			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+			{
+				IList nl = (IList)Activator.CreateInstance(t);
+				foreach (object e in (IList)v) nl.Add(CopyValue(e, map, depth + 1));
+				return nl;
+			}
+			if (t.IsValueType || !t.IsSerializable) return v;
+			object copy = Activator.CreateInstance(t, true);
+			for (Type bt = t; bt != null && bt != typeof(object); bt = bt.BaseType)
+				foreach (FieldInfo f in bt.GetFields(kFields))
+					if (!f.IsInitOnly && !f.IsNotSerialized) f.SetValue(copy, CopyValue(f.GetValue(v), map, depth + 1));
+			return copy;
+		}
+	}
+
+	public partial class Component : Object
+	{
+		internal GameObject m_gameObject;
+		public GameObject gameObject { get { return m_gameObject; } }
+		public Transform transform { get { return m_gameObject?.transform; } }
+		public override string name { get { return m_gameObject != null ? m_gameObject.name : base.name; } set { if (m_gameObject != null) m_gameObject.name = value; else base.name = value; } }
+		public string tag { get { return gameObject.tag; } set { gameObject.tag = value; } }
+		public bool CompareTag(string tag) { return gameObject.CompareTag(tag); }
+
+		public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
+		public Component GetComponent(Type type) { return gameObject.GetComponent(type); }
+		public Component GetComponent(string type) { return gameObject.GetComponent(type); }
+		public T[] GetComponents<T>() { return gameObject.GetComponents<T>(); }
+		public Component[] GetComponents(Type type) { return gameObject.GetComponents(type); }
+		public T GetComponentInChildren<T>() { return gameObject.GetComponentInChildren<T>(); }
+		public T GetComponentInChildren<T>(bool includeInactive) { return gameObject.GetComponentInChildren<T>(includeInactive); }
+		public Component GetComponentInChildren(Type type) { return gameObject.GetComponentInChildren(type); }
+		public T[] GetComponentsInChildren<T>() { return gameObject.GetComponentsInChildren<T>(); }
+		public T[] GetComponentsInChildren<T>(bool includeInactive) { return gameObject.GetComponentsInChildren<T>(includeInactive); }
+		public Component[] GetComponentsInChildren(Type type) { return gameObject.GetComponentsInChildren(type); }
+		public Component[] GetComponentsInChildren(Type type, bool includeInactive) { return gameObject.GetComponentsInChildren(type, includeInactive); }
+		public T GetComponentInParent<T>() { return gameObject.GetComponentInParent<T>(); }
+		public Component GetComponentInParent(Type type) { return gameObject.GetComponentInParent(type); }
+
+		public void SendMessage(string methodName) { gameObject.SendMessage(methodName); }
+		public void SendMessage(string methodName, object value) { gameObject.SendMessage(methodName, value); }
+		public void SendMessage(string methodName, SendMessageOptions options) { gameObject.SendMessage(methodName, options); }
+		public void SendMessage(string methodName, object value, SendMessageOptions options) { gameObject.SendMessage(methodName, value, options); }
+		public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { gameObject.SendMessageUpwards(methodName, value, options); }
+		public void BroadcastMessage(string methodName) { gameObject.BroadcastMessage(methodName); }
+		public void BroadcastMessage(string methodName, object parameter) { gameObject.BroadcastMessage(methodName, parameter); }
+		public void BroadcastMessage(string methodName, SendMessageOptions options) { gameObject.BroadcastMessage(methodName, options); }
+		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) { gameObject.BroadcastMessage(methodName, parameter, options); }
+	}
+
+	public partial class Behaviour : Component
+	{
+		internal bool m_enabled = true;
+		public bool enabled
+		{
+			get { return m_enabled; }
+			set
+			{
+				if (m_enabled == value) return;
+				m_enabled = value;
+				if (m_gameObject != null && !m_gameObject.m_constructing && m_gameObject.activeInHierarchy && this is MonoBehaviour mb && mb.m_awoken)
+				{
+					if (value) mb.CallEnable(); else mb.CallDisable();
+				}
+			}
+		}
+		public bool isActiveAndEnabled { get { return m_enabled && m_gameObject != null && m_gameObject.activeInHierarchy; } }
+	}
+}
