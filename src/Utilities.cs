@@ -353,13 +353,13 @@ public static partial class Utilities
 		return (T)Convert.ChangeType(PlayerPrefs.GetString(key), typeof(T), System.Globalization.CultureInfo.InvariantCulture);
 	}
 
+	/// <summary>
+	/// A list as JSON, through JsonWrapper so the models' [JsonIgnore] links (an option's parent
+	/// and children) are left out.
+	/// </summary>
 	public static string SerializeList<T>(List<T> list)
 	{
-		using (StringWriter writer = new StringWriter())
-		{
-			new XmlSerializer(typeof(List<T>)).Serialize(writer, list);
-			return writer.ToString();
-		}
+		return JsonWrapper.Serialize(list);
 	}
 
 	/// <summary>
@@ -371,10 +371,7 @@ public static partial class Utilities
 		{
 			return new List<T>();
 		}
-		using (StringReader reader = new StringReader(text))
-		{
-			return (List<T>)new XmlSerializer(typeof(List<T>)).Deserialize(reader);
-		}
+		return JsonWrapper.Deserialize<List<T>>(text) ?? new List<T>();
 	}
 
 	/// <summary>
