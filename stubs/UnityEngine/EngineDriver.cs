@@ -38,6 +38,23 @@ namespace UnityEngine
 			return null;
 		}
 
+		/// <summary>Loads a scene as Unity does: every object and component exists (and `setup` has set their fields, as the
+		/// inspector would) before any Awake/OnEnable runs; then each active object is woken in order.</summary>
+		public static GameObject[] BuildScene(Action<GameObject[]> setup, params (string name, Type[] components)[] objects)
+		{
+			List<GameObject> made = new List<GameObject>();
+			foreach (var o in objects)
+			{
+				GameObject go = new GameObject(o.name, true);
+				foreach (Type t in o.components) go.AddComponent(t);
+				made.Add(go);
+			}
+			setup?.Invoke(made.ToArray());
+			foreach (GameObject go in made) go.m_constructing = false;
+			foreach (GameObject go in made) if (Object.Alive(go) && go.activeInHierarchy) go.Activate();
+			return made.ToArray();
+		}
+
 		/// <summary>Runs one frame of dt seconds (scaled by Time.timeScale); realtimeSinceStartup moves by dt too.</summary>
 		public static void Step(float dt) { Frame(dt, true); }
 

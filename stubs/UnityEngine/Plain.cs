@@ -642,7 +642,7 @@ namespace UnityEngine
 		public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
 		public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; m_Type2 = requiredComponent3; }
 	}
-	[AttributeUsage(AttributeTargets.Field)] public sealed partial class HideInInspector : Attribute { }
+	public sealed partial class HideInInspector : Attribute { }
 	[AttributeUsage(AttributeTargets.Field)] public sealed partial class SerializeField : Attribute { }
 	[AttributeUsage(AttributeTargets.Class)] public sealed partial class ExecuteInEditMode : Attribute { }
 	[AttributeUsage(AttributeTargets.Class)] public sealed partial class DisallowMultipleComponent : Attribute { }
@@ -671,4 +671,10 @@ namespace UnityEngine.Cloud.Analytics
 		public static AnalyticsResult Transaction(string productId, decimal amount, string currency, string receiptPurchaseData, string signature) { return AnalyticsResult.Ok; }
 		public static AnalyticsResult SetUserId(string userId) { return AnalyticsResult.Ok; }
 	}
+}
+
+namespace UnityEngine.Internal
+{
+	// Stands in for Unity's documentation-only attributes (the namespace is named by `using` lines).
+	[System.AttributeUsage(System.AttributeTargets.All)] public sealed partial class ExcludeFromDocsAttribute : System.Attribute { }
 }

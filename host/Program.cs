@@ -1,0 +1,119 @@
+// The start: does the Unity player's part for one of the four programs and no more. It builds that program's first
+// scene from the project's real classes (looked up by name, so a class whose file is not built yet is skipped and
+// joins once it is), wires the inspector references a scene would hold, and runs the frame loop until
+// Application.Quit or -frames N. The game reads its own arguments from the process command line.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+
+static class HostProgram
+{
+	// Each program's first scene: objects and their components, in the order they wake. "A|B" takes the first name found.
+	static readonly Dictionary<string, (string name, string[] components)[]> s_scenes = new Dictionary<string, (string, string[])[]>
+	{
+		["client"] = new[]
+		{
+			("GlobalSettings", new[] { "GlobalSettings" }),
+			("PlatformExtraInfo", new[] { "PlatformExtraInfo" }),
+			("EndGamesAPI", new[] { "EndGamesAPI|QuavaVoAPI" }),
+			("QuavaVoStartup", new[] { "QuavaVoStartup" }),
+			("MainMenuManager", new[] { "MainMenuManager" }),
+			("NetworkLobby", new[] { "uLinkNetworkP2P|uLink.NetworkP2P", "NetworkLobbySettings", "NetworkLobby_Client" }),
+			("SceneLoadHelper", new[] { "SceneLoadHelper" }),
+			("ClientStartZone", new[] { "ClientStartZone" }),
+			("GameModeStartup", new[] { "GameModeStartup" }),
+		},
+		["server"] = new[]
+		{
+			("EndGamesAPI", new[] { "EndGamesAPI|QuavaVoAPI" }),
+			("NetworkLobby", new[] { "uLinkNetworkP2P|uLink.NetworkP2P", "NetworkLobbySettings", "NetworkLobby_Server" }),
+			("ServerSelectZone", new[] { "ServerSelectZone" }),
+			("ServerStartup", new[] { "ServerStartup" }),
+		},
+		["lobby"] = new[]
+		{
+			("EndGamesAPI", new[] { "EndGamesAPI|QuavaVoAPI" }),
+			("AMQP", new[] { "Melnetra.AMQP.AMQPManager|AMQPManager", "LobbyMQ" }),
+			("AIPlayerDefinitions", new[] { "AIPlayerDefinitions" }),
+			("ForgeDefinition", new[] { "ForgeDefinition" }),
+			("NetworkLobby", new[] { "uLinkNetworkP2P|uLink.NetworkP2P", "NetworkLobbySettings", "NetworkLobby_Lobby" }),
+		},
+		["instancer"] = new[]
+		{
+			("AMQP", new[] { "Melnetra.AMQP.AMQPManager|AMQPManager", "InstancerMQ" }),
+		},
+	};
+
+	static int Main(string[] args)
+	{
+		string role = args.Length > 0 ? args[0].ToLowerInvariant() : "";
+		if (!s_scenes.ContainsKey(role))
+		{
+			Console.Error.WriteLine("usage: Host client|server|lobby|instancer [-frames N] [arguments for the game]");
+			return 2;
+		}
+		int frames = -1;
+		int fi = Array.IndexOf(args, "-frames");
+		if (fi >= 0 && fi + 1 < args.Length && !int.TryParse(args[fi + 1], out frames)) frames = -1;
+
+		List<(string, Type[])> scene = new List<(string, Type[])>();
+		foreach (var (name, components) in s_scenes[role])
+		{
+			List<Type> types = new List<Type>();
+			foreach (string c in components)
+			{
+				Type t = FindType(c);
+				if (t == null) Console.WriteLine("host: " + c + " is not built yet; skipped");
+				else types.Add(t);
+			}
+			if (types.Count > 0) scene.Add((name, types.ToArray()));
+		}
+		List<Component> made = new List<Component>();
+		EngineDriver.BuildScene(gos =>
+		{
+			foreach (GameObject go in gos) made.AddRange(go.GetComponents<Component>().Where(c => !(c is Transform)));
+			if (role == "server") foreach (Component c in made) SetField(c, "m_Agent", "Server");
+			Wire(made);
+		}, scene.ToArray());
+		Console.WriteLine("host: " + role + " scene: " + string.Join(", ", made.Select(c => c.GetType().Name)));
+		int n = EngineDriver.Run(frames);
+		Console.WriteLine("host: " + role + " stopped after " + n + " frames");
+		return 0;
+	}
+
+	static Type FindType(string names)
+	{
+		Assembly[] asms = { Load("Program"), Load("Plugins"), typeof(MonoBehaviour).Assembly };
+		foreach (string name in names.Split('|'))
+			foreach (Assembly a in asms)
+			{
+				Type t = a?.GetType(name);
+				if (t != null && typeof(Component).IsAssignableFrom(t)) return t;
+			}
+		return null;
+	}
+	static Assembly Load(string name) { try { return Assembly.Load(name); } catch (Exception) { return null; } }
+
+	// What the inspector would hold: an unset public or [SerializeField] reference to a component type is set to
+	// the one scene component of that type.
+	static void Wire(List<Component> made)
+	{
+		foreach (Component c in made)
+			for (Type t = c.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (!typeof(Component).IsAssignableFrom(f.FieldType) || f.GetValue(c) as UnityEngine.Object) continue;
+					if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
+					Component[] match = made.Where(m => m != c && f.FieldType.IsInstanceOfType(m)).ToArray();
+					if (match.Length == 1) f.SetValue(c, match[0]);
+				}
+	}
+
+	static void SetField(Component c, string field, string value)
+	{
+		FieldInfo f = c.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+		if (f != null && f.FieldType.IsEnum && Enum.IsDefined(f.FieldType, value)) f.SetValue(c, Enum.Parse(f.FieldType, value));
+	}
+}
