@@ -1,0 +1,56 @@
+// Stand-in for uLink's NetworkView: a component with a view ID, owner and initial data, whose RPCs
+// go by name to the same view on the other programs.
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace uLink
+{
+	public class NetworkView : UnityEngine.MonoBehaviour
+	{
+		static readonly Dictionary<NetworkViewID, NetworkView> s_Views = new Dictionary<NetworkViewID, NetworkView>();
+
+		NetworkViewID m_ViewID;
+		internal bool m_Instantiated;
+		public Component observed;
+		public NetworkView parent;
+		public NetworkPlayer owner = NetworkPlayer.server;
+		public BitStream initialData = new BitStream(null, 0, 0, false, false);
+
+		public NetworkViewID viewID
+		{
+			get { return m_ViewID; }
+			set
+			{
+				NetworkView old;
+				if (s_Views.TryGetValue(m_ViewID, out old) && old == this) s_Views.Remove(m_ViewID);
+				m_ViewID = value;
+				if (value != NetworkViewID.unassigned) s_Views[value] = this;
+			}
+		}
+
+		public bool isMine { get { return owner == Network.player; } }
+
+		public static NetworkView Find(NetworkViewID viewID)
+		{
+			NetworkView v;
+			return s_Views.TryGetValue(viewID, out v) && v != null ? v : null;
+		}
+
+		internal static NetworkView[] All()
+		{
+			List<NetworkView> views = new List<NetworkView>();
+			foreach (NetworkView v in s_Views.Values) if (v != null) views.Add(v);
+			return views.ToArray();
+		}
+
+		void OnDestroy() { viewID = NetworkViewID.unassigned; }
+
+		public void RPC(string rpcName, RPCMode mode, params object[] args) { Network.SendRPC(this, rpcName, mode, NetworkPlayer.unassigned, false, args); }
+		public void RPC(string rpcName, NetworkPlayer target, params object[] args) { Network.SendRPC(this, rpcName, RPCMode.Server, target, true, args); }
+		public void RPC<T>(string rpcName, RPCMode mode, T arg) { RPC(rpcName, mode, new object[] { arg }); }
+
+		/// <summary>Loopback TCP carries unreliable RPCs like reliable ones.</summary>
+		public void UnreliableRPC(string rpcName, RPCMode mode, params object[] args) { RPC(rpcName, mode, args); }
+		public void UnreliableRPC(string rpcName, NetworkPlayer target, params object[] args) { RPC(rpcName, target, args); }
+	}
+}
