@@ -1,5 +1,7 @@
 using System;
 using UnityEngine;
+using Network = uLink.Network;
+using NetworkStatus = uLink.NetworkStatus;
 
 public class Collector : MonoBehaviour
 {

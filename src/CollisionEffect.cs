@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using Network = uLink.Network;
 
 [RequireComponent(typeof(Rigidbody))]
 public class CollisionEffect : BasicEffect

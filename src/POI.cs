@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using uLink;
+using MonoBehaviour = UnityEngine.MonoBehaviour;
 using UnityExtension;
 
 /// <summary>

@@ -1,4 +1,5 @@
 using uLink;
+using MonoBehaviour = UnityEngine.MonoBehaviour;
 using UnityEngine;
 
 /// <summary>

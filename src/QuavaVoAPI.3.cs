@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Security;
 using System.Security.Cryptography;
 using uLink;
+using MonoBehaviour = UnityEngine.MonoBehaviour;
 using MiniJSON;
 using MessagePack;
 using NameValueArray = System.Collections.Generic.KeyValuePair<string, string>[];
