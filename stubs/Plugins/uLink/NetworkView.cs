@@ -43,6 +43,16 @@ namespace uLink
 			return views.ToArray();
 		}
 
+		/// <summary>A scene view without an ID takes one from its object's name, the same in every
+		/// program that builds the scene (what an ID set in the editor does).</summary>
+		void Start()
+		{
+			if (m_ViewID != NetworkViewID.unassigned || m_Instantiated) return;
+			uint hash = 2166136261;
+			foreach (char c in gameObject.name) hash = (hash ^ c) * 16777619;
+			viewID = new NetworkViewID((int)(hash % 999999) + 1);
+		}
+
 		void OnDestroy() { viewID = NetworkViewID.unassigned; }
 
 		public void RPC(string rpcName, RPCMode mode, params object[] args) { Network.SendRPC(this, rpcName, mode, NetworkPlayer.unassigned, false, args); }
