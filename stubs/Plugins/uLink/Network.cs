@@ -19,8 +19,8 @@ namespace uLink
 
 		public static readonly NetworkConfig config = new NetworkConfig();
 		public static readonly NetworkEmulation emulation = new NetworkEmulation();
-		public static int sendRate = 15;
-		public static int trackRate;
+		public static float sendRate = 15;
+		public static float trackRate;
 		public static bool isAuthoritativeServer = true;
 		public static bool isMessageQueueRunning = true;
 		public static string licenseKey;
