@@ -6,10 +6,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using ENDGames;
-using ENDGames.ExtensionMethods;
 using ENDGames.Localization;
-using ENDGames.Utils;
-using ENDGames.iTween;
 
 public partial class EndGamesAPI : MonoBehaviour {	
     IEnumerator RequestCollectForgeElement(int optionID) {
