@@ -27,6 +27,8 @@ public abstract class AutoSpriteControlBase : AutoSpriteBase, IUIObject
 		set { m_container = value; }
 	}
 
+	public GameObject DropTarget { get; set; }
+
 	public virtual string Text
 	{
 		get { return (spriteText != null) ? spriteText.Text : m_text; }

@@ -16,7 +16,7 @@ public struct POINTER_INFO
 	public int actionID;
 	public Vector3 devicePos;
 
-	public void Reset()
+	public void Reset(int pointerID)
 	{
 		evt = INPUT_EVENT.NO_CHANGE;
 		targetObj = null;
@@ -50,6 +50,7 @@ public interface IUIObject
 	Transform transform { get; }
 	bool controlIsEnabled { get; set; }
 	IUIContainer Container { get; set; }
+	GameObject DropTarget { get; set; }
 	void OnInput(ref POINTER_INFO ptr);
 	void OnInput(POINTER_INFO ptr);
 }

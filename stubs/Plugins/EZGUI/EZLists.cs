@@ -215,6 +215,8 @@ public class UIListItemContainer : MonoBehaviour, IUIContainer, IUIListObject
 
 	public int Index { get { return m_index; } set { m_index = value; } }
 
+	public GameObject DropTarget { get; set; }
+
 	public void SetList(UIScrollList list) { m_list = list; }
 
 	public UIScrollList GetScrollList() { return m_list; }

@@ -14,6 +14,8 @@ public class UIPanelBase : MonoBehaviour
 		new EZTransition("Dismiss Forward"), new EZTransition("Dismiss Back"), new EZTransition("Normal")
 	};
 
+	public virtual void Start() {}
+
 	public EZTransition GetTransition(UIPanelManager.SHOW_MODE mode)
 	{
 		int i = (int)mode;
@@ -175,4 +177,11 @@ public class EZScreenPlacement : MonoBehaviour
 {
 	public Transform relativeObject;
 	public Camera renderCamera;
+
+	/// <summary>Takes the first UI camera when none is set; nothing is placed on a screen.</summary>
+	public void SetCamera()
+	{
+		if (renderCamera == null && UIManager.Exists() && UIManager.instance.uiCameras.Length > 0)
+			renderCamera = UIManager.instance.uiCameras[0].camera;
+	}
 }

@@ -94,7 +94,7 @@ public class SpriteText : MonoBehaviour
 	public float lineSpacing = 1.1f;
 	public float maxWidth;
 	public bool multiline = true;
-	public float offsetZ;
+	public float offsetX;
 	public Anchor_Pos anchor = Anchor_Pos.Upper_Left;
 	public TextAsset font;
 	public Camera renderCamera;
@@ -103,6 +103,8 @@ public class SpriteText : MonoBehaviour
 	protected Material m_fontMaterial;
 	protected Rect3D m_clippingRect;
 	protected bool m_clipped;
+
+	public virtual void Start() {}
 
 	public virtual string Text
 	{
