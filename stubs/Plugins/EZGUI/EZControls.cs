@@ -195,7 +195,6 @@ public class UIStateToggleBtn : AutoSpriteControlBase
 	{
 		int n = Mathf.Max(1, states.Length);
 		m_curState = ((s % n) + n) % n;
-		if (m_curState < states.Length) m_text = states[m_curState];
 	}
 
 	public void SetState(int s) { SetToggleState(s); }
