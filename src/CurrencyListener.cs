@@ -1,5 +1,4 @@
 using System;
-using Device;
 using EndGamesAPIModels;
 using UnityEngine;
 

@@ -10,7 +10,6 @@ using QuavaVo.APIModels;
 using QuavaVo.Localization;
 
 using Path = System.IO.Path;
-using Steam;
 using Version = QuavaVo.MgoSupport.Version;
 
 public partial class NetworkLobby_Lobby : NetworkLobbyBase

@@ -3,9 +3,7 @@ using UnityEngine;
 using EndGamesAPIModels;
 
 #if UNITY_WEBPLAYER
-using Utils;
 #else
-using Utils;
 #endif
 
 /// <summary>
