@@ -1,5 +1,4 @@
 using System;
-using Device;
 using static QuavaVoAPIModels;
 using UnityEngine;
 

@@ -27,6 +27,8 @@ public abstract class AutoSpriteControlBase : AutoSpriteBase, IUIObject
 		set { m_container = value; }
 	}
 
+	public GameObject DropTarget { get; set; }
+
 	public virtual string Text
 	{
 		get { return (spriteText != null) ? spriteText.Text : m_text; }
@@ -193,7 +195,6 @@ public class UIStateToggleBtn : AutoSpriteControlBase
 	{
 		int n = Mathf.Max(1, states.Length);
 		m_curState = ((s % n) + n) % n;
-		if (m_curState < states.Length) m_text = states[m_curState];
 	}
 
 	public void SetState(int s) { SetToggleState(s); }
