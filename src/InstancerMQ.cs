@@ -4,7 +4,7 @@ using System.Collections;
 using System.Diagnostics;
 using RabbitMQ.Client.Events;
 using Melnetra.AMQP;
-using Melnetra.AMQP.AMQPMessages;
+using static Melnetra.AMQP.AMQPMessages;
 using Melnetra.Utils;
 
 public class InstancerMQ : AmqpInterface

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using RabbitMQ.Client;
 using Melnetra.AMQP;
-using Melnetra.AMQP.AMQPMessages;
+using static Melnetra.AMQP.AMQPMessages;
 
 /// <summary>
 /// Lobby end of the AMQP link. It consumes from its own lobby queue and sends server requests to

@@ -17,7 +17,8 @@ public class NetworkLobbyBase : uLink.MonoBehaviour
         InMenu = 0,
         InMatch = 1,
         InForge = 2,
-        InAdventure = 3
+        InAdventure = 3,
+        Idle = 4
     }
 
     public enum PartyLeaveReasons
@@ -56,7 +57,7 @@ public class NetworkLobbyBase : uLink.MonoBehaviour
     /// </summary>
     protected uLink.NetworkPeer m_LobbyPeer = NullPeer();
 
-    public enum MatchTypes { PVP, PVP_WITH_AI, COOP, COOP_WITH_AI, COOP_TEAM_ONLY }
+    public enum MatchTypes { PVP, PVP_WITH_AI, COOP, COOP_WITH_AI, COOP_TEAM_ONLY, ARAM, DUELING, PVE, RO_FIGHT, RO_FIGHT_BOTS, RO_BOSS_BERSERK, RO_BOSS_BERSERK_2P_BOTS, RO_BOSS_BERSERK_2P_HUMAN }
     public enum LoginErrors { INVALID_UID, INVALID_TOKEN, BAD_ACCOUNT, NOT_READY }
     // structures
 

@@ -13,8 +13,6 @@ using System.Xml.Serialization;
 using System.IO;
 using Path = System.IO.Path;
 
-using AmqpConfig = EndGames.Amqp.AmqpConfig;
-using AmqpManager = EndGames.Amqp.AmqpManager;
 
 using UENetworkView = UnityEngine.NetworkView;
 
@@ -164,14 +162,14 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
 			break;
 
 		case "ApiLogLevel":
-			if (null != m_EndGamesAPI)
+			if (null != m_QuavaVoAPI)
 			{
 				// Enum.Parse throws on an unknown name. A numeric string can parse to an undefined
 				// value, which IsDefined then rejects.
 				EndGamesAPI.LogLevel YesNoMaybe = (EndGamesAPI.LogLevel)Enum.Parse(typeof(EndGamesAPI.LogLevel), setting,true);
 				if (Enum.IsDefined(typeof(EndGamesAPI.LogLevel),YesNoMaybe))
 				{
-					m_EndGamesAPI.m_LogLevel = YesNoMaybe;
+					m_QuavaVoAPI.m_LogLevel = YesNoMaybe;
 				}
 			}
 			break;

@@ -8,18 +8,6 @@ using UnityEngine;
 
 public partial class NetworkLobby_Lobby : NetworkLobbyBase
 {
-    protected class LobbyMetrics
-    {
-        public string m_UTCTime;
-        public int m_PlayersOnline;
-        public int m_PlayersIdle;
-        public int m_PlayersInQueue;
-        public int m_PlayersInRooms;
-        public int m_PlayersSolo;
-        public int m_Matches;
-        public int m_OpenMatchServers;
-    }
-
 	private void UpdateQueues()
     {
         // wait until we load options before matching, otherwise random maps may not know about stuff yet

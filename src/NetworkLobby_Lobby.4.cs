@@ -3,13 +3,9 @@ using System;
 using UnityEngine;
 using System.Linq;
 using Ionic.Zlib;
-using AFKStatus = NetworkLobbyBase.AFKStatus;
 using MatchTypes = NetworkLobbyBase.MatchTypes;
-using RequestStatus = NetworkLobbyBase.RequestStatus;
 using ServerPlayerInfo = NetworkLobbyBase.ServerPlayerInfo;
-using ServerStatus = NetworkLobbyBase.ServerStatus;
-using Melnetra.AMQP.Connection;
-using Melnetra.AMQP.AMQPMessages;
+using static Melnetra.AMQP.AMQPMessages;
 
 public partial class NetworkLobby_Lobby : NetworkLobbyBase
 {
@@ -880,7 +876,7 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
                         {
                             // Any empty selection slot, marked by a negative value, is filled
                             // before launch so the server gets a complete loadout.
-                            for (int i = 0; i < Enum.GetValues(typeof(SelectionType)).Length; i++)
+                            for (int i = 0; i < (int)SelectionType.Size; i++)
                             {
                                 if (clientInfo.SelectedShip[i] < 0)
                                 {

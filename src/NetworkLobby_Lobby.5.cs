@@ -7,8 +7,6 @@ using System.Net.Sockets;
 using System.Security.Cryptography;
 using uLink;
 using EndGamesAPIModels;
-using TournamentModels;
-using TournamentAPIData;
 
 public partial class NetworkLobby_Lobby : NetworkLobbyBase 
 {

@@ -79,7 +79,7 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase {
 			clientInfo.Username = userRecord.Handle;
 			clientInfo.IsPremium = userRecord.PremiumUser;
 
-			for (int i = 0; i < Enum.GetValues(typeof(SelectionType)).Length; ++i)
+			for (int i = 0; i < (int)SelectionType.Size; ++i)
 			{
 				if(clientInfo.PendingShipSelection[i] != -1)
 				{
@@ -545,7 +545,7 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase {
 		cInfoToRemove.Team = -1;
 		cInfoToRemove.TimeQueued = 0.0f;
 		
-		for(int i = 0; i < Enum.GetValues(typeof(SelectionType)).Length; ++i)
+		for(int i = 0; i < (int)SelectionType.Size; ++i)
 		{
 			cInfoToRemove.SelectedShip[i] = -1;
 			cInfoToRemove.SelectedSkin[i] = -1;

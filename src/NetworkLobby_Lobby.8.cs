@@ -6,12 +6,9 @@ using System.Net;
 using System.Security.Cryptography;
 using System.Text.RegularExpressions;
 
-using QuavaVo.APIModels;
 using QuavaVo.Localization;
 
 using Path = System.IO.Path;
-using Steam;
-using Version = QuavaVo.MgoSupport.Version;
 
 public partial class NetworkLobby_Lobby : NetworkLobbyBase
 {
@@ -464,20 +461,24 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
 
 	private static string sLobbyMetricsBaseFileName = "LobbyMetrics.log";
 
-	protected Dictionary<uLink.NetworkPeer, ClientInfo>  m_IdleClientList			= new Dictionary<uLink.NetworkPeer, ClientInfo>();
-	protected Dictionary<uLink.NetworkPeer, ClientInfo>  m_QueuedClientList		= new Dictionary<uLink.NetworkPeer, ClientInfo>();
-	protected Dictionary<uLink.NetworkPeer, ClientInfo>  m_QueuedClientListLevel1	= new Dictionary<uLink.NetworkPeer, ClientInfo>();
-	protected Dictionary<uLink.NetworkPeer, ClientInfo>  m_ClientsInRooms		    = new Dictionary<uLink.NetworkPeer, ClientInfo>();
-	protected Dictionary<uLink.NetworkPeer, ClientInfo>  m_ClientsInAdventure     = new Dictionary<uLink.NetworkPeer, ClientInfo>();
-	protected Dictionary<uLink.NetworkPeer, ClientInfo>  m_ClientsInPreRoom       = new Dictionary<uLink.NetworkPeer, ClientInfo>();
-	protected Dictionary<uLink.NetworkPeer, ClientInfo>  m_ClientsWaitingOnRejoin = new Dictionary<uLink.NetworkPeer, ClientInfo>();
-	protected Dictionary<uLink.NetworkPeer, ClientInfo>  m_ClientsWaitingOnUserInfo = new Dictionary<uLink.NetworkPeer, ClientInfo>();
-	protected Dictionary<uLink.NetworkPeer, ClientInfo>  m_SoloClientList			= new Dictionary<uLink.NetworkPeer, ClientInfo>();
-	protected Dictionary<uLink.NetworkPeer, ServerInfo>  m_EmptyServerList		= new Dictionary<uLink.NetworkPeer, ServerInfo>();
-	protected Dictionary<uLink.NetworkPeer, ServerInfo>  m_AssignedServerList		= new Dictionary<uLink.NetworkPeer, ServerInfo>();
-	protected Dictionary<uLink.NetworkPeer, ServerInfo>  m_ActiveServerList		= new Dictionary<uLink.NetworkPeer, ServerInfo>();
+	//QUEUES
+	protected Dictionary<uLink.NetworkPeer, ClientInfo>  m_IdleClientList			= new Dictionary<uLink.NetworkPeer, ClientInfo>(); //Clients that are in the lobby that are not queued for an active load - should be allowed to chat, mess with options, and should get notified of a potential drop into queue
+	protected Dictionary<uLink.NetworkPeer, ClientInfo>  m_QueuedClientList		= new Dictionary<uLink.NetworkPeer, ClientInfo>(); //Clients that are in the lobby are waiting to be put into a "room"
+	protected Dictionary<uLink.NetworkPeer, ClientInfo>  m_QueuedClientListLevel1	= new Dictionary<uLink.NetworkPeer, ClientInfo>(); // Clients that are in the lobby in the Practice queue
+	protected Dictionary<uLink.NetworkPeer, ClientInfo>  m_ClientsInRooms		    = new Dictionary<uLink.NetworkPeer, ClientInfo>(); // This is the collection of clients still queued into a room pending start - this is non-authorative.  The room that is awaiting/has loaded will have their own constructed list of clients
+	protected Dictionary<uLink.NetworkPeer, ClientInfo>  m_ClientsInAdventure     = new Dictionary<uLink.NetworkPeer, ClientInfo>(); //These clients are still queued into a room pending start in the adventure map
+	protected Dictionary<uLink.NetworkPeer, ClientInfo>  m_ClientsInPreRoom       = new Dictionary<uLink.NetworkPeer, ClientInfo>(); //These clients are still queued into a room pending start in the adventure map
+	protected Dictionary<uLink.NetworkPeer, ClientInfo>  m_ClientsWaitingOnRejoin = new Dictionary<uLink.NetworkPeer, ClientInfo>(); // Holds the list of clients that have disconnected while being assigned a room, we have not confirmed a move to the room
+	protected Dictionary<uLink.NetworkPeer, ClientInfo>  m_ClientsWaitingOnUserInfo = new Dictionary<uLink.NetworkPeer, ClientInfo>(); // Holds the list of clients until we receive their user info from the database.
+	protected Dictionary<uLink.NetworkPeer, ClientInfo>  m_SoloClientList			= new Dictionary<uLink.NetworkPeer, ClientInfo>(); //Clients list that are in the lobby that aren't being added to the matchmaking queues.  Tutorial Battle, Galatic Empire Combat Drill
+	//SERVERS
+	protected Dictionary<uLink.NetworkPeer, ServerInfo>  m_EmptyServerList		= new Dictionary<uLink.NetworkPeer, ServerInfo>(); //servers that are waiting for rooms to be assigned to them
+	protected Dictionary<uLink.NetworkPeer, ServerInfo>  m_AssignedServerList		= new Dictionary<uLink.NetworkPeer, ServerInfo>(); //servers that are awaiting their assigned room to fully initialize
+	protected Dictionary<uLink.NetworkPeer, ServerInfo>  m_ActiveServerList		= new Dictionary<uLink.NetworkPeer, ServerInfo>(); //servers that are already in use by players
 	protected Dictionary<string, float>       m_LastServerSpawnRequest = new Dictionary<string, float>();
-	protected List<RoomInfo>						m_RoomList				= new List<RoomInfo>();
+	//ROOMS
+	protected List<RoomInfo>						m_RoomList				= new List<RoomInfo>(); //rooms that are in the process of being formed by the Lobbiy
+	// Cleaner Way to Identify Types of Customs on the Socket
 	protected Dictionary<uLink.NetworkPeer, NetworkPeerType>	m_PeerIdentifiers = new Dictionary<uLink.NetworkPeer, NetworkPeerType>();
 	protected Queue<float>                          m_LastUserWaitTime		= new Queue<float>();
 	protected Queue<ChatHistoryItem>				m_RecentChatMessages	= new Queue<ChatHistoryItem>();
@@ -514,6 +515,7 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
 	protected uLink.PlayerServer m_PrimaryServer	        = null;
 	protected uLink.PlayerServer m_SecondaryServer          = null;
 
+	// Tracks Party Invitations - Key is Party Request ID
 	protected Dictionary<int, PartyInvitation> m_PartyInvites  = new Dictionary<int, PartyInvitation>();
 
     protected LobbyMetrics m_LobbyMetrics = new LobbyMetrics();

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using ExitGames.Client.Photon.LoadBalancing.LobbyClient;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
@@ -11,12 +10,6 @@ using NetworkMessageInfo=uLink.NetworkMessageInfo;
 using NetworkDisconnection=uLink.NetworkDisconnection;
 
 using MessageKeys=MsgKeys;
-
-using CommonAchievements;
-using EndGames.Aviation.Factions;
-using EndGames.Network;
-using UserInfo = EndGames.Network.UserInfo;
-using ENDGames.Async;
 
 public partial class NetworkLobby_Lobby : NetworkLobbyBase 
 {
@@ -195,44 +188,6 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
     }
 
     /// <summary>
-    /// Holds a partial team assignment during a search.
-    /// </summary>
-    private class TeamSearchProgress
-    {
-        public List<ClientInfo>[] team;
-        public int[] teamSize;
-        public List<ClientInfo> x;
-
-        /// <summary>
-        /// Copies the lists and the size array so the copy can diverge from the source. The
-        /// ClientInfo entries are still shared, and all three fields of other must be non-null.
-        /// </summary>
-        public void CopyFrom(TeamSearchProgress other)
-        {
-            team = new List<ClientInfo>[other.team.Length];
-            for (var i = 0; i < other.team.Length; i += 1)
-            {
-                team[i] = new List<ClientInfo>(other.team[i]);
-            }
-            teamSize = new int[other.teamSize.Length];
-            for (var i = 0; i < other.teamSize.Length; i += 1)
-            {
-                teamSize[i] = other.teamSize[i];
-            }
-            x = new List<ClientInfo>(other.x);
-        }
-    }
-
-    private class TeamSearchResult
-    {
-        public TeamSearchProgress best;
-        public int[] rating;
-        public int ratingDelta = -1;
-        public int totalClients;
-        public ClientInfo failClient;
-    }
-
-    /// <summary>
     /// A class to hold information about machines running match servers.
     /// </summary>
     protected class MachineInfo
@@ -255,5 +210,6 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
         Ship = 0,
         Weapon = 1,
         Avatar = 2,
+        Size, // the number of selection types; sizes the per-type arrays
     }
 }

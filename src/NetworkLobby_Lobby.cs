@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using AmqpMessages;
 using Ionic.Zlib;
 using uLink;
 
@@ -39,17 +38,10 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
     public LobbyMQ m_MQConnection;
 
     //VARIABLES SETUP IN CONFIG FILE
-    protected String m_ExternalIP;
-    protected Int32 m_LobbyPort;
     protected Int32 m_MinClientsForRoomCreate = 3; //how many clients are needed in the queue to create a room (ie 2 AI players, 1 Player, 3)
     protected List<KeyValuePair<Int32, Int32>> m_MinClientsForRoomCreateList = new List<KeyValuePair<Int32, Int32>>();
     protected Int32 m_MinClientsForMatchStart = 3; //how many clients do we need in a room before we can start the match
     protected List<KeyValuePair<Int32, Int32>> m_MinClientsForMatchStartList = new List<KeyValuePair<Int32, Int32>>();
-
-    protected Int32[] m_MinClientsForRoomCreateByMatch;
-    protected List<KeyValuePair<Int32, Int32>>[] m_MinClientsForRoomCreateListByMatch;
-    protected Int32[] m_MinClientsForMatchStartByMatch;
-    protected List<KeyValuePair<Int32, Int32>>[] m_MinClientsForMatchStartListByMatch;
 
     /// <summary>
     /// Must be at least m_MinClientsForMatchStart.
@@ -80,12 +72,10 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
     protected float m_QueueMergeThreshold = 250;
 
     // [Defines, Set With NetworkSettings]
-    protected string m_ApiHost;
     protected string m_ApiLanguage;
 
     // [Defines, Set With NetworkSettings]
     protected Boolean m_Shutdown;
-    protected String m_ShutdownMessage;
 
     protected Int32 m_ClientsInAvgWaitTime = 10; // used to determine how many clients we can use to determine our average wait time.
     protected float m_OptionRefreshInterval = 600; // used to determine our option refresh interval, This will trigger a full user options reload. used sparingly.
@@ -167,8 +157,6 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
 
     //VARIABLES SETUP BY CODE ACCORDING TO THE ABOVE (OR BELOW) PREFERENCES
     protected Boolean m_OptionsLoaded;
-    protected Dictionary<String, float> m_LastServerSpawnRequest;
-    protected Queue<float> m_LastUserWaitTime;
 
     /// This property was for telling the client count increases... 
     /// I don't know why a client count decrease doesn't need this too,
@@ -182,8 +170,6 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
 
     protected Single m_LastPlayerLog;
 
-    protected Queue<NetworkLobby_Lobby.ChatHistoryItem> m_RecentChatMessages;
-
     protected GameObject m_ForgeUpdateParentObj;
 
     protected Boolean m_NeedToSendUserCountUpdate;
@@ -193,16 +179,7 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
     /// </summary>
     protected Dictionary<Int32, List<Int32>> m_ChatGroups;
 
-    protected String m_MaintenanceMessage = string.Empty;
-
-    protected HashSet<Int32>[] m_GlobalAvailableShips;
-
-    protected Int32 m_CurrentGlobalMap;
-    protected Int32 m_PreviousGlobalMap;
     protected Single m_RemainingGlobalMapVoteTime;
-    protected Int32[] m_GlobalMapCurrentChoices;
-    protected Int32[] m_GlobalMapCurrentVoteTotals;
-    protected Dictionary<Int64, Int32> m_GlobalMapPlayerVotes;
     protected Boolean m_GlobalMapVoteChanged;
     protected Single m_LastGlobalMapVoteUpdate;
 
@@ -211,34 +188,8 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
 
 //  VARIABLES SETUP TO TRACK/INDICATE WHAT IS CURRENTLY OCCURING WITHIN THIS LOBBY REPRESENTANT
     //LOBBY DETAILS
-	protected LobbyMetrics m_LobbyMetrics;
 	protected Single m_LastTimeMetricsSaved = 0;
 	
-	//QUEUES
-	protected Dictionary<NetworkPeer, ClientInfo> m_IdleClientList; //Clients that are in the lobby that are not queued for an active load - should be allowed to chat, mess with options, and should get notified of a potential drop into queue
-	protected Dictionary<NetworkPeer, ClientInfo> m_QueuedClientList; //Clients that are in the lobby are waiting to be put into a "room" 
-    protected Dictionary<NetworkPeer, ClientInfo> m_QueuedClientListLevel1; // Clients that are in the lobby in the Practice queue
-	protected Dictionary<NetworkPeer, ClientInfo> m_ClientsInRooms; // This is the collection of clients still queued into a room pending start - this is non-authorative.  The room that is awaiting/has loaded will have their own constructed list of clients
-    protected Dictionary<NetworkPeer, ClientInfo> m_ClientsInAdventure; //These clients are still queued into a room pending start in the adventure map
-    protected Dictionary<NetworkPeer, ClientInfo> m_ClientsInPreRoom; //These clients are still queued into a room pending start in the adventure map
-    protected Dictionary<NetworkPeer, ClientInfo> m_ClientsWaitingOnRejoin; // Holds the list of clients that have disconnected while being assigned a room, we have not confirmed a move to the room
-    protected Dictionary<NetworkPeer, ClientInfo> m_ClientsWaitingOnUserInfo; // Holds the list of clients until we receive their user info from the database.
-    protected Dictionary<NetworkPeer, ClientInfo> m_SoloClientList; //Clients list that are in the lobby that aren't being added to the matchmaking queues.  Tutorial Battle, Galatic Empire Combat Drill
-
-    //SERVERS
-    protected Dictionary<NetworkPeer, ServerInfo> m_EmptyServerList; //servers that are waiting for rooms to be assigned to them
-	protected Dictionary<NetworkPeer, ServerInfo> m_AssignedServerList; //servers that are awaiting their assigned room to fully initialize
-	protected Dictionary<NetworkPeer, ServerInfo> m_ActiveServerList; //servers that are already in use by players
-
-    //ROOMS
-    protected List<RoomInfo> m_RoomList; //rooms that are in the process of being formed by the Lobbiy
-
-    // Cleaner Way to Identify Types of Customs on the Socket
-    protected Dictionary<NetworkPeer, NetworkPeerType> m_PeerIdentifiers;
-
-    // Tracks Party Invitations - Key is Party Request ID
-    protected Dictionary<Int32, PartyInvitation> m_PartyInvites;
-
     //SETUP COUNTERS FOR INDIVIDUAL SERVICES IN LOBBY
     protected Int32 m_ClientIDCounter;
     protected Int32 m_PartyRequestIDCounter;
