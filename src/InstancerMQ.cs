@@ -6,6 +6,7 @@ using RabbitMQ.Client.Events;
 using Melnetra.AMQP;
 using static Melnetra.AMQP.AMQPMessages;
 using Melnetra.Utils;
+using Debug = UnityEngine.Debug;
 
 public class InstancerMQ : AmqpInterface
 {

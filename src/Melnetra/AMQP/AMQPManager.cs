@@ -8,6 +8,7 @@ using UnityEngine;
 using Melnetra.Utils;
 
 using CielaSpike;
+using Security = UnityEngine.Security;
 
 namespace Melnetra.AMQP {
  
@@ -254,7 +255,7 @@ namespace Melnetra.AMQP {
       Password = m_Password,
       RequestedHeartbeat = 0,
       VirtualHost = "/",
-      SocketFactory = GetSocket
+      SocketFactory = family => new TcpClientAdapter(GetSocket(family).Client) // 5.x takes an ITcpClient
      };
 
      m_Connection = connectionFactory.CreateConnection();
@@ -284,6 +285,9 @@ namespace Melnetra.AMQP {
     if (m_State == ConnectionState.DISCONNECTING) {
      break;
     }
+    // A refused connect leaves no open connection to wait on, so pause before the retry
+    // instead of spinning inside one frame.
+    yield return new WaitForSeconds(1f);
    }
 
    Debug.LogError("[AMQP] Disconnected.");
