@@ -22,8 +22,8 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
                 int result = b.PartySize.CompareTo(a.PartySize);
                 return result != 0
                            ? result
-                           : AdjustPlayerRating(newbQueueMerged, b, clampRating: false, normalizeLowRatings: true).
-                                 CompareTo(AdjustPlayerRating(newbQueueMerged, a, clampRating: false, normalizeLowRatings: true));
+                           : AdjustPlayerRating(newbQueueMerged, b).
+                                 CompareTo(AdjustPlayerRating(newbQueueMerged, a));
             });
         // By default the blame falls on the head of the sorted list, which is null when there is
         // nothing to add.
@@ -189,7 +189,7 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
                         {
                             if (IsConnected(transfer.Peer))
                             {
-                                roomTeamRating[teamIndex] += AdjustPlayerRating(newbQueueMerged, transfer, clampRating: true);
+                                roomTeamRating[teamIndex] += AdjustPlayerRating(newbQueueMerged, transfer);
                                 ++desiredTeamSize[teamIndex];
                                 proposedTeams[teamIndex].Add(transfer);
                                 addedClients.Add(transfer);
@@ -222,7 +222,7 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
 
                 if (addedClient)
                 {
-                    roomTeamRating[teamIndex] += AdjustPlayerRating(newbQueueMerged, client, clampRating: true);
+                    roomTeamRating[teamIndex] += AdjustPlayerRating(newbQueueMerged, client);
                     ++desiredTeamSize[teamIndex];
                     proposedTeams[teamIndex].Add(client);
                     addedClients.Add(client);
