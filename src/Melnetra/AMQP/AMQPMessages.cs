@@ -26,7 +26,7 @@ namespace Melnetra.AMQP {
 
         public class RequestServerMessage : IMessage {
             public string Version;
-            public Melnetra.PlatformExtraInfo.Platform Platform;
+            public PlatformExtraInfo.Platform Platform;
             public Dictionary<string, string> Args;
 
             public AMQPMessages.MessageType MessageType {
