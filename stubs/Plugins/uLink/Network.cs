@@ -312,7 +312,8 @@ namespace uLink
 			return prefab is Component ? (UnityEngine.Object)v.GetComponent(prefab.GetType()) : v.gameObject;
 		}
 
-		public static T Instantiate<T, D>(T prefab, Vector3 position, Quaternion rotation, NetworkGroup group, D initialData) where T : UnityEngine.Object
+		/// <summary>Called with explicit type arguments; prefab is not typed T, so plain calls pick the overloads above.</summary>
+		public static T Instantiate<T, D>(UnityEngine.Object prefab, Vector3 position, Quaternion rotation, NetworkGroup group, D initialData) where T : UnityEngine.Object
 		{
 			return (T)Instantiate((UnityEngine.Object)prefab, position, rotation, (int)group, new object[] { initialData });
 		}

@@ -18,7 +18,7 @@ namespace uLink
 		IncorrectParameters, EmptyConnectTarget, ErrorUnableToResolveHost, ConnectionTimeout, IncompatibleVersions,
 		TooManyConnectedPlayers, LimitedPlayers, InvalidPassword, ServerFull
 	}
-	public enum NetworkLogLevel { Off, Error, Warning, Info, Debug }
+	public enum NetworkLogLevel : byte { Off, Error, Warning, Info, Debug }
 	[Flags] public enum NetworkLogFlags { None = 0, All = -1 }
 	public enum NetworkTimeMeasurementFunction { BuiltIn, DeltaTime, uLinkMonotonicTime }
 
@@ -137,7 +137,7 @@ namespace uLink
 		public static NetworkLogLevel minLevel = NetworkLogLevel.Warning;
 		static NetworkLogLevel s_Level = NetworkLogLevel.Warning;
 		public static void SetLevel(NetworkLogFlags flags, NetworkLogLevel level) { s_Level = level; }
-		public static NetworkLogLevel GetMaxLevel() { return s_Level; }
+		public static NetworkLogLevel GetMaxLevel(NetworkLogFlags flags) { return s_Level; }
 	}
 
 	public static class NetworkTime
