@@ -57,7 +57,10 @@ namespace UnityEngine
 				foreach (Component c in go.m_components)
 					if (Alive(c) && type.IsInstanceOfType(c)) found.Add(c);
 			}
-			return found.ToArray();
+			// Unity's array is of the asked type, so `FindObjectsOfType(typeof(T)) as T[]` works.
+			Array typed = Array.CreateInstance(typeof(Object).IsAssignableFrom(type) ? type : typeof(Object), found.Count);
+			for (int i = 0; i < found.Count; i++) typed.SetValue(found[i], i);
+			return (Object[])typed;
 		}
 
 		public static Object Instantiate(Object original) { return Clone(original, null, null, null); }
