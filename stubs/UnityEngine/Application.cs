@@ -70,7 +70,7 @@ namespace UnityEngine
 		public static bool runInBackground { get; set; }
 		public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
 		/// <summary>The game's data folder: $UNITY_DATA_PATH, else a "Data" folder beside the program.</summary>
-		public static string dataPath { get { return Folder("UNITY_DATA_PATH", Path.Combine(AppContext.BaseDirectory, "Data")); } }
+		public static string dataPath { get { string p = Environment.GetEnvironmentVariable("UNITY_DATA_PATH"); return string.IsNullOrEmpty(p) ? Path.Combine(AppContext.BaseDirectory, "Data") : p; } }
 		/// <summary>Where PlayerPrefs and saved files live: $UNITY_PERSISTENT_DATA_PATH, else a folder under the user's data folder.</summary>
 		public static string persistentDataPath { get { return Folder("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ProgramPlayer")); } }
 		public static string temporaryCachePath { get { return Path.GetTempPath(); } }

@@ -23,6 +23,8 @@ namespace UnityEngine
 		public static readonly List<string> Levels = new List<string>();
 		/// <summary>Called after a level load has unloaded the old scene, with the level's name (scenes are not written: builders may add objects here).</summary>
 		public static Action<string> LevelLoaded;
+		/// <summary>Called at the start of every frame (for stand-ins that pump work onto the main thread).</summary>
+		public static event Action FrameStarted;
 		/// <summary>True once Application.Quit was called and OnApplicationQuit was sent.</summary>
 		public static bool QuitRequested { get { return s_quitSent; } }
 
@@ -94,6 +96,7 @@ namespace UnityEngine
 		static void Frame(float dt, bool addReal)
 		{
 			Time.Advance(dt, addReal);
+			FrameStarted?.Invoke();
 			foreach (MonoBehaviour mb in Behaviours())
 				if (!mb.m_started && mb.m_awoken && mb.isActiveAndEnabled) { mb.m_started = true; mb.CallMessage("Start", null, false); }
 			float fdt = Time.fixedDeltaTime, saved = Time.deltaTime;
@@ -110,7 +113,8 @@ namespace UnityEngine
 				if (inv.m_time > Time.time || !s_invokes.Contains(inv)) continue;
 				if (!Object.Alive(inv.m_owner)) { s_invokes.Remove(inv); continue; }
 				if (inv.m_rate > 0f) inv.m_time += inv.m_rate; else s_invokes.Remove(inv);
-				inv.m_owner.CallMessage(inv.m_name, null, false);
+				if (MonoBehaviour.HasMessage(inv.m_owner.GetType(), inv.m_name)) inv.m_owner.CallMessage(inv.m_name, null, false);
+				else Debug.LogError("Trying to Invoke method: " + inv.m_owner.GetType().Name + "." + inv.m_name + " couldn't be called.");
 			}
 			RunCoroutines(false);
 			Message("LateUpdate");

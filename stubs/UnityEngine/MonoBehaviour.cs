@@ -125,7 +125,13 @@ namespace UnityEngine
 			bool more;
 			try { more = m_routine.MoveNext(); }
 			catch (Exception e) { Debug.LogException(e, m_owner); more = false; }
-			if (!more || !Object.Alive(m_owner)) { m_done = true; return; }
+			if (!more || !Object.Alive(m_owner))
+			{
+				m_done = true;
+				// A coroutine waiting on this one (yield return StartCoroutine(...)) goes on at once, as in Unity.
+				foreach (Coroutine c in EngineDriver.s_coroutines.ToArray()) if (c.m_wait == this && !c.m_done) c.Step();
+				return;
+			}
 			object y = m_routine.Current;
 			if (y is IEnumerator inner && !(y is CustomYieldInstruction)) y = m_owner.StartCoroutine(inner);
 			if (y is WaitForSeconds w) m_resumeAt = Time.time + w.m_Seconds;

@@ -125,10 +125,21 @@ namespace UnityEngine
 			for (Type t = src.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(Component) && t != typeof(Object) && t != typeof(object); t = t.BaseType)
 				foreach (FieldInfo f in t.GetFields(kFields))
 				{
-					if (f.IsInitOnly || f.IsNotSerialized) continue;
+					if (f.IsInitOnly || f.IsNotSerialized || !Serialized(f.FieldType, true)) continue;
 					if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
 					f.SetValue(dst, CopyValue(f.GetValue(src), map, 0));
 				}
+		}
+
+		// Unity's rules: primitives, enums, strings, engine objects and structs, [Serializable] classes of the game,
+		// and arrays or Lists of these. Other fields (dictionaries, interfaces, delegates...) keep their initial value.
+		static bool Serialized(Type t, bool container)
+		{
+			if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;
+			if (container && t.IsArray && t.GetArrayRank() == 1) return Serialized(t.GetElementType(), false);
+			if (container && t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Serialized(t.GetGenericArguments()[0], false);
+			if (t.IsValueType && t.Namespace == "UnityEngine") return true;
+			return !t.IsAbstract && !t.IsGenericType && !t.IsArray && t.IsDefined(typeof(SerializableAttribute), false) && !(t.Namespace ?? "").StartsWith("System");
 		}
 
 		static object CopyValue(object v, Dictionary<object, object> map, int depth)
@@ -149,11 +160,12 @@ namespace UnityEngine
 				foreach (object e in (IList)v) nl.Add(CopyValue(e, map, depth + 1));
 				return nl;
 			}
-			if (t.IsValueType || !t.IsSerializable) return v;
-			object copy = Activator.CreateInstance(t, true);
+			if (!Serialized(t, false)) return v;
+			object copy = t.IsValueType ? v : Activator.CreateInstance(t, true);
 			for (Type bt = t; bt != null && bt != typeof(object); bt = bt.BaseType)
 				foreach (FieldInfo f in bt.GetFields(kFields))
-					if (!f.IsInitOnly && !f.IsNotSerialized) f.SetValue(copy, CopyValue(f.GetValue(v), map, depth + 1));
+					if (!f.IsInitOnly && !f.IsNotSerialized && Serialized(f.FieldType, true) && (f.IsPublic || f.GetCustomAttribute<SerializeField>() != null))
+						f.SetValue(copy, CopyValue(f.GetValue(v), map, depth + 1));
 			return copy;
 		}
 	}
