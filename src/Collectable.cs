@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using uLink;
+using NetworkView = uLink.NetworkView;
 
 /// <summary>
 /// Pickup claimed through the "Collect" message. Only the server or an offline game applies and

@@ -448,6 +448,9 @@ namespace UnityEngine
 		public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) { }
 		public void AddForce(float x, float y, float z, ForceMode mode = ForceMode.Force) { }
 		public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force) { }
+		public void AddRelativeForce(float x, float y, float z, ForceMode mode = ForceMode.Force) { }
+		public void AddTorque(float x, float y, float z, ForceMode mode = ForceMode.Force) { }
+		public void AddRelativeTorque(float x, float y, float z, ForceMode mode = ForceMode.Force) { }
 		public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) { }
 		public void AddRelativeTorque(Vector3 torque, ForceMode mode = ForceMode.Force) { }
 		public void AddExplosionForce(float force, Vector3 position, float radius, float upwards = 0f, ForceMode mode = ForceMode.Force) { }
