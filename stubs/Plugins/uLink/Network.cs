@@ -95,6 +95,7 @@ namespace uLink
 			if (!isServer || s_Clients.Count >= s_MaxConnections) { link.Close(); return; }
 			NetworkPlayer p = new NetworkPlayer(s_NextPlayer++);
 			s_Clients[p] = link;
+			link.gated = true;
 			link.onFrame = r => OnServerFrame(p, r);
 			link.onClosed = () => DropPlayer(p);
 			link.Start();
@@ -142,7 +143,8 @@ namespace uLink
 					return;
 				}
 				s_ServerLink = link;
-				link.onFrame = OnClientFrame;
+				link.gated = true;
+				link.onFrame = r => { if (s_ServerLink == link) OnClientFrame(r); };
 				link.onClosed = () => { if (s_ServerLink == link) LoseServer(NetworkDisconnection.LostConnection); };
 				link.Start();
 			});
@@ -212,8 +214,9 @@ namespace uLink
 			else if (kind == c_RPC)
 			{
 				int view = Link.Read<int>(r), sender = Link.Read<int>(r);
+				double sent = Link.Read<double>(r);
 				Link.Read<int>(r);
-				RunRPC(view, new NetworkPlayer(sender), Link.Read<string>(r), Link.Read<object[]>(r));
+				RunRPC(view, new NetworkPlayer(sender), sent, Link.Read<string>(r), Link.Read<object[]>(r));
 			}
 			else if (kind == c_Instantiate) RunInstantiate(r);
 			else if (kind == c_Destroy) RunDestroy(Link.Read<int>(r));
@@ -221,19 +224,21 @@ namespace uLink
 
 		static void OnServerFrame(NetworkPlayer from, BinaryReader r)
 		{
+			if (!s_Clients.ContainsKey(from)) return;
 			int kind = Link.Read<int>(r);
 			if (kind == c_RPC)
 			{
 				int view = Link.Read<int>(r);
 				Link.Read<int>(r);
+				double sent = Link.Read<double>(r);
 				int target = Link.Read<int>(r);
 				string name = Link.Read<string>(r);
 				object[] args = Link.Read<object[]>(r);
 				if (target == c_ToOthers)
 					foreach (KeyValuePair<NetworkPlayer, Link> c in s_Clients)
-						if (c.Key != from) c.Value.Send(Link.Frame(c_RPC, view, from.id, target, name, args));
-				if (target == c_ToServer || target == c_ToOthers || target == NetworkPlayer.server.id) RunRPC(view, from, name, args);
-				else if (target > 0) SendTo(new NetworkPlayer(target), Link.Frame(c_RPC, view, from.id, target, name, args));
+						if (c.Key != from) c.Value.Send(Link.Frame(c_RPC, view, from.id, sent, target, name, args));
+				if (target == c_ToServer || target == c_ToOthers || target == NetworkPlayer.server.id) RunRPC(view, from, sent, name, args);
+				else if (target > 0) SendTo(new NetworkPlayer(target), Link.Frame(c_RPC, view, from.id, sent, target, name, args));
 			}
 			else if (kind == c_Instantiate)
 			{
@@ -264,11 +269,11 @@ namespace uLink
 			else if (s_ServerLink != null) s_ServerLink.Send(frame);
 		}
 
-		static void RunRPC(int view, NetworkPlayer sender, string name, object[] args)
+		static void RunRPC(int view, NetworkPlayer sender, double sent, string name, object[] args)
 		{
 			NetworkView v = NetworkView.Find(new NetworkViewID(view));
 			if (v == null) { Debug.LogWarning("uLink: RPC " + name + " for unknown " + new NetworkViewID(view)); return; }
-			Pump.CallRPC(v.gameObject, name, args ?? new object[0], new NetworkMessageInfo(sender, v, NetworkTime.serverTime));
+			Pump.CallRPC(v.gameObject, name, args ?? new object[0], new NetworkMessageInfo(sender, v, sent));
 		}
 
 		/// <summary>Sends an RPC of a view: runs it here when this side is a target, and routes the rest
@@ -277,9 +282,10 @@ namespace uLink
 		{
 			int to = toPlayer ? target.id : mode == RPCMode.Server ? c_ToServer : c_ToOthers;
 			bool here = toPlayer ? target == s_Player : mode == RPCMode.All || (mode == RPCMode.Server && isServer);
-			if (here) RunRPC(view.viewID.id, s_Player, name, args);
+			double now = NetworkTime.serverTime;
+			if (here) RunRPC(view.viewID.id, s_Player, now, name, args);
 			if (s_Status != NetworkStatus.Connected || (toPlayer && target == s_Player) || (isServer && to == c_ToServer)) return;
-			byte[] frame = Link.Frame(c_RPC, view.viewID.id, s_Player.id, to, name, args);
+			byte[] frame = Link.Frame(c_RPC, view.viewID.id, s_Player.id, now, to, name, args);
 			if (isServer && toPlayer) SendTo(target, frame);
 			else SendToAll(frame);
 		}

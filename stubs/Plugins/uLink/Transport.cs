@@ -23,6 +23,8 @@ namespace uLink
 		public readonly IPEndPoint remote;
 		public Action<BinaryReader> onFrame;
 		public Action onClosed;
+		/// <summary>Held while Network.isMessageQueueRunning is off (client/server links, not P2P).</summary>
+		public bool gated;
 
 		public Link(TcpClient client)
 		{
@@ -48,7 +50,7 @@ namespace uLink
 				while (true)
 				{
 					byte[] frame = r.ReadBytes(r.ReadInt32());
-					Pump.Post(() => { if (onFrame != null) onFrame(new BinaryReader(new MemoryStream(frame))); });
+					Pump.Post(() => { if (onFrame != null) onFrame(new BinaryReader(new MemoryStream(frame))); }, gated);
 				}
 			}
 			catch (Exception) { }
@@ -56,7 +58,7 @@ namespace uLink
 			{
 				m_Closed = true;
 				m_Client.Close();
-				Pump.Post(() => { if (onClosed != null) onClosed(); });
+				Pump.Post(() => { if (onClosed != null) onClosed(); }, gated);
 			}
 		}
 
@@ -136,9 +138,10 @@ namespace uLink
 	internal class Pump : UnityEngine.MonoBehaviour
 	{
 		static readonly ConcurrentQueue<Action> s_Queue = new ConcurrentQueue<Action>();
+		static readonly ConcurrentQueue<Action> s_Gated = new ConcurrentQueue<Action>();
 		static Pump s_Instance;
 
-		public static void Post(Action a) { s_Queue.Enqueue(a); }
+		public static void Post(Action a, bool gated = false) { (gated ? s_Gated : s_Queue).Enqueue(a); }
 
 		public static void Ensure()
 		{
@@ -150,9 +153,14 @@ namespace uLink
 
 		void Update()
 		{
-			if (!Network.isMessageQueueRunning) return;
+			Run(s_Queue);
+			if (Network.isMessageQueueRunning) Run(s_Gated);
+		}
+
+		static void Run(ConcurrentQueue<Action> queue)
+		{
 			Action a;
-			while (s_Queue.TryDequeue(out a))
+			for (int n = queue.Count; n > 0 && queue.TryDequeue(out a); n--)
 			{
 				try { a(); }
 				catch (Exception e) { Debug.LogException(e); }
