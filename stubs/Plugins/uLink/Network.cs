@@ -133,13 +133,13 @@ namespace uLink
 			Pump.Ensure();
 			s_PeerType = NetworkPeerType.Client;
 			s_Status = NetworkStatus.Connecting;
-			Link.Connect(host, remotePort, link =>
+			Link.Connect(host, remotePort, (link, error) =>
 			{
 				if (s_Status != NetworkStatus.Connecting) { if (link != null) link.Close(); return; }
 				if (link == null)
 				{
 					Reset();
-					Pump.Broadcast("uLink_OnFailedToConnect", NetworkConnectionError.ConnectionFailed);
+					Pump.Broadcast("uLink_OnFailedToConnect", error);
 					return;
 				}
 				s_ServerLink = link;

@@ -70,12 +70,12 @@ namespace uLink
 			if (GetStatus(peer) != NetworkStatus.Disconnected) return;
 			Pump.Ensure();
 			m_Connecting.Add(peer);
-			Link.Connect(peer.ipAddress, peer.port, link =>
+			Link.Connect(peer.ipAddress, peer.port, (link, error) =>
 			{
 				bool wanted = m_Connecting.Remove(peer) && this != null;
 				if (link != null && wanted) Add(peer, link);
 				else if (link != null) link.Close();
-				else if (wanted) Pump.Send(gameObject, "uLink_OnFailedToConnectToPeer", NetworkConnectionError.ConnectionFailed);
+				else if (wanted) Pump.Send(gameObject, "uLink_OnFailedToConnectToPeer", error);
 			});
 		}
 

@@ -114,21 +114,27 @@ namespace uLink
 			return l;
 		}
 
-		/// <summary>Connects on a background thread; reports the link, or null, on the main thread.</summary>
-		public static void Connect(string host, int port, Action<Link> done)
+		/// <summary>Connects on a background thread; reports the link, or null and why, on the main thread.</summary>
+		public static void Connect(string host, int port, Action<Link, NetworkConnectionError> done)
 		{
 			Thread t = new Thread(() =>
 			{
 				Link link = null;
+				NetworkConnectionError error = NetworkConnectionError.ConnectionFailed;
 				try
 				{
-					TcpClient c = new TcpClient(AddressFamily.InterNetwork);
 					IPAddress ip = NetworkUtility.ResolveAddress(host);
-					if (!c.ConnectAsync(ip, port).Wait((int)(Network.config.timeoutDelay * 1000))) c.Close();
-					else link = new Link(c);
+					if (ip == null) error = NetworkConnectionError.ErrorUnableToResolveHost;
+					else
+					{
+						TcpClient c = new TcpClient(AddressFamily.InterNetwork);
+						if (c.ConnectAsync(ip, port).Wait((int)(Network.config.timeoutDelay * 1000))) link = new Link(c);
+						else { c.Close(); error = NetworkConnectionError.ConnectionTimeout; }
+					}
 				}
+				catch (SocketException) { error = NetworkConnectionError.ErrorUnableToResolveHost; }
 				catch (Exception) { }
-				Pump.Post(() => done(link));
+				Pump.Post(() => done(link, error));
 			}) { IsBackground = true, Name = "uLink connect" };
 			t.Start();
 		}
