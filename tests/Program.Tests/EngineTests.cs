@@ -73,4 +73,38 @@ public class EngineTests : System.IDisposable
 		for (int i = 0; i < 60; i++) EngineDriver.Step(0.02f);
 		Assert.False(fx.IsInvoking("StepSequence"));
 	}
+
+	[Fact]
+	public void cInputDemoBossFiresAVolleyOfClonesEveryOneAndAHalfSeconds()
+	{
+		GameObject bullet = new GameObject("Bullet");
+		GameObject player = new GameObject("Player");
+		player.transform.position = new Vector3(0f, 0f, 50f);
+		cInputDemoBoss boss = new GameObject("Boss", typeof(MeshRenderer), typeof(cInputDemoBoss)).GetComponent<cInputDemoBoss>();
+		boss.bulletPrefab = bullet;
+		boss.playerTransform = player.transform;
+		for (int i = 0; i < 20; i++) EngineDriver.Step(0.1f);
+		GameObject[] volley = GameObject.FindGameObjectsWithTag("Enemy");
+		Assert.Equal(3, volley.Length);
+		Assert.Equal("Bullet(Clone)", volley[0].name);
+		Assert.True(boss.transform.position.z > 9f);
+		for (int i = 0; i < 16; i++) EngineDriver.Step(0.1f);
+		Assert.Equal(6, GameObject.FindGameObjectsWithTag("Enemy").Length);
+	}
+
+	[Fact]
+	public void cInputDemoRocketHomesOnThePlayerAndExpiresAfterFiveSeconds()
+	{
+		GameObject player = new GameObject("Player");
+		player.tag = "Player";
+		player.transform.position = new Vector3(0f, 0f, 100f);
+		GameObject rocket = new GameObject("Rocket", typeof(cInputDemoRocket));
+		for (int i = 0; i < 10; i++) EngineDriver.Step(0.1f);
+		Assert.Equal("Missile", rocket.name);
+		Assert.InRange(rocket.transform.position.z, 5f, 10f);
+		Assert.InRange(rocket.transform.position.x, -0.01f, 0.01f);
+		for (int i = 0; i < 45; i++) EngineDriver.Step(0.1f);
+		Assert.True(rocket == null);
+		Assert.True(player != null);
+	}
 }
