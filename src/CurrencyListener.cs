@@ -1,5 +1,5 @@
 using System;
-using EndGamesAPIModels;
+using static QuavaVoAPIModels;
 using UnityEngine;
 
 public class CurrencyListener : MonoBehaviour
