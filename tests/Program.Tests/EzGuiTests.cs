@@ -1,0 +1,145 @@
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The game's panels and buttons on the EZ GUI stand-in: panels brought in and dismissed through a
+/// UIPanelManager run their PanelUtility code, and pressed buttons run the methods they name.
+/// </summary>
+[Collection("Engine")]
+public class EzGuiTests : System.IDisposable
+{
+	public EzGuiTests() { EngineDriver.Reset(); }
+
+	public void Dispose() { EngineDriver.Reset(); }
+
+	static POINTER_INFO Tap()
+	{
+		POINTER_INFO ptr = new POINTER_INFO();
+		ptr.evt = POINTER_INFO.INPUT_EVENT.TAP;
+		return ptr;
+	}
+
+	// A panel under the menu whose PanelObjectControl shows the returned sprite while the panel is in.
+	static PackedSprite AddPanel(GameObject menu, string name, out UIPanel panel)
+	{
+		GameObject go = new GameObject(name);
+		go.transform.parent = menu.transform;
+		panel = go.AddComponent<UIPanel>();
+		PackedSprite backdrop = new GameObject(name + "Backdrop").AddComponent<PackedSprite>();
+		backdrop.Hide(true);
+		go.AddComponent<PanelObjectControl>().m_ObjectsToHideOnDismiss = new GameObject[] { backdrop.gameObject };
+		return backdrop;
+	}
+
+	[Fact]
+	public void PanelBroughtInThroughTheManagerRunsItsBringInCode()
+	{
+		GameObject menu = new GameObject("Menu");
+		UIPanelManager manager = menu.AddComponent<UIPanelManager>();
+		UIPanel intro, options;
+		PackedSprite introBackdrop = AddPanel(menu, "Intro", out intro);
+		PackedSprite optionsBackdrop = AddPanel(menu, "Options", out options);
+
+		manager.BringIn("Intro");
+		Assert.Same(intro, manager.CurrentPanel);
+		Assert.False(introBackdrop.IsHidden());
+
+		// Bringing in another panel dismisses the current one first.
+		manager.BringIn(options, UIPanelManager.MENU_DIRECTION.Forwards);
+		Assert.Same(options, manager.CurrentPanel);
+		Assert.True(introBackdrop.IsHidden());
+		Assert.False(optionsBackdrop.IsHidden());
+
+		manager.Dismiss(UIPanelManager.MENU_DIRECTION.BACKWARD);
+		Assert.Null(manager.CurrentPanel);
+		Assert.True(optionsBackdrop.IsHidden());
+	}
+
+	[Fact]
+	public void PressedButtonRunsTheMethodItNames()
+	{
+		GameObject pageGo = new GameObject("Page");
+		pageGo.AddComponent<UIPanel>();
+		PanelTechDropdownEntry page = pageGo.AddComponent<PanelTechDropdownEntry>();
+		page.SetPageNumber(3);
+		UIButton button = new GameObject("PageButton").AddComponent<UIButton>();
+		button.scriptWithMethodToInvoke = page;
+		button.methodToInvoke = "OnSelect";
+
+		GameObject listener = new GameObject("Listener");
+		int selected = -1;
+		Callback<int> onSelected = (ref int number) => selected = number;
+		Messenger<int>.AddListener(listener, "TechPageSelected", onSelected);
+		try
+		{
+			POINTER_INFO ptr = Tap();
+			button.OnInput(ref ptr);
+			// The method is called by name through Invoke, as EZ GUI does: in the next frame.
+			EngineDriver.Step(0.02f);
+			Assert.Equal(3, selected);
+		}
+		finally
+		{
+			Messenger<int>.RemoveListener(listener, "TechPageSelected", onSelected);
+		}
+	}
+
+	[Fact]
+	public void DisabledMultipleInvokeButtonRunsNothingUntilEnabled()
+	{
+		GameObject menu = new GameObject("Menu");
+		UIPanelManager manager = menu.AddComponent<UIPanelManager>();
+		UIPanel rebindPanel;
+		PackedSprite backdrop = AddPanel(menu, "Rebind", out rebindPanel);
+		PanelRebindControls rebind = rebindPanel.gameObject.AddComponent<PanelRebindControls>();
+		manager.BringIn(rebindPanel);
+
+		UIButtonMultipleInvoke button = new GameObject("Close").AddComponent<UIButtonMultipleInvoke>();
+		UIButtonMultipleInvoke.InvokeStruct close = new UIButtonMultipleInvoke.InvokeStruct();
+		close.Behavior = rebind;
+		close.Method = "OnDismissPressed";
+		close.whenToInvoke = POINTER_INFO.INPUT_EVENT.TAP;
+		button.m_InvokeActions = new UIButtonMultipleInvoke.InvokeStruct[] { close };
+
+		button.controlIsEnabled = false;
+		POINTER_INFO ptr = Tap();
+		button.OnInput(ref ptr);
+		EngineDriver.Step(0.02f);
+		Assert.False(backdrop.IsHidden());
+
+		button.controlIsEnabled = true;
+		ptr = Tap();
+		button.OnInput(ref ptr);
+		EngineDriver.Step(0.02f);
+		Assert.True(backdrop.IsHidden());
+	}
+
+	[Fact]
+	public void LoadingPanelDismissedOnHideLoadingAnnouncesTheEndAndGoes()
+	{
+		GameObject go = new GameObject("Loading");
+		go.AddComponent<UIPanel>();
+		PanelInitialLoading loading = go.AddComponent<PanelInitialLoading>();
+		loading.m_DestroyDelay = 0.5f;
+
+		GameObject listener = new GameObject("Listener");
+		int finished = 0;
+		Callback onFinished = () => finished++;
+		Messenger.AddListener(listener, MsgKeys.LoadingFinished, onFinished);
+		try
+		{
+			Messenger.BroadcastToAllListeners("HideLoading");
+			// The dismiss transition ends at once, so its end delegate has already run.
+			Assert.Equal(1, finished);
+
+			EngineDriver.Step(0.1f);
+			Assert.True(loading != null);
+			for (int i = 0; i < 6; i++) EngineDriver.Step(0.1f);
+			Assert.True(loading == null);
+		}
+		finally
+		{
+			Messenger.RemoveListener(listener, MsgKeys.LoadingFinished, onFinished);
+		}
+	}
+}
