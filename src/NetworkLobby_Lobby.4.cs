@@ -3,12 +3,8 @@ using System;
 using UnityEngine;
 using System.Linq;
 using Ionic.Zlib;
-using AFKStatus = NetworkLobbyBase.AFKStatus;
 using MatchTypes = NetworkLobbyBase.MatchTypes;
-using RequestStatus = NetworkLobbyBase.RequestStatus;
 using ServerPlayerInfo = NetworkLobbyBase.ServerPlayerInfo;
-using ServerStatus = NetworkLobbyBase.ServerStatus;
-using Melnetra.AMQP.Connection;
 using static Melnetra.AMQP.AMQPMessages;
 
 public partial class NetworkLobby_Lobby : NetworkLobbyBase
@@ -26,8 +22,8 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
                 int result = b.PartySize.CompareTo(a.PartySize);
                 return result != 0
                            ? result
-                           : AdjustPlayerRating(newbQueueMerged, b, clampRating: false, normalizeLowRatings: true).
-                                 CompareTo(AdjustPlayerRating(newbQueueMerged, a, clampRating: false, normalizeLowRatings: true));
+                           : AdjustPlayerRating(newbQueueMerged, b).
+                                 CompareTo(AdjustPlayerRating(newbQueueMerged, a));
             });
         // By default the blame falls on the head of the sorted list, which is null when there is
         // nothing to add.
@@ -193,7 +189,7 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
                         {
                             if (IsConnected(transfer.Peer))
                             {
-                                roomTeamRating[teamIndex] += AdjustPlayerRating(newbQueueMerged, transfer, clampRating: true);
+                                roomTeamRating[teamIndex] += AdjustPlayerRating(newbQueueMerged, transfer);
                                 ++desiredTeamSize[teamIndex];
                                 proposedTeams[teamIndex].Add(transfer);
                                 addedClients.Add(transfer);
@@ -226,7 +222,7 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
 
                 if (addedClient)
                 {
-                    roomTeamRating[teamIndex] += AdjustPlayerRating(newbQueueMerged, client, clampRating: true);
+                    roomTeamRating[teamIndex] += AdjustPlayerRating(newbQueueMerged, client);
                     ++desiredTeamSize[teamIndex];
                     proposedTeams[teamIndex].Add(client);
                     addedClients.Add(client);
@@ -880,7 +876,7 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
                         {
                             // Any empty selection slot, marked by a negative value, is filled
                             // before launch so the server gets a complete loadout.
-                            for (int i = 0; i < Enum.GetValues(typeof(SelectionType)).Length; i++)
+                            for (int i = 0; i < (int)SelectionType.Size; i++)
                             {
                                 if (clientInfo.SelectedShip[i] < 0)
                                 {
