@@ -336,7 +336,38 @@ public class UITextField : AutoSpriteControlBase, IKeyFocusable
 	protected CommitDelegate m_commitDelegate;
 	protected List<ValidationDelegate> m_validators = new List<ValidationDelegate>();
 
+	public int maxLength;
+
 	public string Content { get { return Text; } }
+
+	/// <summary>Typed characters (from UIManager): each is checked by the validation delegates; a backspace
+	/// deletes, Enter commits. The value-changed delegates hear of a changed text.</summary>
+	internal void TypeKeys(string keys)
+	{
+		string old = Text, text = old;
+		foreach (char c in keys)
+		{
+			if (c == '\n' || c == '\r')
+			{
+				SetTypedText(old, text);
+				old = text;
+				Commit();
+				continue;
+			}
+			string typed = (c == '\b') ? text.Substring(0, System.Math.Max(0, text.Length - 1)) : text + c;
+			int insertion = typed.Length;
+			foreach (ValidationDelegate v in m_validators.ToArray()) typed = v(this, typed, ref insertion) ?? "";
+			if (maxLength <= 0 || typed.Length <= maxLength) text = typed;
+		}
+		SetTypedText(old, text);
+	}
+
+	void SetTypedText(string old, string text)
+	{
+		if (text == old) return;
+		Text = text;
+		CallChangeDelegate();
+	}
 
 	public void SetCommitDelegate(CommitDelegate del) { m_commitDelegate = del; }
 

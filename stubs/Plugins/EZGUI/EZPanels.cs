@@ -167,6 +167,13 @@ public class UIManager : MonoBehaviour
 		}
 	}
 
+	/// <summary>The frame's typed characters go to the focused text field.</summary>
+	protected virtual void Update()
+	{
+		UITextField field = m_focusObj as UITextField;
+		if (field != null && !blockInput && !string.IsNullOrEmpty(Input.inputString)) field.TypeKeys(Input.inputString);
+	}
+
 	/// <summary>No pointer reaches the UI without a screen.</summary>
 	public bool DidPointerHitUI(int pointerId) { return false; }
 
