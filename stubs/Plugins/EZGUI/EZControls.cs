@@ -9,7 +9,7 @@ public abstract class AutoSpriteControlBase : AutoSpriteBase, IUIObject
 	public SpriteText spriteText;
 	[HideInInspector] public bool m_controlIsEnabled = true;
 	protected bool deleted;
-	protected string m_text = "";
+	[SerializeField] protected string m_text = "";
 	protected IUIContainer m_container;
 	protected EZInputDelegate m_inputDelegate;
 	protected EZValueChangedDelegate m_changeDelegate;
@@ -184,7 +184,7 @@ public class UIStateToggleBtn : AutoSpriteControlBase
 	public string[] states = { "On", "Off" };
 	public MonoBehaviour scriptWithMethodToInvoke;
 	public string methodToInvoke = "";
-	protected int m_curState;
+	[SerializeField] protected int m_curState;
 
 	public int StateNum { get { return m_curState; } }
 
@@ -220,7 +220,7 @@ public class UIRadioBtn : AutoSpriteControlBase
 	public string methodToInvoke = "";
 	public string[] stateLabels = new string[0];
 	public bool defaultValue;
-	protected bool m_value;
+	[SerializeField] protected bool m_value;
 
 	/// <summary>Setting it true clears the other radio buttons under the same parent (the group).</summary>
 	public virtual bool Value
@@ -297,7 +297,7 @@ public class UIPanelTab : UIRadioBtn
 
 public class UIProgressBar : AutoSpriteControlBase
 {
-	protected float m_value;
+	[SerializeField] protected float m_value;
 
 	public float Value
 	{
@@ -309,7 +309,7 @@ public class UIProgressBar : AutoSpriteControlBase
 public class UISlider : AutoSpriteControlBase
 {
 	public float defaultValue;
-	protected float m_value;
+	[SerializeField] protected float m_value;
 
 	public override void Start() { m_value = Mathf.Clamp01(defaultValue); }
 

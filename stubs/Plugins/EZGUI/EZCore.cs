@@ -138,6 +138,8 @@ public class EZTransition
 
 	public EZTransition(string n) { name = n; }
 
+	private EZTransition() {}
+
 	public void AddTransitionStartDelegate(OnTransitionStartDelegate del)
 	{
 		if (m_startDelegates == null) m_startDelegates = new List<OnTransitionStartDelegate>();

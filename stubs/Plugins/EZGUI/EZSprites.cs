@@ -98,8 +98,8 @@ public class SpriteText : MonoBehaviour
 	public Anchor_Pos anchor = Anchor_Pos.Upper_Left;
 	public TextAsset font;
 	public Camera renderCamera;
-	protected bool m_hidden;
-	protected bool m_persistent;
+	[SerializeField] protected bool m_hidden;
+	[SerializeField] protected bool m_persistent;
 	protected Material m_fontMaterial;
 	protected Rect3D m_clippingRect;
 	protected bool m_clipped;
