@@ -14,6 +14,7 @@ public abstract class AutoSpriteControlBase : AutoSpriteBase, IUIObject
 	protected EZInputDelegate m_inputDelegate;
 	protected EZValueChangedDelegate m_changeDelegate;
 	protected EZDragDropDelegate m_dragDropDelegate;
+	protected bool m_dragging;
 
 	public virtual bool controlIsEnabled
 	{
@@ -55,11 +56,32 @@ public abstract class AutoSpriteControlBase : AutoSpriteBase, IUIObject
 
 	public void RemoveDragDropDelegate(EZDragDropDelegate del) { m_dragDropDelegate -= del; }
 
-	/// <summary>Hands the pointer to the input delegates and notes a tap (clicked control, selected item) with the scroll list the control is in.</summary>
+	/// <summary>Hands the pointer to the input delegates and notes a tap (clicked control, selected item) with the scroll list the control is in.
+	/// A control with a drag-drop delegate is dragged by DRAG events; the release drops it on its DropTarget, or aborts without one.</summary>
 	public virtual void OnInput(ref POINTER_INFO ptr)
 	{
 		if (ptr.targetObj == null) ptr.targetObj = this;
 		if (m_inputDelegate != null) m_inputDelegate(ref ptr);
+		if (m_dragDropDelegate != null && m_controlIsEnabled)
+		{
+			if (ptr.evt == POINTER_INFO.INPUT_EVENT.DRAG)
+			{
+				if (!m_dragging)
+				{
+					m_dragging = true;
+					m_dragDropDelegate(new EZDragDropParams(EZDragDropEvent.PreStart, this, ptr));
+					m_dragDropDelegate(new EZDragDropParams(EZDragDropEvent.Start, this, ptr));
+				}
+				m_dragDropDelegate(new EZDragDropParams(EZDragDropEvent.Dragging, this, ptr));
+			}
+			else if (m_dragging && (ptr.evt == POINTER_INFO.INPUT_EVENT.RELEASE || ptr.evt == POINTER_INFO.INPUT_EVENT.RELEASE_OFF))
+			{
+				m_dragging = false;
+				bool dropped = DropTarget != null;
+				m_dragDropDelegate(new EZDragDropParams(dropped ? EZDragDropEvent.Drop : EZDragDropEvent.Abort, this, ptr));
+				if (!dropped) m_dragDropDelegate(new EZDragDropParams(EZDragDropEvent.CancelDone, this, ptr));
+			}
+		}
 		if (ptr.evt == POINTER_INFO.INPUT_EVENT.TAP)
 		{
 			UIScrollList list = UIScrollList.FindAbove(transform);
