@@ -8,9 +8,20 @@ using Xunit;
 [Collection("Engine")]
 public class EzGuiTests : System.IDisposable
 {
-	public EzGuiTests() { EngineDriver.Reset(); }
+	// Only this test's objects are destroyed afterwards, so tests of other classes keep theirs.
+	readonly System.Collections.Generic.List<GameObject> m_objects = new System.Collections.Generic.List<GameObject>();
 
-	public void Dispose() { EngineDriver.Reset(); }
+	GameObject Make(string name)
+	{
+		GameObject go = new GameObject(name);
+		m_objects.Add(go);
+		return go;
+	}
+
+	public void Dispose()
+	{
+		foreach (GameObject go in m_objects) if (go != null) Object.DestroyImmediate(go);
+	}
 
 	static POINTER_INFO Tap()
 	{
@@ -20,12 +31,12 @@ public class EzGuiTests : System.IDisposable
 	}
 
 	// A panel under the menu whose PanelObjectControl shows the returned sprite while the panel is in.
-	static PackedSprite AddPanel(GameObject menu, string name, out UIPanel panel)
+	PackedSprite AddPanel(GameObject menu, string name, out UIPanel panel)
 	{
-		GameObject go = new GameObject(name);
+		GameObject go = Make(name);
 		go.transform.parent = menu.transform;
 		panel = go.AddComponent<UIPanel>();
-		PackedSprite backdrop = new GameObject(name + "Backdrop").AddComponent<PackedSprite>();
+		PackedSprite backdrop = Make(name + "Backdrop").AddComponent<PackedSprite>();
 		backdrop.Hide(true);
 		go.AddComponent<PanelObjectControl>().m_ObjectsToHideOnDismiss = new GameObject[] { backdrop.gameObject };
 		return backdrop;
@@ -34,7 +45,7 @@ public class EzGuiTests : System.IDisposable
 	[Fact]
 	public void PanelBroughtInThroughTheManagerRunsItsBringInCode()
 	{
-		GameObject menu = new GameObject("Menu");
+		GameObject menu = Make("Menu");
 		UIPanelManager manager = menu.AddComponent<UIPanelManager>();
 		UIPanel intro, options;
 		PackedSprite introBackdrop = AddPanel(menu, "Intro", out intro);
@@ -58,15 +69,15 @@ public class EzGuiTests : System.IDisposable
 	[Fact]
 	public void PressedButtonRunsTheMethodItNames()
 	{
-		GameObject pageGo = new GameObject("Page");
+		GameObject pageGo = Make("Page");
 		pageGo.AddComponent<UIPanel>();
 		PanelTechDropdownEntry page = pageGo.AddComponent<PanelTechDropdownEntry>();
 		page.SetPageNumber(3);
-		UIButton button = new GameObject("PageButton").AddComponent<UIButton>();
+		UIButton button = Make("PageButton").AddComponent<UIButton>();
 		button.scriptWithMethodToInvoke = page;
 		button.methodToInvoke = "OnSelect";
 
-		GameObject listener = new GameObject("Listener");
+		GameObject listener = Make("Listener");
 		int selected = -1;
 		Callback<int> onSelected = (ref int number) => selected = number;
 		Messenger<int>.AddListener(listener, "TechPageSelected", onSelected);
@@ -87,14 +98,14 @@ public class EzGuiTests : System.IDisposable
 	[Fact]
 	public void DisabledMultipleInvokeButtonRunsNothingUntilEnabled()
 	{
-		GameObject menu = new GameObject("Menu");
+		GameObject menu = Make("Menu");
 		UIPanelManager manager = menu.AddComponent<UIPanelManager>();
 		UIPanel rebindPanel;
 		PackedSprite backdrop = AddPanel(menu, "Rebind", out rebindPanel);
 		PanelRebindControls rebind = rebindPanel.gameObject.AddComponent<PanelRebindControls>();
 		manager.BringIn(rebindPanel);
 
-		UIButtonMultipleInvoke button = new GameObject("Close").AddComponent<UIButtonMultipleInvoke>();
+		UIButtonMultipleInvoke button = Make("Close").AddComponent<UIButtonMultipleInvoke>();
 		UIButtonMultipleInvoke.InvokeStruct close = new UIButtonMultipleInvoke.InvokeStruct();
 		close.Behavior = rebind;
 		close.Method = "OnDismissPressed";
@@ -117,12 +128,12 @@ public class EzGuiTests : System.IDisposable
 	[Fact]
 	public void LoadingPanelDismissedOnHideLoadingAnnouncesTheEndAndGoes()
 	{
-		GameObject go = new GameObject("Loading");
+		GameObject go = Make("Loading");
 		go.AddComponent<UIPanel>();
 		PanelInitialLoading loading = go.AddComponent<PanelInitialLoading>();
 		loading.m_DestroyDelay = 0.5f;
 
-		GameObject listener = new GameObject("Listener");
+		GameObject listener = Make("Listener");
 		int finished = 0;
 		Callback onFinished = () => finished++;
 		Messenger.AddListener(listener, MsgKeys.LoadingFinished, onFinished);
