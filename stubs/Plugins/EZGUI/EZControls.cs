@@ -9,11 +9,12 @@ public abstract class AutoSpriteControlBase : AutoSpriteBase, IUIObject
 	public SpriteText spriteText;
 	[HideInInspector] public bool m_controlIsEnabled = true;
 	protected bool deleted;
-	protected string m_text = "";
+	[SerializeField] protected string m_text = "";
 	protected IUIContainer m_container;
 	protected EZInputDelegate m_inputDelegate;
 	protected EZValueChangedDelegate m_changeDelegate;
 	protected EZDragDropDelegate m_dragDropDelegate;
+	protected bool m_dragging;
 
 	public virtual bool controlIsEnabled
 	{
@@ -55,11 +56,32 @@ public abstract class AutoSpriteControlBase : AutoSpriteBase, IUIObject
 
 	public void RemoveDragDropDelegate(EZDragDropDelegate del) { m_dragDropDelegate -= del; }
 
-	/// <summary>Hands the pointer to the input delegates and notes a tap (clicked control, selected item) with the scroll list the control is in.</summary>
+	/// <summary>Hands the pointer to the input delegates and notes a tap (clicked control, selected item) with the scroll list the control is in.
+	/// A control with a drag-drop delegate is dragged by DRAG events; the release drops it on its DropTarget, or aborts without one.</summary>
 	public virtual void OnInput(ref POINTER_INFO ptr)
 	{
 		if (ptr.targetObj == null) ptr.targetObj = this;
 		if (m_inputDelegate != null) m_inputDelegate(ref ptr);
+		if (m_dragDropDelegate != null && m_controlIsEnabled)
+		{
+			if (ptr.evt == POINTER_INFO.INPUT_EVENT.DRAG)
+			{
+				if (!m_dragging)
+				{
+					m_dragging = true;
+					m_dragDropDelegate(new EZDragDropParams(EZDragDropEvent.PreStart, this, ptr));
+					m_dragDropDelegate(new EZDragDropParams(EZDragDropEvent.Start, this, ptr));
+				}
+				m_dragDropDelegate(new EZDragDropParams(EZDragDropEvent.Dragging, this, ptr));
+			}
+			else if (m_dragging && (ptr.evt == POINTER_INFO.INPUT_EVENT.RELEASE || ptr.evt == POINTER_INFO.INPUT_EVENT.RELEASE_OFF))
+			{
+				m_dragging = false;
+				bool dropped = DropTarget != null;
+				m_dragDropDelegate(new EZDragDropParams(dropped ? EZDragDropEvent.Drop : EZDragDropEvent.Abort, this, ptr));
+				if (!dropped) m_dragDropDelegate(new EZDragDropParams(EZDragDropEvent.CancelDone, this, ptr));
+			}
+		}
 		if (ptr.evt == POINTER_INFO.INPUT_EVENT.TAP)
 		{
 			UIScrollList list = UIScrollList.FindAbove(transform);
@@ -184,7 +206,7 @@ public class UIStateToggleBtn : AutoSpriteControlBase
 	public string[] states = { "On", "Off" };
 	public MonoBehaviour scriptWithMethodToInvoke;
 	public string methodToInvoke = "";
-	protected int m_curState;
+	[SerializeField] protected int m_curState;
 
 	public int StateNum { get { return m_curState; } }
 
@@ -220,7 +242,7 @@ public class UIRadioBtn : AutoSpriteControlBase
 	public string methodToInvoke = "";
 	public string[] stateLabels = new string[0];
 	public bool defaultValue;
-	protected bool m_value;
+	[SerializeField] protected bool m_value;
 
 	/// <summary>Setting it true clears the other radio buttons under the same parent (the group).</summary>
 	public virtual bool Value
@@ -297,7 +319,7 @@ public class UIPanelTab : UIRadioBtn
 
 public class UIProgressBar : AutoSpriteControlBase
 {
-	protected float m_value;
+	[SerializeField] protected float m_value;
 
 	public float Value
 	{
@@ -309,7 +331,7 @@ public class UIProgressBar : AutoSpriteControlBase
 public class UISlider : AutoSpriteControlBase
 {
 	public float defaultValue;
-	protected float m_value;
+	[SerializeField] protected float m_value;
 
 	public override void Start() { m_value = Mathf.Clamp01(defaultValue); }
 
@@ -336,7 +358,38 @@ public class UITextField : AutoSpriteControlBase, IKeyFocusable
 	protected CommitDelegate m_commitDelegate;
 	protected List<ValidationDelegate> m_validators = new List<ValidationDelegate>();
 
+	public int maxLength;
+
 	public string Content { get { return Text; } }
+
+	/// <summary>Typed characters (from UIManager): each is checked by the validation delegates; a backspace
+	/// deletes, Enter commits. The value-changed delegates hear of a changed text.</summary>
+	internal void TypeKeys(string keys)
+	{
+		string old = Text, text = old;
+		foreach (char c in keys)
+		{
+			if (c == '\n' || c == '\r')
+			{
+				SetTypedText(old, text);
+				old = text;
+				Commit();
+				continue;
+			}
+			string typed = (c == '\b') ? text.Substring(0, System.Math.Max(0, text.Length - 1)) : text + c;
+			int insertion = typed.Length;
+			foreach (ValidationDelegate v in m_validators.ToArray()) typed = v(this, typed, ref insertion) ?? "";
+			if (maxLength <= 0 || typed.Length <= maxLength) text = typed;
+		}
+		SetTypedText(old, text);
+	}
+
+	void SetTypedText(string old, string text)
+	{
+		if (text == old) return;
+		Text = text;
+		CallChangeDelegate();
+	}
 
 	public void SetCommitDelegate(CommitDelegate del) { m_commitDelegate = del; }
 
