@@ -46,6 +46,13 @@ static class HostProgram
 		},
 	};
 
+	// Scenes are not written: a zone that loads gets the objects its scene would hold, by level-name prefix.
+	static readonly (string prefix, string name, string[] components)[] s_zones =
+	{
+		("Zone-MOBA", "GameMode", new[] { "GameModeDOTA" }),
+		("Zone-", "NetworkObject", new[] { "NetworkObject" }),
+	};
+
 	static int Main(string[] args)
 	{
 		string role = args.Length > 0 ? args[0].ToLowerInvariant() : "";
@@ -70,6 +77,8 @@ static class HostProgram
 			}
 			if (types.Count > 0) scene.Add((name, types.ToArray()));
 		}
+		EngineDriver.LevelLoaded = level => EngineDriver.BuildScene(null, s_zones.Where(z => level.StartsWith(z.prefix))
+			.Select(z => (z.name, z.components.Select(FindType).Where(t => t != null).ToArray())).Where(o => o.Item2.Length > 0).ToArray());
 		List<Component> made = new List<Component>();
 		EngineDriver.BuildScene(gos =>
 		{
