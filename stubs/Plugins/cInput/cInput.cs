@@ -144,15 +144,23 @@ public static class cInput
 		KeyCode code;
 		if (TryKeyCode(key, out code))
 			return mode == 0 ? Input.GetKey(code) : mode == 1 ? Input.GetKeyDown(code) : Input.GetKeyUp(code);
+		if (!IsAxis(key) && key != null && key != "None")
+			return mode == 0 ? Input.GetKey(key) : mode == 1 ? Input.GetKeyDown(key) : Input.GetKeyUp(key);
 		return mode == 0 && KeyValue(key) > 0.5f;
 	}
 
-	// A key gives 0 or 1; "Joy1 Axis 3-" gives the named half of a joystick axis.
+	private static bool IsAxis(string key)
+	{
+		return !string.IsNullOrEmpty(key) && key.Contains(" Axis ") && (key.EndsWith("+") || key.EndsWith("-"));
+	}
+
+	// A key or a named button (e.g. "Joystick1Button0") gives 0 or 1; "Joy1 Axis 3-" gives the named half of a joystick axis.
 	private static float KeyValue(string key)
 	{
 		KeyCode code;
 		if (TryKeyCode(key, out code)) return Input.GetKey(code) ? 1f : 0f;
-		if (string.IsNullOrEmpty(key) || key.Length < 2 || (key[key.Length - 1] != '+' && key[key.Length - 1] != '-')) return 0f;
+		if (string.IsNullOrEmpty(key) || key == "None") return 0f;
+		if (!IsAxis(key)) return Input.GetKey(key) ? 1f : 0f;
 		float value;
 		try { value = Input.GetAxisRaw(key.Substring(0, key.Length - 1)); }
 		catch (ArgumentException) { return 0f; }
