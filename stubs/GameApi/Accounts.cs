@@ -1,0 +1,199 @@
+// Stands in for the game's web API server: its catalogue (from gamedata.json) and its accounts, kept in
+// memory and made on first use.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace GameApi
+{
+	/// <summary>A user option or achievement as UserOption reads it; ParentOptionID places a child option.</summary>
+	public class UserOpt
+	{
+		public int OptionID;
+		public DateTime DateObtained = DateTime.MinValue;
+		public int ParentOptionID;
+		public float Progress;
+		public bool Unlocked;
+		public int Count;
+		public string Data;
+	}
+
+	/// <summary>The account record, serialized as the client's UserRecord; the rest is not sent with it.</summary>
+	public class Account
+	{
+		public long EndAccountID;
+		public string Handle;
+		public double IgcBalance;
+		public double PcBalance;
+		public string ImageUrl = string.Empty;
+		public string PlatformUserID;
+		public bool IsAdmin;
+		public bool IsDeveloper;
+		public string AppSettings;
+		public int NumOfLogins;
+		public short Lvl = 1;
+		public int XP;
+		public int CurrentLvlXP;
+		public int NextLvlXP;
+		public int XPCount;
+		public DateTime? XPExpire;
+		public int IgcCount;
+		public DateTime? IgcExpire;
+		public short Rating;
+		public int TimezoneOffset;
+		public short Bonus;
+		public DateTime? LastDailyPlay;
+		public short DailyConsecutive;
+		public string Locale = "en";
+		public JObject CurrencyInfo;
+		public bool PremiumUser;
+		public int? FavoriteWeaponOption;
+		public int? FavoriteDragonOption;
+
+		[JsonIgnore] public List<UserOpt> Options = new List<UserOpt>();
+		[JsonIgnore] public Dictionary<int, int> Masteries = new Dictionary<int, int>();
+		[JsonIgnore] public Dictionary<int, string> Loadouts = new Dictionary<int, string>();
+		[JsonIgnore] public List<JObject> Disciplines = new List<JObject>();
+		[JsonIgnore] public JObject RecentRequests = new JObject();
+		[JsonIgnore] public string MatchToken;
+		[JsonIgnore] public int Matches, Wins, Kills, Deaths, TotalScore;
+
+		public UserOpt Find( int optionID, int parentID )
+		{
+			return Options.FirstOrDefault( o => o.OptionID == optionID && o.ParentOptionID == parentID );
+		}
+
+		public UserOpt FindOrAdd( int optionID, int parentID )
+		{
+			UserOpt uo = Find( optionID, parentID );
+			if( uo == null )
+				Options.Add( uo = new UserOpt { OptionID = optionID, ParentOptionID = parentID } );
+			return uo;
+		}
+
+		/// <summary>Unlocks the option (one more of a repeatable one) with the given progress marker.</summary>
+		public UserOpt Grant( int optionID, int parentID, float progress )
+		{
+			UserOpt uo = FindOrAdd( optionID, parentID );
+			if( !uo.Unlocked )
+				uo.DateObtained = DateTime.UtcNow;
+			uo.Unlocked = true;
+			uo.Count++;
+			uo.Progress = progress;
+			return uo;
+		}
+	}
+
+	public partial class Server
+	{
+		// UserOption progress markers.
+		public const float ProgressCompleted = -1f, ProgressPurchased = -2f, ProgressUsed = -4f;
+
+		private JObject m_Data;
+		private Dictionary<int, JObject> m_Options = new Dictionary<int, JObject>();
+		private Dictionary<long, Account> m_Accounts = new Dictionary<long, Account>();
+		private Dictionary<long, JObject> m_Matches = new Dictionary<long, JObject>();
+		private long m_NextMatchID = 1;
+		private long m_NextTransactionID = 1;
+
+		private void LoadData( string path )
+		{
+			m_Data = JObject.Parse( File.ReadAllText( path ) );
+			foreach( JObject option in m_Data["Options"] )
+				m_Options[(int)option["OptionID"]] = option;
+		}
+
+		/// <summary>The account named by the ID parameter ("ID", "id" or "endAccountID"), made on first use.</summary>
+		public Account Acc( Request req, string name = "ID" )
+		{
+			long id = req.Long( name, req.Long( "endAccountID" ) );
+			if( id <= 0 )
+				throw new ApiError( 10, "Invalid account ID" );
+			return GetAccount( id );
+		}
+
+		public Account GetAccount( long id, string platformUserID = null, string handle = null )
+		{
+			Account acc;
+			if( m_Accounts.TryGetValue( id, out acc ) )
+				return acc;
+			JObject start = (JObject)m_Data["NewAccount"];
+			acc = new Account {
+				EndAccountID = id,
+				Handle = handle ?? "Player" + id,
+				PlatformUserID = platformUserID ?? id.ToString(),
+				IgcBalance = (double)start["IgcBalance"],
+				PcBalance = (double)start["PcBalance"],
+				Rating = (short)start["Rating"],
+				CurrencyInfo = (JObject)start["CurrencyInfo"],
+			};
+			foreach( int optionID in start["UserOptions"] )
+				acc.Grant( optionID, 0, ProgressCompleted );
+			SetLevel( acc );
+			m_Accounts[id] = acc;
+			return acc;
+		}
+
+		public JObject Option( int optionID )
+		{
+			JObject option;
+			if( !m_Options.TryGetValue( optionID, out option ) )
+				throw new ApiError( 2, "Option " + optionID + " not found" );
+			return option;
+		}
+
+		public static double Num( JObject option, string field )
+		{
+			JToken value = option[field];
+			return value == null ? 0 : (double)value;
+		}
+
+		public static bool Flag( JObject option, string field )
+		{
+			JToken value = option[field];
+			return value != null && (bool)value;
+		}
+
+		/// <summary>An Extra value, read as Option.Extras does ("a=b|c"); null when absent.</summary>
+		public static string Extra( JObject option, string key )
+		{
+			foreach( string pair in ((string)option["Extra"] ?? string.Empty).ToLower().Split( '|' ) ) {
+				string[] parts = pair.Split( '=' );
+				if( parts[0] == key.ToLower() )
+					return parts.Length == 2 ? parts[1] : pair;
+			}
+			return null;
+		}
+
+		/// <summary>An option no currency buys: the only kind a client may unlock or count up on its own.</summary>
+		public static bool IsFree( JObject option )
+		{
+			return Num( option, "IgcCost" ) <= 0 && Num( option, "PcCost" ) <= 0 && Num( option, "PcSaleCost" ) <= 0 && Num( option, "IapCost" ) <= 0;
+		}
+
+		/// <summary>Sets Lvl, CurrentLvlXP and NextLvlXP from XP; returns the IGC the levels gained reward.</summary>
+		public double SetLevel( Account acc )
+		{
+			double reward = 0;
+			short before = acc.Lvl;
+			acc.NextLvlXP = 0;
+			foreach( JObject level in m_Data["Levels"].OrderBy( l => (int)l["XP"] ) ) {
+				if( (int)level["XP"] <= acc.XP ) {
+					acc.Lvl = (short)level["Lvl"];
+					acc.CurrentLvlXP = (int)level["XP"];
+					if( acc.Lvl > before )
+						reward += (double)level["IgcReward"];
+				}
+				else {
+					acc.NextLvlXP = (int)level["XP"];
+					break;
+				}
+			}
+			acc.IgcBalance += reward;
+			return reward;
+		}
+	}
+}

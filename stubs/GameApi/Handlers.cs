@@ -1,0 +1,490 @@
+// Stands in for the game's web API server: one handler a path, answering in the shapes QuavaVoAPIModels
+// reads. Game-currency (IGC) purchases spend the account's balance; real-money purchases answer unpaid.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace GameApi
+{
+	public partial class Server
+	{
+		/// <summary>The error code (and Transaction.ResultCode) of a purchase that needs real money.</summary>
+		public const int Unpaid = 402;
+
+		private Dictionary<string, Func<Request, JObject>> m_Handlers;
+
+		private Dictionary<string, Func<Request, JObject>> Handlers()
+		{
+			return new Dictionary<string, Func<Request, JObject>>( StringComparer.OrdinalIgnoreCase ) {
+				["game"] = Game,
+				["account"] = LoadAccount,
+				["account/create"] = CreateAccount,
+				["account/modify"] = ModifyAccount,
+				["account/options"] = r => Ok( new { UserOptions = Acc( r ).Options } ),
+				["account/saveoptions"] = SaveOptions,
+				["account/offlineaction"] = OfflineAction,
+				["account/adddisciplinelog"] = AddDiscipline,
+				["account/combinetier"] = CombineTier,
+				["account/getsocialrequests"] = r => Ok( new { SocialRequests = new object[0] } ),
+				["account/logsocialrequest"] = r => Ok(),
+				["account/acceptsocialrequest"] = r => Ok(),
+				["friends"] = r => Ok( new { FriendInfo = new object[0] } ),
+				["friends/addneighbor"] = r => Ok(),
+				["friends/removeneighbor"] = r => Ok(),
+				["options"] = Options,
+				["news"] = News,
+				["iap/purchase"] = Purchase,
+				["iap/sellback"] = Sellback,
+				["iap/use"] = Use,
+				["iap/init"] = RealMoney,
+				["iap/finalize"] = RealMoney,
+				["iap/verify"] = RealMoney,
+				["iap/refresh"] = RealMoney,
+				["iap/usepromocode"] = r => throw new ApiError( 2, "Unknown promo code" ),
+				["forge/updateforgeloadout"] = r => { Acc( r ).Loadouts[r.Int( "OptionID" )] = r.Get( "Loadout" ); return Ok(); },
+				["forge/autoforgeloadout"] = r => { Account a = Acc( r ); a.Loadouts[r.Int( "OptionID" )] = r.Get( "Loadout" ); return Ok( new { UserOptions = a.Options } ); },
+				["forge/getforgeloadout"] = GetLoadout,
+				["forge/forgeoption"] = ForgeOption,
+				["forge/forgecombinedeductoption"] = r => Deduct( r, r.Int( "optionID" ), Math.Abs( r.Int( "delta", 1 ) ), "Deducted" ),
+				["forge/smeltoption"] = r => Deduct( r, r.Int( "optionIDToSmelt" ), 1, "Smelted" ),
+				["adventure/stagecomplete"] = StageComplete,
+				["adventure/stagecontinue"] = StageContinue,
+				["adventure/stagechest"] = r => Ok( new { AlreadyOpened = false, RewardOptionIDs = new int[0] } ),
+				["adventure/stagerewardcheck"] = r => Ok( new { UserOptions = Acc( r ).Options } ),
+				["adventure/actrewardcheck"] = r => Ok( new { UserOptions = Acc( r ).Options } ),
+				["adventure/awakerestingoption"] = r => Ok( new { OptionIDAwoken = r.Int( "restingOptionID" ) } ),
+				["adventure/requestawakerestingoption"] = r => Ok( new { OptionIDAwoken = r.Int( "restingOptionID" ) } ),
+				["games/dragon/shopdetail"] = ShopDetail,
+				["games/dragon/playerstats"] = PlayerStats,
+				["games/dragon/playermatches"] = PlayerMatches,
+				["games/dragon/playerachievements"] = PlayerAchievements,
+				["games/dragon/match"] = MatchDetail,
+				["games/dragon/leaderboard"] = Leaderboard,
+				["games/dragon/freerotation"] = r => Ok( m_Data["FreeRotation"] ),
+				["metrics/dragon/startmatch"] = r => Ok( new { MatchID = m_NextMatchID++ } ),
+				["metrics/dragon/savematch"] = SaveMatch,
+				["metrics/dragon/playerreport"] = r => Ok(),
+			};
+		}
+
+		private JObject Game( Request r )
+		{
+			JObject answer = Ok( new { GameInfo = m_Data["GameInfo"], ServerUTCTime = DateTime.UtcNow } );
+			if( r.Bool( "GetLevels" ) )
+				answer["Levels"] = m_Data["Levels"];
+			if( r.Bool( "GetMasteryLevels" ) )
+				answer["MasteryLevels"] = m_Data["MasteryLevels"];
+			return answer;
+		}
+
+		private JObject LoadAccount( Request r )
+		{
+			Account a = Acc( r );
+			a.NumOfLogins++;
+			JObject answer = Ok( new { UserInfo = a } );
+			if( r.Bool( "GetOptions" ) )
+				answer["UserOptions"] = JArray.FromObject( a.Options );
+			if( r.Bool( "GetMasteries" ) )
+				answer["UserMasteries"] = JArray.FromObject( a.Masteries.Select( m => new { OptionID = m.Key, XP = m.Value } ) );
+			if( r.Bool( "GetAppointments" ) )
+				answer["UserAppointments"] = new JArray();
+			if( r.Bool( "GetRecentRequests" ) )
+				answer["UserRecentRequests"] = a.RecentRequests;
+			if( r.Bool( "GetStreamLockouts" ) )
+				answer["UserStreamLockouts"] = new JArray();
+			if( r.Bool( "GetDisciplines" ) )
+				answer["UserDisciplines"] = new JArray( a.Disciplines.Where( d => (DateTime)d["DisciplineEndDate"] > DateTime.UtcNow ) );
+			if( r.Bool( "GetForgeLoadouts" ) )
+				answer["UserForgeLoadouts"] = JArray.FromObject( a.Loadouts.Select( l => new { OptionID = l.Key, Loadout = l.Value } ) );
+			return answer;
+		}
+
+		private JObject CreateAccount( Request r )
+		{
+			string platformUserID = r.Get( "PlatformUserID" );
+			if( string.IsNullOrEmpty( platformUserID ) )
+				throw new ApiError( 10, "PlatformUserID missing" );
+			Account a = m_Accounts.Values.FirstOrDefault( x => x.PlatformUserID == platformUserID );
+			bool isNew = a == null;
+			if( isNew ) {
+				string handle = r.Get( "Handle64" );
+				handle = string.IsNullOrEmpty( handle ) ? null : System.Text.Encoding.UTF8.GetString( Convert.FromBase64String( handle ) );
+				a = GetAccount( m_Accounts.Keys.DefaultIfEmpty( 0 ).Max() + 1, platformUserID, handle );
+				a.ImageUrl = r.Get( "ImageUrl", a.ImageUrl );
+				a.Locale = r.Get( "Locale", a.Locale );
+			}
+			return Ok( new { EndAccountID = a.EndAccountID, IsNew = isNew, UserInfo = r.Bool( "GetRecord" ) ? a : null, UserOptions = a.Options } );
+		}
+
+		/// <summary>Anyone may set AppSettings and Handle; progression fields only from the Server agent.</summary>
+		private JObject ModifyAccount( Request r )
+		{
+			Account a = Acc( r );
+			a.AppSettings = r.Get( "AppSettings", a.AppSettings );
+			a.Handle = r.Get( "Handle", a.Handle );
+			short before = a.Lvl;
+			if( r.IsServer ) {
+				a.XP = r.Int( "XP", a.XP );
+				a.XPCount = r.Int( "XPCount", a.XPCount );
+				a.IgcCount = r.Int( "IgcCount", a.IgcCount );
+				a.Rating = (short)r.Int( "Rating", a.Rating );
+				SetLevel( a );
+			}
+			return Ok( new { UserInfo = a, DidLevelUp = a.Lvl > before } );
+		}
+
+		/// <summary>
+		/// Stores what the client saves, so a later load reads it back. An option that some currency buys
+		/// is not unlocked or counted up this way: only a purchase does that.
+		/// </summary>
+		private JObject SaveOptions( Request r )
+		{
+			Account a = Acc( r );
+			JToken saved = ReadPayload( r.Get( "UserOptions" ) );
+			foreach( UserOpt s in saved?.ToObject<List<UserOpt>>() ?? new List<UserOpt>() ) {
+				JObject option;
+				if( !m_Options.TryGetValue( s.OptionID, out option ) )
+					continue;
+				UserOpt uo = a.Find( s.OptionID, s.ParentOptionID );
+				bool free = IsFree( option );
+				if( !free && (uo == null || !uo.Unlocked) )
+					continue;
+				uo = uo ?? a.FindOrAdd( s.OptionID, s.ParentOptionID );
+				if( s.Unlocked && !uo.Unlocked )
+					uo.DateObtained = DateTime.UtcNow;
+				uo.Unlocked = s.Unlocked;
+				uo.Count = free ? s.Count : Math.Min( s.Count, uo.Count );
+				uo.Progress = s.Progress;
+				uo.Data = s.Data;
+			}
+			return Ok( new { UserOptions = a.Options } );
+		}
+
+		/// <summary>oAction: 0 single-player start, 1 finish, 2 achievement, 3 multiplayer finish, 4 honor,
+		/// 5 daily game, 6 combine tech, 7 end tech combine, 8 collect forge element.</summary>
+		private JObject OfflineAction( Request r )
+		{
+			Account a = Acc( r );
+			double igc = 0;
+			int xp = 0;
+			switch( r.Int( "oAction", -1 ) ) {
+			case 0:
+				a.MatchToken = Guid.NewGuid().ToString( "N" );
+				break;
+			case 1:
+				if( a.MatchToken == null || r.Get( "token" ) != a.MatchToken )
+					throw new ApiError( 11, "No single-player match started" );
+				a.MatchToken = null;
+				igc = r.Bool( "won" ) ? 50 : 10;
+				xp = r.Bool( "won" ) ? 100 : 25;
+				break;
+			case 2:
+				JObject batch = (JObject)ReadPayload( r.Get( "oBatch" ) ) ?? new JObject { [r.Get( "optionID", "0" )] = 1 };
+				foreach( JProperty entry in batch.Properties() ) {
+					JObject option = Option( int.Parse( entry.Name ) );
+					if( !IsFree( option ) )
+						throw new ApiError( Unpaid, "Option " + entry.Name + " is not an achievement" );
+					UserOpt uo = a.Find( int.Parse( entry.Name ), 0 );
+					if( uo == null || !uo.Unlocked )
+						igc += Num( option, "IgcReward" );
+					if( uo == null || !uo.Unlocked || Flag( option, "IsRepeatable" ) )
+						a.Grant( int.Parse( entry.Name ), 0, ProgressCompleted );
+				}
+				break;
+			case 3:
+				JObject player = m_Matches.TryGetValue( r.Long( "matchID" ), out JObject match ) ? match["Players"]?.FirstOrDefault( p => (long)p["ID"] == a.EndAccountID ) as JObject : null;
+				if( player == null )
+					throw new ApiError( 12, "Not in that match" );
+				return Ok( new { Igc = (double)player["Igc"], XP = (int)player["Xp"], UserOptions = a.Options } );
+			case 4:
+				GetAccount( r.Long( "targetAccountID" ) ).Grant( r.Int( "optionID" ), 0, ProgressCompleted );
+				break;
+			case 5:
+				if( a.LastDailyPlay.HasValue && a.LastDailyPlay.Value.Date == DateTime.UtcNow.Date )
+					throw new ApiError( 13, "Daily game already played today" );
+				a.DailyConsecutive = (short)(a.LastDailyPlay.HasValue && a.LastDailyPlay.Value.Date == DateTime.UtcNow.Date.AddDays( -1 ) ? a.DailyConsecutive + 1 : 1);
+				a.LastDailyPlay = DateTime.UtcNow;
+				igc = 25 * a.DailyConsecutive;
+				a.IgcBalance += igc;
+				// The client reads the streak from MatchToken's length.
+				return Ok( new { Igc = igc, XP = 0, MatchToken = new string( '*', a.DailyConsecutive ), UserOptions = a.Options } );
+			case 6:
+				int[] techs = { r.Int( "TechID0" ), r.Int( "TechID1" ), r.Int( "TechID2" ) };
+				string result = Extra( Option( techs[0] ), "combine" );
+				if( result == null || techs.Any( t => (a.Find( t, 0 )?.Count ?? 0) < techs.Count( u => u == t ) ) )
+					throw new ApiError( 14, "Cannot combine those" );
+				foreach( int t in techs )
+					a.Find( t, 0 ).Count--;
+				a.Grant( int.Parse( result ), 0, ProgressCompleted );
+				break;
+			case 7:
+			case 8:
+				break;
+			default:
+				throw new ApiError( 15, "Unknown oAction" );
+			}
+			a.IgcBalance += igc;
+			a.XP += xp;
+			SetLevel( a );
+			return Ok( new { Igc = igc, XP = xp, MatchToken = a.MatchToken, UserOptions = a.Options } );
+		}
+
+		private JObject AddDiscipline( Request r )
+		{
+			Account a = Acc( r );
+			a.Disciplines.Add( new JObject {
+				["DisciplineAction"] = r.Int( "DisciplineAction" ),
+				["DisciplineEndDate"] = DateTime.UtcNow.AddMinutes( r.Int( "BanTimeMinutes" ) ),
+				["DisciplineMessage"] = r.Get( "BanMessage", string.Empty ),
+			} );
+			return Ok();
+		}
+
+		/// <summary>Two of an option with a "combine=ID" extra make one of that ID.</summary>
+		private JObject CombineTier( Request r )
+		{
+			Account a = Acc( r );
+			int optionID = r.Int( "CombineTierOptionID" ), parentID = r.Int( "ParentOptionID" );
+			string result = Extra( Option( optionID ), "combine" );
+			UserOpt uo = a.Find( optionID, parentID );
+			if( result == null || uo == null || uo.Count < 2 )
+				throw new ApiError( 14, "Nothing to combine" );
+			uo.Count -= 2;
+			a.Grant( int.Parse( result ), parentID, ProgressCompleted );
+			return Ok( new { Result = "Combined", ResultOptionID = int.Parse( result ), UserOptions = a.Options } );
+		}
+
+		private JObject Options( Request r )
+		{
+			string[] types = r.Get( "Category", string.Empty ).Split( ',', StringSplitOptions.RemoveEmptyEntries );
+			JArray options = new JArray( m_Options.Values.Where( o => types.Length == 0 || types.Contains( (string)o["Type"], StringComparer.OrdinalIgnoreCase ) ) );
+			return Ok( new { Options = options, Hash = m_Options.Count.ToString() } );
+		}
+
+		private JObject News( Request r )
+		{
+			IEnumerable<JToken> items = m_Data["News"];
+			if( r.Get( "Category" ) != null )
+				items = items.Where( n => string.Equals( (string)n["Category"], r.Get( "Category" ), StringComparison.OrdinalIgnoreCase ) );
+			if( r.Get( "NewsID" ) != null )
+				items = items.Where( n => (int)n["NewsID"] == r.Int( "NewsID" ) );
+			if( r.Get( "Featured" ) != null )
+				items = items.Where( n => (bool)n["IsFeatured"] == r.Bool( "Featured" ) );
+			return Ok( new { NewsItems = items.Take( r.Int( "MaxResults", int.MaxValue ) ) } );
+		}
+
+		private JObject Transaction( double igc, int optionID )
+		{
+			return JObject.FromObject( new { TransactionID = m_NextTransactionID++, CurrencyType = 0, ResultCode = 0, IgcAmount = igc, PcAmount = 0,
+				Unlocks = new Dictionary<string, int> { [optionID.ToString()] = 1 }, Unlocked = new Dictionary<string, int> { [optionID.ToString()] = 1 } } );
+		}
+
+		/// <summary>
+		/// pAgent IgcStore buys with the account's game currency. Any other store (PcStore: premium
+		/// currency bought with real money) answers unpaid.
+		/// </summary>
+		private JObject Purchase( Request r )
+		{
+			Account a = Acc( r );
+			int optionID = r.Int( "OptionID" ), parentID = r.Int( "ParentOptionID" );
+			JObject option = Option( optionID );
+			if( !string.Equals( r.Get( "pAgent" ), "IgcStore", StringComparison.OrdinalIgnoreCase ) )
+				return RealMoney( r );
+			double cost = Num( option, "IgcCost" );
+			if( cost <= 0 )
+				throw new ApiError( 2, "Option " + optionID + " is not sold for " + m_Data["GameInfo"]["IgcName"] );
+			UserOpt owned = a.Find( optionID, parentID );
+			int maxCount = (int)Num( option, "MaxCount" );
+			if( owned != null && owned.Unlocked && (!Flag( option, "IsRepeatable" ) || (maxCount > 0 && owned.Count >= maxCount)) )
+				throw new ApiError( 4, "Already owned" );
+			if( a.IgcBalance < cost )
+				throw new ApiError( 3, "Not enough " + m_Data["GameInfo"]["IgcName"] );
+			a.IgcBalance -= cost;
+			a.Grant( optionID, parentID, ProgressPurchased );
+			return Ok( new { UserOptions = a.Options, Transaction = Transaction( -cost, optionID ) } );
+		}
+
+		/// <summary>Real-money purchases (iap/init, finalize, verify, refresh, PcStore): no payment is ever taken, so unpaid.</summary>
+		private JObject RealMoney( Request r )
+		{
+			JObject answer = Fail( Unpaid, "Payment required: this server takes no payments" );
+			answer["Transaction"] = JObject.FromObject( new { TransactionID = -1, CurrencyType = 1, ResultCode = Unpaid, IgcAmount = 0, PcAmount = 0 } );
+			return answer;
+		}
+
+		/// <summary>An owned option with a "sellback=N" extra gives one back for N game currency.</summary>
+		private JObject Sellback( Request r )
+		{
+			Account a = Acc( r );
+			int optionID = r.Int( "OptionID" ), parentID = r.Int( "ParentOptionID" );
+			string refund = Extra( Option( optionID ), "sellback" );
+			UserOpt uo = a.Find( optionID, parentID );
+			if( refund == null || uo == null || !uo.Unlocked || uo.Count < 1 )
+				throw new ApiError( 2, "Cannot sell that back" );
+			uo.Unlocked = --uo.Count > 0;
+			a.IgcBalance += double.Parse( refund );
+			return Ok( new { UserOptions = a.Options, Transaction = Transaction( double.Parse( refund ), optionID ) } );
+		}
+
+		private JObject Use( Request r )
+		{
+			Account a = Acc( r );
+			int optionID = r.Int( "OptionID" );
+			UserOpt uo = a.Find( optionID, r.Int( "ParentOptionID" ) );
+			if( !Flag( Option( optionID ), "IsRepeatable" ) || uo == null || uo.Count < 1 )
+				throw new ApiError( 2, "Nothing to use" );
+			uo.Count--;
+			uo.Progress = ProgressUsed;
+			return Ok( new { UserOptions = a.Options, Transaction = Transaction( 0, optionID ) } );
+		}
+
+		private JObject GetLoadout( Request r )
+		{
+			int optionID = r.Int( "optionID" );
+			string loadout;
+			Acc( r ).Loadouts.TryGetValue( optionID, out loadout );
+			return Ok( new { OptionID = optionID, Loadout = loadout } );
+		}
+
+		/// <summary>Changes an option's count by delta; only options no currency buys may be counted up.</summary>
+		private JObject ForgeOption( Request r )
+		{
+			Account a = Acc( r );
+			int optionID = r.Int( "optionID" ), delta = r.Int( "delta" );
+			if( delta > 0 && !IsFree( Option( optionID ) ) )
+				throw new ApiError( Unpaid, "Option " + optionID + " must be bought" );
+			UserOpt uo = a.FindOrAdd( optionID, 0 );
+			if( uo.Count + delta < 0 )
+				throw new ApiError( 3, "Not enough of option " + optionID );
+			uo.Count += delta;
+			uo.Unlocked = uo.Count > 0;
+			uo.Progress = ProgressCompleted;
+			if( !string.IsNullOrEmpty( r.Get( "extra" ) ) )
+				uo.Data = r.Get( "extra" );
+			return Ok( new { OptionID = optionID, NewCount = uo.Count } );
+		}
+
+		private JObject Deduct( Request r, int optionID, int count, string result )
+		{
+			Account a = Acc( r );
+			UserOpt uo = a.Find( optionID, 0 );
+			if( uo == null || uo.Count < count )
+				throw new ApiError( 3, "Not enough of option " + optionID );
+			uo.Count -= count;
+			uo.Unlocked = uo.Count > 0;
+			return Ok( new { Result = result, ResultOptionID = optionID, UserOptions = a.Options } );
+		}
+
+		private JObject StageComplete( Request r )
+		{
+			Account a = Acc( r );
+			JObject stage = m_Options.Values.FirstOrDefault( o => (string)o["Type"] == "stage" && Extra( o, "act" ) == r.Get( "act" ) && Extra( o, "stage" ) == r.Get( "stage" ) );
+			if( stage == null )
+				throw new ApiError( 2, "No such stage" );
+			UserOpt uo = a.Find( (int)stage["OptionID"], (int)Num( stage, "ParentOptionID" ) );
+			bool already = uo != null && uo.Unlocked;
+			uo = a.Grant( (int)stage["OptionID"], (int)Num( stage, "ParentOptionID" ), ProgressCompleted );
+			int igc = already ? 0 : (int)Num( stage, "IgcReward" ), xp = already ? 10 : 50;
+			a.IgcBalance += igc;
+			a.XP += xp;
+			SetLevel( a );
+			return Ok( new { AlreadyComplete = already, XpReward = xp, IgcReward = igc, UpdatedData = uo.Data, ExtraRewards = new int[0] } );
+		}
+
+		/// <summary>A continue costs option 4513's premium-currency price from the account's balance.</summary>
+		private JObject StageContinue( Request r )
+		{
+			Account a = Acc( r );
+			double cost = Num( Option( 4513 ), "PcCost" );
+			if( a.PcBalance < cost )
+				throw new ApiError( 3, "Not enough premium currency" );
+			a.PcBalance -= cost;
+			return Ok();
+		}
+
+		private JObject ShopDetail( Request r )
+		{
+			int optionID = r.Int( "optionID", -1 );
+			return Ok( new { Details = m_Data["ShopDetails"].Where( d => optionID < 0 || (int)d["OptionID"] == optionID ) } );
+		}
+
+		private JObject PlayerStats( Request r )
+		{
+			Account a = Acc( r, "endAccountID" );
+			return Ok( new { Stats = new { a.EndAccountID, KillsPlayer = a.Kills, DeathsTotal = a.Deaths, DeathsPlayer = a.Deaths, a.Matches, a.Wins, a.TotalScore,
+				KdRatio = a.Deaths == 0 ? a.Kills : (decimal)a.Kills / a.Deaths, WinRatio = a.Matches == 0 ? 0 : (decimal)a.Wins / a.Matches,
+				AvgScore = a.Matches == 0 ? 0 : a.TotalScore / a.Matches } } );
+		}
+
+		private IEnumerable<Tuple<JObject, JObject>> MatchesOf( long id )
+		{
+			foreach( JObject match in m_Matches.Values )
+				foreach( JObject player in match["Players"] ?? new JArray() )
+					if( (long)player["ID"] == id )
+						yield return Tuple.Create( match, player );
+		}
+
+		private JObject PlayerMatches( Request r )
+		{
+			Account a = Acc( r, "endAccountID" );
+			return Ok( new { Matches = MatchesOf( a.EndAccountID ).Select( m => new { MatchID = (long)m.Item1["MatchID"], TimeEnded = (DateTime)m.Item1["TimeEnded"],
+				MatchLength = (double)m.Item1["Length"], WinningTeam = (int)m.Item1["WinningTeam"], Conceded = (bool)m.Item1["Conceded"], Team = (int)m.Item2["Team"],
+				Score = (int)m.Item2["Score"], IgcReward = (double)m.Item2["Igc"] } ) } );
+		}
+
+		private JObject PlayerAchievements( Request r )
+		{
+			Account a = Acc( r, "endAccountID" );
+			return Ok( new { Achievements = m_Options.Values.Where( o => (string)o["Type"] == "achievement" ).Select( o => {
+				UserOpt uo = a.Find( (int)o["OptionID"], 0 );
+				return new { OptionID = (int)o["OptionID"], IsRepeatable = Flag( o, "IsRepeatable" ), AchievementAmount = (int)Num( o, "AchievementAmount" ),
+					IgcReward = Num( o, "IgcReward" ), DateObtained = uo != null && uo.Unlocked ? uo.DateObtained : (DateTime?)null,
+					Progress = uo == null ? 0 : (int)uo.Progress, Unlocks = uo == null || !uo.Unlocked ? 0 : Math.Max( 1, uo.Count ) };
+			} ) } );
+		}
+
+		private JObject MatchDetail( Request r )
+		{
+			JObject match;
+			if( !m_Matches.TryGetValue( r.Long( "matchID" ), out match ) )
+				throw new ApiError( 2, "No such match" );
+			Func<int, IEnumerable<object>> team = t => match["Players"].Where( p => (int)p["Team"] == t ).Select( p => new { Handle = (string)p["Handle"] ?? string.Empty,
+				Rating = (short)p["Rating"], Lvl = (short)p["Lvl"], MatchRank = (int)p["Rank"], Score = (int)p["Score"], ShipOptionID = (int)p["Ship"],
+				WeaponOptionID = (int)p["Weapon"], ShipMasteryLevel = (int)p["ShipMastery"], WeaponMasteryLevel = (int)p["WeaponMastery"], Afk = (short)p["Afk"] } );
+			return Ok( new { Match = new { MatchID = (long)match["MatchID"], TimeEnded = (DateTime)match["TimeEnded"], MatchLength = (double)match["Length"],
+				WinningTeam = (int)match["WinningTeam"], Conceded = (bool)match["Conceded"] }, Team0 = team( 0 ), Team1 = team( 1 ), MvpID = 0 } );
+		}
+
+		private JObject Leaderboard( Request r )
+		{
+			int rank = 0;
+			return Ok( new { Leaders = m_Accounts.Values.OrderByDescending( a => a.Rating ).Take( 100 ).Select( a => new { Rank = ++rank, a.Handle,
+				KillsPlayer = a.Kills, DeathsTotal = a.Deaths, a.Matches, a.Wins, a.Rating } ).ToList() } );
+		}
+
+		/// <summary>The game server's match record: rewards and rating go to the players' accounts. Server agent only.</summary>
+		private JObject SaveMatch( Request r )
+		{
+			if( !r.IsServer )
+				throw new ApiError( 403, "Only the game server saves matches" );
+			JObject match = JObject.Parse( r.Get( "match", "{}" ) );
+			match["TimeEnded"] = DateTime.UtcNow;
+			m_Matches[(long)match["MatchID"]] = match;
+			foreach( JObject p in match["Players"] ?? new JArray() ) {
+				if( (long)p["ID"] <= 0 || (bool)p["IsBot"] )
+					continue;
+				Account a = GetAccount( (long)p["ID"] );
+				a.IgcBalance += (double)p["Igc"];
+				a.XP += (int)p["Xp"];
+				a.Rating += (short)p["RatingDelta"];
+				a.Matches++;
+				a.Wins += (int)p["Team"] == (int)match["WinningTeam"] ? 1 : 0;
+				a.TotalScore += (int)p["Score"];
+				SetLevel( a );
+			}
+			return Ok();
+		}
+	}
+}
