@@ -202,7 +202,7 @@ namespace UnityEngine
 			LevelLoaded?.Invoke(name);
 			if (op != null) op.m_isDone = true;
 			foreach (MonoBehaviour mb in Behaviours())
-				if (MonoBehaviour.HasMessage(mb.GetType(), "OnLevelWasLoaded")) mb.CallMessage("OnLevelWasLoaded", index, true);
+				if (MonoBehaviour.HasMessage(mb.GetType(), "OnLevelWasLoaded", true)) mb.CallMessage("OnLevelWasLoaded", index, true);
 		}
 	}
 }

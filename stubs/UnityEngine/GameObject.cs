@@ -174,7 +174,7 @@ namespace UnityEngine
 			if (!activeInHierarchy) return false;
 			bool any = false;
 			foreach (Component c in m_components.ToArray())
-				if (c is MonoBehaviour mb && Alive(mb) && MonoBehaviour.HasMessage(mb.GetType(), methodName))
+				if (c is MonoBehaviour mb && Alive(mb) && MonoBehaviour.HasMessage(mb.GetType(), methodName, true))
 				{
 					any = true;
 					mb.CallMessage(methodName, value, true);

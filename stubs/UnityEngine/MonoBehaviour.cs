@@ -13,28 +13,27 @@ namespace UnityEngine
 		public bool useGUILayout { get; set; } = true;
 		public static void print(object message) { Debug.Log(message); }
 
-		static readonly Dictionary<(Type, string), MethodInfo> s_methods = new Dictionary<(Type, string), MethodInfo>();
-		internal static MethodInfo FindMethod(Type type, string name)
+		static readonly Dictionary<(Type, string, bool), MethodInfo> s_methods = new Dictionary<(Type, string, bool), MethodInfo>();
+		// The most derived method of that name, private ones included. Messages the engine sends take no parameter
+		// (Unity skips an `Update(float)`); SendMessage and by-name coroutines also take a one-parameter method.
+		internal static MethodInfo FindMethod(Type type, string name, bool withArg)
 		{
 			lock (s_methods)
 			{
-				if (s_methods.TryGetValue((type, name), out MethodInfo found)) return found;
-				for (Type t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
-				{
+				if (s_methods.TryGetValue((type, name, withArg), out MethodInfo found)) return found;
+				for (Type t = type; t != null && t != typeof(MonoBehaviour) && found == null; t = t.BaseType)
 					foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-						if (m.Name == name && m.GetParameters().Length <= 1 && !m.ContainsGenericParameters) { found = m; break; }
-					if (found != null) break;
-				}
-				s_methods[(type, name)] = found;
+						if (m.Name == name && m.GetParameters().Length <= (withArg ? 1 : 0) && !m.ContainsGenericParameters) { found = m; break; }
+				s_methods[(type, name, withArg)] = found;
 				return found;
 			}
 		}
-		internal static bool HasMessage(Type type, string name) { return FindMethod(type, name) != null; }
+		internal static bool HasMessage(Type type, string name, bool withArg = false) { return FindMethod(type, name, withArg) != null; }
 
 		// Calls a message by name; an exception is logged, as Unity does, and the frame goes on.
 		internal object CallMessage(string name, object arg, bool hasArg)
 		{
-			MethodInfo m = FindMethod(GetType(), name);
+			MethodInfo m = FindMethod(GetType(), name, hasArg);
 			if (m == null) return null;
 			ParameterInfo[] ps = m.GetParameters();
 			object[] args = ps.Length == 0 ? null : new object[] { hasArg || !ps[0].ParameterType.IsValueType ? arg : Activator.CreateInstance(ps[0].ParameterType) };
@@ -62,7 +61,7 @@ namespace UnityEngine
 		public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
 		public Coroutine StartCoroutine(string methodName, object value)
 		{
-			MethodInfo m = FindMethod(GetType(), methodName);
+			MethodInfo m = FindMethod(GetType(), methodName, true);
 			if (m == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
 			IEnumerator e = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new object[] { value });
 			return StartCoroutine(e, methodName);
