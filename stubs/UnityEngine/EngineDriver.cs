@@ -122,6 +122,7 @@ namespace UnityEngine
 			foreach (KeyValuePair<Object, float> d in s_destroys.ToArray())
 				if (d.Value <= Time.time) { s_destroys.Remove(d); DestroyNow(d.Key); }
 			while (s_loads.Count > 0) { var l = s_loads[0]; s_loads.RemoveAt(0); DoLoad(l.name, l.index, l.additive, l.op); }
+			Input.EndFrame();
 			if (Application.s_quit) SendQuit();
 		}
 

@@ -16,7 +16,7 @@ namespace UnityEngine
 
 	public sealed partial class Input
 	{
-		/// <summary>Keys, mouse buttons and named buttons held down (the host/tests set these).</summary>
+		/// <summary>Keys, mouse buttons (Mouse0..) and named buttons held, gone down or come up this frame (the host/tests set these; down/up and inputString last one frame).</summary>
 		public static readonly HashSet<KeyCode> KeysHeld = new HashSet<KeyCode>();
 		public static readonly HashSet<KeyCode> KeysDown = new HashSet<KeyCode>();
 		public static readonly HashSet<KeyCode> KeysUp = new HashSet<KeyCode>();
@@ -55,6 +55,9 @@ namespace UnityEngine
 		public static float GetAxisRaw(string axisName) { return GetAxis(axisName); }
 		public static string[] GetJoystickNames() { return new string[0]; }
 		public static void ResetInputAxes() { Axes.Clear(); }
+
+		// A key or button goes down (or up) for one frame, as in Unity; held ones stay until the host or tests lift them.
+		internal static void EndFrame() { KeysDown.Clear(); KeysUp.Clear(); ButtonsDown.Clear(); ButtonsUp.Clear(); inputString = ""; }
 
 		internal static void ResetState()
 		{
