@@ -65,6 +65,10 @@ static class HostProgram
 		int fi = Array.IndexOf(args, "-frames");
 		if (fi >= 0 && fi + 1 < args.Length && !int.TryParse(args[fi + 1], out frames)) frames = -1;
 
+		// Each program keeps its own PlayerPrefs and saved files, as separate Unity players would.
+		if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH")))
+			Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ProgramPlayer", role));
+		Console.CancelKeyPress += (s, e) => { e.Cancel = true; Application.Quit(); };
 		List<(string, Type[])> scene = new List<(string, Type[])>();
 		foreach (var (name, components) in s_scenes[role])
 		{

@@ -5,6 +5,7 @@ using Xunit;
 // Every test class drives the one static engine scene, so tests run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
+[Collection("Engine")]
 public class EngineTests : System.IDisposable
 {
 	public EngineTests() { EngineDriver.Reset(); }
