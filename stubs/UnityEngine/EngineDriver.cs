@@ -57,6 +57,17 @@ namespace UnityEngine
 			return made.ToArray();
 		}
 
+		/// <summary>A prefab asset: an object outside the scene, never woken, updated or unloaded, that Instantiate copies
+		/// into the scene. It is also what Resources.Load(name) returns. Give it children made by Prefab too.</summary>
+		public static GameObject Prefab(string name, params Type[] components)
+		{
+			GameObject go = new GameObject(name, true);
+			s_objects.Remove(go);
+			foreach (Type t in components) go.AddComponent(t);
+			Resources.Assets[name] = go;
+			return go;
+		}
+
 		/// <summary>Runs one frame of dt seconds (scaled by Time.timeScale); realtimeSinceStartup moves by dt too.</summary>
 		public static void Step(float dt) { Frame(dt, true); }
 
@@ -87,6 +98,7 @@ namespace UnityEngine
 			s_objects.Clear(); s_coroutines.Clear(); s_invokes.Clear(); s_destroys.Clear(); s_loads.Clear();
 			s_quitSent = false;
 			Levels.Clear();
+			Resources.Assets.Clear();
 			LevelLoaded = null;
 			Time.ResetTime();
 			Application.ResetState();

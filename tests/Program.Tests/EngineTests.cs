@@ -78,7 +78,7 @@ public class EngineTests : System.IDisposable
 	[Fact]
 	public void cInputDemoBossFiresAVolleyOfClonesEveryOneAndAHalfSeconds()
 	{
-		GameObject bullet = new GameObject("Bullet");
+		GameObject bullet = EngineDriver.Prefab("Bullet");
 		GameObject player = new GameObject("Player");
 		player.transform.position = new Vector3(0f, 0f, 50f);
 		cInputDemoBoss boss = new GameObject("Boss", typeof(MeshRenderer), typeof(cInputDemoBoss)).GetComponent<cInputDemoBoss>();
