@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using VectorExtension;
 
 using DataMap = System.Collections.Generic.Dictionary<string, object>;
-using MatchStats = System.Collections.Generic.Dictionary< string, System.Collections.Generic.Dictionary<string, UInt64> >;
+using MatchStats = System.Collections.Generic.Dictionary< string, System.Collections.Generic.Dictionary<string, System.UInt64> >;
 
 /// <summary>
 /// Shown after a match with the earned XP and IGC. Skip sends response 0, and every choice ends by

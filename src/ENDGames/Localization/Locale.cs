@@ -26,3 +26,7 @@ namespace ENDGames.Localization
 namespace QuavaVo.Localization
 {
 }
+
+namespace LibQuavaVo.Localization
+{
+}
