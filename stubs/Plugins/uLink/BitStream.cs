@@ -84,7 +84,7 @@ namespace uLink
 		#region wire format
 
 		enum Tag : byte { Null, Bool, Byte, SByte, Short, UShort, Int, UInt, Long, ULong, Float, Double, String, Char,
-			Bytes, Array, Vector2, Vector3, Quaternion, Color, ViewID, Player, Stream, Peer, Enum, Fields }
+			Bytes, Array, Vector2, Vector3, Quaternion, Color, ViewID, Player, Stream, Peer, Enum, Fields, DateTime }
 
 		internal static void WriteValue(BinaryWriter w, object v)
 		{
@@ -105,6 +105,7 @@ namespace uLink
 				case double d: w.Write((byte)Tag.Double); w.Write(d); return;
 				case string s: w.Write((byte)Tag.String); w.Write(s); return;
 				case char c: w.Write((byte)Tag.Char); w.Write(c); return;
+				case DateTime dt: w.Write((byte)Tag.DateTime); w.Write(dt.ToBinary()); return;
 				case byte[] bytes: w.Write((byte)Tag.Bytes); w.Write(bytes.Length); w.Write(bytes); return;
 				case Vector2 v2: w.Write((byte)Tag.Vector2); w.Write(v2.x); w.Write(v2.y); return;
 				case Vector3 v3: w.Write((byte)Tag.Vector3); w.Write(v3.x); w.Write(v3.y); w.Write(v3.z); return;
@@ -145,6 +146,7 @@ namespace uLink
 				case Tag.Double: return r.ReadDouble();
 				case Tag.String: return r.ReadString();
 				case Tag.Char: return r.ReadChar();
+				case Tag.DateTime: return DateTime.FromBinary(r.ReadInt64());
 				case Tag.Bytes: return r.ReadBytes(r.ReadInt32());
 				case Tag.Vector2: return new Vector2(r.ReadSingle(), r.ReadSingle());
 				case Tag.Vector3: return new Vector3(r.ReadSingle(), r.ReadSingle(), r.ReadSingle());
