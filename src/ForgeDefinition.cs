@@ -44,6 +44,12 @@ public class ForgeDefinition : MonoBehaviour
 		public float Value;
 	}
 
+	/// <summary>
+	/// A combine takes MAX copies of a weapon: the lobby asks for it when the option holds that many,
+	/// and its ForgeCombineOption delta is -MAX.
+	/// </summary>
+	public enum ForgeElements { MAX = 3 }
+
 	public float m_MinutesToUpgrade;
 	/// <summary>
 	/// The default is 60 * 4 = 240 minutes, so a mobile forge takes four hours unless set otherwise
