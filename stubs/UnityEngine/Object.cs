@@ -87,6 +87,7 @@ namespace UnityEngine
 			clone.name = srcGo.name + "(Clone)";
 			foreach (KeyValuePair<object, object> kv in map)
 				if (kv.Key is Component c && !(c is Transform)) CopyFields(c, kv.Value, map);
+			if (srcGo.transform.parent != null) { clone.transform.position = srcGo.transform.position; clone.transform.rotation = srcGo.transform.rotation; }
 			if (parent != null) clone.transform.SetParent(parent, false);
 			if (position.HasValue) clone.transform.position = position.Value;
 			if (rotation.HasValue) clone.transform.rotation = rotation.Value;
