@@ -25,7 +25,9 @@ namespace UnityEngine
 		public WWW(string url, byte[] postData, Dictionary<string, string> headers)
 		{
 			this.url = url;
-			HttpRequestMessage req = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, url);
+			HttpRequestMessage req;
+			try { req = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, url); }
+			catch (Exception e) { m_error = e.Message; m_task = Task.CompletedTask; return; }
 			string contentType = "application/x-www-form-urlencoded";
 			if (postData != null) req.Content = new ByteArrayContent(postData);
 			if (headers != null)
