@@ -1,5 +1,5 @@
 // Stands in for UnityEngine.WWW and WWWForm: real HTTP through HttpClient (GET, or POST with form fields or bytes and
-// headers); usable with `using` and as a coroutine yield instruction. Also Security and Caching (plain).
+// headers), or a local file:// read; usable with `using` and as a coroutine yield instruction. Also Security and Caching (plain).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -25,6 +25,13 @@ namespace UnityEngine
 		public WWW(string url, byte[] postData, Dictionary<string, string> headers)
 		{
 			this.url = url;
+			if (url != null && url.StartsWith("file://", StringComparison.OrdinalIgnoreCase))
+			{
+				string path = Uri.UnescapeDataString(url.Substring(7));
+				while (path.StartsWith("//")) path = path.Substring(1);
+				m_task = Task.Run(() => { try { m_bytes = File.ReadAllBytes(path); } catch (Exception e) { m_error = "Couldn't open file " + path + ": " + e.Message; } });
+				return;
+			}
 			HttpRequestMessage req;
 			try { req = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, url); }
 			catch (Exception e) { m_error = e.Message; m_task = Task.CompletedTask; return; }
