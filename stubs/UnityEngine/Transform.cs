@@ -94,7 +94,7 @@ namespace UnityEngine
 		public void SetParent(Transform p) { SetParent(p, true); }
 		public void SetParent(Transform p, bool worldPositionStays)
 		{
-			if (p == this) return;
+			if (p != null && p.IsChildOf(this)) { Debug.LogError("Can't set '" + name + "' as a child of itself or its own child."); return; }
 			Vector3 pos = position; Quaternion rot = rotation; Vector3 scale = lossyScale;
 			bool was = gameObject.activeInHierarchy;
 			if (m_parent != null) m_parent.m_children.Remove(this);
