@@ -5,6 +5,7 @@ using Xunit;
 // Every test class drives the one static engine scene, so tests run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
+[Collection("Engine")]
 public class EngineTests : System.IDisposable
 {
 	public EngineTests() { EngineDriver.Reset(); }
@@ -77,7 +78,7 @@ public class EngineTests : System.IDisposable
 	[Fact]
 	public void cInputDemoBossFiresAVolleyOfClonesEveryOneAndAHalfSeconds()
 	{
-		GameObject bullet = new GameObject("Bullet");
+		GameObject bullet = EngineDriver.Prefab("Bullet");
 		GameObject player = new GameObject("Player");
 		player.transform.position = new Vector3(0f, 0f, 50f);
 		cInputDemoBoss boss = new GameObject("Boss", typeof(MeshRenderer), typeof(cInputDemoBoss)).GetComponent<cInputDemoBoss>();
