@@ -684,7 +684,7 @@ public class AIControl : uLink.MonoBehaviour
 					{
 						if( null != m_AIPlayerNode )
 						{
-							m_AIPlayerNode.Metrics.UpgradeLoadout( (int)Hardpoints.Slot.SHIP_ENHANCEMENT, Vector3.zero );  // AI should automatically loadout without using coinage
+							m_AIPlayerNode.Metrics.UpgradeLoadout( (int)Hardpoints.ShipSlot.SHIP_ENHANCEMENT, Vector3.zero );  // AI should automatically loadout without using coinage
 						}
 					}
 				}

@@ -147,7 +147,7 @@ public class AchievementManager : MonoBehaviour
 				ProcessReward(NewAchievement);
 
                 // Check if we need to send a stats feedback message to Steam
-                if (PlatformExtraInfo.GetPlatform(withInstalledCheck: true) == PlatformExtraInfo.Platform.STEAM)
+                if (PlatformExtraInfo.GetPlatform(true) == PlatformExtraInfo.Platform.STEAM)
                 {
                     // The Steam achievement name is the option ID as a decimal string, e.g. option
                     // 42 is reported as "42".

@@ -6,6 +6,7 @@ public class Alert : MonoBehaviour
 	public enum AlertType
 	{
 		Generic,
+		AlertTypeNone = Generic,	// no alert
 		UnderAttack_ShieldBattery,
 		UnderAttack_ShieldEmitter,
 		UnderAttack_Base,

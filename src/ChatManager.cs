@@ -1382,5 +1382,12 @@ public class ChatManager : uLink.MonoBehaviour
         NOTIFICATION_TEAM_REQUEST  = 6,
         NOTIFICATION_REWARD = 7,
         ANNOUNCEMENT_GM = 8,
+        CHAT_NOTIFY = 9,
+        CHAT_MATCHFOUND = 10,
+        CHAT_GAMESTART = 11,
+        CHAT_INVITERECEIVED = 12,
+        CHAT_INVITERESPONSE = 13,
+        GLOBAL = CHAT_GLOBAL,
+        TEAM = CHAT_TEAM,
     };
 };

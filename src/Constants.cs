@@ -221,6 +221,7 @@ public static class Constants
     /// </summary>
     public enum KeyBindID
     {
+        InvalidKeyBind = -1,
         NoKey = 0,
         KeyUpgradeDragonPrimary = 1,
         KeyUpgradeDragonSecondary = 2,
@@ -329,6 +330,7 @@ public static class Constants
         help = 2,
         other = 3,
         ask = 4,
+        science = 5,
     }
 
     /// <summary>
@@ -339,4 +341,13 @@ public static class Constants
         ZoneAny = -1,
         ZoneUninitialized = -2,
     }
+
+    /// <summary>
+    /// A lobby player's selected avatar and skins are option indexes held as ints; Unset (-1) is
+    /// no selection.
+    /// </summary>
+    public static class AvatarType { public const int Unset = -1; }
+    public static class AvatarSkinType { public const int Unset = -1; }
+    public static class ShipSkinType { public const int Unset = -1; }
+    public static class WeaponSkinType { public const int Unset = -1; }
 }

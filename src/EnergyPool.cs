@@ -11,7 +11,7 @@ using System.Collections.Generic;
 [RequireComponent(typeof(PrefabPointer))]
 public class EnergyPool : MonoBehaviour 
 {	
-	public enum Type { HEALTH, MANA }
+	public enum Type { HEALTH, MANA, NONE }
 	public Type m_EnergyType;
 	
 	/// <summary>

@@ -21,7 +21,9 @@ public class GameMode : uLink.MonoBehaviour
         Capture = 3,
         ARAM = 4,
         Towers = 5,
-		All = 6
+		All = 6,
+		DOTAAttrition = 7,
+		CTFAttrition = 8
     };  
     
     public GameObject m_CircleUI;

@@ -14,6 +14,7 @@ public class Hardpoints : uLink.MonoBehaviour
     public enum PerkSlot { First = 4, Second, Third }
     public enum BoostSlot { First = 7, Second }
     public enum TierSlot { Tier2 = 9, Tier3, Tier4 }
+    public enum ShipSlot { SHIP_ENHANCEMENT = 10 }  // the ship itself, as loadout upgrades count it
     public Loadout[] m_LoadoutPrefabs = new Loadout[Enum.GetValues(typeof(Slot)).Length];
     public float m_MinimumCooldownForPotion = 0.5f;
     public Loadout[] m_TierLoadouts = new Loadout[2];

@@ -8,6 +8,8 @@ public class InputAdapter : MonoBehaviour
 		Input_CTM = 0,
 		Input_Legacy,
 		Input_Joystick,
+		Input_Mouse = Input_Legacy,
+		Input_MouseKeyboard = Input_CTM,
 	};
 	
 	//=================================================

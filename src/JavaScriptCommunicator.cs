@@ -343,9 +343,9 @@ public class JavaScriptCommunicator : MonoBehaviour
 		Application.ExternalCall("OnInGame");
 	}
 
-	public static void OnJoinedMatch(int gameModeType)
+	public static void OnJoinedMatch(GameMode.GameModeEnum gameMode)
 	{
-		Application.ExternalCall("OnJoinedMatch", gameModeType);
+		Application.ExternalCall("OnJoinedMatch", (int)gameMode);
 	}
 
 	public static void OnPreloadComplete()

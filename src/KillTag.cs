@@ -9,6 +9,7 @@ public class KillTag : MonoBehaviour
     public enum KillTagType
     {
         Unset,
+        None = Unset,
         DotaTower,
         DotaBase,
         DotaCreep,

@@ -17,7 +17,9 @@ public class LoadoutCloak : Loadout
 		CHAIN,
 		SELF,
 		CANCEL,
-		FORCE
+		FORCE,
+		TAKE_DAMAGE = HIT,
+		AOE_DAMAGE = AOE
 	}
 
 	// Public members

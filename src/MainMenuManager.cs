@@ -2618,6 +2618,7 @@ public class MainMenuManager : MonoBehaviour
 	{
 		None = 0,
 		Main,
+		MainPanel = Main,
 		Play,
 		Multiplayer,
 		Singleplayer,
@@ -2701,7 +2702,9 @@ public class MainMenuManager : MonoBehaviour
 		RebindControls,
 		MessageBoxControls,
 		TitanPassSurface,
-		HomeScreen
+		HomeScreen,
+		Home = HomeScreen,
+		FacebookPromo
 	}
 
 	/// <summary>

@@ -68,7 +68,7 @@ public class MeshSwapper : MonoBehaviour {
 	{
 		if (null != m_StartTransitionEffect)
 		{
-			BasicEffect.PlayEffect(this.gameObject, m_StartTransitionEffect, isLonghand:false);
+			BasicEffect.PlayEffect(this.gameObject, m_StartTransitionEffect);
 		}
 	}
 
@@ -114,15 +114,15 @@ public class MeshSwapper : MonoBehaviour {
 		{
 			if (null != m_ObjectStart)
 			{
-				BasicEffect.PlayEffect(m_ObjectStart, m_TransitionEffect, isLonghand:false);
+				BasicEffect.PlayEffect(m_ObjectStart, m_TransitionEffect);
 			}
 			else if ( null != m_ObjectEnd)
 			{
-				BasicEffect.PlayEffect(m_ObjectEnd, m_TransitionEffect, isLonghand:false);
+				BasicEffect.PlayEffect(m_ObjectEnd, m_TransitionEffect);
 			}
 			else
 			{
-				BasicEffect.PlayEffect(gameObject, m_TransitionEffect, isLonghand:false);
+				BasicEffect.PlayEffect(gameObject, m_TransitionEffect);
 			}
 		}
 		

@@ -13,8 +13,8 @@ public class NearestAchievementThumbnailSortComparer : IComparer
     /// </summary>
     public int Compare(object x, object y)
     {
-        Achievement X = (Achievement)x;
-        Achievement Y = (Achievement)y;
+        QuavaVoAPIModels.Achievement X = (QuavaVoAPIModels.Achievement)x;
+        QuavaVoAPIModels.Achievement Y = (QuavaVoAPIModels.Achievement)y;
 
         if ((X.IsUnlocked) && (!(Y.IsUnlocked)))
         {

@@ -1139,7 +1139,7 @@ public class NetworkLobby_Client : NetworkLobbyPeer
 		m_ExpectDisconnect = true;
 		Disconnect();
 		// The expiry text is appended to whatever message the server sent, shown in local time.
-		message += LocalizationManager.Translate("Error_Yourbanwillexpireontime", utcBanEndDate.ToLocalTime());
+		message += LocalizationManager.Translate("Error_Yourbanwillexpireontime", null, utcBanEndDate.ToLocalTime());
 		if (!string.IsNullOrEmpty(message))
 		{
 			DialogOK( message, string.Empty, string.Empty );

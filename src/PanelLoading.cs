@@ -62,7 +62,9 @@ public class PanelLoading : PanelUtility
     {
         DISCONNECTED = 0,
         LOADING = 1,
-        READY = 2
+        READY = 2,
+        WAITING = 3,
+        CONNECTING = 4
     }
 
     private struct PlayerInfo

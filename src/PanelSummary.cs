@@ -236,7 +236,7 @@ public class PanelSummary : MonoBehaviour
             else
             {
                 // This is saved as a server stats match
-                Dictionary<string, PlayerNode> stats = null;
+                ArrayList stats = null;
                 stats = StatsKeeper.UnserializePlayers(playerStatsString);
                 localNode = StatsKeeper.GetPlayerNode(info.EndAccountID, stats);
             }
@@ -307,7 +307,7 @@ public class PanelSummary : MonoBehaviour
                         this._matchEnd.igcEarnedBonusExempt += a.IgcValue;
                     } else {
                         this._matchEnd.igcEarned += a.IgcValue;
-                        this._matchEnd.igcPossible += Mathf.RoundToInt(option.IgcReward) * a.Count;
+                        this._matchEnd.igcPossible += Mathf.RoundToInt((float)option.IgcReward) * a.Count;
                     }
                 }
             }

@@ -779,7 +779,7 @@ public class PanelTech : PanelUtility
 		if (name == string.Empty)
 		{
 			// set to default name if empty
-			name = LocalizationManager.Translate(m_PageDefaultNamePrefix, entry + 1);
+			name = LocalizationManager.Translate(m_PageDefaultNamePrefix, null, entry + 1);
 		}
 		return name;
 	}

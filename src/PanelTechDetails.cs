@@ -89,7 +89,7 @@ public class PanelTechDetails : PanelUtility
 			if (param.Locked)
 			{
 				Utilities.UpdateTextOnParentAndChildren(textName, LocalizationManager.Translate("UImainmenuassets_LockedRuneSocket"),false);
-				Utilities.UpdateTextOnParentAndChildren(textDescription, LocalizationManager.Translate("UImainmenuassets_YourDragonLordRank", param.RequiredLevel), false);
+				Utilities.UpdateTextOnParentAndChildren(textDescription, LocalizationManager.Translate("UImainmenuassets_YourDragonLordRank", null, param.RequiredLevel), false);
 				visible = true;
 			}
 			else

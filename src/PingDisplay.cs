@@ -10,7 +10,9 @@ public class PingDisplay : MonoBehaviour
     { 
         NORMAL,     // Normal callout ping
         ATTACK,     // Attack here style ping
-        SILENT      // No sound ping
+        SILENT,     // No sound ping
+        Audio = NORMAL,
+        Silent = SILENT
     };
 
     public float _secondsBetweenPings = 1.0f;   // Limit how fast a player can "spam" a ping.

@@ -26,6 +26,7 @@ public class Projectile : uLink.MonoBehaviour
     public enum OriginatorType
     {
         NONE, 
+        UNKNOWN = NONE,
         TOWER, 
         AI, 
         SHIP, 

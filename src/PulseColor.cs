@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// Pulses the alpha of the EZ GUI sprites and texts under its object between m_MinAlpha and
-/// m_MaxAlpha. StopEffect eases the pulse out to nothing instead of cutting it.
+/// m_MaxAlpha. StopEffect(true) eases the pulse out to nothing instead of cutting it.
 /// </summary>
 public class PulseColor : MonoBehaviour
 {
@@ -24,9 +24,17 @@ public class PulseColor : MonoBehaviour
 		m_Strength = 1f;
 	}
 
-	public void StopEffect()
+	/// <summary>
+	/// Stops pulsing; easeOut fades the pulse away over m_EaseOutTime, otherwise it is gone at once.
+	/// </summary>
+	public void StopEffect(bool easeOut)
 	{
 		m_Pulsing = false;
+		if (!easeOut)
+		{
+			m_Strength = 0f;
+			Utilities.SetAlphaOnParentAndChildrenButtonsSpritesAndText(gameObject, 0f);
+		}
 	}
 
 	void Update()

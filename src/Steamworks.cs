@@ -19,7 +19,7 @@ public class Steamworks : MonoBehaviour
 	
 	#region APIs
 	public static Utils Utils;
-	public static Stats Stats;
+	public static SteamworksAPI.Stats Stats;
 	public static User User;
 	
 	
@@ -104,7 +104,7 @@ public class Steamworks : MonoBehaviour
 				activeInstance = this;
 				
 				Utils = new Utils();
-				Stats = new Stats();
+				Stats = new SteamworksAPI.Stats();
 				User = new User();
 				
 				SteamInterface.ExceptionThrown += ExceptionThrown;

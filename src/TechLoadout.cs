@@ -185,7 +185,7 @@ public class TechLoadout
 	/// A negative account id means the local user. With no user record the level is 0, so every
 	/// slot with a nonzero requirement is cleared.
 	/// </summary>
-	public void Validate( TechProgression progression, long EndAccountID )
+	public void Validate( TechProgression progression, long EndAccountID = -1 )
 	{
 		UserRecord userData = null;
 		if( EndAccountID < 0 )

@@ -15,7 +15,7 @@ public class Timer
     /// <param name='BeginElapsed'>
     /// True if the timer should be elapsed from the beginning (bypasses the Reset/Elapse state).
     /// </param>
-    public Timer(float Length, bool BeginElapsed)
+    public Timer(float Length, bool BeginElapsed = false)
     {
         //Make sure that the length is always positive, and set the initial timer state (either running or elapsed)
         m_Length = Mathf.Max(Length, 0f);

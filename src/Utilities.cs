@@ -171,18 +171,19 @@ public static partial class Utilities
 	}
 
 	/// <summary>
-	/// Puts the object and all of its children in the layer.
+	/// Puts the object and all of its children in the named layer; an unknown name changes
+	/// nothing.
 	/// </summary>
-	public static void AssignHierarchyLayer(GameObject gameObject, int layer)
+	public static void AssignHierarchyLayer(GameObject gameObject, string layerName)
 	{
-		if (null == gameObject)
+		int layer = LayerMask.NameToLayer(layerName);
+		if (null == gameObject || layer < 0)
 		{
 			return;
 		}
-		gameObject.layer = layer;
-		for (int i = 0; i < gameObject.transform.childCount; i++)
+		foreach (Transform t in gameObject.GetComponentsInChildren<Transform>(true))
 		{
-			AssignHierarchyLayer(gameObject.transform.GetChild(i).gameObject, layer);
+			t.gameObject.layer = layer;
 		}
 	}
 

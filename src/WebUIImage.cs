@@ -165,7 +165,7 @@ public class WebUIImage : MonoBehaviour
 			SetImage(texture, wasCached);
 	}
 	
-	public void Hide(bool tf)
+	public void Hide(bool tf = true)
 	{
 		if (null != m_Sprite)
 			m_Sprite.Hide(tf);
