@@ -23,6 +23,8 @@ namespace uLink
 		public readonly IPEndPoint remote;
 		public Action<BinaryReader> onFrame;
 		public Action onClosed;
+		/// <summary>Held while Network.isMessageQueueRunning is off (client/server links, not P2P).</summary>
+		public bool gated;
 
 		public Link(TcpClient client)
 		{
@@ -48,7 +50,7 @@ namespace uLink
 				while (true)
 				{
 					byte[] frame = r.ReadBytes(r.ReadInt32());
-					Pump.Post(() => { if (onFrame != null) onFrame(new BinaryReader(new MemoryStream(frame))); });
+					Pump.Post(() => { if (onFrame != null) onFrame(new BinaryReader(new MemoryStream(frame))); }, gated);
 				}
 			}
 			catch (Exception) { }
@@ -56,7 +58,7 @@ namespace uLink
 			{
 				m_Closed = true;
 				m_Client.Close();
-				Pump.Post(() => { if (onClosed != null) onClosed(); });
+				Pump.Post(() => { if (onClosed != null) onClosed(); }, gated);
 			}
 		}
 
@@ -112,21 +114,27 @@ namespace uLink
 			return l;
 		}
 
-		/// <summary>Connects on a background thread; reports the link, or null, on the main thread.</summary>
-		public static void Connect(string host, int port, Action<Link> done)
+		/// <summary>Connects on a background thread; reports the link, or null and why, on the main thread.</summary>
+		public static void Connect(string host, int port, Action<Link, NetworkConnectionError> done)
 		{
 			Thread t = new Thread(() =>
 			{
 				Link link = null;
+				NetworkConnectionError error = NetworkConnectionError.ConnectionFailed;
 				try
 				{
-					TcpClient c = new TcpClient(AddressFamily.InterNetwork);
 					IPAddress ip = NetworkUtility.ResolveAddress(host);
-					if (!c.ConnectAsync(ip, port).Wait((int)(Network.config.timeoutDelay * 1000))) c.Close();
-					else link = new Link(c);
+					if (ip == null) error = NetworkConnectionError.ErrorUnableToResolveHost;
+					else
+					{
+						TcpClient c = new TcpClient(AddressFamily.InterNetwork);
+						if (c.ConnectAsync(ip, port).Wait((int)(Network.config.timeoutDelay * 1000))) link = new Link(c);
+						else { c.Close(); error = NetworkConnectionError.ConnectionTimeout; }
+					}
 				}
+				catch (SocketException) { error = NetworkConnectionError.ErrorUnableToResolveHost; }
 				catch (Exception) { }
-				Pump.Post(() => done(link));
+				Pump.Post(() => done(link, error));
 			}) { IsBackground = true, Name = "uLink connect" };
 			t.Start();
 		}
@@ -136,9 +144,10 @@ namespace uLink
 	internal class Pump : UnityEngine.MonoBehaviour
 	{
 		static readonly ConcurrentQueue<Action> s_Queue = new ConcurrentQueue<Action>();
+		static readonly ConcurrentQueue<Action> s_Gated = new ConcurrentQueue<Action>();
 		static Pump s_Instance;
 
-		public static void Post(Action a) { s_Queue.Enqueue(a); }
+		public static void Post(Action a, bool gated = false) { (gated ? s_Gated : s_Queue).Enqueue(a); }
 
 		public static void Ensure()
 		{
@@ -150,9 +159,14 @@ namespace uLink
 
 		void Update()
 		{
-			if (!Network.isMessageQueueRunning) return;
+			Run(s_Queue);
+			if (Network.isMessageQueueRunning) Run(s_Gated);
+		}
+
+		static void Run(ConcurrentQueue<Action> queue)
+		{
 			Action a;
-			while (s_Queue.TryDequeue(out a))
+			for (int n = queue.Count; n > 0 && queue.TryDequeue(out a); n--)
 			{
 				try { a(); }
 				catch (Exception e) { Debug.LogException(e); }
