@@ -8,7 +8,7 @@ using Xunit;
 [Collection("Engine")]
 public class LibsTests : System.IDisposable
 {
-	// InputAdapter's key tables take each name once per process, so the keys are set up once.
+	// InputAdapter's key tables take each name once per process, so the game's initializer runs once.
 	static bool s_KeysSet;
 
 	public LibsTests()
@@ -17,9 +17,8 @@ public class LibsTests : System.IDisposable
 		if (!s_KeysSet)
 		{
 			s_KeysSet = true;
-			cInput.Init();
-			cInput.SetKey(Constants.KeyFireDragonSecondary, "W", "X");
-			InputAdapter.AddKeyName(InputAdapter.InputType.Input_Legacy, Constants.KeyBindID.KeyFireDragonSecondary, Constants.KeyFireDragonSecondary);
+			new GameObject("cInput").AddComponent<cInputInitializer>();
+			EngineDriver.Step(0.02f);
 		}
 		cInput.ResetInputs();
 		InputAdapter.SetCurrentInputMode(InputAdapter.InputType.Input_Legacy);
