@@ -3,7 +3,7 @@ using Xunit;
 
 /// <summary>
 /// The game's code on the smaller library stand-ins: a key rebound through the rebind controls is what
-/// InputAdapter then reads.
+/// InputAdapter then reads; the leaderboard XML fills the leaderboard tables.
 /// </summary>
 [Collection("Engine")]
 public class LibsTests : System.IDisposable
@@ -115,5 +115,86 @@ public class LibsTests : System.IDisposable
 
 		Assert.Equal("X", cInput.GetText(index, 2));
 		Assert.False(KeyDown(KeyCode.J, () => InputAdapter.GetKey(Constants.KeyBindID.KeyFireDragonSecondary)));
+	}
+
+	// A DOTA leaderboard as the server sends it: player i has rank i+1, handle Pi, account 1000+i and 100-i wins.
+	static string DotaLeaderboard(int players)
+	{
+		System.Text.StringBuilder xml = new System.Text.StringBuilder("<?xml version=\"1.0\"?><DotaModel><Leaders>");
+		for (int i = 0; i < players; i++)
+		{
+			xml.AppendFormat("<DotaStatRanked><rank>{0}</rank><handle>P{1}</handle><killsPlayer>12</killsPlayer><deathsPlayer>5</deathsPlayer>" +
+				"<scrapCollected>30</scrapCollected><wins>{2}</wins><endAccountID>{3}</endAccountID><founderSince/></DotaStatRanked>",
+				i + 1, i, 100 - i, 1000 + i);
+		}
+		return xml.Append("</Leaders></DotaModel>").ToString();
+	}
+
+	static void SendLeaderboard(string xml)
+	{
+		GameMode.GameModeEnum mode = GameMode.GameModeEnum.DOTA;
+		Messenger<string, GameMode.GameModeEnum>.BroadcastToAllListeners("LeaderboardRefreshed", ref xml, ref mode);
+	}
+
+	[Fact]
+	public void LeaderboardXmlFillsTheStatsTableRowsUpToEight()
+	{
+		StatsTableLeaderboard table = new GameObject("Leaderboard").AddComponent<StatsTableLeaderboard>();
+		table.m_RowsScrollList = new GameObject("Rows").AddComponent<UIScrollList>();
+		table.m_DataRowTemplatePrefab = EngineDriver.Prefab("LeaderboardRow", typeof(UIListItem), typeof(UITableRow));
+
+		SendLeaderboard(DotaLeaderboard(3));
+		Assert.Equal(3, table.m_RowsScrollList.Count);
+		Assert.NotNull(((UIListItem)table.m_RowsScrollList.GetItem(2)).GetComponent<UITableRow>());
+
+		table.m_RowsScrollList.ClearList(true);
+		SendLeaderboard(DotaLeaderboard(12));
+		Assert.Equal(8, table.m_RowsScrollList.Count);
+
+		// Text that is not XML gives no rows.
+		table.m_RowsScrollList.ClearList(true);
+		SendLeaderboard("<DotaModel><Leaders>");
+		Assert.Equal(0, table.m_RowsScrollList.Count);
+	}
+
+	[Fact]
+	public void LeaderboardXmlFillsTheStartupLeaderboardWindowEndingOnThePlayer()
+	{
+		GameObject go = new GameObject("StartupLeaderboard");
+		go.AddComponent<UIPanel>();
+		StartupLeaderboardManager board = go.AddComponent<StartupLeaderboardManager>();
+		board.m_Mode = GameMode.GameModeEnum.DOTA;
+		board.m_TextColorNormal = Color.white;
+		board.m_TextColorSelf = Color.yellow;
+		board.m_Names = new SpriteText[3];
+		board.m_Ranks = new SpriteText[3];
+		board.m_Score = new SpriteText[3];
+		for (int i = 0; i < 3; i++)
+		{
+			board.m_Names[i] = new GameObject("Name" + i).AddComponent<SpriteText>();
+			board.m_Ranks[i] = new GameObject("Rank" + i).AddComponent<SpriteText>();
+			board.m_Score[i] = new GameObject("Score" + i).AddComponent<SpriteText>();
+		}
+		GameObject login = new GameObject("Login");
+		Callback<long, string, string> loginInfo = (ref long id, ref string name, ref string country) => id = 1005;
+		Messenger<long, string, string>.AddListener(login, MsgKeys.GetLoginInfo, loginInfo);
+		try
+		{
+			bool show = true;
+			GameMode.GameModeEnum mode = GameMode.GameModeEnum.DOTA;
+			Messenger<bool, GameMode.GameModeEnum>.BroadcastToAllListeners("UIShowStartupLeaderboard", ref show, ref mode);
+			SendLeaderboard(DotaLeaderboard(8));
+		}
+		finally
+		{
+			Messenger<long, string, string>.RemoveListener(login, MsgKeys.GetLoginInfo, loginInfo);
+		}
+
+		// Three rows ending on the player (P5): P3, P4, P5 with their places and wins.
+		Assert.Equal(new[] { "P3", "P4", "P5" }, System.Array.ConvertAll(board.m_Names, t => t.Text));
+		Assert.Equal(new[] { "4", "5", "6" }, System.Array.ConvertAll(board.m_Ranks, t => t.Text));
+		Assert.Equal(new[] { "97", "96", "95" }, System.Array.ConvertAll(board.m_Score, t => t.Text));
+		Assert.Equal(Color.yellow, board.m_Names[2].Color);
+		Assert.Equal(Color.white, board.m_Names[0].Color);
 	}
 }
