@@ -3,7 +3,8 @@ using Xunit;
 
 /// <summary>
 /// The game's code on the smaller library stand-ins: a key rebound through the rebind controls is what
-/// InputAdapter then reads; the leaderboard XML fills the leaderboard tables.
+/// InputAdapter then reads; AIControl steers along the path it is given; the leaderboard XML fills the
+/// leaderboard tables.
 /// </summary>
 [Collection("Engine")]
 public class LibsTests : System.IDisposable
@@ -196,5 +197,62 @@ public class LibsTests : System.IDisposable
 		Assert.Equal(new[] { "97", "96", "95" }, System.Array.ConvertAll(board.m_Score, t => t.Text));
 		Assert.Equal(Color.yellow, board.m_Names[2].Color);
 		Assert.Equal(Color.white, board.m_Names[0].Color);
+	}
+
+	static void Run(float seconds)
+	{
+		for (float t = 0f; t < seconds; t += 0.05f) EngineDriver.Step(0.05f);
+	}
+
+	static PathRuntime.Path Detour(Vector3 start, Vector3 waypoint, Vector3 end)
+	{
+		PathRuntime.Path path = new PathRuntime.Path();
+		path.StartPosition = start;
+		path.EndPosition = end;
+		PathRuntime.Waypoint via = new PathRuntime.Waypoint(waypoint, 5f);
+		path.EndNode = new PathRuntime.Waypoint(end, 5f);
+		path.Segments.Add(new PathRuntime.Connection(new PathRuntime.Waypoint(start, 5f), via));
+		path.Segments.Add(new PathRuntime.Connection(via, path.EndNode));
+		return path;
+	}
+
+	[Fact]
+	public void AIControlSteersAlongThePathItIsGivenTowardItsTarget()
+	{
+		// A ship at the origin facing +x, its target at x 200 and a rock on a blocking layer between them.
+		Transform target = new GameObject("Target").transform;
+		target.position = new Vector3(200f, 0f, 0f);
+		GameObject rock = new GameObject("Rock");
+		rock.layer = 8;
+		rock.transform.position = new Vector3(100f, 0f, 0f);
+		rock.AddComponent<BoxCollider>().size = new Vector3(20f, 20f, 20f);
+		GameObject ship = new GameObject("AIShip");
+		PathRuntime.Navigator navigator = ship.AddComponent<PathRuntime.Navigator>();
+		navigator.pathBlockingLayers = 1 << 8;
+		navigator.width = 2f;
+		ship.AddComponent<AIControl>();
+
+		float rotate = float.NaN;
+		Callback<float> onRotate = (ref float value) => rotate = value;
+		Messenger<float>.AddListener(ship, "SetRotate", onRotate);
+		Transform[] targets = { target };
+		Messenger<Transform[]>.Broadcast(ship, "SetTargets", ref targets, true);
+
+		// The rock blocks the straight line, so the AI asks its navigator for a path to the target; the
+		// plain navigator's path is the straight one, and the ship steers straight ahead.
+		Run(2.5f);
+		Assert.Equal(target.position, navigator.targetPosition);
+		Assert.True(Mathf.Abs(rotate) < 0.01f, "rotate " + rotate);
+
+		// Given a path round the rock's top side, it turns toward that side's waypoint.
+		ship.SendMessage("OnNewPath", Detour(Vector3.zero, new Vector3(100f, 60f, 0f), target.position));
+		Run(1.5f);
+		Assert.True(rotate < -0.3f, "rotate " + rotate);
+
+		// And round the bottom side, the other way.
+		ship.SendMessage("OnNewPath", Detour(Vector3.zero, new Vector3(100f, -60f, 0f), target.position));
+		Run(1.5f);
+		Assert.True(rotate > 0.3f, "rotate " + rotate);
+		Messenger<float>.RemoveListener(ship, "SetRotate", onRotate);
 	}
 }
