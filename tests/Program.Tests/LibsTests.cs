@@ -4,7 +4,7 @@ using Xunit;
 /// <summary>
 /// The game's code on the smaller library stand-ins: a key rebound through the rebind controls is what
 /// InputAdapter then reads; AIControl steers along the path it is given; the leaderboard XML fills the
-/// leaderboard tables.
+/// leaderboard tables; Steam starts and takes achievements once its stats have arrived.
 /// </summary>
 [Collection("Engine")]
 public class LibsTests : System.IDisposable
@@ -254,5 +254,41 @@ public class LibsTests : System.IDisposable
 		Run(1.5f);
 		Assert.True(rotate > 0.3f, "rotate " + rotate);
 		Messenger<float>.RemoveListener(ship, "SetRotate", onRotate);
+	}
+
+	[Fact]
+	public void SteamStartsAndTakesAchievementsOnceItsStatsHaveArrived()
+	{
+		System.Reflection.FieldInfo overrideField = typeof(PlatformExtraInfo).GetField("s_PlatformOverride", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+		object platformBefore = overrideField.GetValue(null);
+		GameObject listener = new GameObject("Listener");
+		bool loggedIn = false;
+		Callback onLoggedIn = () => loggedIn = true;
+		Messenger.AddListener(listener, "SteamLoggedIn", onLoggedIn);
+		try
+		{
+			PlatformExtraInfo.SetPlatformOverride(PlatformExtraInfo.Platform.STEAM);
+			GameObject steam = new GameObject("Steamworks");
+			steam.AddComponent<Steamworks>();
+			Assert.True(loggedIn);
+			Assert.NotNull(Steamworks.SteamInterface);
+
+			// Achievements are refused until the stats requested at start arrive, in Steam's next update.
+			Assert.False(Steamworks.Stats.SetAchievement("4101"));
+			EngineDriver.Step(0.02f);
+			Assert.True(Steamworks.Stats.SetAchievement("4101"));
+			Assert.True(Steamworks.Stats.HasAchievement("4101"));
+			Assert.False(Steamworks.Stats.HasAchievement("4102"));
+
+			// Removing the object shuts Steam down.
+			Object.Destroy(steam);
+			EngineDriver.Step(0.02f);
+			Assert.Null(Steamworks.SteamInterface);
+		}
+		finally
+		{
+			Messenger.RemoveListener(listener, "SteamLoggedIn", onLoggedIn);
+			overrideField.SetValue(null, platformBefore);
+		}
 	}
 }
