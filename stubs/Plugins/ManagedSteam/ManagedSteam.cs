@@ -58,9 +58,9 @@ namespace ManagedSteam
 
 		public struct SteamID
 		{
-			public readonly ulong AsUInt64;
-			public SteamID(ulong value) { AsUInt64 = value; }
-			public override string ToString() { return AsUInt64.ToString(); }
+			private readonly ulong m_Value;
+			public SteamID(ulong value) { m_Value = value; }
+			public override string ToString() { return m_Value.ToString(); }
 		}
 
 		public struct HAuthTicket
