@@ -83,4 +83,90 @@ public class CoreTests
 			UnityEngine.Object.DestroyImmediate(ship);
 		}
 	}
+
+	[Fact]
+	public void ListenerWithAnotherSignatureOnSameEventIsRefused()
+	{
+		GameObject part;
+		GameObject ship = MakeShipWithPart(out part);
+		try
+		{
+			Callback<int> wrong = delegate(ref int value) { };
+			Assert.ThrowsAny<Exception>(() => Messenger<int>.AddListener(ship, MsgKeys.GetRespawnTimeReduction, wrong));
+
+			// The ship's own listener still answers.
+			float add = 1f;
+			Messenger<float>.Broadcast(ship, "AddRespawnTimeReduce", ref add, true);
+			float reduction = 0f;
+			Assert.True(Messenger<float>.Broadcast(ship, MsgKeys.GetRespawnTimeReduction, ref reduction, true));
+			Assert.Equal(1f, reduction);
+		}
+		finally
+		{
+			UnityEngine.Object.DestroyImmediate(ship);
+		}
+	}
+
+	[Fact]
+	public void GlobalListenerIsReachedOnlyByBroadcastToAll()
+	{
+		int calls = 0;
+		Callback listener = delegate { calls++; };
+		Messenger.AddListener("CoreTestGlobalEvent", listener);
+		try
+		{
+			Assert.True(Messenger.BroadcastToAllListeners("CoreTestGlobalEvent"));
+			Assert.Equal(1, calls);
+		}
+		finally
+		{
+			Messenger.RemoveListener("CoreTestGlobalEvent", listener);
+		}
+		Assert.False(Messenger.BroadcastToAllListeners("CoreTestGlobalEvent"));
+		Assert.Equal(1, calls);
+	}
+
+	[Fact]
+	public void LoginInfoIsTheAccountAndTokenTheWebApiWasGiven()
+	{
+		GameObject bridge = new GameObject("CoreTestBridge");
+		bridge.AddComponent<JavaScriptCommunicator>();
+		try
+		{
+			string host = "LOCAL";
+			long account = 4242;
+			string token = "token-4242";
+			string language = null;
+			Messenger<string, long, string, string>.BroadcastToAllListeners("DrameLor:SetExternalInfo", ref host, ref account, ref token, ref language);
+
+			// A later call without a token keeps the one known.
+			string noToken = null;
+			Messenger<string, long, string, string>.BroadcastToAllListeners("DrameLor:SetExternalInfo", ref host, ref account, ref noToken, ref language);
+
+			long id = 0;
+			string loginToken = string.Empty;
+			string address = "kept";
+			Assert.True(Messenger<long, string, string>.BroadcastToAllListeners(MsgKeys.GetLoginInfo, ref id, ref loginToken, ref address));
+			Assert.Equal(4242, id);
+			Assert.Equal("token-4242", loginToken);
+			// The game server connection reads the third value as an address override: left alone.
+			Assert.Equal("kept", address);
+		}
+		finally
+		{
+			UnityEngine.Object.DestroyImmediate(bridge);
+		}
+	}
+
+	[Fact]
+	public void EnumParseFailureKeepsTheDefault()
+	{
+		ENDGames.Localization.Locale locale;
+		Assert.True(Utilities.TryParse(ENDGames.Localization.Locale.en, "ru", out locale));
+		Assert.Equal(ENDGames.Localization.Locale.ru, locale);
+		Assert.False(Utilities.TryParse(ENDGames.Localization.Locale.en, "RU", out locale));
+		Assert.Equal(ENDGames.Localization.Locale.en, locale);
+		Assert.False(Utilities.TryParse(ENDGames.Localization.Locale.en, "42", out locale));
+		Assert.Equal(ENDGames.Localization.Locale.en, locale);
+	}
 }
