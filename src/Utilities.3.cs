@@ -38,14 +38,15 @@ public static partial class Utilities
 
 	/// <summary>
 	/// The scene a zone loads, kept in the zone option's LongName (Extras are lower-cased, so
-	/// they cannot hold it). Null for an unknown zone, which the game server takes as its default.
+	/// they cannot hold it). Empty for an unknown zone, which the game server takes as its default.
 	/// </summary>
 	public static string GetZoneMapNameByID(int zoneID)
 	{
 		QuavaVoAPIModels.Option zone = GetZoneOption(zoneID);
 		if (null == zone)
 		{
-			return null;
+			LogDateWarning("No zone option " + zoneID);
+			return string.Empty;
 		}
 		return string.IsNullOrEmpty(zone.LongName) ? zone.Name : zone.LongName;
 	}

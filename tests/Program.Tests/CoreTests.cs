@@ -169,4 +169,40 @@ public class CoreTests
 		Assert.False(Utilities.TryParse(ENDGames.Localization.Locale.en, "42", out locale));
 		Assert.Equal(ENDGames.Localization.Locale.en, locale);
 	}
+
+	[Fact]
+	public void UnclaimedMatchRewardIsWhatTheWarMarkAddsAndNothingOnceClaimed()
+	{
+		// The web API's options, as "DrameLor:GetOption" answers them: the battle mark the match
+		// was paid with (x1) and the war mark (x2).
+		GameObject api = new GameObject("CoreTestOptions");
+		Callback<int, QuavaVoAPIModels.Option> getOption = delegate(ref int id, ref QuavaVoAPIModels.Option option)
+		{
+			if (id == 127) option = new QuavaVoAPIModels.Option { OptionID = 127, Extra = "reward=1" };
+			if (id == 128) option = new QuavaVoAPIModels.Option { OptionID = 128, Extra = "reward=2" };
+		};
+		Messenger<int, QuavaVoAPIModels.Option>.AddListener(api, "DrameLor:GetOption", getOption);
+		try
+		{
+			// Ten minutes, won, PvP: 5 x 10 + 25 + 25 = 100 XP at x1; 30 IGC paid at x1.
+			QuavaVoAPIModels.PlayerMatch match = new QuavaVoAPIModels.PlayerMatch { MatchLength = 600, WinningTeam = 1, Team = 1, GameType = "PVP", IgcReward = 30, RewardOptionID = 127 };
+			int igc, xp;
+			bool claimed;
+			Utilities.CalculatePreviousRewards(match, out igc, out xp, out claimed);
+			Assert.False(claimed);
+			Assert.Equal(100, xp);
+			Assert.Equal(30, igc);
+
+			match.RewardOptionID = 128;
+			Utilities.CalculatePreviousRewards(match, out igc, out xp, out claimed);
+			Assert.True(claimed);
+			Assert.Equal(0, xp);
+			Assert.Equal(0, igc);
+		}
+		finally
+		{
+			Messenger<int, QuavaVoAPIModels.Option>.RemoveListener(api, "DrameLor:GetOption", getOption);
+			UnityEngine.Object.DestroyImmediate(api);
+		}
+	}
 }
