@@ -2,6 +2,7 @@ using System;
 using UnityEngine;
 using Xunit;
 
+[Collection("Engine")]
 public class CoreTests
 {
 	// A ship and one of its parts, each with the project's Respawn component, which keeps a
