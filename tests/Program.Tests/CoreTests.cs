@@ -2,6 +2,7 @@ using System;
 using UnityEngine;
 using Xunit;
 
+[Collection("Engine")]
 public class CoreTests
 {
 	// A ship and one of its parts, each with the project's Respawn component, which keeps a
@@ -81,6 +82,128 @@ public class CoreTests
 		finally
 		{
 			UnityEngine.Object.DestroyImmediate(ship);
+		}
+	}
+
+	[Fact]
+	public void ListenerWithAnotherSignatureOnSameEventIsRefused()
+	{
+		GameObject part;
+		GameObject ship = MakeShipWithPart(out part);
+		try
+		{
+			Callback<int> wrong = delegate(ref int value) { };
+			Assert.ThrowsAny<Exception>(() => Messenger<int>.AddListener(ship, MsgKeys.GetRespawnTimeReduction, wrong));
+
+			// The ship's own listener still answers.
+			float add = 1f;
+			Messenger<float>.Broadcast(ship, "AddRespawnTimeReduce", ref add, true);
+			float reduction = 0f;
+			Assert.True(Messenger<float>.Broadcast(ship, MsgKeys.GetRespawnTimeReduction, ref reduction, true));
+			Assert.Equal(1f, reduction);
+		}
+		finally
+		{
+			UnityEngine.Object.DestroyImmediate(ship);
+		}
+	}
+
+	[Fact]
+	public void GlobalListenerIsReachedOnlyByBroadcastToAll()
+	{
+		int calls = 0;
+		Callback listener = delegate { calls++; };
+		Messenger.AddListener("CoreTestGlobalEvent", listener);
+		try
+		{
+			Assert.True(Messenger.BroadcastToAllListeners("CoreTestGlobalEvent"));
+			Assert.Equal(1, calls);
+		}
+		finally
+		{
+			Messenger.RemoveListener("CoreTestGlobalEvent", listener);
+		}
+		Assert.False(Messenger.BroadcastToAllListeners("CoreTestGlobalEvent"));
+		Assert.Equal(1, calls);
+	}
+
+	[Fact]
+	public void LoginInfoIsTheAccountAndTokenTheWebApiWasGiven()
+	{
+		GameObject bridge = new GameObject("CoreTestBridge");
+		bridge.AddComponent<JavaScriptCommunicator>();
+		try
+		{
+			string host = "LOCAL";
+			long account = 4242;
+			string token = "token-4242";
+			string language = null;
+			Messenger<string, long, string, string>.BroadcastToAllListeners("DrameLor:SetExternalInfo", ref host, ref account, ref token, ref language);
+
+			// A later call without a token keeps the one known.
+			string noToken = null;
+			Messenger<string, long, string, string>.BroadcastToAllListeners("DrameLor:SetExternalInfo", ref host, ref account, ref noToken, ref language);
+
+			long id = 0;
+			string loginToken = string.Empty;
+			string address = "kept";
+			Assert.True(Messenger<long, string, string>.BroadcastToAllListeners(MsgKeys.GetLoginInfo, ref id, ref loginToken, ref address));
+			Assert.Equal(4242, id);
+			Assert.Equal("token-4242", loginToken);
+			// The game server connection reads the third value as an address override: left alone.
+			Assert.Equal("kept", address);
+		}
+		finally
+		{
+			UnityEngine.Object.DestroyImmediate(bridge);
+		}
+	}
+
+	[Fact]
+	public void EnumParseFailureKeepsTheDefault()
+	{
+		ENDGames.Localization.Locale locale;
+		Assert.True(Utilities.TryParse(ENDGames.Localization.Locale.en, "ru", out locale));
+		Assert.Equal(ENDGames.Localization.Locale.ru, locale);
+		Assert.False(Utilities.TryParse(ENDGames.Localization.Locale.en, "RU", out locale));
+		Assert.Equal(ENDGames.Localization.Locale.en, locale);
+		Assert.False(Utilities.TryParse(ENDGames.Localization.Locale.en, "42", out locale));
+		Assert.Equal(ENDGames.Localization.Locale.en, locale);
+	}
+
+	[Fact]
+	public void UnclaimedMatchRewardIsWhatTheWarMarkAddsAndNothingOnceClaimed()
+	{
+		// The web API's options, as "DrameLor:GetOption" answers them: the battle mark the match
+		// was paid with (x1) and the war mark (x2).
+		GameObject api = new GameObject("CoreTestOptions");
+		Callback<int, QuavaVoAPIModels.Option> getOption = delegate(ref int id, ref QuavaVoAPIModels.Option option)
+		{
+			if (id == 127) option = new QuavaVoAPIModels.Option { OptionID = 127, Extra = "reward=1" };
+			if (id == 128) option = new QuavaVoAPIModels.Option { OptionID = 128, Extra = "reward=2" };
+		};
+		Messenger<int, QuavaVoAPIModels.Option>.AddListener(api, "DrameLor:GetOption", getOption);
+		try
+		{
+			// Ten minutes, won, PvP: 5 x 10 + 25 + 25 = 100 XP at x1; 30 IGC paid at x1.
+			QuavaVoAPIModels.PlayerMatch match = new QuavaVoAPIModels.PlayerMatch { MatchLength = 600, WinningTeam = 1, Team = 1, GameType = "PVP", IgcReward = 30, RewardOptionID = 127 };
+			int igc, xp;
+			bool claimed;
+			Utilities.CalculatePreviousRewards(match, out igc, out xp, out claimed);
+			Assert.False(claimed);
+			Assert.Equal(100, xp);
+			Assert.Equal(30, igc);
+
+			match.RewardOptionID = 128;
+			Utilities.CalculatePreviousRewards(match, out igc, out xp, out claimed);
+			Assert.True(claimed);
+			Assert.Equal(0, xp);
+			Assert.Equal(0, igc);
+		}
+		finally
+		{
+			Messenger<int, QuavaVoAPIModels.Option>.RemoveListener(api, "DrameLor:GetOption", getOption);
+			UnityEngine.Object.DestroyImmediate(api);
 		}
 	}
 }
