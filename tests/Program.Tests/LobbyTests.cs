@@ -1,0 +1,236 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Melnetra.AMQP;
+using UnityEngine;
+using Xunit;
+using static Melnetra.AMQP.AMQPMessages;
+
+namespace Program.Tests
+{
+	/// <summary>
+	/// The lobby server and the instancer: AMQP through the local broker, team balancing, and the
+	/// lobby's answer to a refused selection over uLink.
+	/// </summary>
+	[Collection("Engine")]
+	public class LobbyTests
+	{
+		const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+
+		static object Call(object target, string method, params object[] args)
+		{
+			Type t = target as Type ?? target.GetType();
+			return t.GetMethod(method, Any).Invoke(target is Type ? null : target, args);
+		}
+
+		static void Set(object target, string field, object value)
+		{
+			for (Type t = target.GetType(); t != null; t = t.BaseType)
+			{
+				FieldInfo f = t.GetField(field, Any);
+				if (f != null) { f.SetValue(target, value); return; }
+			}
+			throw new MissingFieldException(field);
+		}
+
+		static object Get(object target, string field)
+		{
+			for (Type t = target.GetType(); t != null; t = t.BaseType)
+			{
+				FieldInfo f = t.GetField(field, Any);
+				if (f != null) return f.GetValue(target);
+			}
+			throw new MissingFieldException(field);
+		}
+
+		/// <summary>Steps frames (with a little real time for sockets and threads) until done() or the time is up.</summary>
+		static bool StepUntil(Func<bool> done, double seconds)
+		{
+			Stopwatch sw = Stopwatch.StartNew();
+			while (!done())
+			{
+				if (sw.Elapsed.TotalSeconds > seconds) return false;
+				EngineDriver.Step(0.01f);
+				System.Threading.Thread.Sleep(5);
+			}
+			return true;
+		}
+
+		[Fact]
+		public void RequestServerFromTheLobbyStartsTheInstancersCommand()
+		{
+			EngineDriver.Reset();
+			AMQPManager.Instance = null;
+			string dir = Path.Combine(Path.GetTempPath(), "lobbytest-" + Guid.NewGuid().ToString("N"));
+			string marker = Path.Combine(dir, "started.txt");
+			string script = Path.Combine(dir, "PC", "1.0.0.1", "start.sh");
+			Directory.CreateDirectory(Path.GetDirectoryName(script));
+			File.WriteAllText(script, "#!/bin/sh\necho \"$@\" > \"" + marker + "\"\n");
+			File.SetUnixFileMode(script, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+			string queue = "InstancerTest-" + Guid.NewGuid().ToString("N");
+			try
+			{
+				GameObject instancerObject = new GameObject("Instancer");
+				instancerObject.AddComponent<AMQPManager>();
+				InstancerMQ instancer = instancerObject.AddComponent<InstancerMQ>();
+				instancer.m_InstancerQueueName = queue;
+				// The instancer's own config keys, as instancerconfig.txt would give them.
+				foreach (string line in new[] { "Watchdog=false", "AmqpHost=127.0.0.1", "AmqpPort=5672", "AmqpUsername=guest", "AmqpPassword=guest", "ExePathFormat=" + Path.Combine(dir, "{0}", "{1}", "start.sh"), "ExeArguments=-batch" })
+				{
+					string[] kv = line.Split(new[] { '=' }, 2);
+					Call(instancer, "ProcessConfigSetting", kv[0], kv[1]);
+				}
+
+				LobbyMQ lobby = new GameObject("Lobby").AddComponent<LobbyMQ>();
+				lobby.m_InstancerQueueName = queue;
+
+				// Start connects, declares the instancer's queue and starts its consumer.
+				Assert.True(StepUntil(() => AMQPManager.Instance.IsConnected && (bool)Get(instancer, "m_IsAcceptingMessages"), 10), "no broker connection on 127.0.0.1:5672");
+
+				RequestServerMessage request = new RequestServerMessage { Version = "1.0.0.1", Platform = PlatformExtraInfo.Platform.STANDALONE_WIN };
+				request.AddArgument("LobbyIP", "127.0.0.1");
+				request.AddArgument("LobbyPort", "4520");
+				lobby.RequestServer(request);
+
+				Assert.True(StepUntil(() => File.Exists(marker) && File.ReadAllText(marker).Length > 0, 15), "the instancer started nothing");
+				Assert.Equal("-batch LobbyIP:127.0.0.1 LobbyPort:4520", File.ReadAllText(marker).Trim());
+			}
+			finally
+			{
+				if (AMQPManager.Instance != null && AMQPManager.Instance.IsConnected)
+				{
+					AMQPManager.Instance.m_Channel.QueueDelete(AMQPManager.GetRouteName(queue), false, false);
+					AMQPManager.Disconnect();
+				}
+				EngineDriver.Reset();
+				AMQPManager.Instance = null;
+				Directory.Delete(dir, true);
+			}
+		}
+
+		static NetworkLobby_Lobby NewLobby(int port)
+		{
+			GameObject lobbyObject = new GameObject("Lobby");
+			lobbyObject.AddComponent<uLinkNetworkP2P>();
+			NetworkLobby_Lobby lobby = lobbyObject.AddComponent<NetworkLobby_Lobby>();
+			lobby.m_Settings = lobbyObject.AddComponent<NetworkLobbySettings>();
+			lobby.m_MaxLobbyConnections = 8; // a scene value
+			// lobbyconfig.txt keys, through the lobby's own reader.
+			foreach (string line in new[] { "Watchdog=false", "LobbyPort=" + port })
+			{
+				string[] kv = line.Split('=');
+				Call(lobby, "ProcessConfigSetting", kv[0], kv[1], false);
+			}
+			return lobby;
+		}
+
+		static void EndLobby()
+		{
+			Application.logMessageReceived -= NetworkLobby_Lobby.HandleLog;
+			EngineDriver.Reset();
+		}
+
+		static object NewClient(int id, int rating)
+		{
+			object client = Activator.CreateInstance(typeof(NetworkLobby_Lobby).GetNestedType("ClientInfo", Any), true);
+			Set(client, "ID", id);
+			Set(client, "PlayerRating", rating);
+			Set(client, "WaitingOnInitialLoad", false);
+			return client;
+		}
+
+		[Fact]
+		public void TeamBalancingSplitsAQueueIntoTeamsOfEvenRating()
+		{
+			EngineDriver.Reset();
+			try
+			{
+				NetworkLobby_Lobby lobby = NewLobby(0);
+				Set(lobby, "m_UseNewMatchmakingAlgorithm", true);
+				Set(lobby, "m_MaxClientsForMatch", 8); // PVP takes half: 4 players, 2 a team
+				Type clientType = typeof(NetworkLobby_Lobby).GetNestedType("ClientInfo", Any);
+				IList queue = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(clientType));
+				foreach (int rating in new[] { 2000, 1900, 1100, 1000 })
+				{
+					queue.Add(NewClient(rating, rating));
+				}
+				object room = Activator.CreateInstance(typeof(NetworkLobby_Lobby).GetNestedType("RoomInfo", Any), true);
+				Set(room, "MatchType", NetworkLobbyBase.MatchTypes.PVP);
+
+				object[] args = { room, queue, 4, false, null, null, null };
+				Assert.True((bool)Call(lobby, "TryToSortClientsIntoRoomPart2", args));
+
+				int[][] teams = ((Array)args[5]).Cast<IList>().Select(t => t.Cast<object>().Select(c => (int)Get(c, "PlayerRating")).OrderBy(r => r).ToArray()).ToArray();
+				Assert.Equal(2, teams.Length);
+				// 2000 + 1000 against 1900 + 1100: the only split with no rating gap.
+				Assert.Contains(teams, t => t.SequenceEqual(new[] { 1000, 2000 }));
+				Assert.Contains(teams, t => t.SequenceEqual(new[] { 1100, 1900 }));
+			}
+			finally
+			{
+				EndLobby();
+			}
+		}
+
+		/// <summary>A client's end of the lobby link: records the selection answers it gets.</summary>
+		public class SelectionProbe : UnityEngine.MonoBehaviour
+		{
+			public int m_Fails;
+			public int m_Selected = -1;
+			[RPC] void VersionCheck(string version) { }
+			[RPC] void SelectShipFail() { m_Fails++; }
+			[RPC] void SelectShip(int id, int ship, int mastery) { m_Selected = ship; }
+		}
+
+		[Fact]
+		public void AShipTheAccountDoesNotOwnIsRefusedWithSelectShipFail()
+		{
+			EngineDriver.Reset();
+			try
+			{
+				System.Net.Sockets.TcpListener probePort = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+				probePort.Start();
+				int port = ((System.Net.IPEndPoint)probePort.LocalEndpoint).Port;
+				probePort.Stop();
+				NetworkLobby_Lobby lobby = NewLobby(port);
+
+				// The game's lists: three ships, option IDs 100-102, only 100 free; the account owns none.
+				GameObject catalogue = new GameObject("Catalogue");
+				Messenger<int>.AddListener(catalogue, MsgKeys.GetShipCount, (ref int count) => count = 3);
+				Messenger<int, int>.AddListener(catalogue, MsgKeys.GetShipIDFromIndex, (ref int index, ref int optionID) => optionID = 100 + index);
+				Messenger<int, QuavaVoAPIModels.Option>.AddListener(catalogue, "DrameLor:GetOption", (ref int optionID, ref QuavaVoAPIModels.Option option) => option = new QuavaVoAPIModels.Option { OptionID = optionID, Type = "ship", AutoSet = optionID == 100 });
+
+				GameObject clientObject = new GameObject("Client");
+				uLink.NetworkP2P clientP2P = clientObject.AddComponent<uLink.NetworkP2P>();
+				SelectionProbe probe = clientObject.AddComponent<SelectionProbe>();
+				uLink.NetworkPeer lobbyPeer = new uLink.NetworkPeer("127.0.0.1", port);
+
+				IDictionary peers = (IDictionary)Get(lobby, "m_PeerIdentifiers");
+				Assert.True(StepUntil(() => { if (clientP2P.GetStatus(lobbyPeer) == uLink.NetworkStatus.Disconnected) clientP2P.Connect(lobbyPeer); return peers.Count == 1; }, 10), "the lobby did not take the connection");
+				Assert.True(StepUntil(() => clientP2P.GetStatus(lobbyPeer) == uLink.NetworkStatus.Connected, 5));
+
+				// A logged-in client waiting in the pre-room with its party.
+				object client = NewClient(7, 1500);
+				Set(client, "Peer", peers.Keys.Cast<object>().Single());
+				Set(client, "IsInPreRoom", true);
+				((IDictionary)Get(lobby, "m_ClientsInPreRoom")).Add(Get(client, "Peer"), client);
+
+				clientP2P.RPC("ClientSelectShip", lobbyPeer, 1);
+				Assert.True(StepUntil(() => probe.m_Fails == 1, 5), "no SelectShipFail");
+				Assert.Equal(-1, ((int[])Get(client, "SelectedShip"))[0]);
+
+				clientP2P.RPC("ClientSelectShip", lobbyPeer, 0);
+				Assert.True(StepUntil(() => probe.m_Selected == 0, 5), "the free ship was not selected");
+				Assert.Equal(1, probe.m_Fails);
+			}
+			finally
+			{
+				EndLobby();
+			}
+		}
+	}
+}
