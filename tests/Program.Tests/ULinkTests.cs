@@ -1,0 +1,107 @@
+using System;
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The lobby's side of a lobby link: listens, remembers who joined and sends through the project's RPC helpers.</summary>
+public class ULinkTestLobby : NetworkLobbyPeer
+{
+	public uLink.NetworkPeer m_Joined = uLink.NetworkPeer.unassigned;
+	public string m_Host;
+	public int m_Port;
+
+	public void Listen(int port) { InitializeLobby(4, port); }
+	public bool SendToPeer(string rpcName, uLink.NetworkPeer peer, params object[] args) { return RPCtoPeer(rpcName, peer, args); }
+	public bool SendToLobby(string rpcName, params object[] args) { return RPCtoLobby(rpcName, args); }
+	public int RetryAttempts { get { return m_RetryAttempts; } }
+	void uLink_OnPeerConnected(uLink.NetworkPeer peer) { m_Joined = peer; }
+
+	protected override bool ConnectToLobby()
+	{
+		return base.ConnectToLobby() && ConnectAsClient(m_Host, m_Port);
+	}
+	public void Connect(string host, int port) { m_Host = host; m_Port = port; ConnectToLobby(); }
+}
+
+[Collection("Engine")]
+public class ULinkTests
+{
+	static int FreePort()
+	{
+		TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+		l.Start();
+		int port = ((IPEndPoint)l.LocalEndpoint).Port;
+		l.Stop();
+		return port;
+	}
+
+	static void StepUntil(Func<bool> done, double seconds = 5)
+	{
+		Stopwatch sw = Stopwatch.StartNew();
+		while (!done() && sw.Elapsed.TotalSeconds < seconds)
+		{
+			EngineDriver.Step(0.02f);
+			System.Threading.Thread.Sleep(2);
+		}
+	}
+
+	static T MakePeer<T>(string name) where T : Component
+	{
+		GameObject go = new GameObject(name);
+		go.AddComponent<uLinkNetworkP2P>();
+		return go.AddComponent<T>();
+	}
+
+	[Fact]
+	public void LobbyRPCReachesTheClientsHandler()
+	{
+		ULinkTestLobby lobby = MakePeer<ULinkTestLobby>("ULinkTestLobby");
+		NetworkLobby_Client client = MakePeer<NetworkLobby_Client>("ULinkTestClient");
+		try
+		{
+			int port = FreePort();
+			lobby.Listen(port);
+			ULinkTestLobby clientLink = client.gameObject.AddComponent<ULinkTestLobby>();
+			clientLink.Connect("127.0.0.1", port);
+			StepUntil(() => lobby.m_Joined != uLink.NetworkPeer.unassigned);
+			Assert.NotEqual(uLink.NetworkPeer.unassigned, lobby.m_Joined);
+
+			// The lobby tells the client its ID; the client's own LocalPlayer handler keeps it.
+			Assert.True(lobby.SendToPeer("LocalPlayer", lobby.m_Joined, 42));
+			System.Reflection.FieldInfo ourID = typeof(NetworkLobby_Client).GetField("m_OurID", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+			StepUntil(() => (int)ourID.GetValue(client) == 42);
+			Assert.Equal(42, (int)ourID.GetValue(client));
+		}
+		finally
+		{
+			UnityEngine.Object.DestroyImmediate(lobby.gameObject);
+			UnityEngine.Object.DestroyImmediate(client.gameObject);
+		}
+	}
+
+	[Fact]
+	public void FailedLobbyConnectRetriesOnlyAsOftenAsAllowed()
+	{
+		ULinkTestLobby peer = MakePeer<ULinkTestLobby>("ULinkTestRetry");
+		try
+		{
+			peer.m_ConnectRetries = 1;
+			peer.m_RetryDelay = 0f;
+			// Nothing listens on the port, so each attempt fails.
+			peer.Connect("127.0.0.1", FreePort());
+			StepUntil(() => peer.RetryAttempts == 1, 5);
+			Assert.Equal(1, peer.RetryAttempts);
+			// The retry fails too; with one retry allowed no further attempt is scheduled.
+			StepUntil(() => false, 1);
+			Assert.Equal(1, peer.RetryAttempts);
+			// And with no lobby link the helpers report failure instead of throwing.
+			Assert.False(peer.SendToLobby("ClientLogin", 1L));
+		}
+		finally
+		{
+			UnityEngine.Object.DestroyImmediate(peer.gameObject);
+		}
+	}
+}
