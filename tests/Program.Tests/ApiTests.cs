@@ -12,6 +12,7 @@ using Xunit;
 
 // The web API client (EndGamesAPI) on its own request path, against an answer from a loopback
 // HTTP listener on a free port.
+[Collection("Engine")]
 public class ApiTests : IDisposable
 {
 	const string ApiKey = "test-key";
