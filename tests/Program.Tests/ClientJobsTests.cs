@@ -1,0 +1,195 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+// The game client's menu jobs: each starts where the client starts it (a DrameLor event, a panel's
+// method) and goes through EndGamesAPI to the web API stand-in (GameApi) on a free loopback port.
+[Collection("Engine")]
+public class ClientJobsTests : IDisposable
+{
+	const long Account = 7;
+	readonly GameApi.Server m_Api;
+	readonly EndGamesAPI m_Client;
+
+	public ClientJobsTests()
+	{
+		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+		probe.Start();
+		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+		probe.Stop();
+		m_Api = new GameApi.Server("http://127.0.0.1:" + port + "/game_api/");
+		m_Api.Start();
+
+		// The client's start: EndGamesAPI on the LOCAL environment (the stand-in), one test account.
+		EngineDriver.Reset();
+		typeof(EndGamesAPI).GetField("m_Init", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+		EndGamesAPI.m_GameInfo = null;
+		m_Client = new GameObject("EndGamesAPI").AddComponent<EndGamesAPI>();
+		m_Client.m_ApiUrls[EndGamesAPI.Environment.LOCAL] = m_Api.Url;
+		m_Client.m_TestEndAccountIDs = new int[] { (int)Account };
+		m_Client.m_TestUserToken = "token";
+		m_Client.m_SaveUserOptionsRemotely = true;
+		m_Client.m_SaveUserOptionsInterval = 0.1f;
+		m_Client.m_GameInfoLoading = m_Client.m_OptionsLoading = m_Client.m_UserLoading = EndGamesAPI.LoadStyle.PRELOAD;
+		RunUntil(() => { bool loaded = false; Messenger<bool>.BroadcastToAllListeners("DrameLor:IsUserLoaded", ref loaded); return loaded; });
+	}
+
+	public void Dispose()
+	{
+		EngineDriver.Reset();
+		m_Api.Dispose();
+	}
+
+	static bool RunUntil(Func<bool> done)
+	{
+		DateTime end = DateTime.UtcNow.AddSeconds(5);
+		while (!done() && DateTime.UtcNow < end)
+		{
+			EngineDriver.Step(0.02f);
+			Thread.Sleep(2);
+		}
+		return done();
+	}
+
+	static QuavaVoAPIModels.UserRecord User()
+	{
+		QuavaVoAPIModels.UserRecord user = null;
+		Messenger<QuavaVoAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref user);
+		return user;
+	}
+
+	GameApi.Account Server() { return m_Api.GetAccount(Account); }
+
+	GameApi.UserOpt Owned(int optionID, int parent = 0) { return Server().Find(optionID, parent); }
+
+	EndGamesAPI.PurchaseResponse? Purchase(int optionID, EndGamesAPI.CurrencyType currency)
+	{
+		int parent = 0;
+		EndGamesAPI.PurchaseResponse? response = null;
+		GameObject store = new GameObject("store");
+		Messenger<int, EndGamesAPI.PurchaseResponse, string, QuavaVoAPIModels.TransactionResult>.AddListener(store, "DrameLor:PurchaseResponse",
+			(ref int id, ref EndGamesAPI.PurchaseResponse r, ref string msg, ref QuavaVoAPIModels.TransactionResult t) => response = r);
+		Messenger<int, int, EndGamesAPI.CurrencyType>.BroadcastToAllListeners("DrameLor:PurchaseOption", ref optionID, ref parent, ref currency);
+		RunUntil(() => response != null);
+		UnityEngine.Object.Destroy(store);
+		return response;
+	}
+
+	[Fact]
+	public void StoreBuysWithGameCurrencyAndLeavesRealMoneyUnpaid()
+	{
+		Assert.Equal(1000, User().IgcBalance);
+
+		Assert.Equal(EndGamesAPI.PurchaseResponse.SUCCESS, Purchase(2, EndGamesAPI.CurrencyType.IGC));
+		Assert.True(RunUntil(() => User().IgcBalance == 500));
+		Assert.True(EndGamesAPIUtilities.GetOptionUnlocked(2));
+
+		Assert.Equal(EndGamesAPI.PurchaseResponse.FAILED, Purchase(4, EndGamesAPI.CurrencyType.PC));
+		Assert.Null(Owned(4));
+		Assert.Equal(500, Server().IgcBalance);
+	}
+
+	[Fact]
+	public void SellBackRefundsAndCombineMakesTheNextTier()
+	{
+		Purchase(2, EndGamesAPI.CurrencyType.IGC);
+		int optionID = 2, parent = 0;
+		Messenger<int, int>.BroadcastToAllListeners("DrameLor:SellbackOption", ref optionID, ref parent);
+		Assert.True(RunUntil(() => !Owned(2).Unlocked && User().IgcBalance == 750));
+
+		for (int i = 0; i < 2; i++)
+			Server().Grant(50, 0, GameApi.Server.ProgressCompleted);
+		long id = Account;
+		int tech = 50;
+		QuavaVoAPIModels.CombineTierResponse combined = null;
+		Messenger<QuavaVoAPIModels.CombineTierResponse, long, int, int>.AddListener(new GameObject("combine"), "DrameLor:CombineTierResponse",
+			(ref QuavaVoAPIModels.CombineTierResponse r, ref long a, ref int o, ref int p) => combined = r);
+		Messenger<long, int, int>.BroadcastToAllListeners("DrameLor:RequestTierCombineOption", ref id, ref tech, ref parent);
+		Assert.True(RunUntil(() => combined != null));
+		Assert.True(combined.success);
+		Assert.True(EndGamesAPIUtilities.GetOptionUnlocked(51));
+	}
+
+	[Fact]
+	public void RunesCombineThreeIntoTheNextTech()
+	{
+		for (int i = 0; i < 3; i++)
+			Server().Grant(50, 0, GameApi.Server.ProgressCompleted);
+		int[] techs = { 50, 50, 50 };
+		Messenger<int[]>.BroadcastToAllListeners("DrameLor:RequestCombineTech", ref techs);
+		Assert.True(RunUntil(() => Owned(51) != null && EndGamesAPIUtilities.GetOptionUnlocked(51)));
+		Assert.Equal(0, Owned(50).Count);
+	}
+
+	[Fact]
+	public void OptionsAndNameAreSavedAndReadBack()
+	{
+		GlobalSettings.Save();
+		Assert.True(RunUntil(() => Server().AppSettings != null));
+		Assert.Equal(User().AppSettings, Server().AppSettings);
+
+		string name = "Renamed";
+		Messenger<string>.BroadcastToAllListeners("DrameLor:SetUserHandle", ref name);
+		Assert.True(RunUntil(() => Server().Handle == "Renamed"));
+	}
+
+	[Fact]
+	public void AchievementMissionAndStageAreRecorded()
+	{
+		int achievement = 60, index = 0;
+		bool first = true;
+		Messenger<int, int, bool>.BroadcastToAllListeners("DrameLor:RequestOfflineAchievement", ref achievement, ref index, ref first);
+		Assert.True(RunUntil(() => Owned(60) != null && Owned(60).Unlocked));
+		Assert.Equal(1050, Server().IgcBalance);
+
+		int mission = 57, parent = 0;
+		float progress = 3;
+		string data = "wins";
+		Messenger<int, int, float, string>.BroadcastToAllListeners("DrameLor:SaveOption", ref mission, ref parent, ref progress, ref data);
+		Assert.True(RunUntil(() => Owned(57) != null && Owned(57).Data == "wins"));
+		Assert.True(Owned(57).Unlocked);
+
+		int act = 1, stage = 1, difficulty = 0, challenge = 0, ship = 1, weapon = 6;
+		Messenger<int, int, int, int, int, int>.BroadcastToAllListeners("DrameLor:RequestStageComplete", ref act, ref stage, ref difficulty, ref challenge, ref ship, ref weapon);
+		Assert.True(RunUntil(() => Owned(81, 80) != null && Owned(81, 80).Unlocked));
+		Assert.Equal(1075, Server().IgcBalance);
+	}
+
+	[Fact]
+	public void DailyRewardPaysOncePerDay()
+	{
+		Messenger.BroadcastToAllListeners("DrameLor:RequestDailyGame");
+		Assert.True(RunUntil(() => User().DailyConsecutive == 1));
+		Assert.Equal(1025, User().IgcBalance);
+		Assert.Equal(1025, Server().IgcBalance);
+	}
+
+	[Fact]
+	public void NewsAndLeaderboardAnswerTheirCallbacks()
+	{
+		object news = null, leaders = null;
+		string category = "news";
+		int? max = 5, newsID = null;
+		int lifetime = 0;
+		QuavaVoAPIModels.ResponseDelegate onNews = r => news = r, onLeaders = r => leaders = r;
+		Messenger<string, int?, int?, int, QuavaVoAPIModels.ResponseDelegate>.BroadcastToAllListeners("DrameLor:GetNewsByCategory", ref category, ref max, ref newsID, ref lifetime, ref onNews);
+		Messenger<QuavaVoAPIModels.ResponseDelegate>.BroadcastToAllListeners("DrameLor:LoadDragonLeaderboard", ref onLeaders);
+		Assert.True(RunUntil(() => news != null && leaders != null));
+
+		Assert.Contains(((QuavaVoAPIModels.LeaderboardResponse)leaders).Leaders, l => l.Handle == "Player7");
+	}
+
+	[Fact]
+	public void HonorGoesToTheTargetPlayer()
+	{
+		long target = 8, match = 0;
+		int honor = 258;
+		Messenger<long, long, int>.BroadcastToAllListeners("DrameLor:RequestHonorPlayer", ref target, ref match, ref honor);
+		Assert.True(RunUntil(() => m_Api.GetAccount(8).Find(258, 0) != null));
+	}
+}
