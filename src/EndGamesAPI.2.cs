@@ -29,6 +29,8 @@ public partial class EndGamesAPI : MonoBehaviour
             Messenger<long>.RemoveListener(gameObject, "DrameLor:LoadFriendsForUser", OnLoadFriendsForUser);
             Messenger<FriendList>.RemoveListener(gameObject, "DrameLor:GetFriends", OnGetFriends);
             Messenger<long, FriendList>.RemoveListener(gameObject, "DrameLor:GetFriendsForUser", OnGetFriendsForUser);
+            Messenger<string, string>.RemoveListener(gameObject, "DrameLor:AddNeighborPlayer", OnAddNeighbor);
+            Messenger<string, string>.RemoveListener(gameObject, "DrameLor:RemoveNeighborPlayer", OnRemoveNeighbor);
 
             // load data events
             Messenger<long, LoadAccountFlags>.RemoveListener(gameObject, "DrameLor:LoadAccount", OnLoadAccount);

@@ -268,6 +268,8 @@ public partial class EndGamesAPI : MonoBehaviour {
             Messenger<long>.AddListener(gameObject, "DrameLor:LoadFriendsForUser", OnLoadFriendsForUser);
             Messenger<QuavaVoAPIModels.FriendList>.AddListener(gameObject, "DrameLor:GetFriends", OnGetFriends);
             Messenger<long, QuavaVoAPIModels.FriendList>.AddListener(gameObject, "DrameLor:GetFriendsForUser", OnGetFriendsForUser);
+            Messenger<string, string>.AddListener(gameObject, "DrameLor:AddNeighborPlayer", OnAddNeighbor);
+            Messenger<string, string>.AddListener(gameObject, "DrameLor:RemoveNeighborPlayer", OnRemoveNeighbor);
 
             Messenger<long, QuavaVoAPIModels.LoadAccountFlags>.AddListener(gameObject, "DrameLor:LoadAccount", OnLoadAccount);
 

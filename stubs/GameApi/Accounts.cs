@@ -57,6 +57,7 @@ namespace GameApi
 		[JsonIgnore] public Dictionary<int, int> Masteries = new Dictionary<int, int>();
 		[JsonIgnore] public Dictionary<int, string> Loadouts = new Dictionary<int, string>();
 		[JsonIgnore] public List<JObject> Disciplines = new List<JObject>();
+		[JsonIgnore] public HashSet<long> Neighbors = new HashSet<long>();
 		[JsonIgnore] public JObject RecentRequests = new JObject();
 		[JsonIgnore] public string MatchToken;
 		[JsonIgnore] public int Matches, Wins, Kills, Deaths, TotalScore;

@@ -192,4 +192,27 @@ public class ClientJobsTests : IDisposable
 		Messenger<long, long, int>.BroadcastToAllListeners("DrameLor:RequestHonorPlayer", ref target, ref match, ref honor);
 		Assert.True(RunUntil(() => m_Api.GetAccount(8).Find(258, 0) != null));
 	}
+
+	[Fact]
+	public void InboxAndFriendsLoadThroughThePageBridge()
+	{
+		GameObject page = new GameObject("page");
+		JavaScriptCommunicator.SocialInbox inbox = null;
+		bool friends = false;
+		Messenger<JavaScriptCommunicator.SocialInbox>.AddListener(page, MsgKeys.SocialInbox, (ref JavaScriptCommunicator.SocialInbox i) => inbox = i);
+		Messenger.AddListener(page, "DrameLor:LoadFriendsComplete", () => friends = true);
+
+		m_Api.GetAccount(8);
+		string friend = "8", me = "7";
+		Messenger<string, string>.BroadcastToAllListeners("DrameLor:AddNeighborPlayer", ref friend, ref me);
+		Assert.True(RunUntil(() => Server().Neighbors.Contains(8)));
+		JavaScriptCommunicator.GetSocialInbox();
+		JavaScriptCommunicator.GetFriends();
+
+		Assert.True(RunUntil(() => inbox != null && friends));
+		Assert.Empty(inbox);
+		QuavaVoAPIModels.FriendList list = null;
+		Messenger<QuavaVoAPIModels.FriendList>.BroadcastToAllListeners("DrameLor:GetFriends", ref list);
+		Assert.Equal("Player8", list.FriendInfo[0].Handle);
+	}
 }
