@@ -43,14 +43,18 @@ namespace uLink
 			return views.ToArray();
 		}
 
-		/// <summary>A scene view without an ID takes one from its object's name, the same in every
+		/// <summary>A scene view without an ID takes one from its object's path, the same in every
 		/// program that builds the scene (what an ID set in the editor does).</summary>
 		void Start()
 		{
 			if (m_ViewID != NetworkViewID.unassigned || m_Instantiated) return;
 			uint hash = 2166136261;
-			foreach (char c in gameObject.name) hash = (hash ^ c) * 16777619;
-			viewID = new NetworkViewID((int)(hash % 999999) + 1);
+			for (Transform t = transform; t != null; t = t.parent)
+				foreach (char c in t.name + "/") hash = (hash ^ c) * 16777619;
+			// Objects of one path take the next free IDs, in the order they start (the same in every program).
+			int id = (int)(hash % 999999) + 1;
+			while (Find(new NetworkViewID(id)) != null) id = id % 999999 + 1;
+			viewID = new NetworkViewID(id);
 		}
 
 		void OnDestroy() { viewID = NetworkViewID.unassigned; }
