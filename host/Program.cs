@@ -46,6 +46,20 @@ static class HostProgram
 		},
 	};
 
+	// The inspector values a real scene holds where the code can't work without them, set on every scene component
+	// with that field (an enum by its member's name). The rest keep the serializer's defaults.
+	static readonly Dictionary<string, (string field, object value)[]> s_inspector = new Dictionary<string, (string, object)[]>
+	{
+		// The client's test accounts: EndGamesAPI.Start picks one (the Nth copy running takes the Nth) and loads it.
+		// The client and server connect to the lobby on Start (m_AutoConnect; nothing else asks them to).
+		["client"] = new (string, object)[] { ("m_TestEndAccountIDs", new[] { 1001, 1002, 1003, 1004 }), ("m_AutoConnect", true) },
+		// The server and lobby give the web API its settings themselves (SetApiHost), so EndGamesAPI waits for them.
+		["server"] = new (string, object)[] { ("m_Agent", "Server"), ("m_WaitForExternalSettings", true), ("m_AutoConnect", true) },
+		// At 0 connections the lobby refuses every peer.
+		["lobby"] = new (string, object)[] { ("m_WaitForExternalSettings", true), ("m_MaxLobbyConnections", 1024) },
+		["instancer"] = new (string, object)[0],
+	};
+
 	// Scenes are not written: a zone that loads gets the objects its scene would hold, by level-name prefix.
 	static readonly (string prefix, string name, string[] components)[] s_zones =
 	{
@@ -87,7 +101,7 @@ static class HostProgram
 		EngineDriver.BuildScene(gos =>
 		{
 			foreach (GameObject go in gos) made.AddRange(go.GetComponents<Component>().Where(c => !(c is Transform)));
-			if (role == "server") foreach (Component c in made) SetField(c, "m_Agent", "Server");
+			foreach (Component c in made) foreach (var (field, value) in s_inspector[role]) SetField(c, field, value);
 			Wire(made);
 		}, scene.ToArray());
 		Console.WriteLine("host: " + role + " scene: " + string.Join(", ", made.Select(c => c.GetType().Name)));
@@ -124,9 +138,10 @@ static class HostProgram
 				}
 	}
 
-	static void SetField(Component c, string field, string value)
+	static void SetField(Component c, string field, object value)
 	{
 		FieldInfo f = c.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-		if (f != null && f.FieldType.IsEnum && Enum.IsDefined(f.FieldType, value)) f.SetValue(c, Enum.Parse(f.FieldType, value));
+		if (f != null && f.FieldType.IsEnum && value is string s) f.SetValue(c, Enum.Parse(f.FieldType, s));
+		else if (f != null) f.SetValue(c, value);
 	}
 }

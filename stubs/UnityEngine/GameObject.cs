@@ -92,6 +92,7 @@ namespace UnityEngine
 				foreach (Type req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
 					if (req != null && GetComponent(req) == null) AddComponent(req);
 			Component c = (Component)Activator.CreateInstance(componentType, true);
+			Object.FillDefaults(c, 0);
 			AttachComponent(c);
 			return c;
 		}

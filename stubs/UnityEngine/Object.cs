@@ -4,6 +4,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 
 namespace UnityEngine
 {
@@ -129,6 +130,23 @@ namespace UnityEngine
 					if (f.IsInitOnly || f.IsNotSerialized || !Serialized(f.FieldType, true)) continue;
 					if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
 					f.SetValue(dst, CopyValue(f.GetValue(src), map, 0));
+				}
+		}
+
+		// What Unity's serializer gives a new component: each serialized string, array, List and [Serializable] class or
+		// struct left null is "", empty or a new instance, and so on inside those, to Unity's depth limit.
+		internal static void FillDefaults(object o, int depth)
+		{
+			for (Type t = o.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(Component) && t != typeof(Object) && t != typeof(object); t = t.BaseType)
+				foreach (FieldInfo f in t.GetFields(kFields))
+				{
+					Type ft = f.FieldType;
+					if (f.IsInitOnly || f.IsNotSerialized || !Serialized(ft, true) || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null)) continue;
+					if (ft.IsPrimitive || ft.IsEnum || typeof(Object).IsAssignableFrom(ft) || depth > 7) continue;
+					object v = f.GetValue(o) ?? (ft == typeof(string) ? "" : ft.IsArray ? Array.CreateInstance(ft.GetElementType(), 0)
+						: ft.GetConstructor(kFields & ~BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null) != null ? Activator.CreateInstance(ft, true) : RuntimeHelpers.GetUninitializedObject(ft));
+					if (!(v is string || v is IList)) FillDefaults(v, depth + 1);
+					f.SetValue(o, v);
 				}
 		}
 
