@@ -32,7 +32,7 @@ public class GameApiTests : IDisposable
 	}
 
 	/// <summary>Builds the client's API object pointed at the stand-in, with the given keys and encryption mode.</summary>
-	void StartClient(string secretKey = null, EndGamesAPI.RequestEncryption encryption = EndGamesAPI.RequestEncryption.NONE)
+	void StartClient(string secretKey = null, EndGamesAPI.RequestEncryption encryption = EndGamesAPI.RequestEncryption.NONE, bool saveRemotely = false)
 	{
 		// The first EndGamesAPI of the process keeps itself; let this test's copy be that first one.
 		typeof(EndGamesAPI).GetField("m_Init", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
@@ -42,6 +42,7 @@ public class GameApiTests : IDisposable
 			m_Api.m_ApiUrls[EndGamesAPI.Environment.LOCAL] = m_Server.Url;
 			m_Api.m_TestEndAccountIDs = new[] { AccountID };
 			m_Api.m_TestUserToken = "token";
+			m_Api.m_SaveUserOptionsRemotely = saveRemotely;
 			m_Api.m_RequestEncryption = encryption;
 			m_Api.m_GameInfoLoading = m_Api.m_OptionsLoading = m_Api.m_UserLoading = EndGamesAPI.LoadStyle.PRELOAD;
 			if (secretKey != null) m_Api.m_SecretKey = secretKey;
@@ -118,6 +119,28 @@ public class GameApiTests : IDisposable
 		StartClient("0123456789abcdef", EndGamesAPI.RequestEncryption.SENSITIVE_REQUESTS);
 		Assert.True(RunUntil(UserLoaded), "encrypted account load failed");
 		Assert.Equal(AccountID, User().EndAccountID);
+	}
+
+	[Fact]
+	public void SavedOptionsAreReadBackButAPaidUnlockIsNot()
+	{
+		m_Server.SecretKey = "0123456789abcdef";
+		StartClient("0123456789abcdef", EndGamesAPI.RequestEncryption.SENSITIVE_REQUESTS, true);
+		Assert.True(RunUntil(() => UserLoaded() && EndGamesAPIUtilities.DoesOptionExist(172)), "account not loaded");
+		bool saved = false;
+		Messenger<long>.AddListener(m_Api.gameObject, "DrameLor:UserOptionsSaved", (ref long id) => saved = true);
+		// The client marks a store ship bought on its own, then saves a finished tutorial with it (the payload encrypted).
+		int ship = 3, tutorial = 172, parent = 0;
+		float purchased = UserOption.s_ProgressPurchased, completed = UserOption.s_ProgressCompleted;
+		string none = null, data = "{\"seen\":1}";
+		Messenger<int, int, float, string>.BroadcastToAllListeners("DrameLor:SetOption", ref ship, ref parent, ref purchased, ref none);
+		Messenger<int, int, float, string>.BroadcastToAllListeners("DrameLor:SaveOption", ref tutorial, ref parent, ref completed, ref data);
+		Assert.True(RunUntil(() => saved), "options not saved");
+
+		GameApi.UserOpt kept = m_Server.GetAccount(AccountID).Find(172, 0);
+		Assert.True(kept.Unlocked);
+		Assert.Equal("{\"seen\":1}", kept.Data);
+		Assert.False(m_Server.GetAccount(AccountID).Find(3, 0)?.Unlocked ?? false);
 	}
 
 	[Fact]
