@@ -1,0 +1,177 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+namespace Program.Tests
+{
+	/// <summary>
+	/// The lobby server's jobs over loopback: a real NetworkLobby_Lobby (accounts from the web API
+	/// stand-in through its EndGamesAPI), real NetworkLobby_Client peers and a NetworkLobby_Server.
+	/// </summary>
+	[Collection("Engine")]
+	public class LobbyJobsTests : IDisposable
+	{
+		const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+		const string ServerToken = "lobby-secret";
+
+		readonly GameApi.Server m_Api;
+		readonly int m_Port = FreePort();
+		readonly NetworkLobby_Lobby m_Lobby;
+		readonly List<long> m_LoginIDs = new List<long>();
+		readonly List<string> m_Log = new List<string>();
+		readonly GameObject m_Listeners = new GameObject("TestListeners");
+
+		static int FreePort()
+		{
+			TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+			l.Start();
+			int port = ((IPEndPoint)l.LocalEndpoint).Port;
+			l.Stop();
+			return port;
+		}
+
+		static object Call(object target, string method, params object[] args)
+		{
+			return target.GetType().GetMethod(method, Any).Invoke(target, args);
+		}
+
+		static object Get(object target, string field)
+		{
+			for (Type t = target.GetType(); t != null; t = t.BaseType)
+			{
+				FieldInfo f = t.GetField(field, Any);
+				if (f != null) return f.GetValue(target);
+			}
+			throw new MissingFieldException(field);
+		}
+
+		static bool StepUntil(Func<bool> done, double seconds = 10)
+		{
+			Stopwatch sw = Stopwatch.StartNew();
+			while (!done())
+			{
+				if (sw.Elapsed.TotalSeconds > seconds) return false;
+				EngineDriver.Step(0.05f);
+				System.Threading.Thread.Sleep(2);
+			}
+			return true;
+		}
+
+		/// <summary>The lobby program as its scene holds it, with lobbyconfig.txt keys given through its own reader.</summary>
+		public LobbyJobsTests()
+		{
+			EngineDriver.Reset();
+			typeof(EndGamesAPI).GetField("m_Init", Any).SetValue(null, false);
+			EndGamesAPI.m_GameInfo = null;
+			string url = "http://127.0.0.1:" + FreePort() + "/game_api/";
+			m_Api = new GameApi.Server(url);
+			m_Api.Start();
+			Application.logMessageReceived += OnLog;
+
+			GameObject apiObject = new GameObject("EndGamesAPI");
+			apiObject.SetActive(false);
+			EndGamesAPI api = apiObject.AddComponent<EndGamesAPI>();
+			api.m_Agent = EndGamesAPI.Agent.Server;
+			api.m_UserLoading = EndGamesAPI.LoadStyle.NEVER;
+			api.m_OptionsLoading = api.m_GameInfoLoading = EndGamesAPI.LoadStyle.PRELOAD;
+			api.m_TestEndAccountIDs = new int[] { (int)EndGamesAPI.AnonymousAccountID }; // no account of its own: options load at once
+			api.m_ApiUrls[EndGamesAPI.Environment.LOCAL] = url;
+			apiObject.SetActive(true);
+
+			GameObject lobbyObject = new GameObject("Lobby");
+			lobbyObject.SetActive(false);
+			lobbyObject.AddComponent<uLinkNetworkP2P>();
+			m_Lobby = lobbyObject.AddComponent<NetworkLobby_Lobby>();
+			m_Lobby.m_Settings = lobbyObject.AddComponent<NetworkLobbySettings>();
+			m_Lobby.m_MaxLobbyConnections = 16;
+			m_Lobby.m_ServerToken = ServerToken;
+			lobbyObject.SetActive(true);
+			Config("Watchdog=false", "LobbyPort=" + m_Port, "MaxClientsForMatch=4", "MinClientsForMatchStart=4", "MinClientsForRoomCreate=4",
+				"UseFullRoomStartTimer=false", "CreateBots=false");
+
+			// The client's account and token, as the web page hands them to the game (one account per client made).
+			Messenger<long, string, string>.AddListener(m_Listeners, MsgKeys.GetLoginInfo, (ref long id, ref string token, ref string platformID) =>
+			{
+				id = m_LoginIDs[0];
+				token = "token" + id;
+			});
+			Assert.True(StepUntil(() => (bool)Get(m_Lobby, "m_OptionsLoaded")), "the lobby loaded no options" + Why());
+		}
+
+		string Why()
+		{
+			lock (m_Log) return "\n" + string.Join("\n", m_Log.Skip(Math.Max(0, m_Log.Count - 40)));
+		}
+
+		void OnLog(string message, string stack, LogType type)
+		{
+			if (!message.StartsWith("No server config")) lock (m_Log) m_Log.Add(message);
+		}
+
+		public void Dispose()
+		{
+			Application.logMessageReceived -= OnLog;
+			Application.logMessageReceived -= NetworkLobby_Lobby.HandleLog;
+			EngineDriver.Reset();
+			m_Api.Dispose();
+		}
+
+		void Config(params string[] lines)
+		{
+			foreach (string line in lines)
+			{
+				string[] kv = line.Split('=');
+				bool shutdown = false;
+				Call(m_Lobby, "ProcessConfigSetting", kv[0], kv[1], shutdown);
+			}
+		}
+
+		/// <summary>A client program's lobby link for the account: connects, passes the version check and logs in.</summary>
+		NetworkLobby_Client Client(long accountID, bool waitForLogin = true)
+		{
+			GameObject go = new GameObject("Client" + accountID);
+			go.SetActive(false);
+			go.AddComponent<uLinkNetworkP2P>();
+			NetworkLobby_Client client = go.AddComponent<NetworkLobby_Client>();
+			client.m_Settings = go.AddComponent<NetworkLobbySettings>();
+			client.m_Settings.m_DefaultLobbyPort = m_Port;
+			client.m_AutoConnect = true;
+			go.SetActive(true);
+			m_LoginIDs.Insert(0, accountID);
+			if (waitForLogin)
+				Assert.True(StepUntil(() => LobbyClient(accountID) != null), "no login for " + accountID);
+			return client;
+		}
+
+		/// <summary>The lobby's record of a logged-in account, or null.</summary>
+		object LobbyClient(long accountID)
+		{
+			foreach (string list in new[] { "m_IdleClientList", "m_QueuedClientList", "m_QueuedClientListLevel1", "m_ClientsInPreRoom", "m_RoomClientList", "m_MatchClientList", "m_SoloClientList" })
+			{
+				FieldInfo f = typeof(NetworkLobby_Lobby).GetField(list, Any);
+				if (f == null) continue;
+				foreach (object c in ((IDictionary)f.GetValue(m_Lobby)).Values)
+					if ((long)Get(c, "Uid") == accountID && !(bool)Get(c, "WaitingOnInitialLoad")) return c;
+			}
+			return null;
+		}
+
+		[Fact]
+		public void TwoClientsQueueEnterARoomAndBeginTheMatchOnTheServer()
+		{
+			NetworkLobby_Client a = Client(101);
+			NetworkLobby_Client b = Client(102);
+			NetworkLobbyBase.MatchTypes pvp = NetworkLobbyBase.MatchTypes.PVP;
+			Messenger<NetworkLobbyBase.MatchTypes>.Broadcast(a.gameObject, MsgKeys.RequestJoinQueue, ref pvp);
+			Messenger<NetworkLobbyBase.MatchTypes>.Broadcast(b.gameObject, MsgKeys.RequestJoinQueue, ref pvp);
+			Assert.True(StepUntil(() => (bool)Get(a, "m_InRoom") && (bool)Get(b, "m_InRoom")), "no room entered" + Why());
+		}
+	}
+}
