@@ -181,7 +181,30 @@ public class ClientJobsTests : IDisposable
 		Messenger<QuavaVoAPIModels.ResponseDelegate>.BroadcastToAllListeners("DrameLor:LoadDragonLeaderboard", ref onLeaders);
 		Assert.True(RunUntil(() => news != null && leaders != null));
 
+		Assert.Equal("Welcome", ((QuavaVoAPIModels.NewsList)news).NewsItems[0].Subject);
 		Assert.Contains(((QuavaVoAPIModels.LeaderboardResponse)leaders).Leaders, l => l.Handle == "Player7");
+	}
+
+	[Fact]
+	public void FeedbackIsSentWhenItsPanelCloses()
+	{
+		var handlers = (Dictionary<string, Func<GameApi.Request, Newtonsoft.Json.Linq.JObject>>)typeof(GameApi.Server).GetField("m_Handlers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(m_Api);
+		Func<GameApi.Request, Newtonsoft.Json.Linq.JObject> answer = handlers["metrics/dragon/playerreport"];
+		GameApi.Request report = null;
+		handlers["metrics/dragon/playerreport"] = r => { report = r; return answer(r); };
+		GameObject go = new GameObject("PanelFeedback");
+		PanelPlayerReport panel = go.AddComponent<PanelPlayerReport>();
+		panel.m_ReportType = PanelPlayerReport.ReportType.FEEDBACK;
+		panel.m_EditBox = new GameObject("edit").AddComponent<UITextField>();
+		panel.m_EditBox.Text = "Great game";
+		EngineDriver.Step(0.02f);
+
+		bool bringIn = false;
+		Messenger<bool>.Broadcast(go, "MessageBoxPanelChange", ref bringIn);
+
+		Assert.True(RunUntil(() => report != null));
+		Assert.Equal("Great game", report.Get("Message"));
+		Assert.Equal("0", report.Get("Type"));
 	}
 
 	[Fact]
