@@ -36,7 +36,7 @@ public class ClientJobsTests : IDisposable
 		m_Client.m_SaveUserOptionsRemotely = true;
 		m_Client.m_SaveUserOptionsInterval = 0.1f;
 		m_Client.m_GameInfoLoading = m_Client.m_OptionsLoading = m_Client.m_UserLoading = EndGamesAPI.LoadStyle.PRELOAD;
-		RunUntil(() => { bool loaded = false; Messenger<bool>.BroadcastToAllListeners("DrameLor:IsUserLoaded", ref loaded); return loaded; });
+		RunUntil(() => { bool loaded = false; Messenger<bool>.BroadcastToAllListeners("DrameLor:IsUserLoaded", ref loaded); return loaded && EndGamesAPIUtilities.DoesOptionExist(1); });
 	}
 
 	public void Dispose()
@@ -158,6 +158,23 @@ public class ClientJobsTests : IDisposable
 		Messenger<int, int, int, int, int, int>.BroadcastToAllListeners("DrameLor:RequestStageComplete", ref act, ref stage, ref difficulty, ref challenge, ref ship, ref weapon);
 		Assert.True(RunUntil(() => Owned(81, 80) != null && Owned(81, 80).Unlocked));
 		Assert.Equal(1075, Server().IgcBalance);
+	}
+
+	[Fact]
+	public void TutorialCompletionIsSavedAsAnOption()
+	{
+		TutorialManager.SetTutorialActive(true, TutorialManager.Type.BASIC);
+		try
+		{
+			new GameObject("TutorialManager").AddComponent<TutorialManager>();
+			EngineDriver.Step(0.02f);
+
+			Messenger.BroadcastToAllListeners("MarkTutorialComplete");
+
+			Assert.True(RunUntil(() => Owned(172) != null && Owned(172).Unlocked));
+			Assert.True(EndGamesAPIUtilities.GetHasOption(172));
+		}
+		finally { TutorialManager.SetTutorialActive(false); }
 	}
 
 	[Fact]
