@@ -41,6 +41,7 @@ public class ClientJobsTests : IDisposable
 
 	public void Dispose()
 	{
+		GlobalSettings.sAdventureAct = GlobalSettings.sAdventureStage = 0;
 		EngineDriver.Reset();
 		m_Api.Dispose();
 	}
@@ -154,9 +155,13 @@ public class ClientJobsTests : IDisposable
 		Assert.True(RunUntil(() => Owned(57) != null && Owned(57).Data == "wins"));
 		Assert.True(Owned(57).Unlocked);
 
-		int act = 1, stage = 1, difficulty = 0, challenge = 0, ship = 1, weapon = 6;
-		Messenger<int, int, int, int, int, int>.BroadcastToAllListeners("DrameLor:RequestStageComplete", ref act, ref stage, ref difficulty, ref challenge, ref ship, ref weapon);
-		Assert.True(RunUntil(() => Owned(81, 80) != null && Owned(81, 80).Unlocked));
+		QuavaVoAPIModels.StageCompleteResponse stageDone = null;
+		Messenger<QuavaVoAPIModels.StageCompleteResponse>.AddListener(new GameObject("map"), "StageCompleteResponse", (ref QuavaVoAPIModels.StageCompleteResponse r) => stageDone = r);
+		GlobalSettings.sAdventureAct = GlobalSettings.sAdventureStage = 1;
+		TutorialPopup.SendAdventureComplete();
+		Assert.True(RunUntil(() => stageDone != null));
+		Assert.Equal(25, stageDone.IgcReward);
+		Assert.True(Owned(81, 80).Unlocked);
 		Assert.Equal(1075, Server().IgcBalance);
 	}
 
