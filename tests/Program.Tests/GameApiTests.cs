@@ -13,6 +13,7 @@ public class GameApiTests : IDisposable
 	const int AccountID = 77;
 	GameApi.Server m_Server;
 	EndGamesAPI m_Api;
+	bool m_OptionsLoaded;
 
 	public GameApiTests()
 	{
@@ -47,6 +48,7 @@ public class GameApiTests : IDisposable
 			m_Api.m_GameInfoLoading = m_Api.m_OptionsLoading = m_Api.m_UserLoading = EndGamesAPI.LoadStyle.PRELOAD;
 			if (secretKey != null) m_Api.m_SecretKey = secretKey;
 		}, ("EndGamesAPI", new[] { typeof(EndGamesAPI) }));
+		Messenger.AddListener(m_Api.gameObject, "DrameLor:LoadOptionsComplete", () => m_OptionsLoaded = true);
 	}
 
 	static bool RunUntil(Func<bool> done)
@@ -93,7 +95,7 @@ public class GameApiTests : IDisposable
 		Assert.True(RunUntil(UserLoaded), "account not loaded");
 		Assert.Equal(AccountID, User().EndAccountID);
 		Assert.Equal(1000, User().IgcBalance);
-		Assert.True(RunUntil(() => EndGamesAPIUtilities.DoesOptionExist(2)), "options not loaded");
+		Assert.True(RunUntil(() => m_OptionsLoaded), "options not loaded");
 		Assert.False(EndGamesAPIUtilities.GetHasOption(2));
 
 		Assert.Equal(EndGamesAPI.PurchaseResponse.SUCCESS, Buy(2, EndGamesAPI.CurrencyType.IGC));
@@ -107,7 +109,7 @@ public class GameApiTests : IDisposable
 	public void RealMoneyPurchaseAnswersUnpaid()
 	{
 		StartClient();
-		Assert.True(RunUntil(() => UserLoaded() && EndGamesAPIUtilities.DoesOptionExist(4)), "account not loaded");
+		Assert.True(RunUntil(() => UserLoaded() && m_OptionsLoaded), "account not loaded");
 		Assert.Equal(EndGamesAPI.PurchaseResponse.FAILED, Buy(4, EndGamesAPI.CurrencyType.PC));
 		Assert.False(EndGamesAPIUtilities.GetHasOption(4));
 	}
@@ -126,7 +128,7 @@ public class GameApiTests : IDisposable
 	{
 		m_Server.SecretKey = "0123456789abcdef";
 		StartClient("0123456789abcdef", EndGamesAPI.RequestEncryption.SENSITIVE_REQUESTS, true);
-		Assert.True(RunUntil(() => UserLoaded() && EndGamesAPIUtilities.DoesOptionExist(172)), "account not loaded");
+		Assert.True(RunUntil(() => UserLoaded() && m_OptionsLoaded), "account not loaded");
 		bool saved = false;
 		Messenger<long>.AddListener(m_Api.gameObject, "DrameLor:UserOptionsSaved", (ref long id) => saved = true);
 		// The client marks a store ship bought on its own, then saves a finished tutorial with it (the payload encrypted).
