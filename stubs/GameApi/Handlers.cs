@@ -208,6 +208,12 @@ namespace GameApi
 				a.LastDailyPlay = DateTime.UtcNow;
 				igc = 25 * a.DailyConsecutive;
 				a.IgcBalance += igc;
+				// A daily option's "daily" extra ("rewards@day:option[/parent]^count,...") grants the streak day's reward.
+				string daily = r.Get( "optionID" ) == null ? null : Extra( Option( r.Int( "optionID" ) ), "daily" );
+				foreach( System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches( daily ?? string.Empty, "([0-9]+):([0-9]+)/?([0-9]+)?\\^([0-9]+)" ) )
+					if( int.Parse( m.Groups[1].Value ) == a.DailyConsecutive )
+						for( int n = int.Parse( m.Groups[4].Value ); n > 0; n-- )
+							a.Grant( int.Parse( m.Groups[2].Value ), m.Groups[3].Success ? int.Parse( m.Groups[3].Value ) : 0, ProgressCompleted );
 				// The client reads the streak from MatchToken's length.
 				return Ok( new { Igc = igc, XP = 0, MatchToken = new string( '*', a.DailyConsecutive ), UserOptions = a.Options } );
 			case 6:
