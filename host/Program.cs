@@ -17,9 +17,9 @@ static class HostProgram
 		{
 			("GlobalSettings", new[] { "GlobalSettings" }),
 			("PlatformExtraInfo", new[] { "PlatformExtraInfo" }),
-			("EndGamesAPI", new[] { "EndGamesAPI|QuavaVoAPI" }),
+			("EndGamesAPI", new[] { "EndGamesAPI|QuavaVoAPI", "JavaScriptCommunicator" }),
 			("QuavaVoStartup", new[] { "QuavaVoStartup" }),
-			("MainMenuManager", new[] { "MainMenuManager" }),
+			("MainMenuManager", new[] { "UIPanelManager", "MainMenuManager" }),
 			("NetworkLobby", new[] { "uLinkNetworkP2P|uLink.NetworkP2P", "NetworkLobbySettings", "NetworkLobby_Client" }),
 			("SceneLoadHelper", new[] { "SceneLoadHelper" }),
 			("ClientStartZone", new[] { "ClientStartZone" }),
@@ -50,13 +50,17 @@ static class HostProgram
 	// with that field (an enum by its member's name). The rest keep the serializer's defaults.
 	static readonly Dictionary<string, (string field, object value)[]> s_inspector = new Dictionary<string, (string, object)[]>
 	{
-		// The client's test accounts: EndGamesAPI.Start picks one (the Nth copy running takes the Nth) and loads it.
+		// EndGamesAPI.Start loads a test account (the Nth copy running takes the Nth), then the options after it.
+		// It preloads game info, options and the account (the code's REFRESH default loads none of them).
 		// The client and server connect to the lobby on Start (m_AutoConnect; nothing else asks them to).
-		["client"] = new (string, object)[] { ("m_TestEndAccountIDs", new[] { 1001, 1002, 1003, 1004 }), ("m_AutoConnect", true) },
-		// The server and lobby give the web API its settings themselves (SetApiHost), so EndGamesAPI waits for them.
+		["client"] = new (string, object)[] { ("m_TestEndAccountIDs", new[] { 1001, 1002, 1003, 1004 }), ("m_AutoConnect", true),
+			("m_GameInfoLoading", "PRELOAD"), ("m_OptionsLoading", "PRELOAD"), ("m_UserLoading", "PRELOAD") },
+		// The server gives the web API its settings itself (SetApiHost, as the anonymous account), so EndGamesAPI waits.
 		["server"] = new (string, object)[] { ("m_Agent", "Server"), ("m_WaitForExternalSettings", true), ("m_AutoConnect", true) },
-		// At 0 connections the lobby refuses every peer.
-		["lobby"] = new (string, object)[] { ("m_WaitForExternalSettings", true), ("m_MaxLobbyConnections", 1024) },
+		// The lobby's SetApiHost (account -1) keeps the account EndGamesAPI.Start loaded: the lobby's own, whose load
+		// brings the options it needs before it takes logins. At 0 connections the lobby refuses every peer.
+		["lobby"] = new (string, object)[] { ("m_TestEndAccountIDs", new[] { 1000 }), ("m_MaxLobbyConnections", 1024),
+			("m_GameInfoLoading", "PRELOAD"), ("m_OptionsLoading", "PRELOAD"), ("m_UserLoading", "PRELOAD") },
 		["instancer"] = new (string, object)[0],
 	};
 
