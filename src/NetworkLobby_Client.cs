@@ -642,6 +642,7 @@ public class NetworkLobby_Client : NetworkLobbyPeer
 		// Entering a Room also forces us to leave the queue
 		QueueChange(false);
 		m_InQueue = false;
+		RoomChange( true );
 		SelectDefaultAvatar();
 		
 		Messenger<int>.BroadcastToAllListeners("UpdateSelectionStages", ref mapTypeID);

@@ -393,7 +393,7 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
             // Tell the client that they are local
             // note there is currently no RPC for non-local
             RPCtoPeer("LocalPlayer", cInfo.Peer, cInfo.ID);
-			RPCtoPeer("ATPR", cInfo.Peer, cInfo.ID, true, cInfo.SelectedShip[0], cInfo.SelectedShip[1], cInfo.SelectedSkin[2], cInfo.QueueType);	// Add To PreRoom
+			RPCtoPeer("ATPR", cInfo.Peer, cInfo.ID, true, cInfo.SelectedShip[0], cInfo.SelectedShip[1], cInfo.SelectedShip[2], cInfo.QueueType);	// Add To PreRoom
         }
     }
 

@@ -777,7 +777,7 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
 			m_ClientsInPreRoom.Remove( info.sender );
 			Client.IsInPreRoom = false;
 			m_IdleClientList.Add( info.sender, Client );
-			RPCtoPeer( "ATPR", info.sender, Client.ID, false, Client.SelectedShip[ 0 ], Client.SelectedShip[ 1 ], Client.SelectedSkin[ 2 ], Client.QueueType );
+			RPCtoPeer( "ATPR", info.sender, Client.ID, false, Client.SelectedShip[ 0 ], Client.SelectedShip[ 1 ], Client.SelectedShip[ 2 ], Client.QueueType );
 		}
 		
 		if ( Client != null && Client.Party != null )

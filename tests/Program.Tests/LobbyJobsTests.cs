@@ -94,7 +94,7 @@ namespace Program.Tests
 			m_Lobby.m_ServerToken = ServerToken;
 			lobbyObject.SetActive(true);
 			Config("Watchdog=false", "LobbyPort=" + m_Port, "MaxClientsForMatch=4", "MinClientsForMatchStart=4", "MinClientsForRoomCreate=4",
-				"UseFullRoomStartTimer=false", "CreateBots=false");
+				"UseFullRoomStartTimer=true", "FullRoomStartDelay=0.2", "ImminentLaunchDelay=0.2", "CreateBots=false");
 
 			// The client's account and token, as the web page hands them to the game (one account per client made).
 			Messenger<long, string, string>.AddListener(m_Listeners, MsgKeys.GetLoginInfo, (ref long id, ref string token, ref string platformID) =>
@@ -108,6 +108,11 @@ namespace Program.Tests
 		string Why()
 		{
 			lock (m_Log) return "\n" + string.Join("\n", m_Log.Skip(Math.Max(0, m_Log.Count - 40)));
+		}
+
+		bool Logged(string part)
+		{
+			lock (m_Log) return m_Log.Any(l => l.Contains(part));
 		}
 
 		void OnLog(string message, string stack, LogType type)
@@ -150,6 +155,22 @@ namespace Program.Tests
 			return client;
 		}
 
+		/// <summary>A game server's lobby link (serverconfig.txt keys through its own reader) that logs in with the token.</summary>
+		NetworkLobby_Server Server(string token)
+		{
+			GameObject go = new GameObject("Server");
+			go.SetActive(false);
+			go.AddComponent<uLinkNetworkP2P>();
+			NetworkLobby_Server server = go.AddComponent<NetworkLobby_Server>();
+			server.m_Settings = go.AddComponent<NetworkLobbySettings>();
+			server.m_ServerToken = token;
+			go.SetActive(true);
+			foreach (string line in new[] { "Watchdog=false", "Lobby=true", "LobbyPort=" + m_Port, "ExternalIP=127.0.0.9" })
+				Call(server, "ProcessConfigSetting", line.Split('=')[0], line.Split('=')[1]);
+			Call(server, "ConnectToLobby"); // as its game server comes up
+			return server;
+		}
+
 		/// <summary>The lobby's record of a logged-in account, or null.</summary>
 		object LobbyClient(long accountID)
 		{
@@ -163,15 +184,34 @@ namespace Program.Tests
 			return null;
 		}
 
+		/// <summary>The menu's path into a queue: the pre-room (JPR, answered by ATPR), then ClientJoinQueue (answered by AddToQueue).</summary>
+		void Queue(NetworkLobby_Client client, NetworkLobbyBase.MatchTypes type)
+		{
+			Messenger<NetworkLobbyBase.MatchTypes>.Broadcast(client.gameObject, MsgKeys.RequestJoinPreRoom, ref type);
+			Assert.True(StepUntil(() => (bool)Get(LobbyClient(long.Parse(client.name.Substring(6))), "IsInPreRoom")), "no pre-room" + Why());
+			Messenger<NetworkLobbyBase.MatchTypes>.Broadcast(client.gameObject, MsgKeys.RequestJoinQueue, ref type);
+			Assert.True(StepUntil(() => (bool)Get(client, "m_InQueue")), "not queued" + Why());
+		}
+
 		[Fact]
 		public void TwoClientsQueueEnterARoomAndBeginTheMatchOnTheServer()
 		{
 			NetworkLobby_Client a = Client(101);
 			NetworkLobby_Client b = Client(102);
-			NetworkLobbyBase.MatchTypes pvp = NetworkLobbyBase.MatchTypes.PVP;
-			Messenger<NetworkLobbyBase.MatchTypes>.Broadcast(a.gameObject, MsgKeys.RequestJoinQueue, ref pvp);
-			Messenger<NetworkLobbyBase.MatchTypes>.Broadcast(b.gameObject, MsgKeys.RequestJoinQueue, ref pvp);
+			foreach (NetworkLobby_Client c in new[] { a, b })
+				Queue(c, NetworkLobbyBase.MatchTypes.PVP);
+			// No room forms until a game server has logged in.
+			StepUntil(() => false, 0.3);
+			Assert.False((bool)Get(a, "m_InRoom"));
+
+			NetworkLobby_Server server = Server(ServerToken);
 			Assert.True(StepUntil(() => (bool)Get(a, "m_InRoom") && (bool)Get(b, "m_InRoom")), "no room entered" + Why());
+			// The full-room timer runs out, then the imminent-launch timer: the server is told to load the zone.
+			Assert.True(StepUntil(() => Logged("Received LoadZone request from Lobby (Zone-")), "no LoadZone" + Why());
+			Messenger.Broadcast(server.gameObject, "ServerStarted"); // what the loaded zone's NetworkObject says
+			Assert.True(StepUntil(() => ((Array)Get(server, "m_spiList")).Length == 2), "no BeginMatch on the server" + Why());
+			// BeginMatchAck from the server sends both clients to it.
+			Assert.True(StepUntil(() => (string)typeof(NetworkObject).GetField("sm_ServerIPOverride", Any).GetValue(null) == "127.0.0.9"), "no BeginMatch on the clients" + Why());
 		}
 	}
 }
