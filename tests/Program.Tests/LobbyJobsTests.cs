@@ -213,5 +213,71 @@ namespace Program.Tests
 			// BeginMatchAck from the server sends both clients to it.
 			Assert.True(StepUntil(() => (string)typeof(NetworkObject).GetField("sm_ServerIPOverride", Any).GetValue(null) == "127.0.0.9"), "no BeginMatch on the clients" + Why());
 		}
+			[Fact]
+		public void LoginRefusesBannedAccountsKicksDuplicatesAndServersWithAWrongToken()
+		{
+			m_Api.GetAccount(201).Disciplines.Add(new Newtonsoft.Json.Linq.JObject { ["DisciplineAction"] = 1, ["DisciplineEndDate"] = DateTime.UtcNow.AddDays(1), ["DisciplineMessage"] = "cheating" });
+			NetworkLobby_Client banned = Client(201, false);
+			Assert.True(StepUntil(() => Logged("Received 'Banned' From Lobby")), "no Banned" + Why());
+			Assert.True(StepUntil(() => !(bool)Get(banned, "m_SentLogin")), "the banned client stayed connected");
+			Assert.Null(LobbyClient(201));
+
+			m_Api.GetAccount(202).Disciplines.Add(new Newtonsoft.Json.Linq.JObject { ["DisciplineAction"] = 3, ["DisciplineEndDate"] = DateTime.UtcNow.AddDays(1), ["DisciplineMessage"] = "spam" });
+			Client(202);
+			Assert.True(StepUntil(() => Logged("Received 'Muted' From Lobby")), "no Muted" + Why());
+			Assert.NotNull(Get(LobbyClient(202), "MutedUntil"));
+
+			NetworkLobby_Client first = Client(203);
+			NetworkLobby_Client second = Client(203, false);
+			Assert.True(StepUntil(() => Logged("Received 'Duplicate Login' From Lobby") && !(bool)Get(first, "m_SentLogin")), "the first login was not kicked" + Why());
+			Assert.True((bool)Get(second, "m_SentLogin"));
+
+			Server("wrong-token");
+			Assert.True(StepUntil(() => Logged("Invalid Server Connection")), "no token check" + Why());
+			Assert.Empty((IDictionary)Get(m_Lobby, "m_EmptyServerList"));
+			Server(ServerToken);
+			Assert.True(StepUntil(() => ((IDictionary)Get(m_Lobby, "m_EmptyServerList")).Count == 1), "the server was not listed");
+		}
+
+		[Fact]
+		public void AnAcceptedPartyInviteJoinsBothAndLeavingTellsTheOther()
+		{
+			Config("MaxPartySize=3");
+			NetworkLobby_Client leader = Client(301);
+			NetworkLobby_Client friend = Client(302);
+			NetworkLobbyBase.MatchTypes pvp = NetworkLobbyBase.MatchTypes.PVP;
+			Messenger<NetworkLobbyBase.MatchTypes>.Broadcast(leader.gameObject, MsgKeys.RequestJoinPreRoom, ref pvp);
+			Assert.True(StepUntil(() => (bool)Get(LobbyClient(301), "IsInPreRoom")));
+			long friendID = 302;
+			Messenger<long>.Broadcast(leader.gameObject, "RequestInviteToParty", ref friendID);
+			Assert.True(StepUntil(() => (int)Get(friend, "m_CurrentPartyInviteID") != -1), "no PartyRequest" + Why());
+			Call(friend, "PartyRequest_Accept"); // the invite box's Yes
+			Assert.True(StepUntil(() => (bool)Get(leader, "m_InParty") && (bool)Get(friend, "m_InParty")), "no party" + Why());
+			Assert.Equal(2, ((IDictionary)Get(leader, "m_PlayerInfoList")).Count);
+
+			Messenger.Broadcast(friend.gameObject, "RequestLeaveParty");
+			Assert.True(StepUntil(() => !(bool)Get(friend, "m_InParty") && Logged("Received 'Party Leave' From Lobby: ")), "no PartyLeave" + Why());
+			Assert.Null(Get(LobbyClient(302), "Party"));
+		}
+
+		[Fact]
+		public void IdleChatIsRelayedAndASpammerIsMutedThroughTheApi()
+		{
+			Config("ChatSpamCountLimit=1", "AllowableSecondsPerChat=60");
+			List<string> lines = new List<string>();
+			Messenger<ChatEntry>.AddListener(m_Listeners, MsgKeys.LogChatEntryLine, (ref ChatEntry e) => lines.Add(e.Name + ": " + e.Text));
+			NetworkLobby_Client talker = Client(401);
+			Client(402);
+			string message = "hello";
+			Messenger<string>.Broadcast(talker.gameObject, MsgKeys.ChatInputEntered, ref message);
+			// Both idle clients (the speaker too) get it.
+			Assert.True(StepUntil(() => lines.Count(l => l == "Player401: hello") == 2), "chat not relayed" + Why());
+
+			for (int i = 0; i < 2; i++)
+				Messenger<string>.Broadcast(talker.gameObject, MsgKeys.ChatInputEntered, ref message);
+			Assert.True(StepUntil(() => !(bool)Get(talker, "m_SentLogin")), "the spammer stayed connected" + Why());
+			Assert.True(StepUntil(() => m_Api.GetAccount(401).Disciplines.Any(d => (int)d["DisciplineAction"] == 3)), "no mute saved" + Why());
+			Assert.Equal(2, lines.Count(l => l == "Player401: hello"));
+		}
 	}
 }
