@@ -31,9 +31,12 @@ public class ServerJobsTests : IDisposable
 	readonly string m_Dir = Path.Combine(Path.GetTempPath(), "serverjobs-" + Guid.NewGuid().ToString("N"));
 	readonly string m_OldDataPath = System.Environment.GetEnvironmentVariable("UNITY_DATA_PATH");
 
+	readonly GameApi.Server m_Api = new GameApi.Server("http://127.0.0.1:" + FreePort() + "/game_api/");
+
 	public ServerJobsTests()
 	{
 		EngineDriver.Reset();
+		m_Api.Start();
 		Directory.CreateDirectory(m_Dir);
 		System.Environment.SetEnvironmentVariable("UNITY_DATA_PATH", m_Dir);
 	}
@@ -42,6 +45,7 @@ public class ServerJobsTests : IDisposable
 	{
 		Application.logMessageReceived -= NetworkObject.HandleLog;
 		EngineDriver.Reset();
+		m_Api.Dispose();
 		System.Environment.SetEnvironmentVariable("UNITY_DATA_PATH", m_OldDataPath);
 		try { Directory.Delete(m_Dir, true); } catch (IOException) { }
 	}
@@ -114,31 +118,44 @@ public class ServerJobsTests : IDisposable
 		return new object[] { uid, 1L, token, "", 0, 0, -1, -1, -1, -1, PlatformExtraInfo.Platform.STANDALONE_WIN };
 	}
 
-	[Fact]
-	public void LobbyStartsTheMatchAndTheServerAdmitsOnlyListedPlayers()
+	/// <summary>
+	/// The server's start as the lobby drives it: the first scene (as the host builds it), the lobby's version check
+	/// and the server's login, LoadZone (the zone gets what its scene holds), then BeginMatch with one listed player.
+	/// </summary>
+	NetworkObject StartMatch(float matchTime, out int gamePort)
 	{
-		int lobbyPort = FreePort(), gamePort = FreePort();
-		File.WriteAllLines(Path.Combine(m_Dir, "serverconfig.txt"), new[] { "Lobby=true", "LobbyIP=127.0.0.1", "LobbyPort=" + lobbyPort, "Watchdog=false", "UseULinkFrameRateFix=false" });
+		int lobbyPort = FreePort(), port = gamePort = FreePort();
+		File.WriteAllLines(Path.Combine(m_Dir, "serverconfig.txt"), new[] { "Lobby=true", "LobbyIP=127.0.0.1", "LobbyPort=" + lobbyPort, "ApiHost=" + m_Api.Url, "Watchdog=false", "UseULinkFrameRateFix=false" });
 		ServerJobsTestLobby lobby = new GameObject("Lobby").AddComponent<ServerJobsTestLobby>();
 		lobby.gameObject.AddComponent<uLinkNetworkP2P>();
 		lobby.m_Settings = lobby.gameObject.AddComponent<NetworkLobbySettings>();
 		UnityEngine.Object.DontDestroyOnLoad(lobby.gameObject); // the lobby is another program: the zone load must not unload it
 		lobby.Listen(lobbyPort);
 
-		// The server's first scene, as the host builds it; a loaded zone gets its NetworkObject.
+		typeof(EndGamesAPI).GetField("m_Init", Any).SetValue(null, false);
+		EndGamesAPI.m_GameInfo = null;
+		typeof(MetricsAPI).GetField("s_Init", Any).SetValue(null, false);
 		EngineDriver.BuildScene(gos =>
 		{
-			gos[0].GetComponent<NetworkLobby_Server>().m_Settings = gos[0].GetComponent<NetworkLobbySettings>();
-			gos[0].GetComponent<NetworkLobby_Server>().m_AutoConnect = true;
-			gos[0].GetComponent<NetworkLobby_Server>().m_ServerToken = "server-secret";
-		}, ("NetworkLobby", new[] { typeof(uLinkNetworkP2P), typeof(NetworkLobbySettings), typeof(NetworkLobby_Server) }), ("ServerSelectZone", new[] { typeof(ServerSelectZone) }));
+			gos[0].GetComponent<MetricsAPI>().m_MetricsEnabled = true;
+			gos[0].GetComponent<EndGamesAPI>().m_Agent = EndGamesAPI.Agent.Server;
+			gos[0].GetComponent<EndGamesAPI>().m_WaitForExternalSettings = true;
+			NetworkLobby_Server link = gos[1].GetComponent<NetworkLobby_Server>();
+			link.m_Settings = gos[1].GetComponent<NetworkLobbySettings>();
+			link.m_AutoConnect = true;
+			link.m_ServerToken = "server-secret";
+		}, ("EndGamesAPI", new[] { typeof(EndGamesAPI), typeof(MetricsAPI) }),
+			("NetworkLobby", new[] { typeof(uLinkNetworkP2P), typeof(NetworkLobbySettings), typeof(NetworkLobby_Server) }),
+			("ServerSelectZone", new[] { typeof(ServerSelectZone) }));
 		NetworkObject server = null;
 		EngineDriver.LevelLoaded = level => EngineDriver.BuildScene(gos =>
 		{
 			server = gos[0].GetComponent<NetworkObject>();
 			server.m_PrefabList = new GameObject[0];
-			server.m_ConnectPort = gamePort;
-		}, ("NetworkObject", new[] { typeof(uLink.NetworkView), typeof(NetworkObject) }));
+			server.m_ConnectPort = port;
+			server.m_GameMode = gos[1].GetComponent<GameMode>();
+			server.m_GameMode.m_MatchTimeLimit = matchTime;
+		}, ("NetworkObject", new[] { typeof(uLink.NetworkView), typeof(NetworkObject), typeof(ChatManager) }), ("GameMode", new[] { typeof(GameModeDOTA) }));
 
 		// The lobby checks the version; the server logs in with its token.
 		Assert.True(StepUntil(() => lobby.m_Joined != uLink.NetworkPeer.unassigned), "the server did not connect to the lobby");
@@ -157,7 +174,16 @@ public class ServerJobsTests : IDisposable
 		lobby.SendToPeer("BeginMatch", lobby.m_Joined, players.Length, lobby.Serialize(players), NetworkLobbyBase.MatchTypes.PVP);
 		Assert.True(StepUntil(() => lobby.m_AckZone != null), "no BeginMatchAck");
 		Assert.Equal("Zone-MOBA", lobby.m_AckZone);
+		// The world waits, paused, for the listed players.
+		Assert.True(StepUntil(() => Time.timeScale == 0), "the world was not paused");
+		return server;
+	}
 
+	[Fact]
+	public void LobbyStartsTheMatchAndTheServerAdmitsOnlyListedPlayers()
+	{
+		int gamePort;
+		NetworkObject server = StartMatch(600, out gamePort);
 		uLink.NetworkViewID view = server.networkView.viewID;
 		using (WireClient listed = new WireClient(gamePort))
 		using (WireClient stranger = new WireClient(gamePort))
@@ -170,6 +196,35 @@ public class ServerJobsTests : IDisposable
 			listed.RPC(view, "RPCClientLogin", Login(7, "token-7"));
 			Assert.True(StepUntil(() => stranger.m_Closed && listed.Got("RPCMatch") != null), "the wrong token was not closed or the listed one not admitted");
 			Assert.False(listed.m_Closed);
+		}
+	}
+
+	[Fact]
+	public void AMatchRelaysChatAndEndsOnItsTimerWithStatsSaved()
+	{
+		int gamePort;
+		NetworkObject server = StartMatch(1, out gamePort);
+		using (WireClient player = new WireClient(gamePort))
+		{
+			Assert.True(StepUntil(() => player.Got("RPCCheckVersionNumber") != null));
+			player.RPC(server.networkView.viewID, "RPCClientLogin", Login(7, "token-7"));
+			// The server loads the account from the web API and adds the player.
+			Assert.True(StepUntil(() => server.GetPlayerNode(new uLink.NetworkPlayer(2)) != null), "the player was not added");
+			string handle = server.GetPlayerNodeFromUserID(7).Metrics.Handle;
+
+			// Chat: "/all" goes to everyone under the sender's handle, and into the chat log.
+			player.RPC(server.networkView.viewID, "ApplyGlobalChatText", "", "/all good game", false);
+			Assert.True(StepUntil(() => player.Got("ApplyGlobalChatText") != null), "the chat was not relayed");
+			Assert.Equal(new object[] { handle, " good game", false }, player.Got("ApplyGlobalChatText"));
+			string chatLog = (string)typeof(NetworkObject).GetField("sChatLogFile", Any).GetValue(null);
+			Assert.Contains("[" + handle + "]: /all good game", File.ReadAllText(chatLog));
+			File.Delete(chatLog);
+
+			// The match timer ends the match: the clients get the result and the match is saved.
+			Assert.True(StepUntil(() => player.Got("RPCMatchOver") != null, 15), "no RPCMatchOver");
+			Assert.True(StepUntil(() => player.Got("RPCSafeToSave") != null && m_Api.GetAccount(7).Matches == 1, 15), "the match was not saved");
+			// Ten seconds later the server quits.
+			Assert.True(StepUntil(() => EngineDriver.QuitRequested, 15), "the server did not quit");
 		}
 	}
 }
