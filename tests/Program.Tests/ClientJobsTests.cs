@@ -36,7 +36,13 @@ public class ClientJobsTests : IDisposable
 		m_Client.m_SaveUserOptionsRemotely = true;
 		m_Client.m_SaveUserOptionsInterval = 0.1f;
 		m_Client.m_GameInfoLoading = m_Client.m_OptionsLoading = m_Client.m_UserLoading = EndGamesAPI.LoadStyle.PRELOAD;
-		RunUntil(() => { bool loaded = false; Messenger<bool>.BroadcastToAllListeners("DrameLor:IsUserLoaded", ref loaded); return loaded && EndGamesAPIUtilities.DoesOptionExist(1); });
+		RunUntil(() => {
+			bool loaded = false;
+			Dictionary<int, QuavaVoAPIModels.Option> options = null;
+			Messenger<bool>.Broadcast(m_Client.gameObject, "DrameLor:IsUserLoaded", ref loaded);
+			Messenger<Dictionary<int, QuavaVoAPIModels.Option>>.Broadcast(m_Client.gameObject, "DrameLor:GetAllOptions", ref options);
+			return loaded && options != null;
+		});
 	}
 
 	public void Dispose()
@@ -195,7 +201,7 @@ public class ClientJobsTests : IDisposable
 	public void NewsAndLeaderboardAnswerTheirCallbacks()
 	{
 		object news = null, leaders = null;
-		string category = "news";
+		string category = "unity_featured";
 		int? max = 5, newsID = null;
 		int lifetime = 0;
 		QuavaVoAPIModels.ResponseDelegate onNews = r => news = r, onLeaders = r => leaders = r;
