@@ -136,9 +136,14 @@ public class ClientJobsTests : IDisposable
 	[Fact]
 	public void OptionsAndNameAreSavedAndReadBack()
 	{
+		GlobalSettings.SetProfanityFilterEnabled(false);
 		GlobalSettings.Save();
 		Assert.True(RunUntil(() => Server().AppSettings != null));
-		Assert.Equal(User().AppSettings, Server().AppSettings);
+		Assert.Contains("\"sProfanityFilter\":false", Server().AppSettings);
+		GlobalSettings.SetProfanityFilterEnabled(true);
+		GlobalSettings.Load(Server().AppSettings);
+		Assert.False(GlobalSettings.GetProfanityFilterEnabled());
+		GlobalSettings.SetProfanityFilterEnabled(true);
 
 		string name = "Renamed";
 		Messenger<string>.BroadcastToAllListeners("DrameLor:SetUserHandle", ref name);
