@@ -124,6 +124,7 @@ namespace Program.Tests
 		{
 			Application.logMessageReceived -= OnLog;
 			Application.logMessageReceived -= NetworkLobby_Lobby.HandleLog;
+			MessengerInternal.s_EventRegistry.Remove(m_Listeners); // the test's own listeners go with it
 			EngineDriver.Reset();
 			m_Api.Dispose();
 		}
@@ -151,7 +152,7 @@ namespace Program.Tests
 			go.SetActive(true);
 			m_LoginIDs.Insert(0, accountID);
 			if (waitForLogin)
-				Assert.True(StepUntil(() => LobbyClient(accountID) != null), "no login for " + accountID);
+				Assert.True(StepUntil(() => LobbyClient(accountID) != null), "no login for " + accountID + Why());
 			return client;
 		}
 
@@ -278,6 +279,62 @@ namespace Program.Tests
 			Assert.True(StepUntil(() => !(bool)Get(talker, "m_SentLogin")), "the spammer stayed connected" + Why());
 			Assert.True(StepUntil(() => m_Api.GetAccount(401).Disciplines.Any(d => (int)d["DisciplineAction"] == 3)), "no mute saved" + Why());
 			Assert.Equal(2, lines.Count(l => l == "Player401: hello"));
+		}
+			[Fact]
+		public void GlobalMapVoteCountsAVoteAndUserCountsReachTheClients()
+		{
+			Config("UseGlobalMapVote=true", "GlobalMapVotePeriod=600", "NumGlobalMapsForVoting=2", "GlobalMapVoteUpdatePeriod=0.1", "SendUserCountPeriod=0.1");
+			int idle = -1;
+			Messenger<int, int, int, int, int>.AddListener(m_Listeners, "NumInLobbyUpdated", (ref int i, ref int q, ref int r, ref int m, ref int solo) => idle = i);
+			NetworkLobby_Client voter = Client(501);
+			Client(502);
+			Assert.True(StepUntil(() => idle == 2), "no user count" + Why());
+
+			Assert.True(StepUntil(() => ((int[])Get(voter, "m_GlobalMapVoteCurrentChoices")).Length == 2), "no map vote info" + Why());
+			int choice = ((int[])Get(voter, "m_GlobalMapVoteCurrentChoices"))[1];
+			Messenger<int>.Broadcast(voter.gameObject, "SendGlobalMapVote", ref choice);
+			Assert.True(StepUntil(() => (int)Get(voter, "m_GlobalMapVoteCurrentSelection") == choice), "the vote was not taken" + Why());
+			Assert.True(StepUntil(() => ((int[])Get(voter, "m_GlobalMapVoteCurrentVotes")).SequenceEqual(new[] { 0, 1 })), "the totals were not sent");
+		}
+
+		[Fact]
+		public void AShutdownInTheConfigTellsClientsAndClosesTheQueue()
+		{
+			NetworkLobby_Client client = Client(601);
+			string config = ConfigHelper.GetLobbyConfig();
+			System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(config));
+			System.IO.File.WriteAllText(config, "Shutdown=true\nShutdownMessage=Back soon\n");
+			try
+			{
+				Call(m_Lobby, "LoadConfigFile"); // the 30 s re-read
+				Assert.True(StepUntil(() => Logged("Received Lobby Shutdown")), "no LobbyShutdown" + Why());
+				NetworkLobbyBase.MatchTypes pvp = NetworkLobbyBase.MatchTypes.PVP;
+				Messenger<NetworkLobbyBase.MatchTypes>.Broadcast(client.gameObject, MsgKeys.RequestJoinPreRoom, ref pvp);
+				StepUntil(() => false, 0.3);
+				Assert.False((bool)Get(LobbyClient(601), "IsInPreRoom"));
+			}
+			finally
+			{
+				System.IO.File.Delete(config);
+			}
+			Call(m_Lobby, "LoadConfigFile");
+			Assert.False((bool)Get(m_Lobby, "m_Shutdown"));
+		}
+
+		[Fact]
+		public void LeavingARoomBansTheLeaverAndTellsTheOthers()
+		{
+			Config("UseFullRoomStartTimer=false", "BanOnLeaveRoomEnabled=true", "BanRoomLeaverForMinutes=5");
+			NetworkLobby_Client leaver = Client(701);
+			NetworkLobby_Client stayer = Client(702);
+			Queue(leaver, NetworkLobbyBase.MatchTypes.PVP);
+			Queue(stayer, NetworkLobbyBase.MatchTypes.PVP);
+			Server(ServerToken);
+			Assert.True(StepUntil(() => ((IDictionary)Get(stayer, "m_PlayerInfoList")).Count == 2), "no room" + Why());
+
+			Messenger.Broadcast(leaver.gameObject, MsgKeys.RequestDisconnectFromLobby);
+			Assert.True(StepUntil(() => ((IDictionary)Get(stayer, "m_PlayerInfoList")).Count == 1), "no RemovePlayer" + Why());
+			Assert.True(StepUntil(() => m_Api.GetAccount(701).Disciplines.Any(d => (int)d["DisciplineAction"] == 2 && (DateTime)d["DisciplineEndDate"] > DateTime.UtcNow.AddMinutes(4))), "no ban saved" + Why());
 		}
 	}
 }
