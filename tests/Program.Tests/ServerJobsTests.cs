@@ -155,7 +155,7 @@ public class ServerJobsTests : IDisposable
 			server.m_ConnectPort = port;
 			server.m_GameMode = gos[1].GetComponent<GameMode>();
 			server.m_GameMode.m_MatchTimeLimit = matchTime;
-		}, ("NetworkObject", new[] { typeof(uLink.NetworkView), typeof(NetworkObject), typeof(ChatManager) }), ("GameMode", new[] { typeof(GameModeDOTA) }));
+		}, ("NetworkObject", new[] { typeof(uLink.NetworkView), typeof(NetworkObject), typeof(ChatManager), typeof(ConcedeHandler) }), ("GameMode", new[] { typeof(GameModeDOTA) }));
 
 		// The lobby checks the version; the server logs in with its token.
 		Assert.True(StepUntil(() => lobby.m_Joined != uLink.NetworkPeer.unassigned), "the server did not connect to the lobby");
@@ -177,6 +177,16 @@ public class ServerJobsTests : IDisposable
 		// The world waits, paused, for the listed players.
 		Assert.True(StepUntil(() => Time.timeScale == 0), "the world was not paused");
 		return server;
+	}
+
+	/// <summary>The listed player joins: version check, login, and the server adds the player (account from the web API).</summary>
+	static WireClient Join(NetworkObject server, int gamePort)
+	{
+		WireClient player = new WireClient(gamePort);
+		Assert.True(StepUntil(() => player.Got("RPCCheckVersionNumber") != null));
+		player.RPC(server.networkView.viewID, "RPCClientLogin", Login(7, "token-7"));
+		Assert.True(StepUntil(() => server.GetPlayerNodeFromUserID(7) != null && server.GetPlayerNodeFromUserID(7).m_NetworkPlayer != uLink.NetworkPlayer.unassigned), "the player was not added");
+		return player;
 	}
 
 	[Fact]
@@ -204,12 +214,8 @@ public class ServerJobsTests : IDisposable
 	{
 		int gamePort;
 		NetworkObject server = StartMatch(1, out gamePort);
-		using (WireClient player = new WireClient(gamePort))
+		using (WireClient player = Join(server, gamePort))
 		{
-			Assert.True(StepUntil(() => player.Got("RPCCheckVersionNumber") != null));
-			player.RPC(server.networkView.viewID, "RPCClientLogin", Login(7, "token-7"));
-			// The server loads the account from the web API and adds the player.
-			Assert.True(StepUntil(() => server.GetPlayerNode(new uLink.NetworkPlayer(2)) != null), "the player was not added");
 			string handle = server.GetPlayerNodeFromUserID(7).Metrics.Handle;
 
 			// Chat: "/all" goes to everyone under the sender's handle, and into the chat log.
@@ -225,6 +231,30 @@ public class ServerJobsTests : IDisposable
 			Assert.True(StepUntil(() => player.Got("RPCSafeToSave") != null && m_Api.GetAccount(7).Matches == 1, 15), "the match was not saved");
 			// Ten seconds later the server quits.
 			Assert.True(StepUntil(() => EngineDriver.QuitRequested, 15), "the server did not quit");
+		}
+	}
+
+	[Fact]
+	public void AConcedeVoteThatPassesEndsTheMatch()
+	{
+		int gamePort;
+		NetworkObject server = StartMatch(600, out gamePort);
+		ConcedeHandler concede = server.GetComponent<ConcedeHandler>();
+		concede.m_ConcedeVoteInitialDelay = concede.m_IndividualConcedeInitiateBuffer = 0;
+		concede.m_ConcedeFinalDelay = 0.1f;
+		using (WireClient player = Join(server, gamePort))
+		{
+			player.RPC(server.networkView.viewID, "RequestConcede");
+			Assert.True(StepUntil(() => player.Got("ConcedeInitiated") != null), "no ConcedeInitiated");
+			Assert.Equal(new object[] { 1, 0, 0, 1 }, player.Got("ConcedeInitiated"));
+
+			player.RPC(server.networkView.viewID, "ConcedeReply", true);
+			Assert.True(StepUntil(() => player.Got("ConcedeFinish") != null), "no ConcedeFinish");
+			Assert.Equal(new object[] { 1, 0, 0 }, player.Got("ConcedeStatus"));
+			Assert.Equal(new object[] { true }, player.Got("ConcedeFinish"));
+			// Team 1 conceded: team 0 wins.
+			Assert.True(StepUntil(() => player.Got("RPCMatchOver") != null), "the match did not end");
+			Assert.Equal(0, player.Got("RPCMatchOver")[2]);
 		}
 	}
 }
