@@ -18,6 +18,8 @@ public class ServerJobsTestLobby : ULinkTestLobby
 	public byte[] Serialize(NetworkLobbyBase.ServerPlayerInfo[] list) { return SerializePlayerInfo(list); }
 	[RPC] void ServerLogin(string token, string ip, int port, string level, int count, byte[] players) { m_LoginToken = token; }
 	[RPC] void BeginMatchAck(string zone, int port) { m_AckZone = zone; }
+	[RPC] void ServerKickByEndAccountID(long id) { m_Kicked = id; }
+	public long m_Kicked;
 }
 
 /// <summary>
@@ -31,6 +33,7 @@ public class ServerJobsTests : IDisposable
 	readonly string m_Dir = Path.Combine(Path.GetTempPath(), "serverjobs-" + Guid.NewGuid().ToString("N"));
 	readonly string m_OldDataPath = System.Environment.GetEnvironmentVariable("UNITY_DATA_PATH");
 
+	ServerJobsTestLobby m_Lobby;
 	readonly GameApi.Server m_Api = new GameApi.Server("http://127.0.0.1:" + FreePort() + "/game_api/");
 
 	public ServerJobsTests()
@@ -126,7 +129,7 @@ public class ServerJobsTests : IDisposable
 	{
 		int lobbyPort = FreePort(), port = gamePort = FreePort();
 		File.WriteAllLines(Path.Combine(m_Dir, "serverconfig.txt"), new[] { "Lobby=true", "LobbyIP=127.0.0.1", "LobbyPort=" + lobbyPort, "ApiHost=" + m_Api.Url, "Watchdog=false", "UseULinkFrameRateFix=false" });
-		ServerJobsTestLobby lobby = new GameObject("Lobby").AddComponent<ServerJobsTestLobby>();
+		ServerJobsTestLobby lobby = m_Lobby = new GameObject("Lobby").AddComponent<ServerJobsTestLobby>();
 		lobby.gameObject.AddComponent<uLinkNetworkP2P>();
 		lobby.m_Settings = lobby.gameObject.AddComponent<NetworkLobbySettings>();
 		UnityEngine.Object.DontDestroyOnLoad(lobby.gameObject); // the lobby is another program: the zone load must not unload it
@@ -206,7 +209,10 @@ public class ServerJobsTests : IDisposable
 			listed.RPC(view, "RPCClientLogin", Login(7, "token-7"));
 			Assert.True(StepUntil(() => stranger.m_Closed && listed.Got("RPCMatch") != null), "the wrong token was not closed or the listed one not admitted");
 			Assert.False(listed.m_Closed);
+			Assert.True(StepUntil(() => server.GetPlayerNodeFromUserID(7).m_NetworkPlayer != uLink.NetworkPlayer.unassigned), "the player was not added");
 		}
+		// A player whose connection drops is marked disconnected.
+		Assert.True(StepUntil(() => server.GetPlayerNodeFromUserID(7).IsDisconnected()), "the dropped player was not marked");
 	}
 
 	[Fact]
@@ -255,6 +261,24 @@ public class ServerJobsTests : IDisposable
 			// Team 1 conceded: team 0 wins.
 			Assert.True(StepUntil(() => player.Got("RPCMatchOver") != null), "the match did not end");
 			Assert.Equal(0, player.Got("RPCMatchOver")[2]);
+		}
+	}
+
+	[Fact]
+	public void ABanIsLoggedToTheWebApiAndTheLobbyAndKicksThePlayer()
+	{
+		int gamePort;
+		NetworkObject server = StartMatch(600, out gamePort);
+		using (WireClient player = Join(server, gamePort))
+		{
+			// What NetworkHints sends after too many speed-hack triggers.
+			long id = 7;
+			int minutes = 60, banType = 2;
+			string reason = "cheating";
+			PlatformExtraInfo.Platform platform = PlatformExtraInfo.Platform.AUTO;
+			Messenger<long, int, int, string, PlatformExtraInfo.Platform>.BroadcastToAllListeners("DrameLor:BanPlayer", ref id, ref minutes, ref banType, ref reason, ref platform);
+			Assert.True(StepUntil(() => m_Lobby.m_Kicked == 7 && player.m_Closed), "the lobby was not told or the player not kicked");
+			Assert.Single(m_Api.GetAccount(7).Disciplines);
 		}
 	}
 }
