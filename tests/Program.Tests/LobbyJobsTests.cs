@@ -336,5 +336,36 @@ namespace Program.Tests
 			Assert.True(StepUntil(() => ((IDictionary)Get(stayer, "m_PlayerInfoList")).Count == 1), "no RemovePlayer" + Why());
 			Assert.True(StepUntil(() => m_Api.GetAccount(701).Disciplines.Any(d => (int)d["DisciplineAction"] == 2 && (DateTime)d["DisciplineEndDate"] > DateTime.UtcNow.AddMinutes(4))), "no ban saved" + Why());
 		}
+			[Fact]
+		public void WithNoFreeGameServerTheLobbyRequestsOneFromTheInstancer()
+		{
+			Melnetra.AMQP.AMQPManager.Instance = null;
+			GameObject amqp = new GameObject("AMQP");
+			amqp.AddComponent<Melnetra.AMQP.AMQPManager>();
+			LobbyMQ mq = m_Lobby.m_MQConnection = amqp.AddComponent<LobbyMQ>();
+			mq.m_InstancerQueueName = "InstancerTest-" + Guid.NewGuid().ToString("N");
+			string route = Melnetra.AMQP.AMQPManager.GetRouteName(mq.m_InstancerQueueName);
+			Config("UseInstancer=true", "ExternalIP=127.0.0.1");
+			mq.OpenAmqpConnection("127.0.0.1", 5672, "guest", "guest"); // what the lobby's Awake does with UseInstancer set
+			try
+			{
+				Assert.True(StepUntil(() => Melnetra.AMQP.AMQPManager.Instance.IsConnected), "no broker connection on 127.0.0.1:5672");
+				Melnetra.AMQP.AMQPManager.Instance.m_Channel.QueueDeclare(route, false, false, false, null); // the instancer's queue
+				RabbitMQ.Client.BasicGetResult got = null;
+				Assert.True(StepUntil(() => (got = Melnetra.AMQP.AMQPManager.Instance.m_Channel.BasicGet(route, true)) != null), "no RequestServer" + Why());
+				string body = System.Text.Encoding.UTF8.GetString(Melnetra.Utils.StringUtils.FromBase64Url(got.Body)); // as the instancer reads it
+				Assert.Contains("\"LobbyPort\":\"" + m_Port + "\"", body);
+				Assert.Contains("\"Version\":\"1.0.0.1\"", body);
+			}
+			finally
+			{
+				if (Melnetra.AMQP.AMQPManager.Instance != null && Melnetra.AMQP.AMQPManager.Instance.IsConnected)
+				{
+					Melnetra.AMQP.AMQPManager.Instance.m_Channel.QueueDelete(route, false, false);
+					Melnetra.AMQP.AMQPManager.Disconnect();
+				}
+				Melnetra.AMQP.AMQPManager.Instance = null;
+			}
+		}
 	}
 }
