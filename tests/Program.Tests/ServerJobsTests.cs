@@ -18,6 +18,8 @@ public class ServerJobsTestLobby : ULinkTestLobby
 	public byte[] Serialize(NetworkLobbyBase.ServerPlayerInfo[] list) { return SerializePlayerInfo(list); }
 	[RPC] void ServerLogin(string token, string ip, int port, string level, int count, byte[] players) { m_LoginToken = token; }
 	[RPC] void BeginMatchAck(string zone, int port) { m_AckZone = zone; }
+	[RPC] void ServerKickByEndAccountID(long id) { m_Kicked = id; }
+	public long m_Kicked;
 }
 
 /// <summary>
@@ -31,6 +33,7 @@ public class ServerJobsTests : IDisposable
 	readonly string m_Dir = Path.Combine(Path.GetTempPath(), "serverjobs-" + Guid.NewGuid().ToString("N"));
 	readonly string m_OldDataPath = System.Environment.GetEnvironmentVariable("UNITY_DATA_PATH");
 
+	ServerJobsTestLobby m_Lobby;
 	readonly GameApi.Server m_Api = new GameApi.Server("http://127.0.0.1:" + FreePort() + "/game_api/");
 
 	public ServerJobsTests()
@@ -126,7 +129,7 @@ public class ServerJobsTests : IDisposable
 	{
 		int lobbyPort = FreePort(), port = gamePort = FreePort();
 		File.WriteAllLines(Path.Combine(m_Dir, "serverconfig.txt"), new[] { "Lobby=true", "LobbyIP=127.0.0.1", "LobbyPort=" + lobbyPort, "ApiHost=" + m_Api.Url, "Watchdog=false", "UseULinkFrameRateFix=false" });
-		ServerJobsTestLobby lobby = new GameObject("Lobby").AddComponent<ServerJobsTestLobby>();
+		ServerJobsTestLobby lobby = m_Lobby = new GameObject("Lobby").AddComponent<ServerJobsTestLobby>();
 		lobby.gameObject.AddComponent<uLinkNetworkP2P>();
 		lobby.m_Settings = lobby.gameObject.AddComponent<NetworkLobbySettings>();
 		UnityEngine.Object.DontDestroyOnLoad(lobby.gameObject); // the lobby is another program: the zone load must not unload it
@@ -155,7 +158,7 @@ public class ServerJobsTests : IDisposable
 			server.m_ConnectPort = port;
 			server.m_GameMode = gos[1].GetComponent<GameMode>();
 			server.m_GameMode.m_MatchTimeLimit = matchTime;
-		}, ("NetworkObject", new[] { typeof(uLink.NetworkView), typeof(NetworkObject), typeof(ChatManager) }), ("GameMode", new[] { typeof(GameModeDOTA) }));
+		}, ("NetworkObject", new[] { typeof(uLink.NetworkView), typeof(NetworkObject), typeof(ChatManager), typeof(ConcedeHandler) }), ("GameMode", new[] { typeof(GameModeDOTA) }));
 
 		// The lobby checks the version; the server logs in with its token.
 		Assert.True(StepUntil(() => lobby.m_Joined != uLink.NetworkPeer.unassigned), "the server did not connect to the lobby");
@@ -179,6 +182,16 @@ public class ServerJobsTests : IDisposable
 		return server;
 	}
 
+	/// <summary>The listed player joins: version check, login, and the server adds the player (account from the web API).</summary>
+	static WireClient Join(NetworkObject server, int gamePort)
+	{
+		WireClient player = new WireClient(gamePort);
+		Assert.True(StepUntil(() => player.Got("RPCCheckVersionNumber") != null));
+		player.RPC(server.networkView.viewID, "RPCClientLogin", Login(7, "token-7"));
+		Assert.True(StepUntil(() => server.GetPlayerNodeFromUserID(7) != null && server.GetPlayerNodeFromUserID(7).m_NetworkPlayer != uLink.NetworkPlayer.unassigned), "the player was not added");
+		return player;
+	}
+
 	[Fact]
 	public void LobbyStartsTheMatchAndTheServerAdmitsOnlyListedPlayers()
 	{
@@ -196,7 +209,10 @@ public class ServerJobsTests : IDisposable
 			listed.RPC(view, "RPCClientLogin", Login(7, "token-7"));
 			Assert.True(StepUntil(() => stranger.m_Closed && listed.Got("RPCMatch") != null), "the wrong token was not closed or the listed one not admitted");
 			Assert.False(listed.m_Closed);
+			Assert.True(StepUntil(() => server.GetPlayerNodeFromUserID(7).m_NetworkPlayer != uLink.NetworkPlayer.unassigned), "the player was not added");
 		}
+		// A player whose connection drops is marked disconnected.
+		Assert.True(StepUntil(() => server.GetPlayerNodeFromUserID(7).IsDisconnected()), "the dropped player was not marked");
 	}
 
 	[Fact]
@@ -204,12 +220,8 @@ public class ServerJobsTests : IDisposable
 	{
 		int gamePort;
 		NetworkObject server = StartMatch(1, out gamePort);
-		using (WireClient player = new WireClient(gamePort))
+		using (WireClient player = Join(server, gamePort))
 		{
-			Assert.True(StepUntil(() => player.Got("RPCCheckVersionNumber") != null));
-			player.RPC(server.networkView.viewID, "RPCClientLogin", Login(7, "token-7"));
-			// The server loads the account from the web API and adds the player.
-			Assert.True(StepUntil(() => server.GetPlayerNode(new uLink.NetworkPlayer(2)) != null), "the player was not added");
 			string handle = server.GetPlayerNodeFromUserID(7).Metrics.Handle;
 
 			// Chat: "/all" goes to everyone under the sender's handle, and into the chat log.
@@ -225,6 +237,48 @@ public class ServerJobsTests : IDisposable
 			Assert.True(StepUntil(() => player.Got("RPCSafeToSave") != null && m_Api.GetAccount(7).Matches == 1, 15), "the match was not saved");
 			// Ten seconds later the server quits.
 			Assert.True(StepUntil(() => EngineDriver.QuitRequested, 15), "the server did not quit");
+		}
+	}
+
+	[Fact]
+	public void AConcedeVoteThatPassesEndsTheMatch()
+	{
+		int gamePort;
+		NetworkObject server = StartMatch(600, out gamePort);
+		ConcedeHandler concede = server.GetComponent<ConcedeHandler>();
+		concede.m_ConcedeVoteInitialDelay = concede.m_IndividualConcedeInitiateBuffer = 0;
+		concede.m_ConcedeFinalDelay = 0.1f;
+		using (WireClient player = Join(server, gamePort))
+		{
+			player.RPC(server.networkView.viewID, "RequestConcede");
+			Assert.True(StepUntil(() => player.Got("ConcedeInitiated") != null), "no ConcedeInitiated");
+			Assert.Equal(new object[] { 1, 0, 0, 1 }, player.Got("ConcedeInitiated"));
+
+			player.RPC(server.networkView.viewID, "ConcedeReply", true);
+			Assert.True(StepUntil(() => player.Got("ConcedeFinish") != null), "no ConcedeFinish");
+			Assert.Equal(new object[] { 1, 0, 0 }, player.Got("ConcedeStatus"));
+			Assert.Equal(new object[] { true }, player.Got("ConcedeFinish"));
+			// Team 1 conceded: team 0 wins.
+			Assert.True(StepUntil(() => player.Got("RPCMatchOver") != null), "the match did not end");
+			Assert.Equal(0, player.Got("RPCMatchOver")[2]);
+		}
+	}
+
+	[Fact]
+	public void ABanIsLoggedToTheWebApiAndTheLobbyAndKicksThePlayer()
+	{
+		int gamePort;
+		NetworkObject server = StartMatch(600, out gamePort);
+		using (WireClient player = Join(server, gamePort))
+		{
+			// What NetworkHints sends after too many speed-hack triggers.
+			long id = 7;
+			int minutes = 60, banType = 2;
+			string reason = "cheating";
+			PlatformExtraInfo.Platform platform = PlatformExtraInfo.Platform.AUTO;
+			Messenger<long, int, int, string, PlatformExtraInfo.Platform>.BroadcastToAllListeners("DrameLor:BanPlayer", ref id, ref minutes, ref banType, ref reason, ref platform);
+			Assert.True(StepUntil(() => m_Lobby.m_Kicked == 7 && player.m_Closed), "the lobby was not told or the player not kicked");
+			Assert.Single(m_Api.GetAccount(7).Disciplines);
 		}
 	}
 }
