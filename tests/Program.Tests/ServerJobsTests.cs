@@ -13,8 +13,8 @@ using Xunit;
 /// <summary>The lobby's end of a game server's lobby link: keeps what the server reports.</summary>
 public class ServerJobsTestLobby : ULinkTestLobby
 {
-	public string m_LoginToken;
-	public string m_AckZone;
+	[NonSerialized] public string m_LoginToken;
+	[NonSerialized] public string m_AckZone;
 	public byte[] Serialize(NetworkLobbyBase.ServerPlayerInfo[] list) { return SerializePlayerInfo(list); }
 	[RPC] void ServerLogin(string token, string ip, int port, string level, int count, byte[] players) { m_LoginToken = token; }
 	[RPC] void BeginMatchAck(string zone, int port) { m_AckZone = zone; }
