@@ -143,7 +143,7 @@ public class ServerJobsTests : IDisposable
 		// The lobby checks the version; the server logs in with its token.
 		Assert.True(StepUntil(() => lobby.m_Joined != uLink.NetworkPeer.unassigned), "the server did not connect to the lobby");
 		lobby.SendToPeer("VersionCheck", lobby.m_Joined, lobby.m_Settings.m_LobbyVersion);
-		Assert.True(StepUntil(() => lobby.m_LoginToken != null), "no ServerLogin");
+		Assert.True(StepUntil(() => !string.IsNullOrEmpty(lobby.m_LoginToken)), "no ServerLogin");
 		Assert.Equal("server-secret", lobby.m_LoginToken);
 
 		// LoadZone: the zone loads and its NetworkObject starts the uLink server.
@@ -155,7 +155,7 @@ public class ServerJobsTests : IDisposable
 		// BeginMatch: the player list reaches the zone and the lobby gets its ack.
 		NetworkLobbyBase.ServerPlayerInfo[] players = { new NetworkLobbyBase.ServerPlayerInfo { Uid = 7, Token = "token-7", Username = "Seven", Team = 1 } };
 		lobby.SendToPeer("BeginMatch", lobby.m_Joined, players.Length, lobby.Serialize(players), NetworkLobbyBase.MatchTypes.PVP);
-		Assert.True(StepUntil(() => lobby.m_AckZone != null), "no BeginMatchAck");
+		Assert.True(StepUntil(() => !string.IsNullOrEmpty(lobby.m_AckZone)), "no BeginMatchAck");
 		Assert.Equal("Zone-MOBA", lobby.m_AckZone);
 
 		uLink.NetworkViewID view = server.networkView.viewID;
