@@ -123,8 +123,6 @@ public class UIButton : AutoSpriteControlBase
 	protected CONTROL_STATE m_ctrlState = CONTROL_STATE.NORMAL;
 	protected Color m_transitionColor = Color.white;
 
-	public CONTROL_STATE controlState { get { return m_ctrlState; } }
-
 	public virtual void SetControlState(CONTROL_STATE s)
 	{
 		m_ctrlState = s;

@@ -6,8 +6,6 @@ using UnityEngine;
 [System.Serializable]
 public class PrefabListItem
 {
-	public GameObject item;
-	public string itemText;
 }
 
 public class UIScrollList : MonoBehaviour
@@ -126,8 +124,6 @@ public class UIScrollList : MonoBehaviour
 		foreach (IUIListObject item in old) ForgetItem(item, destroy);
 		m_scrollPos = 0f;
 	}
-
-	public void ClearList() { ClearList(false); }
 
 	public void BeginBatch() {}
 

@@ -46,11 +46,6 @@ public class UIInteractivePanel : UIPanelBase
 	protected EZInputDelegate m_inputDelegate;
 
 	public void AddInputDelegate(EZInputDelegate del) { m_inputDelegate += del; }
-
-	public void OnInput(ref POINTER_INFO ptr)
-	{
-		if (m_inputDelegate != null) m_inputDelegate(ref ptr);
-	}
 }
 
 public class UIPanelManager : MonoBehaviour

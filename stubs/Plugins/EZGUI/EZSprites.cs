@@ -4,7 +4,7 @@ using UnityEngine;
 
 public class SpriteRoot : MonoBehaviour
 {
-	public enum ANCHOR_METHOD { UPPER_LEFT, MIDDLE_CENTER }
+	public enum ANCHOR_METHOD { MIDDLE_CENTER }
 
 	public float width;
 	public float height;

@@ -3,7 +3,7 @@ public class GA_AdSupport
 {
 	public enum GAEventType { Custom }
 	public enum GAEventCat { Business }
-	public enum GAAdNetwork { Any }
+	public enum GAAdNetwork { }
 
 	public static void ShowAdStatic(GAEventType eventType, GAEventCat eventCat, string eventID)
 	{

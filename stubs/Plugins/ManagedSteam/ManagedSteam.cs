@@ -41,9 +41,9 @@ namespace ManagedSteam
 
 	public static class SteamTypes
 	{
-		public enum Result { OK = 1, Fail = 2 }
+		public enum Result { OK = 1 }
 
-		public enum NotificationPosition { TopLeft, TopRight, BottomLeft, BottomRight }
+		public enum NotificationPosition { BottomLeft }
 
 		public struct AppID
 		{
@@ -190,8 +190,8 @@ namespace ManagedSteam
 namespace ManagedSteam.Exceptions
 {
 	public class AlreadyLoadedException : Exception { public AlreadyLoadedException(string message) : base(message) { } }
-	public class SteamInitializeFailedException : Exception { public SteamInitializeFailedException(string message) : base(message) { } }
-	public class SteamInterfaceInitializeFailedException : Exception { public SteamInterfaceInitializeFailedException(string message) : base(message) { } }
+	public class SteamInitializeFailedException : Exception { }
+	public class SteamInterfaceInitializeFailedException : Exception { }
 }
 
 namespace ManagedSteam.CallbackStructures
