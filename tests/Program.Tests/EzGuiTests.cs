@@ -51,7 +51,7 @@ public class EzGuiTests : System.IDisposable
 		PackedSprite introBackdrop = AddPanel(menu, "Intro", out intro);
 		PackedSprite optionsBackdrop = AddPanel(menu, "Options", out options);
 
-		manager.BringIn("Intro");
+		manager.BringIn(intro, UIPanelManager.MENU_DIRECTION.Auto);
 		Assert.Same(intro, manager.CurrentPanel);
 		Assert.False(introBackdrop.IsHidden());
 

@@ -89,18 +89,6 @@ public class UIPanelManager : MonoBehaviour
 		panel.StartTransition(back ? SHOW_MODE.BringInBack : SHOW_MODE.BringInForward);
 	}
 
-	public void BringIn(string panelName) { BringIn(panelName, MENU_DIRECTION.Auto); }
-
-	public void BringIn(string panelName, MENU_DIRECTION dir)
-	{
-		foreach (UIPanelBase p in Panels())
-			if (p.name == panelName)
-			{
-				BringIn(p, dir);
-				return;
-			}
-	}
-
 	public void BringIn(int index)
 	{
 		List<UIPanelBase> panels = Panels();
