@@ -130,7 +130,6 @@ namespace ManagedSteam
 		{
 			private readonly Steam m_Steam;
 			private readonly HashSet<string> m_Achievements = new HashSet<string>();
-			private readonly HashSet<string> m_Stored = new HashSet<string>();
 			private bool m_StatsReceived;
 
 			public SteamApi(Steam steam) { m_Steam = steam; }
@@ -171,7 +170,6 @@ namespace ManagedSteam
 			public bool StoreStats()
 			{
 				if (!m_StatsReceived) return false;
-				m_Stored.UnionWith(m_Achievements);
 				m_Steam.m_Pending.Enqueue(() =>
 				{
 					if (UserStatsStored != null) UserStatsStored(new UserStatsStored { GameID = m_Steam.AppID, Result = SteamTypes.Result.OK });
