@@ -17,9 +17,9 @@ static class HostProgram
 		{
 			("GlobalSettings", new[] { "GlobalSettings" }),
 			("PlatformExtraInfo", new[] { "PlatformExtraInfo" }),
-			("EndGamesAPI", new[] { "EndGamesAPI|QuavaVoAPI" }),
+			("EndGamesAPI", new[] { "EndGamesAPI|QuavaVoAPI", "JavaScriptCommunicator" }),
 			("QuavaVoStartup", new[] { "QuavaVoStartup" }),
-			("MainMenuManager", new[] { "MainMenuManager" }),
+			("MainMenuManager", new[] { "UIPanelManager", "MainMenuManager" }),
 			("NetworkLobby", new[] { "uLinkNetworkP2P|uLink.NetworkP2P", "NetworkLobbySettings", "NetworkLobby_Client" }),
 			("SceneLoadHelper", new[] { "SceneLoadHelper" }),
 			("ClientStartZone", new[] { "ClientStartZone" }),
@@ -44,6 +44,24 @@ static class HostProgram
 		{
 			("AMQP", new[] { "Melnetra.AMQP.AMQPManager|AMQPManager", "InstancerMQ" }),
 		},
+	};
+
+	// The inspector values a real scene holds where the code can't work without them, set on every scene component
+	// with that field (an enum by its member's name). The rest keep the serializer's defaults.
+	static readonly Dictionary<string, (string field, object value)[]> s_inspector = new Dictionary<string, (string, object)[]>
+	{
+		// EndGamesAPI.Start loads a test account (the Nth copy running takes the Nth), then the options after it.
+		// It preloads game info, options and the account (the code's REFRESH default loads none of them).
+		// The client and server connect to the lobby on Start (m_AutoConnect; nothing else asks them to).
+		["client"] = new (string, object)[] { ("m_TestEndAccountIDs", new[] { 1001, 1002, 1003, 1004 }), ("m_AutoConnect", true),
+			("m_GameInfoLoading", "PRELOAD"), ("m_OptionsLoading", "PRELOAD"), ("m_UserLoading", "PRELOAD") },
+		// The server gives the web API its settings itself (SetApiHost, as the anonymous account), so EndGamesAPI waits.
+		["server"] = new (string, object)[] { ("m_Agent", "Server"), ("m_WaitForExternalSettings", true), ("m_AutoConnect", true) },
+		// The lobby's SetApiHost (account -1) keeps the account EndGamesAPI.Start loaded: the lobby's own, whose load
+		// brings the options it needs before it takes logins. At 0 connections the lobby refuses every peer.
+		["lobby"] = new (string, object)[] { ("m_TestEndAccountIDs", new[] { 1000 }), ("m_MaxLobbyConnections", 1024),
+			("m_GameInfoLoading", "PRELOAD"), ("m_OptionsLoading", "PRELOAD"), ("m_UserLoading", "PRELOAD") },
+		["instancer"] = new (string, object)[0],
 	};
 
 	// Scenes are not written: a zone that loads gets the objects its scene would hold, by level-name prefix.
@@ -87,7 +105,7 @@ static class HostProgram
 		EngineDriver.BuildScene(gos =>
 		{
 			foreach (GameObject go in gos) made.AddRange(go.GetComponents<Component>().Where(c => !(c is Transform)));
-			if (role == "server") foreach (Component c in made) SetField(c, "m_Agent", "Server");
+			foreach (Component c in made) foreach (var (field, value) in s_inspector[role]) SetField(c, field, value);
 			Wire(made);
 		}, scene.ToArray());
 		Console.WriteLine("host: " + role + " scene: " + string.Join(", ", made.Select(c => c.GetType().Name)));
@@ -124,9 +142,10 @@ static class HostProgram
 				}
 	}
 
-	static void SetField(Component c, string field, string value)
+	static void SetField(Component c, string field, object value)
 	{
 		FieldInfo f = c.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-		if (f != null && f.FieldType.IsEnum && Enum.IsDefined(f.FieldType, value)) f.SetValue(c, Enum.Parse(f.FieldType, value));
+		if (f != null && f.FieldType.IsEnum && value is string s) f.SetValue(c, Enum.Parse(f.FieldType, s));
+		else if (f != null) f.SetValue(c, value);
 	}
 }

@@ -1,0 +1,283 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+namespace Program.Tests
+{
+	/// <summary>
+	/// The lobby server's jobs over loopback: a real NetworkLobby_Lobby (accounts from the web API
+	/// stand-in through its EndGamesAPI), real NetworkLobby_Client peers and a NetworkLobby_Server.
+	/// </summary>
+	[Collection("Engine")]
+	public class LobbyJobsTests : IDisposable
+	{
+		const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+		const string ServerToken = "lobby-secret";
+
+		readonly GameApi.Server m_Api;
+		readonly int m_Port = FreePort();
+		readonly NetworkLobby_Lobby m_Lobby;
+		readonly List<long> m_LoginIDs = new List<long>();
+		readonly List<string> m_Log = new List<string>();
+		readonly GameObject m_Listeners = new GameObject("TestListeners");
+
+		static int FreePort()
+		{
+			TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+			l.Start();
+			int port = ((IPEndPoint)l.LocalEndpoint).Port;
+			l.Stop();
+			return port;
+		}
+
+		static object Call(object target, string method, params object[] args)
+		{
+			return target.GetType().GetMethod(method, Any).Invoke(target, args);
+		}
+
+		static object Get(object target, string field)
+		{
+			for (Type t = target.GetType(); t != null; t = t.BaseType)
+			{
+				FieldInfo f = t.GetField(field, Any);
+				if (f != null) return f.GetValue(target);
+			}
+			throw new MissingFieldException(field);
+		}
+
+		static bool StepUntil(Func<bool> done, double seconds = 10)
+		{
+			Stopwatch sw = Stopwatch.StartNew();
+			while (!done())
+			{
+				if (sw.Elapsed.TotalSeconds > seconds) return false;
+				EngineDriver.Step(0.05f);
+				System.Threading.Thread.Sleep(2);
+			}
+			return true;
+		}
+
+		/// <summary>The lobby program as its scene holds it, with lobbyconfig.txt keys given through its own reader.</summary>
+		public LobbyJobsTests()
+		{
+			EngineDriver.Reset();
+			typeof(EndGamesAPI).GetField("m_Init", Any).SetValue(null, false);
+			EndGamesAPI.m_GameInfo = null;
+			string url = "http://127.0.0.1:" + FreePort() + "/game_api/";
+			m_Api = new GameApi.Server(url);
+			m_Api.Start();
+			Application.logMessageReceived += OnLog;
+
+			GameObject apiObject = new GameObject("EndGamesAPI");
+			apiObject.SetActive(false);
+			EndGamesAPI api = apiObject.AddComponent<EndGamesAPI>();
+			api.m_Agent = EndGamesAPI.Agent.Server;
+			api.m_UserLoading = EndGamesAPI.LoadStyle.NEVER;
+			api.m_OptionsLoading = api.m_GameInfoLoading = EndGamesAPI.LoadStyle.PRELOAD;
+			api.m_TestEndAccountIDs = new int[] { (int)EndGamesAPI.AnonymousAccountID }; // no account of its own: options load at once
+			api.m_ApiUrls[EndGamesAPI.Environment.LOCAL] = url;
+			apiObject.SetActive(true);
+
+			GameObject lobbyObject = new GameObject("Lobby");
+			lobbyObject.SetActive(false);
+			lobbyObject.AddComponent<uLinkNetworkP2P>();
+			m_Lobby = lobbyObject.AddComponent<NetworkLobby_Lobby>();
+			m_Lobby.m_Settings = lobbyObject.AddComponent<NetworkLobbySettings>();
+			m_Lobby.m_MaxLobbyConnections = 16;
+			m_Lobby.m_ServerToken = ServerToken;
+			lobbyObject.SetActive(true);
+			Config("Watchdog=false", "LobbyPort=" + m_Port, "MaxClientsForMatch=4", "MinClientsForMatchStart=4", "MinClientsForRoomCreate=4",
+				"UseFullRoomStartTimer=true", "FullRoomStartDelay=0.2", "ImminentLaunchDelay=0.2", "CreateBots=false");
+
+			// The client's account and token, as the web page hands them to the game (one account per client made).
+			Messenger<long, string, string>.AddListener(m_Listeners, MsgKeys.GetLoginInfo, (ref long id, ref string token, ref string platformID) =>
+			{
+				id = m_LoginIDs[0];
+				token = "token" + id;
+			});
+			Assert.True(StepUntil(() => (bool)Get(m_Lobby, "m_OptionsLoaded")), "the lobby loaded no options" + Why());
+		}
+
+		string Why()
+		{
+			lock (m_Log) return "\n" + string.Join("\n", m_Log.Skip(Math.Max(0, m_Log.Count - 40)));
+		}
+
+		bool Logged(string part)
+		{
+			lock (m_Log) return m_Log.Any(l => l.Contains(part));
+		}
+
+		void OnLog(string message, string stack, LogType type)
+		{
+			if (!message.StartsWith("No server config")) lock (m_Log) m_Log.Add(message);
+		}
+
+		public void Dispose()
+		{
+			Application.logMessageReceived -= OnLog;
+			Application.logMessageReceived -= NetworkLobby_Lobby.HandleLog;
+			EngineDriver.Reset();
+			m_Api.Dispose();
+		}
+
+		void Config(params string[] lines)
+		{
+			foreach (string line in lines)
+			{
+				string[] kv = line.Split('=');
+				bool shutdown = false;
+				Call(m_Lobby, "ProcessConfigSetting", kv[0], kv[1], shutdown);
+			}
+		}
+
+		/// <summary>A client program's lobby link for the account: connects, passes the version check and logs in.</summary>
+		NetworkLobby_Client Client(long accountID, bool waitForLogin = true)
+		{
+			GameObject go = new GameObject("Client" + accountID);
+			go.SetActive(false);
+			go.AddComponent<uLinkNetworkP2P>();
+			NetworkLobby_Client client = go.AddComponent<NetworkLobby_Client>();
+			client.m_Settings = go.AddComponent<NetworkLobbySettings>();
+			client.m_Settings.m_DefaultLobbyPort = m_Port;
+			client.m_AutoConnect = true;
+			go.SetActive(true);
+			m_LoginIDs.Insert(0, accountID);
+			if (waitForLogin)
+				Assert.True(StepUntil(() => LobbyClient(accountID) != null), "no login for " + accountID);
+			return client;
+		}
+
+		/// <summary>A game server's lobby link (serverconfig.txt keys through its own reader) that logs in with the token.</summary>
+		NetworkLobby_Server Server(string token)
+		{
+			GameObject go = new GameObject("Server");
+			go.SetActive(false);
+			go.AddComponent<uLinkNetworkP2P>();
+			NetworkLobby_Server server = go.AddComponent<NetworkLobby_Server>();
+			server.m_Settings = go.AddComponent<NetworkLobbySettings>();
+			server.m_ServerToken = token;
+			go.SetActive(true);
+			foreach (string line in new[] { "Watchdog=false", "Lobby=true", "LobbyPort=" + m_Port, "ExternalIP=127.0.0.9" })
+				Call(server, "ProcessConfigSetting", line.Split('=')[0], line.Split('=')[1]);
+			Call(server, "ConnectToLobby"); // as its game server comes up
+			return server;
+		}
+
+		/// <summary>The lobby's record of a logged-in account, or null.</summary>
+		object LobbyClient(long accountID)
+		{
+			foreach (string list in new[] { "m_IdleClientList", "m_QueuedClientList", "m_QueuedClientListLevel1", "m_ClientsInPreRoom", "m_RoomClientList", "m_MatchClientList", "m_SoloClientList" })
+			{
+				FieldInfo f = typeof(NetworkLobby_Lobby).GetField(list, Any);
+				if (f == null) continue;
+				foreach (object c in ((IDictionary)f.GetValue(m_Lobby)).Values)
+					if ((long)Get(c, "Uid") == accountID && !(bool)Get(c, "WaitingOnInitialLoad")) return c;
+			}
+			return null;
+		}
+
+		/// <summary>The menu's path into a queue: the pre-room (JPR, answered by ATPR), then ClientJoinQueue (answered by AddToQueue).</summary>
+		void Queue(NetworkLobby_Client client, NetworkLobbyBase.MatchTypes type)
+		{
+			Messenger<NetworkLobbyBase.MatchTypes>.Broadcast(client.gameObject, MsgKeys.RequestJoinPreRoom, ref type);
+			Assert.True(StepUntil(() => (bool)Get(LobbyClient(long.Parse(client.name.Substring(6))), "IsInPreRoom")), "no pre-room" + Why());
+			Messenger<NetworkLobbyBase.MatchTypes>.Broadcast(client.gameObject, MsgKeys.RequestJoinQueue, ref type);
+			Assert.True(StepUntil(() => (bool)Get(client, "m_InQueue")), "not queued" + Why());
+		}
+
+		[Fact]
+		public void TwoClientsQueueEnterARoomAndBeginTheMatchOnTheServer()
+		{
+			NetworkLobby_Client a = Client(101);
+			NetworkLobby_Client b = Client(102);
+			foreach (NetworkLobby_Client c in new[] { a, b })
+				Queue(c, NetworkLobbyBase.MatchTypes.PVP);
+			// No room forms until a game server has logged in.
+			StepUntil(() => false, 0.3);
+			Assert.False((bool)Get(a, "m_InRoom"));
+
+			NetworkLobby_Server server = Server(ServerToken);
+			Assert.True(StepUntil(() => (bool)Get(a, "m_InRoom") && (bool)Get(b, "m_InRoom")), "no room entered" + Why());
+			// The full-room timer runs out, then the imminent-launch timer: the server is told to load the zone.
+			Assert.True(StepUntil(() => Logged("Received LoadZone request from Lobby (Zone-")), "no LoadZone" + Why());
+			Messenger.Broadcast(server.gameObject, "ServerStarted"); // what the loaded zone's NetworkObject says
+			Assert.True(StepUntil(() => ((Array)Get(server, "m_spiList")).Length == 2), "no BeginMatch on the server" + Why());
+			// BeginMatchAck from the server sends both clients to it.
+			Assert.True(StepUntil(() => (string)typeof(NetworkObject).GetField("sm_ServerIPOverride", Any).GetValue(null) == "127.0.0.9"), "no BeginMatch on the clients" + Why());
+		}
+			[Fact]
+		public void LoginRefusesBannedAccountsKicksDuplicatesAndServersWithAWrongToken()
+		{
+			m_Api.GetAccount(201).Disciplines.Add(new Newtonsoft.Json.Linq.JObject { ["DisciplineAction"] = 1, ["DisciplineEndDate"] = DateTime.UtcNow.AddDays(1), ["DisciplineMessage"] = "cheating" });
+			NetworkLobby_Client banned = Client(201, false);
+			Assert.True(StepUntil(() => Logged("Received 'Banned' From Lobby")), "no Banned" + Why());
+			Assert.True(StepUntil(() => !(bool)Get(banned, "m_SentLogin")), "the banned client stayed connected");
+			Assert.Null(LobbyClient(201));
+
+			m_Api.GetAccount(202).Disciplines.Add(new Newtonsoft.Json.Linq.JObject { ["DisciplineAction"] = 3, ["DisciplineEndDate"] = DateTime.UtcNow.AddDays(1), ["DisciplineMessage"] = "spam" });
+			Client(202);
+			Assert.True(StepUntil(() => Logged("Received 'Muted' From Lobby")), "no Muted" + Why());
+			Assert.NotNull(Get(LobbyClient(202), "MutedUntil"));
+
+			NetworkLobby_Client first = Client(203);
+			NetworkLobby_Client second = Client(203, false);
+			Assert.True(StepUntil(() => Logged("Received 'Duplicate Login' From Lobby") && !(bool)Get(first, "m_SentLogin")), "the first login was not kicked" + Why());
+			Assert.True((bool)Get(second, "m_SentLogin"));
+
+			Server("wrong-token");
+			Assert.True(StepUntil(() => Logged("Invalid Server Connection")), "no token check" + Why());
+			Assert.Empty((IDictionary)Get(m_Lobby, "m_EmptyServerList"));
+			Server(ServerToken);
+			Assert.True(StepUntil(() => ((IDictionary)Get(m_Lobby, "m_EmptyServerList")).Count == 1), "the server was not listed");
+		}
+
+		[Fact]
+		public void AnAcceptedPartyInviteJoinsBothAndLeavingTellsTheOther()
+		{
+			Config("MaxPartySize=3");
+			NetworkLobby_Client leader = Client(301);
+			NetworkLobby_Client friend = Client(302);
+			NetworkLobbyBase.MatchTypes pvp = NetworkLobbyBase.MatchTypes.PVP;
+			Messenger<NetworkLobbyBase.MatchTypes>.Broadcast(leader.gameObject, MsgKeys.RequestJoinPreRoom, ref pvp);
+			Assert.True(StepUntil(() => (bool)Get(LobbyClient(301), "IsInPreRoom")));
+			long friendID = 302;
+			Messenger<long>.Broadcast(leader.gameObject, "RequestInviteToParty", ref friendID);
+			Assert.True(StepUntil(() => (int)Get(friend, "m_CurrentPartyInviteID") != -1), "no PartyRequest" + Why());
+			Call(friend, "PartyRequest_Accept"); // the invite box's Yes
+			Assert.True(StepUntil(() => (bool)Get(leader, "m_InParty") && (bool)Get(friend, "m_InParty")), "no party" + Why());
+			Assert.Equal(2, ((IDictionary)Get(leader, "m_PlayerInfoList")).Count);
+
+			Messenger.Broadcast(friend.gameObject, "RequestLeaveParty");
+			Assert.True(StepUntil(() => !(bool)Get(friend, "m_InParty") && Logged("Received 'Party Leave' From Lobby: ")), "no PartyLeave" + Why());
+			Assert.Null(Get(LobbyClient(302), "Party"));
+		}
+
+		[Fact]
+		public void IdleChatIsRelayedAndASpammerIsMutedThroughTheApi()
+		{
+			Config("ChatSpamCountLimit=1", "AllowableSecondsPerChat=60");
+			List<string> lines = new List<string>();
+			Messenger<ChatEntry>.AddListener(m_Listeners, MsgKeys.LogChatEntryLine, (ref ChatEntry e) => lines.Add(e.Name + ": " + e.Text));
+			NetworkLobby_Client talker = Client(401);
+			Client(402);
+			string message = "hello";
+			Messenger<string>.Broadcast(talker.gameObject, MsgKeys.ChatInputEntered, ref message);
+			// Both idle clients (the speaker too) get it.
+			Assert.True(StepUntil(() => lines.Count(l => l == "Player401: hello") == 2), "chat not relayed" + Why());
+
+			for (int i = 0; i < 2; i++)
+				Messenger<string>.Broadcast(talker.gameObject, MsgKeys.ChatInputEntered, ref message);
+			Assert.True(StepUntil(() => !(bool)Get(talker, "m_SentLogin")), "the spammer stayed connected" + Why());
+			Assert.True(StepUntil(() => m_Api.GetAccount(401).Disciplines.Any(d => (int)d["DisciplineAction"] == 3)), "no mute saved" + Why());
+			Assert.Equal(2, lines.Count(l => l == "Player401: hello"));
+		}
+	}
+}
