@@ -721,6 +721,17 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
         }
 	}
 
+	// The client's admin kick (and its ban, after the web API logged it), for a developer or admin as /kickbyid is.
+	[RPC]
+	private void KickByEndAccountID(long endAccountID, NetworkP2PMessageInfo info)
+	{
+		ClientInfo cInfo;
+		if (GetClientInAnyList(info.sender, out cInfo) && (cInfo.IsDeveloper || cInfo.IsAdmin))
+		{
+			DisconnectPlayerByEndAccountID(endAccountID);
+		}
+	}
+
 	[RPC]
 	private void ServerDisconnect(NetworkP2PMessageInfo info)
 	{

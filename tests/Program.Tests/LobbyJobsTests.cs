@@ -197,6 +197,9 @@ namespace Program.Tests
 		[Fact]
 		public void TwoClientsQueueEnterARoomAndBeginTheMatchOnTheServer()
 		{
+			Config("MaxClientsForMatch=8"); // PVP takes half: two a team, so one bot joins each player
+			AIPlayerDefinitions bots = m_Lobby.m_BotDefinitions = new GameObject("Bots").AddComponent<AIPlayerDefinitions>();
+			bots.m_Definitions = new[] { new AIPlayerDefinitions.Def { Name = "BotA", ShipType = 1 }, new AIPlayerDefinitions.Def { Name = "BotB", ShipType = 2 } };
 			NetworkLobby_Client a = Client(101);
 			NetworkLobby_Client b = Client(102);
 			foreach (NetworkLobby_Client c in new[] { a, b })
@@ -210,9 +213,11 @@ namespace Program.Tests
 			// The full-room timer runs out, then the imminent-launch timer: the server is told to load the zone.
 			Assert.True(StepUntil(() => Logged("Received LoadZone request from Lobby (Zone-")), "no LoadZone" + Why());
 			Messenger.Broadcast(server.gameObject, "ServerStarted"); // what the loaded zone's NetworkObject says
-			Assert.True(StepUntil(() => ((Array)Get(server, "m_spiList")).Length == 2), "no BeginMatch on the server" + Why());
+			Assert.True(StepUntil(() => ((Array)Get(server, "m_spiList")).Length == 4), "no BeginMatch on the server" + Why());
+			Assert.Equal(2, ((IEnumerable)Get(server, "m_spiList")).Cast<object>().Count(p => (bool)Get(p, "IsBot")));
 			// BeginMatchAck from the server sends both clients to it.
 			Assert.True(StepUntil(() => (string)typeof(NetworkObject).GetField("sm_ServerIPOverride", Any).GetValue(null) == "127.0.0.9"), "no BeginMatch on the clients" + Why());
+			Assert.True(((IDictionary)Get(a, "m_PlayerInfoList")).Contains(-1) && ((IDictionary)Get(b, "m_PlayerInfoList")).Contains(-2), "the bots were not announced");
 		}
 			[Fact]
 		public void LoginRefusesBannedAccountsKicksDuplicatesAndServersWithAWrongToken()
@@ -366,6 +371,28 @@ namespace Program.Tests
 				}
 				Melnetra.AMQP.AMQPManager.Instance = null;
 			}
+		}
+			[Fact]
+		public void OnlyDevelopersAndAdminsKickBySlashCommandOrKickRpc()
+		{
+			m_Api.GetAccount(801).IsDeveloper = true;
+			m_Api.GetAccount(802).IsAdmin = true;
+			NetworkLobby_Client developer = Client(801);
+			NetworkLobby_Client admin = Client(802);
+			NetworkLobby_Client player = Client(803);
+
+			long target = 802;
+			Messenger<long>.Broadcast(player.gameObject, "KickPlayer", ref target);
+			StepUntil(() => false, 0.3);
+			Assert.True((bool)Get(admin, "m_SentLogin"), "a player kicked someone");
+
+			target = 803;
+			Messenger<long>.Broadcast(admin.gameObject, "KickPlayer", ref target);
+			Assert.True(StepUntil(() => !(bool)Get(player, "m_SentLogin")), "the admin's kick did nothing" + Why());
+
+			string command = "/kickbyid 802";
+			Messenger<string>.Broadcast(developer.gameObject, MsgKeys.ChatInputEntered, ref command);
+			Assert.True(StepUntil(() => !(bool)Get(admin, "m_SentLogin")), "/kickbyid did nothing" + Why());
 		}
 	}
 }
