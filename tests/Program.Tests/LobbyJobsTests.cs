@@ -94,7 +94,7 @@ namespace Program.Tests
 			m_Lobby.m_ServerToken = ServerToken;
 			lobbyObject.SetActive(true);
 			Config("Watchdog=false", "LobbyPort=" + m_Port, "MaxClientsForMatch=4", "MinClientsForMatchStart=4", "MinClientsForRoomCreate=4",
-				"UseFullRoomStartTimer=true", "FullRoomStartDelay=0.2", "ImminentLaunchDelay=0.2", "CreateBots=false");
+				"UseFullRoomStartTimer=true", "FullRoomStartDelay=0.2", "ImminentLaunchDelay=0.2", "LobbyManagesServerSpawning=true", "CreateBots=false");
 
 			// The client's account and token, as the web page hands them to the game (one account per client made).
 			Messenger<long, string, string>.AddListener(m_Listeners, MsgKeys.GetLoginInfo, (ref long id, ref string token, ref string platformID) =>
@@ -218,6 +218,11 @@ namespace Program.Tests
 			// BeginMatchAck from the server sends both clients to it.
 			Assert.True(StepUntil(() => (string)typeof(NetworkObject).GetField("sm_ServerIPOverride", Any).GetValue(null) == "127.0.0.9"), "no BeginMatch on the clients" + Why());
 			Assert.True(((IDictionary)Get(a, "m_PlayerInfoList")).Contains(-1) && ((IDictionary)Get(b, "m_PlayerInfoList")).Contains(-2), "the bots were not announced");
+
+			// The machine now has no free server: the lobby's ServerCheck asks that server to spawn another.
+			string spawned = null;
+			Messenger<string, bool>.AddListener(m_Listeners, InstanceServerCommunicator.MsgRequestNewProcess, (ref string name, ref bool immortal) => spawned = name);
+			Assert.True(StepUntil(() => spawned == "VorpServer", 15), "no SpawnNewServer" + Why());
 		}
 			[Fact]
 		public void LoginRefusesBannedAccountsKicksDuplicatesAndServersWithAWrongToken()
