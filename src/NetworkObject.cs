@@ -3870,23 +3870,24 @@ public class NetworkObject : uLink.MonoBehaviour
                     if (Params.Tech != newLoadout)
                     {
                         Params.Tech = newLoadout;
-                        playerNode.UpdateTechLoadout(newLoadout);
+                        playerNode?.UpdateTechLoadout(newLoadout);
                     }
                 }
 
-                playerNode.UpdateForgeLoadout(Params.ForgeLoadout);
+                // A login with no node yet (no lobby list) gets its node from AddPlayerToServer below.
+                playerNode?.UpdateForgeLoadout(Params.ForgeLoadout);
 
                 QuavaVoAPIModels.UserDiscipline disciplineMuted;
                 if (EndGamesAPIUtilities.GetUserDisciplined(uid, QuavaVoAPIModels.UserDiscipline.Action.MUTED, out disciplineMuted))
                 {
-                    playerNode.m_MutedUntil = new DateTime?(disciplineMuted.DisciplineEndDate);
+                    playerNode?.m_MutedUntil = new DateTime?(disciplineMuted.DisciplineEndDate);
                 }
 
                 // Get the "Honor" count for specific honors on entering a match - other honors locked for the match because they are tracked after the match
-                playerNode.Metrics.HonorFriendly = EndGamesAPIUtilities.GetOptionCount(uid, 258);
-                playerNode.Metrics.HonorHelpful =  EndGamesAPIUtilities.GetOptionCount(uid, 260);
-                playerNode.Metrics.HonorOpponent = EndGamesAPIUtilities.GetOptionCount(uid, 261);
-                playerNode.Metrics.HonorTeamwork = EndGamesAPIUtilities.GetOptionCount(uid, 259);
+                playerNode?.Metrics.HonorFriendly = EndGamesAPIUtilities.GetOptionCount(uid, 258);
+                playerNode?.Metrics.HonorHelpful =  EndGamesAPIUtilities.GetOptionCount(uid, 260);
+                playerNode?.Metrics.HonorOpponent = EndGamesAPIUtilities.GetOptionCount(uid, 261);
+                playerNode?.Metrics.HonorTeamwork = EndGamesAPIUtilities.GetOptionCount(uid, 259);
 
                 AddPlayerToServer(playerNode, Params, PlayerOptions, false);
             }

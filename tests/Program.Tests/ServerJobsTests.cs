@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -125,10 +126,10 @@ public class ServerJobsTests : IDisposable
 	/// The server's start as the lobby drives it: the first scene (as the host builds it), the lobby's version check
 	/// and the server's login, LoadZone (the zone gets what its scene holds), then BeginMatch with one listed player.
 	/// </summary>
-	NetworkObject StartMatch(float matchTime, out int gamePort)
+	NetworkObject StartMatch(float matchTime, out int gamePort, bool useLobby = true)
 	{
 		int lobbyPort = FreePort(), port = gamePort = FreePort();
-		File.WriteAllLines(Path.Combine(m_Dir, "serverconfig.txt"), new[] { "Lobby=true", "LobbyIP=127.0.0.1", "LobbyPort=" + lobbyPort, "ApiHost=" + m_Api.Url, "Watchdog=false", "UseULinkFrameRateFix=false" });
+		File.WriteAllLines(Path.Combine(m_Dir, "serverconfig.txt"), new[] { "Lobby=" + useLobby.ToString().ToLower(), "LobbyIP=127.0.0.1", "LobbyPort=" + lobbyPort, "ApiHost=" + m_Api.Url, "Watchdog=false", "UseULinkFrameRateFix=false" });
 		ServerJobsTestLobby lobby = m_Lobby = new GameObject("Lobby").AddComponent<ServerJobsTestLobby>();
 		lobby.gameObject.AddComponent<uLinkNetworkP2P>();
 		lobby.m_Settings = lobby.gameObject.AddComponent<NetworkLobbySettings>();
@@ -159,6 +160,13 @@ public class ServerJobsTests : IDisposable
 			server.m_GameMode = gos[1].GetComponent<GameMode>();
 			server.m_GameMode.m_MatchTimeLimit = matchTime;
 		}, ("NetworkObject", new[] { typeof(uLink.NetworkView), typeof(NetworkObject), typeof(ChatManager), typeof(ConcedeHandler) }), ("GameMode", new[] { typeof(GameModeDOTA) }));
+		if (!useLobby)
+		{
+			// Without a lobby nothing asks for a zone: it is loaded as a developer would.
+			LoadLevelUtility.LoadLevel("Zone-MOBA");
+			Assert.True(StepUntil(() => uLink.Network.isServer && Time.timeScale == 0), "the zone's server did not start");
+			return server;
+		}
 
 		// The lobby checks the version; the server logs in with its token.
 		Assert.True(StepUntil(() => lobby.m_Joined != uLink.NetworkPeer.unassigned), "the server did not connect to the lobby");
@@ -183,11 +191,11 @@ public class ServerJobsTests : IDisposable
 	}
 
 	/// <summary>The listed player joins: version check, login, and the server adds the player (account from the web API).</summary>
-	static WireClient Join(NetworkObject server, int gamePort)
+	static WireClient Join(NetworkObject server, int gamePort, string token = "token-7")
 	{
 		WireClient player = new WireClient(gamePort);
 		Assert.True(StepUntil(() => player.Got("RPCCheckVersionNumber") != null));
-		player.RPC(server.networkView.viewID, "RPCClientLogin", Login(7, "token-7"));
+		player.RPC(server.networkView.viewID, "RPCClientLogin", Login(7, token));
 		Assert.True(StepUntil(() => server.GetPlayerNodeFromUserID(7) != null && server.GetPlayerNodeFromUserID(7).m_NetworkPlayer != uLink.NetworkPlayer.unassigned), "the player was not added");
 		return player;
 	}
@@ -213,6 +221,24 @@ public class ServerJobsTests : IDisposable
 		}
 		// A player whose connection drops is marked disconnected.
 		Assert.True(StepUntil(() => server.GetPlayerNodeFromUserID(7).IsDisconnected()), "the dropped player was not marked");
+	}
+
+	[Fact]
+	public void WithoutALobbyAnyLoginJoinsAndStartsTheMatch()
+	{
+		int gamePort;
+		NetworkObject server = StartMatch(600, out gamePort, false);
+		using (WireClient player = new WireClient(gamePort))
+		{
+			Assert.True(StepUntil(() => player.Got("RPCCheckVersionNumber") != null));
+			player.RPC(server.networkView.viewID, "RPCClientLogin", Login(7, "any"));
+			Assert.True(StepUntil(() => player.Got("RPCMatch") != null && Time.timeScale == 1), "the login did not start the match");
+			// Once the account is loaded the login finishes, and the player stays connected.
+			IDictionary pending = (IDictionary)typeof(NetworkObject).GetField("m_PendingLogins", Any).GetValue(server);
+			Assert.True(StepUntil(() => pending.Count == 0));
+			StepUntil(() => player.m_Closed, 0.3);
+			Assert.False(player.m_Closed);
+		}
 	}
 
 	[Fact]
