@@ -14,8 +14,6 @@ public class SpriteRoot : MonoBehaviour
 	public Camera renderCamera;
 	[HideInInspector] public bool m_hidden;
 
-	protected virtual void Awake() {}
-
 	public virtual void Start() {}
 
 	protected virtual void OnEnable() {}
