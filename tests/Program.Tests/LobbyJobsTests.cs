@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -140,7 +141,7 @@ namespace Program.Tests
 		}
 
 		/// <summary>A client program's lobby link for the account: connects, passes the version check and logs in.</summary>
-		NetworkLobby_Client Client(long accountID, bool waitForLogin = true)
+		NetworkLobby_Client Client(long accountID, bool waitForLogin = true, string version = "1.0.0.1")
 		{
 			GameObject go = new GameObject("Client" + accountID);
 			go.SetActive(false);
@@ -148,6 +149,7 @@ namespace Program.Tests
 			NetworkLobby_Client client = go.AddComponent<NetworkLobby_Client>();
 			client.m_Settings = go.AddComponent<NetworkLobbySettings>();
 			client.m_Settings.m_DefaultLobbyPort = m_Port;
+			client.m_Settings.m_LobbyVersion = version;
 			client.m_AutoConnect = true;
 			go.SetActive(true);
 			m_LoginIDs.Insert(0, accountID);
@@ -225,15 +227,20 @@ namespace Program.Tests
 			Assert.True(StepUntil(() => spawned == "VorpServer", 15), "no SpawnNewServer" + Why());
 		}
 			[Fact]
-		public void LoginRefusesBannedAccountsKicksDuplicatesAndServersWithAWrongToken()
+		public void LoginRefusesOldVersionsBannedAccountsDuplicatesAndServersWithAWrongToken()
 		{
-			m_Api.GetAccount(201).Disciplines.Add(new Newtonsoft.Json.Linq.JObject { ["DisciplineAction"] = 1, ["DisciplineEndDate"] = DateTime.UtcNow.AddDays(1), ["DisciplineMessage"] = "cheating" });
+			NetworkLobby_Client old = Client(200, false, "1.0.0.0");
+			Assert.True(StepUntil(() => Logged("Lobby version mismatch")), "no version check" + Why());
+			Assert.True(StepUntil(() => (bool)Get(old, "m_ExpectDisconnect") && !Logged("Received Client Verification Info: 200")));
+
+
+			m_Api.GetAccount(201).Disciplines.Add(new JObject { ["DisciplineAction"] = 1, ["DisciplineEndDate"] = DateTime.UtcNow.AddDays(1), ["DisciplineMessage"] = "cheating" });
 			NetworkLobby_Client banned = Client(201, false);
 			Assert.True(StepUntil(() => Logged("Received 'Banned' From Lobby")), "no Banned" + Why());
 			Assert.True(StepUntil(() => !(bool)Get(banned, "m_SentLogin")), "the banned client stayed connected");
 			Assert.Null(LobbyClient(201));
 
-			m_Api.GetAccount(202).Disciplines.Add(new Newtonsoft.Json.Linq.JObject { ["DisciplineAction"] = 3, ["DisciplineEndDate"] = DateTime.UtcNow.AddDays(1), ["DisciplineMessage"] = "spam" });
+			m_Api.GetAccount(202).Disciplines.Add(new JObject { ["DisciplineAction"] = 3, ["DisciplineEndDate"] = DateTime.UtcNow.AddDays(1), ["DisciplineMessage"] = "spam" });
 			Client(202);
 			Assert.True(StepUntil(() => Logged("Received 'Muted' From Lobby")), "no Muted" + Why());
 			Assert.NotNull(Get(LobbyClient(202), "MutedUntil"));
@@ -265,6 +272,10 @@ namespace Program.Tests
 			Call(friend, "PartyRequest_Accept"); // the invite box's Yes
 			Assert.True(StepUntil(() => (bool)Get(leader, "m_InParty") && (bool)Get(friend, "m_InParty")), "no party" + Why());
 			Assert.Equal(2, ((IDictionary)Get(leader, "m_PlayerInfoList")).Count);
+			bool online = false, canInvite = false;
+			Messenger<long, bool, bool, string, string>.AddListener(m_Listeners, "LobbyPlayerStatus", (ref long id, ref bool on, ref bool invitable, ref string platformID, ref string handle) => { online = on; canInvite = invitable; });
+			Messenger<long>.Broadcast(leader.gameObject, "RequestLobbyPlayerStatus", ref friendID);
+			Assert.True(StepUntil(() => online && canInvite), "no PlayerStatus" + Why());
 
 			Messenger.Broadcast(friend.gameObject, "RequestLeaveParty");
 			Assert.True(StepUntil(() => !(bool)Get(friend, "m_InParty") && Logged("Received 'Party Leave' From Lobby: ")), "no PartyLeave" + Why());
@@ -308,9 +319,13 @@ namespace Program.Tests
 		}
 
 		[Fact]
-		public void AShutdownInTheConfigTellsClientsAndClosesTheQueue()
+		public void MaintenanceNewsAndAShutdownInTheConfigReachTheClients()
 		{
+			JObject data = (JObject)typeof(GameApi.Server).GetField("m_Data", Any).GetValue(m_Api);
+			((JArray)data["News"]).Add(new JObject { ["NewsID"] = 2, ["Category"] = "notifications", ["Subject"] = "Maintenance at noon", ["PostDate"] = "2026-01-01T00:00:00Z", ["IsFeatured"] = false });
 			NetworkLobby_Client client = Client(601);
+			Assert.True(StepUntil(() => (string)Get(client, "m_MaintenanceMessage") == "Maintenance at noon"), "no maintenance notice" + Why());
+
 			string config = ConfigHelper.GetLobbyConfig();
 			System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(config));
 			System.IO.File.WriteAllText(config, "Shutdown=true\nShutdownMessage=Back soon\n");
@@ -337,6 +352,11 @@ namespace Program.Tests
 			Config("UseFullRoomStartTimer=false", "BanOnLeaveRoomEnabled=true", "BanRoomLeaverForMinutes=5");
 			NetworkLobby_Client leaver = Client(701);
 			NetworkLobby_Client stayer = Client(702);
+			// Leaving the queue (not a room) goes back to idle unpunished.
+			NetworkLobby_Client searcher = Client(703);
+			Queue(searcher, NetworkLobbyBase.MatchTypes.PVP);
+			Messenger.Broadcast(searcher.gameObject, MsgKeys.RequestDisconnectFromLobby);
+			Assert.True(StepUntil(() => ((IDictionary)Get(m_Lobby, "m_IdleClientList")).Contains(Get(LobbyClient(703), "Peer"))), "not back to idle" + Why());
 			Queue(leaver, NetworkLobbyBase.MatchTypes.PVP);
 			Queue(stayer, NetworkLobbyBase.MatchTypes.PVP);
 			Server(ServerToken);
@@ -345,6 +365,7 @@ namespace Program.Tests
 			Messenger.Broadcast(leaver.gameObject, MsgKeys.RequestDisconnectFromLobby);
 			Assert.True(StepUntil(() => ((IDictionary)Get(stayer, "m_PlayerInfoList")).Count == 1), "no RemovePlayer" + Why());
 			Assert.True(StepUntil(() => m_Api.GetAccount(701).Disciplines.Any(d => (int)d["DisciplineAction"] == 2 && (DateTime)d["DisciplineEndDate"] > DateTime.UtcNow.AddMinutes(4))), "no ban saved" + Why());
+			Assert.Empty(m_Api.GetAccount(703).Disciplines);
 		}
 			[Fact]
 		public void WithNoFreeGameServerTheLobbyRequestsOneFromTheInstancer()
