@@ -193,7 +193,7 @@ namespace Program.Tests
 			Messenger<NetworkLobbyBase.MatchTypes>.Broadcast(client.gameObject, MsgKeys.RequestJoinPreRoom, ref type);
 			Assert.True(StepUntil(() => (bool)Get(LobbyClient(long.Parse(client.name.Substring(6))), "IsInPreRoom")), "no pre-room" + Why());
 			Messenger<NetworkLobbyBase.MatchTypes>.Broadcast(client.gameObject, MsgKeys.RequestJoinQueue, ref type);
-			Assert.True(StepUntil(() => (bool)Get(client, "m_InQueue")), "not queued" + Why());
+			Assert.True(StepUntil(() => (bool)Get(client, "m_InQueue") && !(bool)Get(client, "m_InPreRoom")), "not queued" + Why()); // AddToQueue ends the pre-room
 		}
 
 		[Fact]
@@ -347,9 +347,9 @@ namespace Program.Tests
 		}
 
 		[Fact]
-		public void LeavingARoomBansTheLeaverAndTellsTheOthers()
+		public void RoomChatStaysInTheTeamAndLeavingARoomBansTheLeaver()
 		{
-			Config("UseFullRoomStartTimer=false", "BanOnLeaveRoomEnabled=true", "BanRoomLeaverForMinutes=5");
+			Config("ImminentLaunchDelay=600", "BanOnLeaveRoomEnabled=true", "BanRoomLeaverForMinutes=5"); // the room waits to launch
 			NetworkLobby_Client leaver = Client(701);
 			NetworkLobby_Client stayer = Client(702);
 			// Leaving the queue (not a room) goes back to idle unpunished.
@@ -361,6 +361,15 @@ namespace Program.Tests
 			Queue(stayer, NetworkLobbyBase.MatchTypes.PVP);
 			Server(ServerToken);
 			Assert.True(StepUntil(() => ((IDictionary)Get(stayer, "m_PlayerInfoList")).Count == 2), "no room" + Why());
+
+			// Room chat goes to the speaker's team only (here: the speaker alone).
+			List<string> lines = new List<string>();
+			Messenger<ChatEntry>.AddListener(m_Listeners, MsgKeys.LogChatEntryLine, (ref ChatEntry e) => lines.Add(e.Name + ": " + e.Text));
+			string message = "gl hf";
+			Messenger<string>.Broadcast(stayer.gameObject, MsgKeys.ChatInputEntered, ref message);
+			Assert.True(StepUntil(() => lines.Contains("Player702: gl hf")), "no room chat" + Why());
+			StepUntil(() => false, 0.2);
+			Assert.Single(lines);
 
 			Messenger.Broadcast(leaver.gameObject, MsgKeys.RequestDisconnectFromLobby);
 			Assert.True(StepUntil(() => ((IDictionary)Get(stayer, "m_PlayerInfoList")).Count == 1), "no RemovePlayer" + Why());
