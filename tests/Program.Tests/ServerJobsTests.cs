@@ -106,9 +106,12 @@ public class ServerJobsTests : IDisposable
 
 		public object[] Got(string name) { foreach (var rpc in m_RPCs) if (rpc.name == name) return rpc.args; return null; }
 
-		public void RPC(uLink.NetworkViewID view, string name, params object[] args)
+		public void RPC(uLink.NetworkViewID view, string name, params object[] args) { RPCAt(0.0, view, name, args); }
+
+		/// <summary>An RPC stamped as sent at the given server time.</summary>
+		public void RPCAt(double sent, uLink.NetworkViewID view, string name, params object[] args)
 		{
-			byte[] frame = (byte[])s_Link.GetMethod("Frame").Invoke(null, new object[] { new object[] { 2, view.id, 0, 0.0, -1, name, args } });
+			byte[] frame = (byte[])s_Link.GetMethod("Frame").Invoke(null, new object[] { new object[] { 2, view.id, 0, sent, -1, name, args } });
 			NetworkStream s = m_Tcp.GetStream();
 			s.Write(BitConverter.GetBytes(frame.Length), 0, 4);
 			s.Write(frame, 0, frame.Length);
@@ -340,6 +343,36 @@ public class ServerJobsTests : IDisposable
 		finally
 		{
 			OfflineManager.SetOfflineMode(false);
+		}
+	}
+
+	[Fact]
+	public void MovingFasterThanTheShipCanCountsSpeedHackTriggers()
+	{
+		int gamePort;
+		NetworkObject server = StartMatch(600, out gamePort);
+		using (WireClient player = Join(server, gamePort))
+		{
+			// The player's ship on the server (normal top speed 80), driven by the client's updates.
+			PlayerNode node = server.GetPlayerNodeFromUserID(7);
+			GameObject ship = EngineDriver.BuildScene(null, ("Ship", new[] { typeof(uLink.NetworkView), typeof(Rigidbody), typeof(Thruster), typeof(NetworkHints) }))[0];
+			EngineDriver.Step(0.02f);
+			Messenger<PlayerNode>.Broadcast(ship, "SetPlayerNode", ref node);
+			StepUntil(() => false, 2.05); // a new ship's first two seconds are not checked
+
+			// 1000 units in 1.2 seconds: over ten times the top speed.
+			double t0 = uLink.NetworkTime.serverTime;
+			foreach ((double at, float x) in new[] { (0.0, 0f), (0.5, 500f), (1.2, 1000f) })
+			{
+				uLink.BitStream bit = new uLink.BitStream(null, 0, 0, true, false);
+				Vector3 position = new Vector3(x, 0, 0);
+				NetworkHelpers.Serialize2D(ref bit, ref position);
+				player.RPCAt(t0 + at, ship.GetComponent<uLink.NetworkView>().viewID, "CU", (byte)NetworkHints.StreamMask.Position, bit._data);
+				StepUntil(() => false, 0.05);
+			}
+			Assert.True(StepUntil(() => player.Got("SSCtr") != null), "the player was not made a suspect");
+			Assert.Equal(new object[] { true }, player.Got("SSCtr"));
+			Assert.InRange(node.Metrics.SpeedHackTriggers, 6, 75);
 		}
 	}
 }
