@@ -94,7 +94,7 @@ namespace Program.Tests
 			m_Lobby.m_ServerToken = ServerToken;
 			lobbyObject.SetActive(true);
 			Config("Watchdog=false", "LobbyPort=" + m_Port, "MaxClientsForMatch=4", "MinClientsForMatchStart=4", "MinClientsForRoomCreate=4",
-				"UseFullRoomStartTimer=true", "FullRoomStartDelay=0.2", "ImminentLaunchDelay=0.2", "CreateBots=false");
+				"UseFullRoomStartTimer=true", "FullRoomStartDelay=0.2", "ImminentLaunchDelay=0.2", "LobbyManagesServerSpawning=true", "CreateBots=false");
 
 			// The client's account and token, as the web page hands them to the game (one account per client made).
 			Messenger<long, string, string>.AddListener(m_Listeners, MsgKeys.GetLoginInfo, (ref long id, ref string token, ref string platformID) =>
@@ -124,6 +124,7 @@ namespace Program.Tests
 		{
 			Application.logMessageReceived -= OnLog;
 			Application.logMessageReceived -= NetworkLobby_Lobby.HandleLog;
+			MessengerInternal.s_EventRegistry.Remove(m_Listeners); // the test's own listeners go with it
 			EngineDriver.Reset();
 			m_Api.Dispose();
 		}
@@ -151,7 +152,7 @@ namespace Program.Tests
 			go.SetActive(true);
 			m_LoginIDs.Insert(0, accountID);
 			if (waitForLogin)
-				Assert.True(StepUntil(() => LobbyClient(accountID) != null), "no login for " + accountID);
+				Assert.True(StepUntil(() => LobbyClient(accountID) != null), "no login for " + accountID + Why());
 			return client;
 		}
 
@@ -196,6 +197,9 @@ namespace Program.Tests
 		[Fact]
 		public void TwoClientsQueueEnterARoomAndBeginTheMatchOnTheServer()
 		{
+			Config("MaxClientsForMatch=8"); // PVP takes half: two a team, so one bot joins each player
+			AIPlayerDefinitions bots = m_Lobby.m_BotDefinitions = new GameObject("Bots").AddComponent<AIPlayerDefinitions>();
+			bots.m_Definitions = new[] { new AIPlayerDefinitions.Def { Name = "BotA", ShipType = 1 }, new AIPlayerDefinitions.Def { Name = "BotB", ShipType = 2 } };
 			NetworkLobby_Client a = Client(101);
 			NetworkLobby_Client b = Client(102);
 			foreach (NetworkLobby_Client c in new[] { a, b })
@@ -209,9 +213,16 @@ namespace Program.Tests
 			// The full-room timer runs out, then the imminent-launch timer: the server is told to load the zone.
 			Assert.True(StepUntil(() => Logged("Received LoadZone request from Lobby (Zone-")), "no LoadZone" + Why());
 			Messenger.Broadcast(server.gameObject, "ServerStarted"); // what the loaded zone's NetworkObject says
-			Assert.True(StepUntil(() => ((Array)Get(server, "m_spiList")).Length == 2), "no BeginMatch on the server" + Why());
+			Assert.True(StepUntil(() => ((Array)Get(server, "m_spiList")).Length == 4), "no BeginMatch on the server" + Why());
+			Assert.Equal(2, ((IEnumerable)Get(server, "m_spiList")).Cast<object>().Count(p => (bool)Get(p, "IsBot")));
 			// BeginMatchAck from the server sends both clients to it.
 			Assert.True(StepUntil(() => (string)typeof(NetworkObject).GetField("sm_ServerIPOverride", Any).GetValue(null) == "127.0.0.9"), "no BeginMatch on the clients" + Why());
+			Assert.True(((IDictionary)Get(a, "m_PlayerInfoList")).Contains(-1) && ((IDictionary)Get(b, "m_PlayerInfoList")).Contains(-2), "the bots were not announced");
+
+			// The machine now has no free server: the lobby's ServerCheck asks that server to spawn another.
+			string spawned = null;
+			Messenger<string, bool>.AddListener(m_Listeners, InstanceServerCommunicator.MsgRequestNewProcess, (ref string name, ref bool immortal) => spawned = name);
+			Assert.True(StepUntil(() => spawned == "VorpServer", 15), "no SpawnNewServer" + Why());
 		}
 			[Fact]
 		public void LoginRefusesBannedAccountsKicksDuplicatesAndServersWithAWrongToken()
@@ -278,6 +289,115 @@ namespace Program.Tests
 			Assert.True(StepUntil(() => !(bool)Get(talker, "m_SentLogin")), "the spammer stayed connected" + Why());
 			Assert.True(StepUntil(() => m_Api.GetAccount(401).Disciplines.Any(d => (int)d["DisciplineAction"] == 3)), "no mute saved" + Why());
 			Assert.Equal(2, lines.Count(l => l == "Player401: hello"));
+		}
+			[Fact]
+		public void GlobalMapVoteCountsAVoteAndUserCountsReachTheClients()
+		{
+			Config("UseGlobalMapVote=true", "GlobalMapVotePeriod=600", "NumGlobalMapsForVoting=2", "GlobalMapVoteUpdatePeriod=0.1", "SendUserCountPeriod=0.1");
+			int idle = -1;
+			Messenger<int, int, int, int, int>.AddListener(m_Listeners, "NumInLobbyUpdated", (ref int i, ref int q, ref int r, ref int m, ref int solo) => idle = i);
+			NetworkLobby_Client voter = Client(501);
+			Client(502);
+			Assert.True(StepUntil(() => idle == 2), "no user count" + Why());
+
+			Assert.True(StepUntil(() => ((int[])Get(voter, "m_GlobalMapVoteCurrentChoices")).Length == 2), "no map vote info" + Why());
+			int choice = ((int[])Get(voter, "m_GlobalMapVoteCurrentChoices"))[1];
+			Messenger<int>.Broadcast(voter.gameObject, "SendGlobalMapVote", ref choice);
+			Assert.True(StepUntil(() => (int)Get(voter, "m_GlobalMapVoteCurrentSelection") == choice), "the vote was not taken" + Why());
+			Assert.True(StepUntil(() => ((int[])Get(voter, "m_GlobalMapVoteCurrentVotes")).SequenceEqual(new[] { 0, 1 })), "the totals were not sent");
+		}
+
+		[Fact]
+		public void AShutdownInTheConfigTellsClientsAndClosesTheQueue()
+		{
+			NetworkLobby_Client client = Client(601);
+			string config = ConfigHelper.GetLobbyConfig();
+			System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(config));
+			System.IO.File.WriteAllText(config, "Shutdown=true\nShutdownMessage=Back soon\n");
+			try
+			{
+				Call(m_Lobby, "LoadConfigFile"); // the 30 s re-read
+				Assert.True(StepUntil(() => Logged("Received Lobby Shutdown")), "no LobbyShutdown" + Why());
+				NetworkLobbyBase.MatchTypes pvp = NetworkLobbyBase.MatchTypes.PVP;
+				Messenger<NetworkLobbyBase.MatchTypes>.Broadcast(client.gameObject, MsgKeys.RequestJoinPreRoom, ref pvp);
+				StepUntil(() => false, 0.3);
+				Assert.False((bool)Get(LobbyClient(601), "IsInPreRoom"));
+			}
+			finally
+			{
+				System.IO.File.Delete(config);
+			}
+			Call(m_Lobby, "LoadConfigFile");
+			Assert.False((bool)Get(m_Lobby, "m_Shutdown"));
+		}
+
+		[Fact]
+		public void LeavingARoomBansTheLeaverAndTellsTheOthers()
+		{
+			Config("UseFullRoomStartTimer=false", "BanOnLeaveRoomEnabled=true", "BanRoomLeaverForMinutes=5");
+			NetworkLobby_Client leaver = Client(701);
+			NetworkLobby_Client stayer = Client(702);
+			Queue(leaver, NetworkLobbyBase.MatchTypes.PVP);
+			Queue(stayer, NetworkLobbyBase.MatchTypes.PVP);
+			Server(ServerToken);
+			Assert.True(StepUntil(() => ((IDictionary)Get(stayer, "m_PlayerInfoList")).Count == 2), "no room" + Why());
+
+			Messenger.Broadcast(leaver.gameObject, MsgKeys.RequestDisconnectFromLobby);
+			Assert.True(StepUntil(() => ((IDictionary)Get(stayer, "m_PlayerInfoList")).Count == 1), "no RemovePlayer" + Why());
+			Assert.True(StepUntil(() => m_Api.GetAccount(701).Disciplines.Any(d => (int)d["DisciplineAction"] == 2 && (DateTime)d["DisciplineEndDate"] > DateTime.UtcNow.AddMinutes(4))), "no ban saved" + Why());
+		}
+			[Fact]
+		public void WithNoFreeGameServerTheLobbyRequestsOneFromTheInstancer()
+		{
+			Melnetra.AMQP.AMQPManager.Instance = null;
+			GameObject amqp = new GameObject("AMQP");
+			amqp.AddComponent<Melnetra.AMQP.AMQPManager>();
+			LobbyMQ mq = m_Lobby.m_MQConnection = amqp.AddComponent<LobbyMQ>();
+			mq.m_InstancerQueueName = "InstancerTest-" + Guid.NewGuid().ToString("N");
+			string route = Melnetra.AMQP.AMQPManager.GetRouteName(mq.m_InstancerQueueName);
+			Config("UseInstancer=true", "ExternalIP=127.0.0.1");
+			mq.OpenAmqpConnection("127.0.0.1", 5672, "guest", "guest"); // what the lobby's Awake does with UseInstancer set
+			try
+			{
+				Assert.True(StepUntil(() => Melnetra.AMQP.AMQPManager.Instance.IsConnected), "no broker connection on 127.0.0.1:5672");
+				Melnetra.AMQP.AMQPManager.Instance.m_Channel.QueueDeclare(route, false, false, false, null); // the instancer's queue
+				RabbitMQ.Client.BasicGetResult got = null;
+				Assert.True(StepUntil(() => (got = Melnetra.AMQP.AMQPManager.Instance.m_Channel.BasicGet(route, true)) != null), "no RequestServer" + Why());
+				string body = System.Text.Encoding.UTF8.GetString(Melnetra.Utils.StringUtils.FromBase64Url(got.Body)); // as the instancer reads it
+				Assert.Contains("\"LobbyPort\":\"" + m_Port + "\"", body);
+				Assert.Contains("\"Version\":\"1.0.0.1\"", body);
+			}
+			finally
+			{
+				if (Melnetra.AMQP.AMQPManager.Instance != null && Melnetra.AMQP.AMQPManager.Instance.IsConnected)
+				{
+					Melnetra.AMQP.AMQPManager.Instance.m_Channel.QueueDelete(route, false, false);
+					Melnetra.AMQP.AMQPManager.Disconnect();
+				}
+				Melnetra.AMQP.AMQPManager.Instance = null;
+			}
+		}
+			[Fact]
+		public void OnlyDevelopersAndAdminsKickBySlashCommandOrKickRpc()
+		{
+			m_Api.GetAccount(801).IsDeveloper = true;
+			m_Api.GetAccount(802).IsAdmin = true;
+			NetworkLobby_Client developer = Client(801);
+			NetworkLobby_Client admin = Client(802);
+			NetworkLobby_Client player = Client(803);
+
+			long target = 802;
+			Messenger<long>.Broadcast(player.gameObject, "KickPlayer", ref target);
+			StepUntil(() => false, 0.3);
+			Assert.True((bool)Get(admin, "m_SentLogin"), "a player kicked someone");
+
+			target = 803;
+			Messenger<long>.Broadcast(admin.gameObject, "KickPlayer", ref target);
+			Assert.True(StepUntil(() => !(bool)Get(player, "m_SentLogin")), "the admin's kick did nothing" + Why());
+
+			string command = "/kickbyid 802";
+			Messenger<string>.Broadcast(developer.gameObject, MsgKeys.ChatInputEntered, ref command);
+			Assert.True(StepUntil(() => !(bool)Get(admin, "m_SentLogin")), "/kickbyid did nothing" + Why());
 		}
 	}
 }

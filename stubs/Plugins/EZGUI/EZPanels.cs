@@ -46,11 +46,6 @@ public class UIInteractivePanel : UIPanelBase
 	protected EZInputDelegate m_inputDelegate;
 
 	public void AddInputDelegate(EZInputDelegate del) { m_inputDelegate += del; }
-
-	public void OnInput(ref POINTER_INFO ptr)
-	{
-		if (m_inputDelegate != null) m_inputDelegate(ref ptr);
-	}
 }
 
 public class UIPanelManager : MonoBehaviour
@@ -92,18 +87,6 @@ public class UIPanelManager : MonoBehaviour
 		if (old != null && old != panel)
 			old.StartTransition(back ? SHOW_MODE.DismissBack : SHOW_MODE.DismissForward);
 		panel.StartTransition(back ? SHOW_MODE.BringInBack : SHOW_MODE.BringInForward);
-	}
-
-	public void BringIn(string panelName) { BringIn(panelName, MENU_DIRECTION.Auto); }
-
-	public void BringIn(string panelName, MENU_DIRECTION dir)
-	{
-		foreach (UIPanelBase p in Panels())
-			if (p.name == panelName)
-			{
-				BringIn(p, dir);
-				return;
-			}
 	}
 
 	public void BringIn(int index)
