@@ -347,7 +347,7 @@ public class ServerJobsTests : IDisposable
 	}
 
 	[Fact]
-	public void MovingFasterThanTheShipCanCountsSpeedHackTriggers()
+	public void AShipMovingTooFastCountsSpeedHackTriggersAndOneStandingStillIsKicked()
 	{
 		int gamePort;
 		NetworkObject server = StartMatch(600, out gamePort);
@@ -355,8 +355,8 @@ public class ServerJobsTests : IDisposable
 		{
 			// The player's ship on the server (normal top speed 80), driven by the client's updates.
 			PlayerNode node = server.GetPlayerNodeFromUserID(7);
-			GameObject ship = EngineDriver.BuildScene(null, ("Ship", new[] { typeof(uLink.NetworkView), typeof(Rigidbody), typeof(Thruster), typeof(NetworkHints) }))[0];
-			EngineDriver.Step(0.02f);
+			server.m_AFKKickTime = 1; // AFKKickTimeOverride
+			GameObject ship = EngineDriver.BuildScene(gos => gos[0].GetComponent<Spawnable>().m_CanBePlayer = true, ("Ship", new[] { typeof(uLink.NetworkView), typeof(Rigidbody), typeof(Thruster), typeof(Spawnable), typeof(NetworkHints), typeof(Player) }))[0];
 			Messenger<PlayerNode>.Broadcast(ship, "SetPlayerNode", ref node);
 			StepUntil(() => false, 2.05); // a new ship's first two seconds are not checked
 
@@ -373,6 +373,11 @@ public class ServerJobsTests : IDisposable
 			Assert.True(StepUntil(() => player.Got("SSCtr") != null), "the player was not made a suspect");
 			Assert.Equal(new object[] { true }, player.Got("SSCtr"));
 			Assert.InRange(node.Metrics.SpeedHackTriggers, 6, 75);
+
+			// Standing still past the AFK time (checked every five seconds) gets the player kicked.
+			for (int i = 0; i < 40 && !player.m_Closed; i++) { EngineDriver.Step(0.5f); Thread.Sleep(5); }
+			Assert.True(player.m_Closed, "the AFK player was not kicked");
+			Assert.Equal(1, node.m_AFKTimes);
 		}
 	}
 }
