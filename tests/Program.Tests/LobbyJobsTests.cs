@@ -141,7 +141,7 @@ namespace Program.Tests
 		}
 
 		/// <summary>A client program's lobby link for the account: connects, passes the version check and logs in.</summary>
-		NetworkLobby_Client Client(long accountID, bool waitForLogin = true, string version = "1.0.0.1")
+		NetworkLobby_Client Client(long accountID, bool waitForLogin = true, string version = "1.0.0.1", NetworkLobbyBase.PlayerState state = NetworkLobbyBase.PlayerState.InMenu)
 		{
 			GameObject go = new GameObject("Client" + accountID);
 			go.SetActive(false);
@@ -150,6 +150,7 @@ namespace Program.Tests
 			client.m_Settings = go.AddComponent<NetworkLobbySettings>();
 			client.m_Settings.m_DefaultLobbyPort = m_Port;
 			client.m_Settings.m_LobbyVersion = version;
+			client.m_currentState = state; // a scene value: the forge scene's client is InForge
 			client.m_AutoConnect = true;
 			go.SetActive(true);
 			m_LoginIDs.Insert(0, accountID);
@@ -428,6 +429,15 @@ namespace Program.Tests
 			string command = "/kickbyid 802";
 			Messenger<string>.Broadcast(developer.gameObject, MsgKeys.ChatInputEntered, ref command);
 			Assert.True(StepUntil(() => !(bool)Get(admin, "m_SentLogin")), "/kickbyid did nothing" + Why());
+		}
+			[Fact]
+		public void TheForgeAsksForAWeaponsLoadoutAndGetsIt()
+		{
+			m_Lobby.m_ForgeDefinition = new GameObject("Forge").AddComponent<ForgeDefinition>();
+			NetworkLobby_Client forge = Client(901, true, "1.0.0.1", NetworkLobbyBase.PlayerState.InForge);
+			int weapon = 6;
+			Messenger<int>.Broadcast(forge.gameObject, "RequestCurrentForgeLoadout", ref weapon);
+			Assert.True(StepUntil(() => Logged("Received Forge Loadout (6)")), "no ForgeLoadout" + Why());
 		}
 	}
 }
