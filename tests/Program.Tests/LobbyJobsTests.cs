@@ -439,5 +439,21 @@ namespace Program.Tests
 			Messenger<int>.Broadcast(forge.gameObject, "RequestCurrentForgeLoadout", ref weapon);
 			Assert.True(StepUntil(() => Logged("Received Forge Loadout (6)")), "no ForgeLoadout" + Why());
 		}
+			[Fact]
+		public void APlayerFarOffInRatingIsMatchedOnlyOnceTheSlideCoversTheGap()
+		{
+			Config("RatingInitialSlide=100", "RatingSlideInterval=1", "RatingSlidePerInterval=100", "RoomRatingSlideInterval=1", "RoomRatingSlidePerInterval=0");
+			m_Api.GetAccount(1001).Rating = 1200;
+			m_Api.GetAccount(1002).Rating = 1600;
+			Server(ServerToken);
+			NetworkLobby_Client low = Client(1001);
+			NetworkLobby_Client high = Client(1002);
+			Queue(low, NetworkLobbyBase.MatchTypes.PVP);
+			Queue(high, NetworkLobbyBase.MatchTypes.PVP);
+			float queued = Time.time;
+			// 400 apart: 100 at once plus 100 a second of waiting.
+			Assert.True(StepUntil(() => (bool)Get(low, "m_InRoom") && (bool)Get(high, "m_InRoom"), 15), "never matched" + Why());
+			Assert.InRange(Time.time - queued, 2.5f, 4f);
+		}
 	}
 }
