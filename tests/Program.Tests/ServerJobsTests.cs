@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -13,8 +14,8 @@ using Xunit;
 /// <summary>The lobby's end of a game server's lobby link: keeps what the server reports.</summary>
 public class ServerJobsTestLobby : ULinkTestLobby
 {
-	public string m_LoginToken;
-	public string m_AckZone;
+	[NonSerialized] public string m_LoginToken;
+	[NonSerialized] public string m_AckZone;
 	public byte[] Serialize(NetworkLobbyBase.ServerPlayerInfo[] list) { return SerializePlayerInfo(list); }
 	[RPC] void ServerLogin(string token, string ip, int port, string level, int count, byte[] players) { m_LoginToken = token; }
 	[RPC] void BeginMatchAck(string zone, int port) { m_AckZone = zone; }
@@ -105,9 +106,12 @@ public class ServerJobsTests : IDisposable
 
 		public object[] Got(string name) { foreach (var rpc in m_RPCs) if (rpc.name == name) return rpc.args; return null; }
 
-		public void RPC(uLink.NetworkViewID view, string name, params object[] args)
+		public void RPC(uLink.NetworkViewID view, string name, params object[] args) { RPCAt(0.0, view, name, args); }
+
+		/// <summary>An RPC stamped as sent at the given server time.</summary>
+		public void RPCAt(double sent, uLink.NetworkViewID view, string name, params object[] args)
 		{
-			byte[] frame = (byte[])s_Link.GetMethod("Frame").Invoke(null, new object[] { new object[] { 2, view.id, 0, 0.0, -1, name, args } });
+			byte[] frame = (byte[])s_Link.GetMethod("Frame").Invoke(null, new object[] { new object[] { 2, view.id, 0, sent, -1, name, args } });
 			NetworkStream s = m_Tcp.GetStream();
 			s.Write(BitConverter.GetBytes(frame.Length), 0, 4);
 			s.Write(frame, 0, frame.Length);
@@ -125,10 +129,10 @@ public class ServerJobsTests : IDisposable
 	/// The server's start as the lobby drives it: the first scene (as the host builds it), the lobby's version check
 	/// and the server's login, LoadZone (the zone gets what its scene holds), then BeginMatch with one listed player.
 	/// </summary>
-	NetworkObject StartMatch(float matchTime, out int gamePort)
+	NetworkObject StartMatch(float matchTime, out int gamePort, bool useLobby = true)
 	{
 		int lobbyPort = FreePort(), port = gamePort = FreePort();
-		File.WriteAllLines(Path.Combine(m_Dir, "serverconfig.txt"), new[] { "Lobby=true", "LobbyIP=127.0.0.1", "LobbyPort=" + lobbyPort, "ApiHost=" + m_Api.Url, "Watchdog=false", "UseULinkFrameRateFix=false" });
+		File.WriteAllLines(Path.Combine(m_Dir, "serverconfig.txt"), new[] { "Lobby=" + useLobby.ToString().ToLower(), "LobbyIP=127.0.0.1", "LobbyPort=" + lobbyPort, "ApiHost=" + m_Api.Url, "Watchdog=false", "UseULinkFrameRateFix=false" });
 		ServerJobsTestLobby lobby = m_Lobby = new GameObject("Lobby").AddComponent<ServerJobsTestLobby>();
 		lobby.gameObject.AddComponent<uLinkNetworkP2P>();
 		lobby.m_Settings = lobby.gameObject.AddComponent<NetworkLobbySettings>();
@@ -159,11 +163,18 @@ public class ServerJobsTests : IDisposable
 			server.m_GameMode = gos[1].GetComponent<GameMode>();
 			server.m_GameMode.m_MatchTimeLimit = matchTime;
 		}, ("NetworkObject", new[] { typeof(uLink.NetworkView), typeof(NetworkObject), typeof(ChatManager), typeof(ConcedeHandler) }), ("GameMode", new[] { typeof(GameModeDOTA) }));
+		if (!useLobby)
+		{
+			// Without a lobby nothing asks for a zone: it is loaded as a developer would.
+			LoadLevelUtility.LoadLevel("Zone-MOBA");
+			Assert.True(StepUntil(() => uLink.Network.isServer && Time.timeScale == 0), "the zone's server did not start");
+			return server;
+		}
 
 		// The lobby checks the version; the server logs in with its token.
 		Assert.True(StepUntil(() => lobby.m_Joined != uLink.NetworkPeer.unassigned), "the server did not connect to the lobby");
 		lobby.SendToPeer("VersionCheck", lobby.m_Joined, lobby.m_Settings.m_LobbyVersion);
-		Assert.True(StepUntil(() => lobby.m_LoginToken != null), "no ServerLogin");
+		Assert.True(StepUntil(() => !string.IsNullOrEmpty(lobby.m_LoginToken)), "no ServerLogin");
 		Assert.Equal("server-secret", lobby.m_LoginToken);
 
 		// LoadZone: the zone loads and its NetworkObject starts the uLink server.
@@ -175,7 +186,7 @@ public class ServerJobsTests : IDisposable
 		// BeginMatch: the player list reaches the zone and the lobby gets its ack.
 		NetworkLobbyBase.ServerPlayerInfo[] players = { new NetworkLobbyBase.ServerPlayerInfo { Uid = 7, Token = "token-7", Username = "Seven", Team = 1 } };
 		lobby.SendToPeer("BeginMatch", lobby.m_Joined, players.Length, lobby.Serialize(players), NetworkLobbyBase.MatchTypes.PVP);
-		Assert.True(StepUntil(() => lobby.m_AckZone != null), "no BeginMatchAck");
+		Assert.True(StepUntil(() => !string.IsNullOrEmpty(lobby.m_AckZone)), "no BeginMatchAck");
 		Assert.Equal("Zone-MOBA", lobby.m_AckZone);
 		// The world waits, paused, for the listed players.
 		Assert.True(StepUntil(() => Time.timeScale == 0), "the world was not paused");
@@ -183,11 +194,11 @@ public class ServerJobsTests : IDisposable
 	}
 
 	/// <summary>The listed player joins: version check, login, and the server adds the player (account from the web API).</summary>
-	static WireClient Join(NetworkObject server, int gamePort)
+	static WireClient Join(NetworkObject server, int gamePort, string token = "token-7")
 	{
 		WireClient player = new WireClient(gamePort);
 		Assert.True(StepUntil(() => player.Got("RPCCheckVersionNumber") != null));
-		player.RPC(server.networkView.viewID, "RPCClientLogin", Login(7, "token-7"));
+		player.RPC(server.networkView.viewID, "RPCClientLogin", Login(7, token));
 		Assert.True(StepUntil(() => server.GetPlayerNodeFromUserID(7) != null && server.GetPlayerNodeFromUserID(7).m_NetworkPlayer != uLink.NetworkPlayer.unassigned), "the player was not added");
 		return player;
 	}
@@ -213,6 +224,24 @@ public class ServerJobsTests : IDisposable
 		}
 		// A player whose connection drops is marked disconnected.
 		Assert.True(StepUntil(() => server.GetPlayerNodeFromUserID(7).IsDisconnected()), "the dropped player was not marked");
+	}
+
+	[Fact]
+	public void WithoutALobbyAnyLoginJoinsAndStartsTheMatch()
+	{
+		int gamePort;
+		NetworkObject server = StartMatch(600, out gamePort, false);
+		using (WireClient player = new WireClient(gamePort))
+		{
+			Assert.True(StepUntil(() => player.Got("RPCCheckVersionNumber") != null));
+			player.RPC(server.networkView.viewID, "RPCClientLogin", Login(7, "any"));
+			Assert.True(StepUntil(() => player.Got("RPCMatch") != null && Time.timeScale == 1), "the login did not start the match");
+			// Once the account is loaded the login finishes, and the player stays connected.
+			IDictionary pending = (IDictionary)typeof(NetworkObject).GetField("m_PendingLogins", Any).GetValue(server);
+			Assert.True(StepUntil(() => pending.Count == 0));
+			StepUntil(() => player.m_Closed, 0.3);
+			Assert.False(player.m_Closed);
+		}
 	}
 
 	[Fact]
@@ -279,6 +308,71 @@ public class ServerJobsTests : IDisposable
 			Messenger<long, int, int, string, PlatformExtraInfo.Platform>.BroadcastToAllListeners("DrameLor:BanPlayer", ref id, ref minutes, ref banType, ref reason, ref platform);
 			Assert.True(StepUntil(() => m_Lobby.m_Kicked == 7 && player.m_Closed), "the lobby was not told or the player not kicked");
 			Assert.Single(m_Api.GetAccount(7).Disciplines);
+		}
+	}
+
+	[Fact]
+	public void ASinglePlayerMatchIsStartedAndFinishedWithTheWebApi()
+	{
+		// The client, logged in to the web API as account 7, plays offline: no server.
+		typeof(EndGamesAPI).GetField("m_Init", Any).SetValue(null, false);
+		EndGamesAPI.m_GameInfo = null;
+		EndGamesAPI api = new GameObject("EndGamesAPI").AddComponent<EndGamesAPI>();
+		api.m_ApiUrls[EndGamesAPI.Environment.LOCAL] = m_Api.Url;
+		api.m_TestEndAccountIDs = new int[] { 7 };
+		api.m_GameInfoLoading = api.m_OptionsLoading = api.m_UserLoading = EndGamesAPI.LoadStyle.PRELOAD;
+		Assert.True(StepUntil(() => { bool loaded = false; Messenger<bool>.BroadcastToAllListeners("DrameLor:IsUserLoaded", ref loaded); return loaded; }), "the account did not load");
+		OfflineManager.SetOfflineMode(true);
+		try
+		{
+			// A survival zone: the match registers with the web API as it starts.
+			EngineDriver.BuildScene(gos => gos[0].GetComponent<OfflineNetworkObject>().m_RegisterOfflineMatch = OfflineNetworkObject.RegisterOffline.ALWAYS,
+				("Offline", new[] { typeof(OfflineNetworkObject), typeof(LivesSpawner) }));
+			object user = typeof(EndGamesAPI).GetField("m_LocalUser", Any).GetValue(api);
+			FieldInfo token = user.GetType().GetField("m_OfflineMatchToken");
+			Assert.True(StepUntil(() => m_Api.GetAccount(7).MatchToken != null && m_Api.GetAccount(7).MatchToken == (string)token.GetValue(user)), "no SINGLE_PLAYER_START");
+			int xp = m_Api.GetAccount(7).XP;
+
+			// The reward panel's answer finishes it, under the token the start gave.
+			int response = 0;
+			float elapsed = 60;
+			Messenger<int, float>.BroadcastToAllListeners(MsgKeys.SendMatchRewardResponse, ref response, ref elapsed);
+			Assert.True(StepUntil(() => m_Api.GetAccount(7).MatchToken == null), "no SINGLE_PLAYER_FINISH");
+			Assert.True(m_Api.GetAccount(7).XP > xp);
+		}
+		finally
+		{
+			OfflineManager.SetOfflineMode(false);
+		}
+	}
+
+	[Fact]
+	public void MovingFasterThanTheShipCanCountsSpeedHackTriggers()
+	{
+		int gamePort;
+		NetworkObject server = StartMatch(600, out gamePort);
+		using (WireClient player = Join(server, gamePort))
+		{
+			// The player's ship on the server (normal top speed 80), driven by the client's updates.
+			PlayerNode node = server.GetPlayerNodeFromUserID(7);
+			GameObject ship = EngineDriver.BuildScene(null, ("Ship", new[] { typeof(uLink.NetworkView), typeof(Rigidbody), typeof(Thruster), typeof(NetworkHints) }))[0];
+			EngineDriver.Step(0.02f);
+			Messenger<PlayerNode>.Broadcast(ship, "SetPlayerNode", ref node);
+			StepUntil(() => false, 2.05); // a new ship's first two seconds are not checked
+
+			// 1000 units in 1.2 seconds: over ten times the top speed.
+			double t0 = uLink.NetworkTime.serverTime;
+			foreach ((double at, float x) in new[] { (0.0, 0f), (0.5, 500f), (1.2, 1000f) })
+			{
+				uLink.BitStream bit = new uLink.BitStream(null, 0, 0, true, false);
+				Vector3 position = new Vector3(x, 0, 0);
+				NetworkHelpers.Serialize2D(ref bit, ref position);
+				player.RPCAt(t0 + at, ship.GetComponent<uLink.NetworkView>().viewID, "CU", (byte)NetworkHints.StreamMask.Position, bit._data);
+				StepUntil(() => false, 0.05);
+			}
+			Assert.True(StepUntil(() => player.Got("SSCtr") != null), "the player was not made a suspect");
+			Assert.Equal(new object[] { true }, player.Got("SSCtr"));
+			Assert.InRange(node.Metrics.SpeedHackTriggers, 6, 75);
 		}
 	}
 }

@@ -4,7 +4,7 @@ using UnityEngine;
 
 public class SpriteRoot : MonoBehaviour
 {
-	public enum ANCHOR_METHOD { UPPER_LEFT, MIDDLE_CENTER }
+	public enum ANCHOR_METHOD { MIDDLE_CENTER }
 
 	public float width;
 	public float height;
@@ -13,8 +13,6 @@ public class SpriteRoot : MonoBehaviour
 	public bool persistent;
 	public Camera renderCamera;
 	[HideInInspector] public bool m_hidden;
-
-	protected virtual void Awake() {}
 
 	public virtual void Start() {}
 

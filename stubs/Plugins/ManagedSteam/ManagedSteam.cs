@@ -41,9 +41,9 @@ namespace ManagedSteam
 
 	public static class SteamTypes
 	{
-		public enum Result { OK = 1, Fail = 2 }
+		public enum Result { OK = 1 }
 
-		public enum NotificationPosition { TopLeft, TopRight, BottomLeft, BottomRight }
+		public enum NotificationPosition { BottomLeft }
 
 		public struct AppID
 		{
@@ -130,7 +130,6 @@ namespace ManagedSteam
 		{
 			private readonly Steam m_Steam;
 			private readonly HashSet<string> m_Achievements = new HashSet<string>();
-			private readonly HashSet<string> m_Stored = new HashSet<string>();
 			private bool m_StatsReceived;
 
 			public SteamApi(Steam steam) { m_Steam = steam; }
@@ -171,7 +170,6 @@ namespace ManagedSteam
 			public bool StoreStats()
 			{
 				if (!m_StatsReceived) return false;
-				m_Stored.UnionWith(m_Achievements);
 				m_Steam.m_Pending.Enqueue(() =>
 				{
 					if (UserStatsStored != null) UserStatsStored(new UserStatsStored { GameID = m_Steam.AppID, Result = SteamTypes.Result.OK });
@@ -190,8 +188,8 @@ namespace ManagedSteam
 namespace ManagedSteam.Exceptions
 {
 	public class AlreadyLoadedException : Exception { public AlreadyLoadedException(string message) : base(message) { } }
-	public class SteamInitializeFailedException : Exception { public SteamInitializeFailedException(string message) : base(message) { } }
-	public class SteamInterfaceInitializeFailedException : Exception { public SteamInterfaceInitializeFailedException(string message) : base(message) { } }
+	public class SteamInitializeFailedException : Exception { }
+	public class SteamInterfaceInitializeFailedException : Exception { }
 }
 
 namespace ManagedSteam.CallbackStructures
