@@ -28,6 +28,7 @@ static class HostProgram
 		["server"] = new[]
 		{
 			("EndGamesAPI", new[] { "EndGamesAPI|QuavaVoAPI" }),
+			("MetricsAPI", new[] { "MetricsAPI" }),
 			("NetworkLobby", new[] { "uLinkNetworkP2P|uLink.NetworkP2P", "NetworkLobbySettings", "NetworkLobby_Server" }),
 			("ServerSelectZone", new[] { "ServerSelectZone" }),
 			("ServerStartup", new[] { "ServerStartup" }),
@@ -64,11 +65,12 @@ static class HostProgram
 		["instancer"] = new (string, object)[0],
 	};
 
-	// Scenes are not written: a zone that loads gets the objects its scene would hold, by level-name prefix.
+	// Scenes are not written: a zone that loads gets the objects its scene would hold, by level-name prefix; their
+	// references (NetworkObject.m_GameMode) are wired as the first scene's are.
 	static readonly (string prefix, string name, string[] components)[] s_zones =
 	{
 		("Zone-MOBA", "GameMode", new[] { "GameModeDOTA" }),
-		("Zone-", "NetworkObject", new[] { "NetworkObject" }),
+		("Zone-", "NetworkObject", new[] { "uLinkNetworkView|uLink.NetworkView", "NetworkObject", "ChatManager", "ConcedeHandler" }),
 	};
 
 	static int Main(string[] args)
@@ -99,7 +101,7 @@ static class HostProgram
 			}
 			if (types.Count > 0) scene.Add((name, types.ToArray()));
 		}
-		EngineDriver.LevelLoaded = level => EngineDriver.BuildScene(null, s_zones.Where(z => level.StartsWith(z.prefix))
+		EngineDriver.LevelLoaded = level => EngineDriver.BuildScene(gos => Wire(gos.SelectMany(go => go.GetComponents<Component>()).ToList()), s_zones.Where(z => level.StartsWith(z.prefix))
 			.Select(z => (z.name, z.components.Select(FindType).Where(t => t != null).ToArray())).Where(o => o.Item2.Length > 0).ToArray());
 		List<Component> made = new List<Component>();
 		EngineDriver.BuildScene(gos =>
@@ -111,6 +113,8 @@ static class HostProgram
 		Console.WriteLine("host: " + role + " scene: " + string.Join(", ", made.Select(c => c.GetType().Name)));
 		int n = EngineDriver.Run(frames);
 		Console.WriteLine("host: " + role + " stopped after " + n + " frames");
+		// As a Unity player does on quitting, end the process even where the game's own threads (watchdog, sockets) run on.
+		Environment.Exit(0);
 		return 0;
 	}
 
