@@ -153,6 +153,13 @@ public class NetworkLobby_Client : NetworkLobbyPeer
 		Messenger<int>.AddListener( gameObject, "GetLobbyShipType", OnGetLobbyShipType );
 		Messenger<int>.AddListener( gameObject, "GetLobbyWeaponType", OnGetLobbyWeaponType );
 		Messenger<int>.AddListener( gameObject, "GetLobbyAvatarType", OnGetLobbyAvatarType );
+		// The game and the menus ask for the local player's selections under the "User" names.
+		Messenger<int>.AddListener( gameObject, "GetUserShipType", OnGetLobbyShipType );
+		Messenger<int>.AddListener( gameObject, "GetUserShipSkinType", OnGetLobbyShipSkin );
+		Messenger<int>.AddListener( gameObject, "GetUserWeaponType", OnGetLobbyWeaponType );
+		Messenger<int>.AddListener( gameObject, "GetUserWeaponSkinType", OnGetLobbyWeaponSkin );
+		Messenger<int>.AddListener( gameObject, "GetUserAvatarType", OnGetLobbyAvatarType );
+		Messenger<int>.AddListener( gameObject, "GetUserAvatarSkinType", OnGetLobbyAvatarSkin );
 		Messenger<int, int>.AddListener( gameObject, MsgKeys.SetUserOpType, OnSetUserOpType );
 		Messenger<int, int>.AddListener( gameObject, MsgKeys.SetUserBoostType, OnSetUserBoostType );
 		Messenger<string>.AddListener( gameObject, MsgKeys.SetUserTech, OnSetUserTech );
@@ -222,6 +229,12 @@ public class NetworkLobby_Client : NetworkLobbyPeer
 		Messenger<int>.RemoveListener( gameObject, "GetLobbyShipType", OnGetLobbyShipType );
 		Messenger<int>.RemoveListener( gameObject, "GetLobbyWeaponType", OnGetLobbyWeaponType );
 		Messenger<int>.RemoveListener( gameObject, "GetLobbyAvatarType", OnGetLobbyAvatarType );
+		Messenger<int>.RemoveListener( gameObject, "GetUserShipType", OnGetLobbyShipType );
+		Messenger<int>.RemoveListener( gameObject, "GetUserShipSkinType", OnGetLobbyShipSkin );
+		Messenger<int>.RemoveListener( gameObject, "GetUserWeaponType", OnGetLobbyWeaponType );
+		Messenger<int>.RemoveListener( gameObject, "GetUserWeaponSkinType", OnGetLobbyWeaponSkin );
+		Messenger<int>.RemoveListener( gameObject, "GetUserAvatarType", OnGetLobbyAvatarType );
+		Messenger<int>.RemoveListener( gameObject, "GetUserAvatarSkinType", OnGetLobbyAvatarSkin );
 		Messenger<int, int>.RemoveListener( gameObject, MsgKeys.SetUserOpType, OnSetUserOpType );
 		Messenger<int, int>.RemoveListener( gameObject, MsgKeys.SetUserBoostType, OnSetUserBoostType );
 		Messenger<string>.RemoveListener( gameObject, MsgKeys.SetUserTech, OnSetUserTech );
@@ -2474,6 +2487,11 @@ public class NetworkLobby_Client : NetworkLobbyPeer
 			}
 		}
 	}
+
+	// The skins of the local player (-1 when not in a room or not chosen), like the types above.
+	void OnGetLobbyShipSkin( ref int skinType ) { PlayerInfo player; skinType = m_PlayerInfoList.TryGetValue( m_OurID, out player ) ? player.SelectedShipSkin : -1; }
+	void OnGetLobbyWeaponSkin( ref int skinType ) { PlayerInfo player; skinType = m_PlayerInfoList.TryGetValue( m_OurID, out player ) ? player.SelectedWeaponSkin : -1; }
+	void OnGetLobbyAvatarSkin( ref int skinType ) { PlayerInfo player; skinType = m_PlayerInfoList.TryGetValue( m_OurID, out player ) ? player.SelectedAvatarSkin : -1; }
 
 	void OnGetLobbyAvatarType( ref int avatarType )
 	{
