@@ -271,4 +271,90 @@ public class ClientJobsTests : IDisposable
 		Messenger<QuavaVoAPIModels.FriendList>.BroadcastToAllListeners("DrameLor:GetFriends", ref list);
 		Assert.Equal("Player8", list.FriendInfo[0].Handle);
 	}
+
+	static T Child<T>(GameObject parent, string name) where T : Component
+	{
+		GameObject go = EngineDriver.Prefab(name, typeof(T));
+		go.transform.parent = parent.transform;
+		return go.GetComponent<T>();
+	}
+
+	static void Press(UIButton button)
+	{
+		POINTER_INFO ptr = new POINTER_INFO();
+		ptr.evt = POINTER_INFO.INPUT_EVENT.TAP;
+		EngineDriver.Step(0.02f);
+		button.OnInput(ref ptr);
+		EngineDriver.Step(0.02f);
+	}
+
+	[Fact]
+	public void StoreBuyButtonBuysThroughThePurchaseDialog()
+	{
+		// The menu's purchase panel prefab: the confirm dialog with its texts, icons and buttons.
+		GameObject prefab = EngineDriver.Prefab("PurchasePanel", typeof(UIPanel), typeof(ConfirmPurchase), typeof(PurchaseDialogListener));
+		ConfirmPurchase confirm = prefab.GetComponent<ConfirmPurchase>();
+		confirm.m_Cost = Child<SpriteText>(prefab, "PurchaseCost");
+		confirm.m_Item = Child<SpriteText>(prefab, "PurchaseItem");
+		confirm.m_BangPic = Child<PackedSprite>(prefab, "PurchaseBang");
+		confirm.m_CreditsPic = Child<PackedSprite>(prefab, "PurchaseCredits");
+		confirm.m_AcceptButton = Child<UIButton>(prefab, "PurchaseAccept");
+		confirm.m_CancelButton = Child<UIButton>(prefab, "PurchaseCancel");
+		GameObject menu = new GameObject("MainMenu");
+		menu.SetActive(false);
+		menu.AddComponent<UIPanelManager>();
+		menu.AddComponent<MainMenuManager>().m_UIPanels[(int)MainMenuManager.Menu.Purchase] = new MainMenuManager.PanelEntry { prefabPanel = prefab.GetComponent<UIPanel>() };
+		menu.SetActive(true);
+
+		// A store tile for option 2 (500 game currency) and its game-currency buy button.
+		GameObject tileGo = new GameObject("Tile");
+		tileGo.SetActive(false);
+		StoreItemThumbnail tile = tileGo.AddComponent<StoreItemThumbnail>();
+		tile.optionID = 2;
+		tile.buttonBuyIGC = new GameObject("BuyIgc").AddComponent<UIButton>();
+		tileGo.SetActive(true);
+		EngineDriver.Step(0.02f);
+		bool? result = null;
+		Messenger<bool, int>.AddListener(tileGo, "PurchaseResult", (ref bool ok, ref int id) => result = ok && id == 2);
+
+		Press(tile.buttonBuyIGC);
+		PurchaseDialogListener dialog = UnityEngine.Object.FindObjectOfType<PurchaseDialogListener>();
+		Assert.NotNull(dialog);
+		ConfirmPurchase shown = dialog.GetComponent<ConfirmPurchase>();
+		Assert.Equal("500", shown.m_Cost.Text);
+		Assert.Equal("Frost", shown.m_Item.Text);
+		Assert.False(shown.m_BangPic.IsHidden());
+
+		Press(shown.m_AcceptButton);
+		Assert.True(RunUntil(() => result != null));
+		Assert.True(result);
+		Assert.Equal(500, Server().IgcBalance);
+		Assert.True(Owned(2).Unlocked);
+		Assert.True(RunUntil(() => dialog == null));
+	}
+
+	[Fact]
+	public void SelectionQueriesAnswerWhatTheLobbyRoomSelected()
+	{
+		GameObject go = new GameObject("Lobby");
+		go.SetActive(false);
+		go.AddComponent<uLinkNetworkP2P>();
+		NetworkLobby_Client lobby = go.AddComponent<NetworkLobby_Client>();
+		lobby.m_Settings = go.AddComponent<NetworkLobbySettings>();
+		go.SetActive(true);
+
+		// The room's RPCs as the lobby sends them: who we are, our entry, then a ship and a skin choice.
+		Action<string, object[]> rpc = (name, args) => typeof(NetworkLobby_Client).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(lobby, args);
+		rpc("LocalPlayer", new object[] { 5 });
+		rpc("AddPlayer", new object[] { 5, "Player7", false, 1, -1, 6, -1, 0, -1, new int[0], new int[0], 0, 1, 1, 1 });
+		rpc("SelectShip", new object[] { 5, 2, 1 });
+		rpc("SelectSkin", new object[] { 5, 3 });
+
+		int ship = 0, skin = 0, weapon = 0, weaponSkin = 0;
+		Messenger<int>.BroadcastToAllListeners("GetUserShipType", ref ship);
+		Messenger<int>.BroadcastToAllListeners("GetUserShipSkinType", ref skin);
+		Messenger<int>.BroadcastToAllListeners("GetUserWeaponType", ref weapon);
+		Messenger<int>.BroadcastToAllListeners("GetUserWeaponSkinType", ref weaponSkin);
+		Assert.Equal(new[] { 2, 3, 6, -1 }, new[] { ship, skin, weapon, weaponSkin });
+	}
 }
