@@ -284,6 +284,33 @@ namespace Program.Tests
 		}
 
 		[Fact]
+		public void APartyQueuesTogetherIntoOneTeam()
+		{
+			Config("MaxPartySize=3", "MaxClientsForMatch=8", "SendUserCountPeriod=0.1");
+			int inRooms = -1;
+			Messenger<int, int, int, int, int>.AddListener(m_Listeners, "NumInLobbyUpdated", (ref int i, ref int q, ref int r, ref int m, ref int solo) => inRooms = r);
+			NetworkLobby_Client leader = Client(311);
+			NetworkLobby_Client friend = Client(312);
+			NetworkLobbyBase.MatchTypes pvp = NetworkLobbyBase.MatchTypes.PVP;
+			Messenger<NetworkLobbyBase.MatchTypes>.Broadcast(leader.gameObject, MsgKeys.RequestJoinPreRoom, ref pvp);
+			Assert.True(StepUntil(() => (bool)Get(LobbyClient(311), "IsInPreRoom")));
+			long friendID = 312;
+			Messenger<long>.Broadcast(leader.gameObject, "RequestInviteToParty", ref friendID);
+			Assert.True(StepUntil(() => (int)Get(friend, "m_CurrentPartyInviteID") != -1), "no PartyRequest" + Why());
+			Call(friend, "PartyRequest_Accept");
+			Assert.True(StepUntil(() => (bool)Get(friend, "m_InParty")), "no party" + Why());
+
+			// The leader queues the party; both are queued, then seated on one team.
+			Messenger<NetworkLobbyBase.MatchTypes>.Broadcast(leader.gameObject, MsgKeys.RequestJoinQueue, ref pvp);
+			Assert.True(StepUntil(() => (bool)Get(friend, "m_InQueue")), "the party was not queued" + Why());
+			Server(ServerToken);
+			Assert.True(StepUntil(() => (bool)Get(leader, "m_InRoom") && (bool)Get(friend, "m_InRoom")), "no room" + Why());
+			Assert.Equal(Get(LobbyClient(311), "Team"), Get(LobbyClient(312), "Team"));
+			// Counted once each: out of the pre-room, into the room.
+			Assert.True(StepUntil(() => inRooms == 2), "rooms counted " + inRooms);
+		}
+
+		[Fact]
 		public void IdleChatIsRelayedAndASpammerIsMutedThroughTheApi()
 		{
 			Config("ChatSpamCountLimit=1", "AllowableSecondsPerChat=60");
