@@ -721,6 +721,27 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
         }
 	}
 
+	// The client's Rejoin answer to ExistingMatch: its new token goes to the match's server and the client back to that server.
+	[RPC]
+	private void ClientRejoin(bool rejoin, NetworkP2PMessageInfo info)
+	{
+		ClientInfo cInfo, activeClient;
+		ServerInfo activeServer;
+		if (!rejoin || !m_ClientsWaitingOnRejoin.TryGetValue(info.sender, out cInfo))
+		{
+			return;
+		}
+		m_ClientsWaitingOnRejoin.Remove(info.sender);
+		if (!GetActiveClient(cInfo.Uid, out activeClient, out activeServer))
+		{
+			RPCtoPeer("RejoinFail", info.sender);
+			return;
+		}
+		activeClient.Token = cInfo.Token;
+		RPCtoPeer("UpdatePlayer", activeServer.Peer, cInfo.Uid, cInfo.Token);
+		RPCtoPeer("BeginMatch", info.sender, activeServer.ZoneName, activeServer.IP, activeServer.Port, activeServer.Room.MatchType);
+	}
+
 	// The client's admin kick (and its ban, after the web API logged it), for a developer or admin as /kickbyid is.
 	[RPC]
 	private void KickByEndAccountID(long endAccountID, NetworkP2PMessageInfo info)

@@ -198,15 +198,16 @@ namespace Program.Tests
 		}
 
 		[Fact]
-		public void TwoClientsQueueEnterARoomAndBeginTheMatchOnTheServer()
+		public void TwoClientsQueueIntoARoomWithBotsTheMatchBeginsOnTheServerAndADroppedPlayerRejoins()
 		{
 			Config("MaxClientsForMatch=8"); // PVP takes half: two a team, so one bot joins each player
 			AIPlayerDefinitions bots = m_Lobby.m_BotDefinitions = new GameObject("Bots").AddComponent<AIPlayerDefinitions>();
 			bots.m_Definitions = new[] { new AIPlayerDefinitions.Def { Name = "BotA", ShipType = 1 }, new AIPlayerDefinitions.Def { Name = "BotB", ShipType = 2 } };
 			NetworkLobby_Client a = Client(101);
 			NetworkLobby_Client b = Client(102);
+			NetworkLobbyBase.MatchTypes pvp = NetworkLobbyBase.MatchTypes.PVP;
 			foreach (NetworkLobby_Client c in new[] { a, b })
-				Queue(c, NetworkLobbyBase.MatchTypes.PVP);
+				Queue(c, pvp);
 			// No room forms until a game server has logged in.
 			StepUntil(() => false, 0.3);
 			Assert.False((bool)Get(a, "m_InRoom"));
@@ -226,6 +227,15 @@ namespace Program.Tests
 			string spawned = null;
 			Messenger<string, bool>.AddListener(m_Listeners, InstanceServerCommunicator.MsgRequestNewProcess, (ref string name, ref bool immortal) => spawned = name);
 			Assert.True(StepUntil(() => spawned == "VorpServer", 15), "no SpawnNewServer" + Why());
+
+			// A player who dropped out comes back: the lobby offers the match, renews the server's token and sends the client there.
+			UnityEngine.Object.DestroyImmediate(a.gameObject);
+			typeof(NetworkObject).GetField("sm_ServerIPOverride", Any).SetValue(null, null);
+			NetworkLobby_Client back = Client(101);
+			Messenger<NetworkLobbyBase.MatchTypes>.Broadcast(back.gameObject, MsgKeys.RequestJoinPreRoom, ref pvp);
+			Assert.True(StepUntil(() => Logged("Received 'Existing Match' From Lobby")), "no ExistingMatch" + Why());
+			Call(back, "RejoinExistingMatch_Yes"); // the box's Rejoin
+			Assert.True(StepUntil(() => Logged("Lobby requested UpdatePlayer: 101") && (string)typeof(NetworkObject).GetField("sm_ServerIPOverride", Any).GetValue(null) == "127.0.0.9"), "no rejoin" + Why());
 		}
 			[Fact]
 		public void LoginRefusesOldVersionsBannedAccountsDuplicatesAndServersWithAWrongToken()
