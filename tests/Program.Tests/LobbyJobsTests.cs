@@ -446,13 +446,23 @@ namespace Program.Tests
 			}
 		}
 			[Fact]
-		public void OnlyDevelopersAndAdminsKickBySlashCommandOrKickRpc()
+		public void OnlyDevelopersUseSlashCommandsAndOnlyAdminsKick()
 		{
 			m_Api.GetAccount(801).IsDeveloper = true;
 			m_Api.GetAccount(802).IsAdmin = true;
 			NetworkLobby_Client developer = Client(801);
 			NetworkLobby_Client admin = Client(802);
 			NetworkLobby_Client player = Client(803);
+			List<string> lines = new List<string>();
+			Messenger<ChatEntry>.AddListener(m_Listeners, MsgKeys.LogChatEntryLine, (ref ChatEntry e) => lines.Add(e.Text));
+
+			// A slash command is a developer's: the lobby answers /qinfo to the developer alone and ignores a player's.
+			string command = "/qinfo";
+			Messenger<string>.Broadcast(player.gameObject, MsgKeys.ChatInputEntered, ref command);
+			Messenger<string>.Broadcast(developer.gameObject, MsgKeys.ChatInputEntered, ref command);
+			Assert.True(StepUntil(() => lines.Any(l => l.StartsWith("Idle 3, Queued 0"))), "no /qinfo answer" + Why());
+			StepUntil(() => false, 0.2);
+			Assert.Single(lines);
 
 			long target = 802;
 			Messenger<long>.Broadcast(player.gameObject, "KickPlayer", ref target);
@@ -463,7 +473,7 @@ namespace Program.Tests
 			Messenger<long>.Broadcast(admin.gameObject, "KickPlayer", ref target);
 			Assert.True(StepUntil(() => !(bool)Get(player, "m_SentLogin")), "the admin's kick did nothing" + Why());
 
-			string command = "/kickbyid 802";
+			command = "/kickbyid 802";
 			Messenger<string>.Broadcast(developer.gameObject, MsgKeys.ChatInputEntered, ref command);
 			Assert.True(StepUntil(() => !(bool)Get(admin, "m_SentLogin")), "/kickbyid did nothing" + Why());
 		}
