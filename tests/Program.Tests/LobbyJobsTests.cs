@@ -198,15 +198,16 @@ namespace Program.Tests
 		}
 
 		[Fact]
-		public void TwoClientsQueueEnterARoomAndBeginTheMatchOnTheServer()
+		public void TwoClientsQueueIntoARoomWithBotsTheMatchBeginsOnTheServerAndADroppedPlayerRejoins()
 		{
 			Config("MaxClientsForMatch=8"); // PVP takes half: two a team, so one bot joins each player
 			AIPlayerDefinitions bots = m_Lobby.m_BotDefinitions = new GameObject("Bots").AddComponent<AIPlayerDefinitions>();
 			bots.m_Definitions = new[] { new AIPlayerDefinitions.Def { Name = "BotA", ShipType = 1 }, new AIPlayerDefinitions.Def { Name = "BotB", ShipType = 2 } };
 			NetworkLobby_Client a = Client(101);
 			NetworkLobby_Client b = Client(102);
+			NetworkLobbyBase.MatchTypes pvp = NetworkLobbyBase.MatchTypes.PVP;
 			foreach (NetworkLobby_Client c in new[] { a, b })
-				Queue(c, NetworkLobbyBase.MatchTypes.PVP);
+				Queue(c, pvp);
 			// No room forms until a game server has logged in.
 			StepUntil(() => false, 0.3);
 			Assert.False((bool)Get(a, "m_InRoom"));
@@ -226,6 +227,15 @@ namespace Program.Tests
 			string spawned = null;
 			Messenger<string, bool>.AddListener(m_Listeners, InstanceServerCommunicator.MsgRequestNewProcess, (ref string name, ref bool immortal) => spawned = name);
 			Assert.True(StepUntil(() => spawned == "VorpServer", 15), "no SpawnNewServer" + Why());
+
+			// A player who dropped out comes back: the lobby offers the match, renews the server's token and sends the client there.
+			UnityEngine.Object.DestroyImmediate(a.gameObject);
+			typeof(NetworkObject).GetField("sm_ServerIPOverride", Any).SetValue(null, null);
+			NetworkLobby_Client back = Client(101);
+			Messenger<NetworkLobbyBase.MatchTypes>.Broadcast(back.gameObject, MsgKeys.RequestJoinPreRoom, ref pvp);
+			Assert.True(StepUntil(() => Logged("Received 'Existing Match' From Lobby")), "no ExistingMatch" + Why());
+			Call(back, "RejoinExistingMatch_Yes"); // the box's Rejoin
+			Assert.True(StepUntil(() => Logged("Lobby requested UpdatePlayer: 101") && (string)typeof(NetworkObject).GetField("sm_ServerIPOverride", Any).GetValue(null) == "127.0.0.9"), "no rejoin" + Why());
 		}
 			[Fact]
 		public void LoginRefusesOldVersionsBannedAccountsDuplicatesAndServersWithAWrongToken()
@@ -281,6 +291,33 @@ namespace Program.Tests
 			Messenger.Broadcast(friend.gameObject, "RequestLeaveParty");
 			Assert.True(StepUntil(() => !(bool)Get(friend, "m_InParty") && Logged("Received 'Party Leave' From Lobby: ")), "no PartyLeave" + Why());
 			Assert.Null(Get(LobbyClient(302), "Party"));
+		}
+
+		[Fact]
+		public void APartyQueuesTogetherIntoOneTeam()
+		{
+			Config("MaxPartySize=3", "MaxClientsForMatch=8", "SendUserCountPeriod=0.1");
+			int inRooms = -1;
+			Messenger<int, int, int, int, int>.AddListener(m_Listeners, "NumInLobbyUpdated", (ref int i, ref int q, ref int r, ref int m, ref int solo) => inRooms = r);
+			NetworkLobby_Client leader = Client(311);
+			NetworkLobby_Client friend = Client(312);
+			NetworkLobbyBase.MatchTypes pvp = NetworkLobbyBase.MatchTypes.PVP;
+			Messenger<NetworkLobbyBase.MatchTypes>.Broadcast(leader.gameObject, MsgKeys.RequestJoinPreRoom, ref pvp);
+			Assert.True(StepUntil(() => (bool)Get(LobbyClient(311), "IsInPreRoom")));
+			long friendID = 312;
+			Messenger<long>.Broadcast(leader.gameObject, "RequestInviteToParty", ref friendID);
+			Assert.True(StepUntil(() => (int)Get(friend, "m_CurrentPartyInviteID") != -1), "no PartyRequest" + Why());
+			Call(friend, "PartyRequest_Accept");
+			Assert.True(StepUntil(() => (bool)Get(friend, "m_InParty")), "no party" + Why());
+
+			// The leader queues the party; both are queued, then seated on one team.
+			Messenger<NetworkLobbyBase.MatchTypes>.Broadcast(leader.gameObject, MsgKeys.RequestJoinQueue, ref pvp);
+			Assert.True(StepUntil(() => (bool)Get(friend, "m_InQueue")), "the party was not queued" + Why());
+			Server(ServerToken);
+			Assert.True(StepUntil(() => (bool)Get(leader, "m_InRoom") && (bool)Get(friend, "m_InRoom")), "no room" + Why());
+			Assert.Equal(Get(LobbyClient(311), "Team"), Get(LobbyClient(312), "Team"));
+			// Counted once each: out of the pre-room, into the room.
+			Assert.True(StepUntil(() => inRooms == 2), "rooms counted " + inRooms);
 		}
 
 		[Fact]
@@ -409,13 +446,23 @@ namespace Program.Tests
 			}
 		}
 			[Fact]
-		public void OnlyDevelopersAndAdminsKickBySlashCommandOrKickRpc()
+		public void OnlyDevelopersUseSlashCommandsAndOnlyAdminsKick()
 		{
 			m_Api.GetAccount(801).IsDeveloper = true;
 			m_Api.GetAccount(802).IsAdmin = true;
 			NetworkLobby_Client developer = Client(801);
 			NetworkLobby_Client admin = Client(802);
 			NetworkLobby_Client player = Client(803);
+			List<string> lines = new List<string>();
+			Messenger<ChatEntry>.AddListener(m_Listeners, MsgKeys.LogChatEntryLine, (ref ChatEntry e) => lines.Add(e.Text));
+
+			// A slash command is a developer's: the lobby answers /qinfo to the developer alone and ignores a player's.
+			string command = "/qinfo";
+			Messenger<string>.Broadcast(player.gameObject, MsgKeys.ChatInputEntered, ref command);
+			Messenger<string>.Broadcast(developer.gameObject, MsgKeys.ChatInputEntered, ref command);
+			Assert.True(StepUntil(() => lines.Any(l => l.StartsWith("Idle 3, Queued 0"))), "no /qinfo answer" + Why());
+			StepUntil(() => false, 0.2);
+			Assert.Single(lines);
 
 			long target = 802;
 			Messenger<long>.Broadcast(player.gameObject, "KickPlayer", ref target);
@@ -426,7 +473,7 @@ namespace Program.Tests
 			Messenger<long>.Broadcast(admin.gameObject, "KickPlayer", ref target);
 			Assert.True(StepUntil(() => !(bool)Get(player, "m_SentLogin")), "the admin's kick did nothing" + Why());
 
-			string command = "/kickbyid 802";
+			command = "/kickbyid 802";
 			Messenger<string>.Broadcast(developer.gameObject, MsgKeys.ChatInputEntered, ref command);
 			Assert.True(StepUntil(() => !(bool)Get(admin, "m_SentLogin")), "/kickbyid did nothing" + Why());
 		}
