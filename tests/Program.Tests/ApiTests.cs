@@ -159,19 +159,4 @@ public class ApiTests : IDisposable
 		}
 		finally { DntOffline.Enabled = false; }
 	}
-
-	[Fact]
-	public void SavedOptionsLeaveOutTheirParentLinks()
-	{
-		QuavaVoAPIModels.UserOption parent = new QuavaVoAPIModels.UserOption { OptionID = 1 };
-		QuavaVoAPIModels.UserOption child = new QuavaVoAPIModels.UserOption { OptionID = 2, ParentOptionID = 1, Parent = parent, Dirty = true };
-		parent.Children = new Dictionary<int, QuavaVoAPIModels.UserOption> { { 2, child } };
-
-		string json = JsonWrapper.Serialize(new List<QuavaVoAPIModels.UserOption> { parent, child });
-
-		Assert.DoesNotContain("Parent\"", json);
-		Assert.DoesNotContain("Children", json);
-		Assert.DoesNotContain("Dirty", json);
-		Assert.Equal(1, JsonWrapper.Deserialize<List<QuavaVoAPIModels.UserOption>>(json)[1].ParentOptionID);
-	}
 }

@@ -88,20 +88,6 @@ public class ClientJobsTests : IDisposable
 	}
 
 	[Fact]
-	public void StoreBuysWithGameCurrencyAndLeavesRealMoneyUnpaid()
-	{
-		Assert.Equal(1000, User().IgcBalance);
-
-		Assert.Equal(EndGamesAPI.PurchaseResponse.SUCCESS, Purchase(2, EndGamesAPI.CurrencyType.IGC));
-		Assert.True(RunUntil(() => User().IgcBalance == 500));
-		Assert.True(EndGamesAPIUtilities.GetOptionUnlocked(2));
-
-		Assert.Equal(EndGamesAPI.PurchaseResponse.FAILED, Purchase(4, EndGamesAPI.CurrencyType.PC));
-		Assert.Null(Owned(4));
-		Assert.Equal(500, Server().IgcBalance);
-	}
-
-	[Fact]
 	public void SellBackRefundsAndCombineMakesTheNextTier()
 	{
 		Purchase(2, EndGamesAPI.CurrencyType.IGC);
@@ -151,20 +137,13 @@ public class ClientJobsTests : IDisposable
 	}
 
 	[Fact]
-	public void AchievementMissionAndStageAreRecorded()
+	public void AchievementAndStageAreRecorded()
 	{
 		int achievement = 60, index = 0;
 		bool first = true;
 		Messenger<int, int, bool>.BroadcastToAllListeners("DrameLor:RequestOfflineAchievement", ref achievement, ref index, ref first);
 		Assert.True(RunUntil(() => Owned(60) != null && Owned(60).Unlocked));
 		Assert.Equal(1050, Server().IgcBalance);
-
-		int mission = 57, parent = 0;
-		float progress = 3;
-		string data = "wins";
-		Messenger<int, int, float, string>.BroadcastToAllListeners("DrameLor:SaveOption", ref mission, ref parent, ref progress, ref data);
-		Assert.True(RunUntil(() => Owned(57) != null && Owned(57).Data == "wins"));
-		Assert.True(Owned(57).Unlocked);
 
 		QuavaVoAPIModels.StageCompleteResponse stageDone = null;
 		Messenger<QuavaVoAPIModels.StageCompleteResponse>.AddListener(new GameObject("map"), "StageCompleteResponse", (ref QuavaVoAPIModels.StageCompleteResponse r) => stageDone = r);

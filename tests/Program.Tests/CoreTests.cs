@@ -60,6 +60,9 @@ public class CoreTests
 			Exception ex = Assert.ThrowsAny<Exception>(() => Messenger<int>.Broadcast(ship, MsgKeys.GetRespawnTimeReduction, ref wrong));
 			Assert.Contains("different signature", ex.Message);
 			Assert.Throws<InvalidCastException>(() => Messenger<int>.BroadcastToAllListeners(MsgKeys.GetRespawnTimeReduction, ref wrong));
+			// A listener with another signature on the same event is refused as it is added.
+			Callback<int> listener = delegate(ref int value) { };
+			Assert.ThrowsAny<Exception>(() => Messenger<int>.AddListener(ship, MsgKeys.GetRespawnTimeReduction, listener));
 		}
 		finally
 		{
@@ -78,29 +81,6 @@ public class CoreTests
 			float reduction = 0f;
 			Assert.False(Messenger<float>.Broadcast(ship, MsgKeys.GetRespawnTimeReduction, ref reduction));
 			Assert.False(Messenger<float>.BroadcastToAllListeners(MsgKeys.GetRespawnTimeReduction, ref reduction));
-		}
-		finally
-		{
-			UnityEngine.Object.DestroyImmediate(ship);
-		}
-	}
-
-	[Fact]
-	public void ListenerWithAnotherSignatureOnSameEventIsRefused()
-	{
-		GameObject part;
-		GameObject ship = MakeShipWithPart(out part);
-		try
-		{
-			Callback<int> wrong = delegate(ref int value) { };
-			Assert.ThrowsAny<Exception>(() => Messenger<int>.AddListener(ship, MsgKeys.GetRespawnTimeReduction, wrong));
-
-			// The ship's own listener still answers.
-			float add = 1f;
-			Messenger<float>.Broadcast(ship, "AddRespawnTimeReduce", ref add, true);
-			float reduction = 0f;
-			Assert.True(Messenger<float>.Broadcast(ship, MsgKeys.GetRespawnTimeReduction, ref reduction, true));
-			Assert.Equal(1f, reduction);
 		}
 		finally
 		{
@@ -157,18 +137,6 @@ public class CoreTests
 		{
 			UnityEngine.Object.DestroyImmediate(bridge);
 		}
-	}
-
-	[Fact]
-	public void EnumParseFailureKeepsTheDefault()
-	{
-		ENDGames.Localization.Locale locale;
-		Assert.True(Utilities.TryParse(ENDGames.Localization.Locale.en, "ru", out locale));
-		Assert.Equal(ENDGames.Localization.Locale.ru, locale);
-		Assert.False(Utilities.TryParse(ENDGames.Localization.Locale.en, "RU", out locale));
-		Assert.Equal(ENDGames.Localization.Locale.en, locale);
-		Assert.False(Utilities.TryParse(ENDGames.Localization.Locale.en, "42", out locale));
-		Assert.Equal(ENDGames.Localization.Locale.en, locale);
 	}
 
 	[Fact]

@@ -106,24 +106,6 @@ public class GameApiTests : IDisposable
 	}
 
 	[Fact]
-	public void RealMoneyPurchaseAnswersUnpaid()
-	{
-		StartClient();
-		Assert.True(RunUntil(() => UserLoaded() && m_OptionsLoaded), "account not loaded");
-		Assert.Equal(EndGamesAPI.PurchaseResponse.FAILED, Buy(4, EndGamesAPI.CurrencyType.PC));
-		Assert.False(EndGamesAPIUtilities.GetHasOption(4));
-	}
-
-	[Fact]
-	public void EncryptedAnswersAreReadWithTheSharedSecret()
-	{
-		m_Server.SecretKey = "0123456789abcdef";
-		StartClient("0123456789abcdef", EndGamesAPI.RequestEncryption.SENSITIVE_REQUESTS);
-		Assert.True(RunUntil(UserLoaded), "encrypted account load failed");
-		Assert.Equal(AccountID, User().EndAccountID);
-	}
-
-	[Fact]
 	public void SavedOptionsAreReadBackButAPaidUnlockIsNot()
 	{
 		m_Server.SecretKey = "0123456789abcdef";

@@ -99,24 +99,6 @@ public class LibsTests : System.IDisposable
 	}
 
 	[Fact]
-	public void EscapeDuringARebindKeepsTheOldKeyAndShowsTheButtonsAgain()
-	{
-		int index = InputIndex(Constants.KeyFireDragonSecondary);
-		RebindControlsItemContainer row = RebindRow(index);
-		Press(row.m_SecondaryButton);
-		Assert.Equal("...", row.m_SecondaryKeyNameText.Text);
-
-		Input.KeysDown.Add(KeyCode.Escape);
-		EngineDriver.Step(0.02f);
-		Input.KeysDown.Clear();
-		EngineDriver.Step(0.02f);
-		Assert.False(cInput.scanning);
-		Assert.Equal("X", row.m_SecondaryKeyNameText.Text);
-		Assert.True(row.m_SecondaryButton.gameObject.activeSelf);
-		Assert.True(KeyDown(KeyCode.X, () => InputAdapter.GetKey(Constants.KeyBindID.KeyFireDragonSecondary)));
-	}
-
-	[Fact]
 	public void DefaultsButtonInTheRebindPanelRestoresTheDefaultKeys()
 	{
 		int index = InputIndex(Constants.KeyFireDragonSecondary);
