@@ -2,13 +2,12 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Net;
-using System.Net.Sockets;
-using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using UnityEngine;
 using Xunit;
+using static TestHarness;
 
 // The web API client (EndGamesAPI) on its own request path, against an answer from a loopback
 // HTTP listener on a free port.
@@ -24,11 +23,8 @@ public class ApiTests : IDisposable
 
 	public ApiTests()
 	{
-		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-		probe.Start();
-		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-		probe.Stop();
-		m_Url = "http://127.0.0.1:" + port + "/game_api/";
+		Reset();
+		m_Url = "http://127.0.0.1:" + FreePort() + "/game_api/";
 		m_Listener.Prefixes.Add(m_Url);
 		m_Listener.Start();
 		new Thread(Serve) { IsBackground = true }.Start();
@@ -50,15 +46,13 @@ public class ApiTests : IDisposable
 	public void Dispose()
 	{
 		m_Listener.Close();
-		EngineDriver.Reset();
+		Reset();
 	}
 
 	/// <summary>The client's start: an EndGamesAPI whose LOCAL environment is the listener, anonymous user, game info loaded lazily.</summary>
 	EndGamesAPI StartApi(EndGamesAPI.RequestEncryption encryption, QuavaVoAPIWWW.Type transport)
 	{
-		EngineDriver.Reset();
-		typeof(EndGamesAPI).GetField("m_Init", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-		EndGamesAPI.m_GameInfo = null;
+		ForgetEndGamesAPI();
 		EndGamesAPI api = new GameObject("EndGamesAPI").AddComponent<EndGamesAPI>();
 		api.m_ApiKey = ApiKey;
 		api.m_SecretKey = Secret;
@@ -69,16 +63,6 @@ public class ApiTests : IDisposable
 		api.m_OptionsLoading = api.m_UserLoading = EndGamesAPI.LoadStyle.NEVER;
 		api.m_TestEndAccountIDs = new int[] { (int)EndGamesAPI.AnonymousAccountID };
 		return api;
-	}
-
-	static void RunUntil(Func<bool> done)
-	{
-		DateTime end = DateTime.UtcNow.AddSeconds(10);
-		while (!done() && DateTime.UtcNow < end)
-		{
-			EngineDriver.Step(0.02f);
-			Thread.Sleep(2);
-		}
 	}
 
 	/// <summary>What a server expects in auth: key:HMAC-MD5(secret, key + lower-cased query up to auth), its length after the 5th character.</summary>
@@ -118,7 +102,7 @@ public class ApiTests : IDisposable
 		Messenger.AddListener(listener, "DrameLor:LoadGameInfoComplete", () => complete = true);
 		StartApi(EndGamesAPI.RequestEncryption.ALL_REQUESTS, QuavaVoAPIWWW.Type.HTTP);
 
-		RunUntil(() => complete);
+		StepUntil(() => complete);
 
 		Assert.True(complete);
 		Assert.Equal(7, EndGamesAPI.m_GameInfo.GameID);
@@ -139,7 +123,7 @@ public class ApiTests : IDisposable
 		Messenger<string>.AddListener(listener, "DrameLor:LoadGameInfoError", (ref string msg) => error = msg);
 		StartApi(EndGamesAPI.RequestEncryption.PLAINTEXT, QuavaVoAPIWWW.Type.WWW);
 
-		RunUntil(() => error != null);
+		StepUntil(() => error != null);
 
 		Assert.Equal("42:no game", error);
 		Assert.Null(EndGamesAPI.m_GameInfo);

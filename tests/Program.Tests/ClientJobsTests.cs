@@ -1,11 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using UnityEngine;
 using Xunit;
+using static TestHarness;
 
 // The game client's menu jobs: each starts where the client starts it (a DrameLor event, a panel's
 // method) and goes through EndGamesAPI to the web API stand-in (GameApi) on a free loopback port.
@@ -18,17 +17,11 @@ public class ClientJobsTests : IDisposable
 
 	public ClientJobsTests()
 	{
-		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-		probe.Start();
-		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-		probe.Stop();
-		m_Api = new GameApi.Server("http://127.0.0.1:" + port + "/game_api/");
-		m_Api.Start();
+		m_Api = StartGameApi();
 
 		// The client's start: EndGamesAPI on the LOCAL environment (the stand-in), one test account.
-		EngineDriver.Reset();
-		typeof(EndGamesAPI).GetField("m_Init", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-		EndGamesAPI.m_GameInfo = null;
+		Reset();
+		ForgetEndGamesAPI();
 		m_Client = new GameObject("EndGamesAPI").AddComponent<EndGamesAPI>();
 		m_Client.m_ApiUrls[EndGamesAPI.Environment.LOCAL] = m_Api.Url;
 		m_Client.m_TestEndAccountIDs = new int[] { (int)Account };
@@ -48,44 +41,15 @@ public class ClientJobsTests : IDisposable
 	public void Dispose()
 	{
 		GlobalSettings.sAdventureAct = GlobalSettings.sAdventureStage = 0;
-		EngineDriver.Reset();
+		Reset();
 		m_Api.Dispose();
 	}
 
-	static bool RunUntil(Func<bool> done)
-	{
-		DateTime end = DateTime.UtcNow.AddSeconds(5);
-		while (!done() && DateTime.UtcNow < end)
-		{
-			EngineDriver.Step(0.02f);
-			Thread.Sleep(2);
-		}
-		return done();
-	}
-
-	static QuavaVoAPIModels.UserRecord User()
-	{
-		QuavaVoAPIModels.UserRecord user = null;
-		Messenger<QuavaVoAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref user);
-		return user;
-	}
+	static bool RunUntil(Func<bool> done) { return StepUntil(done, 5); }
 
 	GameApi.Account Server() { return m_Api.GetAccount(Account); }
 
 	GameApi.UserOpt Owned(int optionID, int parent = 0) { return Server().Find(optionID, parent); }
-
-	EndGamesAPI.PurchaseResponse? Purchase(int optionID, EndGamesAPI.CurrencyType currency)
-	{
-		int parent = 0;
-		EndGamesAPI.PurchaseResponse? response = null;
-		GameObject store = new GameObject("store");
-		Messenger<int, EndGamesAPI.PurchaseResponse, string, QuavaVoAPIModels.TransactionResult>.AddListener(store, "DrameLor:PurchaseResponse",
-			(ref int id, ref EndGamesAPI.PurchaseResponse r, ref string msg, ref QuavaVoAPIModels.TransactionResult t) => response = r);
-		Messenger<int, int, EndGamesAPI.CurrencyType>.BroadcastToAllListeners("DrameLor:PurchaseOption", ref optionID, ref parent, ref currency);
-		RunUntil(() => response != null);
-		UnityEngine.Object.Destroy(store);
-		return response;
-	}
 
 	[Fact]
 	public void SellBackRefundsAndCombineMakesTheNextTier()
@@ -258,15 +222,6 @@ public class ClientJobsTests : IDisposable
 		return go.GetComponent<T>();
 	}
 
-	static void Press(UIButton button)
-	{
-		POINTER_INFO ptr = new POINTER_INFO();
-		ptr.evt = POINTER_INFO.INPUT_EVENT.TAP;
-		EngineDriver.Step(0.02f);
-		button.OnInput(ref ptr);
-		EngineDriver.Step(0.02f);
-	}
-
 	[Fact]
 	public void StoreBuyButtonBuysThroughThePurchaseDialog()
 	{
@@ -296,6 +251,7 @@ public class ClientJobsTests : IDisposable
 		bool? result = null;
 		Messenger<bool, int>.AddListener(tileGo, "PurchaseResult", (ref bool ok, ref int id) => result = ok && id == 2);
 
+		EngineDriver.Step(0.02f);
 		Press(tile.buttonBuyIGC);
 		PurchaseDialogListener dialog = UnityEngine.Object.FindObjectOfType<PurchaseDialogListener>();
 		Assert.NotNull(dialog);
@@ -304,6 +260,7 @@ public class ClientJobsTests : IDisposable
 		Assert.Equal("Frost", shown.m_Item.Text);
 		Assert.False(shown.m_BangPic.IsHidden());
 
+		EngineDriver.Step(0.02f);
 		Press(shown.m_AcceptButton);
 		Assert.True(RunUntil(() => result != null));
 		Assert.True(result);

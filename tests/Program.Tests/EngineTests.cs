@@ -1,6 +1,7 @@
 // The project's components run by the engine stand-in's frame driver: messages, Invoke, coroutines, level loads.
 using UnityEngine;
 using Xunit;
+using static TestHarness;
 
 // Every test class drives the one static engine scene, so tests run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -8,8 +9,8 @@ using Xunit;
 [Collection("Engine")]
 public class EngineTests : System.IDisposable
 {
-	public EngineTests() { EngineDriver.Reset(); }
-	public void Dispose() { EngineDriver.Reset(); }
+	public EngineTests() { Reset(); }
+	public void Dispose() { Reset(); }
 
 	[Fact]
 	public void OfflineManagerStartPutsTheGameBackOnline()

@@ -1,5 +1,6 @@
 using UnityEngine;
 using Xunit;
+using static TestHarness;
 
 /// <summary>
 /// The game's panels and buttons on the EZ GUI stand-in: panels brought in and dismissed through a
@@ -21,13 +22,6 @@ public class EzGuiTests : System.IDisposable
 	public void Dispose()
 	{
 		foreach (GameObject go in m_objects) if (go != null) Object.DestroyImmediate(go);
-	}
-
-	static POINTER_INFO Tap()
-	{
-		POINTER_INFO ptr = new POINTER_INFO();
-		ptr.evt = POINTER_INFO.INPUT_EVENT.TAP;
-		return ptr;
 	}
 
 	// A panel under the menu whose PanelObjectControl shows the returned sprite while the panel is in.
@@ -83,10 +77,8 @@ public class EzGuiTests : System.IDisposable
 		Messenger<int>.AddListener(listener, "TechPageSelected", onSelected);
 		try
 		{
-			POINTER_INFO ptr = Tap();
-			button.OnInput(ref ptr);
 			// The method is called by name through Invoke, as EZ GUI does: in the next frame.
-			EngineDriver.Step(0.02f);
+			Press(button);
 			Assert.Equal(3, selected);
 		}
 		finally
@@ -113,15 +105,11 @@ public class EzGuiTests : System.IDisposable
 		button.m_InvokeActions = new UIButtonMultipleInvoke.InvokeStruct[] { close };
 
 		button.controlIsEnabled = false;
-		POINTER_INFO ptr = Tap();
-		button.OnInput(ref ptr);
-		EngineDriver.Step(0.02f);
+		Press(button);
 		Assert.False(backdrop.IsHidden());
 
 		button.controlIsEnabled = true;
-		ptr = Tap();
-		button.OnInput(ref ptr);
-		EngineDriver.Step(0.02f);
+		Press(button);
 		Assert.True(backdrop.IsHidden());
 	}
 

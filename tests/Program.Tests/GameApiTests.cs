@@ -1,11 +1,9 @@
 // The client's EndGamesAPI against the GameApi web API stand-in, started here on a free port.
 using System;
-using System.Net;
-using System.Net.Sockets;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 using static QuavaVoAPIModels;
+using static TestHarness;
 
 [Collection("Engine")]
 public class GameApiTests : IDisposable
@@ -17,27 +15,20 @@ public class GameApiTests : IDisposable
 
 	public GameApiTests()
 	{
-		EngineDriver.Reset();
-		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-		probe.Start();
-		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-		probe.Stop();
-		m_Server = new GameApi.Server("http://127.0.0.1:" + port + "/game_api/");
-		m_Server.Start();
+		Reset();
+		m_Server = StartGameApi();
 	}
 
 	public void Dispose()
 	{
-		EngineDriver.Reset();
+		Reset();
 		m_Server.Dispose();
 	}
 
 	/// <summary>Builds the client's API object pointed at the stand-in, with the given keys and encryption mode.</summary>
 	void StartClient(string secretKey = null, EndGamesAPI.RequestEncryption encryption = EndGamesAPI.RequestEncryption.NONE, bool saveRemotely = false)
 	{
-		// The first EndGamesAPI of the process keeps itself; let this test's copy be that first one.
-		typeof(EndGamesAPI).GetField("m_Init", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-		EndGamesAPI.m_GameInfo = null;
+		ForgetEndGamesAPI();
 		EngineDriver.BuildScene(objects => {
 			m_Api = objects[0].GetComponent<EndGamesAPI>();
 			m_Api.m_ApiUrls[EndGamesAPI.Environment.LOCAL] = m_Server.Url;
@@ -51,42 +42,7 @@ public class GameApiTests : IDisposable
 		Messenger.AddListener(m_Api.gameObject, "DrameLor:LoadOptionsComplete", () => m_OptionsLoaded = true);
 	}
 
-	static bool RunUntil(Func<bool> done)
-	{
-		DateTime end = DateTime.UtcNow.AddSeconds(15);
-		while (!done() && DateTime.UtcNow < end)
-		{
-			EngineDriver.Step(0.02f);
-			System.Threading.Thread.Sleep(5);
-		}
-		return done();
-	}
-
-	static bool UserLoaded()
-	{
-		bool loaded = false;
-		Messenger<bool>.BroadcastToAllListeners("DrameLor:IsUserLoaded", ref loaded);
-		return loaded;
-	}
-
-	static UserRecord User()
-	{
-		UserRecord user = null;
-		Messenger<UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref user);
-		return user;
-	}
-
-	/// <summary>Buys an option the way the store does and returns what DrameLor:PurchaseResponse reported.</summary>
-	EndGamesAPI.PurchaseResponse Buy(int optionID, EndGamesAPI.CurrencyType currency)
-	{
-		EndGamesAPI.PurchaseResponse? result = null;
-		Messenger<int, EndGamesAPI.PurchaseResponse, string, TransactionResult>.AddListener(m_Api.gameObject, "DrameLor:PurchaseResponse",
-			(ref int id, ref EndGamesAPI.PurchaseResponse response, ref string err, ref TransactionResult transaction) => { result = response; });
-		int parent = 0;
-		Messenger<int, int, EndGamesAPI.CurrencyType>.BroadcastToAllListeners("DrameLor:PurchaseOption", ref optionID, ref parent, ref currency);
-		Assert.True(RunUntil(() => result.HasValue), "no purchase response");
-		return result.Value;
-	}
+	static bool RunUntil(Func<bool> done) { return StepUntil(done, 15); }
 
 	[Fact]
 	public void ClientLoadsItsAccountAndBuysAShipWithGameCurrency()
@@ -98,11 +54,11 @@ public class GameApiTests : IDisposable
 		Assert.True(RunUntil(() => m_OptionsLoaded), "options not loaded");
 		Assert.False(EndGamesAPIUtilities.GetHasOption(2));
 
-		Assert.Equal(EndGamesAPI.PurchaseResponse.SUCCESS, Buy(2, EndGamesAPI.CurrencyType.IGC));
+		Assert.Equal(EndGamesAPI.PurchaseResponse.SUCCESS, Purchase(2, EndGamesAPI.CurrencyType.IGC));
 		Assert.True(EndGamesAPIUtilities.GetHasOption(2));
 		Assert.True(RunUntil(() => User().IgcBalance == 500), "balance not spent");
 		// A second copy of an owned ship is refused.
-		Assert.Equal(EndGamesAPI.PurchaseResponse.FAILED, Buy(2, EndGamesAPI.CurrencyType.IGC));
+		Assert.Equal(EndGamesAPI.PurchaseResponse.FAILED, Purchase(2, EndGamesAPI.CurrencyType.IGC));
 	}
 
 	[Fact]

@@ -1,5 +1,6 @@
 using UnityEngine;
 using Xunit;
+using static TestHarness;
 
 /// <summary>
 /// The game's code on the smaller library stand-ins: a key rebound through the rebind controls is what
@@ -14,7 +15,7 @@ public class LibsTests : System.IDisposable
 
 	public LibsTests()
 	{
-		EngineDriver.Reset();
+		Reset();
 		if (!s_KeysSet)
 		{
 			s_KeysSet = true;
@@ -25,7 +26,7 @@ public class LibsTests : System.IDisposable
 		InputAdapter.SetCurrentInputMode(InputAdapter.InputType.Input_Legacy);
 	}
 
-	public void Dispose() { EngineDriver.Reset(); }
+	public void Dispose() { Reset(); cInput.ResetInputs(); }
 
 	static int InputIndex(string name)
 	{
@@ -42,14 +43,6 @@ public class LibsTests : System.IDisposable
 		button.scriptWithMethodToInvoke = target;
 		button.methodToInvoke = method;
 		return button;
-	}
-
-	static void Press(UIButton button)
-	{
-		POINTER_INFO ptr = new POINTER_INFO();
-		ptr.evt = POINTER_INFO.INPUT_EVENT.TAP;
-		button.OnInput(ref ptr);
-		EngineDriver.Step(0.02f);
 	}
 
 	static bool KeyDown(KeyCode key, System.Func<bool> read)

@@ -9,6 +9,7 @@ using System.Reflection;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
+using static TestHarness;
 
 namespace Program.Tests
 {
@@ -19,7 +20,6 @@ namespace Program.Tests
 	[Collection("Engine")]
 	public class LobbyJobsTests : IDisposable
 	{
-		const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
 		const string ServerToken = "lobby-secret";
 
 		readonly GameApi.Server m_Api;
@@ -29,51 +29,14 @@ namespace Program.Tests
 		readonly List<string> m_Log = new List<string>();
 		readonly GameObject m_Listeners = new GameObject("TestListeners");
 
-		static int FreePort()
-		{
-			TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-			l.Start();
-			int port = ((IPEndPoint)l.LocalEndpoint).Port;
-			l.Stop();
-			return port;
-		}
-
-		static object Call(object target, string method, params object[] args)
-		{
-			return target.GetType().GetMethod(method, Any).Invoke(target, args);
-		}
-
-		static object Get(object target, string field)
-		{
-			for (Type t = target.GetType(); t != null; t = t.BaseType)
-			{
-				FieldInfo f = t.GetField(field, Any);
-				if (f != null) return f.GetValue(target);
-			}
-			throw new MissingFieldException(field);
-		}
-
-		static bool StepUntil(Func<bool> done, double seconds = 10)
-		{
-			Stopwatch sw = Stopwatch.StartNew();
-			while (!done())
-			{
-				if (sw.Elapsed.TotalSeconds > seconds) return false;
-				EngineDriver.Step(0.05f);
-				System.Threading.Thread.Sleep(2);
-			}
-			return true;
-		}
+		static bool StepUntil(Func<bool> done, double seconds = 10) { return TestHarness.StepUntil(done, seconds, 0.05f); }
 
 		/// <summary>The lobby program as its scene holds it, with lobbyconfig.txt keys given through its own reader.</summary>
 		public LobbyJobsTests()
 		{
-			EngineDriver.Reset();
-			typeof(EndGamesAPI).GetField("m_Init", Any).SetValue(null, false);
-			EndGamesAPI.m_GameInfo = null;
-			string url = "http://127.0.0.1:" + FreePort() + "/game_api/";
-			m_Api = new GameApi.Server(url);
-			m_Api.Start();
+			Reset();
+			ForgetEndGamesAPI();
+			m_Api = StartGameApi();
 			Application.logMessageReceived += OnLog;
 
 			GameObject apiObject = new GameObject("EndGamesAPI");
@@ -83,7 +46,7 @@ namespace Program.Tests
 			api.m_UserLoading = EndGamesAPI.LoadStyle.NEVER;
 			api.m_OptionsLoading = api.m_GameInfoLoading = EndGamesAPI.LoadStyle.PRELOAD;
 			api.m_TestEndAccountIDs = new int[] { (int)EndGamesAPI.AnonymousAccountID }; // no account of its own: options load at once
-			api.m_ApiUrls[EndGamesAPI.Environment.LOCAL] = url;
+			api.m_ApiUrls[EndGamesAPI.Environment.LOCAL] = m_Api.Url;
 			apiObject.SetActive(true);
 
 			GameObject lobbyObject = new GameObject("Lobby");
@@ -126,7 +89,8 @@ namespace Program.Tests
 			Application.logMessageReceived -= OnLog;
 			Application.logMessageReceived -= NetworkLobby_Lobby.HandleLog;
 			MessengerInternal.s_EventRegistry.Remove(m_Listeners); // the test's own listeners go with it
-			EngineDriver.Reset();
+			typeof(NetworkObject).GetField("sm_ServerIPOverride", Any).SetValue(null, null); // where a BeginMatch sent the clients
+			Reset();
 			m_Api.Dispose();
 		}
 

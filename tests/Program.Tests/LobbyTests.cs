@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -9,6 +8,7 @@ using Melnetra.AMQP;
 using UnityEngine;
 using Xunit;
 using static Melnetra.AMQP.AMQPMessages;
+using static TestHarness;
 
 namespace Program.Tests
 {
@@ -19,51 +19,12 @@ namespace Program.Tests
 	[Collection("Engine")]
 	public class LobbyTests
 	{
-		const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
-
-		static object Call(object target, string method, params object[] args)
-		{
-			Type t = target as Type ?? target.GetType();
-			return t.GetMethod(method, Any).Invoke(target is Type ? null : target, args);
-		}
-
-		static void Set(object target, string field, object value)
-		{
-			for (Type t = target.GetType(); t != null; t = t.BaseType)
-			{
-				FieldInfo f = t.GetField(field, Any);
-				if (f != null) { f.SetValue(target, value); return; }
-			}
-			throw new MissingFieldException(field);
-		}
-
-		static object Get(object target, string field)
-		{
-			for (Type t = target.GetType(); t != null; t = t.BaseType)
-			{
-				FieldInfo f = t.GetField(field, Any);
-				if (f != null) return f.GetValue(target);
-			}
-			throw new MissingFieldException(field);
-		}
-
-		/// <summary>Steps frames (with a little real time for sockets and threads) until done() or the time is up.</summary>
-		static bool StepUntil(Func<bool> done, double seconds)
-		{
-			Stopwatch sw = Stopwatch.StartNew();
-			while (!done())
-			{
-				if (sw.Elapsed.TotalSeconds > seconds) return false;
-				EngineDriver.Step(0.01f);
-				System.Threading.Thread.Sleep(5);
-			}
-			return true;
-		}
+		static bool StepUntil(Func<bool> done, double seconds) { return TestHarness.StepUntil(done, seconds, 0.01f); }
 
 		[Fact]
 		public void RequestServerFromTheLobbyStartsTheInstancersCommand()
 		{
-			EngineDriver.Reset();
+			Reset();
 			AMQPManager.Instance = null;
 			string dir = Path.Combine(Path.GetTempPath(), "lobbytest-" + Guid.NewGuid().ToString("N"));
 			string marker = Path.Combine(dir, "started.txt");
@@ -106,7 +67,7 @@ namespace Program.Tests
 					AMQPManager.Instance.m_Channel.QueueDelete(AMQPManager.GetRouteName(queue), false, false);
 					AMQPManager.Disconnect();
 				}
-				EngineDriver.Reset();
+				Reset();
 				AMQPManager.Instance = null;
 				Directory.Delete(dir, true);
 			}
@@ -131,7 +92,7 @@ namespace Program.Tests
 		static void EndLobby()
 		{
 			Application.logMessageReceived -= NetworkLobby_Lobby.HandleLog;
-			EngineDriver.Reset();
+			Reset(); // with the catalogue's listeners (a DrameLor:GetOption among them)
 		}
 
 		static object NewClient(int id, int rating)
@@ -146,7 +107,7 @@ namespace Program.Tests
 		[Fact]
 		public void TeamBalancingSplitsAQueueIntoTeamsOfEvenRating()
 		{
-			EngineDriver.Reset();
+			Reset();
 			try
 			{
 				NetworkLobby_Lobby lobby = NewLobby(0);
@@ -189,13 +150,10 @@ namespace Program.Tests
 		[Fact]
 		public void AShipTheAccountDoesNotOwnIsRefusedWithSelectShipFail()
 		{
-			EngineDriver.Reset();
+			Reset();
 			try
 			{
-				System.Net.Sockets.TcpListener probePort = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-				probePort.Start();
-				int port = ((System.Net.IPEndPoint)probePort.LocalEndpoint).Port;
-				probePort.Stop();
+				int port = FreePort();
 				NetworkLobby_Lobby lobby = NewLobby(port);
 
 				// The game's lists: three ships, option IDs 100-102, only 100 free; the account owns none.

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -10,6 +9,7 @@ using System.Reflection;
 using System.Threading;
 using UnityEngine;
 using Xunit;
+using static TestHarness;
 
 /// <summary>The lobby's end of a game server's lobby link: keeps what the server reports.</summary>
 public class ServerJobsTestLobby : ULinkTestLobby
@@ -30,17 +30,15 @@ public class ServerJobsTestLobby : ULinkTestLobby
 [Collection("Engine")]
 public class ServerJobsTests : IDisposable
 {
-	const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
 	readonly string m_Dir = Path.Combine(Path.GetTempPath(), "serverjobs-" + Guid.NewGuid().ToString("N"));
 	readonly string m_OldDataPath = System.Environment.GetEnvironmentVariable("UNITY_DATA_PATH");
 
 	ServerJobsTestLobby m_Lobby;
-	readonly GameApi.Server m_Api = new GameApi.Server("http://127.0.0.1:" + FreePort() + "/game_api/");
+	readonly GameApi.Server m_Api = StartGameApi();
 
 	public ServerJobsTests()
 	{
-		EngineDriver.Reset();
-		m_Api.Start();
+		Reset();
 		Directory.CreateDirectory(m_Dir);
 		System.Environment.SetEnvironmentVariable("UNITY_DATA_PATH", m_Dir);
 	}
@@ -48,31 +46,10 @@ public class ServerJobsTests : IDisposable
 	public void Dispose()
 	{
 		Application.logMessageReceived -= NetworkObject.HandleLog;
-		EngineDriver.Reset();
+		Reset();
 		m_Api.Dispose();
 		System.Environment.SetEnvironmentVariable("UNITY_DATA_PATH", m_OldDataPath);
 		try { Directory.Delete(m_Dir, true); } catch (IOException) { }
-	}
-
-	static int FreePort()
-	{
-		TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-		l.Start();
-		int port = ((IPEndPoint)l.LocalEndpoint).Port;
-		l.Stop();
-		return port;
-	}
-
-	static bool StepUntil(Func<bool> done, double seconds = 10)
-	{
-		Stopwatch sw = Stopwatch.StartNew();
-		while (!done())
-		{
-			if (sw.Elapsed.TotalSeconds > seconds) return false;
-			EngineDriver.Step(0.02f);
-			Thread.Sleep(2);
-		}
-		return true;
 	}
 
 	/// <summary>A game client's wire end: uLink's frames over TCP (the client and the server can't share the static uLink.Network in one process).</summary>
@@ -139,8 +116,7 @@ public class ServerJobsTests : IDisposable
 		UnityEngine.Object.DontDestroyOnLoad(lobby.gameObject); // the lobby is another program: the zone load must not unload it
 		lobby.Listen(lobbyPort);
 
-		typeof(EndGamesAPI).GetField("m_Init", Any).SetValue(null, false);
-		EndGamesAPI.m_GameInfo = null;
+		ForgetEndGamesAPI();
 		typeof(MetricsAPI).GetField("s_Init", Any).SetValue(null, false);
 		EngineDriver.BuildScene(gos =>
 		{
@@ -315,13 +291,12 @@ public class ServerJobsTests : IDisposable
 	public void ASinglePlayerMatchIsStartedAndFinishedWithTheWebApi()
 	{
 		// The client, logged in to the web API as account 7, plays offline: no server.
-		typeof(EndGamesAPI).GetField("m_Init", Any).SetValue(null, false);
-		EndGamesAPI.m_GameInfo = null;
+		ForgetEndGamesAPI();
 		EndGamesAPI api = new GameObject("EndGamesAPI").AddComponent<EndGamesAPI>();
 		api.m_ApiUrls[EndGamesAPI.Environment.LOCAL] = m_Api.Url;
 		api.m_TestEndAccountIDs = new int[] { 7 };
 		api.m_GameInfoLoading = api.m_OptionsLoading = api.m_UserLoading = EndGamesAPI.LoadStyle.PRELOAD;
-		Assert.True(StepUntil(() => { bool loaded = false; Messenger<bool>.BroadcastToAllListeners("DrameLor:IsUserLoaded", ref loaded); return loaded; }), "the account did not load");
+		Assert.True(StepUntil(UserLoaded), "the account did not load");
 		OfflineManager.SetOfflineMode(true);
 		try
 		{

@@ -1,9 +1,6 @@
-using System;
-using System.Diagnostics;
-using System.Net;
-using System.Net.Sockets;
 using UnityEngine;
 using Xunit;
+using static TestHarness;
 
 /// <summary>The lobby's side of a lobby link: listens, remembers who joined and sends through the project's RPC helpers.</summary>
 public class ULinkTestLobby : NetworkLobbyPeer
@@ -28,25 +25,6 @@ public class ULinkTestLobby : NetworkLobbyPeer
 [Collection("Engine")]
 public class ULinkTests
 {
-	static int FreePort()
-	{
-		TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-		l.Start();
-		int port = ((IPEndPoint)l.LocalEndpoint).Port;
-		l.Stop();
-		return port;
-	}
-
-	static void StepUntil(Func<bool> done, double seconds = 5)
-	{
-		Stopwatch sw = Stopwatch.StartNew();
-		while (!done() && sw.Elapsed.TotalSeconds < seconds)
-		{
-			EngineDriver.Step(0.02f);
-			System.Threading.Thread.Sleep(2);
-		}
-	}
-
 	static T MakePeer<T>(string name) where T : Component
 	{
 		GameObject go = new GameObject(name);
@@ -65,13 +43,13 @@ public class ULinkTests
 			lobby.Listen(port);
 			ULinkTestLobby clientLink = client.gameObject.AddComponent<ULinkTestLobby>();
 			clientLink.Connect("127.0.0.1", port);
-			StepUntil(() => lobby.m_Joined != uLink.NetworkPeer.unassigned);
+			StepUntil(() => lobby.m_Joined != uLink.NetworkPeer.unassigned, 5);
 			Assert.NotEqual(uLink.NetworkPeer.unassigned, lobby.m_Joined);
 
 			// The lobby tells the client its ID; the client's own LocalPlayer handler keeps it.
 			Assert.True(lobby.SendToPeer("LocalPlayer", lobby.m_Joined, 42));
 			System.Reflection.FieldInfo ourID = typeof(NetworkLobby_Client).GetField("m_OurID", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-			StepUntil(() => (int)ourID.GetValue(client) == 42);
+			StepUntil(() => (int)ourID.GetValue(client) == 42, 5);
 			Assert.Equal(42, (int)ourID.GetValue(client));
 		}
 		finally

@@ -1,0 +1,130 @@
+// The harness code the test classes share: free loopback ports, stepping frames until a condition holds,
+// reflection on project members, the web API stand-in and a clean engine scene between tests.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using UnityEngine;
+
+internal static class TestHarness
+{
+	public const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+
+	public static int FreePort()
+	{
+		TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+		l.Start();
+		int port = ((IPEndPoint)l.LocalEndpoint).Port;
+		l.Stop();
+		return port;
+	}
+
+	/// <summary>Steps frames (with a little real time for sockets and threads) until done() or the time is up.</summary>
+	public static bool StepUntil(Func<bool> done, double seconds = 10, float step = 0.02f)
+	{
+		Stopwatch sw = Stopwatch.StartNew();
+		while (!done())
+		{
+			if (sw.Elapsed.TotalSeconds > seconds) return false;
+			EngineDriver.Step(step);
+			System.Threading.Thread.Sleep(2);
+		}
+		return true;
+	}
+
+	/// <summary>Calls a method of the object (or a static one of the type).</summary>
+	public static object Call(object target, string method, params object[] args)
+	{
+		Type t = target as Type ?? target.GetType();
+		return t.GetMethod(method, Any).Invoke(target is Type ? null : target, args);
+	}
+
+	static FieldInfo Field(object target, string field)
+	{
+		for (Type t = target.GetType(); t != null; t = t.BaseType)
+		{
+			FieldInfo f = t.GetField(field, Any);
+			if (f != null) return f;
+		}
+		throw new MissingFieldException(field);
+	}
+
+	public static object Get(object target, string field) { return Field(target, field).GetValue(target); }
+
+	public static void Set(object target, string field, object value) { Field(target, field).SetValue(target, value); }
+
+	/// <summary>The web API stand-in on a free loopback port, started.</summary>
+	public static GameApi.Server StartGameApi()
+	{
+		GameApi.Server api = new GameApi.Server("http://127.0.0.1:" + FreePort() + "/game_api/");
+		api.Start();
+		return api;
+	}
+
+	/// <summary>The first EndGamesAPI of the process keeps itself: let the test's next one be that first one.</summary>
+	public static void ForgetEndGamesAPI()
+	{
+		typeof(EndGamesAPI).GetField("m_Init", Any).SetValue(null, false);
+		EndGamesAPI.m_GameInfo = null;
+	}
+
+	/// <summary>
+	/// Clears the engine scene, and the Messenger listeners the destroyed objects still hold: a test's own
+	/// listeners (lambdas on its objects) would otherwise answer a later test's BroadcastToAllListeners.
+	/// </summary>
+	public static void Reset()
+	{
+		EngineDriver.Reset();
+		List<GameObject> gone = new List<GameObject>();
+		foreach (GameObject go in MessengerInternal.s_EventRegistry.Keys)
+			if (go == null) gone.Add(go);
+		foreach (GameObject go in gone) MessengerInternal.s_EventRegistry.Remove(go);
+	}
+
+	public static QuavaVoAPIModels.UserRecord User()
+	{
+		QuavaVoAPIModels.UserRecord user = null;
+		Messenger<QuavaVoAPIModels.UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", ref user);
+		return user;
+	}
+
+	public static bool UserLoaded()
+	{
+		bool loaded = false;
+		Messenger<bool>.BroadcastToAllListeners("DrameLor:IsUserLoaded", ref loaded);
+		return loaded;
+	}
+
+	/// <summary>Buys an option the way the store does; returns what DrameLor:PurchaseResponse reported, or null.</summary>
+	public static EndGamesAPI.PurchaseResponse? Purchase(int optionID, EndGamesAPI.CurrencyType currency)
+	{
+		int parent = 0;
+		EndGamesAPI.PurchaseResponse? response = null;
+		GameObject store = new GameObject("store");
+		Callback<int, EndGamesAPI.PurchaseResponse, string, QuavaVoAPIModels.TransactionResult> onResponse =
+			(ref int id, ref EndGamesAPI.PurchaseResponse r, ref string msg, ref QuavaVoAPIModels.TransactionResult t) => response = r;
+		Messenger<int, EndGamesAPI.PurchaseResponse, string, QuavaVoAPIModels.TransactionResult>.AddListener(store, "DrameLor:PurchaseResponse", onResponse);
+		try
+		{
+			Messenger<int, int, EndGamesAPI.CurrencyType>.BroadcastToAllListeners("DrameLor:PurchaseOption", ref optionID, ref parent, ref currency);
+			StepUntil(() => response != null);
+		}
+		finally
+		{
+			Messenger<int, EndGamesAPI.PurchaseResponse, string, QuavaVoAPIModels.TransactionResult>.RemoveListener(store, "DrameLor:PurchaseResponse", onResponse);
+			UnityEngine.Object.Destroy(store);
+		}
+		return response;
+	}
+
+	/// <summary>A tap on the button, as EZ GUI passes it; the named method runs in the next frame.</summary>
+	public static void Press(UIButton button)
+	{
+		POINTER_INFO ptr = new POINTER_INFO();
+		ptr.evt = POINTER_INFO.INPUT_EVENT.TAP;
+		button.OnInput(ref ptr);
+		EngineDriver.Step(0.02f);
+	}
+}
