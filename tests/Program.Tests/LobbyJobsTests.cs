@@ -232,20 +232,26 @@ namespace Program.Tests
 			Assert.True(StepUntil(() => ((IDictionary)Get(m_Lobby, "m_EmptyServerList")).Count == 1), "the server was not listed");
 		}
 
+		/// <summary>The leader, in the PVP pre-room, invites the friend, who accepts (the invite box's Yes).</summary>
+		void Party(NetworkLobby_Client leader, NetworkLobby_Client friend, long leaderID, long friendID)
+		{
+			NetworkLobbyBase.MatchTypes pvp = NetworkLobbyBase.MatchTypes.PVP;
+			Messenger<NetworkLobbyBase.MatchTypes>.Broadcast(leader.gameObject, MsgKeys.RequestJoinPreRoom, ref pvp);
+			Assert.True(StepUntil(() => (bool)Get(LobbyClient(leaderID), "IsInPreRoom")));
+			Messenger<long>.Broadcast(leader.gameObject, "RequestInviteToParty", ref friendID);
+			Assert.True(StepUntil(() => (int)Get(friend, "m_CurrentPartyInviteID") != -1), "no PartyRequest" + Why());
+			Call(friend, "PartyRequest_Accept");
+			Assert.True(StepUntil(() => (bool)Get(leader, "m_InParty") && (bool)Get(friend, "m_InParty")), "no party" + Why());
+		}
+
 		[Fact]
 		public void AnAcceptedPartyInviteJoinsBothAndLeavingTellsTheOther()
 		{
 			Config("MaxPartySize=3");
 			NetworkLobby_Client leader = Client(301);
 			NetworkLobby_Client friend = Client(302);
-			NetworkLobbyBase.MatchTypes pvp = NetworkLobbyBase.MatchTypes.PVP;
-			Messenger<NetworkLobbyBase.MatchTypes>.Broadcast(leader.gameObject, MsgKeys.RequestJoinPreRoom, ref pvp);
-			Assert.True(StepUntil(() => (bool)Get(LobbyClient(301), "IsInPreRoom")));
 			long friendID = 302;
-			Messenger<long>.Broadcast(leader.gameObject, "RequestInviteToParty", ref friendID);
-			Assert.True(StepUntil(() => (int)Get(friend, "m_CurrentPartyInviteID") != -1), "no PartyRequest" + Why());
-			Call(friend, "PartyRequest_Accept"); // the invite box's Yes
-			Assert.True(StepUntil(() => (bool)Get(leader, "m_InParty") && (bool)Get(friend, "m_InParty")), "no party" + Why());
+			Party(leader, friend, 301, friendID);
 			Assert.Equal(2, ((IDictionary)Get(leader, "m_PlayerInfoList")).Count);
 			bool online = false, canInvite = false;
 			Messenger<long, bool, bool, string, string>.AddListener(m_Listeners, "LobbyPlayerStatus", (ref long id, ref bool on, ref bool invitable, ref string platformID, ref string handle) => { online = on; canInvite = invitable; });
@@ -265,16 +271,10 @@ namespace Program.Tests
 			Messenger<int, int, int, int, int>.AddListener(m_Listeners, "NumInLobbyUpdated", (ref int i, ref int q, ref int r, ref int m, ref int solo) => inRooms = r);
 			NetworkLobby_Client leader = Client(311);
 			NetworkLobby_Client friend = Client(312);
-			NetworkLobbyBase.MatchTypes pvp = NetworkLobbyBase.MatchTypes.PVP;
-			Messenger<NetworkLobbyBase.MatchTypes>.Broadcast(leader.gameObject, MsgKeys.RequestJoinPreRoom, ref pvp);
-			Assert.True(StepUntil(() => (bool)Get(LobbyClient(311), "IsInPreRoom")));
-			long friendID = 312;
-			Messenger<long>.Broadcast(leader.gameObject, "RequestInviteToParty", ref friendID);
-			Assert.True(StepUntil(() => (int)Get(friend, "m_CurrentPartyInviteID") != -1), "no PartyRequest" + Why());
-			Call(friend, "PartyRequest_Accept");
-			Assert.True(StepUntil(() => (bool)Get(friend, "m_InParty")), "no party" + Why());
+			Party(leader, friend, 311, 312);
 
 			// The leader queues the party; both are queued, then seated on one team.
+			NetworkLobbyBase.MatchTypes pvp = NetworkLobbyBase.MatchTypes.PVP;
 			Messenger<NetworkLobbyBase.MatchTypes>.Broadcast(leader.gameObject, MsgKeys.RequestJoinQueue, ref pvp);
 			Assert.True(StepUntil(() => (bool)Get(friend, "m_InQueue")), "the party was not queued" + Why());
 			Server(ServerToken);
