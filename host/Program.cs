@@ -23,6 +23,8 @@ static class HostProgram
 			("NetworkLobby", new[] { "uLinkNetworkP2P|uLink.NetworkP2P", "NetworkLobbySettings", "NetworkLobby_Client" }),
 			("SceneLoadHelper", new[] { "SceneLoadHelper" }),
 			("ClientStartZone", new[] { "ClientStartZone" }),
+			// The local player's node (LivesSpawner answers "GetOfflinePlayerNode"), which the offline queue resets and fills.
+			("LivesSpawner", new[] { "LivesSpawner" }),
 			("GameModeStartup", new[] { "GameModeStartup" }),
 		},
 		["server"] = new[]
@@ -72,6 +74,12 @@ static class HostProgram
 		("Zone-MOBA", "GameMode", new[] { "GameModeDOTA" }),
 		("Zone-", "NetworkObject", new[] { "uLinkNetworkView|uLink.NetworkView", "NetworkObject", "ChatManager", "ConcedeHandler" }),
 	};
+	// A zone played offline (NetworkObject then destroys itself) also holds the offline match and the local player's
+	// spawner, whose node answers "GetOfflinePlayerNode".
+	static readonly (string prefix, string name, string[] components)[] s_offlineZones =
+	{
+		("Zone-", "Offline", new[] { "OfflineListener", "OfflineNetworkObject", "LivesSpawner" }),
+	};
 
 	static int Main(string[] args)
 	{
@@ -101,7 +109,7 @@ static class HostProgram
 			}
 			if (types.Count > 0) scene.Add((name, types.ToArray()));
 		}
-		EngineDriver.LevelLoaded = level => EngineDriver.BuildScene(gos => Wire(gos.SelectMany(go => go.GetComponents<Component>()).ToList()), s_zones.Where(z => level.StartsWith(z.prefix))
+		EngineDriver.LevelLoaded = level => EngineDriver.BuildScene(gos => Wire(gos.SelectMany(go => go.GetComponents<Component>()).ToList()), s_zones.Concat(IsOffline() ? s_offlineZones : s_zones.Take(0)).Where(z => level.StartsWith(z.prefix))
 			.Select(z => (z.name, z.components.Select(FindType).Where(t => t != null).ToArray())).Where(o => o.Item2.Length > 0).ToArray());
 		List<Component> made = new List<Component>();
 		EngineDriver.BuildScene(gos =>
@@ -129,6 +137,7 @@ static class HostProgram
 			}
 		return null;
 	}
+	static bool IsOffline() { return FindType("OfflineManager")?.GetMethod("IsOfflineMode")?.Invoke(null, null) is true; }
 	static Assembly Load(string name) { try { return Assembly.Load(name); } catch (Exception) { return null; } }
 
 	// What the inspector would hold: an unset public or [SerializeField] reference to a component type is set to
