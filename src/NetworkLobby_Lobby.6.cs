@@ -522,6 +522,7 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase {
 			foreach(ClientInfo member in cInfo.Party.Members)
 			{
 				m_IdleClientList.Remove(member.Peer);
+				m_ClientsInPreRoom.Remove(member.Peer); // as the solo path below: else UpdatePreRooms queues them again from their room
 				member.FavoriteDragonOption = -1;
 				member.FavoriteWeaponOption = -1;
 				member.QueueType = type;

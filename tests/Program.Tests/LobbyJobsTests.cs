@@ -178,7 +178,7 @@ namespace Program.Tests
 		/// <summary>The lobby's record of a logged-in account, or null.</summary>
 		object LobbyClient(long accountID)
 		{
-			foreach (string list in new[] { "m_IdleClientList", "m_QueuedClientList", "m_QueuedClientListLevel1", "m_ClientsInPreRoom", "m_RoomClientList", "m_MatchClientList", "m_SoloClientList" })
+			foreach (string list in new[] { "m_IdleClientList", "m_QueuedClientList", "m_QueuedClientListLevel1", "m_ClientsInPreRoom", "m_ClientsInRooms", "m_SoloClientList" })
 			{
 				FieldInfo f = typeof(NetworkLobby_Lobby).GetField(list, Any);
 				if (f == null) continue;
@@ -318,6 +318,8 @@ namespace Program.Tests
 			Assert.Equal(Get(LobbyClient(311), "Team"), Get(LobbyClient(312), "Team"));
 			// Counted once each: out of the pre-room, into the room.
 			Assert.True(StepUntil(() => inRooms == 2), "rooms counted " + inRooms);
+			Assert.Empty((IDictionary)Get(m_Lobby, "m_QueuedClientList"));
+			Assert.False(Logged("same key"), Why());
 		}
 
 		[Fact]
