@@ -18,7 +18,7 @@ public class NetworkLobbyBase : uLink.MonoBehaviour
         InMatch = 1,
         InForge = 2,
         InAdventure = 3,
-        Idle = 4
+        Idle = InMenu
     }
 
     public enum PartyLeaveReasons
