@@ -75,10 +75,10 @@ static class HostProgram
 		("Zone-", "NetworkObject", new[] { "uLinkNetworkView|uLink.NetworkView", "NetworkObject", "ChatManager", "ConcedeHandler" }),
 	};
 	// A zone played offline (NetworkObject then destroys itself) also holds the offline match and the local player's
-	// spawner, whose node answers "GetOfflinePlayerNode".
+	// spawner, whose node answers "GetOfflinePlayerNode" (its first spawn waits for the AchievementList).
 	static readonly (string prefix, string name, string[] components)[] s_offlineZones =
 	{
-		("Zone-", "Offline", new[] { "OfflineListener", "OfflineNetworkObject", "LivesSpawner" }),
+		("Zone-", "Offline", new[] { "OfflineListener", "OfflineNetworkObject", "AchievementList", "LivesSpawner" }),
 	};
 
 	static int Main(string[] args)

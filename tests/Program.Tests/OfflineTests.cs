@@ -14,14 +14,23 @@ public class OfflineTests : IDisposable
 {
 	const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
 	readonly GameApi.Server m_Api = new GameApi.Server("http://127.0.0.1:" + FreePort() + "/game_api/");
+	readonly string m_Dir = Path.Combine(Path.GetTempPath(), "offline-" + Guid.NewGuid().ToString("N"));
+	readonly string m_OldPersistentPath = Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH");
 
-	public OfflineTests() { EngineDriver.Reset(); m_Api.Start(); }
+	public OfflineTests()
+	{
+		EngineDriver.Reset();
+		m_Api.Start();
+		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", m_Dir); // the match end writes its debug line there
+	}
 
 	public void Dispose()
 	{
 		OfflineManager.SetOfflineMode(false);
 		EngineDriver.Reset();
 		m_Api.Dispose();
+		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", m_OldPersistentPath);
+		try { Directory.Delete(m_Dir, true); } catch (IOException) { }
 	}
 
 	static int FreePort()
@@ -48,7 +57,7 @@ public class OfflineTests : IDisposable
 	[Fact]
 	public void AnOfflineDotaMatchFromTheOfflineQueueEndsWithTheWebApi()
 	{
-		// The client's menu, logged in to the web API as account 7.
+		// The client's menu (with the local player's node, as the host gives it), logged in to the web API as account 7.
 		typeof(EndGamesAPI).GetField("m_Init", Any).SetValue(null, false);
 		EndGamesAPI.m_GameInfo = null;
 		EndGamesAPI api = null;
@@ -64,8 +73,8 @@ public class OfflineTests : IDisposable
 			("SceneLoadHelper", new[] { typeof(SceneLoadHelper) }), ("Player", new[] { typeof(LivesSpawner) }));
 		Assert.True(StepUntil(() => { bool loaded = false; Messenger<bool>.BroadcastToAllListeners("DrameLor:IsUserLoaded", ref loaded); return loaded && EndGamesAPIUtilities.GetOptionsByType("ship").Length > 0; }), "the account did not load");
 		// The zone gets what the host gives an offline zone.
-		EngineDriver.LevelLoaded = level => EngineDriver.BuildScene(null, ("GameMode", new[] { typeof(GameModeDOTA) }),
-			("Offline", new[] { typeof(OfflineListener), typeof(OfflineNetworkObject), typeof(LivesSpawner) }));
+		EngineDriver.LevelLoaded = level => EngineDriver.BuildScene(gos => gos[0].GetComponent<GameMode>().m_MatchTimeLimit = 1, ("GameMode", new[] { typeof(GameModeDOTA) }),
+			("Offline", new[] { typeof(OfflineListener), typeof(OfflineNetworkObject), typeof(AchievementList), typeof(LivesSpawner) }));
 
 		// Play offline, ready: the match zone loads and registers with the web API.
 		Messenger.BroadcastToAllListeners(MsgKeys.RequestJoinOfflineQueue);
@@ -76,8 +85,8 @@ public class OfflineTests : IDisposable
 		Assert.True(StepUntil(() => Application.loadedLevelName == "Zone-MOBA" && m_Api.GetAccount(7).MatchToken != null && m_Api.GetAccount(7).MatchToken == (string)token.GetValue(user)), "no SINGLE_PLAYER_START");
 		int xp = m_Api.GetAccount(7).XP;
 
-		// The match ends; the reward panel's answer finishes it.
-		Messenger.BroadcastToAllListeners("RequestEndMatch");
+		// The match's time runs out; the reward panel's answer finishes it.
+		Assert.True(StepUntil(() => { bool over = false; Messenger<bool>.BroadcastToAllListeners("IsGameOver", ref over); return over; }), "the match did not end");
 		int response = 0;
 		float elapsed = 60;
 		Messenger<int, float>.BroadcastToAllListeners(MsgKeys.SendMatchRewardResponse, ref response, ref elapsed);
