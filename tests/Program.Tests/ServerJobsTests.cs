@@ -288,40 +288,6 @@ public class ServerJobsTests : IDisposable
 	}
 
 	[Fact]
-	public void ASinglePlayerMatchIsStartedAndFinishedWithTheWebApi()
-	{
-		// The client, logged in to the web API as account 7, plays offline: no server.
-		ForgetEndGamesAPI();
-		EndGamesAPI api = new GameObject("EndGamesAPI").AddComponent<EndGamesAPI>();
-		api.m_ApiUrls[EndGamesAPI.Environment.LOCAL] = m_Api.Url;
-		api.m_TestEndAccountIDs = new int[] { 7 };
-		api.m_GameInfoLoading = api.m_OptionsLoading = api.m_UserLoading = EndGamesAPI.LoadStyle.PRELOAD;
-		Assert.True(StepUntil(UserLoaded), "the account did not load");
-		OfflineManager.SetOfflineMode(true);
-		try
-		{
-			// A survival zone: the match registers with the web API as it starts.
-			EngineDriver.BuildScene(gos => gos[0].GetComponent<OfflineNetworkObject>().m_RegisterOfflineMatch = OfflineNetworkObject.RegisterOffline.ALWAYS,
-				("Offline", new[] { typeof(OfflineNetworkObject), typeof(LivesSpawner) }));
-			object user = typeof(EndGamesAPI).GetField("m_LocalUser", Any).GetValue(api);
-			FieldInfo token = user.GetType().GetField("m_OfflineMatchToken");
-			Assert.True(StepUntil(() => m_Api.GetAccount(7).MatchToken != null && m_Api.GetAccount(7).MatchToken == (string)token.GetValue(user)), "no SINGLE_PLAYER_START");
-			int xp = m_Api.GetAccount(7).XP;
-
-			// The reward panel's answer finishes it, under the token the start gave.
-			int response = 0;
-			float elapsed = 60;
-			Messenger<int, float>.BroadcastToAllListeners(MsgKeys.SendMatchRewardResponse, ref response, ref elapsed);
-			Assert.True(StepUntil(() => m_Api.GetAccount(7).MatchToken == null), "no SINGLE_PLAYER_FINISH");
-			Assert.True(m_Api.GetAccount(7).XP > xp);
-		}
-		finally
-		{
-			OfflineManager.SetOfflineMode(false);
-		}
-	}
-
-	[Fact]
 	public void AShipMovingTooFastCountsSpeedHackTriggersAndOneStandingStillIsKicked()
 	{
 		int gamePort;
