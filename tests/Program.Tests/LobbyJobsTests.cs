@@ -27,7 +27,7 @@ namespace Program.Tests
 		readonly NetworkLobby_Lobby m_Lobby;
 		readonly List<long> m_LoginIDs = new List<long>();
 		readonly List<string> m_Log = new List<string>();
-		readonly GameObject m_Listeners = new GameObject("TestListeners");
+		readonly GameObject m_Listeners;
 
 		static bool StepUntil(Func<bool> done, double seconds = 10) { return TestHarness.StepUntil(done, seconds, 0.05f); }
 
@@ -35,6 +35,7 @@ namespace Program.Tests
 		public LobbyJobsTests()
 		{
 			Reset();
+			m_Listeners = new GameObject("TestListeners");
 			ForgetEndGamesAPI();
 			m_Api = StartGameApi();
 			Application.logMessageReceived += OnLog;
