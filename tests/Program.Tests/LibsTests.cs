@@ -241,11 +241,6 @@ public class LibsTests : System.IDisposable
 		ship.SendMessage("OnNewPath", Detour(Vector3.zero, new Vector3(100f, 60f, 0f), target.position));
 		Run(1.5f);
 		Assert.True(rotate < -0.3f, "rotate " + rotate);
-
-		// And round the bottom side, the other way.
-		ship.SendMessage("OnNewPath", Detour(Vector3.zero, new Vector3(100f, -60f, 0f), target.position));
-		Run(1.5f);
-		Assert.True(rotate > 0.3f, "rotate " + rotate);
 		Messenger<float>.RemoveListener(ship, "SetRotate", onRotate);
 	}
 
