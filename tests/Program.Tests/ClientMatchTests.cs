@@ -1,0 +1,186 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The lobby's end of a client's lobby link: keeps the token the client logs in with.</summary>
+public class ClientMatchTestLobby : ULinkTestLobby
+{
+	[NonSerialized] public string m_LoginToken;
+	[RPC] void ClientLogin(long id, string token, long session, PlatformExtraInfo.Platform platform, PlayerState state) { m_LoginToken = token; }
+}
+
+/// <summary>
+/// The game client's side of a match: the lobby's BeginMatch loads the zone, whose NetworkObject joins a test-side game
+/// server (uLink's frames over TCP: the client and the server can't share the static uLink.Network in one process).
+/// </summary>
+[Collection("Engine")]
+public class ClientMatchTests : IDisposable
+{
+	const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+	readonly GameApi.Server m_Api = new GameApi.Server("http://127.0.0.1:" + FreePort() + "/game_api/");
+	ClientMatchTestLobby m_Lobby;
+
+	public ClientMatchTests()
+	{
+		EngineDriver.Reset();
+		m_Api.Start();
+	}
+
+	public void Dispose()
+	{
+		EngineDriver.Reset();
+		m_Api.Dispose();
+		NetworkObject.SetServerIPandPort(string.Empty, 0);
+	}
+
+	static int FreePort()
+	{
+		TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+		l.Start();
+		int port = ((IPEndPoint)l.LocalEndpoint).Port;
+		l.Stop();
+		return port;
+	}
+
+	static bool StepUntil(Func<bool> done, double seconds = 10)
+	{
+		Stopwatch sw = Stopwatch.StartNew();
+		while (!done())
+		{
+			if (sw.Elapsed.TotalSeconds > seconds) return false;
+			EngineDriver.Step(0.02f);
+			Thread.Sleep(2);
+		}
+		return true;
+	}
+
+	/// <summary>A game server's wire end: takes one client, welcomes it as player 2 and keeps the RPCs it sends.</summary>
+	class WireServer : IDisposable
+	{
+		static readonly Type s_Link = typeof(uLink.Network).Assembly.GetType("uLink.Link");
+		static readonly MethodInfo s_Read = typeof(uLink.BitStream).GetMethod("ReadValue", Any);
+		readonly TcpListener m_Listener = new TcpListener(IPAddress.Loopback, 0);
+		TcpClient m_Tcp;
+		public readonly ConcurrentQueue<(string name, object[] args)> m_RPCs = new ConcurrentQueue<(string, object[])>();
+		public volatile bool m_Closed;
+		public int Port { get { return ((IPEndPoint)m_Listener.LocalEndpoint).Port; } }
+
+		public WireServer()
+		{
+			m_Listener.Start();
+			new Thread(() =>
+			{
+				try
+				{
+					m_Tcp = m_Listener.AcceptTcpClient();
+					Send(1, 2, 0.0);
+					BinaryReader r = new BinaryReader(m_Tcp.GetStream());
+					while (true)
+					{
+						BinaryReader f = new BinaryReader(new MemoryStream(r.ReadBytes(r.ReadInt32())));
+						List<object> v = new List<object>();
+						while (f.BaseStream.Position < f.BaseStream.Length) v.Add(s_Read.Invoke(null, new object[] { f }));
+						if ((int)v[0] == 2) m_RPCs.Enqueue(((string)v[5], (object[])v[6]));
+					}
+				}
+				catch (Exception) { m_Closed = true; }
+			}) { IsBackground = true }.Start();
+		}
+
+		public object[] Got(string name) { foreach (var rpc in m_RPCs) if (rpc.name == name) return rpc.args; return null; }
+
+		/// <summary>An RPC from the server (player 1) to the client (player 2).</summary>
+		public void RPC(uLink.NetworkViewID view, string name, params object[] args) { Send(2, view.id, 1, 0.0, 2, name, args); }
+
+		void Send(params object[] values)
+		{
+			byte[] frame = (byte[])s_Link.GetMethod("Frame").Invoke(null, new object[] { values });
+			lock (this)
+			{
+				NetworkStream s = m_Tcp.GetStream();
+				s.Write(BitConverter.GetBytes(frame.Length), 0, 4);
+				s.Write(frame, 0, frame.Length);
+			}
+		}
+
+		public void Dispose() { m_Listener.Stop(); if (m_Tcp != null) m_Tcp.Close(); }
+	}
+
+	/// <summary>
+	/// The client's first scene (as the host builds it, less the menus) logged in to the web API as account 7 and to a
+	/// test lobby; the lobby's BeginMatch sends it to the zone, which gets what its scene holds (as the host adds it).
+	/// </summary>
+	NetworkObject BeginMatch(WireServer server)
+	{
+		typeof(EndGamesAPI).GetField("m_Init", Any).SetValue(null, false);
+		EndGamesAPI.m_GameInfo = null;
+		int lobbyPort = FreePort();
+		ClientMatchTestLobby lobby = m_Lobby = new GameObject("Lobby").AddComponent<ClientMatchTestLobby>();
+		lobby.gameObject.AddComponent<uLinkNetworkP2P>();
+		lobby.m_Settings = lobby.gameObject.AddComponent<NetworkLobbySettings>();
+		UnityEngine.Object.DontDestroyOnLoad(lobby.gameObject); // another program: the zone load must not unload it
+		lobby.Listen(lobbyPort);
+		EngineDriver.BuildScene(gos =>
+		{
+			EndGamesAPI api = gos[0].GetComponent<EndGamesAPI>();
+			api.m_ApiUrls[EndGamesAPI.Environment.LOCAL] = m_Api.Url;
+			api.m_TestEndAccountIDs = new int[] { 7 };
+			api.m_TestUserToken = "token-7";
+			api.m_GameInfoLoading = api.m_OptionsLoading = api.m_UserLoading = EndGamesAPI.LoadStyle.PRELOAD;
+			NetworkLobby_Client link = gos[1].GetComponent<NetworkLobby_Client>();
+			link.m_Settings = gos[1].GetComponent<NetworkLobbySettings>();
+			link.m_Settings.m_DefaultLobbyPort = lobbyPort;
+			link.m_AutoConnect = true;
+		}, ("EndGamesAPI", new[] { typeof(EndGamesAPI), typeof(JavaScriptCommunicator) }),
+			("NetworkLobby", new[] { typeof(uLinkNetworkP2P), typeof(NetworkLobbySettings), typeof(NetworkLobby_Client) }),
+			("SceneLoadHelper", new[] { typeof(SceneLoadHelper) }));
+		NetworkObject client = null;
+		EngineDriver.LevelLoaded = level =>
+		{
+			if (!level.StartsWith("Zone-")) return;
+			client = EngineDriver.BuildScene(gos =>
+			{
+				gos[0].GetComponent<NetworkObject>().m_PrefabList = new GameObject[0];
+				gos[0].GetComponent<NetworkObject>().m_GameMode = gos[1].GetComponent<GameMode>();
+			}, ("NetworkObject", new[] { typeof(uLink.NetworkView), typeof(NetworkObject), typeof(ChatManager), typeof(ConcedeHandler) }), ("GameMode", new[] { typeof(GameModeDOTA) }))[0].GetComponent<NetworkObject>();
+		};
+
+		// The lobby checks the version, the client logs in; then the lobby sends it to the match.
+		Assert.True(StepUntil(() => lobby.m_Joined != uLink.NetworkPeer.unassigned), "the client did not connect to the lobby");
+		lobby.SendToPeer("VersionCheck", lobby.m_Joined, lobby.m_Settings.m_LobbyVersion);
+		Assert.True(StepUntil(() => lobby.m_LoginToken != null), "no ClientLogin");
+		lobby.SendToPeer("BeginMatch", lobby.m_Joined, "Zone-MOBA", "127.0.0.1", server.Port, NetworkLobbyBase.MatchTypes.PVP);
+		Assert.True(StepUntil(() => client != null && uLink.Network.isClient && uLink.Network.status == uLink.NetworkStatus.Connected), "the client did not join the zone's server");
+		Assert.Equal("Zone-MOBA", Application.loadedLevelName);
+		return client;
+	}
+
+	/// <summary>The server checks the version; the client logs in with its account and token.</summary>
+	static void Login(WireServer server, NetworkObject client)
+	{
+		server.RPC(client.networkView.viewID, "RPCCheckVersionNumber", (string)typeof(NetworkObject).GetField("m_NetworkCheckVersion", Any).GetValue(client));
+		Assert.True(StepUntil(() => server.Got("RPCClientLogin") != null), "no RPCClientLogin");
+	}
+
+	[Fact]
+	public void BeginMatchLoadsTheZoneAndTheClientLogsInToTheServer()
+	{
+		using (WireServer server = new WireServer())
+		{
+			NetworkObject client = BeginMatch(server);
+			Login(server, client);
+			object[] login = server.Got("RPCClientLogin");
+			Assert.Equal(7L, login[0]);
+			Assert.Equal(m_Lobby.m_LoginToken, login[2]);
+			Assert.Equal("token-7", login[2]);
+		}
+	}
+}
