@@ -183,4 +183,69 @@ public class ClientMatchTests : IDisposable
 			Assert.Equal("token-7", login[2]);
 		}
 	}
+
+	[Fact]
+	public void ChatTypedInMatchGoesToTheServerAndARelayedLineReachesTheChatLog()
+	{
+		using (WireServer server = new WireServer())
+		{
+			NetworkObject client = BeginMatch(server);
+			Login(server, client);
+			List<ChatEntry> log = new List<ChatEntry>();
+			Messenger<ChatEntry>.AddListener(new GameObject("ChatLog"), MsgKeys.LogChatEntryLine, (ref ChatEntry e) => log.Add(e));
+
+			// What the chat field sends when a line is entered.
+			string typed = "/all good game";
+			Messenger<string>.BroadcastToAllListeners(MsgKeys.ChatInputEntered, ref typed);
+			Assert.True(StepUntil(() => server.Got("ApplyGlobalChatText") != null), "the chat did not reach the server");
+			Assert.Equal(new object[] { "", "/all good game", false }, server.Got("ApplyGlobalChatText"));
+
+			// The server relays it under the sender's handle.
+			server.RPC(client.networkView.viewID, "ApplyGlobalChatText", "Seven", " good game", false);
+			Assert.True(StepUntil(() => log.Count > 0), "the relayed line did not reach the chat log");
+			Assert.Equal("Seven", log[0].Name);
+			Assert.Equal(" good game", log[0].Text);
+		}
+	}
+
+	[Fact]
+	public void MatchOverShowsTheResultAndSafeToSaveDisconnectsWithoutLeavingTheZone()
+	{
+		using (WireServer server = new WireServer())
+		{
+			NetworkObject client = BeginMatch(server);
+			Login(server, client);
+			// The zone's defeat panel (the local player has no team yet: any winner is a defeat).
+			GameObject panel = EngineDriver.BuildScene(gos => gos[0].GetComponent<PanelVictoryOrDefeat>().isVictory = false,
+				("PanelDefeat", new[] { typeof(UIPanel), typeof(PanelVictoryOrDefeat) }))[0];
+			int shown = 0;
+			Messenger<int, string, string>.AddListener(new GameObject("Summary"), MsgKeys.DisplayVictoryOrDefeat, (ref int team, ref string stats, ref string data) => shown = team + 1);
+
+			server.RPC(client.networkView.viewID, "RPCMatchOver", "", "", 0, 42L, true);
+			Assert.True(StepUntil(() => shown == 1), "the result did not reach the summary");
+			Assert.True(client.m_GameMode.m_GameOver);
+			Assert.Equal(42L, MetricsAPI.s_MatchID);
+
+			// The stats are saved: the client leaves the server and stays for the summary.
+			server.RPC(client.networkView.viewID, "RPCSafeToSave");
+			Assert.True(StepUntil(() => server.m_Closed && uLink.Network.status == uLink.NetworkStatus.Disconnected), "the client did not disconnect");
+			StepUntil(() => false, 0.3);
+			Assert.Equal("Zone-MOBA", Application.loadedLevelName);
+		}
+	}
+
+	[Fact]
+	public void LeavingTheMatchReturnsToTheStartZone()
+	{
+		using (WireServer server = new WireServer())
+		{
+			NetworkObject client = BeginMatch(server);
+			Login(server, client);
+			// The zone's exit button; the leaver menu's "leave" button confirms.
+			EngineDriver.BuildScene(null, ("ExitButton", new[] { typeof(UserPressedExit) }), ("LeaveButton", new[] { typeof(UserPressedBanMe) }))[1].GetComponent<UserPressedBanMe>().OnPress();
+			Assert.True(StepUntil(() => Application.loadedLevelName == NetworkObject.GetClientStartZone() && server.m_Closed), "the client did not return to the start zone");
+			Assert.Equal("UI - Main Menu", Application.loadedLevelName);
+			Assert.False(uLink.Network.isClient);
+		}
+	}
 }
