@@ -209,28 +209,37 @@ public class ClientMatchTests : IDisposable
 	}
 
 	[Fact]
-	public void MatchOverShowsTheResultAndSafeToSaveDisconnectsWithoutLeavingTheZone()
+	public void MatchOverShowsTheResultAndAfterTheSaveTheRewardChoiceFinishesTheMatch()
 	{
 		using (WireServer server = new WireServer())
 		{
 			NetworkObject client = BeginMatch(server);
 			Login(server, client);
-			// The zone's defeat panel (the local player has no team yet: any winner is a defeat).
-			GameObject panel = EngineDriver.BuildScene(gos => gos[0].GetComponent<PanelVictoryOrDefeat>().isVictory = false,
-				("PanelDefeat", new[] { typeof(UIPanel), typeof(PanelVictoryOrDefeat) }))[0];
-			int shown = 0;
-			Messenger<int, string, string>.AddListener(new GameObject("Summary"), MsgKeys.DisplayVictoryOrDefeat, (ref int team, ref string stats, ref string data) => shown = team + 1);
+			// The zone's defeat panel (the local player has no team yet: any winner is a defeat) with its continue
+			// button, and the reward choice it leads to.
+			GameObject[] ui = EngineDriver.BuildScene(gos => gos[0].GetComponent<PanelVictoryOrDefeat>().isVictory = false,
+				("PanelDefeat", new[] { typeof(UIPanel), typeof(PanelVictoryOrDefeat) }), ("Continue", new[] { typeof(SpriteText) }), ("PanelRewardSelect", new[] { typeof(UIPanel), typeof(PanelRewardSelect) }));
+			PanelVictoryOrDefeat defeat = ui[0].GetComponent<PanelVictoryOrDefeat>();
+			defeat.m_ContinueButton = ui[1];
+			long finished = 0;
+			int mark = -1;
+			Messenger<long, int>.AddListener(new GameObject("Api"), "DrameLor:RequestOnlineMatchFinish", (ref long id, ref int response) => { finished = id; mark = response; });
 
 			server.RPC(client.networkView.viewID, "RPCMatchOver", "", "", 0, 42L, true);
-			Assert.True(StepUntil(() => shown == 1), "the result did not reach the summary");
-			Assert.True(client.m_GameMode.m_GameOver);
+			Assert.True(StepUntil(() => client.m_GameMode.m_GameOver && ui[1].GetComponent<SpriteText>().IsHidden()), "the result was not shown");
 			Assert.Equal(42L, MetricsAPI.s_MatchID);
 
-			// The stats are saved: the client leaves the server and stays for the summary.
+			// The stats are saved: the client leaves the server, stays for the summary, and may continue.
 			server.RPC(client.networkView.viewID, "RPCSafeToSave");
-			Assert.True(StepUntil(() => server.m_Closed && uLink.Network.status == uLink.NetworkStatus.Disconnected), "the client did not disconnect");
-			StepUntil(() => false, 0.3);
+			Assert.True(StepUntil(() => server.m_Closed && !ui[1].GetComponent<SpriteText>().IsHidden()), "no continue after the save");
+			Assert.Equal(uLink.NetworkStatus.Disconnected, uLink.Network.status);
 			Assert.Equal("Zone-MOBA", Application.loadedLevelName);
+
+			// Continue, then the reward choice's skip: the match is finished with the web API under the server's match ID.
+			defeat.OnDisplayMatchEndScoreboard();
+			typeof(PanelRewardSelect).GetMethod("Skip", Any).Invoke(ui[2].GetComponent<PanelRewardSelect>(), null);
+			Assert.Equal(42L, finished);
+			Assert.Equal(0, mark);
 		}
 	}
 
