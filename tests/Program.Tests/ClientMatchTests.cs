@@ -139,9 +139,11 @@ public class ClientMatchTests : IDisposable
 			link.m_Settings = gos[1].GetComponent<NetworkLobbySettings>();
 			link.m_Settings.m_DefaultLobbyPort = lobbyPort;
 			link.m_AutoConnect = true;
+			gos[3].GetComponent<ClientStartZone>().m_UseZoneOverride = true;
+			gos[3].GetComponent<ClientStartZone>().m_StartZoneOverride = "UI - Main Menu";
 		}, ("EndGamesAPI", new[] { typeof(EndGamesAPI), typeof(JavaScriptCommunicator) }),
 			("NetworkLobby", new[] { typeof(uLinkNetworkP2P), typeof(NetworkLobbySettings), typeof(NetworkLobby_Client) }),
-			("SceneLoadHelper", new[] { typeof(SceneLoadHelper) }));
+			("SceneLoadHelper", new[] { typeof(SceneLoadHelper) }), ("ClientStartZone", new[] { typeof(ClientStartZone) }));
 		NetworkObject client = null;
 		EngineDriver.LevelLoaded = level =>
 		{
