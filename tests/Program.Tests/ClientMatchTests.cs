@@ -183,6 +183,14 @@ public class ClientMatchTests : IDisposable
 			Assert.Equal(7L, login[0]);
 			Assert.Equal(m_Lobby.m_LoginToken, login[2]);
 			Assert.Equal("token-7", login[2]);
+
+			// The server admits it: the match's ID, the player's node, then the world is ready.
+			server.RPC(client.networkView.viewID, "RPCMatch", 43L);
+			server.RPC(client.networkView.viewID, "RPCSetPlayerNode", 7L, "Seven", 1, false, -1f, 2, 0, 3, -1, 0, -1, 0, 0, 0);
+			server.RPC(client.networkView.viewID, "ServerDoneLoading");
+			server.RPC(client.networkView.viewID, "RPCToClientLoggedIn", "Seven");
+			Assert.True(StepUntil(() => client.GetPlayerNodeFromUserID(7) != null && MetricsAPI.s_MatchID == 43), "the login was not finished");
+			Assert.Equal(1, client.GetPlayerNodeFromUserID(7).Metrics.Team);
 		}
 	}
 
