@@ -201,8 +201,14 @@ public class ClientMatchTests : IDisposable
 		{
 			NetworkObject client = BeginMatch(server);
 			Login(server, client);
-			List<ChatEntry> log = new List<ChatEntry>();
-			Messenger<ChatEntry>.AddListener(new GameObject("ChatLog"), MsgKeys.LogChatEntryLine, (ref ChatEntry e) => log.Add(e));
+			// The zone's chat log: a list of lines made from the line prefab.
+			GameObject line = EngineDriver.Prefab("ChatLine", typeof(SpriteText), typeof(ChatLineContainer));
+			line.GetComponent<ChatLineContainer>().myText = line.GetComponent<SpriteText>();
+			UIScrollList log = EngineDriver.BuildScene(gos =>
+			{
+				gos[0].GetComponent<ChatLog>().m_ChatScrollList = gos[0].GetComponent<UIScrollList>();
+				gos[0].GetComponent<ChatLog>().chatLineContainerPrefab = line.GetComponent<ChatLineContainer>();
+			}, ("ChatLog", new[] { typeof(UIScrollList), typeof(ChatLog) }))[0].GetComponent<UIScrollList>();
 
 			// What the chat field sends when a line is entered.
 			string typed = "/all good game";
@@ -213,8 +219,8 @@ public class ClientMatchTests : IDisposable
 			// The server relays it under the sender's handle.
 			server.RPC(client.networkView.viewID, "ApplyGlobalChatText", "Seven", " good game", false);
 			Assert.True(StepUntil(() => log.Count > 0), "the relayed line did not reach the chat log");
-			Assert.Equal("Seven", log[0].Name);
-			Assert.Equal(" good game", log[0].Text);
+			Assert.Contains("good game", ((ChatLineContainer)log.GetItem(0)).myText.Text);
+			Assert.Contains("Seven", ((ChatLineContainer)log.GetItem(0)).myText.Text);
 		}
 	}
 
