@@ -111,15 +111,26 @@ static class HostProgram
 			}
 			if (types.Count > 0) scene.Add((name, types.ToArray()));
 		}
-		EngineDriver.LevelLoaded = level => EngineDriver.BuildScene(gos => Wire(gos.SelectMany(go => go.GetComponents<Component>()).ToList()), s_zones.Concat(IsOffline() ? s_offlineZones : s_zones.Take(0)).Where(z => level.StartsWith(z.prefix))
-			.Select(z => (z.name, z.components.Select(FindType).Where(t => t != null).ToArray())).Where(o => o.Item2.Length > 0).ToArray());
-		List<Component> made = new List<Component>();
-		EngineDriver.BuildScene(gos =>
+		// The first scene; a client's return to it (the start zone its ClientStartZone names) builds again what the load
+		// did not keep.
+		List<Component> BuildFirst(bool again)
 		{
-			foreach (GameObject go in gos) made.AddRange(go.GetComponents<Component>().Where(c => !(c is Transform)));
-			foreach (Component c in made) foreach (var (field, value) in s_inspector[role]) SetField(c, field, value);
-			Wire(made);
-		}, scene.ToArray());
+			List<Component> made = new List<Component>();
+			EngineDriver.BuildScene(gos =>
+			{
+				foreach (GameObject go in gos) made.AddRange(go.GetComponents<Component>().Where(c => !(c is Transform)));
+				foreach (Component c in made) foreach (var (field, value) in s_inspector[role]) SetField(c, field, value);
+				Wire(made);
+			}, scene.Select(o => (o.Item1, o.Item2.Where(t => !again || !UnityEngine.Object.FindObjectOfType(t)).ToArray())).Where(o => o.Item2.Length > 0).ToArray());
+			return made;
+		}
+		EngineDriver.LevelLoaded = level =>
+		{
+			if (role == "client" && level == "UI - Main Menu") { BuildFirst(true); return; }
+			EngineDriver.BuildScene(gos => Wire(gos.SelectMany(go => go.GetComponents<Component>()).ToList()), s_zones.Concat(IsOffline() ? s_offlineZones : s_zones.Take(0)).Where(z => level.StartsWith(z.prefix))
+				.Select(z => (z.name, z.components.Select(FindType).Where(t => t != null).ToArray())).Where(o => o.Item2.Length > 0).ToArray());
+		};
+		List<Component> made = BuildFirst(false);
 		Console.WriteLine("host: " + role + " scene: " + string.Join(", ", made.Select(c => c.GetType().Name)));
 		int n = EngineDriver.Run(frames);
 		Console.WriteLine("host: " + role + " stopped after " + n + " frames");
