@@ -1,14 +1,10 @@
 using System;
-using System.Collections.Concurrent;
-using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
-using System.Threading;
 using UnityEngine;
 using Xunit;
+using static TestHarness;
 
 /// <summary>The lobby's end of a client's lobby link: keeps the token the client logs in with.</summary>
 public class ClientMatchTestLobby : ULinkTestLobby
@@ -24,94 +20,41 @@ public class ClientMatchTestLobby : ULinkTestLobby
 [Collection("Engine")]
 public class ClientMatchTests : IDisposable
 {
-	const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
-	readonly GameApi.Server m_Api = new GameApi.Server("http://127.0.0.1:" + FreePort() + "/game_api/");
+	readonly GameApi.Server m_Api = StartGameApi();
 	ClientMatchTestLobby m_Lobby;
 
 	public ClientMatchTests()
 	{
-		EngineDriver.Reset();
-		m_Api.Start();
+		Reset();
 	}
 
 	public void Dispose()
 	{
-		EngineDriver.Reset();
+		Reset();
 		m_Api.Dispose();
 		NetworkObject.SetServerIPandPort(string.Empty, 0);
 	}
 
-	static int FreePort()
-	{
-		TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-		l.Start();
-		int port = ((IPEndPoint)l.LocalEndpoint).Port;
-		l.Stop();
-		return port;
-	}
-
-	static bool StepUntil(Func<bool> done, double seconds = 10)
-	{
-		Stopwatch sw = Stopwatch.StartNew();
-		while (!done())
-		{
-			if (sw.Elapsed.TotalSeconds > seconds) return false;
-			EngineDriver.Step(0.02f);
-			Thread.Sleep(2);
-		}
-		return true;
-	}
-
 	/// <summary>A game server's wire end: takes one client, welcomes it as player 2 and keeps the RPCs it sends.</summary>
-	class WireServer : IDisposable
+	class WireServer : WireEnd
 	{
-		static readonly Type s_Link = typeof(uLink.Network).Assembly.GetType("uLink.Link");
-		static readonly MethodInfo s_Read = typeof(uLink.BitStream).GetMethod("ReadValue", Any);
 		readonly TcpListener m_Listener = new TcpListener(IPAddress.Loopback, 0);
-		TcpClient m_Tcp;
-		public readonly ConcurrentQueue<(string name, object[] args)> m_RPCs = new ConcurrentQueue<(string, object[])>();
-		public volatile bool m_Closed;
 		public int Port { get { return ((IPEndPoint)m_Listener.LocalEndpoint).Port; } }
 
 		public WireServer()
 		{
 			m_Listener.Start();
-			new Thread(() =>
+			Read(() =>
 			{
-				try
-				{
-					m_Tcp = m_Listener.AcceptTcpClient();
-					Send(1, 2, 0.0);
-					BinaryReader r = new BinaryReader(m_Tcp.GetStream());
-					while (true)
-					{
-						BinaryReader f = new BinaryReader(new MemoryStream(r.ReadBytes(r.ReadInt32())));
-						List<object> v = new List<object>();
-						while (f.BaseStream.Position < f.BaseStream.Length) v.Add(s_Read.Invoke(null, new object[] { f }));
-						if ((int)v[0] == 2) m_RPCs.Enqueue(((string)v[5], (object[])v[6]));
-					}
-				}
-				catch (Exception) { m_Closed = true; }
-			}) { IsBackground = true }.Start();
+				m_Tcp = m_Listener.AcceptTcpClient();
+				Send(1, 2, 0.0);
+			});
 		}
-
-		public object[] Got(string name) { foreach (var rpc in m_RPCs) if (rpc.name == name) return rpc.args; return null; }
 
 		/// <summary>An RPC from the server (player 1) to the client (player 2).</summary>
 		public void RPC(uLink.NetworkViewID view, string name, params object[] args) { Send(2, view.id, 1, 0.0, 2, name, args); }
 
-		void Send(params object[] values)
-		{
-			byte[] frame = (byte[])s_Link.GetMethod("Frame").Invoke(null, new object[] { values });
-			lock (this)
-			{
-				NetworkStream s = m_Tcp.GetStream();
-				s.Write(BitConverter.GetBytes(frame.Length), 0, 4);
-				s.Write(frame, 0, frame.Length);
-			}
-		}
-
-		public void Dispose() { m_Listener.Stop(); if (m_Tcp != null) m_Tcp.Close(); }
+		public override void Dispose() { m_Listener.Stop(); base.Dispose(); }
 	}
 
 	/// <summary>
@@ -120,8 +63,7 @@ public class ClientMatchTests : IDisposable
 	/// </summary>
 	NetworkObject BeginMatch(WireServer server)
 	{
-		typeof(EndGamesAPI).GetField("m_Init", Any).SetValue(null, false);
-		EndGamesAPI.m_GameInfo = null;
+		ForgetEndGamesAPI();
 		int lobbyPort = FreePort();
 		ClientMatchTestLobby lobby = m_Lobby = new GameObject("Lobby").AddComponent<ClientMatchTestLobby>();
 		lobby.gameObject.AddComponent<uLinkNetworkP2P>();

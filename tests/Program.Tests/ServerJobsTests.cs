@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
@@ -52,49 +51,23 @@ public class ServerJobsTests : IDisposable
 		try { Directory.Delete(m_Dir, true); } catch (IOException) { }
 	}
 
-	/// <summary>A game client's wire end: uLink's frames over TCP (the client and the server can't share the static uLink.Network in one process).</summary>
-	class WireClient : IDisposable
+	/// <summary>A game client's wire end.</summary>
+	class WireClient : WireEnd
 	{
-		static readonly Type s_Link = typeof(uLink.Network).Assembly.GetType("uLink.Link");
-		static readonly MethodInfo s_Read = typeof(uLink.BitStream).GetMethod("ReadValue", Any);
-		readonly TcpClient m_Tcp = new TcpClient();
-		public readonly ConcurrentQueue<(string name, object[] args)> m_RPCs = new ConcurrentQueue<(string, object[])>();
-		public volatile bool m_Closed;
-
 		public WireClient(int port)
 		{
+			m_Tcp = new TcpClient();
 			m_Tcp.Connect(IPAddress.Loopback, port);
-			new Thread(() =>
-			{
-				try
-				{
-					BinaryReader r = new BinaryReader(m_Tcp.GetStream());
-					while (true)
-					{
-						BinaryReader f = new BinaryReader(new MemoryStream(r.ReadBytes(r.ReadInt32())));
-						List<object> v = new List<object>();
-						while (f.BaseStream.Position < f.BaseStream.Length) v.Add(s_Read.Invoke(null, new object[] { f }));
-						if ((int)v[0] == 2) m_RPCs.Enqueue(((string)v[5], (object[])v[6]));
-					}
-				}
-				catch (Exception) { m_Closed = true; }
-			}) { IsBackground = true }.Start();
+			Read(() => { });
 		}
-
-		public object[] Got(string name) { foreach (var rpc in m_RPCs) if (rpc.name == name) return rpc.args; return null; }
 
 		public void RPC(uLink.NetworkViewID view, string name, params object[] args) { RPCAt(0.0, view, name, args); }
 
 		/// <summary>An RPC stamped as sent at the given server time.</summary>
 		public void RPCAt(double sent, uLink.NetworkViewID view, string name, params object[] args)
 		{
-			byte[] frame = (byte[])s_Link.GetMethod("Frame").Invoke(null, new object[] { new object[] { 2, view.id, 0, sent, -1, name, args } });
-			NetworkStream s = m_Tcp.GetStream();
-			s.Write(BitConverter.GetBytes(frame.Length), 0, 4);
-			s.Write(frame, 0, frame.Length);
+			Send(2, view.id, 0, sent, -1, name, args);
 		}
-
-		public void Dispose() { m_Tcp.Close(); }
 	}
 
 	static object[] Login(long uid, string token)

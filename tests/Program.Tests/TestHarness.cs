@@ -128,3 +128,52 @@ internal static class TestHarness
 		EngineDriver.Step(0.02f);
 	}
 }
+
+/// <summary>
+/// One end of a uLink connection on the test's side: uLink's frames over TCP (a client and a server can't share the
+/// static uLink.Network in one process). Keeps the RPCs that arrive.
+/// </summary>
+internal abstract class WireEnd : IDisposable
+{
+	static readonly Type s_Link = typeof(uLink.Network).Assembly.GetType("uLink.Link");
+	static readonly MethodInfo s_Read = typeof(uLink.BitStream).GetMethod("ReadValue", TestHarness.Any);
+	protected TcpClient m_Tcp;
+	public readonly System.Collections.Concurrent.ConcurrentQueue<(string name, object[] args)> m_RPCs = new System.Collections.Concurrent.ConcurrentQueue<(string, object[])>();
+	public volatile bool m_Closed;
+
+	/// <summary>On a thread of its own: connect(), then read frames until the connection closes.</summary>
+	protected void Read(Action connect)
+	{
+		new System.Threading.Thread(() =>
+		{
+			try
+			{
+				connect();
+				System.IO.BinaryReader r = new System.IO.BinaryReader(m_Tcp.GetStream());
+				while (true)
+				{
+					System.IO.BinaryReader f = new System.IO.BinaryReader(new System.IO.MemoryStream(r.ReadBytes(r.ReadInt32())));
+					List<object> v = new List<object>();
+					while (f.BaseStream.Position < f.BaseStream.Length) v.Add(s_Read.Invoke(null, new object[] { f }));
+					if ((int)v[0] == 2) m_RPCs.Enqueue(((string)v[5], (object[])v[6]));
+				}
+			}
+			catch (Exception) { m_Closed = true; }
+		}) { IsBackground = true }.Start();
+	}
+
+	public object[] Got(string name) { foreach (var rpc in m_RPCs) if (rpc.name == name) return rpc.args; return null; }
+
+	protected void Send(params object[] values)
+	{
+		byte[] frame = (byte[])s_Link.GetMethod("Frame").Invoke(null, new object[] { values });
+		lock (this)
+		{
+			NetworkStream s = m_Tcp.GetStream();
+			s.Write(BitConverter.GetBytes(frame.Length), 0, 4);
+			s.Write(frame, 0, frame.Length);
+		}
+	}
+
+	public virtual void Dispose() { if (m_Tcp != null) m_Tcp.Close(); }
+}
