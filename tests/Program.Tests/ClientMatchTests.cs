@@ -65,11 +65,7 @@ public class ClientMatchTests : IDisposable
 	{
 		ForgetEndGamesAPI();
 		int lobbyPort = FreePort();
-		ClientMatchTestLobby lobby = m_Lobby = new GameObject("Lobby").AddComponent<ClientMatchTestLobby>();
-		lobby.gameObject.AddComponent<uLinkNetworkP2P>();
-		lobby.m_Settings = lobby.gameObject.AddComponent<NetworkLobbySettings>();
-		UnityEngine.Object.DontDestroyOnLoad(lobby.gameObject); // another program: the zone load must not unload it
-		lobby.Listen(lobbyPort);
+		ClientMatchTestLobby lobby = m_Lobby = ULinkTestLobby.Open<ClientMatchTestLobby>(lobbyPort);
 		EngineDriver.BuildScene(gos =>
 		{
 			EndGamesAPI api = gos[0].GetComponent<EndGamesAPI>();

@@ -83,11 +83,7 @@ public class ServerJobsTests : IDisposable
 	{
 		int lobbyPort = FreePort(), port = gamePort = FreePort();
 		File.WriteAllLines(Path.Combine(m_Dir, "serverconfig.txt"), new[] { "Lobby=" + useLobby.ToString().ToLower(), "LobbyIP=127.0.0.1", "LobbyPort=" + lobbyPort, "ApiHost=" + m_Api.Url, "Watchdog=false", "UseULinkFrameRateFix=false" });
-		ServerJobsTestLobby lobby = m_Lobby = new GameObject("Lobby").AddComponent<ServerJobsTestLobby>();
-		lobby.gameObject.AddComponent<uLinkNetworkP2P>();
-		lobby.m_Settings = lobby.gameObject.AddComponent<NetworkLobbySettings>();
-		UnityEngine.Object.DontDestroyOnLoad(lobby.gameObject); // the lobby is another program: the zone load must not unload it
-		lobby.Listen(lobbyPort);
+		ServerJobsTestLobby lobby = m_Lobby = ULinkTestLobby.Open<ServerJobsTestLobby>(lobbyPort);
 
 		ForgetEndGamesAPI();
 		typeof(MetricsAPI).GetField("s_Init", Any).SetValue(null, false);

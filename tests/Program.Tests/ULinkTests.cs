@@ -20,6 +20,17 @@ public class ULinkTestLobby : NetworkLobbyPeer
 		return base.ConnectToLobby() && ConnectAsClient(m_Host, m_Port);
 	}
 	public void Connect(string host, int port) { m_Host = host; m_Port = port; ConnectToLobby(); }
+
+	/// <summary>Another program's lobby, listening on the port, with its settings; the other program's zone loads must not unload it.</summary>
+	public static T Open<T>(int port) where T : ULinkTestLobby
+	{
+		T lobby = new GameObject("Lobby").AddComponent<T>();
+		lobby.gameObject.AddComponent<uLinkNetworkP2P>();
+		lobby.m_Settings = lobby.gameObject.AddComponent<NetworkLobbySettings>();
+		UnityEngine.Object.DontDestroyOnLoad(lobby.gameObject);
+		lobby.Listen(port);
+		return lobby;
+	}
 }
 
 [Collection("Engine")]
