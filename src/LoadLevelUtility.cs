@@ -22,10 +22,4 @@ public static class LoadLevelUtility
 		s_LoadFrame = Time.frameCount;
 		Application.LoadLevel(levelName);
 	}
-
-	public static void LoadLevel(int levelIndex)
-	{
-		s_LoadFrame = Time.frameCount;
-		Application.LoadLevel(levelIndex);
-	}
 }

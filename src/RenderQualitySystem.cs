@@ -6,8 +6,6 @@ public class RenderQualitySystem
 {
 	public enum RenderQuality
 	{
-		LOW = 0,
-		MEDIUM = 1,
-		HIGH = 2
+		LOW = 0
 	}
 }

@@ -7,9 +7,7 @@ namespace SteamworksAPI {
     /// </summary>
     public class Utils {
         public enum ImageSize {
-            SMALL,
-            MEDIUM,
-            LARGE
+            MEDIUM
         }
 
         /// <summary>
