@@ -1278,13 +1278,13 @@ public class QuavaVoAPIModels
 		public bool ForgeLoadouts;
 		public PlatformExtraInfo.Platform Platform = PlatformExtraInfo.Platform.UNKNOWN;
 
+		public LoadAccountFlags() {}
+
 		/// <summary>
 		/// loadAll turns on Options, Masteries, Appointments, RecentRequests and StreamLockouts.
 		/// ForgeLoadouts is on only when loadForgeLoadouts is also true. Disciplines is never set
 		/// here and stays false unless set by hand.
 		/// </summary>
-		public LoadAccountFlags() {}
-
 		public LoadAccountFlags( bool loadAll, bool loadForgeLoadouts = false )
 		{
 			if( loadAll ) {
