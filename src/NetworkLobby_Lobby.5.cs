@@ -742,7 +742,7 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
 		RPCtoPeer("BeginMatch", info.sender, activeServer.ZoneName, activeServer.IP, activeServer.Port, activeServer.Room.MatchType);
 	}
 
-	// The client's admin kick (and its ban, after the web API logged it), for a developer or admin as /kickbyid is.
+	// The client's admin kick (and its ban, after the web API logged it), for a developer or admin as the chat menu's admin panel is.
 	[RPC]
 	private void KickByEndAccountID(long endAccountID, NetworkP2PMessageInfo info)
 	{
