@@ -152,7 +152,7 @@ public class MissionManager : MonoBehaviour {
 		Messenger.AddListener(gameObject, "DrameLor:UserInfoRefreshed", new Callback(OnUserInfoRefreshed));
 	}
 
-	private void OnDisabled()
+	private void OnDisable()
 	{
 		Messenger.RemoveListener(gameObject, MsgKeys.MissionAvailable, new Callback(RefreshControls));
 

@@ -366,7 +366,7 @@ public class QuavaVoStartup : MonoBehaviour
 		Messenger<string>.AddListener(gameObject, "DrameLor:CreateAccountError", OnCreateAccountError);
 	}
 	
-	private void OnDisabled()
+	private void OnDisable()
 	{
 		Messenger.RemoveListener(gameObject, "NewsPanelLoaded", OnNewsPanelLoaded);
 		Messenger<string>.RemoveListener(gameObject, "PreSceneLoad", OnPreSceneLoad);
