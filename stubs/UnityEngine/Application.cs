@@ -14,7 +14,6 @@ namespace UnityEngine
 		static double s_realOffset;
 		public static float deltaTime { get; internal set; }
 		public static float unscaledDeltaTime { get; internal set; }
-		public static float smoothDeltaTime { get { return deltaTime; } }
 		public static float time { get; internal set; }
 		public static float unscaledTime { get; internal set; }
 		public static float timeSinceLevelLoad { get; internal set; }
@@ -60,21 +59,14 @@ namespace UnityEngine
 		public static bool isEditor { get { return false; } }
 		public static bool isPlaying { get { return true; } }
 		public static bool isWebPlayer { get { return false; } }
-		public static bool isMobilePlatform { get { return false; } }
 		public static bool webSecurityEnabled { get { return false; } }
 		public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
-		public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
-		public static string version { get; set; } = "1.0";
-		public static string unityVersion { get { return "5.1.0f3"; } }
 		public static int targetFrameRate { get; set; } = -1;
-		public static bool runInBackground { get; set; }
 		public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
 		/// <summary>The game's data folder: $UNITY_DATA_PATH, else a "Data" folder beside the program.</summary>
 		public static string dataPath { get { string p = Environment.GetEnvironmentVariable("UNITY_DATA_PATH"); return string.IsNullOrEmpty(p) ? Path.Combine(AppContext.BaseDirectory, "Data") : p; } }
 		/// <summary>Where PlayerPrefs and saved files live: $UNITY_PERSISTENT_DATA_PATH, else a folder under the user's data folder.</summary>
 		public static string persistentDataPath { get { return Folder("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ProgramPlayer")); } }
-		public static string temporaryCachePath { get { return Path.GetTempPath(); } }
-		public static string streamingAssetsPath { get { return Path.Combine(dataPath, "StreamingAssets"); } }
 		static string Folder(string env, string fallback)
 		{
 			string p = Environment.GetEnvironmentVariable(env);
@@ -85,27 +77,20 @@ namespace UnityEngine
 
 		public static string loadedLevelName { get { return s_levelName; } }
 		public static int loadedLevel { get { return s_level; } }
-		public static int levelCount { get { return EngineDriver.Levels.Count; } }
 		public static bool isLoadingLevel { get; internal set; }
 		public static void LoadLevel(string name) { EngineDriver.QueueLoad(name, -1, false, null); }
 		public static void LoadLevel(int index) { EngineDriver.QueueLoad(null, index, false, null); }
 		public static void LoadLevelAdditive(string name) { EngineDriver.QueueLoad(name, -1, true, null); }
-		public static void LoadLevelAdditive(int index) { EngineDriver.QueueLoad(null, index, true, null); }
 		public static AsyncOperation LoadLevelAsync(string name) { AsyncOperation op = new AsyncOperation(); EngineDriver.QueueLoad(name, -1, false, op); return op; }
-		public static AsyncOperation LoadLevelAsync(int index) { AsyncOperation op = new AsyncOperation(); EngineDriver.QueueLoad(null, index, false, op); return op; }
 		public static AsyncOperation LoadLevelAdditiveAsync(string name) { AsyncOperation op = new AsyncOperation(); EngineDriver.QueueLoad(name, -1, true, op); return op; }
-		public static AsyncOperation LoadLevelAdditiveAsync(int index) { AsyncOperation op = new AsyncOperation(); EngineDriver.QueueLoad(null, index, true, op); return op; }
 		public static bool CanStreamedLevelBeLoaded(string name) { return true; }
-		public static bool CanStreamedLevelBeLoaded(int index) { return true; }
 		public static float GetStreamProgressForLevel(string name) { return 1f; }
-		public static float GetStreamProgressForLevel(int index) { return 1f; }
 
 		public static void Quit() { s_quit = true; }
 		public static void CaptureScreenshot(string filename) { }
 		public static void CaptureScreenshot(string filename, int superSize) { }
 		public static void OpenURL(string url) { Debug.Log("OpenURL: " + url); }
 		public static void ExternalCall(string functionName, params object[] args) { }
-		public static void ExternalEval(string script) { }
 
 		internal static void Log(string condition, string stackTrace, LogType type) { logMessageReceived?.Invoke(condition, stackTrace, type); }
 		internal static void ResetState() { s_quit = false; s_levelName = ""; s_level = 0; targetFrameRate = -1; }
@@ -114,21 +99,12 @@ namespace UnityEngine
 	public sealed partial class Debug
 	{
 		public static bool isDebugBuild { get; set; } = true;
-		public static bool developerConsoleVisible { get; set; }
 		public static void Log(object message) { Write(LogType.Log, message); }
-		public static void Log(object message, Object context) { Write(LogType.Log, message); }
 		public static void LogWarning(object message) { Write(LogType.Warning, message); }
-		public static void LogWarning(object message, Object context) { Write(LogType.Warning, message); }
 		public static void LogError(object message) { Write(LogType.Error, message); }
 		public static void LogError(object message, Object context) { Write(LogType.Error, message); }
 		public static void LogException(Exception exception) { Write(LogType.Exception, exception); }
 		public static void LogException(Exception exception, Object context) { Write(LogType.Exception, exception); }
-		public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args)); }
-		public static void LogWarningFormat(string format, params object[] args) { Write(LogType.Warning, string.Format(format, args)); }
-		public static void LogErrorFormat(string format, params object[] args) { Write(LogType.Error, string.Format(format, args)); }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color = default(Color), float duration = 0f, bool depthTest = true) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color = default(Color), float duration = 0f, bool depthTest = true) { }
-		public static void Break() { }
 
 		static readonly object s_lock = new object();
 		static void Write(LogType type, object message)
@@ -164,19 +140,13 @@ namespace UnityEngine
 		}
 		static void Set(string key, object value) { lock (s_sync) { Prefs[key] = JsonSerializer.SerializeToElement(value); Save(); } }
 		public static void SetInt(string key, int value) { Set(key, value); }
-		public static void SetFloat(string key, float value) { Set(key, value); }
 		public static void SetString(string key, string value) { Set(key, value); }
 		public static int GetInt(string key) { return GetInt(key, 0); }
 		public static int GetInt(string key, int defaultValue) { return Prefs.TryGetValue(key, out JsonElement e) && e.ValueKind == JsonValueKind.Number && e.TryGetInt32(out int v) ? v : defaultValue; }
-		public static float GetFloat(string key) { return GetFloat(key, 0f); }
-		public static float GetFloat(string key, float defaultValue) { return Prefs.TryGetValue(key, out JsonElement e) && e.ValueKind == JsonValueKind.Number ? e.GetSingle() : defaultValue; }
 		public static string GetString(string key) { return GetString(key, ""); }
 		public static string GetString(string key, string defaultValue) { return Prefs.TryGetValue(key, out JsonElement e) && e.ValueKind == JsonValueKind.String ? e.GetString() : defaultValue; }
 		public static bool HasKey(string key) { return Prefs.ContainsKey(key); }
 		public static void DeleteKey(string key) { Prefs.Remove(key); Save(); }
-		public static void DeleteAll() { Prefs.Clear(); Save(); }
 		public static void Save() { lock (s_sync) File.WriteAllText(FilePath, JsonSerializer.Serialize(Prefs)); }
-		/// <summary>For tests: forget the cached values (the file is read again on next use).</summary>
-		internal static void Reload() { s_prefs = null; }
 	}
 }

@@ -30,15 +30,6 @@ namespace UnityEngine
 
 		internal static void Register(GameObject go) { s_objects.Add(go); }
 		internal static GameObject[] AllObjects() { return s_objects.ToArray(); }
-		internal static Type FindType(string name)
-		{
-			foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
-			{
-				Type t = a.GetType(name);
-				if (t != null) return t;
-			}
-			return null;
-		}
 
 		/// <summary>Loads a scene as Unity does: every object and component exists (and `setup` has set their fields, as the
 		/// inspector would) before any Awake/OnEnable runs; then each active object is woken in order.</summary>

@@ -33,10 +33,7 @@ namespace UnityEngine
 		public GameObject gameObject { get { return this; } }
 		public string tag { get; set; } = "Untagged";
 		public int layer { get; set; }
-		public bool isStatic { get; set; }
-		public bool CompareTag(string tag) { return this.tag == tag; }
 		public bool activeSelf { get { return m_activeSelf; } }
-		public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
 		public bool activeInHierarchy
 		{
 			get
@@ -96,32 +93,17 @@ namespace UnityEngine
 			AttachComponent(c);
 			return c;
 		}
-		public Component AddComponent(string className) { return AddComponent(EngineDriver.FindType(className)); }
 
 		public T GetComponent<T>() { foreach (Component c in m_components) if (c is T t && Alive(c)) return t; return default(T); }
 		public Component GetComponent(Type type) { foreach (Component c in m_components) if (type.IsInstanceOfType(c) && Alive(c)) return c; return null; }
 		public Component GetComponent(string type) { foreach (Component c in m_components) if (c.GetType().Name == type && Alive(c)) return c; return null; }
 		public T[] GetComponents<T>() { return Collect<T>(this, false, false, true).ToArray(); }
-		public Component[] GetComponents(Type type) { return Collect<Component>(this, false, false, true, type).ToArray(); }
 		public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
 		public T GetComponentInChildren<T>(bool includeInactive) { List<T> l = Collect<T>(this, true, includeInactive, false); return l.Count > 0 ? l[0] : default(T); }
 		public Component GetComponentInChildren(Type type) { List<Component> l = Collect<Component>(this, true, false, false, type); return l.Count > 0 ? l[0] : null; }
 		public T[] GetComponentsInChildren<T>() { return Collect<T>(this, true, false, true).ToArray(); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return Collect<T>(this, true, includeInactive, true).ToArray(); }
-		public Component[] GetComponentsInChildren(Type type) { return Collect<Component>(this, true, false, true, type).ToArray(); }
 		public Component[] GetComponentsInChildren(Type type, bool includeInactive) { return Collect<Component>(this, true, includeInactive, true, type).ToArray(); }
-		public T GetComponentInParent<T>()
-		{
-			for (Transform t = m_transform; t != null; t = t.m_parent)
-				if (t.gameObject.activeInHierarchy) { T c = t.gameObject.GetComponent<T>(); if (c != null) return c; }
-			return default(T);
-		}
-		public Component GetComponentInParent(Type type)
-		{
-			for (Transform t = m_transform; t != null; t = t.m_parent)
-				if (t.gameObject.activeInHierarchy) { Component c = t.gameObject.GetComponent(type); if (c != null) return c; }
-			return null;
-		}
 
 		static List<T> Collect<T>(GameObject go, bool children, bool includeInactive, bool all, Type type = null, List<T> into = null)
 		{
@@ -144,20 +126,12 @@ namespace UnityEngine
 
 		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
 		public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
 		public void SendMessage(string methodName, object value, SendMessageOptions options)
 		{
 			if (!Send(methodName, value) && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
 		}
-		public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			bool any = false;
-			for (Transform t = m_transform; t != null; t = t.m_parent) any |= t.gameObject.Send(methodName, value);
-			if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessage " + methodName + " has no receiver!");
-		}
 		public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void BroadcastMessage(string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
 		public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
 		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
 		{
@@ -204,10 +178,7 @@ namespace UnityEngine
 			foreach (GameObject go in EngineDriver.AllObjects()) if (go.activeInHierarchy && go.tag == tag) l.Add(go);
 			return l.ToArray();
 		}
-		public static GameObject CreatePrimitive(PrimitiveType type) { return new GameObject(type.ToString()); }
 	}
 
 	public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
-	public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
-	[Flags] public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
 }

@@ -9,7 +9,6 @@ namespace UnityEngine
 		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
 		public Vector2 deltaPosition { get; set; }
-		public float deltaTime { get; set; }
 		public int tapCount { get; set; }
 		public TouchPhase phase { get; set; }
 	}
@@ -27,17 +26,10 @@ namespace UnityEngine
 		public static readonly List<Touch> Touches = new List<Touch>();
 
 		public static Vector3 mousePosition { get; set; }
-		public static Vector2 mouseScrollDelta { get; set; }
 		public static bool multiTouchEnabled { get; set; } = true;
-		public static bool anyKey { get { return KeysHeld.Count > 0 || ButtonsHeld.Count > 0; } }
-		public static bool anyKeyDown { get { return KeysDown.Count > 0 || ButtonsDown.Count > 0; } }
 		public static string inputString { get; set; } = "";
-		public static Vector3 acceleration { get; set; }
-		public static bool mousePresent { get { return true; } }
-		public static bool touchSupported { get { return false; } }
 		public static int touchCount { get { return Touches.Count; } }
 		public static Touch GetTouch(int index) { return Touches[index]; }
-		public static Touch[] touches { get { return Touches.ToArray(); } }
 
 		public static bool GetKey(KeyCode key) { return KeysHeld.Contains(key); }
 		public static bool GetKeyDown(KeyCode key) { return KeysDown.Contains(key); }
@@ -50,11 +42,9 @@ namespace UnityEngine
 		public static bool GetButtonUp(string buttonName) { return ButtonsUp.Contains(buttonName); }
 		public static bool GetMouseButton(int button) { return KeysHeld.Contains(KeyCode.Mouse0 + button); }
 		public static bool GetMouseButtonDown(int button) { return KeysDown.Contains(KeyCode.Mouse0 + button); }
-		public static bool GetMouseButtonUp(int button) { return KeysUp.Contains(KeyCode.Mouse0 + button); }
 		public static float GetAxis(string axisName) { float v; return Axes.TryGetValue(axisName, out v) ? v : 0f; }
 		public static float GetAxisRaw(string axisName) { return GetAxis(axisName); }
 		public static string[] GetJoystickNames() { return new string[0]; }
-		public static void ResetInputAxes() { Axes.Clear(); }
 
 		// A key or button goes down (or up) for one frame, as in Unity; held ones stay until the host or tests lift them.
 		internal static void EndFrame() { KeysDown.Clear(); KeysUp.Clear(); ButtonsDown.Clear(); ButtonsUp.Clear(); inputString = ""; }

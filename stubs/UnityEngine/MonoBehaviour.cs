@@ -10,8 +10,6 @@ namespace UnityEngine
 	public partial class MonoBehaviour : Behaviour
 	{
 		internal bool m_awoken, m_started, m_onEnabled;
-		public bool useGUILayout { get; set; } = true;
-		public static void print(object message) { Debug.Log(message); }
 
 		static readonly Dictionary<(Type, string, bool), MethodInfo> s_methods = new Dictionary<(Type, string, bool), MethodInfo>();
 		// The most derived method of that name, private ones included. Messages the engine sends take no parameter
@@ -57,7 +55,6 @@ namespace UnityEngine
 		internal void CallDisable() { if (!m_onEnabled) return; m_onEnabled = false; CallMessage("OnDisable", null, false); }
 
 		public Coroutine StartCoroutine(IEnumerator routine) { return StartCoroutine(routine, null); }
-		public Coroutine StartCoroutine_Auto(IEnumerator routine) { return StartCoroutine(routine, null); }
 		public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
 		public Coroutine StartCoroutine(string methodName, object value)
 		{
@@ -80,15 +77,12 @@ namespace UnityEngine
 			return c;
 		}
 		public void StopCoroutine(string methodName) { foreach (Coroutine c in EngineDriver.s_coroutines) if (c.m_owner == this && c.m_name == methodName) c.m_done = true; }
-		public void StopCoroutine(IEnumerator routine) { foreach (Coroutine c in EngineDriver.s_coroutines) if (c.m_owner == this && c.m_routine == routine) c.m_done = true; }
-		public void StopCoroutine(Coroutine routine) { if (routine != null) routine.m_done = true; }
 		public void StopAllCoroutines() { foreach (Coroutine c in EngineDriver.s_coroutines) if (c.m_owner == this) c.m_done = true; }
 
 		public void Invoke(string methodName, float time) { EngineDriver.s_invokes.Add(new EngineDriver.InvokeEntry { m_owner = this, m_name = methodName, m_time = Time.time + time, m_rate = -1f }); }
 		public void InvokeRepeating(string methodName, float time, float repeatRate) { EngineDriver.s_invokes.Add(new EngineDriver.InvokeEntry { m_owner = this, m_name = methodName, m_time = Time.time + time, m_rate = repeatRate }); }
 		public void CancelInvoke() { EngineDriver.s_invokes.RemoveAll(i => i.m_owner == this); }
 		public void CancelInvoke(string methodName) { EngineDriver.s_invokes.RemoveAll(i => i.m_owner == this && i.m_name == methodName); }
-		public bool IsInvoking() { return EngineDriver.s_invokes.Exists(i => i.m_owner == this); }
 		public bool IsInvoking(string methodName) { return EngineDriver.s_invokes.Exists(i => i.m_owner == this && i.m_name == methodName); }
 	}
 
@@ -106,7 +100,6 @@ namespace UnityEngine
 		public WaitForSeconds(float seconds) { m_Seconds = seconds; }
 	}
 	public sealed partial class WaitForEndOfFrame : YieldInstruction { }
-	public sealed partial class WaitForFixedUpdate : YieldInstruction { }
 
 	public sealed partial class Coroutine : YieldInstruction
 	{
@@ -156,7 +149,5 @@ namespace UnityEngine
 		internal bool m_isDone;
 		public bool isDone { get { return m_isDone; } }
 		public float progress { get { return m_isDone ? 1f : 0f; } }
-		public int priority { get; set; }
-		public bool allowSceneActivation { get; set; } = true;
 	}
 }

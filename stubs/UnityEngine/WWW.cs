@@ -21,7 +21,6 @@ namespace UnityEngine
 
 		public WWW(string url) : this(url, null, null) { }
 		public WWW(string url, WWWForm form) : this(url, form.data, form.headers) { }
-		public WWW(string url, byte[] postData) : this(url, postData, null) { }
 		public WWW(string url, byte[] postData, Dictionary<string, string> headers)
 		{
 			this.url = url;
@@ -69,34 +68,15 @@ namespace UnityEngine
 		public string url { get; private set; }
 		public bool isDone { get { return m_task.IsCompleted; } }
 		public float progress { get { return isDone ? 1f : 0f; } }
-		public float uploadProgress { get { return isDone ? 1f : 0f; } }
-		public int bytesDownloaded { get { return isDone ? m_bytes.Length : 0; } }
 		public ThreadPriority threadPriority { get; set; } = ThreadPriority.Normal;
 		public string error { get { return isDone ? m_error : null; } }
 		public byte[] bytes { get { Wait(); return m_bytes; } }
-		public string text
-		{
-			get
-			{
-				Wait();
-				string s = Encoding.UTF8.GetString(m_bytes);
-				return s.Length > 0 && s[0] == '\uFEFF' ? s.Substring(1) : s;
-			}
-		}
 		public Dictionary<string, string> responseHeaders { get { return isDone ? m_headers : new Dictionary<string, string>(); } }
 		public AssetBundle assetBundle { get { Wait(); return m_bundle ?? (m_bundle = m_error == null ? new AssetBundle() : null); } }
-		public Texture2D texture { get { Wait(); Texture2D t = new Texture2D(2, 2); t.LoadImage(m_bytes); return t; } }
-		public void LoadImageIntoTexture(Texture2D tex) { Wait(); tex.LoadImage(m_bytes); }
 		public void Dispose() { }
 
-		public static WWW LoadFromCacheOrDownload(string url, int version) { return new WWW(url); }
-		public static WWW LoadFromCacheOrDownload(string url, int version, uint crc) { return new WWW(url); }
 		public static WWW LoadFromCacheOrDownload(string url, Hash128 hash) { return new WWW(url); }
-		public static WWW LoadFromCacheOrDownload(string url, Hash128 hash, uint crc) { return new WWW(url); }
 		public static string EscapeURL(string s) { return WebUtility.UrlEncode(s); }
-		public static string EscapeURL(string s, Encoding e) { return WebUtility.UrlEncode(s); }
-		public static string UnEscapeURL(string s) { return WebUtility.UrlDecode(s); }
-		public static string UnEscapeURL(string s, Encoding e) { return WebUtility.UrlDecode(s); }
 	}
 
 	public sealed partial class WWWForm
@@ -107,14 +87,6 @@ namespace UnityEngine
 
 		public void AddField(string fieldName, string value) { AddField(fieldName, value, Encoding.UTF8); }
 		public void AddField(string fieldName, string value, Encoding e) { m_fields.Add((fieldName, e.GetBytes(value ?? ""), null, null)); }
-		public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
-		public void AddBinaryData(string fieldName, byte[] contents) { AddBinaryData(fieldName, contents, null, null); }
-		public void AddBinaryData(string fieldName, byte[] contents, string fileName) { AddBinaryData(fieldName, contents, fileName, null); }
-		public void AddBinaryData(string fieldName, byte[] contents, string fileName, string mimeType)
-		{
-			m_multipart = true;
-			m_fields.Add((fieldName, contents, fileName ?? fieldName + ".dat", mimeType ?? "application/octet-stream"));
-		}
 		public Dictionary<string, string> headers
 		{
 			get { return new Dictionary<string, string> { { "Content-Type", m_multipart ? "multipart/form-data; boundary=\"" + m_boundary + "\"" : "application/x-www-form-urlencoded" } }; }
@@ -151,14 +123,10 @@ namespace UnityEngine
 	public sealed partial class Security
 	{
 		public static bool PrefetchSocketPolicy(string ip, int atPort) { return true; }
-		public static bool PrefetchSocketPolicy(string ip, int atPort, int timeout) { return true; }
 	}
 	public sealed partial class Caching
 	{
 		public static long maximumAvailableDiskSpace { get; set; } = long.MaxValue;
 		public static bool MarkAsUsed(string url, int version) { return true; }
-		public static bool MarkAsUsed(string url, Hash128 hash) { return true; }
-		public static bool CleanCache() { return true; }
-		public static bool ready { get { return true; } }
 	}
 }

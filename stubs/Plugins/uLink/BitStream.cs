@@ -50,7 +50,6 @@ namespace uLink
 			}
 		}
 
-		public int Length { get { return isWriting ? (int)m_Buffer.Length : m_Read.Length; } }
 
 		public bool isEOF { get { return isWriting || m_Reader.BaseStream.Position >= m_Read.Length; } }
 
@@ -70,7 +69,6 @@ namespace uLink
 			return (T)ConvertTo(ReadValue(m_Reader), typeof(T));
 		}
 
-		public object ReadObject() { return ReadValue(m_Reader); }
 
 		public bool TryRead<T>(out T value)
 		{

@@ -41,7 +41,6 @@ namespace uLink
 		public static NetworkStatus status { get { return s_Status; } }
 		public static NetworkPeerType peerType { get { return s_PeerType; } }
 		public static bool isServer { get { return s_PeerType == NetworkPeerType.Server; } }
-		public static bool isCellServer { get { return false; } }
 		public static bool isServerOrCellServer { get { return isServer; } }
 		public static bool isClient { get { return s_PeerType == NetworkPeerType.Client; } }
 		public static NetworkPlayer player { get { return s_Player; } }
@@ -79,10 +78,6 @@ namespace uLink
 			return NetworkConnectionError.NoError;
 		}
 
-		public static NetworkConnectionError InitializeServer(int maxConnections, int listenPort)
-		{
-			return InitializeServer(maxConnections, listenPort, listenPort, false);
-		}
 
 		/// <summary>A cell server serves behind a cell proxy that this stand-in does not have.</summary>
 		public static NetworkConnectionError InitializeCellServer(int maxConnections, string ip, int port)
@@ -117,10 +112,6 @@ namespace uLink
 			else if (isClient && target == NetworkPlayer.server) Disconnect();
 		}
 
-		public static void CloseConnection(NetworkPlayer target, bool sendDisconnectionNotification, int timeout)
-		{
-			CloseConnection(target, sendDisconnectionNotification);
-		}
 
 		#endregion
 

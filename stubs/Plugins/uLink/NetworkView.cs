@@ -28,7 +28,6 @@ namespace uLink
 			}
 		}
 
-		public bool isMine { get { return owner == Network.player; } }
 
 		public static NetworkView Find(NetworkViewID viewID)
 		{

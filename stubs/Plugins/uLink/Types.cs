@@ -27,8 +27,6 @@ namespace uLink
 		public readonly int id;
 		public NetworkViewID(int id) { this.id = id; }
 		public static readonly NetworkViewID unassigned = new NetworkViewID(0);
-		public bool isMine { get { NetworkView v = NetworkView.Find(this); return v != null && v.isMine; } }
-		public NetworkPlayer owner { get { NetworkView v = NetworkView.Find(this); return v != null ? v.owner : NetworkPlayer.unassigned; } }
 		public bool Equals(NetworkViewID o) { return id == o.id; }
 		public override bool Equals(object o) { return o is NetworkViewID && Equals((NetworkViewID)o); }
 		public override int GetHashCode() { return id; }
@@ -44,8 +42,6 @@ namespace uLink
 		public NetworkPlayer(int id) { this.id = id; }
 		public static readonly NetworkPlayer unassigned = new NetworkPlayer(0);
 		public static readonly NetworkPlayer server = new NetworkPlayer(1);
-		public bool isServer { get { return id == 1; } }
-		public bool isClient { get { return id > 1; } }
 		public bool isConnected { get { return Network.IsConnected(this); } }
 		public string ipAddress { get { IPEndPoint ep = Network.EndPointOf(this); return ep != null ? ep.Address.ToString() : ""; } }
 		public int port { get { IPEndPoint ep = Network.EndPointOf(this); return ep != null ? ep.Port : 0; } }
@@ -101,7 +97,6 @@ namespace uLink
 		public NetworkPlayer sender;
 		public NetworkView networkView;
 		public double rawServerTimestamp;
-		public double timestamp { get { return rawServerTimestamp; } }
 		public NetworkMessageInfo(NetworkPlayer sender, NetworkView view, double time) { this.sender = sender; networkView = view; rawServerTimestamp = time; }
 	}
 
@@ -115,7 +110,6 @@ namespace uLink
 	/// <summary>A game server as a lobby lists it.</summary>
 	public class PlayerServer
 	{
-		public NetworkEndPoint endpoint;
 	}
 
 	public class NetworkConfig
