@@ -47,7 +47,7 @@ namespace UnityEngine
 		public virtual int width { get; set; }
 		public virtual int height { get; set; }
 	}
-	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, DXT1 = 10, DXT5 = 12, RGBA4444 = 13, BGRA32 = 14, PVRTC_RGB2 = 30, PVRTC_RGBA2 = 31, PVRTC_RGB4 = 32, PVRTC_RGBA4 = 33, ETC_RGB4 = 34, ATC_RGB4 = 35, ATC_RGBA8 = 36, ETC2_RGB = 45, ETC2_RGBA8 = 47 }
+	public enum TextureFormat { RGBA32 = 4, DXT1 = 10, DXT5 = 12, PVRTC_RGB4 = 32, PVRTC_RGBA4 = 33, ETC_RGB4 = 34 }
 	public partial class Texture2D : Texture
 	{
 		Color[] m_pixels;
@@ -184,7 +184,7 @@ namespace UnityEngine
 	}
 
 	// ---- animation (legacy) ----
-	public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8, Clamp = 1 }
+	public enum WrapMode { Once = 1 }
 	public sealed partial class AnimationClip : Object
 	{
 		public float length { get; set; }
@@ -252,8 +252,8 @@ namespace UnityEngine
 	}
 
 	// ---- physics ----
-	public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
-	[Flags] public enum RigidbodyConstraints { None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64, FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126 }
+	public enum ForceMode { Force = 0, Impulse = 1 }
+	[Flags] public enum RigidbodyConstraints { FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotation = 112 }
 	public partial class Rigidbody : Component
 	{
 		public Vector3 velocity { get; set; }
@@ -320,7 +320,7 @@ namespace UnityEngine
 	}
 
 	// ---- immediate-mode GUI ----
-	public enum EventType { MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, ScrollWheel = 6, Repaint = 7, Layout = 8, Used = 12, Ignore = 11 }
+	public enum EventType { KeyDown = 4, Repaint = 7, Layout = 8 }
 	public sealed partial class Event
 	{
 		public static Event current { get; set; }
@@ -393,7 +393,7 @@ namespace UnityEngine
 namespace UnityEngine.Cloud.Analytics
 {
 	// Stands in for the Unity Analytics SDK: calls are accepted and nothing is sent.
-	public enum AnalyticsResult { Ok, NotInitialized, AnalyticsDisabled, TooManyItems, SizeLimitReached, TooManyRequests, InvalidData, UnsupportedPlatform }
+	public enum AnalyticsResult { Ok }
 	public static partial class UnityAnalytics
 	{
 		public static AnalyticsResult StartSDK(string appId) { return AnalyticsResult.Ok; }

@@ -6,12 +6,12 @@ using UnityEngine;
 
 namespace uLink
 {
-	public enum NetworkStatus { Disconnected, Connecting, Connected, Disconnecting }
-	public enum NetworkPeerType { Disconnected, Server, Client, CellServer, VersionPending }
-	public enum RPCMode { Server, Others, All, OthersExceptOwner, Owner, AllExceptOwner }
-	public enum PeerMode { Unverified, Verified }
-	public enum NetworkGroup { unassigned = 0 }
-	public enum NetworkDisconnection { Disconnected, LostConnection, Timeout }
+	public enum NetworkStatus { Disconnected, Connecting, Connected }
+	public enum NetworkPeerType { Disconnected, Server, Client }
+	public enum RPCMode { Server, Others, All }
+	public enum PeerMode { Unverified }
+	public enum NetworkGroup { }
+	public enum NetworkDisconnection { Disconnected, LostConnection }
 	public enum NetworkConnectionError
 	{
 		NoError, ConnectionFailed, AlreadyConnectedToServer, AlreadyConnectedToAnotherServer, CreateSocketOrThreadFailure,
