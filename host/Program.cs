@@ -57,9 +57,10 @@ static class HostProgram
 		// It preloads game info, options and the account (the code's REFRESH default loads none of them).
 		// The client and server connect to the lobby on Start (m_AutoConnect; nothing else asks them to).
 		// The first scene has no name here, so ClientStartZone names the start zone a match leaves to (NetworkObject's default).
+		// The menu's daily rewards are the web API stand-in's daily option (190).
 		["client"] = new (string, object)[] { ("m_TestEndAccountIDs", new[] { 1001, 1002, 1003, 1004 }), ("m_AutoConnect", true),
 			("m_GameInfoLoading", "PRELOAD"), ("m_OptionsLoading", "PRELOAD"), ("m_UserLoading", "PRELOAD"),
-			("m_UseZoneOverride", true), ("m_StartZoneOverride", "UI - Main Menu") },
+			("m_UseZoneOverride", true), ("m_StartZoneOverride", "UI - Main Menu"), ("m_DailyRewardOptionID", 190) },
 		// The server gives the web API its settings itself (SetApiHost, as the anonymous account), so EndGamesAPI waits.
 		["server"] = new (string, object)[] { ("m_Agent", "Server"), ("m_WaitForExternalSettings", true), ("m_AutoConnect", true) },
 		// The lobby's SetApiHost (account -1) keeps the account EndGamesAPI.Start loaded: the lobby's own, whose load
