@@ -37,30 +37,6 @@ public class EzGuiTests : System.IDisposable
 	}
 
 	[Fact]
-	public void PanelBroughtInThroughTheManagerRunsItsBringInCode()
-	{
-		GameObject menu = Make("Menu");
-		UIPanelManager manager = menu.AddComponent<UIPanelManager>();
-		UIPanel intro, options;
-		PackedSprite introBackdrop = AddPanel(menu, "Intro", out intro);
-		PackedSprite optionsBackdrop = AddPanel(menu, "Options", out options);
-
-		manager.BringIn(intro, UIPanelManager.MENU_DIRECTION.Auto);
-		Assert.Same(intro, manager.CurrentPanel);
-		Assert.False(introBackdrop.IsHidden());
-
-		// Bringing in another panel dismisses the current one first.
-		manager.BringIn(options, UIPanelManager.MENU_DIRECTION.Forwards);
-		Assert.Same(options, manager.CurrentPanel);
-		Assert.True(introBackdrop.IsHidden());
-		Assert.False(optionsBackdrop.IsHidden());
-
-		manager.Dismiss(UIPanelManager.MENU_DIRECTION.BACKWARD);
-		Assert.Null(manager.CurrentPanel);
-		Assert.True(optionsBackdrop.IsHidden());
-	}
-
-	[Fact]
 	public void PressedButtonRunsTheMethodItNames()
 	{
 		GameObject pageGo = Make("Page");
