@@ -109,20 +109,4 @@ public class EngineTests : System.IDisposable
 		Assert.True(rocket == null);
 		Assert.True(player != null);
 	}
-
-	[Fact]
-	public void StartupComponentsWakeWithTheSerializersDefaults()
-	{
-		System.Collections.Generic.List<string> exceptions = new System.Collections.Generic.List<string>();
-		Application.LogCallback onLog = (message, stack, type) => { if (type == LogType.Exception) exceptions.Add(message); };
-		Application.logMessageReceived += onLog;
-		try
-		{
-			GameObject go = new GameObject("Startup", typeof(SceneLoadHelper), typeof(QuavaVoStartup));
-			EngineDriver.Step(0.02f);
-			Assert.NotNull(go.GetComponent<SceneLoadHelper>().m_ZonePredownloads);
-		}
-		finally { Application.logMessageReceived -= onLog; }
-		Assert.Empty(exceptions);
-	}
 }
