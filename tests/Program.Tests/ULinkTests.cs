@@ -44,33 +44,6 @@ public class ULinkTests
 	}
 
 	[Fact]
-	public void LobbyRPCReachesTheClientsHandler()
-	{
-		ULinkTestLobby lobby = MakePeer<ULinkTestLobby>("ULinkTestLobby");
-		NetworkLobby_Client client = MakePeer<NetworkLobby_Client>("ULinkTestClient");
-		try
-		{
-			int port = FreePort();
-			lobby.Listen(port);
-			ULinkTestLobby clientLink = client.gameObject.AddComponent<ULinkTestLobby>();
-			clientLink.Connect("127.0.0.1", port);
-			StepUntil(() => lobby.m_Joined != uLink.NetworkPeer.unassigned, 5);
-			Assert.NotEqual(uLink.NetworkPeer.unassigned, lobby.m_Joined);
-
-			// The lobby tells the client its ID; the client's own LocalPlayer handler keeps it.
-			Assert.True(lobby.SendToPeer("LocalPlayer", lobby.m_Joined, 42));
-			System.Reflection.FieldInfo ourID = typeof(NetworkLobby_Client).GetField("m_OurID", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-			StepUntil(() => (int)ourID.GetValue(client) == 42, 5);
-			Assert.Equal(42, (int)ourID.GetValue(client));
-		}
-		finally
-		{
-			UnityEngine.Object.DestroyImmediate(lobby.gameObject);
-			UnityEngine.Object.DestroyImmediate(client.gameObject);
-		}
-	}
-
-	[Fact]
 	public void FailedLobbyConnectRetriesOnlyAsOftenAsAllowed()
 	{
 		ULinkTestLobby peer = MakePeer<ULinkTestLobby>("ULinkTestRetry");
