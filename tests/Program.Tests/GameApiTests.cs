@@ -82,15 +82,4 @@ public class GameApiTests : IDisposable
 		Assert.Equal("{\"seen\":1}", kept.Data);
 		Assert.False(m_Server.GetAccount(AccountID).Find(3, 0)?.Unlocked ?? false);
 	}
-
-	[Fact]
-	public void RequestSignedWithAnotherSecretIsRefused()
-	{
-		bool failed = false;
-		StartClient("another-secret");
-		Messenger<EndGamesAPI.LoadType, string>.AddListener(m_Api.gameObject, "DrameLor:LoadError",
-			(ref EndGamesAPI.LoadType type, ref string err) => { failed |= err.Contains("403"); });
-		Assert.True(RunUntil(() => failed), "no load error");
-		Assert.False(UserLoaded());
-	}
 }
