@@ -1198,7 +1198,7 @@ public class NetworkLobby_Client : NetworkLobbyPeer
 		Utilities.LogDate("Received 'Muted' From Lobby");
 		if (!string.IsNullOrEmpty(message))
 		{
-			DialogOK( LocalizationManager.Translate("Error_Youraccountiscurrentlymutedbecause", message), string.Empty, string.Empty );
+			DialogOK( LocalizationManager.Translate("Error_Youraccountiscurrentlymutedbecause", null, message), string.Empty, string.Empty );
 		}
 		else
 		{
@@ -1318,16 +1318,16 @@ public class NetworkLobby_Client : NetworkLobbyPeer
 		case NetworkLobbyBase.PartyInviteErrors.PARTY_FULL: customMessage = LocalizationManager.Translate("TeamingMatches_Theteamisalreadyfull"); break;
 		case NetworkLobbyBase.PartyInviteErrors.STILL_IN_MATCH: customMessage = LocalizationManager.Translate("TeamingMatches_Youstillhaveamatchpending"); break;
 		case NetworkLobbyBase.PartyInviteErrors.INVALID_SESSION: customMessage = LocalizationManager.Translate("Error_Thereisaproblemwithyoursession"); break;
-		case NetworkLobbyBase.PartyInviteErrors.INVITEE_NOT_ONLINE: customMessage = LocalizationManager.Translate("TeamingMatches_Playerisunavailabletojoin", playerName); break;
-		case NetworkLobbyBase.PartyInviteErrors.INVITEE_IN_MATCH: customMessage = LocalizationManager.Translate("TeamingMatches_Playerstillhasamatchpending", playerName); break;
-		case NetworkLobbyBase.PartyInviteErrors.INVITEE_TIMED_OUT_RESPONSE: customMessage = LocalizationManager.Translate("TeamingMatches_Playerdeclinedyourinvitation", playerName); break;
-		case NetworkLobbyBase.PartyInviteErrors.INVITEE_DECLINED: customMessage = LocalizationManager.Translate("TeamingMatches_Playerdeclinedyourinvitation", playerName); break;
-		case NetworkLobbyBase.PartyInviteErrors.INVITEE_ALREADY_IN_TEAM: customMessage = LocalizationManager.Translate("TeamingMatches_Playerisalreadyinateam", playerName); break;
+		case NetworkLobbyBase.PartyInviteErrors.INVITEE_NOT_ONLINE: customMessage = LocalizationManager.Translate("TeamingMatches_Playerisunavailabletojoin", null, playerName); break;
+		case NetworkLobbyBase.PartyInviteErrors.INVITEE_IN_MATCH: customMessage = LocalizationManager.Translate("TeamingMatches_Playerstillhasamatchpending", null, playerName); break;
+		case NetworkLobbyBase.PartyInviteErrors.INVITEE_TIMED_OUT_RESPONSE: customMessage = LocalizationManager.Translate("TeamingMatches_Playerdeclinedyourinvitation", null, playerName); break;
+		case NetworkLobbyBase.PartyInviteErrors.INVITEE_DECLINED: customMessage = LocalizationManager.Translate("TeamingMatches_Playerdeclinedyourinvitation", null, playerName); break;
+		case NetworkLobbyBase.PartyInviteErrors.INVITEE_ALREADY_IN_TEAM: customMessage = LocalizationManager.Translate("TeamingMatches_Playerisalreadyinateam", null, playerName); break;
 		case NetworkLobbyBase.PartyInviteErrors.ALREADY_IN_TEAM: customMessage = LocalizationManager.Translate("TeamingMatches_Youarealreadyinateam"); break;
-		case NetworkLobbyBase.PartyInviteErrors.INVITEE_INVALID_SESSION: customMessage = LocalizationManager.Translate("TeamingMatches_Therewasaprobleminviting", playerName); break;
-		case NetworkLobbyBase.PartyInviteErrors.INVITER_IN_MATCH: customMessage = LocalizationManager.Translate("TeamingMatches_Playerstillhasamatchpending", playerName); break;
+		case NetworkLobbyBase.PartyInviteErrors.INVITEE_INVALID_SESSION: customMessage = LocalizationManager.Translate("TeamingMatches_Therewasaprobleminviting", null, playerName); break;
+		case NetworkLobbyBase.PartyInviteErrors.INVITER_IN_MATCH: customMessage = LocalizationManager.Translate("TeamingMatches_Playerstillhasamatchpending", null, playerName); break;
 		case NetworkLobbyBase.PartyInviteErrors.INVITEE_IS_SELF: customMessage = LocalizationManager.Translate("TeamingMatches_Youcantinviteyourselftoateam"); break;
-		case NetworkLobbyBase.PartyInviteErrors.INVITER_NOT_ONLINE: customMessage = LocalizationManager.Translate("TeamingMatches_Playerisunavailabletojoin", playerName); break;
+		case NetworkLobbyBase.PartyInviteErrors.INVITER_NOT_ONLINE: customMessage = LocalizationManager.Translate("TeamingMatches_Playerisunavailabletojoin", null, playerName); break;
 		}
 
 		// Only display a message if we're actually getting an error
@@ -1386,7 +1386,7 @@ public class NetworkLobby_Client : NetworkLobbyPeer
 			MonoBehaviour target = this;
 			string target_yes = "PartyRequest_Accept";
 			string target_no = "PartyRequest_Cancel";
-			string customMessage = LocalizationManager.Translate("TeamingMatches_Playerhasinvitedyou", InviterName);
+			string customMessage = LocalizationManager.Translate("TeamingMatches_Playerhasinvitedyou", null, InviterName);
 			string buttonLabels = string.Format("{0}|{1}", LocalizationManager.Translate("UImainmenuassets_Yes"), LocalizationManager.Translate("UImainmenuassets_No"));
 			Messenger<string, MonoBehaviour, string, string, string, string>.BroadcastToAllListeners( "MessageBoxCustom", ref msgBoxObj, ref target, ref target_yes, ref target_no, ref customMessage, ref buttonLabels );
 		}
@@ -3404,7 +3404,7 @@ public class NetworkLobby_Client : NetworkLobbyPeer
 					QuavaVoAPIModels.Option mapOption;
 					if (EndGamesAPIUtilities.GetOption(currentMap, out mapOption, ENDGames.Localization.Locale.xx))
 					{
-						DialogOK( LocalizationManager.Translate("UImainmenuassets_Newmapvotedis" , mapOption.Name), string.Empty, string.Empty);
+						DialogOK( LocalizationManager.Translate("UImainmenuassets_Newmapvotedis" , null, mapOption.Name), string.Empty, string.Empty);
 					}
 					else
 					{

@@ -183,7 +183,7 @@ public class PanelCombineDragons : PanelUtility
 	    }
 		if (m_PanelTitleText != null)
 		{
-			m_PanelTitleText.Text = LocalizationManager.Translate("UIMainMenuAssets_PanelCombineDragonTitle", value4.Name);
+			m_PanelTitleText.Text = LocalizationManager.Translate("UIMainMenuAssets_PanelCombineDragonTitle", null, value4.Name);
 		}
 	}
  
