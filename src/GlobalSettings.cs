@@ -311,6 +311,7 @@ public class GlobalSettings : MonoBehaviour
 		}
 
 		Debug.Log( "SetResolution: " + DisplayWidth + ", " + DisplayHeight + ", " + DoFullScreen );		
+		Screen.SetResolution( DisplayWidth, DisplayHeight, DoFullScreen );
 	}
 
 	/************ UPDATED TO NEW API OBJECT **************/

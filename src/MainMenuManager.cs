@@ -234,6 +234,7 @@ public class MainMenuManager : MonoBehaviour
 
 		// Music starts on every Start, first session or return from a match.
 		Messenger.BroadcastToAllListeners("StartMusic");
+		Steamworks.MenuLoaded();
 	}
 
 	public void OnEnable()

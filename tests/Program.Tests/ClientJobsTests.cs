@@ -270,6 +270,52 @@ public class ClientJobsTests : IDisposable
 	}
 
 	[Fact]
+	public void TheFullscreenToggleSwitchesTheScreen()
+	{
+		// The menu's game mode allows fullscreen; the toggle (options panel, bound key) switches the screen both ways.
+		new GameObject("GameMode").AddComponent<GameModeStartup>();
+		EngineDriver.Step(0.02f);
+		for (int i = 0; i < 2; i++)
+		{
+			GlobalSettings.ToggleFullScreenInGame();
+			Assert.Equal(GlobalSettings.GetIsFullScreenInGame(), Screen.fullScreen);
+		}
+	}
+
+	[Fact]
+	public void TheMenuRunsTheSteamDlcCheck()
+	{
+		// A Steam client holding the option the check asks for, its DLC options read when the preload completed.
+		Server().Grant(4544, 0, GameApi.Server.ProgressCompleted);
+		bool force = true;
+		Messenger<bool>.BroadcastToAllListeners("DrameLor:Refresh", ref force);
+		Assert.True(RunUntil(() => EndGamesAPIUtilities.GetHasOption(4544)));
+		FieldInfo platform = typeof(PlatformExtraInfo).GetField("s_PlatformOverride", Any), done = typeof(Steamworks).GetField("s_DlcChecked", Any);
+		object was = platform.GetValue(null);
+		GameObject steam = new GameObject("Steamworks");
+		try
+		{
+			PlatformExtraInfo.SetPlatformOverride(PlatformExtraInfo.Platform.STEAM);
+			steam.AddComponent<Steamworks>();
+			Steamworks.ClientReady();
+			Assert.False((bool)done.GetValue(null));
+
+			GameObject menu = new GameObject("MainMenu");
+			menu.AddComponent<UIPanelManager>();
+			menu.AddComponent<MainMenuManager>();
+			EngineDriver.Step(0.02f);
+			Assert.True((bool)done.GetValue(null));
+		}
+		finally
+		{
+			platform.SetValue(null, was);
+			done.SetValue(null, false);
+			typeof(Steamworks).GetField("s_DlcOptions", Any).SetValue(null, null);
+			UnityEngine.Object.DestroyImmediate(steam);
+		}
+	}
+
+	[Fact]
 	public void SelectionQueriesAnswerWhatTheLobbyRoomSelected()
 	{
 		GameObject go = new GameObject("Lobby");
