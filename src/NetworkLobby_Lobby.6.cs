@@ -912,7 +912,22 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase {
 
 	private void SlashCommand_List(ClientInfo cInfo, string[] chatTokens)
 	{
+		string[] commands = new string[] { "/dragon", "/weapon", "/avatar" };
+		for(int sel = 0; sel < commands.Length; ++sel)
+		{
+			string msg = commands[sel];
+			int count = GetSelectionCount((SelectionType)sel);
+			for(int index = 0; index < count; ++index)
+			{
+				int optionID = -1;
+				Messenger<int, int>.BroadcastToAllListeners(c_GetSelectionIDFromIndex[sel], ref index, ref optionID);
+				QuavaVoAPIModels.Option option = null;
+				Messenger<int, QuavaVoAPIModels.Option>.BroadcastToAllListeners("DrameLor:GetOption", ref optionID, ref option);
+				msg += (index == 0 ? " " : ", ") + index + " " + (option != null ? option.Name : optionID.ToString());
+			}
 
+			SendIdleChatMessage(GetLobbySpeaker(cInfo), cInfo, msg, cInfo.LanguageCode, false);
+		}
 	}
 
 	private void SlashCommand_Kick(string[] chatTokens)

@@ -265,6 +265,25 @@ namespace Program.Tests
 		}
 
 		[Fact]
+		public void ADeclinedInviteNamesTheInviterAndTheInvitee()
+		{
+			Config("MaxPartySize=3");
+			NetworkLobby_Client leader = Client(321);
+			NetworkLobby_Client friend = Client(322);
+			List<string> boxes = new List<string>();
+			Messenger<string, MonoBehaviour, string, string, string, string>.AddListener(m_Listeners, "MessageBoxCustom",
+				(ref string box, ref MonoBehaviour target, ref string yes, ref string no, ref string message, ref string labels) => boxes.Add(message));
+			NetworkLobbyBase.MatchTypes pvp = NetworkLobbyBase.MatchTypes.PVP;
+			Messenger<NetworkLobbyBase.MatchTypes>.Broadcast(leader.gameObject, MsgKeys.RequestJoinPreRoom, ref pvp);
+			Assert.True(StepUntil(() => (bool)Get(LobbyClient(321), "IsInPreRoom")));
+			long friendID = 322;
+			Messenger<long>.Broadcast(leader.gameObject, "RequestInviteToParty", ref friendID);
+			Assert.True(StepUntil(() => boxes.Contains("Player321 has invited you to a team.")), string.Join("\n", boxes) + Why());
+			Call(friend, "PartyRequest_Cancel"); // the invite box's No
+			Assert.True(StepUntil(() => boxes.Contains("Player322 declined your invitation.")), string.Join("\n", boxes) + Why());
+		}
+
+		[Fact]
 		public void APartyQueuesTogetherIntoOneTeam()
 		{
 			Config("MaxPartySize=3", "MaxClientsForMatch=8", "SendUserCountPeriod=0.1");
@@ -443,6 +462,25 @@ namespace Program.Tests
 			command = "/kickbyid 802";
 			Messenger<string>.Broadcast(developer.gameObject, MsgKeys.ChatInputEntered, ref command);
 			Assert.True(StepUntil(() => !(bool)Get(admin, "m_SentLogin")), "/kickbyid did nothing" + Why());
+		}
+			[Fact]
+		public void ListAnswersTheDeveloperWithTheIndicesDragonWeaponAndAvatarTake()
+		{
+			// The first scene's catalogue: prefabs named by their option IDs (ships 1 and 2, weapon 6, avatar 30).
+			Func<int, GameObject> prefab = id => { GameObject go = EngineDriver.Prefab("Prefab" + id, typeof(SkinList)); go.GetComponent<SkinList>().m_ShipOptionID = id; return go; };
+			PlayerShipList list = new GameObject("PlayerShipList").AddComponent<PlayerShipList>();
+			list.m_ShipPrefabs = new[] { prefab(1), prefab(2) };
+			list.m_WeaponPrefabs = new[] { prefab(6) };
+			list.m_AvatarPrefabs = new[] { prefab(30) };
+			m_Api.GetAccount(811).IsDeveloper = true;
+			NetworkLobby_Client developer = Client(811);
+			List<string> lines = new List<string>();
+			Messenger<ChatEntry>.AddListener(m_Listeners, MsgKeys.LogChatEntryLine, (ref ChatEntry e) => lines.Add(e.Text));
+
+			string command = "/list";
+			Messenger<string>.Broadcast(developer.gameObject, MsgKeys.ChatInputEntered, ref command);
+			Assert.True(StepUntil(() => lines.Count == 3), "no /list answer" + Why());
+			Assert.Equal(new[] { "/dragon 0 Ember, 1 Frost", "/weapon 0 Fireball", "/avatar 0 Squire" }, lines);
 		}
 			[Fact]
 		public void TheForgeAsksForAWeaponsLoadoutAndGetsIt()
