@@ -60,7 +60,13 @@ namespace GameApi
 		[JsonIgnore] public HashSet<long> Neighbors = new HashSet<long>();
 		[JsonIgnore] public JObject RecentRequests = new JObject();
 		[JsonIgnore] public string MatchToken;
+		/// <summary>What forge/forgeoption took of each option, which an auto-forge may refund.</summary>
+		[JsonIgnore] public Dictionary<int, int> ForgeSpent = new Dictionary<int, int>();
 		[JsonIgnore] public int Matches, Wins, Kills, Deaths, TotalScore;
+
+		/// <summary>The handle's first word and the rest, as the friends answer's first and last names.</summary>
+		[JsonIgnore] public string FirstName { get { return Handle.Split( ' ', 2 )[0]; } }
+		[JsonIgnore] public string LastName { get { return Handle.Contains( ' ' ) ? Handle.Split( ' ', 2 )[1] : string.Empty; } }
 
 		public UserOpt Find( int optionID, int parentID )
 		{
@@ -99,6 +105,8 @@ namespace GameApi
 		private Dictionary<long, JObject> m_Matches = new Dictionary<long, JObject>();
 		private long m_NextMatchID = 1;
 		private long m_NextTransactionID = 1;
+		private List<(string To, JObject Request)> m_SocialRequests = new List<(string, JObject)>();
+		private long m_NextRequestID = 1;
 
 		private void LoadData( string path )
 		{
@@ -130,6 +138,9 @@ namespace GameApi
 				PcBalance = (double)start["PcBalance"],
 				Rating = (short)start["Rating"],
 				CurrencyInfo = (JObject)start["CurrencyInfo"],
+				// The data file names developer and admin accounts by ID.
+				IsDeveloper = m_Data["Developers"]?.Values<long>().Contains( id ) == true,
+				IsAdmin = m_Data["Admins"]?.Values<long>().Contains( id ) == true,
 			};
 			foreach( int optionID in start["UserOptions"] )
 				acc.Grant( optionID, 0, ProgressCompleted );

@@ -27,10 +27,10 @@ namespace GameApi
 				["account/offlineaction"] = OfflineAction,
 				["account/adddisciplinelog"] = AddDiscipline,
 				["account/combinetier"] = CombineTier,
-				["account/getsocialrequests"] = r => Ok( new { SocialRequests = new object[0] } ),
-				["account/logsocialrequest"] = r => Ok(),
-				["account/acceptsocialrequest"] = r => Ok(),
-				["friends"] = r => Ok( new { FriendInfo = Acc( r ).Neighbors.Select( id => GetAccount( id ) ).Select( f => new { f.EndAccountID, f.PlatformUserID, f.Handle, f.ImageUrl, f.Lvl, IsAppUser = true } ) } ),
+				["account/getsocialrequests"] = GetSocialRequests,
+				["account/logsocialrequest"] = LogSocialRequest,
+				["account/acceptsocialrequest"] = AcceptSocialRequest,
+				["friends"] = r => Ok( new { FriendInfo = Acc( r ).Neighbors.Select( id => GetAccount( id ) ).Select( f => new { f.EndAccountID, f.PlatformUserID, f.Handle, f.FirstName, f.LastName, f.ImageUrl, f.Lvl, IsAppUser = true } ) } ),
 				["friends/addneighbor"] = r => { Account f = m_Accounts.Values.FirstOrDefault( x => x.PlatformUserID == r.Get( "ReceiverPlatformID" ) ); if( f != null ) Acc( r ).Neighbors.Add( f.EndAccountID ); return Ok(); },
 				["friends/removeneighbor"] = r => { Acc( r ).Neighbors.RemoveWhere( id => GetAccount( id ).PlatformUserID == r.Get( "ReceiverPlatformID" ) ); return Ok(); },
 				["options"] = Options,
@@ -44,7 +44,7 @@ namespace GameApi
 				["iap/refresh"] = RealMoney,
 				["iap/usepromocode"] = r => throw new ApiError( 2, "Unknown promo code" ),
 				["forge/updateforgeloadout"] = r => { Acc( r ).Loadouts[r.Int( "OptionID" )] = r.Get( "Loadout" ); return Ok(); },
-				["forge/autoforgeloadout"] = r => { Account a = Acc( r ); a.Loadouts[r.Int( "OptionID" )] = r.Get( "Loadout" ); return Ok( new { UserOptions = a.Options } ); },
+				["forge/autoforgeloadout"] = AutoForge,
 				["forge/getforgeloadout"] = GetLoadout,
 				["forge/forgeoption"] = ForgeOption,
 				["forge/forgecombinedeductoption"] = r => Deduct( r, r.Int( "optionID" ), Math.Abs( r.Int( "delta", 1 ) ), "Deducted" ),
@@ -52,8 +52,8 @@ namespace GameApi
 				["adventure/stagecomplete"] = StageComplete,
 				["adventure/stagecontinue"] = StageContinue,
 				["adventure/stagechest"] = r => Ok( new { AlreadyOpened = false, RewardOptionIDs = new int[0] } ),
-				["adventure/stagerewardcheck"] = r => Ok( new { UserOptions = Acc( r ).Options } ),
-				["adventure/actrewardcheck"] = r => Ok( new { UserOptions = Acc( r ).Options } ),
+				["adventure/stagerewardcheck"] = r => { Account a = Acc( r ); GrantEarned( a, Option( r.Int( "option" ) ), null ); return Ok( new { UserOptions = a.Options } ); },
+				["adventure/actrewardcheck"] = r => { Account a = Acc( r ); GrantEarned( a, null, Option( r.Int( "actOptionID" ) ) ); return Ok( new { UserOptions = a.Options } ); },
 				["adventure/awakerestingoption"] = r => Ok( new { OptionIDAwoken = r.Int( "restingOptionID" ) } ),
 				["adventure/requestawakerestingoption"] = r => Ok( new { OptionIDAwoken = r.Int( "restingOptionID" ) } ),
 				["games/dragon/shopdetail"] = ShopDetail,
@@ -118,10 +118,12 @@ namespace GameApi
 			return Ok( new { EndAccountID = a.EndAccountID, IsNew = isNew, UserInfo = r.Bool( "GetRecord" ) ? a : null, UserOptions = a.Options } );
 		}
 
-		/// <summary>Anyone may set AppSettings and Handle; progression fields only from the Server agent.</summary>
+		/// <summary>Anyone may set AppSettings and a non-empty Handle; progression fields only from the Server agent.</summary>
 		private JObject ModifyAccount( Request r )
 		{
 			Account a = Acc( r );
+			if( string.IsNullOrWhiteSpace( r.Get( "Handle", a.Handle ) ) )
+				throw new ApiError( 16, "A name can't be empty" );
 			a.AppSettings = r.Get( "AppSettings", a.AppSettings );
 			a.Handle = r.Get( "Handle", a.Handle );
 			short before = a.Lvl;
@@ -136,8 +138,9 @@ namespace GameApi
 		}
 
 		/// <summary>
-		/// Stores what the client saves, so a later load reads it back. An option that some currency buys
-		/// is not unlocked or counted up this way: only a purchase does that.
+		/// Stores what the client saves, so a later load reads it back. Only an option no currency buys and the
+		/// catalogue marks UserSettable is added, unlocked, counted up or given data this way; any other is the
+		/// account's only once it owns it, and keeps its data (a subscription's expiry) and at most its count.
 		/// </summary>
 		private JObject SaveOptions( Request r )
 		{
@@ -148,16 +151,17 @@ namespace GameApi
 				if( !m_Options.TryGetValue( s.OptionID, out option ) )
 					continue;
 				UserOpt uo = a.Find( s.OptionID, s.ParentOptionID );
-				bool free = IsFree( option );
-				if( !free && (uo == null || !uo.Unlocked) )
+				bool settable = IsFree( option ) && Flag( option, "UserSettable" );
+				if( !settable && (uo == null || !uo.Unlocked) )
 					continue;
 				uo = uo ?? a.FindOrAdd( s.OptionID, s.ParentOptionID );
 				if( s.Unlocked && !uo.Unlocked )
 					uo.DateObtained = DateTime.UtcNow;
 				uo.Unlocked = s.Unlocked;
-				uo.Count = free ? s.Count : Math.Min( s.Count, uo.Count );
+				uo.Count = settable ? s.Count : Math.Min( s.Count, uo.Count );
 				uo.Progress = s.Progress;
-				uo.Data = s.Data;
+				if( settable )
+					uo.Data = s.Data;
 			}
 			return Ok( new { UserOptions = a.Options } );
 		}
@@ -199,6 +203,8 @@ namespace GameApi
 					throw new ApiError( 12, "Not in that match" );
 				return Ok( new { Igc = (double)player["Igc"], XP = (int)player["Xp"], UserOptions = a.Options } );
 			case 4:
+				if( (string)Option( r.Int( "optionID" ) )["Type"] != "honor" )
+					throw new ApiError( 2, "Option " + r.Int( "optionID" ) + " is not an honor" );
 				GetAccount( r.Long( "targetAccountID" ) ).Grant( r.Int( "optionID" ), 0, ProgressCompleted );
 				break;
 			case 5:
@@ -206,7 +212,9 @@ namespace GameApi
 					throw new ApiError( 13, "Daily game already played today" );
 				a.DailyConsecutive = (short)(a.LastDailyPlay.HasValue && a.LastDailyPlay.Value.Date == DateTime.UtcNow.Date.AddDays( -1 ) ? a.DailyConsecutive + 1 : 1);
 				a.LastDailyPlay = DateTime.UtcNow;
-				igc = 25 * a.DailyConsecutive;
+				// One die a streak day, faces 0-5; PanelDaily counts a face under 5 as face + 1 and a 5 as 25.
+				string dice = string.Concat( Enumerable.Range( 0, a.DailyConsecutive ).Select( d => Random.Shared.Next( 6 ) ) );
+				igc = dice.Sum( d => d < '5' ? d - '0' + 1 : 25 );
 				a.IgcBalance += igc;
 				// A daily option's "daily" extra ("rewards@day:option[/parent]^count,...") grants the streak day's reward.
 				string daily = r.Get( "optionID" ) == null ? null : Extra( Option( r.Int( "optionID" ) ), "daily" );
@@ -214,8 +222,8 @@ namespace GameApi
 					if( int.Parse( m.Groups[1].Value ) == a.DailyConsecutive )
 						for( int n = int.Parse( m.Groups[4].Value ); n > 0; n-- )
 							a.Grant( int.Parse( m.Groups[2].Value ), m.Groups[3].Success ? int.Parse( m.Groups[3].Value ) : 0, ProgressCompleted );
-				// The client reads the streak from MatchToken's length.
-				return Ok( new { Igc = igc, XP = 0, MatchToken = new string( '*', a.DailyConsecutive ), UserOptions = a.Options } );
+				// The client reads the streak from MatchToken's length and a die from each character.
+				return Ok( new { Igc = igc, XP = 0, MatchToken = dice, UserOptions = a.Options } );
 			case 6:
 				int[] techs = { r.Int( "TechID0" ), r.Int( "TechID1" ), r.Int( "TechID2" ) };
 				string result = Extra( Option( techs[0] ), "combine" );
@@ -248,17 +256,28 @@ namespace GameApi
 			return Ok();
 		}
 
-		/// <summary>Two of an option with a "combine=ID" extra make one of that ID.</summary>
+		/// <summary>
+		/// Three of a kind make one of the next (PanelCombineDragonsItem's count): a ship's or weapon's own copies
+		/// (tier 1) or its dragontier option of tier N make its dragontier option of tier N + 1, under it; an option
+		/// with a "combine=ID" extra makes that ID.
+		/// </summary>
 		private JObject CombineTier( Request r )
 		{
 			Account a = Acc( r );
 			int optionID = r.Int( "CombineTierOptionID" ), parentID = r.Int( "ParentOptionID" );
-			string result = Extra( Option( optionID ), "combine" );
+			JObject option = Option( optionID );
+			string type = (string)option["Type"], result = Extra( option, "combine" );
+			int resultParent = parentID;
+			if( result == null ) {
+				string tier = parentID == 0 && (type == "ship" || type == "weapon") ? "1" : parentID != 0 && type == "dragontier" ? Extra( option, "tier" ) : null;
+				result = (string)m_Options.Values.FirstOrDefault( o => tier != null && (string)o["Type"] == "dragontier" && Extra( o, "tier" ) == (int.Parse( tier ) + 1).ToString() )?["OptionID"];
+				resultParent = parentID == 0 ? optionID : parentID;
+			}
 			UserOpt uo = a.Find( optionID, parentID );
-			if( result == null || uo == null || uo.Count < 2 )
+			if( result == null || uo == null || uo.Count < 3 )
 				throw new ApiError( 14, "Nothing to combine" );
-			uo.Count -= 2;
-			a.Grant( int.Parse( result ), parentID, ProgressCompleted );
+			uo.Count -= 3;
+			a.Grant( int.Parse( result ), resultParent, ProgressCompleted );
 			return Ok( new { Result = "Combined", ResultOptionID = int.Parse( result ), UserOptions = a.Options } );
 		}
 
@@ -354,22 +373,46 @@ namespace GameApi
 			return Ok( new { OptionID = optionID, Loadout = loadout } );
 		}
 
-		/// <summary>Changes an option's count by delta; only options no currency buys may be counted up.</summary>
 		private JObject ForgeOption( Request r )
 		{
 			Account a = Acc( r );
-			int optionID = r.Int( "optionID" ), delta = r.Int( "delta" );
-			if( delta > 0 && !IsFree( Option( optionID ) ) )
+			int optionID = r.Int( "optionID" );
+			return Ok( new { OptionID = optionID, NewCount = Forge( a, optionID, r.Int( "delta" ), r.Get( "extra" ), true ).Count } );
+		}
+
+		/// <summary>Saves the loadout and applies the posted Unlocks ({optionID: delta}) as forge/forgeoption applies its delta, all or none.</summary>
+		private JObject AutoForge( Request r )
+		{
+			Account a = Acc( r );
+			Dictionary<int, int> unlocks = JsonConvert.DeserializeObject<Dictionary<int, int>>( r.Get( "Unlocks", "{}" ) ) ?? new Dictionary<int, int>();
+			foreach( bool apply in new[] { false, true } )
+				foreach( KeyValuePair<int, int> u in unlocks )
+					Forge( a, u.Key, u.Value, null, apply );
+			a.Loadouts[r.Int( "OptionID" )] = r.Get( "Loadout" );
+			return Ok( new { UserOptions = a.Options } );
+		}
+
+		/// <summary>
+		/// Changes an option's count by delta (with apply false, only checks it). Only options no currency buys
+		/// may be counted up, and a priced one back to what the forge took of it.
+		/// </summary>
+		private UserOpt Forge( Account a, int optionID, int delta, string extra, bool apply )
+		{
+			int spent = a.ForgeSpent.GetValueOrDefault( optionID );
+			if( delta > spent && !IsFree( Option( optionID ) ) )
 				throw new ApiError( Unpaid, "Option " + optionID + " must be bought" );
-			UserOpt uo = a.FindOrAdd( optionID, 0 );
-			if( uo.Count + delta < 0 )
+			if( (a.Find( optionID, 0 )?.Count ?? 0) + delta < 0 )
 				throw new ApiError( 3, "Not enough of option " + optionID );
+			if( !apply )
+				return null;
+			a.ForgeSpent[optionID] = Math.Max( 0, spent - delta );
+			UserOpt uo = a.FindOrAdd( optionID, 0 );
 			uo.Count += delta;
 			uo.Unlocked = uo.Count > 0;
 			uo.Progress = ProgressCompleted;
-			if( !string.IsNullOrEmpty( r.Get( "extra" ) ) )
-				uo.Data = r.Get( "extra" );
-			return Ok( new { OptionID = optionID, NewCount = uo.Count } );
+			if( !string.IsNullOrEmpty( extra ) )
+				uo.Data = extra;
+			return uo;
 		}
 
 		private JObject Deduct( Request r, int optionID, int count, string result )
@@ -383,20 +426,89 @@ namespace GameApi
 			return Ok( new { Result = result, ResultOptionID = optionID, UserOptions = a.Options } );
 		}
 
+		/// <summary>
+		/// Keeps the stage's progress as StageProgress reads it: a star for the difficulty's challenge. Then grants
+		/// the rewards earned (GrantEarned) and names them in ExtraRewards.
+		/// </summary>
 		private JObject StageComplete( Request r )
 		{
 			Account a = Acc( r );
 			JObject stage = m_Options.Values.FirstOrDefault( o => (string)o["Type"] == "stage" && Extra( o, "act" ) == r.Get( "act" ) && Extra( o, "stage" ) == r.Get( "stage" ) );
 			if( stage == null )
 				throw new ApiError( 2, "No such stage" );
+			int difficulty = r.Int( "difficulty" ), challenge = r.Int( "challenge" );
+			if( difficulty < 0 || difficulty >= 3 || challenge < 0 || challenge >= 5 )
+				throw new ApiError( 2, "No such challenge" );
 			UserOpt uo = a.Find( (int)stage["OptionID"], (int)Num( stage, "ParentOptionID" ) );
-			bool already = uo != null && uo.Unlocked;
+			JObject progress = string.IsNullOrEmpty( uo?.Data ) ? JObject.FromObject( new { Difficulty = Enumerable.Range( 0, 3 ).Select( d => new { Stars = new int[5], Chests = new int[5], BestTimes = new int[5] } ) } ) : JObject.Parse( uo.Data );
+			bool already = (int)progress["Difficulty"][difficulty]["Stars"][challenge] != 0;
+			progress["Difficulty"][difficulty]["Stars"][challenge] = 1;
 			uo = a.Grant( (int)stage["OptionID"], (int)Num( stage, "ParentOptionID" ), ProgressCompleted );
+			uo.Data = progress.ToString( Formatting.None );
 			int igc = already ? 0 : (int)Num( stage, "IgcReward" ), xp = already ? 10 : 50;
 			a.IgcBalance += igc;
 			a.XP += xp;
 			SetLevel( a );
-			return Ok( new { AlreadyComplete = already, XpReward = xp, IgcReward = igc, UpdatedData = uo.Data, ExtraRewards = new int[0] } );
+			List<int> rewards = GrantEarned( a, stage, m_Options.GetValueOrDefault( (int)Num( stage, "ParentOptionID" ) ) );
+			return Ok( new { AlreadyComplete = already, XpReward = xp, IgcReward = igc, UpdatedData = uo.Data, ExtraRewards = rewards, ExtraIgc = (int)rewards.Sum( id => Num( Option( id ), "IgcReward" ) ) } );
+		}
+
+		/// <summary>
+		/// Grants, once, the rewards that stars earn, as the client's ReconcileAdventureRewards counts them: a stage's
+		/// "reward=ID" once it has a star, an act's "rN=ID" once its stages hold N stars. Each pays its IgcReward;
+		/// one that some currency buys is not unlocked this way.
+		/// </summary>
+		private List<int> GrantEarned( Account a, JObject stage, JObject act )
+		{
+			Func<JObject, int> stars = s => JObject.Parse( a.Find( (int)s["OptionID"], (int)Num( s, "ParentOptionID" ) )?.Data ?? "{}" )["Difficulty"]?.Sum( d => d["Stars"].Count( x => (int)x != 0 ) ) ?? 0;
+			List<string> earned = new List<string>();
+			if( stage != null && (string)stage["Type"] == "stage" && stars( stage ) > 0 )
+				earned.Add( Extra( stage, "reward" ) );
+			if( act != null && (string)act["Type"] == "act" )
+				earned.AddRange( Enumerable.Range( 1, m_Options.Values.Where( o => (string)o["Type"] == "stage" && (int)Num( o, "ParentOptionID" ) == (int)act["OptionID"] ).Sum( stars ) ).Select( n => Extra( act, "r" + n ) ) );
+			List<int> granted = new List<int>();
+			foreach( JObject reward in earned.Where( id => id != null ).Select( id => Option( int.Parse( id ) ) ) ) {
+				if( !IsFree( reward ) || a.Find( (int)reward["OptionID"], (int)Num( reward, "ParentOptionID" ) )?.Unlocked == true )
+					continue;
+				a.Grant( (int)reward["OptionID"], (int)Num( reward, "ParentOptionID" ), ProgressCompleted );
+				a.IgcBalance += Num( reward, "IgcReward" );
+				granted.Add( (int)reward["OptionID"] );
+			}
+			return granted;
+		}
+
+		/// <summary>A request (PanelSendRequest's, an inbox reply) from PlayerID, kept for each recipient (platform user ID) until answered.</summary>
+		private JObject LogSocialRequest( Request r )
+		{
+			Account from = m_Accounts.Values.FirstOrDefault( x => x.PlatformUserID == r.Get( "PlayerID" ) );
+			if( from == null )
+				throw new ApiError( 10, "Unknown sender" );
+			foreach( JProperty to in JObject.Parse( r.Get( "Requests", "{}" ) ).Properties() )
+				m_SocialRequests.Add( (to.Name, new JObject { ["requestID"] = (m_NextRequestID++).ToString(), ["type"] = r.Get( "Type" ), ["title"] = r.Get( "Title" ),
+					["message"] = r.Get( "Message" ), ["data"] = r.Get( "Data" ), ["timestamp"] = DateTime.UtcNow, ["from"] = from.PlatformUserID }) );
+			return Ok();
+		}
+
+		private JObject GetSocialRequests( Request r )
+		{
+			Account a = Acc( r );
+			return Ok( new { SocialRequests = m_SocialRequests.Where( s => s.To == a.PlatformUserID && (r.Get( "RequestID" ) == null || (string)s.Request["requestID"] == r.Get( "RequestID" )) ).Select( s => s.Request ) } );
+		}
+
+		/// <summary>An answered request leaves the inbox; an accepted one (a friend request) makes its sender and recipient friends.</summary>
+		private JObject AcceptSocialRequest( Request r )
+		{
+			Account a = Acc( r );
+			(string To, JObject Request) request = m_SocialRequests.FirstOrDefault( s => s.To == a.PlatformUserID && (string)s.Request["requestID"] == r.Get( "RequestID" ) );
+			if( request.Request == null )
+				throw new ApiError( 2, "No such request" );
+			m_SocialRequests.Remove( request );
+			Account from = m_Accounts.Values.FirstOrDefault( x => x.PlatformUserID == (string)request.Request["from"] );
+			if( from != null && r.Get( "sAction" ) != "Ignore" ) {
+				a.Neighbors.Add( from.EndAccountID );
+				from.Neighbors.Add( a.EndAccountID );
+			}
+			return Ok();
 		}
 
 		/// <summary>A continue costs option 4513's premium-currency price from the account's balance.</summary>
