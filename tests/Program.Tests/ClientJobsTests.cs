@@ -14,10 +14,12 @@ public class ClientJobsTests : IDisposable
 	const long Account = 7;
 	readonly GameApi.Server m_Api;
 	readonly EndGamesAPI m_Client;
+	readonly List<string> m_Log = new List<string>();
 
 	public ClientJobsTests()
 	{
 		m_Api = StartGameApi();
+		Application.logMessageReceived += OnLog;
 
 		// The client's start: EndGamesAPI on the LOCAL environment (the stand-in), one test account.
 		Reset();
@@ -38,8 +40,23 @@ public class ClientJobsTests : IDisposable
 		});
 	}
 
+	void OnLog(string message, string stack, LogType type) { lock (m_Log) m_Log.Add(message); }
+
+	bool Logged(string part) { lock (m_Log) return m_Log.Exists(l => l.Contains(part)); }
+
+	/// <summary>Answers yes to every message box the test's panels raise, as the box's accept button does.</summary>
+	void AcceptMessageBoxes()
+	{
+		Messenger<string, MonoBehaviour, string, string, string, string>.AddListener(new GameObject("MessageBox"), "MessageBoxCustom",
+			(ref string id, ref MonoBehaviour invoker, ref string accept, ref string cancel, ref string text, ref string buttons) =>
+			{
+				if (!string.IsNullOrEmpty(accept)) invoker.Invoke(accept, 0.001f);
+			});
+	}
+
 	public void Dispose()
 	{
+		Application.logMessageReceived -= OnLog;
 		GlobalSettings.sAdventureAct = GlobalSettings.sAdventureStage = 0;
 		Reset();
 		m_Api.Dispose();
@@ -52,24 +69,47 @@ public class ClientJobsTests : IDisposable
 	GameApi.UserOpt Owned(int optionID, int parent = 0) { return Server().Find(optionID, parent); }
 
 	[Fact]
-	public void SellBackRefundsAndCombineMakesTheNextTier()
+	public void SellBackRefunds()
 	{
 		Purchase(2, EndGamesAPI.CurrencyType.IGC);
 		int optionID = 2, parent = 0;
 		Messenger<int, int>.BroadcastToAllListeners("DrameLor:SellbackOption", ref optionID, ref parent);
 		Assert.True(RunUntil(() => !Owned(2).Unlocked && User().IgcBalance == 750));
+	}
 
+	[Fact]
+	public void EachTierItemCombinesThreeIntoTheNextTier()
+	{
+		// Three Frost, and two of its tier II and tier III options: each combine brings the next tier to three.
+		for (int i = 0; i < 3; i++)
+			Server().Grant(2, 0, GameApi.Server.ProgressPurchased);
 		for (int i = 0; i < 2; i++)
-			Server().Grant(50, 0, GameApi.Server.ProgressCompleted);
-		long id = Account;
-		int tech = 50;
-		QuavaVoAPIModels.CombineTierResponse combined = null;
-		Messenger<QuavaVoAPIModels.CombineTierResponse, long, int, int>.AddListener(new GameObject("combine"), "DrameLor:CombineTierResponse",
-			(ref QuavaVoAPIModels.CombineTierResponse r, ref long a, ref int o, ref int p) => combined = r);
-		Messenger<long, int, int>.BroadcastToAllListeners("DrameLor:RequestTierCombineOption", ref id, ref tech, ref parent);
-		Assert.True(RunUntil(() => combined != null));
-		Assert.True(combined.success);
-		Assert.True(EndGamesAPIUtilities.GetOptionUnlocked(51));
+		{
+			Server().Grant(71, 2, GameApi.Server.ProgressCompleted);
+			Server().Grant(72, 2, GameApi.Server.ProgressCompleted);
+		}
+		// The combine panel as the store opens it for Frost, its tier buttons confirmed in the message box.
+		AcceptMessageBoxes();
+		PanelCombineDragons panel = new GameObject("PanelCombineDragons").AddComponent<PanelCombineDragons>();
+		panel.m_Tier2Option = 71;
+		panel.m_Tier3Option = 72;
+		panel.m_Tier4Option = 73;
+		UIButton[] buttons = new UIButton[3];
+		for (int i = 0; i < 3; i++)
+		{
+			buttons[i] = new GameObject("Combine" + (i + 1)).AddComponent<UIButton>();
+			buttons[i].scriptWithMethodToInvoke = panel;
+			buttons[i].methodToInvoke = "CombineTier" + (i + 1);
+		}
+		panel.gameObject.BroadcastMessage("OpenCombineDragonsPanel", new PanelShipThumbnail.CombiningData { ShipID = 2, ShipType = PanelShipThumbnail.Type.SHIP }, SendMessageOptions.DontRequireReceiver);
+
+		int[] made = { 71, 72, 73 };
+		for (int i = 0; i < 3; i++)
+		{
+			Press(buttons[i]);
+			Assert.True(RunUntil(() => Owned(made[i], 2)?.Count == (i < 2 ? 3 : 1)), "tier " + (i + 1) + " did not combine");
+		}
+		Assert.Equal(new[] { 0, 0, 0 }, new[] { Owned(2).Count, Owned(71, 2).Count, Owned(72, 2).Count });
 	}
 
 	[Fact]
@@ -94,10 +134,30 @@ public class ClientJobsTests : IDisposable
 		GlobalSettings.Load(Server().AppSettings);
 		Assert.False(GlobalSettings.GetProfanityFilterEnabled());
 		GlobalSettings.SetProfanityFilterEnabled(true);
+	}
 
-		string name = "Renamed";
-		Messenger<string>.BroadcastToAllListeners("DrameLor:SetUserHandle", ref name);
+	[Fact]
+	public void TheLordPanelPaysARenameAndAnEmptyNameIsRefused()
+	{
+		// With Titan Pass in the catalogue the rename (4426) is paid in game currency, once the message box is confirmed.
+		typeof(TitanPassExcluder).GetField("s_TitanPassExists", Any).SetValue(null, null);
+		AcceptMessageBoxes();
+		GameObject go = new GameObject("PanelLordEdit");
+		go.SetActive(false);
+		PanelLordEdit panel = go.AddComponent<PanelLordEdit>();
+		panel.m_EditName = new GameObject("Name").AddComponent<UITextField>();
+		panel.m_BtnContinue = new GameObject("Continue").AddComponent<UIButton>();
+		go.SetActive(true);
+
+		panel.m_EditName.Text = "Renamed";
+		Press(panel.m_BtnContinue);
 		Assert.True(RunUntil(() => Server().Handle == "Renamed"));
+		Assert.Equal(700, Server().IgcBalance);
+
+		panel.m_EditName.Text = string.Empty;
+		Press(panel.m_BtnContinue);
+		Assert.True(RunUntil(() => Logged("SaveUserInfoError")));
+		Assert.Equal("Renamed", Server().Handle);
 	}
 
 	[Fact]
@@ -115,8 +175,11 @@ public class ClientJobsTests : IDisposable
 		TutorialPopup.SendAdventureComplete();
 		Assert.True(RunUntil(() => stageDone != null));
 		Assert.Equal(25, stageDone.IgcReward);
-		Assert.True(Owned(81, 80).Unlocked);
-		Assert.Equal(1075, Server().IgcBalance);
+		// The star is kept as StageProgress reads it, so act 1 is complete (the next act's lock) and its rewards are granted.
+		Assert.True(RunUntil(() => EndGamesAPIUtilities.IsActComplete(1)));
+		Assert.True(EndGamesAPIUtilities.GetStageOption(1, 1).GetSiblingValues(81).DeserializeData<StageProgress>().Star(0, 0));
+		Assert.Equal(new[] { 83, 84 }, stageDone.ExtraRewards);
+		Assert.Equal(1075 + 20 + 30, Server().IgcBalance);
 	}
 
 	[Fact]
@@ -137,12 +200,38 @@ public class ClientJobsTests : IDisposable
 	}
 
 	[Fact]
-	public void DailyRewardPaysOncePerDay()
+	public void DailyDiceShowAndPayOncePerDay()
 	{
-		Messenger.BroadcastToAllListeners("DrameLor:RequestDailyGame");
-		Assert.True(RunUntil(() => User().DailyConsecutive == 1));
-		Assert.Equal(1025, User().IgcBalance);
-		Assert.Equal(1025, Server().IgcBalance);
+		// The daily panel as the menu holds it: two dice, the rewards summary and its roll button.
+		GameObject go = new GameObject("PanelDaily");
+		go.SetActive(false);
+		PanelDaily daily = go.AddComponent<PanelDaily>();
+		daily.m_Dice = new DailyGameDie[2];
+		for (int i = 0; i < 2; i++)
+		{
+			daily.m_Dice[i] = new GameObject("Die" + i).AddComponent<DailyGameDie>();
+			daily.m_Dice[i].m_ObjToRotate = daily.m_Dice[i].transform;
+		}
+		daily.m_RewardsSummary = new GameObject("Summary").AddComponent<UIPanel>();
+		daily.m_CrystalRewardText = new GameObject("Crystals").AddComponent<SpriteText>();
+		UIButton roll = new GameObject("Roll").AddComponent<UIButton>();
+		roll.scriptWithMethodToInvoke = daily;
+		roll.methodToInvoke = "PlayDice";
+		go.SetActive(true);
+
+		Press(roll);
+		Assert.True(RunUntil(() => daily.m_CrystalRewardText.Text != string.Empty), "no summary");
+		// A one-day streak throws one die, and the server paid what the panel counts.
+		Assert.True(daily.m_Dice[0].gameObject.activeSelf);
+		Assert.False(daily.m_Dice[1].gameObject.activeSelf);
+		Assert.Equal(1000 + int.Parse(daily.m_CrystalRewardText.Text), Server().IgcBalance);
+		Assert.Equal(Server().IgcBalance, User().IgcBalance);
+
+		bool refused = false;
+		Messenger.AddListener(go, "DrameLor:DailyGameFailure", () => refused = true);
+		Press(roll);
+		Assert.True(RunUntil(() => refused));
+		Assert.Equal(1, Server().DailyConsecutive);
 	}
 
 	[Fact]
@@ -184,35 +273,102 @@ public class ClientJobsTests : IDisposable
 	}
 
 	[Fact]
-	public void HonorGoesToTheTargetPlayer()
+	public void HonorReachesTheTargetPlayerAndNothingElseDoes()
 	{
+		// The honor panel shown for player 8 at a match's end, its Teamwork button pressed.
+		GameObject go = new GameObject("HonorPanels");
+		PanelHonorManager honor = go.AddComponent<PanelHonorManager>();
+		UIButton teamwork = new GameObject("Teamwork").AddComponent<UIButton>();
+		teamwork.scriptWithMethodToInvoke = honor;
+		teamwork.methodToInvoke = "HonorTeamwork";
 		long target = 8, match = 0;
-		int honor = 258;
-		Messenger<long, long, int>.BroadcastToAllListeners("DrameLor:RequestHonorPlayer", ref target, ref match, ref honor);
-		Assert.True(RunUntil(() => m_Api.GetAccount(8).Find(258, 0) != null));
+		bool teammate = true;
+		float height = 0;
+		Messenger<long, bool, float>.Broadcast(go, "BringInHonorPanel", ref target, ref teammate, ref height);
+		Press(teamwork);
+		Assert.True(RunUntil(() => m_Api.GetAccount(8).Find(259, 0)?.Unlocked == true));
+
+		// The same request naming a priced ship is refused.
+		int ship = 4;
+		Messenger<long, long, int>.BroadcastToAllListeners("DrameLor:RequestHonorPlayer", ref target, ref match, ref ship);
+		Assert.True(RunUntil(() => Logged("RequestHonorPlayerError")));
+		Assert.Null(m_Api.GetAccount(8).Find(4, 0));
 	}
 
 	[Fact]
-	public void InboxAndFriendsLoadThroughThePageBridge()
+	public void FriendsLoadWithTheNamesARequestItemShows()
 	{
-		GameObject page = new GameObject("page");
-		JavaScriptCommunicator.SocialInbox inbox = null;
 		bool friends = false;
-		Messenger<JavaScriptCommunicator.SocialInbox>.AddListener(page, MsgKeys.SocialInbox, (ref JavaScriptCommunicator.SocialInbox i) => inbox = i);
-		Messenger.AddListener(page, "DrameLor:LoadFriendsComplete", () => friends = true);
-
-		m_Api.GetAccount(8);
+		Messenger.AddListener(new GameObject("page"), "DrameLor:LoadFriendsComplete", () => friends = true);
+		m_Api.GetAccount(8, null, "Ada Lovelace");
 		string friend = "8", me = "7";
 		Messenger<string, string>.BroadcastToAllListeners("DrameLor:AddNeighborPlayer", ref friend, ref me);
 		Assert.True(RunUntil(() => Server().Neighbors.Contains(8)));
-		JavaScriptCommunicator.GetSocialInbox();
 		JavaScriptCommunicator.GetFriends();
+		Assert.True(RunUntil(() => friends));
 
-		Assert.True(RunUntil(() => inbox != null && friends));
-		Assert.Empty(inbox);
 		QuavaVoAPIModels.FriendList list = null;
 		Messenger<QuavaVoAPIModels.FriendList>.BroadcastToAllListeners("DrameLor:GetFriends", ref list);
-		Assert.Equal("Player8", list.FriendInfo[0].Handle);
+		SendRequestItem item = new GameObject("SendRequestItem").AddComponent<SendRequestItem>();
+		item.m_TargetName = new GameObject("Name").AddComponent<SpriteText>();
+		item.SetFromFriendRecord(list.FriendInfo[0]);
+		Assert.Equal("Ada Lovelace", item.m_TargetName.Text);
+	}
+
+	[Fact]
+	public void ARequestShowsInTheOthersInboxAndAcceptingItMakesThemFriends()
+	{
+		// Account 7 sends request 189 to player 8, as the send-request panel does.
+		m_Api.GetAccount(8);
+		JavaScriptCommunicator.SendRequest(JavaScriptCommunicator.GetSocialRequest(189), new Dictionary<string, ENDGames.Localization.Locale> { ["8"] = ENDGames.Localization.Locale.xx },
+			EndGamesAPI.SocialRequestSource.MFS);
+		Assert.True(RunUntil(() => ((System.Collections.ICollection)Get(m_Api, "m_SocialRequests")).Count == 1));
+
+		// The page logs player 8 in; the inbox panel, built as the menu holds it, lists the request.
+		string host = null, token = "token8", language = null;
+		long id = 8;
+		Messenger<string, long, string, string>.BroadcastToAllListeners("DrameLor:SetExternalInfo", ref host, ref id, ref token, ref language);
+		GameObject item = EngineDriver.Prefab("InboxItem", typeof(UIListItemContainer), typeof(InboxItemThumbnail));
+		InboxItemThumbnail thumbnail = item.GetComponent<InboxItemThumbnail>();
+		thumbnail.m_AcceptAndSendButton = Child<UIButton>(item, "Accept");
+		thumbnail.m_AcceptOnlyButton = Child<UIButton>(item, "AcceptOnly");
+		GameObject go = new GameObject("PanelInbox");
+		go.SetActive(false);
+		PanelInbox inbox = go.AddComponent<PanelInbox>();
+		inbox.m_InboxScrollList = new GameObject("List").AddComponent<UIScrollList>();
+		inbox.m_ItemGeneric = thumbnail;
+		go.SetActive(true);
+		Assert.True(RunUntil(() => inbox.m_InboxScrollList.Count == 1), "the request is not in the inbox");
+
+		InboxItemThumbnail shown = ((UIListItemContainer)inbox.m_InboxScrollList.GetItem(0)).GetComponent<InboxItemThumbnail>();
+		Press(shown.m_AcceptAndSendButton);
+		Assert.True(RunUntil(() => Server().Neighbors.Contains(8) && m_Api.GetAccount(8).Neighbors.Contains(7)));
+		Assert.Empty((System.Collections.ICollection)Get(m_Api, "m_SocialRequests"));
+	}
+
+	[Fact]
+	public void AutoForgeRefundsTheElementsTheForgeTook()
+	{
+		// The forge's tree (two elements of 128), with one bought and spent on the Fireball's first entry.
+		Purchase(128, EndGamesAPI.CurrencyType.IGC);
+		ForgeDefinition forge = new GameObject("Forge").AddComponent<ForgeDefinition>();
+		forge.m_Elements = new[] { new ForgeDefinition.ElementDefinition { Name = "E1", OptionID = 128, Prereqs = new string[0] },
+			new ForgeDefinition.ElementDefinition { Name = "E2", OptionID = 128, Prereqs = new string[0] } };
+		long id = Account;
+		int weapon = 6;
+		string none = string.Empty;
+		Messenger<long, int, string>.BroadcastToAllListeners("DrameLor:UpdateForgeLoadoutLocal", ref id, ref weapon, ref none);
+		Assert.True(forge.UpgradeForgeEntry(Account, weapon, "E1", false, out int spent, out List<string> modified));
+		Assert.True(RunUntil(() => Owned(128).Count == 0));
+
+		// Auto-forge finishes the rest and refunds the element spent.
+		Dictionary<string, int> unlocks = null;
+		Messenger<long, int, Dictionary<string, int>, List<string>>.AddListener(forge.gameObject, "AutoForgeComplete",
+			(ref long a, ref int o, ref Dictionary<string, int> u, ref List<string> m) => unlocks = u);
+		Assert.True(forge.FinishAllRemainingUpgrades(Account, weapon, true));
+		Assert.True(RunUntil(() => unlocks != null));
+		Assert.Equal(1, Owned(128).Count);
+		Assert.Equal(1, unlocks["128"]);
 	}
 
 	static T Child<T>(GameObject parent, string name) where T : Component

@@ -22,7 +22,7 @@ namespace Program.Tests
 	{
 		const string ServerToken = "lobby-secret";
 
-		readonly GameApi.Server m_Api;
+		GameApi.Server m_Api;
 		readonly int m_Port = FreePort();
 		readonly NetworkLobby_Lobby m_Lobby;
 		readonly List<long> m_LoginIDs = new List<long>();
@@ -415,8 +415,16 @@ namespace Program.Tests
 			[Fact]
 		public void OnlyDevelopersUseSlashCommandsAndOnlyAdminsKick()
 		{
-			m_Api.GetAccount(801).IsDeveloper = true;
-			m_Api.GetAccount(802).IsAdmin = true;
+			// The web API started again from a data file (-data) that names 801 a developer and 802 an admin.
+			JObject data = JObject.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "gamedata.json")));
+			data["Developers"] = new JArray(801);
+			data["Admins"] = new JArray(802);
+			string file = System.IO.Path.GetTempFileName();
+			System.IO.File.WriteAllText(file, data.ToString());
+			m_Api.Dispose();
+			m_Api = new GameApi.Server(m_Api.Url, file);
+			m_Api.Start();
+			System.IO.File.Delete(file);
 			NetworkLobby_Client developer = Client(801);
 			NetworkLobby_Client admin = Client(802);
 			NetworkLobby_Client player = Client(803);
