@@ -124,7 +124,7 @@ public class ClientJobsTests : IDisposable
 	}
 
 	[Fact]
-	public void OptionsAndNameAreSavedAndReadBack()
+	public void OptionsAreSavedAndReadBack()
 	{
 		GlobalSettings.SetProfanityFilterEnabled(false);
 		GlobalSettings.Save();
