@@ -19,7 +19,12 @@ static class HostProgram
 			("PlatformExtraInfo", new[] { "PlatformExtraInfo" }),
 			("EndGamesAPI", new[] { "EndGamesAPI|QuavaVoAPI", "JavaScriptCommunicator" }),
 			("QuavaVoStartup", new[] { "QuavaVoStartup" }),
-			("MainMenuManager", new[] { "UIPanelManager", "MainMenuManager" }),
+			("cInputInitializer", new[] { "cInputInitializer" }),
+			("InputAdapter", new[] { "InputAdapter" }),
+			("LocalizationManager", new[] { "LocalizationManager" }),
+			("FriendsManager", new[] { "MakeSingleton", "FriendsManager" }),
+			("ChallengeManager", new[] { "ChallengeManager" }),
+			("MetricsAPI", new[] { "MetricsAPI" }),
 			("NetworkLobby", new[] { "uLinkNetworkP2P|uLink.NetworkP2P", "NetworkLobbySettings", "NetworkLobby_Client" }),
 			("SceneLoadHelper", new[] { "SceneLoadHelper" }),
 			("ClientStartZone", new[] { "ClientStartZone" }),
@@ -58,17 +63,31 @@ static class HostProgram
 		// The client and server connect to the lobby on Start (m_AutoConnect; nothing else asks them to).
 		// The first scene has no name here, so ClientStartZone names the start zone a match leaves to (NetworkObject's default).
 		// The menu's daily rewards are the web API stand-in's daily option (190).
+		// The test account's token signs its store, friends and promo-code requests; its options, AppSettings and handle
+		// are saved to the account. QuavaVoStartup loads the menu scene once preload is done.
 		["client"] = new (string, object)[] { ("m_TestEndAccountIDs", new[] { 1001, 1002, 1003, 1004 }), ("m_AutoConnect", true),
 			("m_GameInfoLoading", "PRELOAD"), ("m_OptionsLoading", "PRELOAD"), ("m_UserLoading", "PRELOAD"),
-			("m_UseZoneOverride", true), ("m_StartZoneOverride", "UI - Main Menu"), ("m_DailyRewardOptionID", 190) },
+			("m_UseZoneOverride", true), ("m_StartZoneOverride", "UI - Main Menu"), ("m_DailyRewardOptionID", 190),
+			("m_TestUserToken", "test-token"), ("m_SaveUserOptionsRemotely", true), ("m_ScenesToPreload", new[] { "UI - Main Menu" }),
+			("m_ChallengeList", Challenges()) },
 		// The server gives the web API its settings itself (SetApiHost, as the anonymous account), so EndGamesAPI waits.
 		["server"] = new (string, object)[] { ("m_Agent", "Server"), ("m_WaitForExternalSettings", true), ("m_AutoConnect", true) },
 		// The lobby's SetApiHost (account -1) keeps the account EndGamesAPI.Start loaded: the lobby's own, whose load
 		// brings the options it needs before it takes logins. At 0 connections the lobby refuses every peer.
+		// Each program consumes its own AMQP queue: the lobby "Lobby", the instancer "Instancer".
 		["lobby"] = new (string, object)[] { ("m_TestEndAccountIDs", new[] { 1000 }), ("m_MaxLobbyConnections", 1024),
-			("m_GameInfoLoading", "PRELOAD"), ("m_OptionsLoading", "PRELOAD"), ("m_UserLoading", "PRELOAD") },
-		["instancer"] = new (string, object)[0],
+			("m_GameInfoLoading", "PRELOAD"), ("m_OptionsLoading", "PRELOAD"), ("m_UserLoading", "PRELOAD"),
+			("m_LobbyQueueName", "Lobby"), ("m_InstancerQueueName", "Instancer") },
+		["instancer"] = new (string, object)[] { ("m_LobbyQueueName", "Lobby"), ("m_InstancerQueueName", "Instancer") },
 	};
+
+	// ChallengeManager's adventure challenges: a blank prefab each, under the label a stage option names ("finish" is
+	// the code's default label, "time@300" a time limit).
+	static ChallengeManager.ChallengeEntry[] Challenges()
+	{
+		return new[] { ("finish", typeof(ChallengeBase)), ("time", typeof(ChallengeTime)), ("require", typeof(ChallengeRequire)) }
+			.Select(c => new ChallengeManager.ChallengeEntry { label = c.Item1, challenge = (ChallengeBase)EngineDriver.Prefab("Challenge-" + c.Item1, c.Item2).GetComponent(c.Item2) }).ToArray();
+	}
 
 	// Scenes are not written: a zone that loads gets the objects its scene would hold, by level-name prefix; their
 	// references (NetworkObject.m_GameMode) are wired as the first scene's are.
@@ -82,6 +101,12 @@ static class HostProgram
 	static readonly (string prefix, string name, string[] components)[] s_offlineZones =
 	{
 		("Zone-", "Offline", new[] { "OfflineListener", "OfflineNetworkObject", "AchievementList", "LivesSpawner" }),
+	};
+	// The client's menu scene ("UI - Main Menu"), which QuavaVoStartup loads once the account and options are in and a
+	// match leaves to: its objects are built as it loads, where none is left from an earlier load.
+	static readonly (string name, string[] components)[] s_menuScene =
+	{
+		("MainMenuManager", new[] { "UIPanelManager", "MainMenuManager" }),
 	};
 
 	static int Main(string[] args)
@@ -100,6 +125,22 @@ static class HostProgram
 		if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH")))
 			Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ProgramPlayer", role));
 		Console.CancelKeyPress += (s, e) => { e.Cancel = true; Application.Quit(); };
+		List<Component> made = Start(role);
+		Console.WriteLine("host: " + role + " scene: " + string.Join(", ", made.Select(c => c.GetType().Name)));
+		int n = EngineDriver.Run(frames);
+		Console.WriteLine("host: " + role + " stopped after " + n + " frames");
+		// As a Unity player does on quitting, end the process even where the game's own threads (watchdog, sockets) run on.
+		Environment.Exit(0);
+		return 0;
+	}
+
+	// Loads the program's first scene as Unity does and builds what each level holds as it loads (the tests start the
+	// client's scene here too).
+	internal static List<Component> Start(string role)
+	{
+		// Unity's Resources: each file in Data/Resources is the TextAsset that Resources.Load names by its name.
+		foreach (string file in System.IO.Directory.GetFiles(System.IO.Path.Combine(Application.dataPath, "Resources")))
+			Resources.Assets[System.IO.Path.GetFileNameWithoutExtension(file)] = new TextAsset { text = System.IO.File.ReadAllText(file) };
 		List<(string, Type[])> scene = new List<(string, Type[])>();
 		foreach (var (name, components) in s_scenes[role])
 		{
@@ -112,8 +153,9 @@ static class HostProgram
 			}
 			if (types.Count > 0) scene.Add((name, types.ToArray()));
 		}
-		// The first scene; a client's return to it (the start zone its ClientStartZone names) builds again what the load
-		// did not keep.
+		List<(string, Type[])> menu = s_menuScene.Select(o => (o.name, o.components.Select(FindType).Where(t => t != null).ToArray())).ToList();
+		// The first scene; the client's menu scene as it loads, and a client's return to it (the start zone its
+		// ClientStartZone names), build what is not there yet.
 		List<Component> BuildFirst(bool again)
 		{
 			List<Component> made = new List<Component>();
@@ -122,7 +164,7 @@ static class HostProgram
 				foreach (GameObject go in gos) made.AddRange(go.GetComponents<Component>().Where(c => !(c is Transform)));
 				foreach (Component c in made) foreach (var (field, value) in s_inspector[role]) SetField(c, field, value);
 				Wire(made);
-			}, scene.Select(o => (o.Item1, o.Item2.Where(t => !again || !UnityEngine.Object.FindObjectOfType(t)).ToArray())).Where(o => o.Item2.Length > 0).ToArray());
+			}, scene.Concat(again ? menu : menu.Take(0)).Select(o => (o.Item1, o.Item2.Where(t => !again || !UnityEngine.Object.FindObjectOfType(t)).ToArray())).Where(o => o.Item2.Length > 0).ToArray());
 			return made;
 		}
 		EngineDriver.LevelLoaded = level =>
@@ -131,13 +173,7 @@ static class HostProgram
 			EngineDriver.BuildScene(gos => Wire(gos.SelectMany(go => go.GetComponents<Component>()).ToList()), s_zones.Concat(IsOffline() ? s_offlineZones : s_zones.Take(0)).Where(z => level.StartsWith(z.prefix))
 				.Select(z => (z.name, z.components.Select(FindType).Where(t => t != null).ToArray())).Where(o => o.Item2.Length > 0).ToArray());
 		};
-		List<Component> made = BuildFirst(false);
-		Console.WriteLine("host: " + role + " scene: " + string.Join(", ", made.Select(c => c.GetType().Name)));
-		int n = EngineDriver.Run(frames);
-		Console.WriteLine("host: " + role + " stopped after " + n + " frames");
-		// As a Unity player does on quitting, end the process even where the game's own threads (watchdog, sockets) run on.
-		Environment.Exit(0);
-		return 0;
+		return BuildFirst(false);
 	}
 
 	static Type FindType(string names)

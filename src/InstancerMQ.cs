@@ -10,8 +10,8 @@ using Debug = UnityEngine.Debug;
 
 public class InstancerMQ : AmqpInterface
 {
-	public string m_LobbyQueueName = "Lobby"; // scene values: each program consumes its own queue
-	public string m_InstancerQueueName = "Instancer";
+	public string m_LobbyQueueName;
+	public string m_InstancerQueueName;
 	
 	private int m_TargetFrameRate = 30;
 	private int m_AmqpPort = -1;

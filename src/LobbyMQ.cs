@@ -10,8 +10,8 @@ using static Melnetra.AMQP.AMQPMessages;
 /// </summary>
 public class LobbyMQ : AmqpInterface
 {
-	public string m_LobbyQueueName = "Lobby"; // scene values: each program consumes its own queue
-	public string m_InstancerQueueName = "Instancer";
+	public string m_LobbyQueueName;
+	public string m_InstancerQueueName;
 
 	/// <summary>
 	/// Opens a connection to the AMQP server.
