@@ -28,7 +28,7 @@ public class LibsTests : System.IDisposable
 
 	public void Dispose() { Reset(); cInput.ResetInputs(); }
 
-	static int InputIndex(string name)
+	internal static int InputIndex(string name)
 	{
 		for (int i = 0; i < cInput.length; i++)
 		{
@@ -45,7 +45,7 @@ public class LibsTests : System.IDisposable
 		return button;
 	}
 
-	static bool KeyDown(KeyCode key, System.Func<bool> read)
+	internal static bool KeyDown(KeyCode key, System.Func<bool> read)
 	{
 		Input.KeysDown.Add(key);
 		Input.KeysHeld.Add(key);
@@ -53,7 +53,7 @@ public class LibsTests : System.IDisposable
 		finally { Input.KeysDown.Remove(key); Input.KeysHeld.Remove(key); }
 	}
 
-	static RebindControlsItemContainer RebindRow(int index)
+	internal static RebindControlsItemContainer RebindRow(int index)
 	{
 		RebindControlsItemContainer row = new GameObject("Row").AddComponent<RebindControlsItemContainer>();
 		row.m_KeyNameText = new GameObject("Name").AddComponent<SpriteText>();

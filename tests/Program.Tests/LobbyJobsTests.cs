@@ -105,6 +105,12 @@ namespace Program.Tests
 			}
 		}
 
+		/// <summary>The values that the lobbyconfig.txt the host ships gives these keys.</summary>
+		void Shipped(params string[] keys)
+		{
+			Config(System.IO.File.ReadAllLines(System.IO.Path.Combine(AppContext.BaseDirectory, "HostData", "lobbyconfig.txt")).Where(l => keys.Contains(l.Split('=')[0])).ToArray());
+		}
+
 		/// <summary>A client program's lobby link for the account: connects, passes the version check and logs in.</summary>
 		NetworkLobby_Client Client(long accountID, bool waitForLogin = true, string version = "1.0.0.1", NetworkLobbyBase.PlayerState state = NetworkLobbyBase.PlayerState.InMenu)
 		{
@@ -248,7 +254,7 @@ namespace Program.Tests
 		[Fact]
 		public void AnAcceptedPartyInviteJoinsBothAndLeavingTellsTheOther()
 		{
-			Config("MaxPartySize=3");
+			Shipped("MaxPartySize");
 			NetworkLobby_Client leader = Client(301);
 			NetworkLobby_Client friend = Client(302);
 			long friendID = 302;
@@ -267,7 +273,8 @@ namespace Program.Tests
 		[Fact]
 		public void APartyQueuesTogetherIntoOneTeam()
 		{
-			Config("MaxPartySize=3", "MaxClientsForMatch=8", "SendUserCountPeriod=0.1");
+			Shipped("MaxPartySize", "MaxClientsForMatch");
+			Config("SendUserCountPeriod=0.1");
 			int inRooms = -1;
 			Messenger<int, int, int, int, int>.AddListener(m_Listeners, "NumInLobbyUpdated", (ref int i, ref int q, ref int r, ref int m, ref int solo) => inRooms = r);
 			NetworkLobby_Client leader = Client(311);
