@@ -52,8 +52,9 @@ public static partial class Utilities
 	}
 
 	/// <summary>
-	/// The playable zones in option ID order, leaving out the "random" one; externalOnly keeps
-	/// only the visible (released) zones. Empty while options are not loaded.
+	/// The playable zones in option ID order, leaving out the "random" one and those kept out of
+	/// matchmaking ("no_campaign", as GlobalSettings.GetAllMaps does: the tutorials); externalOnly
+	/// keeps only the visible (released) zones. Empty while options are not loaded.
 	/// </summary>
 	public static QuavaVoAPIModels.Option[] GetMapList(bool externalOnly)
 	{
@@ -63,7 +64,7 @@ public static partial class Utilities
 		{
 			foreach (QuavaVoAPIModels.Option zone in zones.Values)
 			{
-				if (!zone.HasExtra("random") && (!externalOnly || zone.Visible))
+				if (!zone.HasExtra("random") && !zone.HasExtra("no_campaign") && (!externalOnly || zone.Visible))
 				{
 					maps.Add(zone);
 				}

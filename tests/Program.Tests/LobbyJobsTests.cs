@@ -309,18 +309,21 @@ namespace Program.Tests
 			[Fact]
 		public void GlobalMapVoteCountsAVoteAndUserCountsReachTheClients()
 		{
-			Config("UseGlobalMapVote=true", "GlobalMapVotePeriod=600", "NumGlobalMapsForVoting=2", "GlobalMapVoteUpdatePeriod=0.1", "SendUserCountPeriod=0.1");
+			Config("UseGlobalMapVote=true", "GlobalMapVotePeriod=600", "NumGlobalMapsForVoting=10", "GlobalMapVoteUpdatePeriod=0.1", "SendUserCountPeriod=0.1");
 			int idle = -1;
 			Messenger<int, int, int, int, int>.AddListener(m_Listeners, "NumInLobbyUpdated", (ref int i, ref int q, ref int r, ref int m, ref int solo) => idle = i);
 			NetworkLobby_Client voter = Client(501);
 			Client(502);
 			Assert.True(StepUntil(() => idle == 2), "no user count" + Why());
 
-			Assert.True(StepUntil(() => ((int[])Get(voter, "m_GlobalMapVoteCurrentChoices")).Length == 2), "no map vote info" + Why());
-			int choice = ((int[])Get(voter, "m_GlobalMapVoteCurrentChoices"))[1];
+			Assert.True(StepUntil(() => ((int[])Get(voter, "m_GlobalMapVoteCurrentChoices")).Length > 1), "no map vote info" + Why());
+			// Every map but the current one is offered: the match zones, never a tutorial.
+			int[] choices = (int[])Get(voter, "m_GlobalMapVoteCurrentChoices");
+			Assert.DoesNotContain(choices, id => Utilities.GetZoneMapNameByID(id).Contains("Tutorial"));
+			int choice = choices[1];
 			Messenger<int>.Broadcast(voter.gameObject, "SendGlobalMapVote", ref choice);
 			Assert.True(StepUntil(() => (int)Get(voter, "m_GlobalMapVoteCurrentSelection") == choice), "the vote was not taken" + Why());
-			Assert.True(StepUntil(() => ((int[])Get(voter, "m_GlobalMapVoteCurrentVotes")).SequenceEqual(new[] { 0, 1 })), "the totals were not sent");
+			Assert.True(StepUntil(() => ((int[])Get(voter, "m_GlobalMapVoteCurrentVotes")).SequenceEqual(choices.Select(id => id == choice ? 1 : 0))), "the totals were not sent");
 		}
 
 		[Fact]
