@@ -74,8 +74,23 @@ static class HostProgram
 	// references (NetworkObject.m_GameMode) are wired as the first scene's are.
 	static readonly (string prefix, string name, string[] components)[] s_zones =
 	{
+		// The tutorial, which the startup loads straight for a new account, plays offline (its OfflineListener forces it).
+		("Zone-Tutorial", "OfflineListener", new[] { "OfflineListener" }),
 		("Zone-MOBA", "GameMode", new[] { "GameModeDOTA" }),
+		("Zone-Tutorial", "GameMode", new[] { "GameModeDOTA" }),
+		("Zone-Tutorial", "TutorialManager", new[] { "TutorialManager" }),
+		("Zone-Capture", "GameMode", new[] { "GameModeCapture" }),
+		("Zone-Capture", "CapturePoint", new[] { "uLinkNetworkView|uLink.NetworkView", "CapturePoint" }),
+		("Zone-Survival", "GameMode", new[] { "GameModeSurvival" }),
+		("Zone-Towers", "GameMode", new[] { "GameModeTowers" }),
+		("Zone-ARAM", "GameMode", new[] { "GameModeARAM" }),
 		("Zone-", "NetworkObject", new[] { "uLinkNetworkView|uLink.NetworkView", "NetworkObject", "ChatManager", "ConcedeHandler" }),
+		("Zone-", "POIManager", new[] { "POIManager" }),
+	};
+	// The inspector values of a zone's objects, by level-name prefix and object name.
+	static readonly (string prefix, string name, string field, object value)[] s_zoneInspector =
+	{
+		("Zone-Tutorial", "OfflineListener", "m_ForceOfflineMode", true),
 	};
 	// A zone played offline (NetworkObject then destroys itself) also holds the offline match and the local player's
 	// spawner, whose node answers "GetOfflinePlayerNode" (its first spawn waits for the AchievementList).
@@ -128,8 +143,20 @@ static class HostProgram
 		EngineDriver.LevelLoaded = level =>
 		{
 			if (role == "client" && level == "UI - Main Menu") { BuildFirst(true); return; }
-			EngineDriver.BuildScene(gos => Wire(gos.SelectMany(go => go.GetComponents<Component>()).ToList()), s_zones.Concat(IsOffline() ? s_offlineZones : s_zones.Take(0)).Where(z => level.StartsWith(z.prefix))
-				.Select(z => (z.name, z.components.Select(FindType).Where(t => t != null).ToArray())).Where(o => o.Item2.Length > 0).ToArray());
+			// The offline part is built once the zone's own objects woke (an OfflineListener may force offline mode).
+			List<Component> zone = new List<Component>();
+			foreach (var table in new[] { s_zones, s_offlineZones })
+				if (table == s_zones || IsOffline())
+					EngineDriver.BuildScene(gos =>
+					{
+						foreach (GameObject go in gos) foreach (Component c in go.GetComponents<Component>())
+						{
+							zone.Add(c);
+							foreach (var z in s_zoneInspector) if (level.StartsWith(z.prefix) && go.name == z.name) SetField(c, z.field, z.value);
+						}
+						zone.RemoveAll(c => !c);
+						Wire(zone);
+					}, table.Where(z => level.StartsWith(z.prefix)).Select(z => (z.name, z.components.Select(FindType).Where(t => t != null).ToArray())).Where(o => o.Item2.Length > 0).ToArray());
 		};
 		List<Component> made = BuildFirst(false);
 		Console.WriteLine("host: " + role + " scene: " + string.Join(", ", made.Select(c => c.GetType().Name)));

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -34,6 +35,17 @@ public class ServerJobsTests : IDisposable
 
 	ServerJobsTestLobby m_Lobby;
 	readonly GameApi.Server m_Api = StartGameApi();
+	GameMode m_ModeStarted;
+
+	// What the host's zones hold beside their NetworkObject and POIManager: the mode and the objects its code registers.
+	static readonly Dictionary<string, (string, Type[])[]> s_Zones = new Dictionary<string, (string, Type[])[]>
+	{
+		["Zone-MOBA"] = new[] { ("GameMode", new[] { typeof(GameModeDOTA) }) },
+		["Zone-Capture"] = new[] { ("GameMode", new[] { typeof(GameModeCapture) }), ("CapturePoint", new[] { typeof(uLink.NetworkView), typeof(CapturePoint) }) },
+		["Zone-Survival"] = new[] { ("GameMode", new[] { typeof(GameModeSurvival) }) },
+		["Zone-Towers"] = new[] { ("GameMode", new[] { typeof(GameModeTowers) }) },
+		["Zone-ARAM"] = new[] { ("GameMode", new[] { typeof(GameModeARAM) }) },
+	};
 
 	public ServerJobsTests()
 	{
@@ -79,7 +91,7 @@ public class ServerJobsTests : IDisposable
 	/// The server's start as the lobby drives it: the first scene (as the host builds it), the lobby's version check
 	/// and the server's login, LoadZone (the zone gets what its scene holds), then BeginMatch with one listed player.
 	/// </summary>
-	NetworkObject StartMatch(float matchTime, out int gamePort, bool useLobby = true)
+	NetworkObject StartMatch(float matchTime, out int gamePort, bool useLobby = true, string zone = "Zone-MOBA")
 	{
 		int lobbyPort = FreePort(), port = gamePort = FreePort();
 		File.WriteAllLines(Path.Combine(m_Dir, "serverconfig.txt"), new[] { "Lobby=" + useLobby.ToString().ToLower(), "LobbyIP=127.0.0.1", "LobbyPort=" + lobbyPort, "ApiHost=" + m_Api.Url, "Watchdog=false", "UseULinkFrameRateFix=false" });
@@ -105,13 +117,14 @@ public class ServerJobsTests : IDisposable
 			server = gos[0].GetComponent<NetworkObject>();
 			server.m_PrefabList = new GameObject[0];
 			server.m_ConnectPort = port;
-			server.m_GameMode = gos[1].GetComponent<GameMode>();
+			server.m_GameMode = gos[2].GetComponent<GameMode>();
 			server.m_GameMode.m_MatchTimeLimit = matchTime;
-		}, ("NetworkObject", new[] { typeof(uLink.NetworkView), typeof(NetworkObject), typeof(ChatManager), typeof(ConcedeHandler) }), ("GameMode", new[] { typeof(GameModeDOTA) }));
+			Messenger<GameMode>.AddListener(gos[0], MsgKeys.GameModeLoaded, (ref GameMode mode) => m_ModeStarted = mode);
+		}, new[] { ("NetworkObject", new[] { typeof(uLink.NetworkView), typeof(NetworkObject), typeof(ChatManager), typeof(ConcedeHandler) }), ("POIManager", new[] { typeof(POIManager) }) }.Concat(s_Zones[level]).ToArray());
 		if (!useLobby)
 		{
 			// Without a lobby nothing asks for a zone: it is loaded as a developer would.
-			LoadLevelUtility.LoadLevel("Zone-MOBA");
+			LoadLevelUtility.LoadLevel(zone);
 			Assert.True(StepUntil(() => uLink.Network.isServer && Time.timeScale == 0), "the zone's server did not start");
 			return server;
 		}
@@ -186,6 +199,26 @@ public class ServerJobsTests : IDisposable
 			Assert.True(StepUntil(() => pending.Count == 0));
 			StepUntil(() => player.m_Closed, 0.3);
 			Assert.False(player.m_Closed);
+		}
+	}
+
+	/// <summary>Each zone's server starts its mode, and networks its POIManager (whose view each joining player is given).</summary>
+	[Fact]
+	public void AZoneOfEachModeStartsItsModeAndNetworksItsPOIManager()
+	{
+		foreach (string zone in s_Zones.Keys)
+		{
+			Reset();
+			m_ModeStarted = null;
+			int gamePort;
+			NetworkObject server = StartMatch(600, out gamePort, false, zone);
+			Assert.True(StepUntil(() => m_ModeStarted != null), "the mode of " + zone + " did not start");
+			Assert.Same(server.m_GameMode, m_ModeStarted);
+			Assert.True(StepUntil(() => POIManager.GetPOIManagerGameObject().GetComponent<uLink.NetworkView>()?.viewID.id > 0), "no POIManager view in " + zone);
+			// The capture mode holds the points that registered with it.
+			CapturePoint[] points = null;
+			Messenger<CapturePoint[]>.BroadcastToAllListeners("GetCapturePoints", ref points);
+			Assert.Equal(zone == "Zone-Capture" ? 1 : 0, points?.Length ?? 0);
 		}
 	}
 
