@@ -22,7 +22,7 @@ namespace Program.Tests
 	{
 		const string ServerToken = "lobby-secret";
 
-		readonly GameApi.Server m_Api;
+		GameApi.Server m_Api;
 		readonly int m_Port = FreePort();
 		readonly NetworkLobby_Lobby m_Lobby;
 		readonly List<long> m_LoginIDs = new List<long>();
@@ -265,6 +265,25 @@ namespace Program.Tests
 		}
 
 		[Fact]
+		public void ADeclinedInviteNamesTheInviterAndTheInvitee()
+		{
+			Config("MaxPartySize=3");
+			NetworkLobby_Client leader = Client(321);
+			NetworkLobby_Client friend = Client(322);
+			List<string> boxes = new List<string>();
+			Messenger<string, MonoBehaviour, string, string, string, string>.AddListener(m_Listeners, "MessageBoxCustom",
+				(ref string box, ref MonoBehaviour target, ref string yes, ref string no, ref string message, ref string labels) => boxes.Add(message));
+			NetworkLobbyBase.MatchTypes pvp = NetworkLobbyBase.MatchTypes.PVP;
+			Messenger<NetworkLobbyBase.MatchTypes>.Broadcast(leader.gameObject, MsgKeys.RequestJoinPreRoom, ref pvp);
+			Assert.True(StepUntil(() => (bool)Get(LobbyClient(321), "IsInPreRoom")));
+			long friendID = 322;
+			Messenger<long>.Broadcast(leader.gameObject, "RequestInviteToParty", ref friendID);
+			Assert.True(StepUntil(() => boxes.Contains("Player321 has invited you to a team.")), string.Join("\n", boxes) + Why());
+			Call(friend, "PartyRequest_Cancel"); // the invite box's No
+			Assert.True(StepUntil(() => boxes.Contains("Player322 declined your invitation.")), string.Join("\n", boxes) + Why());
+		}
+
+		[Fact]
 		public void APartyQueuesTogetherIntoOneTeam()
 		{
 			Config("MaxPartySize=3", "MaxClientsForMatch=8", "SendUserCountPeriod=0.1");
@@ -418,8 +437,16 @@ namespace Program.Tests
 			[Fact]
 		public void OnlyDevelopersUseSlashCommandsAndOnlyAdminsKick()
 		{
-			m_Api.GetAccount(801).IsDeveloper = true;
-			m_Api.GetAccount(802).IsAdmin = true;
+			// The web API started again from a data file (-data) that names 801 a developer and 802 an admin.
+			JObject data = JObject.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "gamedata.json")));
+			data["Developers"] = new JArray(801);
+			data["Admins"] = new JArray(802);
+			string file = System.IO.Path.GetTempFileName();
+			System.IO.File.WriteAllText(file, data.ToString());
+			m_Api.Dispose();
+			m_Api = new GameApi.Server(m_Api.Url, file);
+			m_Api.Start();
+			System.IO.File.Delete(file);
 			NetworkLobby_Client developer = Client(801);
 			NetworkLobby_Client admin = Client(802);
 			NetworkLobby_Client player = Client(803);
@@ -446,6 +473,25 @@ namespace Program.Tests
 			command = "/kickbyid 802";
 			Messenger<string>.Broadcast(developer.gameObject, MsgKeys.ChatInputEntered, ref command);
 			Assert.True(StepUntil(() => !(bool)Get(admin, "m_SentLogin")), "/kickbyid did nothing" + Why());
+		}
+			[Fact]
+		public void ListAnswersTheDeveloperWithTheIndicesDragonWeaponAndAvatarTake()
+		{
+			// The first scene's catalogue: prefabs named by their option IDs (ships 1 and 2, weapon 6, avatar 30).
+			Func<int, GameObject> prefab = id => { GameObject go = EngineDriver.Prefab("Prefab" + id, typeof(SkinList)); go.GetComponent<SkinList>().m_ShipOptionID = id; return go; };
+			PlayerShipList list = new GameObject("PlayerShipList").AddComponent<PlayerShipList>();
+			list.m_ShipPrefabs = new[] { prefab(1), prefab(2) };
+			list.m_WeaponPrefabs = new[] { prefab(6) };
+			list.m_AvatarPrefabs = new[] { prefab(30) };
+			m_Api.GetAccount(811).IsDeveloper = true;
+			NetworkLobby_Client developer = Client(811);
+			List<string> lines = new List<string>();
+			Messenger<ChatEntry>.AddListener(m_Listeners, MsgKeys.LogChatEntryLine, (ref ChatEntry e) => lines.Add(e.Text));
+
+			string command = "/list";
+			Messenger<string>.Broadcast(developer.gameObject, MsgKeys.ChatInputEntered, ref command);
+			Assert.True(StepUntil(() => lines.Count == 3), "no /list answer" + Why());
+			Assert.Equal(new[] { "/dragon 0 Ember, 1 Frost", "/weapon 0 Fireball", "/avatar 0 Squire" }, lines);
 		}
 			[Fact]
 		public void TheForgeAsksForAWeaponsLoadoutAndGetsIt()
