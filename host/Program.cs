@@ -17,6 +17,7 @@ static class HostProgram
 		{
 			("GlobalSettings", new[] { "GlobalSettings" }),
 			("PlatformExtraInfo", new[] { "PlatformExtraInfo" }),
+			("PlayerShipList", new[] { "PlayerShipList" }),
 			("EndGamesAPI", new[] { "EndGamesAPI|QuavaVoAPI", "JavaScriptCommunicator" }),
 			("QuavaVoStartup", new[] { "QuavaVoStartup" }),
 			("MainMenuManager", new[] { "UIPanelManager", "MainMenuManager" }),
@@ -31,6 +32,7 @@ static class HostProgram
 		{
 			("EndGamesAPI", new[] { "EndGamesAPI|QuavaVoAPI" }),
 			("MetricsAPI", new[] { "MetricsAPI" }),
+			("PlayerShipList", new[] { "PlayerShipList" }),
 			("NetworkLobby", new[] { "uLinkNetworkP2P|uLink.NetworkP2P", "NetworkLobbySettings", "NetworkLobby_Server" }),
 			("ServerSelectZone", new[] { "ServerSelectZone" }),
 			("ServerStartup", new[] { "ServerStartup" }),
@@ -39,6 +41,7 @@ static class HostProgram
 		{
 			("EndGamesAPI", new[] { "EndGamesAPI|QuavaVoAPI" }),
 			("AMQP", new[] { "Melnetra.AMQP.AMQPManager|AMQPManager", "LobbyMQ" }),
+			("PlayerShipList", new[] { "PlayerShipList" }),
 			("AIPlayerDefinitions", new[] { "AIPlayerDefinitions" }),
 			("ForgeDefinition", new[] { "ForgeDefinition" }),
 			("NetworkLobby", new[] { "uLinkNetworkP2P|uLink.NetworkP2P", "NetworkLobbySettings", "NetworkLobby_Lobby" }),
@@ -48,6 +51,12 @@ static class HostProgram
 			("AMQP", new[] { "Melnetra.AMQP.AMQPManager|AMQPManager", "InstancerMQ" }),
 		},
 	};
+
+	// PlayerShipList's prefabs (assets outside the scene, blank placeholders: the project's own components, no art): gamedata's
+	// ships, weapons and avatars in order, each SkinList naming its option. A ship holds what a player's ship needs to spawn.
+	static readonly GameObject[] s_ships = Prefabs(new[] { "uLinkNetworkView|uLink.NetworkView", "UnityEngine.Rigidbody", "Thruster", "Spawnable", "NetworkHints", "Player", "Stats", "UnityEngine.SphereCollider" }, ("Ember", 1), ("Frost", 2), ("Storm", 3), ("Shadow", 4));
+	static readonly GameObject[] s_weapons = Prefabs(new string[0], ("Fireball", 6), ("Ice Lance", 7), ("Chain Lightning", 8));
+	static readonly GameObject[] s_avatars = Prefabs(new string[0], ("Squire", 30), ("Knight", 31));
 
 	// The inspector values a real scene holds where the code can't work without them, set on every scene component
 	// with that field (an enum by its member's name). The rest keep the serializer's defaults.
@@ -60,13 +69,16 @@ static class HostProgram
 		// The menu's daily rewards are the web API stand-in's daily option (190).
 		["client"] = new (string, object)[] { ("m_TestEndAccountIDs", new[] { 1001, 1002, 1003, 1004 }), ("m_AutoConnect", true),
 			("m_GameInfoLoading", "PRELOAD"), ("m_OptionsLoading", "PRELOAD"), ("m_UserLoading", "PRELOAD"),
-			("m_UseZoneOverride", true), ("m_StartZoneOverride", "UI - Main Menu"), ("m_DailyRewardOptionID", 190) },
+			("m_UseZoneOverride", true), ("m_StartZoneOverride", "UI - Main Menu"), ("m_DailyRewardOptionID", 190),
+			("m_ShipPrefabs", s_ships), ("m_WeaponPrefabs", s_weapons), ("m_AvatarPrefabs", s_avatars) },
 		// The server gives the web API its settings itself (SetApiHost, as the anonymous account), so EndGamesAPI waits.
-		["server"] = new (string, object)[] { ("m_Agent", "Server"), ("m_WaitForExternalSettings", true), ("m_AutoConnect", true) },
+		["server"] = new (string, object)[] { ("m_Agent", "Server"), ("m_WaitForExternalSettings", true), ("m_AutoConnect", true),
+			("m_ShipPrefabs", s_ships), ("m_WeaponPrefabs", s_weapons), ("m_AvatarPrefabs", s_avatars) },
 		// The lobby's SetApiHost (account -1) keeps the account EndGamesAPI.Start loaded: the lobby's own, whose load
 		// brings the options it needs before it takes logins. At 0 connections the lobby refuses every peer.
 		["lobby"] = new (string, object)[] { ("m_TestEndAccountIDs", new[] { 1000 }), ("m_MaxLobbyConnections", 1024),
-			("m_GameInfoLoading", "PRELOAD"), ("m_OptionsLoading", "PRELOAD"), ("m_UserLoading", "PRELOAD") },
+			("m_GameInfoLoading", "PRELOAD"), ("m_OptionsLoading", "PRELOAD"), ("m_UserLoading", "PRELOAD"),
+			("m_ShipPrefabs", s_ships), ("m_WeaponPrefabs", s_weapons), ("m_AvatarPrefabs", s_avatars) },
 		["instancer"] = new (string, object)[0],
 	};
 
@@ -82,6 +94,12 @@ static class HostProgram
 	static readonly (string prefix, string name, string[] components)[] s_offlineZones =
 	{
 		("Zone-", "Offline", new[] { "OfflineListener", "OfflineNetworkObject", "AchievementList", "LivesSpawner" }),
+	};
+	// What a zone object's inspector holds, by the object's name.
+	static readonly Dictionary<string, (string field, object value)[]> s_zoneInspector = new Dictionary<string, (string, object)[]>
+	{
+		// The networked prefabs a client maps spawned objects back to (NetworkHints).
+		["NetworkObject"] = new (string, object)[] { ("m_PrefabList", s_ships) },
 	};
 
 	static int Main(string[] args)
@@ -128,7 +146,11 @@ static class HostProgram
 		EngineDriver.LevelLoaded = level =>
 		{
 			if (role == "client" && level == "UI - Main Menu") { BuildFirst(true); return; }
-			EngineDriver.BuildScene(gos => Wire(gos.SelectMany(go => go.GetComponents<Component>()).ToList()), s_zones.Concat(IsOffline() ? s_offlineZones : s_zones.Take(0)).Where(z => level.StartsWith(z.prefix))
+			EngineDriver.BuildScene(gos =>
+			{
+				foreach (GameObject go in gos) foreach (var (field, value) in s_zoneInspector.GetValueOrDefault(go.name, new (string, object)[0])) foreach (Component c in go.GetComponents<Component>()) SetField(c, field, value);
+				Wire(gos.SelectMany(go => go.GetComponents<Component>()).ToList());
+			}, s_zones.Concat(IsOffline() ? s_offlineZones : s_zones.Take(0)).Where(z => level.StartsWith(z.prefix))
 				.Select(z => (z.name, z.components.Select(FindType).Where(t => t != null).ToArray())).Where(o => o.Item2.Length > 0).ToArray());
 		};
 		List<Component> made = BuildFirst(false);
@@ -138,6 +160,17 @@ static class HostProgram
 		// As a Unity player does on quitting, end the process even where the game's own threads (watchdog, sockets) run on.
 		Environment.Exit(0);
 		return 0;
+	}
+
+	// Blank prefabs of the components, one a gamedata option that its SkinList names; a Spawnable among them can be a player's.
+	static GameObject[] Prefabs(string[] components, params (string name, int optionID)[] prefabs)
+	{
+		return prefabs.Select(p =>
+		{
+			GameObject go = EngineDriver.Prefab(p.name, components.Append("SkinList").Select(FindType).Where(t => t != null).ToArray());
+			foreach (Component c in go.GetComponents<Component>()) { SetField(c, "m_ShipOptionID", p.optionID); SetField(c, "m_CanBePlayer", true); }
+			return go;
+		}).ToArray();
 	}
 
 	static Type FindType(string names)

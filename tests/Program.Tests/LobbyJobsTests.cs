@@ -445,6 +445,29 @@ namespace Program.Tests
 			Assert.True(StepUntil(() => !(bool)Get(admin, "m_SentLogin")), "/kickbyid did nothing" + Why());
 		}
 			[Fact]
+		public void TheLobbyTakesTheShipWeaponAndAvatarAnAccountMayUseAndRefusesOneItDoesNotOwn()
+		{
+			ShipList(); // the lobby scene's
+			m_Api.GetAccount(601).Grant(7, 0, GameApi.Server.ProgressPurchased); // Ice Lance, bought
+			NetworkLobby_Client client = Client(601);
+			NetworkLobbyBase.MatchTypes pvp = NetworkLobbyBase.MatchTypes.PVP;
+			Messenger<NetworkLobbyBase.MatchTypes>.Broadcast(client.gameObject, MsgKeys.RequestJoinPreRoom, ref pvp);
+			Assert.True(StepUntil(() => (bool)Get(LobbyClient(601), "IsInPreRoom")), "no pre-room" + Why());
+
+			// Ember (free), Ice Lance (bought) and Squire (free), by their places in the lists.
+			foreach ((string message, int index) in new[] { ("SetLobbyShipType", 0), ("SetLobbyWeaponType", 1), ("SetLobbyAvatarType", 0) })
+			{
+				int i = index;
+				Messenger<int>.Broadcast(client.gameObject, message, ref i);
+			}
+			Assert.True(StepUntil(() => Logged("Selected Ship 0") && Logged("Selected Weapon 1") && Logged("Selected Avatar 0")), "a usable selection was refused" + Why());
+			// Storm is neither owned nor free this week.
+			int storm = 2;
+			Messenger<int>.Broadcast(client.gameObject, "SetLobbyShipType", ref storm);
+			Assert.True(StepUntil(() => Logged("Unable To Select Ship")), "no SelectShipFail" + Why());
+			Assert.Equal(new[] { 0, 1, 0 }, (int[])Get(LobbyClient(601), "SelectedShip"));
+		}
+			[Fact]
 		public void TheForgeAsksForAWeaponsLoadoutAndGetsIt()
 		{
 			m_Lobby.m_ForgeDefinition = new GameObject("Forge").AddComponent<ForgeDefinition>();

@@ -136,59 +136,5 @@ namespace Program.Tests
 				EndLobby();
 			}
 		}
-
-		/// <summary>A client's end of the lobby link: records the selection answers it gets.</summary>
-		public class SelectionProbe : UnityEngine.MonoBehaviour
-		{
-			public int m_Fails;
-			public int m_Selected = -1;
-			[RPC] void VersionCheck(string version) { }
-			[RPC] void SelectShipFail() { m_Fails++; }
-			[RPC] void SelectShip(int id, int ship, int mastery) { m_Selected = ship; }
-		}
-
-		[Fact]
-		public void AShipTheAccountDoesNotOwnIsRefusedWithSelectShipFail()
-		{
-			Reset();
-			try
-			{
-				int port = FreePort();
-				NetworkLobby_Lobby lobby = NewLobby(port);
-
-				// The game's lists: three ships, option IDs 100-102, only 100 free; the account owns none.
-				GameObject catalogue = new GameObject("Catalogue");
-				Messenger<int>.AddListener(catalogue, MsgKeys.GetShipCount, (ref int count) => count = 3);
-				Messenger<int, int>.AddListener(catalogue, MsgKeys.GetShipIDFromIndex, (ref int index, ref int optionID) => optionID = 100 + index);
-				Messenger<int, QuavaVoAPIModels.Option>.AddListener(catalogue, "DrameLor:GetOption", (ref int optionID, ref QuavaVoAPIModels.Option option) => option = new QuavaVoAPIModels.Option { OptionID = optionID, Type = "ship", AutoSet = optionID == 100 });
-
-				GameObject clientObject = new GameObject("Client");
-				uLink.NetworkP2P clientP2P = clientObject.AddComponent<uLink.NetworkP2P>();
-				SelectionProbe probe = clientObject.AddComponent<SelectionProbe>();
-				uLink.NetworkPeer lobbyPeer = new uLink.NetworkPeer("127.0.0.1", port);
-
-				IDictionary peers = (IDictionary)Get(lobby, "m_PeerIdentifiers");
-				Assert.True(StepUntil(() => { if (clientP2P.GetStatus(lobbyPeer) == uLink.NetworkStatus.Disconnected) clientP2P.Connect(lobbyPeer); return peers.Count == 1; }, 10), "the lobby did not take the connection");
-				Assert.True(StepUntil(() => clientP2P.GetStatus(lobbyPeer) == uLink.NetworkStatus.Connected, 5));
-
-				// A logged-in client waiting in the pre-room with its party.
-				object client = NewClient(7, 1500);
-				Set(client, "Peer", peers.Keys.Cast<object>().Single());
-				Set(client, "IsInPreRoom", true);
-				((IDictionary)Get(lobby, "m_ClientsInPreRoom")).Add(Get(client, "Peer"), client);
-
-				clientP2P.RPC("ClientSelectShip", lobbyPeer, 1);
-				Assert.True(StepUntil(() => probe.m_Fails == 1, 5), "no SelectShipFail");
-				Assert.Equal(-1, ((int[])Get(client, "SelectedShip"))[0]);
-
-				clientP2P.RPC("ClientSelectShip", lobbyPeer, 0);
-				Assert.True(StepUntil(() => probe.m_Selected == 0, 5), "the free ship was not selected");
-				Assert.Equal(1, probe.m_Fails);
-			}
-			finally
-			{
-				EndLobby();
-			}
-		}
 	}
 }

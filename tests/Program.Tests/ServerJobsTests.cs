@@ -87,6 +87,7 @@ public class ServerJobsTests : IDisposable
 
 		ForgetEndGamesAPI();
 		typeof(MetricsAPI).GetField("s_Init", Any).SetValue(null, false);
+		ShipList();
 		EngineDriver.BuildScene(gos =>
 		{
 			gos[0].GetComponent<MetricsAPI>().m_MetricsEnabled = true;
@@ -103,11 +104,12 @@ public class ServerJobsTests : IDisposable
 		EngineDriver.LevelLoaded = level => EngineDriver.BuildScene(gos =>
 		{
 			server = gos[0].GetComponent<NetworkObject>();
-			server.m_PrefabList = new GameObject[0];
+			server.m_PrefabList = UnityEngine.Object.FindObjectOfType<PlayerShipList>().m_ShipPrefabs;
 			server.m_ConnectPort = port;
 			server.m_GameMode = gos[1].GetComponent<GameMode>();
 			server.m_GameMode.m_MatchTimeLimit = matchTime;
-		}, ("NetworkObject", new[] { typeof(uLink.NetworkView), typeof(NetworkObject), typeof(ChatManager), typeof(ConcedeHandler) }), ("GameMode", new[] { typeof(GameModeDOTA) }));
+		}, ("NetworkObject", new[] { typeof(uLink.NetworkView), typeof(NetworkObject), typeof(ChatManager), typeof(ConcedeHandler) }), ("GameMode", new[] { typeof(GameModeDOTA) }),
+			("POIManager", new[] { typeof(POIManager) })); // the zone's POIManager, which a joining player's setup reaches once its ship spawns
 		if (!useLobby)
 		{
 			// Without a lobby nothing asks for a zone: it is loaded as a developer would.
@@ -166,6 +168,8 @@ public class ServerJobsTests : IDisposable
 			Assert.True(StepUntil(() => stranger.m_Closed && listed.Got("RPCMatch") != null), "the wrong token was not closed or the listed one not admitted");
 			Assert.False(listed.m_Closed);
 			Assert.True(StepUntil(() => server.GetPlayerNodeFromUserID(7).m_NetworkPlayer != uLink.NetworkPlayer.unassigned), "the player was not added");
+			// The player's ship spawns, and the client is told to make it.
+			Assert.True(StepUntil(() => server.GetPlayerNodeFromUserID(7).m_SpawnedObject?.m_ShipInstance != null), "no ship spawned");
 		}
 		// A player whose connection drops is marked disconnected.
 		Assert.True(StepUntil(() => server.GetPlayerNodeFromUserID(7).IsDisconnected()), "the dropped player was not marked");
@@ -266,9 +270,11 @@ public class ServerJobsTests : IDisposable
 			// The player's ship on the server (normal top speed 80), driven by the client's updates.
 			PlayerNode node = server.GetPlayerNodeFromUserID(7);
 			server.m_AFKKickTime = 1; // AFKKickTimeOverride
-			GameObject ship = EngineDriver.BuildScene(gos => gos[0].GetComponent<Spawnable>().m_CanBePlayer = true, ("Ship", new[] { typeof(uLink.NetworkView), typeof(Rigidbody), typeof(Thruster), typeof(Spawnable), typeof(NetworkHints), typeof(Player) }))[0];
-			Messenger<PlayerNode>.Broadcast(ship, "SetPlayerNode", ref node);
-			StepUntil(() => false, 2.05); // a new ship's first two seconds are not checked
+			Assert.True(StepUntil(() => node.m_SpawnedObject?.m_ShipInstance != null), "no ship spawned");
+			GameObject ship = node.m_SpawnedObject.m_ShipInstance.gameObject;
+			// A new ship's first two seconds (server time) are not checked; the frames meanwhile stay short of an AFK check.
+			double spawned = uLink.NetworkTime.serverTime;
+			StepUntil(() => uLink.NetworkTime.serverTime > spawned + 2.05, 5, 0.002f);
 
 			// 1000 units in 1.2 seconds: over ten times the top speed.
 			double t0 = uLink.NetworkTime.serverTime;
