@@ -18,6 +18,8 @@ static class HostProgram
 			("GlobalSettings", new[] { "GlobalSettings" }),
 			("PlatformExtraInfo", new[] { "PlatformExtraInfo" }),
 			("PlayerShipList", new[] { "PlayerShipList" }),
+			// The offline match's bots (NetworkLobby_Client.m_AIDefinitions).
+			("AIPlayerDefinitions", new[] { "AIPlayerDefinitions" }),
 			("EndGamesAPI", new[] { "EndGamesAPI|QuavaVoAPI", "JavaScriptCommunicator" }),
 			("QuavaVoStartup", new[] { "QuavaVoStartup" }),
 			("MainMenuManager", new[] { "UIPanelManager", "MainMenuManager" }),
@@ -57,6 +59,11 @@ static class HostProgram
 	static readonly GameObject[] s_ships = Prefabs(new[] { "uLinkNetworkView|uLink.NetworkView", "UnityEngine.Rigidbody", "Thruster", "Spawnable", "NetworkHints", "Player", "Stats", "UnityEngine.SphereCollider" }, ("Ember", 1), ("Frost", 2), ("Storm", 3), ("Shadow", 4));
 	static readonly GameObject[] s_weapons = Prefabs(new string[0], ("Fireball", 6), ("Ice Lance", 7), ("Chain Lightning", 8));
 	static readonly GameObject[] s_avatars = Prefabs(new string[0], ("Squire", 30), ("Knight", 31));
+	// The bots' loadouts (AIPlayerDefinitions): each ship with a weapon, by their indices above.
+	static readonly AIPlayerDefinitions.Def[] s_bots = { new AIPlayerDefinitions.Def { Name = "Ember", ShipType = 0, WeaponType = 0 },
+		new AIPlayerDefinitions.Def { Name = "Frost", ShipType = 1, WeaponType = 1 }, new AIPlayerDefinitions.Def { Name = "Storm", ShipType = 2, WeaponType = 2 },
+		new AIPlayerDefinitions.Def { Name = "Shadow", ShipType = 3, WeaponType = 0 } };
+	static readonly AIPlayerSpawner.SSpawnable[] s_botSlots = Enumerable.Range(0, 5).Select(i => new AIPlayerSpawner.SSpawnable()).ToArray();
 
 	// The inspector values a real scene holds where the code can't work without them, set on every scene component
 	// with that field (an enum by its member's name). The rest keep the serializer's defaults.
@@ -70,7 +77,7 @@ static class HostProgram
 		["client"] = new (string, object)[] { ("m_TestEndAccountIDs", new[] { 1001, 1002, 1003, 1004 }), ("m_AutoConnect", true),
 			("m_GameInfoLoading", "PRELOAD"), ("m_OptionsLoading", "PRELOAD"), ("m_UserLoading", "PRELOAD"),
 			("m_UseZoneOverride", true), ("m_StartZoneOverride", "UI - Main Menu"), ("m_DailyRewardOptionID", 190),
-			("m_ShipPrefabs", s_ships), ("m_WeaponPrefabs", s_weapons), ("m_AvatarPrefabs", s_avatars) },
+			("m_ShipPrefabs", s_ships), ("m_WeaponPrefabs", s_weapons), ("m_AvatarPrefabs", s_avatars), ("m_Definitions", s_bots) },
 		// The server gives the web API its settings itself (SetApiHost, as the anonymous account), so EndGamesAPI waits.
 		["server"] = new (string, object)[] { ("m_Agent", "Server"), ("m_WaitForExternalSettings", true), ("m_AutoConnect", true),
 			("m_ShipPrefabs", s_ships), ("m_WeaponPrefabs", s_weapons), ("m_AvatarPrefabs", s_avatars) },
@@ -78,7 +85,7 @@ static class HostProgram
 		// brings the options it needs before it takes logins. At 0 connections the lobby refuses every peer.
 		["lobby"] = new (string, object)[] { ("m_TestEndAccountIDs", new[] { 1000 }), ("m_MaxLobbyConnections", 1024),
 			("m_GameInfoLoading", "PRELOAD"), ("m_OptionsLoading", "PRELOAD"), ("m_UserLoading", "PRELOAD"),
-			("m_ShipPrefabs", s_ships), ("m_WeaponPrefabs", s_weapons), ("m_AvatarPrefabs", s_avatars) },
+			("m_ShipPrefabs", s_ships), ("m_WeaponPrefabs", s_weapons), ("m_AvatarPrefabs", s_avatars), ("m_Definitions", s_bots) },
 		["instancer"] = new (string, object)[0],
 	};
 
@@ -87,6 +94,9 @@ static class HostProgram
 	static readonly (string prefix, string name, string[] components)[] s_zones =
 	{
 		("Zone-MOBA", "GameMode", new[] { "GameModeDOTA" }),
+		// A match zone's bots, a spawner a team (s_zoneInspector).
+		("Zone-MOBA", "AIPlayerSpawner0", new[] { "AIPlayerSpawner" }),
+		("Zone-MOBA", "AIPlayerSpawner1", new[] { "AIPlayerSpawner" }),
 		("Zone-", "NetworkObject", new[] { "uLinkNetworkView|uLink.NetworkView", "NetworkObject", "ChatManager", "ConcedeHandler" }),
 	};
 	// A zone played offline (NetworkObject then destroys itself) also holds the offline match and the local player's
@@ -95,11 +105,14 @@ static class HostProgram
 	{
 		("Zone-", "Offline", new[] { "OfflineListener", "OfflineNetworkObject", "AchievementList", "LivesSpawner" }),
 	};
-	// What a zone object's inspector holds, by the object's name.
+	// What a zone object's inspector holds, by the object's name. A bots' spawner looks for bots due every second and has a
+	// slot for each of a side's five bots (blank entries: each bot gets a plain AIControl).
 	static readonly Dictionary<string, (string field, object value)[]> s_zoneInspector = new Dictionary<string, (string, object)[]>
 	{
 		// The networked prefabs a client maps spawned objects back to (NetworkHints).
 		["NetworkObject"] = new (string, object)[] { ("m_PrefabList", s_ships) },
+		["AIPlayerSpawner0"] = new (string, object)[] { ("m_Team", 0), ("m_SpawnTimeInterval", 1f), ("m_PlayerSpawns", s_botSlots) },
+		["AIPlayerSpawner1"] = new (string, object)[] { ("m_Team", 1), ("m_SpawnTimeInterval", 1f), ("m_PlayerSpawns", s_botSlots) },
 	};
 
 	static int Main(string[] args)

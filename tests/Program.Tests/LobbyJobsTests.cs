@@ -166,8 +166,11 @@ namespace Program.Tests
 		public void TwoClientsQueueIntoARoomWithBotsTheMatchBeginsOnTheServerAndADroppedPlayerRejoins()
 		{
 			Config("MaxClientsForMatch=8"); // PVP takes half: two a team, so one bot joins each player
+			// The bots' loadouts and the ship list, as the host's lobby scene holds them.
+			ShipList();
 			AIPlayerDefinitions bots = m_Lobby.m_BotDefinitions = new GameObject("Bots").AddComponent<AIPlayerDefinitions>();
-			bots.m_Definitions = new[] { new AIPlayerDefinitions.Def { Name = "BotA", ShipType = 1 }, new AIPlayerDefinitions.Def { Name = "BotB", ShipType = 2 } };
+			bots.m_Definitions = new[] { new AIPlayerDefinitions.Def { Name = "Ember", ShipType = 0, WeaponType = 0 }, new AIPlayerDefinitions.Def { Name = "Frost", ShipType = 1, WeaponType = 1 },
+				new AIPlayerDefinitions.Def { Name = "Storm", ShipType = 2, WeaponType = 2 }, new AIPlayerDefinitions.Def { Name = "Shadow", ShipType = 3, WeaponType = 0 } };
 			NetworkLobby_Client a = Client(101);
 			NetworkLobby_Client b = Client(102);
 			NetworkLobbyBase.MatchTypes pvp = NetworkLobbyBase.MatchTypes.PVP;
