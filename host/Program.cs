@@ -85,7 +85,11 @@ static class HostProgram
 		// brings the options it needs before it takes logins. At 0 connections the lobby refuses every peer.
 		["lobby"] = new (string, object)[] { ("m_TestEndAccountIDs", new[] { 1000 }), ("m_MaxLobbyConnections", 1024),
 			("m_GameInfoLoading", "PRELOAD"), ("m_OptionsLoading", "PRELOAD"), ("m_UserLoading", "PRELOAD"),
-			("m_ShipPrefabs", s_ships), ("m_WeaponPrefabs", s_weapons), ("m_AvatarPrefabs", s_avatars), ("m_Definitions", s_bots) },
+			("m_ShipPrefabs", s_ships), ("m_WeaponPrefabs", s_weapons), ("m_AvatarPrefabs", s_avatars), ("m_Definitions", s_bots),
+			// The forge: gamedata's war marks are its elements, forged an hour each; both forged earn a forge construct.
+			("m_MinutesToUpgrade", 60f), ("m_Elements", new[] { new ForgeDefinition.ElementDefinition { Name = "E1", OptionID = 127, Prereqs = new string[0] },
+				new ForgeDefinition.ElementDefinition { Name = "E2", OptionID = 128, Prereqs = new string[0] } }),
+			("m_Rewards", new[] { new ForgeDefinition.RewardDefinition { Name = "R1", OptionID = 4343, RequiresAllPrereqs = true, Prereqs = new[] { "E1", "E2" } } }) },
 		["instancer"] = new (string, object)[0],
 	};
 

@@ -471,13 +471,28 @@ namespace Program.Tests
 			Assert.Equal(new[] { 0, 1, 0 }, (int[])Get(LobbyClient(601), "SelectedShip"));
 		}
 			[Fact]
-		public void TheForgeAsksForAWeaponsLoadoutAndGetsIt()
+		public void TheForgeSendsAWeaponsLoadoutAndForgesAnOwnedElement()
 		{
-			m_Lobby.m_ForgeDefinition = new GameObject("Forge").AddComponent<ForgeDefinition>();
+			// The forge as the host's lobby scene holds it: the war marks are its elements.
+			ForgeDefinition definition = m_Lobby.m_ForgeDefinition = new GameObject("Forge").AddComponent<ForgeDefinition>();
+			definition.m_MinutesToUpgrade = 60;
+			definition.m_Elements = new[] { new ForgeDefinition.ElementDefinition { Name = "E1", OptionID = 127, Prereqs = new string[0] }, new ForgeDefinition.ElementDefinition { Name = "E2", OptionID = 128, Prereqs = new string[0] } };
+			definition.m_Rewards = new[] { new ForgeDefinition.RewardDefinition { Name = "R1", OptionID = 4343, RequiresAllPrereqs = true, Prereqs = new[] { "E1", "E2" } } };
+			m_Api.GetAccount(901).Grant(127, 0, GameApi.Server.ProgressPurchased); // a Battle Mark, bought
 			NetworkLobby_Client forge = Client(901, true, "1.0.0.1", NetworkLobbyBase.PlayerState.InForge);
 			int weapon = 6;
 			Messenger<int>.Broadcast(forge.gameObject, "RequestCurrentForgeLoadout", ref weapon);
 			Assert.True(StepUntil(() => Logged("Received Forge Loadout (6)")), "no ForgeLoadout" + Why());
+
+			// The Epic War Mark the account lacks is refused; the Battle Mark it owns is spent and starts forging.
+			foreach (string element in new[] { "E2", "E1" })
+			{
+				string e = element;
+				Messenger<int, string>.Broadcast(forge.gameObject, "RequestUpgradeForgeElement", ref weapon, ref e);
+			}
+			Assert.True(StepUntil(() => m_Api.GetAccount(901).Loadouts.TryGetValue(6, out string loadout) && loadout.StartsWith("E1:1/")), "the element was not forged" + Why());
+			Assert.Equal(0, m_Api.GetAccount(901).Find(127, 0).Count);
+			Assert.DoesNotContain("E2", m_Api.GetAccount(901).Loadouts[6]);
 		}
 			[Fact]
 		public void APlayerFarOffInRatingIsMatchedOnlyOnceTheSlideCoversTheGap()
