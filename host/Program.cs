@@ -107,7 +107,9 @@ static class HostProgram
 	// spawner, whose node answers "GetOfflinePlayerNode" (its first spawn waits for the AchievementList).
 	static readonly (string prefix, string name, string[] components)[] s_offlineZones =
 	{
-		("Zone-", "Offline", new[] { "OfflineListener", "OfflineNetworkObject", "AchievementList", "LivesSpawner" }),
+		("Zone-", "Offline", new[] { "OfflineListener", "AchievementList", "LivesSpawner" }),
+		// On an object of its own: the game over wipes the spawners' objects before the reward screen's answer finishes the match.
+		("Zone-", "OfflineNetworkObject", new[] { "OfflineNetworkObject" }),
 	};
 	// What a zone object's inspector holds, by the object's name. A bots' spawner looks for bots due every second and has a
 	// slot for each of a side's five bots (blank entries: each bot gets a plain AIControl).

@@ -21,6 +21,8 @@ public class OfflineNetworkObject : MonoBehaviour
     /* Private Members
      */
     protected bool m_DidRegisterForOfflineMatch = false;
+    // The local player's node at the match's end: the game over then wipes the spawners, its LivesSpawner among them.
+    protected PlayerNode m_MatchOverPlayer = null;
 
     /************************************************************************/
     /* Methods
@@ -416,6 +418,7 @@ public class OfflineNetworkObject : MonoBehaviour
 
         PlayerNode offlinePlayer = null;
         Messenger<PlayerNode>.BroadcastToAllListeners("GetOfflinePlayerNode", ref offlinePlayer);
+        m_MatchOverPlayer = offlinePlayer;
         if (offlinePlayer != null)
         {
             players.Add(offlinePlayer);
@@ -453,7 +456,7 @@ public class OfflineNetworkObject : MonoBehaviour
         int winningTeam = -1;
         Messenger<int>.BroadcastToAllListeners(MsgKeys.GetWinningTeam, ref winningTeam);
 
-        PlayerNode playerNode = null;
+        PlayerNode playerNode = m_MatchOverPlayer;
         Messenger<PlayerNode>.BroadcastToAllListeners("GetOfflinePlayerNode", ref playerNode);
 
         if (playerNode != null)

@@ -31,9 +31,10 @@ public class OfflineTests : IDisposable
 	[Fact]
 	public void AnOfflineDotaMatchFromTheOfflineQueueEndsWithTheWebApi()
 	{
-		// The client's menu (with the local player's node, as the host gives it), logged in to the web API as account 7.
+		// The client's menu (with the ship list, the bots' loadouts and the local player's node, as the host gives them), logged in to the web API as account 7.
 		ForgetEndGamesAPI();
 		EndGamesAPI api = null;
+		ShipList();
 		EngineDriver.BuildScene(gos =>
 		{
 			api = gos[0].GetComponent<EndGamesAPI>();
@@ -41,13 +42,23 @@ public class OfflineTests : IDisposable
 			api.m_TestEndAccountIDs = new int[] { 7 };
 			api.m_GameInfoLoading = api.m_OptionsLoading = api.m_UserLoading = EndGamesAPI.LoadStyle.PRELOAD;
 			gos[1].GetComponent<NetworkLobby_Client>().m_Settings = gos[1].GetComponent<NetworkLobbySettings>();
+			gos[1].GetComponent<NetworkLobby_Client>().m_AIDefinitions = gos[4].GetComponent<AIPlayerDefinitions>();
+			gos[4].GetComponent<AIPlayerDefinitions>().m_Definitions = new[] { new AIPlayerDefinitions.Def { ShipType = 0, WeaponType = 0 }, new AIPlayerDefinitions.Def { ShipType = 1, WeaponType = 1 },
+				new AIPlayerDefinitions.Def { ShipType = 2, WeaponType = 2 }, new AIPlayerDefinitions.Def { ShipType = 3, WeaponType = 0 } };
 		}, ("EndGamesAPI", new[] { typeof(EndGamesAPI) }),
 			("NetworkLobby", new[] { typeof(uLinkNetworkP2P), typeof(NetworkLobbySettings), typeof(NetworkLobby_Client) }),
-			("SceneLoadHelper", new[] { typeof(SceneLoadHelper) }), ("Player", new[] { typeof(LivesSpawner) }));
+			("SceneLoadHelper", new[] { typeof(SceneLoadHelper) }), ("Player", new[] { typeof(LivesSpawner) }), ("AIPlayerDefinitions", new[] { typeof(AIPlayerDefinitions) }));
 		Assert.True(StepUntil(() => UserLoaded() && EndGamesAPIUtilities.GetOptionsByType("ship").Length > 0), "the account did not load");
 		// The zone gets what the host gives an offline zone.
-		EngineDriver.LevelLoaded = level => EngineDriver.BuildScene(gos => gos[0].GetComponent<GameMode>().m_MatchTimeLimit = 1, ("GameMode", new[] { typeof(GameModeDOTA) }),
-			("Offline", new[] { typeof(OfflineListener), typeof(OfflineNetworkObject), typeof(AchievementList), typeof(LivesSpawner) }));
+		EngineDriver.LevelLoaded = level => EngineDriver.BuildScene(gos =>
+		{
+			gos[0].GetComponent<GameMode>().m_MatchTimeLimit = 20;
+			gos[1].GetComponent<AIPlayerSpawner>().m_SpawnTimeInterval = gos[2].GetComponent<AIPlayerSpawner>().m_SpawnTimeInterval = 1;
+			gos[1].GetComponent<AIPlayerSpawner>().m_PlayerSpawns = gos[2].GetComponent<AIPlayerSpawner>().m_PlayerSpawns = Array.ConvertAll(new int[5], i => new AIPlayerSpawner.SSpawnable());
+			gos[1].GetComponent<Spawner>().m_Team = 0;
+			gos[2].GetComponent<Spawner>().m_Team = 1;
+		}, ("GameMode", new[] { typeof(GameModeDOTA) }), ("AIPlayerSpawner0", new[] { typeof(AIPlayerSpawner) }), ("AIPlayerSpawner1", new[] { typeof(AIPlayerSpawner) }),
+			("Offline", new[] { typeof(OfflineListener), typeof(AchievementList), typeof(LivesSpawner) }), ("OfflineNetworkObject", new[] { typeof(OfflineNetworkObject) }));
 
 		// Play offline, ready: the match zone loads and registers with the web API.
 		Messenger.BroadcastToAllListeners(MsgKeys.RequestJoinOfflineQueue);
@@ -58,8 +69,12 @@ public class OfflineTests : IDisposable
 		Assert.True(StepUntil(() => Application.loadedLevelName == "Zone-MOBA" && m_Api.GetAccount(7).MatchToken != null && m_Api.GetAccount(7).MatchToken == (string)token.GetValue(user)), "no SINGLE_PLAYER_START");
 		int xp = m_Api.GetAccount(7).XP;
 
-		// The match's time runs out; the reward panel's answer finishes it.
-		Assert.True(StepUntil(() => { bool over = false; Messenger<bool>.BroadcastToAllListeners("IsGameOver", ref over); return over; }), "the match did not end");
+		// The player's ship and nine bots spawn (five a side).
+		Assert.True(StepUntil(() => UnityEngine.Object.FindObjectsOfType<Spawnable>().Length == 10 && UnityEngine.Object.FindObjectsOfType<AIControl>().Length == 9, 15), "the ships did not spawn");
+
+		// The match's time runs out; the reward panel's answer, after the game over's wipe, finishes it.
+		Assert.True(StepUntil(() => { bool over = false; Messenger<bool>.BroadcastToAllListeners("IsGameOver", ref over); return over; }, 15), "the match did not end");
+		StepUntil(() => false, 3);
 		int response = 0;
 		float elapsed = 60;
 		Messenger<int, float>.BroadcastToAllListeners(MsgKeys.SendMatchRewardResponse, ref response, ref elapsed);
