@@ -17,6 +17,9 @@ static class HostProgram
 		{
 			("GlobalSettings", new[] { "GlobalSettings" }),
 			("PlatformExtraInfo", new[] { "PlatformExtraInfo" }),
+			("PlayerShipList", new[] { "PlayerShipList" }),
+			// The offline match's bots (NetworkLobby_Client.m_AIDefinitions).
+			("AIPlayerDefinitions", new[] { "AIPlayerDefinitions" }),
 			("EndGamesAPI", new[] { "EndGamesAPI|QuavaVoAPI", "JavaScriptCommunicator" }),
 			("QuavaVoStartup", new[] { "QuavaVoStartup" }),
 			("cInputInitializer", new[] { "cInputInitializer" }),
@@ -36,6 +39,7 @@ static class HostProgram
 		{
 			("EndGamesAPI", new[] { "EndGamesAPI|QuavaVoAPI" }),
 			("MetricsAPI", new[] { "MetricsAPI" }),
+			("PlayerShipList", new[] { "PlayerShipList" }),
 			("NetworkLobby", new[] { "uLinkNetworkP2P|uLink.NetworkP2P", "NetworkLobbySettings", "NetworkLobby_Server" }),
 			("ServerSelectZone", new[] { "ServerSelectZone" }),
 			("ServerStartup", new[] { "ServerStartup" }),
@@ -44,6 +48,7 @@ static class HostProgram
 		{
 			("EndGamesAPI", new[] { "EndGamesAPI|QuavaVoAPI" }),
 			("AMQP", new[] { "Melnetra.AMQP.AMQPManager|AMQPManager", "LobbyMQ" }),
+			("PlayerShipList", new[] { "PlayerShipList" }),
 			("AIPlayerDefinitions", new[] { "AIPlayerDefinitions" }),
 			("ForgeDefinition", new[] { "ForgeDefinition" }),
 			("NetworkLobby", new[] { "uLinkNetworkP2P|uLink.NetworkP2P", "NetworkLobbySettings", "NetworkLobby_Lobby" }),
@@ -53,6 +58,17 @@ static class HostProgram
 			("AMQP", new[] { "Melnetra.AMQP.AMQPManager|AMQPManager", "InstancerMQ" }),
 		},
 	};
+
+	// PlayerShipList's prefabs (assets outside the scene, blank placeholders: the project's own components, no art): gamedata's
+	// ships, weapons and avatars in order, each SkinList naming its option. A ship holds what a player's ship needs to spawn.
+	static readonly GameObject[] s_ships = Prefabs(new[] { "uLinkNetworkView|uLink.NetworkView", "UnityEngine.Rigidbody", "Thruster", "Spawnable", "NetworkHints", "Player", "Stats", "UnityEngine.SphereCollider" }, ("Ember", 1), ("Frost", 2), ("Storm", 3), ("Shadow", 4));
+	static readonly GameObject[] s_weapons = Prefabs(new string[0], ("Fireball", 6), ("Ice Lance", 7), ("Chain Lightning", 8));
+	static readonly GameObject[] s_avatars = Prefabs(new string[0], ("Squire", 30), ("Knight", 31));
+	// The bots' loadouts (AIPlayerDefinitions): each ship with a weapon, by their indices above.
+	static readonly AIPlayerDefinitions.Def[] s_bots = { new AIPlayerDefinitions.Def { Name = "Ember", ShipType = 0, WeaponType = 0 },
+		new AIPlayerDefinitions.Def { Name = "Frost", ShipType = 1, WeaponType = 1 }, new AIPlayerDefinitions.Def { Name = "Storm", ShipType = 2, WeaponType = 2 },
+		new AIPlayerDefinitions.Def { Name = "Shadow", ShipType = 3, WeaponType = 0 } };
+	static readonly AIPlayerSpawner.SSpawnable[] s_botSlots = Enumerable.Range(0, 5).Select(i => new AIPlayerSpawner.SSpawnable()).ToArray();
 
 	// The inspector values a real scene holds where the code can't work without them, set on every scene component
 	// with that field (an enum by its member's name). The rest keep the serializer's defaults.
@@ -69,14 +85,20 @@ static class HostProgram
 			("m_GameInfoLoading", "PRELOAD"), ("m_OptionsLoading", "PRELOAD"), ("m_UserLoading", "PRELOAD"),
 			("m_UseZoneOverride", true), ("m_StartZoneOverride", "UI - Main Menu"), ("m_DailyRewardOptionID", 190),
 			("m_TestUserToken", "test-token"), ("m_SaveUserOptionsRemotely", true), ("m_ScenesToPreload", new[] { "UI - Main Menu" }),
-			("m_ChallengeList", Challenges()) },
+			("m_ChallengeList", Challenges()), ("m_ShipPrefabs", s_ships), ("m_WeaponPrefabs", s_weapons), ("m_AvatarPrefabs", s_avatars), ("m_Definitions", s_bots) },
 		// The server gives the web API its settings itself (SetApiHost, as the anonymous account), so EndGamesAPI waits.
-		["server"] = new (string, object)[] { ("m_Agent", "Server"), ("m_WaitForExternalSettings", true), ("m_AutoConnect", true) },
+		["server"] = new (string, object)[] { ("m_Agent", "Server"), ("m_WaitForExternalSettings", true), ("m_AutoConnect", true),
+			("m_ShipPrefabs", s_ships), ("m_WeaponPrefabs", s_weapons), ("m_AvatarPrefabs", s_avatars) },
 		// The lobby's SetApiHost (account -1) keeps the account EndGamesAPI.Start loaded: the lobby's own, whose load
 		// brings the options it needs before it takes logins. At 0 connections the lobby refuses every peer.
 		// Each program consumes its own AMQP queue: the lobby "Lobby", the instancer "Instancer".
 		["lobby"] = new (string, object)[] { ("m_TestEndAccountIDs", new[] { 1000 }), ("m_MaxLobbyConnections", 1024),
 			("m_GameInfoLoading", "PRELOAD"), ("m_OptionsLoading", "PRELOAD"), ("m_UserLoading", "PRELOAD"),
+			("m_ShipPrefabs", s_ships), ("m_WeaponPrefabs", s_weapons), ("m_AvatarPrefabs", s_avatars), ("m_Definitions", s_bots),
+			// The forge: gamedata's war marks are its elements, forged an hour each; both forged earn a forge construct.
+			("m_MinutesToUpgrade", 60f), ("m_Elements", new[] { new ForgeDefinition.ElementDefinition { Name = "E1", OptionID = 127, Prereqs = new string[0] },
+				new ForgeDefinition.ElementDefinition { Name = "E2", OptionID = 128, Prereqs = new string[0] } }),
+			("m_Rewards", new[] { new ForgeDefinition.RewardDefinition { Name = "R1", OptionID = 4343, RequiresAllPrereqs = true, Prereqs = new[] { "E1", "E2" } } }),
 			("m_LobbyQueueName", "Lobby"), ("m_InstancerQueueName", "Instancer") },
 		["instancer"] = new (string, object)[] { ("m_LobbyQueueName", "Lobby"), ("m_InstancerQueueName", "Instancer") },
 	};
@@ -92,7 +114,7 @@ static class HostProgram
 	// Scenes are not written: a zone that loads gets the objects its scene would hold, by level-name prefix; their
 	// references (NetworkObject.m_GameMode) are wired as the first scene's are.
 	static readonly (string prefix, string name, string[] components)[] s_zones =
-	{
+	[
 		// The tutorial, which the startup loads straight for a new account, plays offline (its OfflineListener forces it).
 		("Zone-Tutorial", "OfflineListener", new[] { "OfflineListener" }),
 		("Zone-MOBA", "GameMode", new[] { "GameModeDOTA" }),
@@ -103,19 +125,29 @@ static class HostProgram
 		("Zone-Survival", "GameMode", new[] { "GameModeSurvival" }),
 		("Zone-Towers", "GameMode", new[] { "GameModeTowers" }),
 		("Zone-ARAM", "GameMode", new[] { "GameModeARAM" }),
+		// A match zone's bots, a spawner a team (s_zoneInspector).
+		.. new[] { "Zone-MOBA", "Zone-Capture", "Zone-Survival", "Zone-Towers", "Zone-ARAM" }.SelectMany(p => new[] { (p, "AIPlayerSpawner0", new[] { "AIPlayerSpawner" }), (p, "AIPlayerSpawner1", new[] { "AIPlayerSpawner" }) }),
 		("Zone-", "NetworkObject", new[] { "uLinkNetworkView|uLink.NetworkView", "NetworkObject", "ChatManager", "ConcedeHandler" }),
 		("Zone-", "POIManager", new[] { "POIManager" }),
-	};
+	];
 	// The inspector values of a zone's objects, by level-name prefix and object name.
 	static readonly (string prefix, string name, string field, object value)[] s_zoneInspector =
 	{
 		("Zone-Tutorial", "OfflineListener", "m_ForceOfflineMode", true),
+		// The networked prefabs a client maps spawned objects back to (NetworkHints).
+		("Zone-", "NetworkObject", "m_PrefabList", s_ships),
+		// A bots' spawner looks for bots due every second and has a slot for each of a side's five bots (blank entries:
+		// each bot gets a plain AIControl).
+		("Zone-", "AIPlayerSpawner0", "m_Team", 0), ("Zone-", "AIPlayerSpawner0", "m_SpawnTimeInterval", 1f), ("Zone-", "AIPlayerSpawner0", "m_PlayerSpawns", s_botSlots),
+		("Zone-", "AIPlayerSpawner1", "m_Team", 1), ("Zone-", "AIPlayerSpawner1", "m_SpawnTimeInterval", 1f), ("Zone-", "AIPlayerSpawner1", "m_PlayerSpawns", s_botSlots),
 	};
 	// A zone played offline (NetworkObject then destroys itself) also holds the offline match and the local player's
 	// spawner, whose node answers "GetOfflinePlayerNode" (its first spawn waits for the AchievementList).
 	static readonly (string prefix, string name, string[] components)[] s_offlineZones =
 	{
-		("Zone-", "Offline", new[] { "OfflineListener", "OfflineNetworkObject", "AchievementList", "LivesSpawner" }),
+		("Zone-", "Offline", new[] { "OfflineListener", "AchievementList", "LivesSpawner" }),
+		// On an object of its own: the game over wipes the spawners' objects before the reward screen's answer finishes the match.
+		("Zone-", "OfflineNetworkObject", new[] { "OfflineNetworkObject" }),
 	};
 	// The client's menu scene ("UI - Main Menu"), which QuavaVoStartup loads once the account and options are in and a
 	// match leaves to: its objects are built as it loads, where none is left from an earlier load.
@@ -201,6 +233,17 @@ static class HostProgram
 					}, table.Where(z => level.StartsWith(z.prefix)).Select(z => (z.name, z.components.Select(FindType).Where(t => t != null).ToArray())).Where(o => o.Item2.Length > 0).ToArray());
 		};
 		return BuildFirst(false);
+	}
+
+	// Blank prefabs of the components, one a gamedata option that its SkinList names; a Spawnable among them can be a player's.
+	static GameObject[] Prefabs(string[] components, params (string name, int optionID)[] prefabs)
+	{
+		return prefabs.Select(p =>
+		{
+			GameObject go = EngineDriver.Prefab(p.name, components.Append("SkinList").Select(FindType).Where(t => t != null).ToArray());
+			foreach (Component c in go.GetComponents<Component>()) { SetField(c, "m_ShipOptionID", p.optionID); SetField(c, "m_CanBePlayer", true); }
+			return go;
+		}).ToArray();
 	}
 
 	static Type FindType(string names)

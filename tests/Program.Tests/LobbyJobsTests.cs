@@ -172,8 +172,11 @@ namespace Program.Tests
 		public void TwoClientsQueueIntoARoomWithBotsTheMatchBeginsOnTheServerAndADroppedPlayerRejoins()
 		{
 			Config("MaxClientsForMatch=8"); // PVP takes half: two a team, so one bot joins each player
+			// The bots' loadouts and the ship list, as the host's lobby scene holds them.
+			ShipList();
 			AIPlayerDefinitions bots = m_Lobby.m_BotDefinitions = new GameObject("Bots").AddComponent<AIPlayerDefinitions>();
-			bots.m_Definitions = new[] { new AIPlayerDefinitions.Def { Name = "BotA", ShipType = 1 }, new AIPlayerDefinitions.Def { Name = "BotB", ShipType = 2 } };
+			bots.m_Definitions = new[] { new AIPlayerDefinitions.Def { Name = "Ember", ShipType = 0, WeaponType = 0 }, new AIPlayerDefinitions.Def { Name = "Frost", ShipType = 1, WeaponType = 1 },
+				new AIPlayerDefinitions.Def { Name = "Storm", ShipType = 2, WeaponType = 2 }, new AIPlayerDefinitions.Def { Name = "Shadow", ShipType = 3, WeaponType = 0 } };
 			NetworkLobby_Client a = Client(101);
 			NetworkLobby_Client b = Client(102);
 			NetworkLobbyBase.MatchTypes pvp = NetworkLobbyBase.MatchTypes.PVP;
@@ -501,13 +504,51 @@ namespace Program.Tests
 			Assert.Equal(new[] { "/dragon 0 Ember, 1 Frost", "/weapon 0 Fireball", "/avatar 0 Squire" }, lines);
 		}
 			[Fact]
-		public void TheForgeAsksForAWeaponsLoadoutAndGetsIt()
+		public void TheLobbyTakesTheShipWeaponAndAvatarAnAccountMayUseAndRefusesOneItDoesNotOwn()
 		{
-			m_Lobby.m_ForgeDefinition = new GameObject("Forge").AddComponent<ForgeDefinition>();
+			ShipList(); // the lobby scene's
+			m_Api.GetAccount(601).Grant(7, 0, GameApi.Server.ProgressPurchased); // Ice Lance, bought
+			NetworkLobby_Client client = Client(601);
+			NetworkLobbyBase.MatchTypes pvp = NetworkLobbyBase.MatchTypes.PVP;
+			Messenger<NetworkLobbyBase.MatchTypes>.Broadcast(client.gameObject, MsgKeys.RequestJoinPreRoom, ref pvp);
+			Assert.True(StepUntil(() => (bool)Get(LobbyClient(601), "IsInPreRoom")), "no pre-room" + Why());
+
+			// Ember (free), Ice Lance (bought) and Squire (free), by their places in the lists.
+			foreach ((string message, int index) in new[] { ("SetLobbyShipType", 0), ("SetLobbyWeaponType", 1), ("SetLobbyAvatarType", 0) })
+			{
+				int i = index;
+				Messenger<int>.Broadcast(client.gameObject, message, ref i);
+			}
+			Assert.True(StepUntil(() => Logged("Selected Ship 0") && Logged("Selected Weapon 1") && Logged("Selected Avatar 0")), "a usable selection was refused" + Why());
+			// Storm is neither owned nor free this week.
+			int storm = 2;
+			Messenger<int>.Broadcast(client.gameObject, "SetLobbyShipType", ref storm);
+			Assert.True(StepUntil(() => Logged("Unable To Select Ship")), "no SelectShipFail" + Why());
+			Assert.Equal(new[] { 0, 1, 0 }, (int[])Get(LobbyClient(601), "SelectedShip"));
+		}
+			[Fact]
+		public void TheForgeSendsAWeaponsLoadoutAndForgesAnOwnedElement()
+		{
+			// The forge as the host's lobby scene holds it: the war marks are its elements.
+			ForgeDefinition definition = m_Lobby.m_ForgeDefinition = new GameObject("Forge").AddComponent<ForgeDefinition>();
+			definition.m_MinutesToUpgrade = 60;
+			definition.m_Elements = new[] { new ForgeDefinition.ElementDefinition { Name = "E1", OptionID = 127, Prereqs = new string[0] }, new ForgeDefinition.ElementDefinition { Name = "E2", OptionID = 128, Prereqs = new string[0] } };
+			definition.m_Rewards = new[] { new ForgeDefinition.RewardDefinition { Name = "R1", OptionID = 4343, RequiresAllPrereqs = true, Prereqs = new[] { "E1", "E2" } } };
+			m_Api.GetAccount(901).Grant(127, 0, GameApi.Server.ProgressPurchased); // a Battle Mark, bought
 			NetworkLobby_Client forge = Client(901, true, "1.0.0.1", NetworkLobbyBase.PlayerState.InForge);
 			int weapon = 6;
 			Messenger<int>.Broadcast(forge.gameObject, "RequestCurrentForgeLoadout", ref weapon);
 			Assert.True(StepUntil(() => Logged("Received Forge Loadout (6)")), "no ForgeLoadout" + Why());
+
+			// The Epic War Mark the account lacks is refused; the Battle Mark it owns is spent and starts forging.
+			foreach (string element in new[] { "E2", "E1" })
+			{
+				string e = element;
+				Messenger<int, string>.Broadcast(forge.gameObject, "RequestUpgradeForgeElement", ref weapon, ref e);
+			}
+			Assert.True(StepUntil(() => m_Api.GetAccount(901).Loadouts.TryGetValue(6, out string loadout) && loadout.StartsWith("E1:1/")), "the element was not forged" + Why());
+			Assert.Equal(0, m_Api.GetAccount(901).Find(127, 0).Count);
+			Assert.DoesNotContain("E2", m_Api.GetAccount(901).Loadouts[6]);
 		}
 			[Fact]
 		public void APlayerFarOffInRatingIsMatchedOnlyOnceTheSlideCoversTheGap()
