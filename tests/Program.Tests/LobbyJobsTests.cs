@@ -195,7 +195,7 @@ namespace Program.Tests
 			Assert.Equal(2, ((IEnumerable)Get(server, "m_spiList")).Cast<object>().Count(p => (bool)Get(p, "IsBot")));
 			// BeginMatchAck from the server sends both clients to it.
 			Assert.True(StepUntil(() => (string)typeof(NetworkObject).GetField("sm_ServerIPOverride", Any).GetValue(null) == "127.0.0.9"), "no BeginMatch on the clients" + Why());
-			Assert.True(((IDictionary)Get(a, "m_PlayerInfoList")).Contains(-1) && ((IDictionary)Get(b, "m_PlayerInfoList")).Contains(-2), "the bots were not announced");
+			Assert.True(StepUntil(() => ((IDictionary)Get(a, "m_PlayerInfoList")).Contains(-1) && ((IDictionary)Get(b, "m_PlayerInfoList")).Contains(-2)), "the bots were not announced" + Why());
 
 			// The machine now has no free server: the lobby's ServerCheck asks that server to spawn another.
 			string spawned = null;
