@@ -17,6 +17,8 @@ static class HostProgram
 		{
 			("GlobalSettings", new[] { "GlobalSettings" }),
 			("PlatformExtraInfo", new[] { "PlatformExtraInfo" }),
+			// Steam (it removes itself on any other platform; `-platform STEAM` starts a Steam build).
+			("Steamworks", new[] { "Steamworks" }),
 			("PlayerShipList", new[] { "PlayerShipList" }),
 			// The offline match's bots (NetworkLobby_Client.m_AIDefinitions).
 			("AIPlayerDefinitions", new[] { "AIPlayerDefinitions" }),
@@ -172,6 +174,9 @@ static class HostProgram
 		if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH")))
 			Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ProgramPlayer", role));
 		Console.CancelKeyPress += (s, e) => { e.Cancel = true; Application.Quit(); };
+		// A platform's build names its platform in its first scene (PlatformExtraInfo.m_PlatformOverride): `-platform STEAM`.
+		int pi = Array.IndexOf(args, "-platform");
+		if (pi >= 0 && pi + 1 < args.Length) s_inspector[role] = s_inspector[role].Append(("m_PlatformOverride", args[pi + 1])).ToArray();
 		List<Component> made = Start(role);
 		Console.WriteLine("host: " + role + " scene: " + string.Join(", ", made.Select(c => c.GetType().Name)));
 		int n = EngineDriver.Run(frames);
