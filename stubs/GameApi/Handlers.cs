@@ -216,10 +216,20 @@ namespace GameApi
 				string dice = string.Concat( Enumerable.Range( 0, a.DailyConsecutive ).Select( d => Random.Shared.Next( 6 ) ) );
 				igc = dice.Sum( d => d < '5' ? d - '0' + 1 : 25 );
 				a.IgcBalance += igc;
-				// A daily option's "daily" extra ("rewards@day:option[/parent]^count,...") grants the streak day's reward.
+				// A daily option's "daily" extra ("rewards@day:option[/parent]^count,...") grants the streak day's reward; the
+				// option's data keeps the claim as PanelDailyCalendar reads it (Last, Days: the day claimed, reset after the last).
 				string daily = r.Get( "optionID" ) == null ? null : Extra( Option( r.Int( "optionID" ) ), "daily" );
+				int day = a.DailyConsecutive;
+				if( daily != null )
+				{
+					UserOpt claim = a.FindOrAdd( r.Int( "optionID" ), 0 );
+					JObject last = string.IsNullOrEmpty( claim.Data ) ? new JObject() : JObject.Parse( claim.Data );
+					int rewards = System.Text.RegularExpressions.Regex.Matches( daily, "[0-9]+:" ).Count;
+					day = (DateTime?)last["Last"] is DateTime l && l.Date == DateTime.UtcNow.Date.AddDays( -1 ) && (int?)last["Days"] < rewards ? (int)last["Days"] + 1 : 1;
+					claim.Data = new JObject { ["Last"] = DateTime.UtcNow, ["Days"] = day, ["TotalDays"] = ((int?)last["TotalDays"] ?? 0) + 1 }.ToString( Newtonsoft.Json.Formatting.None );
+				}
 				foreach( System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches( daily ?? string.Empty, "([0-9]+):([0-9]+)/?([0-9]+)?\\^([0-9]+)" ) )
-					if( int.Parse( m.Groups[1].Value ) == a.DailyConsecutive )
+					if( int.Parse( m.Groups[1].Value ) == day )
 						for( int n = int.Parse( m.Groups[4].Value ); n > 0; n-- )
 							a.Grant( int.Parse( m.Groups[2].Value ), m.Groups[3].Success ? int.Parse( m.Groups[3].Value ) : 0, ProgressCompleted );
 				// The client reads the streak from MatchToken's length and a die from each character.

@@ -157,8 +157,13 @@ public class HostClientTests : IDisposable
 			Assert.True(StepUntil(() => !MainMenuManager.m_FirstTimeThisSession));
 			EngineDriver.Step(0.02f);
 			Assert.Equal(offered, menu.SpecificPanel(MainMenuManager.Menu.Daily, false) != null);
-			// Today's claim, as the account keeps it.
-			Account().FindOrAdd(190, 0).Data = "{\"Last\":\"" + DateTime.UtcNow.ToString("o") + "\",\"Days\":1}";
+			if (!offered) break;
+			// The calendar's claim, which the account keeps.
+			PanelDailyCalendar calendar = new GameObject("PanelDailyCalendar").AddComponent<PanelDailyCalendar>();
+			calendar.m_RewardsOptionID = 190;
+			EngineDriver.Step(0.02f);
+			calendar.OnClaim();
+			Assert.True(StepUntil(() => Account().Find(190, 0)?.Data != null), "the claim was not kept");
 		}
 	}
 
