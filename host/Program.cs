@@ -63,18 +63,18 @@ static class HostProgram
 
 	// PlayerShipList's prefabs (assets outside the scene, blank placeholders: the project's own components, no art): gamedata's
 	// ships, weapons and avatars in order, each SkinList naming its option. A ship holds what a player's ship needs to spawn.
-	static readonly GameObject[] s_ships = Prefabs(new[] { "uLinkNetworkView|uLink.NetworkView", "UnityEngine.Rigidbody", "Thruster", "Spawnable", "NetworkHints", "Player", "Stats", "UnityEngine.SphereCollider" }, ("Ember", 1), ("Frost", 2), ("Storm", 3), ("Shadow", 4));
-	static readonly GameObject[] s_weapons = Prefabs(new string[0], ("Fireball", 6), ("Ice Lance", 7), ("Chain Lightning", 8));
-	static readonly GameObject[] s_avatars = Prefabs(new string[0], ("Squire", 30), ("Knight", 31));
+	internal static readonly GameObject[] s_ships = Prefabs(new[] { "uLinkNetworkView|uLink.NetworkView", "UnityEngine.Rigidbody", "Thruster", "Spawnable", "NetworkHints", "Player", "Stats", "UnityEngine.SphereCollider" }, ("Ember", 1), ("Frost", 2), ("Storm", 3), ("Shadow", 4));
+	internal static readonly GameObject[] s_weapons = Prefabs(new string[0], ("Fireball", 6), ("Ice Lance", 7), ("Chain Lightning", 8));
+	internal static readonly GameObject[] s_avatars = Prefabs(new string[0], ("Squire", 30), ("Knight", 31));
 	// The bots' loadouts (AIPlayerDefinitions): each ship with a weapon, by their indices above.
-	static readonly AIPlayerDefinitions.Def[] s_bots = { new AIPlayerDefinitions.Def { Name = "Ember", ShipType = 0, WeaponType = 0 },
+	internal static readonly AIPlayerDefinitions.Def[] s_bots = { new AIPlayerDefinitions.Def { Name = "Ember", ShipType = 0, WeaponType = 0 },
 		new AIPlayerDefinitions.Def { Name = "Frost", ShipType = 1, WeaponType = 1 }, new AIPlayerDefinitions.Def { Name = "Storm", ShipType = 2, WeaponType = 2 },
 		new AIPlayerDefinitions.Def { Name = "Shadow", ShipType = 3, WeaponType = 0 } };
-	static readonly AIPlayerSpawner.SSpawnable[] s_botSlots = Enumerable.Range(0, 5).Select(i => new AIPlayerSpawner.SSpawnable()).ToArray();
+	internal static readonly AIPlayerSpawner.SSpawnable[] s_botSlots = Enumerable.Range(0, 5).Select(i => new AIPlayerSpawner.SSpawnable()).ToArray();
 
 	// The inspector values a real scene holds where the code can't work without them, set on every scene component
 	// with that field (an enum by its member's name). The rest keep the serializer's defaults.
-	static readonly Dictionary<string, (string field, object value)[]> s_inspector = new Dictionary<string, (string, object)[]>
+	internal static readonly Dictionary<string, (string field, object value)[]> s_inspector = new Dictionary<string, (string, object)[]>
 	{
 		// EndGamesAPI.Start loads a test account (the Nth copy running takes the Nth), then the options after it.
 		// It preloads game info, options and the account (the code's REFRESH default loads none of them).

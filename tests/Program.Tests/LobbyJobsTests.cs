@@ -175,8 +175,7 @@ namespace Program.Tests
 			// The bots' loadouts and the ship list, as the host's lobby scene holds them.
 			ShipList();
 			AIPlayerDefinitions bots = m_Lobby.m_BotDefinitions = new GameObject("Bots").AddComponent<AIPlayerDefinitions>();
-			bots.m_Definitions = new[] { new AIPlayerDefinitions.Def { Name = "Ember", ShipType = 0, WeaponType = 0 }, new AIPlayerDefinitions.Def { Name = "Frost", ShipType = 1, WeaponType = 1 },
-				new AIPlayerDefinitions.Def { Name = "Storm", ShipType = 2, WeaponType = 2 }, new AIPlayerDefinitions.Def { Name = "Shadow", ShipType = 3, WeaponType = 0 } };
+			bots.m_Definitions = HostProgram.s_bots;
 			NetworkLobby_Client a = Client(101);
 			NetworkLobby_Client b = Client(102);
 			NetworkLobbyBase.MatchTypes pvp = NetworkLobbyBase.MatchTypes.PVP;
@@ -531,9 +530,7 @@ namespace Program.Tests
 		{
 			// The forge as the host's lobby scene holds it: the war marks are its elements.
 			ForgeDefinition definition = m_Lobby.m_ForgeDefinition = new GameObject("Forge").AddComponent<ForgeDefinition>();
-			definition.m_MinutesToUpgrade = 60;
-			definition.m_Elements = new[] { new ForgeDefinition.ElementDefinition { Name = "E1", OptionID = 127, Prereqs = new string[0] }, new ForgeDefinition.ElementDefinition { Name = "E2", OptionID = 128, Prereqs = new string[0] } };
-			definition.m_Rewards = new[] { new ForgeDefinition.RewardDefinition { Name = "R1", OptionID = 4343, RequiresAllPrereqs = true, Prereqs = new[] { "E1", "E2" } } };
+			foreach (var (field, value) in HostProgram.s_inspector["lobby"]) typeof(ForgeDefinition).GetField(field)?.SetValue(definition, value);
 			m_Api.GetAccount(901).Grant(127, 0, GameApi.Server.ProgressPurchased); // a Battle Mark, bought
 			NetworkLobby_Client forge = Client(901, true, "1.0.0.1", NetworkLobbyBase.PlayerState.InForge);
 			int weapon = 6;

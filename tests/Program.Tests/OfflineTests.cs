@@ -80,8 +80,7 @@ public class OfflineTests : IDisposable
 			api.m_GameInfoLoading = api.m_OptionsLoading = api.m_UserLoading = EndGamesAPI.LoadStyle.PRELOAD;
 			gos[1].GetComponent<NetworkLobby_Client>().m_Settings = gos[1].GetComponent<NetworkLobbySettings>();
 			gos[1].GetComponent<NetworkLobby_Client>().m_AIDefinitions = gos[4].GetComponent<AIPlayerDefinitions>();
-			gos[4].GetComponent<AIPlayerDefinitions>().m_Definitions = new[] { new AIPlayerDefinitions.Def { ShipType = 0, WeaponType = 0 }, new AIPlayerDefinitions.Def { ShipType = 1, WeaponType = 1 },
-				new AIPlayerDefinitions.Def { ShipType = 2, WeaponType = 2 }, new AIPlayerDefinitions.Def { ShipType = 3, WeaponType = 0 } };
+			gos[4].GetComponent<AIPlayerDefinitions>().m_Definitions = HostProgram.s_bots;
 		}, ("EndGamesAPI", new[] { typeof(EndGamesAPI) }),
 			("NetworkLobby", new[] { typeof(uLinkNetworkP2P), typeof(NetworkLobbySettings), typeof(NetworkLobby_Client) }),
 			("SceneLoadHelper", new[] { typeof(SceneLoadHelper) }), ("Player", new[] { typeof(LivesSpawner) }), ("AIPlayerDefinitions", new[] { typeof(AIPlayerDefinitions) }));
@@ -91,7 +90,7 @@ public class OfflineTests : IDisposable
 		{
 			gos[0].GetComponent<GameMode>().m_MatchTimeLimit = 20;
 			gos[1].GetComponent<AIPlayerSpawner>().m_SpawnTimeInterval = gos[2].GetComponent<AIPlayerSpawner>().m_SpawnTimeInterval = 1;
-			gos[1].GetComponent<AIPlayerSpawner>().m_PlayerSpawns = gos[2].GetComponent<AIPlayerSpawner>().m_PlayerSpawns = Array.ConvertAll(new int[5], i => new AIPlayerSpawner.SSpawnable());
+			gos[1].GetComponent<AIPlayerSpawner>().m_PlayerSpawns = gos[2].GetComponent<AIPlayerSpawner>().m_PlayerSpawns = HostProgram.s_botSlots;
 			gos[1].GetComponent<Spawner>().m_Team = 0;
 			gos[2].GetComponent<Spawner>().m_Team = 1;
 		}, ("GameMode", new[] { typeof(GameModeDOTA) }), ("AIPlayerSpawner0", new[] { typeof(AIPlayerSpawner) }), ("AIPlayerSpawner1", new[] { typeof(AIPlayerSpawner) }),

@@ -119,23 +119,15 @@ internal static class TestHarness
 		return response;
 	}
 
-	/// <summary>The first scene's PlayerShipList as the host builds it: blank prefabs of gamedata's ships 1-4, weapons 6-8 and avatars 30-31.</summary>
+	/// <summary>The first scene's PlayerShipList with the host's prefabs: gamedata's ships 1-4, weapons 6-8 and avatars 30-31.</summary>
 	public static void ShipList()
 	{
-		GameObject[] Prefabs(Type[] components, params int[] ids) => Array.ConvertAll(ids, id =>
-		{
-			GameObject go = EngineDriver.Prefab("Option" + id, components);
-			go.AddComponent<SkinList>().m_ShipOptionID = id;
-			return go;
-		});
-		GameObject[] ships = Prefabs(new[] { typeof(uLink.NetworkView), typeof(Rigidbody), typeof(Thruster), typeof(Spawnable), typeof(NetworkHints), typeof(Player), typeof(Stats), typeof(SphereCollider) }, 1, 2, 3, 4);
-		foreach (GameObject ship in ships) ship.GetComponent<Spawnable>().m_CanBePlayer = true;
 		EngineDriver.BuildScene(gos =>
 		{
 			PlayerShipList list = gos[0].GetComponent<PlayerShipList>();
-			list.m_ShipPrefabs = ships;
-			list.m_WeaponPrefabs = Prefabs(new Type[0], 6, 7, 8);
-			list.m_AvatarPrefabs = Prefabs(new Type[0], 30, 31);
+			list.m_ShipPrefabs = HostProgram.s_ships;
+			list.m_WeaponPrefabs = HostProgram.s_weapons;
+			list.m_AvatarPrefabs = HostProgram.s_avatars;
 		}, ("PlayerShipList", new[] { typeof(PlayerShipList) }));
 	}
 
