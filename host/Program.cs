@@ -62,9 +62,10 @@ static class HostProgram
 	};
 
 	// PlayerShipList's prefabs (assets outside the scene, blank placeholders: the project's own components, no art): gamedata's
-	// ships, weapons and avatars in order, each SkinList naming its option. A ship holds what a player's ship needs to spawn.
-	internal static readonly GameObject[] s_ships = Prefabs(new[] { "uLinkNetworkView|uLink.NetworkView", "UnityEngine.Rigidbody", "Thruster", "Spawnable", "NetworkHints", "Player", "Stats", "UnityEngine.SphereCollider" }, ("Ember", 1), ("Frost", 2), ("Storm", 3), ("Shadow", 4));
-	internal static readonly GameObject[] s_weapons = Prefabs(new string[0], ("Fireball", 6), ("Ice Lance", 7), ("Chain Lightning", 8));
+	// ships, weapons and avatars in order, each SkinList naming its option. A ship holds what a player's ship needs to spawn
+	// and its Hardpoints; a weapon its Weapon.
+	internal static readonly GameObject[] s_ships = Prefabs(new[] { "uLinkNetworkView|uLink.NetworkView", "UnityEngine.Rigidbody", "Thruster", "Spawnable", "NetworkHints", "Player", "Stats", "UnityEngine.SphereCollider", "Hardpoints" }, ("Ember", 1), ("Frost", 2), ("Storm", 3), ("Shadow", 4));
+	internal static readonly GameObject[] s_weapons = Prefabs(new[] { "Weapon" }, ("Fireball", 6), ("Ice Lance", 7), ("Chain Lightning", 8));
 	internal static readonly GameObject[] s_avatars = Prefabs(new string[0], ("Squire", 30), ("Knight", 31));
 	// The bots' loadouts (AIPlayerDefinitions): each ship with a weapon, by their indices above.
 	internal static readonly AIPlayerDefinitions.Def[] s_bots = { new AIPlayerDefinitions.Def { Name = "Ember", ShipType = 0, WeaponType = 0 },
@@ -127,8 +128,9 @@ static class HostProgram
 		("Zone-Survival", "GameMode", new[] { "GameModeSurvival" }),
 		("Zone-Towers", "GameMode", new[] { "GameModeTowers" }),
 		("Zone-ARAM", "GameMode", new[] { "GameModeARAM" }),
-		// A match zone's bots, a spawner a team (s_zoneInspector).
-		.. new[] { "Zone-MOBA", "Zone-Capture", "Zone-Survival", "Zone-Towers", "Zone-ARAM" }.SelectMany(p => new[] { (p, "AIPlayerSpawner0", new[] { "AIPlayerSpawner" }), (p, "AIPlayerSpawner1", new[] { "AIPlayerSpawner" }) }),
+		// A match zone's sides, one a team (s_zoneInspector): its bots' spawner and the team's spawn area; a patrol point between.
+		.. new[] { "Zone-MOBA", "Zone-Capture", "Zone-Survival", "Zone-Towers", "Zone-ARAM" }.SelectMany(p => new[] { (p, "AIPlayerSpawner0", new[] { "AIPlayerSpawner", "ZoneGrid", "UnityEngine.BoxCollider" }),
+			(p, "AIPlayerSpawner1", new[] { "AIPlayerSpawner", "ZoneGrid", "UnityEngine.BoxCollider" }), (p, "AIPatrol", new[] { "UnityEngine.Transform" }) }),
 		("Zone-", "NetworkObject", new[] { "uLinkNetworkView|uLink.NetworkView", "NetworkObject", "ChatManager", "ConcedeHandler" }),
 		("Zone-", "POIManager", new[] { "POIManager" }),
 	];
@@ -139,9 +141,15 @@ static class HostProgram
 		// The networked prefabs a client maps spawned objects back to (NetworkHints).
 		("Zone-", "NetworkObject", "m_PrefabList", s_ships),
 		// A bots' spawner looks for bots due every second and has a slot for each of a side's five bots (blank entries:
-		// each bot gets a plain AIControl).
+		// each bot gets a plain AIControl). Its bots fly by the patrol point to the other side; the sides lie apart, each
+		// the spawn area (a trigger) of its team.
 		("Zone-", "AIPlayerSpawner0", "m_Team", 0), ("Zone-", "AIPlayerSpawner0", "m_SpawnTimeInterval", 1f), ("Zone-", "AIPlayerSpawner0", "m_PlayerSpawns", s_botSlots),
 		("Zone-", "AIPlayerSpawner1", "m_Team", 1), ("Zone-", "AIPlayerSpawner1", "m_SpawnTimeInterval", 1f), ("Zone-", "AIPlayerSpawner1", "m_PlayerSpawns", s_botSlots),
+		("Zone-", "AIPlayerSpawner0", "position", new Vector3(-300f, 0f, 0f)), ("Zone-", "AIPlayerSpawner0", "isTrigger", true), ("Zone-", "AIPlayerSpawner0", "m_Targets", new[] { "AIPlayerSpawner1" }),
+		("Zone-", "AIPlayerSpawner1", "position", new Vector3(300f, 0f, 0f)), ("Zone-", "AIPlayerSpawner1", "isTrigger", true), ("Zone-", "AIPlayerSpawner1", "m_Targets", new[] { "AIPlayerSpawner0" }),
+		("Zone-", "AIPlayerSpawner0", "m_Patrols", new[] { "AIPatrol" }), ("Zone-", "AIPlayerSpawner0", "m_PatrolDistance", 30f),
+		("Zone-", "AIPlayerSpawner1", "m_Patrols", new[] { "AIPatrol" }), ("Zone-", "AIPlayerSpawner1", "m_PatrolDistance", 30f),
+		("Zone-", "AIPatrol", "position", new Vector3(0f, 100f, 0f)),
 	};
 	// A zone played offline (NetworkObject then destroys itself) also holds the offline match and the local player's
 	// spawner, whose node answers "GetOfflinePlayerNode" (its first spawn waits for the AchievementList).
@@ -247,8 +255,23 @@ static class HostProgram
 		{
 			GameObject go = EngineDriver.Prefab(p.name, components.Append("SkinList").Select(FindType).Where(t => t != null).ToArray());
 			foreach (Component c in go.GetComponents<Component>()) { SetField(c, "m_ShipOptionID", p.optionID); SetField(c, "m_CanBePlayer", true); }
+			// A ship's four slots (its weapon's two loadouts take the last two) and a weapon's loadouts launch its projectile;
+			// the ship's upgrade package is blank.
+			if (go.GetComponent<Hardpoints>() is Hardpoints h) { h.m_LoadoutPrefabs = Launchers(p.name, 4); h.m_ShipUpgradePackagePrefab = EngineDriver.Prefab(p.name + " Upgrade", typeof(ShipUpgradePackage)).GetComponent<ShipUpgradePackage>(); }
+			if (go.GetComponent<Weapon>() is Weapon w) w.m_Loadouts = Launchers(p.name, 2);
 			return go;
 		}).ToArray();
+	}
+
+	// A LoadoutLauncher (count times) of a blank projectile: a Projectile with a Rigidbody and a collider that flies a second.
+	static Loadout[] Launchers(string name, int count)
+	{
+		Projectile projectile = EngineDriver.Prefab(name + " Projectile", typeof(Rigidbody), typeof(SphereCollider), typeof(Projectile)).GetComponent<Projectile>();
+		projectile.m_Speed = 100f;
+		projectile.m_Lifetime = 1f;
+		LoadoutLauncher launcher = EngineDriver.Prefab(name + " Launcher", typeof(LoadoutLauncher)).GetComponent<LoadoutLauncher>();
+		launcher.m_ProjectilePrefab = projectile;
+		return Enumerable.Repeat<Loadout>(launcher, count).ToArray();
 	}
 
 	static Type FindType(string names)
@@ -280,10 +303,13 @@ static class HostProgram
 				}
 	}
 
+	// An enum by its member's name, scene objects' transforms by their names, an engine component's setting by its property.
 	static void SetField(Component c, string field, object value)
 	{
 		FieldInfo f = c.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 		if (f != null && f.FieldType.IsEnum && value is string s) f.SetValue(c, Enum.Parse(f.FieldType, s));
+		else if (f != null && f.FieldType == typeof(Transform[]) && value is string[] names) f.SetValue(c, names.Select(n => GameObject.Find(n).transform).ToArray());
 		else if (f != null) f.SetValue(c, value);
+		else if (c.GetType().Namespace == "UnityEngine") c.GetType().GetProperty(field)?.SetValue(c, value);
 	}
 }

@@ -1439,6 +1439,7 @@ public class AIControl : uLink.MonoBehaviour
 				}
 				else
 				{
+					m_MoveToData.Target = NextLocation;
 					Patrolling = true;
 				}
 			}
