@@ -24,6 +24,7 @@ public class HostClientTests : IDisposable
 
 	public void Dispose()
 	{
+		OfflineManager.SetOfflineMode(false);
 		Reset();
 		FreshProcess();
 		m_Api.Dispose();
@@ -70,6 +71,51 @@ public class HostClientTests : IDisposable
 
 	/// <summary>The host's first test account has played the tutorial.</summary>
 	void Returning() { m_Api.GetAccount(1001).Grant(172, 0, GameApi.Server.ProgressCompleted); }
+
+	/// <summary>A returning account's single-player match, from the menu's button and the ready of its character select
+	/// until the local player's ship and the nine bots are in the zone the host builds; the local player's ship.</summary>
+	GameObject SinglePlayerMatch()
+	{
+		Returning();
+		StartClient();
+		Menu().JoinGameBox_SinglePlayer();
+		bool ready = true;
+		Messenger<bool>.BroadcastToAllListeners(MsgKeys.SetReadyForMatch, ref ready);
+		Assert.True(StepUntil(() => UnityEngine.Object.FindObjectsOfType<AIControl>().Length == 9 && UnityEngine.Object.FindObjectsOfType<Spawnable>().Length == 10, 20), "the ships did not spawn");
+		Assert.Equal("Zone-MOBA", Application.loadedLevelName);
+		return UnityEngine.Object.FindObjectsOfType<Spawnable>().Single(s => s.GetComponent<AIControl>() == null).gameObject;
+	}
+
+	static Transform Target(AIControl bot) { return (Transform)Get(Get(bot, "m_MoveToData"), "Target"); }
+
+	[Fact]
+	public void AFireTriggerOnTheShipLaunchesItsWeaponsProjectile()
+	{
+		GameObject ship = SinglePlayerMatch();
+		PlayerNode me = null;
+		Messenger<PlayerNode>.BroadcastToAllListeners("GetOfflinePlayerNode", ref me);
+		// What the fire key of the weapon's first loadout sends.
+		int slot = 2;
+		bool fire = true, ignoreCheck = false;
+		Messenger<int, bool, bool>.Broadcast(ship, "FireLoadoutTrigger", ref slot, ref fire, ref ignoreCheck);
+		Projectile shot = UnityEngine.Object.FindObjectsOfType<Projectile>().Single();
+		Assert.Same(ship, shot.GetOriginatingGameObject());
+		Assert.Same(((LoadoutLauncher)HostProgram.s_weapons[me.Metrics.WeaponType].GetComponent<Weapon>().m_Loadouts[0]).m_ProjectilePrefab, shot.GetMyPrefabProjectile());
+	}
+
+	[Fact]
+	public void BotsSpawnOnTheirSideAndSteerByThePatrolPointToTheOtherSide()
+	{
+		SinglePlayerMatch();
+		AIControl[] bots = UnityEngine.Object.FindObjectsOfType<AIControl>();
+		foreach (AIControl bot in bots)
+			Assert.Equal(bot.GetComponent<Spawnable>().m_Team == 0 ? -1 : 1, Math.Sign(bot.transform.position.x));
+		Assert.True(StepUntil(() => bots.All(b => Target(b)?.name == "AIPatrol" && (float)Get(b.GetComponent<Thruster>(), "m_Thrust") > 0)), "the bots do not steer for the patrol point");
+		// Once at the patrol point (the bodies' motion is physics', so the bot is put there), the other side.
+		AIControl first = bots[0];
+		first.transform.position = Target(first).position;
+		Assert.True(StepUntil(() => Target(first)?.name == "AIPlayerSpawner" + (1 - first.GetComponent<Spawnable>().m_Team)), "the bot does not steer for the other side");
+	}
 
 	[Fact]
 	public void AGameCurrencyPurchaseAndTheFriendsLoadComplete()

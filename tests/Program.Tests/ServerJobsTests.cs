@@ -275,6 +275,25 @@ public class ServerJobsTests : IDisposable
 	}
 
 	[Fact]
+	public void AFireTriggerFromTheClientLaunchesTheShipsWeaponsProjectileOnTheServer()
+	{
+		int gamePort;
+		NetworkObject server = StartMatch(600, out gamePort);
+		using (WireClient player = Join(server, gamePort))
+		{
+			Assert.True(StepUntil(() => server.GetPlayerNodeFromUserID(7).m_SpawnedObject?.m_ShipInstance != null), "no ship spawned");
+			PlayerNode node = server.GetPlayerNodeFromUserID(7);
+			GameObject ship = node.m_SpawnedObject.m_ShipInstance.gameObject;
+			// What the client's NetworkHints sends for the fire key of the weapon's first loadout.
+			player.RPC(ship.GetComponent<uLink.NetworkView>().viewID, "FWS", 2, true, 0f);
+			Assert.True(StepUntil(() => UnityEngine.Object.FindObjectOfType<Projectile>() != null), "no projectile launched");
+			Projectile shot = UnityEngine.Object.FindObjectOfType<Projectile>();
+			Assert.Same(ship, shot.GetOriginatingGameObject());
+			Assert.Same(((LoadoutLauncher)HostProgram.s_weapons[node.Metrics.WeaponType].GetComponent<Weapon>().m_Loadouts[0]).m_ProjectilePrefab, shot.GetMyPrefabProjectile());
+		}
+	}
+
+	[Fact]
 	public void ABanIsLoggedToTheWebApiAndTheLobbyAndKicksThePlayer()
 	{
 		int gamePort;
