@@ -61,6 +61,8 @@ static class HostProgram
 		},
 	};
 
+	// Each ship's SkinList: gamedata's skins of that ship, the ship's own option first (its default skin).
+	static readonly Dictionary<int, int[]> s_shipSkins = new Dictionary<int, int[]> { [1] = new[] { 1, 20 }, [2] = new[] { 2, 21 }, [3] = new[] { 3 }, [4] = new[] { 4 } };
 	// PlayerShipList's prefabs (assets outside the scene, blank placeholders: the project's own components, no art): gamedata's
 	// ships, weapons and avatars in order, each SkinList naming its option. A ship holds what a player's ship needs to spawn.
 	internal static readonly GameObject[] s_ships = Prefabs(new[] { "uLinkNetworkView|uLink.NetworkView", "UnityEngine.Rigidbody", "Thruster", "Spawnable", "NetworkHints", "Player", "Stats", "UnityEngine.SphereCollider" }, ("Ember", 1), ("Frost", 2), ("Storm", 3), ("Shadow", 4));
@@ -113,6 +115,15 @@ static class HostProgram
 			.Select(c => new ChallengeManager.ChallengeEntry { label = c.Item1, challenge = (ChallengeBase)EngineDriver.Prefab("Challenge-" + c.Item1, c.Item2).GetComponent(c.Item2) }).ToArray();
 	}
 
+	// The InputHandler prefab: the four loadouts' fire keys, with the mouse and without.
+	static InputHandler Controls()
+	{
+		InputHandler controls = EngineDriver.Prefab("InputHandler", typeof(InputHandler)).GetComponent<InputHandler>();
+		controls.m_FireLoadoutAxisNames = controls.m_FireLoadoutMouseModeAxisNames = new[] { Constants.KeyBindID.KeyFireDragonPrimary,
+			Constants.KeyBindID.KeyFireDragonSecondary, Constants.KeyBindID.KeyFireWeaponPrimary, Constants.KeyBindID.KeyFireWeaponSecondary };
+		return controls;
+	}
+
 	// Scenes are not written: a zone that loads gets the objects its scene would hold, by level-name prefix; their
 	// references (NetworkObject.m_GameMode) are wired as the first scene's are.
 	static readonly (string prefix, string name, string[] components)[] s_zones =
@@ -131,6 +142,10 @@ static class HostProgram
 		.. new[] { "Zone-MOBA", "Zone-Capture", "Zone-Survival", "Zone-Towers", "Zone-ARAM" }.SelectMany(p => new[] { (p, "AIPlayerSpawner0", new[] { "AIPlayerSpawner" }), (p, "AIPlayerSpawner1", new[] { "AIPlayerSpawner" }) }),
 		("Zone-", "NetworkObject", new[] { "uLinkNetworkView|uLink.NetworkView", "NetworkObject", "ChatManager", "ConcedeHandler" }),
 		("Zone-", "POIManager", new[] { "POIManager" }),
+		// The user's controls: InputHandlerManager gives the local player's ship an InputHandler, which reads the keys
+		// while the scene's camera (tagged MainCamera) is there.
+		("Zone-", "InputHandlerManager", new[] { "InputHandlerManager" }),
+		("Zone-", "Main Camera", new[] { "UnityEngine.Camera" }),
 	];
 	// The inspector values of a zone's objects, by level-name prefix and object name.
 	static readonly (string prefix, string name, string field, object value)[] s_zoneInspector =
@@ -138,6 +153,7 @@ static class HostProgram
 		("Zone-Tutorial", "OfflineListener", "m_ForceOfflineMode", true),
 		// The networked prefabs a client maps spawned objects back to (NetworkHints).
 		("Zone-", "NetworkObject", "m_PrefabList", s_ships),
+		("Zone-", "InputHandlerManager", "m_InputHandlerPrefabToAttach", Controls()), ("Zone-", "Main Camera", "tag", "MainCamera"),
 		// A bots' spawner looks for bots due every second and has a slot for each of a side's five bots (blank entries:
 		// each bot gets a plain AIControl).
 		("Zone-", "AIPlayerSpawner0", "m_Team", 0), ("Zone-", "AIPlayerSpawner0", "m_SpawnTimeInterval", 1f), ("Zone-", "AIPlayerSpawner0", "m_PlayerSpawns", s_botSlots),
@@ -156,6 +172,8 @@ static class HostProgram
 	static readonly (string name, string[] components)[] s_menuScene =
 	{
 		("MainMenuManager", new[] { "UIPanelManager", "MainMenuManager" }),
+		// Its Start puts the game back online (the tutorial's OfflineListener forced offline mode).
+		("OfflineManager", new[] { "OfflineManager" }),
 	};
 
 	static int Main(string[] args)
@@ -247,6 +265,9 @@ static class HostProgram
 		{
 			GameObject go = EngineDriver.Prefab(p.name, components.Append("SkinList").Select(FindType).Where(t => t != null).ToArray());
 			foreach (Component c in go.GetComponents<Component>()) { SetField(c, "m_ShipOptionID", p.optionID); SetField(c, "m_CanBePlayer", true); }
+			// A ship's NetworkHints reads the player's login data (not a team) from its network instantiation.
+			foreach (Component c in go.GetComponents<Component>()) { SetField(c, "useInitialPlayerData", true); SetField(c, "useInitialSpawnableData", false); }
+			if (s_shipSkins.TryGetValue(p.optionID, out int[] skins)) go.GetComponent<SkinList>().m_Skins = skins.Select(id => new SkinList.Skin { m_OptionID = id }).ToArray();
 			return go;
 		}).ToArray();
 	}
@@ -282,6 +303,7 @@ static class HostProgram
 
 	static void SetField(Component c, string field, object value)
 	{
+		if (field == "tag") { c.gameObject.tag = (string)value; return; }
 		FieldInfo f = c.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 		if (f != null && f.FieldType.IsEnum && value is string s) f.SetValue(c, Enum.Parse(f.FieldType, s));
 		else if (f != null) f.SetValue(c, value);

@@ -36,7 +36,7 @@ public class ClientMatchTests : IDisposable
 	}
 
 	/// <summary>A game server's wire end: takes one client, welcomes it as player 2 and keeps the RPCs it sends.</summary>
-	class WireServer : WireEnd
+	internal class WireServer : WireEnd
 	{
 		readonly TcpListener m_Listener = new TcpListener(IPAddress.Loopback, 0);
 		public int Port { get { return ((IPEndPoint)m_Listener.LocalEndpoint).Port; } }
@@ -53,6 +53,14 @@ public class ClientMatchTests : IDisposable
 
 		/// <summary>An RPC from the server (player 1) to the client (player 2).</summary>
 		public void RPC(uLink.NetworkViewID view, string name, params object[] args) { Send(2, view.id, 1, 0.0, 2, name, args); }
+
+		/// <summary>The server's network instantiation of a prefab, with its initial data.</summary>
+		public void Instantiate(int view, string prefab, object initialData)
+		{
+			uLink.BitStream data = new uLink.BitStream(true);
+			data.WriteObject(initialData);
+			Send(3, view, 1, prefab, Vector3.zero, Quaternion.identity, data._data);
+		}
 
 		public override void Dispose() { m_Listener.Stop(); base.Dispose(); }
 	}

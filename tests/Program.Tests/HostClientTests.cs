@@ -35,7 +35,7 @@ public class HostClientTests : IDisposable
 	{
 		ForgetEndGamesAPI();
 		foreach (var (type, field) in new[] { (typeof(QuavaVoStartup), "m_Init"), (typeof(QuavaVoStartup), "m_LoadedGlobalSettings"), (typeof(MissionManager), "m_Init"),
-			(typeof(LocalizationManager), "s_Init"), (typeof(MetricsAPI), "s_Init"), (typeof(ProfanityFilter), "m_Init") })
+			(typeof(LocalizationManager), "s_Init"), (typeof(MetricsAPI), "s_Init"), (typeof(ProfanityFilter), "m_Init"), (typeof(OfflineManager), "m_IsOfflineMode") })
 			type.GetField(field, Any).SetValue(null, false);
 		typeof(MissionManager).GetField("m_CurrentMission", Any).SetValue(null, null);
 		MainMenuManager.m_FirstTimeThisSession = true;
@@ -132,6 +132,66 @@ public class HostClientTests : IDisposable
 	{
 		StartClient();
 		Assert.True(StepUntil(() => Application.loadedLevelName == "Zone-Tutorial"), "no tutorial");
+	}
+
+	[Fact]
+	public void AfterTheTutorialIsSkippedTheGameIsOnlineAgain()
+	{
+		StartClient();
+		Assert.True(StepUntil(() => Application.loadedLevelName == "Zone-Tutorial" && OfflineManager.IsOfflineMode()), "no offline tutorial");
+		// The tutorial's welcome panel: skip, confirmed.
+		Call(new GameObject("PanelTutorialWelcome").AddComponent<PanelTutorialWelcome>(), "Skip_Confirm");
+		Assert.True(StepUntil(() => Application.loadedLevelName == "UI - Main Menu" && !OfflineManager.IsOfflineMode()), "the menu stayed offline");
+	}
+
+	/// <summary>The started client sent to a match by its lobby (a test lobby on its port): the zone is the host's, the game
+	/// server the test's, where the client is player 2. Returns the ships the client named its local player.</summary>
+	List<GameObject> Match(ClientMatchTests.WireServer server)
+	{
+		Returning();
+		List<Component> scene = StartClient();
+		ClientMatchTestLobby lobby = ULinkTestLobby.Open<ClientMatchTestLobby>(scene.OfType<NetworkLobbySettings>().Single().m_DefaultLobbyPort);
+		Assert.True(StepUntil(() => lobby.m_Joined != uLink.NetworkPeer.unassigned), "the client did not connect to the lobby");
+		lobby.SendToPeer("VersionCheck", lobby.m_Joined, lobby.m_Settings.m_LobbyVersion);
+		Assert.True(StepUntil(() => lobby.m_LoginToken != null), "no ClientLogin");
+		lobby.SendToPeer("BeginMatch", lobby.m_Joined, "Zone-MOBA", "127.0.0.1", server.Port, NetworkLobbyBase.MatchTypes.PVP);
+		Assert.True(StepUntil(() => uLink.Network.isClient && uLink.Network.status == uLink.NetworkStatus.Connected), "the client did not join the zone's server");
+		// The ship prefabs, which a fresh process's Resources hold from its start (the engine's reset dropped them).
+		foreach (GameObject prefab in HostProgram.s_ships) Resources.Assets[prefab.name] = prefab;
+		List<GameObject> local = new List<GameObject>();
+		Messenger<GameObject>.AddListener(new GameObject("LocalPlayer"), "LocalPlayerLoaded", (ref GameObject ship) => local.Add(ship));
+		// Another player's ship, then the client's own, each with its player's login.
+		server.Instantiate(1000001, "Ember", new NetworkObject.LoginParameters { uid = 8, Team = 1, player = new uLink.NetworkPlayer(3) });
+		server.Instantiate(1000002, "Frost", new NetworkObject.LoginParameters { uid = 1001, Team = 0, player = new uLink.NetworkPlayer(2) });
+		Assert.True(StepUntil(() => local.Count > 0), "no local player");
+		return local;
+	}
+
+	[Fact]
+	public void InAMatchTheClientNamesOnlyItsOwnShipItsLocalPlayer()
+	{
+		using (ClientMatchTests.WireServer server = new ClientMatchTests.WireServer())
+		{
+			List<GameObject> local = Match(server);
+			StepUntil(() => false, 0.3);
+			Assert.Equal(new[] { "Frost(Clone)" }, local.Select(ship => ship.name));
+		}
+	}
+
+	[Fact]
+	public void HeldThrustAndFireKeysReachTheShip()
+	{
+		using (ClientMatchTests.WireServer server = new ClientMatchTests.WireServer())
+		{
+			GameObject ship = Match(server)[0];
+			bool fired = false;
+			Messenger<int, bool, bool>.AddListener(ship, "FireLoadoutTrigger", (ref int loadout, ref bool fire, ref bool did) => fired |= loadout == 0 && fire);
+			// The default (click-to-move) keys: thrust and the first loadout's fire.
+			Input.KeysHeld.Add(KeyCode.UpArrow);
+			Input.KeysHeld.Add(KeyCode.Q);
+			Assert.True(StepUntil(() => fired && (float)Get(ship.GetComponent<Thruster>(), "m_Thrust") == 1f && server.Got("FWS") != null), "the keys did not reach the ship");
+			Assert.Equal(new object[] { 0, true }, server.Got("FWS").Take(2));
+		}
 	}
 
 	[Fact]

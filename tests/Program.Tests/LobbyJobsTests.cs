@@ -526,6 +526,31 @@ namespace Program.Tests
 			Assert.Equal(new[] { 0, 1, 0 }, (int[])Get(LobbyClient(601), "SelectedShip"));
 		}
 			[Fact]
+		public void TheLobbyTakesASkinTheAccountOwnsAndRefusesOneItDoesNot()
+		{
+			ShipList(); // the lobby scene's
+			m_Api.GetAccount(602).Grant(2, 0, GameApi.Server.ProgressPurchased); // Frost
+			m_Api.GetAccount(602).Grant(20, 0, GameApi.Server.ProgressPurchased); // Ember Classic, Ember's skin
+			NetworkLobby_Client client = Client(602);
+			NetworkLobbyBase.MatchTypes pvp = NetworkLobbyBase.MatchTypes.PVP;
+			Messenger<NetworkLobbyBase.MatchTypes>.Broadcast(client.gameObject, MsgKeys.RequestJoinPreRoom, ref pvp);
+			Assert.True(StepUntil(() => (bool)Get(LobbyClient(602), "IsInPreRoom")), "no pre-room" + Why());
+
+			// Ember's second skin (owned), then Frost's second (Frost Gilded, not owned), by their places in the ships' lists.
+			foreach ((string message, int index) in new[] { ("SetLobbyShipType", 0), ("SetLobbyShipSkin", 1) })
+			{
+				int i = index;
+				Messenger<int>.Broadcast(client.gameObject, message, ref i);
+			}
+			Assert.True(StepUntil(() => Logged("Selected ShipSkin 1")), "the owned skin was refused" + Why());
+			foreach ((string message, int index) in new[] { ("SetLobbyShipType", 1), ("SetLobbyShipSkin", 1) })
+			{
+				int i = index;
+				Messenger<int>.Broadcast(client.gameObject, message, ref i);
+			}
+			Assert.True(StepUntil(() => Logged("Unable To Select ShipSkin")), "no SelectSkinFail" + Why());
+		}
+			[Fact]
 		public void TheForgeSendsAWeaponsLoadoutAndForgesAnOwnedElement()
 		{
 			// The forge as the host's lobby scene holds it: the war marks are its elements.
