@@ -122,6 +122,18 @@ static class HostProgram
 		("Zone-MOBA", "GameMode", new[] { "GameModeDOTA" }),
 		("Zone-Tutorial", "GameMode", new[] { "GameModeDOTA" }),
 		("Zone-Tutorial", "TutorialManager", new[] { "TutorialManager" }),
+		// Its steps (s_zoneInspector), each naming the next; the last one's start ends the match, whose end completes the tutorial.
+		.. Enumerable.Range(0, 3).Select(i => ("Zone-Tutorial", "TutorialPopup" + i, new[] { "TutorialPopup" })),
+		("Zone-Tutorial", "TutorialEnd", new[] { "TutorialListener" }),
+		// Advanced training plays this zone with its bots; the match's end completes it.
+		("Zone-MOBA", "TutorialManager", new[] { "TutorialManager" }),
+		// An adventure stage (PanelActChallengeButton.LoadStage): its world loads the stage's level, whose challenge the
+		// TutorialManager starts; the stage's step ends it (SendAdventureComplete) once its first step is dismissed.
+		("Act\\d+-BG$", "LoadSubMap", new[] { "LoadSubMap" }),
+		("Act\\d+-BG$", "TutorialManager", new[] { "TutorialManager" }),
+		("Act\\d+-\\d+$", "StageStart", new[] { "TutorialPopup" }),
+		("Act\\d+-\\d+$", "StageEnd", new[] { "TutorialPopup" }),
+		("Act\\d+-\\d+$", "Chest", new[] { "BoostCollectable" }),
 		("Zone-Capture", "GameMode", new[] { "GameModeCapture" }),
 		("Zone-Capture", "CapturePoint", new[] { "uLinkNetworkView|uLink.NetworkView", "CapturePoint" }),
 		("Zone-Survival", "GameMode", new[] { "GameModeSurvival" }),
@@ -136,6 +148,21 @@ static class HostProgram
 	static readonly (string prefix, string name, string field, object value)[] s_zoneInspector =
 	{
 		("Zone-Tutorial", "OfflineListener", "m_ForceOfflineMode", true),
+		// The tutorials' completion achievements (the menu checks Proven for the basic one and Advanced for advanced
+		// training); advanced training's bots spawn.
+		("Zone-Tutorial", "TutorialManager", "m_TutorialCompletionAchievement", "Proven"),
+		("Zone-MOBA", "TutorialManager", "m_TutorialCompletionAchievement", "Advanced"), ("Zone-MOBA", "TutorialManager", "m_DisableAISpawning", false),
+		// The tutorial's steps: five seconds each, the first on its own; the last one's start ends the match.
+		("Zone-Tutorial", "TutorialPopup0", "m_SequenceID", "Step0"), ("Zone-Tutorial", "TutorialPopup0", "m_IsFirstSequence", true), ("Zone-Tutorial", "TutorialPopup0", "m_NextSequence", "Step1"),
+		("Zone-Tutorial", "TutorialPopup1", "m_SequenceID", "Step1"), ("Zone-Tutorial", "TutorialPopup1", "m_NextSequence", "Step2"), ("Zone-Tutorial", "TutorialPopup2", "m_SequenceID", "Step2"),
+		("Zone-Tutorial", "TutorialPopup0", "m_MaxTimeToDismiss", 5f), ("Zone-Tutorial", "TutorialPopup1", "m_MaxTimeToDismiss", 5f), ("Zone-Tutorial", "TutorialPopup2", "m_MaxTimeToDismiss", 5f),
+		("Zone-Tutorial", "TutorialEnd", "m_SequenceID", "Step2"), ("Zone-Tutorial", "TutorialEnd", "m_DestroyAtSequence", true),
+		("Zone-Tutorial", "TutorialEnd", "m_MessageToBroadcastOnDeath", "RequestEndMatch"),
+		// A stage's first step runs ten seconds; its dismissal turns the stage's end on.
+		("Act\\d+-\\d+$", "StageStart", "m_SequenceID", "Stage"), ("Act\\d+-\\d+$", "StageStart", "m_IsFirstSequence", true),
+		("Act\\d+-\\d+$", "StageStart", "m_MaxTimeToDismiss", 10f),
+		("Act\\d+-\\d+$", "StageEnd", "m_SequenceID", "StageEnd"), ("Act\\d+-\\d+$", "StageEnd", "m_SendAdventureComplete", true),
+		("Act\\d+-\\d+$", "StageEnd", "m_GenericActivationEvent", "TutorialPrevPopupDismissed"),
 		// The networked prefabs a client maps spawned objects back to (NetworkHints).
 		("Zone-", "NetworkObject", "m_PrefabList", s_ships),
 		// A bots' spawner looks for bots due every second and has a slot for each of a side's five bots (blank entries:
@@ -150,6 +177,8 @@ static class HostProgram
 		("Zone-", "Offline", new[] { "OfflineListener", "AchievementList", "LivesSpawner" }),
 		// On an object of its own: the game over wipes the spawners' objects before the reward screen's answer finishes the match.
 		("Zone-", "OfflineNetworkObject", new[] { "OfflineNetworkObject" }),
+		("Act\\d+-BG$", "Offline", new[] { "OfflineListener", "AchievementList", "LivesSpawner" }),
+		("Act\\d+-BG$", "OfflineNetworkObject", new[] { "OfflineNetworkObject" }),
 	};
 	// The client's menu scene ("UI - Main Menu"), which QuavaVoStartup loads once the account and options are in and a
 	// match leaves to: its objects are built as it loads, where none is left from an earlier load.
@@ -231,11 +260,11 @@ static class HostProgram
 						foreach (GameObject go in gos) foreach (Component c in go.GetComponents<Component>())
 						{
 							zone.Add(c);
-							foreach (var z in s_zoneInspector) if (level.StartsWith(z.prefix) && go.name == z.name) SetField(c, z.field, z.value);
+							foreach (var z in s_zoneInspector) if (Matches(level, z.prefix) && go.name == z.name) SetField(c, z.field, z.value);
 						}
 						zone.RemoveAll(c => !c);
 						Wire(zone);
-					}, table.Where(z => level.StartsWith(z.prefix)).Select(z => (z.name, z.components.Select(FindType).Where(t => t != null).ToArray())).Where(o => o.Item2.Length > 0).ToArray());
+					}, table.Where(z => Matches(level, z.prefix)).Select(z => (z.name, z.components.Select(FindType).Where(t => t != null).ToArray())).Where(o => o.Item2.Length > 0).ToArray());
 		};
 		return BuildFirst(false);
 	}
@@ -262,6 +291,8 @@ static class HostProgram
 			}
 		return null;
 	}
+	// A level matches a table's name by its start (a pattern: "Act\\d+-BG$" names a whole level).
+	static bool Matches(string level, string prefix) { return System.Text.RegularExpressions.Regex.IsMatch(level, "^" + prefix); }
 	static bool IsOffline() { return FindType("OfflineManager")?.GetMethod("IsOfflineMode")?.Invoke(null, null) is true; }
 	static Assembly Load(string name) { try { return Assembly.Load(name); } catch (Exception) { return null; } }
 

@@ -135,6 +135,61 @@ public class HostClientTests : IDisposable
 	}
 
 	[Fact]
+	public void TheTutorialsStepsRunInOrderAndItsLastCompletesIt()
+	{
+		StartClient();
+		List<string> steps = new List<string>();
+		GameObject watcher = new GameObject("Watcher");
+		UnityEngine.Object.DontDestroyOnLoad(watcher);
+		Messenger<string>.AddListener(watcher, "TutorialSequenceActivated", (ref string step) => steps.Add(step));
+		Assert.True(StepUntil(() => Account().Find(172, 0) != null, 40), "the tutorial was not completed");
+		Assert.Equal(new[] { "Step0", "Step1", "Step2" }, steps);
+	}
+
+	[Fact]
+	public void AdvancedTrainingCompletesAtItsMatchsEnd()
+	{
+		m_Api.GetAccount(1001).Grant(94, 0, GameApi.Server.ProgressCompleted); // basic training passed, the tutorial not marked
+		StartClient();
+		Call(Menu(), "JoinGameBox_AdvTutorial");
+		bool ready = true;
+		Messenger<bool>.BroadcastToAllListeners(MsgKeys.SetReadyForMatch, ref ready);
+		Assert.True(StepUntil(() => Application.loadedLevelName == "Zone-MOBA"), "advanced training did not load");
+		Assert.True(StepUntil(() => Account().Find(172, 0) != null, 60, 0.5f), "advanced training did not complete");
+	}
+
+	/// <summary>The adventure map's button for the first stage's first challenge (act 1, stage 1, difficulty 0); its star.</summary>
+	static PanelActChallengeButton StageButton(GameObject star)
+	{
+		PanelActChallengeButton button = new GameObject("PanelActChallengeButton").AddComponent<PanelActChallengeButton>();
+		button.m_ShowComplete = new[] { star };
+		button.SetFromOption(EndGamesAPIUtilities.GetStageOption(1, 1), 1, 1, 0, 0);
+		return button;
+	}
+
+	[Fact]
+	public void AStageStartedFromTheAdventureMapCompletesAndShowsItsStar()
+	{
+		Returning();
+		StartClient();
+		Menu();
+		GameObject star = new GameObject("Star");
+		StageButton(star).LoadStage();
+		Assert.False(star.activeSelf);
+		bool ready = true;
+		Messenger<bool>.BroadcastToAllListeners(MsgKeys.SetReadyForMatch, ref ready);
+		// The stage's world, its level loaded into it, the player's ship and the stage's challenge.
+		Assert.True(StepUntil(() => EngineDriver.Levels.Contains("Act1-1") && UnityEngine.Object.FindObjectOfType<Player>() != null), "the stage did not load or the ship did not spawn");
+		Assert.NotNull(ChallengeManager.ActiveChallenge);
+		Assert.True(StepUntil(() => Account().Find(81, 80)?.Data != null, 30), "the stage was not completed");
+
+		StartClient();
+		Menu();
+		StageButton(star = new GameObject("Star"));
+		Assert.True(star.activeSelf);
+	}
+
+	[Fact]
 	public void AReturningAccountHasACurrentMission()
 	{
 		Returning();
