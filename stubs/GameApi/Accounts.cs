@@ -186,6 +186,17 @@ namespace GameApi
 			return Num( option, "IgcCost" ) <= 0 && Num( option, "PcCost" ) <= 0 && Num( option, "PcSaleCost" ) <= 0 && Num( option, "IapCost" ) <= 0;
 		}
 
+		/// <summary>Whether the account has the option as the client's GetHasOption reads it: AutoSet or unlocked (a repeatable
+		/// one with a count), and its parent, if any, AutoSet or unlocked.</summary>
+		public bool Has( Account acc, int optionID )
+		{
+			JObject option = Option( optionID );
+			int parent = (int)Num( option, "ParentOptionID" );
+			UserOpt uo = acc.Find( optionID, parent ) ?? acc.Find( optionID, 0 );
+			return (Flag( option, "AutoSet" ) || (uo != null && uo.Unlocked && (!Flag( option, "IsRepeatable" ) || uo.Count > 0)))
+				&& (!m_Options.TryGetValue( parent, out JObject p ) || Flag( p, "AutoSet" ) || acc.Find( parent, 0 )?.Unlocked == true);
+		}
+
 		/// <summary>Sets Lvl, CurrentLvlXP and NextLvlXP from XP; returns the IGC the levels gained reward.</summary>
 		public double SetLevel( Account acc )
 		{

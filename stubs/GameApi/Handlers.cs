@@ -1,5 +1,5 @@
 // Stands in for the game's web API server: one handler a path, answering in the shapes QuavaVoAPIModels
-// reads. Game-currency (IGC) purchases spend the account's balance; real-money purchases answer unpaid.
+// reads. Game- and premium-currency (IGC, PC) purchases spend the account's balances; real-money purchases answer unpaid.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -51,7 +51,7 @@ namespace GameApi
 				["forge/smeltoption"] = r => Deduct( r, r.Int( "optionIDToSmelt" ), 1, "Smelted" ),
 				["adventure/stagecomplete"] = StageComplete,
 				["adventure/stagecontinue"] = StageContinue,
-				["adventure/stagechest"] = r => Ok( new { AlreadyOpened = false, RewardOptionIDs = new int[0] } ),
+				["adventure/stagechest"] = StageChest,
 				["adventure/stagerewardcheck"] = r => { Account a = Acc( r ); GrantEarned( a, Option( r.Int( "option" ) ), null ); return Ok( new { UserOptions = a.Options } ); },
 				["adventure/actrewardcheck"] = r => { Account a = Acc( r ); GrantEarned( a, null, Option( r.Int( "actOptionID" ) ) ); return Ok( new { UserOptions = a.Options } ); },
 				["adventure/awakerestingoption"] = r => Ok( new { OptionIDAwoken = r.Int( "restingOptionID" ) } ),
@@ -140,7 +140,8 @@ namespace GameApi
 		/// <summary>
 		/// Stores what the client saves, so a later load reads it back. Only an option no currency buys and the
 		/// catalogue marks UserSettable is added, unlocked, counted up or given data this way; any other is the
-		/// account's only once it owns it, and keeps its data (a subscription's expiry) and at most its count.
+		/// account's only once it owns it, and keeps its data (a subscription's expiry) and at most its count. A mission
+		/// saved unlocked is claimed (MissionManager's claim): that pays its IgcReward, a mission not repeatable only once.
 		/// </summary>
 		private JObject SaveOptions( Request r )
 		{
@@ -155,8 +156,11 @@ namespace GameApi
 				if( !settable && (uo == null || !uo.Unlocked) )
 					continue;
 				uo = uo ?? a.FindOrAdd( s.OptionID, s.ParentOptionID );
-				if( s.Unlocked && !uo.Unlocked )
+				if( s.Unlocked && !uo.Unlocked ) {
+					if( (string)option["Type"] == "missions" && (Flag( option, "IsRepeatable" ) || uo.DateObtained == DateTime.MinValue) )
+						a.IgcBalance += Num( option, "IgcReward" );
 					uo.DateObtained = DateTime.UtcNow;
+				}
 				uo.Unlocked = s.Unlocked;
 				uo.Count = settable ? s.Count : Math.Min( s.Count, uo.Count );
 				uo.Progress = s.Progress;
@@ -181,15 +185,27 @@ namespace GameApi
 				if( a.MatchToken == null || r.Get( "token" ) != a.MatchToken )
 					throw new ApiError( 11, "No single-player match started" );
 				a.MatchToken = null;
-				igc = r.Bool( "won" ) ? 50 : 10;
-				xp = r.Bool( "won" ) ? 100 : 25;
+				// The reward screen's rules: MetricsManager.CalcXpForMatch (5 XP a whole minute up to 10, 25 for a win; no
+				// PVP bonus offline) and PanelRewardSelect.CalculateMinimumRewards (4 a whole minute up to 80), scaled by the
+				// chosen mark's multipliers (GetRewardMultipliers: "reward", "xpreward", "igcreward"; none or 0 leaves them)
+				// where the account holds the mark (a subscription, as HasSubscription checks it, unexpired).
+				int minutes = (int)(double.TryParse( r.Get( "elapsed" ), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double elapsed ) ? Math.Max( 0, elapsed ) / 60 : 0);
+				xp = 5 * Math.Min( minutes, 10 ) + (r.Bool( "won" ) ? 25 : 0);
+				igc = Math.Min( 4 * minutes, 80 );
+				UserOpt held = a.Find( r.Int( "mark" ), 0 );
+				JObject mark = held?.Unlocked == true ? Option( held.OptionID ) : null;
+				if( (string)mark?["Type"] == "subscription" && !((DateTime?)JObject.Parse( held.Data ?? "{}" )["Expires"] > DateTime.UtcNow) )
+					mark = null;
+				Func<string, double> multiplier = key => mark == null ? 0 : double.Parse( Extra( mark, key ) ?? Extra( mark, "reward" ) ?? "0", System.Globalization.CultureInfo.InvariantCulture );
+				xp = multiplier( "xpreward" ) > 0 ? (int)Math.Round( xp * multiplier( "xpreward" ) ) : xp;
+				igc = multiplier( "igcreward" ) > 0 ? Math.Round( igc * multiplier( "igcreward" ) ) : igc;
 				break;
 			case 2:
 				JObject batch = (JObject)ReadPayload( r.Get( "oBatch" ) ) ?? new JObject { [r.Get( "optionID", "0" )] = 1 };
 				foreach( JProperty entry in batch.Properties() ) {
 					JObject option = Option( int.Parse( entry.Name ) );
-					if( !IsFree( option ) )
-						throw new ApiError( Unpaid, "Option " + entry.Name + " is not an achievement" );
+					if( (string)option["Type"] != "achievement" )
+						throw new ApiError( 2, "Option " + entry.Name + " is not an achievement" );
 					UserOpt uo = a.Find( int.Parse( entry.Name ), 0 );
 					if( uo == null || !uo.Unlocked )
 						igc += Num( option, "IgcReward" );
@@ -310,38 +326,43 @@ namespace GameApi
 			return Ok( new { NewsItems = items.Take( r.Int( "MaxResults", int.MaxValue ) ) } );
 		}
 
-		private JObject Transaction( double igc, int optionID )
+		private JObject Transaction( double igc, int optionID, double pc = 0 )
 		{
-			return JObject.FromObject( new { TransactionID = m_NextTransactionID++, CurrencyType = 0, ResultCode = 0, IgcAmount = igc, PcAmount = 0,
+			return JObject.FromObject( new { TransactionID = m_NextTransactionID++, CurrencyType = 0, ResultCode = 0, IgcAmount = igc, PcAmount = pc,
 				Unlocks = new Dictionary<string, int> { [optionID.ToString()] = 1 }, Unlocked = new Dictionary<string, int> { [optionID.ToString()] = 1 } } );
 		}
 
 		/// <summary>
-		/// pAgent IgcStore buys with the account's game currency. Any other store (PcStore: premium
-		/// currency bought with real money) answers unpaid.
+		/// pAgent IgcStore buys with the account's game currency, PcStore with its premium currency (at PcSaleCost
+		/// while the option IsOnSale, as the store prices it). A purchase for neither store needs real money: unpaid.
 		/// </summary>
 		private JObject Purchase( Request r )
 		{
 			Account a = Acc( r );
 			int optionID = r.Int( "OptionID" ), parentID = r.Int( "ParentOptionID" );
 			JObject option = Option( optionID );
-			if( !string.Equals( r.Get( "pAgent" ), "IgcStore", StringComparison.OrdinalIgnoreCase ) )
+			bool pc = string.Equals( r.Get( "pAgent" ), "PcStore", StringComparison.OrdinalIgnoreCase );
+			if( !pc && !string.Equals( r.Get( "pAgent" ), "IgcStore", StringComparison.OrdinalIgnoreCase ) )
 				return RealMoney( r );
-			double cost = Num( option, "IgcCost" );
+			string currency = pc ? "premium currency" : (string)m_Data["GameInfo"]["IgcName"];
+			double cost = !pc ? Num( option, "IgcCost" ) : Num( option, "PcCost" ) > 0 ? Num( option, Flag( option, "IsOnSale" ) ? "PcSaleCost" : "PcCost" ) : 0;
 			if( cost <= 0 )
-				throw new ApiError( 2, "Option " + optionID + " is not sold for " + m_Data["GameInfo"]["IgcName"] );
+				throw new ApiError( 2, "Option " + optionID + " is not sold for " + currency );
 			UserOpt owned = a.Find( optionID, parentID );
 			int maxCount = (int)Num( option, "MaxCount" );
 			if( owned != null && owned.Unlocked && (!Flag( option, "IsRepeatable" ) || (maxCount > 0 && owned.Count >= maxCount)) )
 				throw new ApiError( 4, "Already owned" );
-			if( a.IgcBalance < cost )
-				throw new ApiError( 3, "Not enough " + m_Data["GameInfo"]["IgcName"] );
-			a.IgcBalance -= cost;
+			if( (pc ? a.PcBalance : a.IgcBalance) < cost )
+				throw new ApiError( 3, "Not enough " + currency );
+			if( pc )
+				a.PcBalance -= cost;
+			else
+				a.IgcBalance -= cost;
 			a.Grant( optionID, parentID, ProgressPurchased );
-			return Ok( new { UserOptions = a.Options, Transaction = Transaction( -cost, optionID ) } );
+			return Ok( new { UserOptions = a.Options, Transaction = Transaction( pc ? 0 : -cost, optionID, pc ? -cost : 0 ) } );
 		}
 
-		/// <summary>Real-money purchases (iap/init, finalize, verify, refresh, PcStore): no payment is ever taken, so unpaid.</summary>
+		/// <summary>Real-money purchases (iap/init, finalize, verify, refresh): no payment is ever taken, so unpaid.</summary>
 		private JObject RealMoney( Request r )
 		{
 			JObject answer = Fail( Unpaid, "Payment required: this server takes no payments" );
@@ -390,14 +411,22 @@ namespace GameApi
 			return Ok( new { OptionID = optionID, NewCount = Forge( a, optionID, r.Int( "delta" ), r.Get( "extra" ), true ).Count } );
 		}
 
-		/// <summary>Saves the loadout and applies the posted Unlocks ({optionID: delta}) as forge/forgeoption applies its delta, all or none.</summary>
+		/// <summary>
+		/// Uses up one held auto-forge item (an option with the "autoforge" extra, which ForgeManager has the account buy
+		/// when it holds none; unpaid without one), saves the loadout and applies the posted Unlocks ({optionID: delta})
+		/// as forge/forgeoption applies its delta, all or none.
+		/// </summary>
 		private JObject AutoForge( Request r )
 		{
 			Account a = Acc( r );
+			UserOpt item = a.Options.FirstOrDefault( o => o.Unlocked && o.Count > 0 && m_Options.TryGetValue( o.OptionID, out JObject x ) && Extra( x, "autoforge" ) != null );
+			if( item == null )
+				throw new ApiError( Unpaid, "No auto-forge item held" );
 			Dictionary<int, int> unlocks = JsonConvert.DeserializeObject<Dictionary<int, int>>( r.Get( "Unlocks", "{}" ) ) ?? new Dictionary<int, int>();
 			foreach( bool apply in new[] { false, true } )
 				foreach( KeyValuePair<int, int> u in unlocks )
 					Forge( a, u.Key, u.Value, null, apply );
+			item.Unlocked = --item.Count > 0;
 			a.Loadouts[r.Int( "OptionID" )] = r.Get( "Loadout" );
 			return Ok( new { UserOptions = a.Options } );
 		}
@@ -437,30 +466,60 @@ namespace GameApi
 		}
 
 		/// <summary>
-		/// Keeps the stage's progress as StageProgress reads it: a star for the difficulty's challenge. Then grants
-		/// the rewards earned (GrantEarned) and names them in ExtraRewards.
+		/// The stage the request's act and stage name, where the account may play it as ActStageItem decides it (its
+		/// "prereq" option held, and the stage AutoSet or bought), and the account's progress on it as StageProgress
+		/// reads it, for the request's difficulty and challenge.
+		/// </summary>
+		private JObject PlayableStage( Account a, Request r, out JObject progress )
+		{
+			JObject stage = m_Options.Values.FirstOrDefault( o => (string)o["Type"] == "stage" && Extra( o, "act" ) == r.Get( "act" ) && Extra( o, "stage" ) == r.Get( "stage" ) );
+			if( stage == null )
+				throw new ApiError( 2, "No such stage" );
+			UserOpt uo = a.Find( (int)stage["OptionID"], (int)Num( stage, "ParentOptionID" ) );
+			if( (Extra( stage, "prereq" ) != null && !Has( a, int.Parse( Extra( stage, "prereq" ) ) )) || !(Flag( stage, "AutoSet" ) || uo?.Unlocked == true) )
+				throw new ApiError( 17, "Stage " + stage["OptionID"] + " is locked" );
+			int difficulty = r.Int( "difficulty" ), challenge = r.Int( "challenge" );
+			if( difficulty < 0 || difficulty >= 3 || challenge < 0 || challenge >= 5 )
+				throw new ApiError( 2, "No such challenge" );
+			progress = string.IsNullOrEmpty( uo?.Data ) ? JObject.FromObject( new { Difficulty = Enumerable.Range( 0, 3 ).Select( d => new { Stars = new int[5], Chests = new int[5], BestTimes = new int[5] } ) } ) : JObject.Parse( uo.Data );
+			return stage;
+		}
+
+		/// <summary>
+		/// Keeps the stage's progress: a star for the difficulty's challenge; pays the stage's IgcReward the first time
+		/// and the XP its "xp" extra names each time. Then grants the rewards earned (GrantEarned) and names them in ExtraRewards.
 		/// </summary>
 		private JObject StageComplete( Request r )
 		{
 			Account a = Acc( r );
-			JObject stage = m_Options.Values.FirstOrDefault( o => (string)o["Type"] == "stage" && Extra( o, "act" ) == r.Get( "act" ) && Extra( o, "stage" ) == r.Get( "stage" ) );
-			if( stage == null )
-				throw new ApiError( 2, "No such stage" );
+			JObject stage = PlayableStage( a, r, out JObject progress );
 			int difficulty = r.Int( "difficulty" ), challenge = r.Int( "challenge" );
-			if( difficulty < 0 || difficulty >= 3 || challenge < 0 || challenge >= 5 )
-				throw new ApiError( 2, "No such challenge" );
-			UserOpt uo = a.Find( (int)stage["OptionID"], (int)Num( stage, "ParentOptionID" ) );
-			JObject progress = string.IsNullOrEmpty( uo?.Data ) ? JObject.FromObject( new { Difficulty = Enumerable.Range( 0, 3 ).Select( d => new { Stars = new int[5], Chests = new int[5], BestTimes = new int[5] } ) } ) : JObject.Parse( uo.Data );
 			bool already = (int)progress["Difficulty"][difficulty]["Stars"][challenge] != 0;
 			progress["Difficulty"][difficulty]["Stars"][challenge] = 1;
-			uo = a.Grant( (int)stage["OptionID"], (int)Num( stage, "ParentOptionID" ), ProgressCompleted );
+			UserOpt uo = a.Grant( (int)stage["OptionID"], (int)Num( stage, "ParentOptionID" ), ProgressCompleted );
 			uo.Data = progress.ToString( Formatting.None );
-			int igc = already ? 0 : (int)Num( stage, "IgcReward" ), xp = already ? 10 : 50;
+			int igc = already ? 0 : (int)Num( stage, "IgcReward" ), xp = int.Parse( Extra( stage, "xp" ) ?? "0" );
 			a.IgcBalance += igc;
 			a.XP += xp;
 			SetLevel( a );
 			List<int> rewards = GrantEarned( a, stage, m_Options.GetValueOrDefault( (int)Num( stage, "ParentOptionID" ) ) );
 			return Ok( new { AlreadyComplete = already, XpReward = xp, IgcReward = igc, UpdatedData = uo.Data, ExtraRewards = rewards, ExtraIgc = (int)rewards.Sum( id => Num( Option( id ), "IgcReward" ) ) } );
+		}
+
+		/// <summary>The chest of the stage's difficulty and challenge opens once (StageProgress Chests), granting the options its "chest" extra names (ID,ID...).</summary>
+		private JObject StageChest( Request r )
+		{
+			Account a = Acc( r );
+			JObject stage = PlayableStage( a, r, out JObject progress );
+			JToken chest = progress["Difficulty"][r.Int( "difficulty" )]["Chests"][r.Int( "challenge" )];
+			if( (int)chest != 0 )
+				return Ok( new { AlreadyOpened = true, RewardOptionIDs = new int[0] } );
+			int[] rewards = (Extra( stage, "chest" ) ?? string.Empty).Split( ',', StringSplitOptions.RemoveEmptyEntries ).Select( int.Parse ).ToArray();
+			foreach( int id in rewards )
+				a.Grant( id, (int)Num( Option( id ), "ParentOptionID" ), ProgressCompleted );
+			chest.Replace( 1 );
+			a.FindOrAdd( (int)stage["OptionID"], (int)Num( stage, "ParentOptionID" ) ).Data = progress.ToString( Formatting.None );
+			return Ok( new { AlreadyOpened = false, RewardOptionIDs = rewards } );
 		}
 
 		/// <summary>
@@ -542,9 +601,12 @@ namespace GameApi
 		{
 			Account a = Acc( r, "endAccountID" );
 			return Ok( new { Stats = new { a.EndAccountID, KillsPlayer = a.Kills, DeathsTotal = a.Deaths, DeathsPlayer = a.Deaths, a.Matches, a.Wins, a.TotalScore,
-				KdRatio = a.Deaths == 0 ? a.Kills : (decimal)a.Kills / a.Deaths, WinRatio = a.Matches == 0 ? 0 : (decimal)a.Wins / a.Matches,
-				AvgScore = a.Matches == 0 ? 0 : a.TotalScore / a.Matches } } );
+				KdRatio = KdRatio( a ), WinRatio = WinRatio( a ), AvgScore = AvgScore( a ) } } );
 		}
+
+		private static decimal KdRatio( Account a ) { return a.Deaths == 0 ? a.Kills : (decimal)a.Kills / a.Deaths; }
+		private static decimal WinRatio( Account a ) { return a.Matches == 0 ? 0 : (decimal)a.Wins / a.Matches; }
+		private static int AvgScore( Account a ) { return a.Matches == 0 ? 0 : a.TotalScore / a.Matches; }
 
 		private IEnumerable<Tuple<JObject, JObject>> MatchesOf( long id )
 		{
@@ -588,11 +650,14 @@ namespace GameApi
 		private JObject Leaderboard( Request r )
 		{
 			int rank = 0;
-			return Ok( new { Leaders = m_Accounts.Values.OrderByDescending( a => a.Rating ).Take( 100 ).Select( a => new { Rank = ++rank, a.Handle,
-				KillsPlayer = a.Kills, DeathsTotal = a.Deaths, a.Matches, a.Wins, a.Rating } ).ToList() } );
+			return Ok( new { Leaders = m_Accounts.Values.Where( a => a.Matches > 0 ).OrderByDescending( a => a.Rating ).Take( 100 ).Select( a => new { Rank = ++rank, a.Handle,
+				KillsPlayer = a.Kills, DeathsTotal = a.Deaths, a.Matches, a.Wins, KdRatio = KdRatio( a ), WinRatio = WinRatio( a ), AvgScore = AvgScore( a ), a.Rating } ).ToList() } );
 		}
 
-		/// <summary>The game server's match record: rewards and rating go to the players' accounts. Server agent only.</summary>
+		/// <summary>
+		/// The game server's match record: rewards, rating, player kills and all deaths (its Metrics, as MetricsData's
+		/// KdRatio counts them) go to the players' accounts. Server agent only.
+		/// </summary>
 		private JObject SaveMatch( Request r )
 		{
 			if( !r.IsServer )
@@ -610,6 +675,8 @@ namespace GameApi
 				a.Matches++;
 				a.Wins += (int)p["Team"] == (int)match["WinningTeam"] ? 1 : 0;
 				a.TotalScore += (int)p["Score"];
+				a.Kills += (int?)(p["Metrics"] as JObject)?["Kills"]?["Player"] ?? 0;
+				a.Deaths += ((p["Metrics"] as JObject)?["Deaths"] as JObject)?.Properties().Sum( d => (int)d.Value ) ?? 0;
 				SetLevel( a );
 			}
 			return Ok();

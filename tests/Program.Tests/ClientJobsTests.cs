@@ -168,6 +168,11 @@ public class ClientJobsTests : IDisposable
 		Messenger<int, int, bool>.BroadcastToAllListeners("DrameLor:RequestOfflineAchievement", ref achievement, ref index, ref first);
 		Assert.True(RunUntil(() => Owned(60) != null && Owned(60).Unlocked));
 		Assert.Equal(1050, Server().IgcBalance);
+		// An option that is no achievement (the forge construct) is not granted this way.
+		achievement = 4343;
+		Messenger<int, int, bool>.BroadcastToAllListeners("DrameLor:RequestOfflineAchievement", ref achievement, ref index, ref first);
+		Assert.True(RunUntil(() => Logged("RequestOfflineAchievementError")));
+		Assert.Null(Owned(4343));
 
 		QuavaVoAPIModels.StageCompleteResponse stageDone = null;
 		Messenger<QuavaVoAPIModels.StageCompleteResponse>.AddListener(new GameObject("map"), "StageCompleteResponse", (ref QuavaVoAPIModels.StageCompleteResponse r) => stageDone = r);
@@ -237,6 +242,21 @@ public class ClientJobsTests : IDisposable
 	[Fact]
 	public void NewsAndLeaderboardAnswerTheirCallbacks()
 	{
+		// A match the game server saved (as MetricsAPI.FinishMatch hands it on): account 7 lost it with 3 player kills
+		// and 2 deaths; account 8 never played.
+		m_Api.GetAccount(8);
+		MetricsManager.MetricsData metrics = new MetricsManager.MetricsData();
+		for (int i = 0; i < 3; i++) metrics.AddKill(Stats.OpponentType.Player, false, Projectile.OriginatorType.SHIP);
+		metrics.AddDeath(Stats.OpponentType.Player);
+		metrics.AddDeath(Stats.OpponentType.AI);
+		QuavaVoAPIModels.SaveMatch match = new QuavaVoAPIModels.SaveMatch { MatchID = 1, WinningTeam = 1, Length = 300,
+			Players = new List<QuavaVoAPIModels.SaveMatchPlayer> { new QuavaVoAPIModels.SaveMatchPlayer { ID = Account, Team = 0, Score = 240, Metrics = metrics } } };
+		EndGamesAPI.QueuedRequest saved = new EndGamesAPI.QueuedRequest();
+		m_Client.m_Agent = EndGamesAPI.Agent.Server;
+		Messenger<QuavaVoAPIModels.SaveMatch, EndGamesAPI.QueuedRequest>.BroadcastToAllListeners("DrameLor:MetricsSaveMatch", ref match, ref saved);
+		Assert.True(RunUntil(() => saved.finished));
+		m_Client.m_Agent = EndGamesAPI.Agent.UNITY_WEB_OR_EDITOR;
+
 		object news = null, leaders = null;
 		string category = "unity_featured";
 		int? max = 5, newsID = null;
@@ -247,7 +267,8 @@ public class ClientJobsTests : IDisposable
 		Assert.True(RunUntil(() => news != null && leaders != null));
 
 		Assert.Equal("Welcome", ((QuavaVoAPIModels.NewsList)news).NewsItems[0].Subject);
-		Assert.Contains(((QuavaVoAPIModels.LeaderboardResponse)leaders).Leaders, l => l.Handle == "Player7");
+		QuavaVoAPIModels.Leader leader = Assert.Single(((QuavaVoAPIModels.LeaderboardResponse)leaders).Leaders);
+		Assert.Equal(("Player7", 3, 2, 1.5m, 0m, 240), (leader.Handle, leader.KillsPlayer, leader.DeathsTotal, leader.KdRatio, leader.WinRatio, leader.AvgScore));
 	}
 
 	[Fact]
@@ -361,14 +382,22 @@ public class ClientJobsTests : IDisposable
 		Assert.True(forge.UpgradeForgeEntry(Account, weapon, "E1", false, out int spent, out List<string> modified));
 		Assert.True(RunUntil(() => Owned(128).Count == 0));
 
-		// Auto-forge finishes the rest and refunds the element spent.
+		// Without an auto-forge item it is unpaid: nothing refunded.
 		Dictionary<string, int> unlocks = null;
 		Messenger<long, int, Dictionary<string, int>, List<string>>.AddListener(forge.gameObject, "AutoForgeComplete",
 			(ref long a, ref int o, ref Dictionary<string, int> u, ref List<string> m) => unlocks = u);
 		Assert.True(forge.FinishAllRemainingUpgrades(Account, weapon, true));
+		Assert.True(RunUntil(() => Logged("RequestAutoForgeLoadoutError")));
+		Assert.Equal(0, Owned(128).Count);
+
+		// With one bought, auto-forge uses it up, finishes the rest and refunds the element spent.
+		Server().PcBalance = 50;
+		Purchase(4344, EndGamesAPI.CurrencyType.PC);
+		Assert.True(forge.FinishAllRemainingUpgrades(Account, weapon, true));
 		Assert.True(RunUntil(() => unlocks != null));
 		Assert.Equal(1, Owned(128).Count);
 		Assert.Equal(1, unlocks["128"]);
+		Assert.Equal(0, Owned(4344).Count);
 	}
 
 	static T Child<T>(GameObject parent, string name) where T : Component

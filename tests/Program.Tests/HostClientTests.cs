@@ -135,13 +135,24 @@ public class HostClientTests : IDisposable
 	}
 
 	[Fact]
-	public void AReturningAccountHasACurrentMission()
+	public void AReturningAccountHasACurrentMissionWhoseClaimPaysOnce()
 	{
 		Returning();
 		StartClient();
 		Menu();
 		Assert.Equal(57, MissionManager.GetCurrentMission()?.Option.OptionID);
 		Assert.DoesNotContain("Zone-Tutorial", EngineDriver.Levels);
+
+		// Done, and claimed as the mission dialog claims it: its reward is paid, and not again on a fresh start.
+		double reward = MissionManager.GetCurrentMission().Option.IgcReward;
+		MissionManager.CompleteMission(57);
+		MissionManager.ClaimCurrentReward();
+		Assert.True(StepUntil(() => Account().Find(57, 0)?.Unlocked == true), "the claim was not saved");
+		Assert.Equal(1000 + reward, Account().IgcBalance);
+		StartClient();
+		Menu();
+		StepUntil(() => false, 1);
+		Assert.Equal(1000 + reward, Account().IgcBalance);
 	}
 
 	[Fact]
