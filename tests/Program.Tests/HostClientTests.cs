@@ -38,6 +38,7 @@ public class HostClientTests : IDisposable
 			(typeof(LocalizationManager), "s_Init"), (typeof(MetricsAPI), "s_Init"), (typeof(ProfanityFilter), "m_Init") })
 			type.GetField(field, Any).SetValue(null, false);
 		typeof(MissionManager).GetField("m_CurrentMission", Any).SetValue(null, null);
+		typeof(MissionManager).GetField("m_PreviousMissionID", Any).SetValue(null, 0);
 		MainMenuManager.m_FirstTimeThisSession = true;
 	}
 
