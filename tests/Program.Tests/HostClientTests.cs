@@ -39,6 +39,7 @@ public class HostClientTests : IDisposable
 			(typeof(LocalizationManager), "s_Init"), (typeof(MetricsAPI), "s_Init"), (typeof(ProfanityFilter), "m_Init"), (typeof(OfflineManager), "m_IsOfflineMode") })
 			type.GetField(field, Any).SetValue(null, false);
 		typeof(MissionManager).GetField("m_CurrentMission", Any).SetValue(null, null);
+		typeof(MissionManager).GetField("m_PreviousMissionID", Any).SetValue(null, 0);
 		MainMenuManager.m_FirstTimeThisSession = true;
 	}
 
@@ -296,7 +297,7 @@ public class HostClientTests : IDisposable
 		// The stage's world, its level loaded into it, the player's ship and the stage's challenge.
 		Assert.True(StepUntil(() => EngineDriver.Levels.Contains("Act1-1") && UnityEngine.Object.FindObjectOfType<Player>() != null), "the stage did not load or the ship did not spawn");
 		Assert.NotNull(ChallengeManager.ActiveChallenge);
-		Assert.True(StepUntil(() => Account().Find(81, 80)?.Data != null, 30), "the stage was not completed");
+		Assert.True(StepUntil(() => Account().Find(81, 80)?.Progress == GameApi.Server.ProgressCompleted, 30), "the stage was not completed");
 
 		StartClient();
 		Menu();
@@ -305,13 +306,24 @@ public class HostClientTests : IDisposable
 	}
 
 	[Fact]
-	public void AReturningAccountHasACurrentMission()
+	public void AReturningAccountHasACurrentMissionWhoseClaimPaysOnce()
 	{
 		Returning();
 		StartClient();
 		Menu();
 		Assert.Equal(57, MissionManager.GetCurrentMission()?.Option.OptionID);
 		Assert.DoesNotContain("Zone-Tutorial", EngineDriver.Levels);
+
+		// Done, and claimed as the mission dialog claims it: its reward is paid, and not again on a fresh start.
+		double reward = MissionManager.GetCurrentMission().Option.IgcReward;
+		MissionManager.CompleteMission(57);
+		MissionManager.ClaimCurrentReward();
+		Assert.True(StepUntil(() => Account().Find(57, 0)?.Unlocked == true), "the claim was not saved");
+		Assert.Equal(1000 + reward, Account().IgcBalance);
+		StartClient();
+		Menu();
+		StepUntil(() => false, 1);
+		Assert.Equal(1000 + reward, Account().IgcBalance);
 	}
 
 	[Fact]
