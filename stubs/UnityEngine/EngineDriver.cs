@@ -1,5 +1,5 @@
 // Stands in for the Unity player's frame loop (not a Unity type): for the host and the tests only.
-// Step(dt) runs one frame: pending Starts, FixedUpdate, Update, invokes, coroutines, LateUpdate, end of frame,
+// Step(dt) runs one frame: pending Starts, FixedUpdate and the physics step, Update, invokes, coroutines, LateUpdate, end of frame,
 // destroys, level loads and quit. Run(maxFrames) loops in real time; Reset() clears the scene between tests.
 using System;
 using System.Collections.Generic;
@@ -94,6 +94,7 @@ namespace UnityEngine
 			Time.ResetTime();
 			Application.ResetState();
 			Input.ResetState();
+			Physics.Reset();
 		}
 
 		static void Frame(float dt, bool addReal)
@@ -108,6 +109,7 @@ namespace UnityEngine
 				Time.fixedTime += fdt;
 				Time.deltaTime = fdt;
 				Message("FixedUpdate");
+				Physics.Simulate(fdt);
 			}
 			Time.deltaTime = saved;
 			Message("Update");

@@ -1,5 +1,5 @@
 // Stands in for the parts of Unity that draw, play or simulate (rendering, cameras, audio, animation, particles,
-// physics, assets, GUI): they hold their state and do nothing else. Physics queries find nothing.
+// assets, GUI): they hold their state and do nothing else. Physics is in Physics.cs.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -249,74 +249,6 @@ namespace UnityEngine
 		public bool isPlaying { get; private set; }
 		public void Play() { isPlaying = true; }
 		public void Stop() { isPlaying = false; }
-	}
-
-	// ---- physics ----
-	public enum ForceMode { Force = 0, Impulse = 1 }
-	[Flags] public enum RigidbodyConstraints { FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotation = 112 }
-	public partial class Rigidbody : Component
-	{
-		public Vector3 velocity { get; set; }
-		public Vector3 angularVelocity { get; set; }
-		public float mass { get; set; } = 1f;
-		public float drag { get; set; }
-		public bool isKinematic { get; set; }
-		public RigidbodyConstraints constraints { get; set; }
-		public Vector3 position { get { return transform.position; } set { transform.position = value; } }
-		public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
-		public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) { }
-		public void AddRelativeForce(float x, float y, float z, ForceMode mode = ForceMode.Force) { }
-		public void AddTorque(float x, float y, float z, ForceMode mode = ForceMode.Force) { }
-		public void AddRelativeTorque(float x, float y, float z, ForceMode mode = ForceMode.Force) { }
-		public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) { }
-		public void MovePosition(Vector3 position) { transform.position = position; }
-		public void MoveRotation(Quaternion rot) { transform.rotation = rot; }
-	}
-	public partial class Collider : Component
-	{
-		public bool enabled { get; set; } = true;
-		public bool isTrigger { get; set; }
-		public Rigidbody attachedRigidbody { get { return GetComponent<Rigidbody>(); } }
-		public Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
-		public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { hitInfo = new RaycastHit(); return false; }
-		public Vector3 ClosestPointOnBounds(Vector3 position) { return bounds.ClosestPoint(position); }
-	}
-	public partial class BoxCollider : Collider { public Vector3 center { get; set; } public Vector3 size { get; set; } = Vector3.one; }
-	public partial class SphereCollider : Collider { public Vector3 center { get; set; } public float radius { get; set; } = 0.5f; }
-	public partial class CharacterController : Collider
-	{
-		public bool SimpleMove(Vector3 speed) { transform.position += speed * Time.deltaTime; return false; }
-	}
-	public partial struct RaycastHit
-	{
-		public Vector3 point { get; set; }
-		public float distance { get; set; }
-		public Collider collider { get; set; }
-		public Rigidbody rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
-		public Transform transform { get { return collider != null ? collider.transform : null; } }
-	}
-	public partial struct ContactPoint { public Vector3 point { get; set; } }
-	public partial class Collision
-	{
-		public Collider collider { get; set; }
-		public GameObject gameObject { get { return collider != null ? collider.gameObject : null; } }
-		public Vector3 relativeVelocity { get; set; }
-		public ContactPoint[] contacts { get; set; } = new ContactPoint[0];
-	}
-	public sealed partial class Physics
-	{
-		public const int DefaultRaycastLayers = -5;
-		public const int AllLayers = -1;
-		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) { hitInfo = new RaycastHit(); return false; }
-		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) { hitInfo = new RaycastHit(); return false; }
-		public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) { return new RaycastHit[0]; }
-		public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers) { return false; }
-		public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) { hitInfo = new RaycastHit(); return false; }
-		public static RaycastHit[] SphereCastAll(Ray ray, float radius, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) { return new RaycastHit[0]; }
-		public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) { return new RaycastHit[0]; }
-		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers) { return new Collider[0]; }
-		public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers) { return false; }
-		public static void IgnoreCollision(Collider a, Collider b, bool ignore = true) { }
 	}
 
 	// ---- immediate-mode GUI ----

@@ -1,4 +1,5 @@
-// The project's components run by the engine stand-in's frame driver: messages, Invoke, coroutines, level loads.
+// The project's components run by the engine stand-in's frame driver: messages, Invoke, coroutines, level loads, physics.
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 using static TestHarness;
@@ -108,5 +109,81 @@ public class EngineTests : System.IDisposable
 		for (int i = 0; i < 45; i++) EngineDriver.Step(0.1f);
 		Assert.True(rocket == null);
 		Assert.True(player != null);
+	}
+
+	static GameObject Body(string name, Vector3 position, float radius, params System.Type[] components)
+	{
+		GameObject go = new GameObject(name, typeof(Rigidbody), typeof(SphereCollider));
+		go.transform.position = position;
+		go.GetComponent<SphereCollider>().radius = radius;
+		foreach (System.Type t in components) go.AddComponent(t);
+		return go;
+	}
+
+	[Fact]
+	public void ThrusterDrivesAShipAlongItsNoseToItsTopSpeedAgainstDrag()
+	{
+		// Nose (local x) turned to +y; drag 1 against the thrust that Thruster computes for its 80 top speed.
+		GameObject ship = Body("Ship", Vector3.zero, 1f);
+		ship.transform.rotation = Quaternion.Euler(0f, 0f, 90f);
+		ship.GetComponent<Rigidbody>().drag = 1f;
+		ship.AddComponent<Thruster>();
+		float thrust = 1f;
+		bool afterburner = false;
+		Messenger<float, bool>.Broadcast(ship, "SetThrust", ref thrust, ref afterburner, true);
+		for (int i = 0; i < 300; i++) EngineDriver.Step(0.02f);
+		Vector3 v = ship.GetComponent<Rigidbody>().velocity;
+		Assert.InRange(v.y, 79f, 80.5f);
+		Assert.InRange(Mathf.Abs(v.x), 0f, 0.01f);
+		Assert.InRange(ship.transform.position.y, 300f, 480f);
+	}
+
+	[Fact]
+	public void AProjectileFiredFromItsShipHitsTheEnemyShipAndItsDamageIsApplied()
+	{
+		// Two ships of teams 0 and 1, 30 apart; a projectile prefab fired from inside the first.
+		GameObject shooter = Body("Shooter", Vector3.zero, 2f, typeof(Spawnable), typeof(EnergyPool));
+		GameObject enemy = Body("Enemy", new Vector3(30f, 0f, 0f), 2f, typeof(Spawnable), typeof(EnergyPool));
+		enemy.GetComponent<Spawnable>().m_Team = 1;
+		enemy.GetComponent<EnergyPool>().m_RegenerationAmount = 0f;
+		GameObject prefab = EngineDriver.Prefab("Bolt", typeof(Rigidbody), typeof(SphereCollider), typeof(Projectile));
+		Projectile bolt = prefab.GetComponent<Projectile>();
+		bolt.m_Speed = 50f;
+		bolt.m_EnergyDamage = 300f;
+		bolt.m_Lifetime = 5f;
+		EngineDriver.Step(0.02f);
+		Projectile fired = Object.Instantiate(prefab, shooter.transform.position, Quaternion.identity).GetComponent<Projectile>();
+		fired.OnFired(null, shooter);
+
+		Assert.True(StepUntil(() => fired == null || !fired.gameObject.activeInHierarchy, 2), "the projectile hit nothing");
+		Assert.Equal(700f, enemy.GetComponent<EnergyPool>().m_Current);
+	}
+
+	[Fact]
+	public void ABotsVisibilityTriggerFindsAnEnemyAndItsAIControlTakesItAsItsTarget()
+	{
+		// The bot's ship carries a visibility trigger of radius 100 (its prefab's); an enemy ship comes within it.
+		GameObject trigger = EngineDriver.Prefab("Visibility", typeof(SphereCollider), typeof(TestTeamVisibility));
+		trigger.GetComponent<SphereCollider>().isTrigger = true;
+		trigger.GetComponent<SphereCollider>().radius = 100f;
+		GameObject bot = new GameObject("Bot", typeof(Rigidbody), typeof(SphereCollider), typeof(PathRuntime.Navigator));
+		bot.SetActive(false);
+		Spawnable spawnable = bot.AddComponent<Spawnable>();
+		spawnable.m_UsesVisibility = true;
+		spawnable.m_VisibilityTriggerOverride = trigger;
+		bot.AddComponent<AIControl>();
+		bot.SetActive(true);
+		GameObject enemy = Body("Enemy", new Vector3(300f, 0f, 0f), 2f, typeof(Spawnable), typeof(EnergyPool));
+		enemy.GetComponent<Spawnable>().m_Team = 1;
+		enemy.GetComponent<Rigidbody>().isKinematic = true;
+
+		Transform target = null;
+		for (int i = 0; i < 100; i++) EngineDriver.Step(0.02f);
+		Messenger<Transform>.Broadcast(bot, "GetLiveTarget", ref target, true);
+		Assert.Null(target);
+
+		enemy.transform.position = new Vector3(60f, 0f, 0f);
+		Assert.True(StepUntil(() => { Messenger<Transform>.Broadcast(bot, "GetLiveTarget", ref target, true); return target != null; }, 3), "the bot took no target");
+		Assert.Equal(enemy.transform, target);
 	}
 }
