@@ -146,6 +146,17 @@ namespace UnityEngine
 	{
 		public const int DefaultRaycastLayers = -5;
 		public const int AllLayers = -1;
+		// A collider's shape for one step: its bounds, and a sphere's centre and radius (-1 for a box).
+		sealed class Shape { internal Collider c; internal Rigidbody body; internal Vector3 min, max, center; internal float radius; }
+		// Boxes whose bounds meet overlap; a sphere overlaps a box its centre is within radius of.
+		static bool Overlap(Shape x, Shape y)
+		{
+			if (x.radius < 0f) { Shape t = x; x = y; y = t; }
+			if (x.radius < 0f) return true;
+			Vector3 p = y.radius < 0f ? Vector3.Max(y.min, Vector3.Min(y.max, x.center)) : y.center;
+			float r = x.radius + Mathf.Max(y.radius, 0f);
+			return (p - x.center).sqrMagnitude <= r * r;
+		}
 		// The pairs touching after the last step: true for a trigger contact.
 		static Dictionary<(Collider, Collider), bool> s_contacts = new Dictionary<(Collider, Collider), bool>();
 
@@ -196,42 +207,34 @@ namespace UnityEngine
 			return ok;
 		}
 
-		static bool Overlap(Collider a, Collider b)
-		{
-			if (b is SphereCollider) { Collider t = a; a = b; b = t; }
-			if (a is SphereCollider s)
-			{
-				Vector3 c = s.transform.TransformPoint(s.center);
-				return (b.Closest(c) - c).sqrMagnitude <= s.WorldRadius * s.WorldRadius;
-			}
-			Bounds x = a.bounds, y = b.bounds;
-			for (int i = 0; i < 3; i++) if (x.min[i] > y.max[i] || y.min[i] > x.max[i]) return false;
-			return true;
-		}
-
 		// One fixed step (after FixedUpdate): move the bodies, then find the contacts and send their messages.
 		internal static void Simulate(float dt)
 		{
-			List<(Collider c, Rigidbody body, Bounds box)> live = new List<(Collider, Rigidbody, Bounds)>();
 			foreach (GameObject go in EngineDriver.AllObjects())
 				if (go.activeInHierarchy)
 					foreach (Component c in go.m_components.ToArray()) if (c is Rigidbody rb && Object.Alive(rb)) rb.Step(dt);
-			foreach (Collider c in Colliders()) live.Add((c, c.attachedRigidbody, c.bounds));
-			// Sweep along x: only shapes whose bounds meet there are tested.
-			live.Sort((p, q) => p.box.min.x.CompareTo(q.box.min.x));
+			List<Shape> live = new List<Shape>();
+			foreach (Collider c in Colliders())
+			{
+				Bounds b = c.bounds;
+				live.Add(new Shape { c = c, body = c.attachedRigidbody, min = b.min, max = b.max, center = b.center, radius = c is SphereCollider s ? s.WorldRadius : -1f });
+			}
+			// Sweep along x: only shapes whose bounds meet are tested.
+			live.Sort((p, q) => p.min.x.CompareTo(q.min.x));
 			Dictionary<(Collider, Collider), bool> now = new Dictionary<(Collider, Collider), bool>();
 			for (int i = 0; i < live.Count; i++)
-				for (int j = i + 1; j < live.Count && live[j].box.min.x <= live[i].box.max.x; j++)
+			{
+				Shape x = live[i];
+				for (int j = i + 1; j < live.Count && live[j].min.x <= x.max.x; j++)
 				{
-					var (a, ra, _) = live[i];
-					var (b, rb, _) = live[j];
-					if (ra == rb || a.m_ignored.Contains(b)) continue;
-					bool trigger = a.isTrigger || b.isTrigger;
+					Shape y = live[j];
+					if (x.min.y > y.max.y || y.min.y > x.max.y || x.min.z > y.max.z || y.min.z > x.max.z || (object)x.body == y.body || x.c.m_ignored.Contains(y.c)) continue;
+					bool trigger = x.c.isTrigger || y.c.isTrigger;
 					// Solid contacts need a body that the engine moves; triggers any body.
-					if (!trigger && (ra == null || ra.isKinematic) && (rb == null || rb.isKinematic)) continue;
-					if (!Overlap(a, b)) continue;
-					now[a.GetInstanceID() < b.GetInstanceID() ? (a, b) : (b, a)] = trigger;
+					if (!trigger && (x.body is null || x.body.isKinematic) && (y.body is null || y.body.isKinematic)) continue;
+					if (Overlap(x, y)) now[x.c.GetInstanceID() < y.c.GetInstanceID() ? (x.c, y.c) : (y.c, x.c)] = trigger;
 				}
+			}
 			Dictionary<(Collider, Collider), bool> before = s_contacts;
 			s_contacts = now;
 			foreach (var kv in now)
