@@ -186,4 +186,25 @@ public class EngineTests : System.IDisposable
 		Assert.True(StepUntil(() => { Messenger<Transform>.Broadcast(bot, "GetLiveTarget", ref target, true); return target != null; }, 3), "the bot took no target");
 		Assert.Equal(enemy.transform, target);
 	}
+
+	[Fact]
+	public void AIControlsDirectPathIsBlockedOnlyByRocksOnItsNavigatorsBlockingLayers()
+	{
+		// A 1-wide rock on layer 8 (blocking) at y 20, one on layer 9 at y -20; the ship sweeps a 4-wide path past each.
+		GameObject blocking = new GameObject("Rock", typeof(BoxCollider)) { layer = 8 };
+		blocking.transform.position = new Vector3(50f, 20f, 0f);
+		GameObject other = new GameObject("Cloud", typeof(SphereCollider)) { layer = 9 };
+		other.transform.position = new Vector3(50f, -20f, 0f);
+		other.GetComponent<SphereCollider>().radius = 5f;
+		GameObject ship = new GameObject("AIShip");
+		PathRuntime.Navigator navigator = ship.AddComponent<PathRuntime.Navigator>();
+		navigator.pathBlockingLayers = 1 << 8;
+		navigator.width = 4f;
+		AIControl ai = ship.AddComponent<AIControl>();
+		Assert.False(ai.DirectPath(new Vector3(0f, 21f, 0f), new Vector3(100f, 21f, 0f), null));
+		Assert.False(ai.DirectPath(new Vector3(0f, 18f, 0f), new Vector3(100f, 18f, 0f), null));
+		Assert.True(ai.DirectPath(new Vector3(0f, 17f, 0f), new Vector3(100f, 17f, 0f), null));
+		Assert.True(ai.DirectPath(new Vector3(0f, -20f, 0f), new Vector3(100f, -20f, 0f), null));
+		Assert.True(ai.DirectPath(new Vector3(0f, 21f, 0f), new Vector3(100f, 21f, 0f), blocking.transform));
+	}
 }
