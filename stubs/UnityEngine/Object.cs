@@ -117,8 +117,8 @@ namespace UnityEngine
 		const BindingFlags kFields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 		internal static void CopyFields(object src, object dst, Dictionary<object, object> map)
 		{
-			// An engine component (a collider's radius, a body's mass) keeps all its settings, its own private fields too.
-			bool engine = !(src is MonoBehaviour) && src.GetType().Assembly == typeof(Object).Assembly;
+			// A body or collider keeps all its settings (mass, drag, radius, trigger), its own private fields too.
+			bool engine = src is Rigidbody || src is Collider;
 			for (Type t = src.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(Component) && t != typeof(Object) && t != typeof(object); t = t.BaseType)
 				foreach (FieldInfo f in t.GetFields(kFields))
 				{
