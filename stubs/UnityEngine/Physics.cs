@@ -212,7 +212,7 @@ namespace UnityEngine
 		{
 			foreach (GameObject go in EngineDriver.AllObjects())
 				if (go.activeInHierarchy)
-					foreach (Component c in go.m_components.ToArray()) if (c is Rigidbody rb && Object.Alive(rb)) rb.Step(dt);
+					foreach (Component c in go.m_components) if (c is Rigidbody rb && Object.Alive(rb)) rb.Step(dt);
 			List<Shape> live = new List<Shape>();
 			foreach (Collider c in Colliders())
 			{
