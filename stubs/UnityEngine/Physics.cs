@@ -17,7 +17,6 @@ namespace UnityEngine
 		public Vector3 angularVelocity { get; set; }
 		public float mass { get; set; } = 1f;
 		public float drag { get; set; }
-		public float angularDrag { get; set; } = 0.05f;
 		public bool isKinematic { get; set; }
 		public RigidbodyConstraints constraints { get; set; }
 		public Vector3 position { get { return transform.position; } set { transform.position = value; } }
@@ -37,10 +36,11 @@ namespace UnityEngine
 			m_force = m_torque = Vector3.zero;
 			if (isKinematic) return;
 			float m = mass > 0f ? mass : 1f;
-			// Inertia of a solid sphere of the body's own sphere collider (radius 1 without one), Unity's turn-rate cap of 7 rad/s.
+			// Inertia of a solid sphere of the body's own sphere collider (radius 1 without one); Unity's default angular
+			// drag (0.05) and turn-rate cap (7 rad/s).
 			SphereCollider s = GetComponent<SphereCollider>();
 			float r = s != null ? s.WorldRadius : 1f, inertia = Mathf.Max(0.4f * m * r * r, 1e-6f);
-			Vector3 v = (velocity + f / m) * Mathf.Max(0f, 1f - drag * dt), w = (angularVelocity + t / inertia) * Mathf.Max(0f, 1f - angularDrag * dt);
+			Vector3 v = (velocity + f / m) * Mathf.Max(0f, 1f - drag * dt), w = (angularVelocity + t / inertia) * Mathf.Max(0f, 1f - 0.05f * dt);
 			if (w.sqrMagnitude > 49f) w = w.normalized * 7f;
 			int k = (int)constraints;
 			for (int i = 0; i < 3; i++) { if ((k & (2 << i)) != 0) v[i] = 0f; if ((k & (16 << i)) != 0) w[i] = 0f; }
