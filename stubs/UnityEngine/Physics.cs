@@ -148,7 +148,7 @@ namespace UnityEngine
 		public const int AllLayers = -1;
 		// A collider's shape for one step: its bounds, and a sphere's centre and radius (-1 for a box).
 		sealed class Shape { internal Collider c; internal Rigidbody body; internal Vector3 min, max, center; internal float radius; }
-		// Boxes whose bounds meet overlap; a sphere overlaps a box its centre is within radius of.
+		// Boxes overlap where their bounds meet (tested before this); a sphere where the other shape comes within its radius.
 		static bool Overlap(Shape x, Shape y)
 		{
 			if (x.radius < 0f) { Shape t = x; x = y; y = t; }
