@@ -65,7 +65,7 @@ static class HostProgram
 	// ships, weapons and avatars in order, each SkinList naming its option. A ship holds what a player's ship needs to spawn.
 	internal static readonly GameObject[] s_ships = Prefabs(new[] { "uLinkNetworkView|uLink.NetworkView", "UnityEngine.Rigidbody", "Thruster", "Spawnable", "NetworkHints", "Player", "Stats", "UnityEngine.SphereCollider" }, ("Ember", 1), ("Frost", 2), ("Storm", 3), ("Shadow", 4));
 	internal static readonly GameObject[] s_weapons = Prefabs(new string[0], ("Fireball", 6), ("Ice Lance", 7), ("Chain Lightning", 8));
-	internal static readonly GameObject[] s_avatars = Prefabs(new string[0], ("Squire", 30), ("Knight", 31));
+	internal static readonly GameObject[] s_avatars = Prefabs(new string[0], ("Squire", 10), ("Knight", 11));
 	// The bots' loadouts (AIPlayerDefinitions): each ship with a weapon, by their indices above.
 	internal static readonly AIPlayerDefinitions.Def[] s_bots = { new AIPlayerDefinitions.Def { Name = "Ember", ShipType = 0, WeaponType = 0 },
 		new AIPlayerDefinitions.Def { Name = "Frost", ShipType = 1, WeaponType = 1 }, new AIPlayerDefinitions.Def { Name = "Storm", ShipType = 2, WeaponType = 2 },
@@ -131,6 +131,8 @@ static class HostProgram
 		.. new[] { "Zone-MOBA", "Zone-Capture", "Zone-Survival", "Zone-Towers", "Zone-ARAM" }.SelectMany(p => new[] { (p, "AIPlayerSpawner0", new[] { "AIPlayerSpawner" }), (p, "AIPlayerSpawner1", new[] { "AIPlayerSpawner" }) }),
 		("Zone-", "NetworkObject", new[] { "uLinkNetworkView|uLink.NetworkView", "NetworkObject", "ChatManager", "ConcedeHandler" }),
 		("Zone-", "POIManager", new[] { "POIManager" }),
+		// Each player's achievements are read from it (AchievementLoader; offline, the local player's first spawn waits for it).
+		("Zone-", "AchievementList", new[] { "AchievementList" }),
 	];
 	// The inspector values of a zone's objects, by level-name prefix and object name.
 	static readonly (string prefix, string name, string field, object value)[] s_zoneInspector =
@@ -142,12 +144,30 @@ static class HostProgram
 		// each bot gets a plain AIControl).
 		("Zone-", "AIPlayerSpawner0", "m_Team", 0), ("Zone-", "AIPlayerSpawner0", "m_SpawnTimeInterval", 1f), ("Zone-", "AIPlayerSpawner0", "m_PlayerSpawns", s_botSlots),
 		("Zone-", "AIPlayerSpawner1", "m_Team", 1), ("Zone-", "AIPlayerSpawner1", "m_SpawnTimeInterval", 1f), ("Zone-", "AIPlayerSpawner1", "m_PlayerSpawns", s_botSlots),
+		// An entry for each of gamedata's achievements, new with each load as a scene's are.
+		("Zone-", "AchievementList", "m_AchievementList", (Func<object>)Achievements),
 	};
+	// gamedata's achievements: the match end's (MetricsManager.DoMatchEndAchievements grants them by ID), each match or
+	// at a count of matches (the option's AchievementAmount), and two won by kills.
+	static Achievement[] Achievements()
+	{
+		(Constants.Achievements id, Achievement.AchievementType type, int count)[] list = { (Constants.Achievements.CoreStrength, Achievement.AchievementType.Kill, 1),
+			(Constants.Achievements.KeepsOnGoing, Achievement.AchievementType.Kill, 10), (Constants.Achievements.Recreational, Achievement.AchievementType.MatchEnd, 10),
+			(Constants.Achievements.SemiPro, Achievement.AchievementType.MatchEnd, 25), (Constants.Achievements.Veteran, Achievement.AchievementType.MatchEnd, 50),
+			(Constants.Achievements.KindOfABigDeal, Achievement.AchievementType.MatchEnd, 3), (Constants.Achievements.Legend, Achievement.AchievementType.MatchEnd, 100) };
+		return list.Concat(new[] { Constants.Achievements.GoldMedal, Constants.Achievements.CleanFinish, Constants.Achievements.InTheBlack, Constants.Achievements.TopGun,
+			Constants.Achievements.DroneWars, Constants.Achievements.ATOMHound, Constants.Achievements.BronzeMedal, Constants.Achievements.SilverMedal,
+			Constants.Achievements.VictoryMedal, Constants.Achievements.NiceGuy, Constants.Achievements.SkillsToPayTheBills, Constants.Achievements.StayinAlive,
+			Constants.Achievements.FirstWinOfTheDay, Constants.Achievements.BestPractices, Constants.Achievements.PvP }.Select(a => (a, Achievement.AchievementType.MatchEnd, -1)))
+			.Select(a => new Achievement { m_Title = a.Item1.ToString(), m_OptionIndex = a.Item1, m_AchievementType = a.Item2, m_KillCount = a.Item2 == Achievement.AchievementType.Kill ? a.Item3 : -1, m_MatchEndCount = a.Item2 == Achievement.AchievementType.MatchEnd ? a.Item3 : -1,
+				m_KillWithProjectiles = new Projectile[0], m_KillNearTags = new KillTag.KillTagType[0], m_DamageWithProjectiles = new Projectile[0],
+				m_DamagedWithProjectiles = new Projectile[0], m_HitGroups = new Achievement.HitGroup[0] }).ToArray();
+	}
 	// A zone played offline (NetworkObject then destroys itself) also holds the offline match and the local player's
-	// spawner, whose node answers "GetOfflinePlayerNode" (its first spawn waits for the AchievementList).
+	// spawner, whose node answers "GetOfflinePlayerNode".
 	static readonly (string prefix, string name, string[] components)[] s_offlineZones =
 	{
-		("Zone-", "Offline", new[] { "OfflineListener", "AchievementList", "LivesSpawner" }),
+		("Zone-", "Offline", new[] { "OfflineListener", "LivesSpawner" }),
 		// On an object of its own: the game over wipes the spawners' objects before the reward screen's answer finishes the match.
 		("Zone-", "OfflineNetworkObject", new[] { "OfflineNetworkObject" }),
 	};
@@ -282,6 +302,7 @@ static class HostProgram
 
 	static void SetField(Component c, string field, object value)
 	{
+		if (value is Func<object> make) value = make();
 		FieldInfo f = c.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 		if (f != null && f.FieldType.IsEnum && value is string s) f.SetValue(c, Enum.Parse(f.FieldType, s));
 		else if (f != null) f.SetValue(c, value);

@@ -116,11 +116,11 @@ public class ClientJobsTests : IDisposable
 	public void RunesCombineThreeIntoTheNextTech()
 	{
 		for (int i = 0; i < 3; i++)
-			Server().Grant(50, 0, GameApi.Server.ProgressCompleted);
-		int[] techs = { 50, 50, 50 };
+			Server().Grant(14, 0, GameApi.Server.ProgressCompleted);
+		int[] techs = { 14, 14, 14 };
 		Messenger<int[]>.BroadcastToAllListeners("DrameLor:RequestCombineTech", ref techs);
-		Assert.True(RunUntil(() => Owned(51) != null && EndGamesAPIUtilities.GetOptionUnlocked(51)));
-		Assert.Equal(0, Owned(50).Count);
+		Assert.True(RunUntil(() => Owned(15) != null && EndGamesAPIUtilities.GetOptionUnlocked(15)));
+		Assert.Equal(0, Owned(14).Count);
 	}
 
 	[Fact]

@@ -140,7 +140,7 @@ public class HostClientTests : IDisposable
 		Returning();
 		StartClient();
 		Menu();
-		Assert.Equal(57, MissionManager.GetCurrentMission()?.Option.OptionID);
+		Assert.Equal(90, MissionManager.GetCurrentMission()?.Option.OptionID);
 		Assert.DoesNotContain("Zone-Tutorial", EngineDriver.Levels);
 	}
 
@@ -165,6 +165,23 @@ public class HostClientTests : IDisposable
 			calendar.OnClaim();
 			Assert.True(StepUntil(() => Account().Find(190, 0)?.Data != null), "the claim was not kept");
 		}
+	}
+
+	[Fact]
+	public void AnOfflineMatchsEndSendsTheAchievementsEarnedAndTheAccountKeepsThem()
+	{
+		Returning();
+		StartClient();
+		Menu();
+		// Play offline, ready, as the menu's buttons do; the match runs out its time.
+		Messenger.BroadcastToAllListeners(MsgKeys.RequestJoinOfflineQueue);
+		bool ready = true;
+		Messenger<bool>.BroadcastToAllListeners(MsgKeys.SetReadyForMatch, ref ready);
+		Assert.True(StepUntil(() => { bool over = false; Messenger<bool>.BroadcastToAllListeners("IsGameOver", ref over); return over; }, 60, 1f), "the match did not end");
+		// Clean Finish is every finisher's.
+		Assert.True(StepUntil(() => Account().Find((int)Constants.Achievements.CleanFinish, 0)?.Unlocked == true), "the achievement was not sent");
+		StartClient();
+		Assert.True(EndGamesAPIUtilities.GetOptionUnlocked((int)Constants.Achievements.CleanFinish));
 	}
 
 	[Fact]

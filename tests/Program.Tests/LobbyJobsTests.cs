@@ -486,12 +486,12 @@ namespace Program.Tests
 			[Fact]
 		public void ListAnswersTheDeveloperWithTheIndicesDragonWeaponAndAvatarTake()
 		{
-			// The first scene's catalogue: prefabs named by their option IDs (ships 1 and 2, weapon 6, avatar 30).
+			// The first scene's catalogue: prefabs named by their option IDs (ships 1 and 2, weapon 6, avatar 10).
 			Func<int, GameObject> prefab = id => { GameObject go = EngineDriver.Prefab("Prefab" + id, typeof(SkinList)); go.GetComponent<SkinList>().m_ShipOptionID = id; return go; };
 			PlayerShipList list = new GameObject("PlayerShipList").AddComponent<PlayerShipList>();
 			list.m_ShipPrefabs = new[] { prefab(1), prefab(2) };
 			list.m_WeaponPrefabs = new[] { prefab(6) };
-			list.m_AvatarPrefabs = new[] { prefab(30) };
+			list.m_AvatarPrefabs = new[] { prefab(10) };
 			m_Api.GetAccount(811).IsDeveloper = true;
 			NetworkLobby_Client developer = Client(811);
 			List<string> lines = new List<string>();

@@ -119,7 +119,7 @@ internal static class TestHarness
 		return response;
 	}
 
-	/// <summary>The first scene's PlayerShipList with the host's prefabs: gamedata's ships 1-4, weapons 6-8 and avatars 30-31.</summary>
+	/// <summary>The first scene's PlayerShipList with the host's prefabs: gamedata's ships 1-4, weapons 6-8 and avatars 10-11.</summary>
 	public static void ShipList()
 	{
 		EngineDriver.BuildScene(gos =>
