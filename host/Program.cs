@@ -89,8 +89,9 @@ static class HostProgram
 			("m_TestUserToken", "test-token"), ("m_SaveUserOptionsRemotely", true), ("m_ScenesToPreload", new[] { "UI - Main Menu" }),
 			("m_ChallengeList", Challenges()), ("m_ShipPrefabs", s_ships), ("m_WeaponPrefabs", s_weapons), ("m_AvatarPrefabs", s_avatars), ("m_Definitions", s_bots) },
 		// The server gives the web API its settings itself (SetApiHost, as the anonymous account), so EndGamesAPI waits.
+		// It saves its players' options to their accounts (the achievements a match earns; DoUpdate's server branch).
 		["server"] = new (string, object)[] { ("m_Agent", "Server"), ("m_WaitForExternalSettings", true), ("m_AutoConnect", true),
-			("m_ShipPrefabs", s_ships), ("m_WeaponPrefabs", s_weapons), ("m_AvatarPrefabs", s_avatars) },
+			("m_SaveUserOptionsRemotely", true), ("m_ShipPrefabs", s_ships), ("m_WeaponPrefabs", s_weapons), ("m_AvatarPrefabs", s_avatars) },
 		// The lobby's SetApiHost (account -1) keeps the account EndGamesAPI.Start loaded: the lobby's own, whose load
 		// brings the options it needs before it takes logins. At 0 connections the lobby refuses every peer.
 		// Each program consumes its own AMQP queue: the lobby "Lobby", the instancer "Instancer".
@@ -158,8 +159,10 @@ static class HostProgram
 		return list.Concat(new[] { Constants.Achievements.GoldMedal, Constants.Achievements.CleanFinish, Constants.Achievements.InTheBlack, Constants.Achievements.TopGun,
 			Constants.Achievements.DroneWars, Constants.Achievements.ATOMHound, Constants.Achievements.BronzeMedal, Constants.Achievements.SilverMedal,
 			Constants.Achievements.VictoryMedal, Constants.Achievements.NiceGuy, Constants.Achievements.SkillsToPayTheBills, Constants.Achievements.StayinAlive,
-			Constants.Achievements.FirstWinOfTheDay, Constants.Achievements.BestPractices, Constants.Achievements.PvP }.Select(a => (a, Achievement.AchievementType.MatchEnd, -1)))
-			.Select(a => new Achievement { m_Title = a.Item1.ToString(), m_OptionIndex = a.Item1, m_AchievementType = a.Item2, m_KillCount = a.Item2 == Achievement.AchievementType.Kill ? a.Item3 : -1, m_MatchEndCount = a.Item2 == Achievement.AchievementType.MatchEnd ? a.Item3 : -1,
+			Constants.Achievements.FirstWinOfTheDay, Constants.Achievements.BestPractices, Constants.Achievements.PvP }.Select(a => (id: a, type: Achievement.AchievementType.MatchEnd, count: -1)))
+			.Select(a => new Achievement { m_Title = a.id.ToString(), m_OptionIndex = a.id, m_AchievementType = a.type,
+				m_KillCount = a.type == Achievement.AchievementType.Kill ? a.count : -1, m_MatchEndCount = a.type == Achievement.AchievementType.MatchEnd ? a.count : -1,
+				// The serializer's empty arrays.
 				m_KillWithProjectiles = new Projectile[0], m_KillNearTags = new KillTag.KillTagType[0], m_DamageWithProjectiles = new Projectile[0],
 				m_DamagedWithProjectiles = new Projectile[0], m_HitGroups = new Achievement.HitGroup[0] }).ToArray();
 	}
