@@ -68,7 +68,7 @@ static class HostProgram
 	// and its Hardpoints; a weapon its Weapon.
 	internal static readonly GameObject[] s_ships = Prefabs(new[] { "uLinkNetworkView|uLink.NetworkView", "UnityEngine.Rigidbody", "Thruster", "Spawnable", "NetworkHints", "Player", "Stats", "UnityEngine.SphereCollider", "Hardpoints" }, ("Ember", 1), ("Frost", 2), ("Storm", 3), ("Shadow", 4));
 	internal static readonly GameObject[] s_weapons = Prefabs(new[] { "Weapon" }, ("Fireball", 6), ("Ice Lance", 7), ("Chain Lightning", 8));
-	internal static readonly GameObject[] s_avatars = Prefabs(new string[0], ("Squire", 30), ("Knight", 31));
+	internal static readonly GameObject[] s_avatars = Prefabs(new string[0], ("Squire", 10), ("Knight", 11));
 	// The bots' loadouts (AIPlayerDefinitions): each ship with a weapon, by their indices above.
 	internal static readonly AIPlayerDefinitions.Def[] s_bots = { new AIPlayerDefinitions.Def { Name = "Ember", ShipType = 0, WeaponType = 0 },
 		new AIPlayerDefinitions.Def { Name = "Frost", ShipType = 1, WeaponType = 1 }, new AIPlayerDefinitions.Def { Name = "Storm", ShipType = 2, WeaponType = 2 },
@@ -92,8 +92,9 @@ static class HostProgram
 			("m_TestUserToken", "test-token"), ("m_SaveUserOptionsRemotely", true), ("m_ScenesToPreload", new[] { "UI - Main Menu" }),
 			("m_ChallengeList", Challenges()), ("m_ShipPrefabs", s_ships), ("m_WeaponPrefabs", s_weapons), ("m_AvatarPrefabs", s_avatars), ("m_Definitions", s_bots) },
 		// The server gives the web API its settings itself (SetApiHost, as the anonymous account), so EndGamesAPI waits.
+		// It saves its players' options to their accounts (the achievements a match earns; DoUpdate's server branch).
 		["server"] = new (string, object)[] { ("m_Agent", "Server"), ("m_WaitForExternalSettings", true), ("m_AutoConnect", true),
-			("m_ShipPrefabs", s_ships), ("m_WeaponPrefabs", s_weapons), ("m_AvatarPrefabs", s_avatars) },
+			("m_SaveUserOptionsRemotely", true), ("m_ShipPrefabs", s_ships), ("m_WeaponPrefabs", s_weapons), ("m_AvatarPrefabs", s_avatars) },
 		// The lobby's SetApiHost (account -1) keeps the account EndGamesAPI.Start loaded: the lobby's own, whose load
 		// brings the options it needs before it takes logins. At 0 connections the lobby refuses every peer.
 		// Each program consumes its own AMQP queue: the lobby "Lobby", the instancer "Instancer".
@@ -160,6 +161,8 @@ static class HostProgram
 		// while the scene's camera (tagged MainCamera) is there.
 		("Zone-", "InputHandlerManager", new[] { "InputHandlerManager" }),
 		("Zone-", "Main Camera", new[] { "UnityEngine.Camera" }),
+		// Each player's achievements are read from it (AchievementLoader; offline, the local player's first spawn waits for it).
+		("Zone-", "AchievementList", new[] { "AchievementList" }),
 	];
 	// The inspector values of a zone's objects, by level-name prefix and object name.
 	static readonly (string prefix, string name, string field, object value)[] s_zoneInspector =
@@ -193,12 +196,32 @@ static class HostProgram
 		("Zone-", "AIPlayerSpawner0", "m_Patrols", new[] { "AIPatrol" }), ("Zone-", "AIPlayerSpawner0", "m_PatrolDistance", 30f),
 		("Zone-", "AIPlayerSpawner1", "m_Patrols", new[] { "AIPatrol" }), ("Zone-", "AIPlayerSpawner1", "m_PatrolDistance", 30f),
 		("Zone-", "AIPatrol", "position", new Vector3(0f, 100f, 0f)),
+		// An entry for each of gamedata's achievements, new with each load as a scene's are.
+		("Zone-", "AchievementList", "m_AchievementList", (Func<object>)Achievements),
 	};
+	// gamedata's achievements: the match end's (MetricsManager.DoMatchEndAchievements grants them by ID), each match or
+	// at a count of matches (the option's AchievementAmount), and two won by kills.
+	static Achievement[] Achievements()
+	{
+		(Constants.Achievements id, Achievement.AchievementType type, int count)[] list = { (Constants.Achievements.CoreStrength, Achievement.AchievementType.Kill, 1),
+			(Constants.Achievements.KeepsOnGoing, Achievement.AchievementType.Kill, 10), (Constants.Achievements.Recreational, Achievement.AchievementType.MatchEnd, 10),
+			(Constants.Achievements.SemiPro, Achievement.AchievementType.MatchEnd, 25), (Constants.Achievements.Veteran, Achievement.AchievementType.MatchEnd, 50),
+			(Constants.Achievements.KindOfABigDeal, Achievement.AchievementType.MatchEnd, 3), (Constants.Achievements.Legend, Achievement.AchievementType.MatchEnd, 100) };
+		return list.Concat(new[] { Constants.Achievements.GoldMedal, Constants.Achievements.CleanFinish, Constants.Achievements.InTheBlack, Constants.Achievements.TopGun,
+			Constants.Achievements.DroneWars, Constants.Achievements.ATOMHound, Constants.Achievements.BronzeMedal, Constants.Achievements.SilverMedal,
+			Constants.Achievements.VictoryMedal, Constants.Achievements.NiceGuy, Constants.Achievements.SkillsToPayTheBills, Constants.Achievements.StayinAlive,
+			Constants.Achievements.FirstWinOfTheDay, Constants.Achievements.BestPractices, Constants.Achievements.PvP }.Select(a => (id: a, type: Achievement.AchievementType.MatchEnd, count: -1)))
+			.Select(a => new Achievement { m_Title = a.id.ToString(), m_OptionIndex = a.id, m_AchievementType = a.type,
+				m_KillCount = a.type == Achievement.AchievementType.Kill ? a.count : -1, m_MatchEndCount = a.type == Achievement.AchievementType.MatchEnd ? a.count : -1,
+				// The serializer's empty arrays.
+				m_KillWithProjectiles = new Projectile[0], m_KillNearTags = new KillTag.KillTagType[0], m_DamageWithProjectiles = new Projectile[0],
+				m_DamagedWithProjectiles = new Projectile[0], m_HitGroups = new Achievement.HitGroup[0] }).ToArray();
+	}
 	// A zone played offline (NetworkObject then destroys itself) also holds the offline match and the local player's
-	// spawner, whose node answers "GetOfflinePlayerNode" (its first spawn waits for the AchievementList).
+	// spawner, whose node answers "GetOfflinePlayerNode".
 	static readonly (string prefix, string name, string[] components)[] s_offlineZones =
 	{
-		("Zone-", "Offline", new[] { "OfflineListener", "AchievementList", "LivesSpawner" }),
+		("Zone-", "Offline", new[] { "OfflineListener", "LivesSpawner" }),
 		// On an object of its own: the game over wipes the spawners' objects before the reward screen's answer finishes the match.
 		("Zone-", "OfflineNetworkObject", new[] { "OfflineNetworkObject" }),
 		("Act\\d+-BG$", "Offline", new[] { "OfflineListener", "AchievementList", "LivesSpawner" }),
@@ -359,6 +382,7 @@ static class HostProgram
 	static void SetField(Component c, string field, object value)
 	{
 		if (field == "tag") { c.gameObject.tag = (string)value; return; }
+		if (value is Func<object> make) value = make();
 		FieldInfo f = c.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 		if (f != null && f.FieldType.IsEnum && value is string s) f.SetValue(c, Enum.Parse(f.FieldType, s));
 		else if (f != null && f.FieldType == typeof(Transform[]) && value is string[] names) f.SetValue(c, names.Select(n => GameObject.Find(n).transform).ToArray());

@@ -311,14 +311,14 @@ public class HostClientTests : IDisposable
 		Returning();
 		StartClient();
 		Menu();
-		Assert.Equal(57, MissionManager.GetCurrentMission()?.Option.OptionID);
+		Assert.Equal(90, MissionManager.GetCurrentMission()?.Option.OptionID);
 		Assert.DoesNotContain("Zone-Tutorial", EngineDriver.Levels);
 
 		// Done, and claimed as the mission dialog claims it: its reward is paid, and not again on a fresh start.
 		double reward = MissionManager.GetCurrentMission().Option.IgcReward;
-		MissionManager.CompleteMission(57);
+		MissionManager.CompleteMission(90);
 		MissionManager.ClaimCurrentReward();
-		Assert.True(StepUntil(() => Account().Find(57, 0)?.Unlocked == true), "the claim was not saved");
+		Assert.True(StepUntil(() => Account().Find(90, 0)?.Unlocked == true), "the claim was not saved");
 		Assert.Equal(1000 + reward, Account().IgcBalance);
 		StartClient();
 		Menu();
@@ -347,6 +347,23 @@ public class HostClientTests : IDisposable
 			calendar.OnClaim();
 			Assert.True(StepUntil(() => Account().Find(190, 0)?.Data != null), "the claim was not kept");
 		}
+	}
+
+	[Fact]
+	public void AnOfflineMatchsEndSendsTheAchievementsEarnedAndTheAccountKeepsThem()
+	{
+		Returning();
+		StartClient();
+		MenuStarted();
+		// Play offline, ready, as the menu's buttons do; the match runs out its time.
+		Messenger.BroadcastToAllListeners(MsgKeys.RequestJoinOfflineQueue);
+		bool ready = true;
+		Messenger<bool>.BroadcastToAllListeners(MsgKeys.SetReadyForMatch, ref ready);
+		Assert.True(StepUntil(() => { bool over = false; Messenger<bool>.BroadcastToAllListeners("IsGameOver", ref over); return over; }, 60, 1f), "the match did not end");
+		// Clean Finish is every finisher's.
+		Assert.True(StepUntil(() => Account().Find((int)Constants.Achievements.CleanFinish, 0)?.Unlocked == true), "the achievement was not sent");
+		StartClient();
+		Assert.True(EndGamesAPIUtilities.GetOptionUnlocked((int)Constants.Achievements.CleanFinish));
 	}
 
 	[Fact]
