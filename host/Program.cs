@@ -65,8 +65,8 @@ static class HostProgram
 	static readonly Dictionary<int, int[]> s_shipSkins = new Dictionary<int, int[]> { [1] = new[] { 1, 20 }, [2] = new[] { 2, 21 }, [3] = new[] { 3 }, [4] = new[] { 4 } };
 	// PlayerShipList's prefabs (assets outside the scene, blank placeholders: the project's own components, no art): gamedata's
 	// ships, weapons and avatars in order, each SkinList naming its option. A ship holds what a player's ship needs to spawn
-	// and its Hardpoints; a weapon its Weapon.
-	internal static readonly GameObject[] s_ships = Prefabs(new[] { "uLinkNetworkView|uLink.NetworkView", "UnityEngine.Rigidbody", "Thruster", "Spawnable", "NetworkHints", "Player", "Stats", "UnityEngine.SphereCollider", "Hardpoints" }, ("Ember", 1), ("Frost", 2), ("Storm", 3), ("Shadow", 4));
+	// and its Hardpoints, its health (EnergyPool) and its Respawn; a weapon its Weapon.
+	internal static readonly GameObject[] s_ships = Prefabs(new[] { "uLinkNetworkView|uLink.NetworkView", "UnityEngine.Rigidbody", "Thruster", "Spawnable", "NetworkHints", "Player", "Stats", "UnityEngine.SphereCollider", "Hardpoints", "EnergyPool", "Respawn" }, ("Ember", 1), ("Frost", 2), ("Storm", 3), ("Shadow", 4));
 	internal static readonly GameObject[] s_weapons = Prefabs(new[] { "Weapon" }, ("Fireball", 6), ("Ice Lance", 7), ("Chain Lightning", 8));
 	internal static readonly GameObject[] s_avatars = Prefabs(new string[0], ("Squire", 30), ("Knight", 31));
 	// The bots' loadouts (AIPlayerDefinitions): each ship with a weapon, by their indices above.
@@ -114,6 +114,16 @@ static class HostProgram
 	{
 		return new[] { ("finish", typeof(ChallengeBase)), ("time", typeof(ChallengeTime)), ("require", typeof(ChallengeRequire)) }
 			.Select(c => new ChallengeManager.ChallengeEntry { label = c.Item1, challenge = (ChallengeBase)EngineDriver.Prefab("Challenge-" + c.Item1, c.Item2).GetComponent(c.Item2) }).ToArray();
+	}
+
+	// A ship's visibility trigger (GameMode.m_VisibilityTrigger): a trigger sphere of the bots' detect range that lists the
+	// enemies within it.
+	static GameObject VisibilityTrigger()
+	{
+		GameObject trigger = EngineDriver.Prefab("VisibilityTrigger", typeof(SphereCollider), typeof(TestTeamVisibility));
+		trigger.GetComponent<SphereCollider>().isTrigger = true;
+		trigger.GetComponent<SphereCollider>().radius = 250f;
+		return trigger;
 	}
 
 	// The InputHandler prefab: the four loadouts' fire keys, with the mouse and without.
@@ -181,7 +191,7 @@ static class HostProgram
 		("Act\\d+-\\d+$", "StageEnd", "m_SequenceID", "StageEnd"), ("Act\\d+-\\d+$", "StageEnd", "m_SendAdventureComplete", true),
 		("Act\\d+-\\d+$", "StageEnd", "m_GenericActivationEvent", "TutorialPrevPopupDismissed"),
 		// The networked prefabs a client maps spawned objects back to (NetworkHints).
-		("Zone-", "NetworkObject", "m_PrefabList", s_ships),
+		("Zone-", "NetworkObject", "m_PrefabList", s_ships), ("Zone-", "GameMode", "m_VisibilityTrigger", VisibilityTrigger()),
 		("Zone-", "InputHandlerManager", "m_InputHandlerPrefabToAttach", Controls()), ("Zone-", "Main Camera", "tag", "MainCamera"),
 		// A bots' spawner looks for bots due every second and has a slot for each of a side's five bots (blank entries:
 		// each bot gets a plain AIControl). Its bots fly by the patrol point to the other side; the sides lie apart, each
@@ -302,6 +312,9 @@ static class HostProgram
 		{
 			GameObject go = EngineDriver.Prefab(p.name, components.Append("SkinList").Select(FindType).Where(t => t != null).ToArray());
 			foreach (Component c in go.GetComponents<Component>()) { SetField(c, "m_ShipOptionID", p.optionID); SetField(c, "m_CanBePlayer", true); }
+			// A ship's body has drag, which Thruster's force holds its top speed against, and a ship's size (a collider of
+			// radius 5); it sees enemies through the game mode's visibility trigger.
+			foreach (Component c in go.GetComponents<Component>()) { SetField(c, "drag", 1f); SetField(c, "radius", 5f); SetField(c, "m_UsesVisibility", true); }
 			// A ship's four slots (its weapon's two loadouts take the last two) and a weapon's loadouts launch its projectile;
 			// the ship's upgrade package is blank.
 			if (go.GetComponent<Hardpoints>() is Hardpoints h) { h.m_LoadoutPrefabs = Launchers(p.name, 4); h.m_ShipUpgradePackagePrefab = EngineDriver.Prefab(p.name + " Upgrade", typeof(ShipUpgradePackage)).GetComponent<ShipUpgradePackage>(); }
@@ -313,12 +326,14 @@ static class HostProgram
 		}).ToArray();
 	}
 
-	// A LoadoutLauncher (count times) of a blank projectile: a Projectile with a Rigidbody and a collider that flies a second.
+	// A LoadoutLauncher (count times) of a blank projectile: a Projectile with a Rigidbody and a collider that flies a second
+	// and takes a tenth of a ship's health (EnergyPool's 1000).
 	static Loadout[] Launchers(string name, int count)
 	{
 		Projectile projectile = EngineDriver.Prefab(name + " Projectile", typeof(Rigidbody), typeof(SphereCollider), typeof(Projectile)).GetComponent<Projectile>();
 		projectile.m_Speed = 100f;
 		projectile.m_Lifetime = 1f;
+		projectile.m_EnergyDamage = 100f;
 		LoadoutLauncher launcher = EngineDriver.Prefab(name + " Launcher", typeof(LoadoutLauncher)).GetComponent<LoadoutLauncher>();
 		launcher.m_ProjectilePrefab = projectile;
 		return Enumerable.Repeat<Loadout>(launcher, count).ToArray();

@@ -90,7 +90,9 @@ public class HostClientTests : IDisposable
 		MenuStarted().JoinGameBox_SinglePlayer();
 		bool ready = true;
 		Messenger<bool>.BroadcastToAllListeners(MsgKeys.SetReadyForMatch, ref ready);
-		Assert.True(StepUntil(() => UnityEngine.Object.FindObjectsOfType<Spawnable>().Length == 10 && UnityEngine.Object.FindObjectOfType<InputHandler>(), 20), "the ships did not spawn");
+		// The ships seen (a bot may be shot down before the last one spawns).
+		HashSet<Spawnable> ships = new HashSet<Spawnable>();
+		Assert.True(StepUntil(() => { ships.UnionWith(UnityEngine.Object.FindObjectsOfType<Spawnable>()); return ships.Count >= 10 && UnityEngine.Object.FindObjectOfType<InputHandler>(); }, 20), "the ships did not spawn");
 		Assert.Equal("Zone-MOBA", Application.loadedLevelName);
 		return UnityEngine.Object.FindObjectOfType<InputHandler>().m_GameObjectToControl; // the user's controls steer the local player's ship
 	}
@@ -107,24 +109,91 @@ public class HostClientTests : IDisposable
 		int slot = 2;
 		bool fire = true, ignoreCheck = false;
 		Messenger<int, bool, bool>.Broadcast(ship, "FireLoadoutTrigger", ref slot, ref fire, ref ignoreCheck);
-		Projectile shot = UnityEngine.Object.FindObjectsOfType<Projectile>().Single();
-		Assert.Same(ship, shot.GetOriginatingGameObject());
+		Projectile shot = UnityEngine.Object.FindObjectsOfType<Projectile>().Single(p => p.GetOriginatingGameObject() == ship);
 		Assert.Same(((LoadoutLauncher)HostProgram.s_weapons[me.Metrics.WeaponType].GetComponent<Weapon>().m_Loadouts[0]).m_ProjectilePrefab, shot.GetMyPrefabProjectile());
 	}
 
 	[Fact]
 	public void BotsSpawnOnTheirSideAndSteerByThePatrolPointToTheOtherSide()
 	{
+		// Where each bot is first seen (the bots fly off as the others spawn), and the bots seen steering for the patrol
+		// point and for the other side (or, where an enemy is in sight, for that enemy).
+		Dictionary<AIControl, Vector3> spawned = new Dictionary<AIControl, Vector3>();
+		HashSet<AIControl> patrolled = new HashSet<AIControl>(), crossing = new HashSet<AIControl>();
+		Action seen = () =>
+		{
+			foreach (AIControl b in UnityEngine.Object.FindObjectsOfType<AIControl>())
+			{
+				spawned.TryAdd(b, b.transform.position);
+				if (Target(b)?.name == "AIPatrol" && (float)Get(b.GetComponent<Thruster>(), "m_Thrust") > 0) patrolled.Add(b);
+				if ((int)Get(b, "m_PatrolIndex") == 1 && Target(b)?.name != "AIPatrol") crossing.Add(b);
+			}
+		};
+		EngineDriver.FrameStarted += seen;
 		GameObject ship = SinglePlayerMatch();
-		AIControl[] bots = UnityEngine.Object.FindObjectsOfType<AIControl>().Where(b => b.gameObject != ship).ToArray();
+		seen();
+		AIControl[] bots = spawned.Keys.Where(b => b.gameObject != ship).ToArray();
 		Assert.Equal(9, bots.Length);
 		foreach (AIControl bot in bots)
-			Assert.Equal(bot.GetComponent<Spawnable>().m_Team == 0 ? -1 : 1, Math.Sign(bot.transform.position.x));
-		Assert.True(StepUntil(() => bots.All(b => Target(b)?.name == "AIPatrol" && (float)Get(b.GetComponent<Thruster>(), "m_Thrust") > 0)), "the bots do not steer for the patrol point");
-		// Once at the patrol point (the bodies' motion is physics', so the bot is put there), the other side.
-		AIControl first = bots[0];
-		first.transform.position = Target(first).position;
-		Assert.True(StepUntil(() => Target(first)?.name == "AIPlayerSpawner" + (1 - first.GetComponent<Spawnable>().m_Team)), "the bot does not steer for the other side");
+			Assert.Equal(bot.GetComponent<Spawnable>().m_Team == 0 ? -1 : 1, Math.Sign(spawned[bot].x));
+		bool steered = StepUntil(() => bots.All(patrolled.Contains) && bots.Any(crossing.Contains), 20);
+		EngineDriver.FrameStarted -= seen;
+		Assert.True(steered, "the bots do not steer by the patrol point to the other side");
+	}
+
+	static PlayerNode Node(GameObject ship) { PlayerNode node = null; Messenger<PlayerNode>.Broadcast(ship, "GetPlayerNode", ref node, true); return node; }
+
+	[Fact]
+	public void HeldThrustFliesTheShipAtTheTopSpeedItsThrusterHoldsAgainstDrag()
+	{
+		GameObject ship = SinglePlayerMatch();
+		Vector3 start = ship.transform.position;
+		Input.KeysHeld.Add(KeyCode.UpArrow);
+		Assert.True(StepUntil(() => ship.GetComponent<Rigidbody>().velocity.magnitude > 75f), "the ship does not speed up");
+		Assert.InRange(ship.GetComponent<Rigidbody>().velocity.magnitude, 75f, 80.5f);
+		Assert.True((ship.transform.position - start).magnitude > 50f, "the ship did not move");
+	}
+
+	[Fact]
+	public void AShotThatEmptiesAnEnemyShipCountsAKillForTheShooterAndTheShipRespawns()
+	{
+		GameObject ship = SinglePlayerMatch();
+		PlayerNode me = Node(ship);
+		// An enemy bot's ship, held still a shot's range ahead of the fired projectile, with less health than a shot takes.
+		GameObject enemy = UnityEngine.Object.FindObjectsOfType<Spawnable>().First(s => s.m_Team != me.Metrics.Team).gameObject;
+		PlayerNode victim = Node(enemy);
+		int slot = 2;
+		bool fire = true, ignoreCheck = false;
+		Messenger<int, bool, bool>.Broadcast(ship, "FireLoadoutTrigger", ref slot, ref fire, ref ignoreCheck);
+		Projectile shot = UnityEngine.Object.FindObjectsOfType<Projectile>().Single(p => p.GetOriginatingGameObject() == ship);
+		enemy.GetComponent<Rigidbody>().isKinematic = true;
+		enemy.transform.position = shot.transform.position + shot.GetComponent<Rigidbody>().velocity.normalized * 30f;
+		enemy.GetComponent<EnergyPool>().m_Current = 50f;
+		Assert.True(StepUntil(() => me.Metrics.Totals.TotalKills == 1), "no kill counted");
+		// Its health is back (but for its spawn's scrapes).
+		Assert.True(StepUntil(() => victim.m_SpawnedObject?.m_ShipInstance != null && victim.m_SpawnedObject.m_ShipInstance.GetComponent<EnergyPool>().m_Current > 900f), "the ship did not respawn");
+	}
+
+	[Fact]
+	public void ABotFiresAtAnEnemyItsVisibilityTriggerSawOnceItFacesIt()
+	{
+		GameObject ship = SinglePlayerMatch();
+		// The first trigger a bot pulls at its live target: the target's team and how squarely the bot faces it.
+		int botTeam = -1, targetTeam = -1;
+		float facing = -2f;
+		foreach (AIControl bot in UnityEngine.Object.FindObjectsOfType<AIControl>().Where(b => b.gameObject != ship))
+			Messenger<int, bool, bool>.AddListener(bot.gameObject, "FireLoadoutTrigger", (ref int loadout, ref bool pull, ref bool did) =>
+			{
+				Transform target = null;
+				Messenger<Transform>.Broadcast(bot.gameObject, "GetLiveTarget", ref target, true);
+				if (!pull || target == null || facing > -2f) return;
+				botTeam = bot.GetComponent<Spawnable>().m_Team;
+				targetTeam = target.GetComponent<Spawnable>().m_Team;
+				facing = Vector3.Dot(bot.transform.right, (target.position - bot.transform.position).normalized);
+			});
+		Assert.True(StepUntil(() => facing > -2f), "no bot fired at a target");
+		Assert.NotEqual(botTeam, targetTeam);
+		Assert.True(facing > 0.85f, "the bot fired before it turned to its target");
 	}
 
 	[Fact]
