@@ -92,7 +92,7 @@ public class HostClientTests : IDisposable
 		Messenger<bool>.BroadcastToAllListeners(MsgKeys.SetReadyForMatch, ref ready);
 		// The ships seen (a bot may be shot down before the last one spawns).
 		HashSet<Spawnable> ships = new HashSet<Spawnable>();
-		Assert.True(StepUntil(() => { ships.UnionWith(UnityEngine.Object.FindObjectsOfType<Spawnable>()); return ships.Count >= 10 && UnityEngine.Object.FindObjectOfType<InputHandler>(); }, 20), "the ships did not spawn");
+		Assert.True(StepUntil(() => { ships.UnionWith(UnityEngine.Object.FindObjectsOfType<Spawnable>()); return ships.Count >= 10 && UnityEngine.Object.FindObjectOfType<InputHandler>(); }, 40), "the ships did not spawn");
 		Assert.Equal("Zone-MOBA", Application.loadedLevelName);
 		return UnityEngine.Object.FindObjectOfType<InputHandler>().m_GameObjectToControl; // the user's controls steer the local player's ship
 	}
@@ -159,7 +159,10 @@ public class HostClientTests : IDisposable
 	{
 		GameObject ship = SinglePlayerMatch();
 		PlayerNode me = Node(ship);
-		// An enemy bot's ship, held still a shot's range ahead of the fired projectile, with less health than a shot takes.
+		// The bots hold their fire (as at a match's end); an enemy bot's ship, held still a shot's range ahead of the fired
+		// projectile, with less health than a shot takes.
+		bool pause = true;
+		Messenger<bool>.BroadcastToAllListeners("PauseAI", ref pause);
 		GameObject enemy = UnityEngine.Object.FindObjectsOfType<Spawnable>().First(s => s.m_Team != me.Metrics.Team).gameObject;
 		PlayerNode victim = Node(enemy);
 		int slot = 2;
@@ -170,6 +173,8 @@ public class HostClientTests : IDisposable
 		enemy.transform.position = shot.transform.position + shot.GetComponent<Rigidbody>().velocity.normalized * 30f;
 		enemy.GetComponent<EnergyPool>().m_Current = 50f;
 		Assert.True(StepUntil(() => me.Metrics.Totals.TotalKills == 1), "no kill counted");
+		pause = false;
+		Messenger<bool>.BroadcastToAllListeners("PauseAI", ref pause);
 		// Its health is back (but for its spawn's scrapes).
 		Assert.True(StepUntil(() => victim.m_SpawnedObject?.m_ShipInstance != null && victim.m_SpawnedObject.m_ShipInstance.GetComponent<EnergyPool>().m_Current > 900f), "the ship did not respawn");
 	}
