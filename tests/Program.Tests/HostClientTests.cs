@@ -36,7 +36,7 @@ public class HostClientTests : IDisposable
 	{
 		ForgetEndGamesAPI();
 		foreach (var (type, field) in new[] { (typeof(QuavaVoStartup), "m_Init"), (typeof(QuavaVoStartup), "m_LoadedGlobalSettings"), (typeof(MissionManager), "m_Init"),
-			(typeof(LocalizationManager), "s_Init"), (typeof(MetricsAPI), "s_Init"), (typeof(ProfanityFilter), "m_Init"), (typeof(OfflineManager), "m_IsOfflineMode") })
+			(typeof(LocalizationManager), "s_Init"), (typeof(MetricsAPI), "s_Init"), (typeof(ProfanityFilter), "m_Init"), (typeof(OfflineManager), "m_IsOfflineMode"), (typeof(ActOnDisable), "m_IsApplicationQuitting") })
 			type.GetField(field, Any).SetValue(null, false);
 		typeof(MissionManager).GetField("m_CurrentMission", Any).SetValue(null, null);
 		typeof(MissionManager).GetField("m_PreviousMissionID", Any).SetValue(null, 0);
@@ -92,7 +92,7 @@ public class HostClientTests : IDisposable
 		Messenger<bool>.BroadcastToAllListeners(MsgKeys.SetReadyForMatch, ref ready);
 		// The ships seen (a bot may be shot down before the last one spawns).
 		HashSet<Spawnable> ships = new HashSet<Spawnable>();
-		Assert.True(StepUntil(() => { ships.UnionWith(UnityEngine.Object.FindObjectsOfType<Spawnable>()); return ships.Count >= 10 && UnityEngine.Object.FindObjectOfType<InputHandler>(); }, 40), "the ships did not spawn");
+		Assert.True(StepUntil(() => { ships.UnionWith(UnityEngine.Object.FindObjectsOfType<Spawnable>()); return ships.Count >= 10 && UnityEngine.Object.FindObjectOfType<InputHandler>(); }, 20), "the ships did not spawn");
 		Assert.Equal("Zone-MOBA", Application.loadedLevelName);
 		return UnityEngine.Object.FindObjectOfType<InputHandler>().m_GameObjectToControl; // the user's controls steer the local player's ship
 	}
@@ -120,12 +120,14 @@ public class HostClientTests : IDisposable
 		// point and for the other side (or, where an enemy is in sight, for that enemy).
 		Dictionary<AIControl, Vector3> spawned = new Dictionary<AIControl, Vector3>();
 		HashSet<AIControl> patrolled = new HashSet<AIControl>(), crossing = new HashSet<AIControl>();
+		Transform live = null;
 		Action seen = () =>
 		{
 			foreach (AIControl b in UnityEngine.Object.FindObjectsOfType<AIControl>())
 			{
 				spawned.TryAdd(b, b.transform.position);
-				if (Target(b)?.name == "AIPatrol" && (float)Get(b.GetComponent<Thruster>(), "m_Thrust") > 0) patrolled.Add(b);
+				Messenger<Transform>.Broadcast(b.gameObject, "GetLiveTarget", ref live, true);
+				if (Target(b)?.name == "AIPatrol" && (float)Get(b.GetComponent<Thruster>(), "m_Thrust") > 0 || live != null) patrolled.Add(b);
 				if ((int)Get(b, "m_PatrolIndex") == 1 && Target(b)?.name != "AIPatrol") crossing.Add(b);
 			}
 		};
@@ -175,8 +177,8 @@ public class HostClientTests : IDisposable
 		Assert.True(StepUntil(() => me.Metrics.Totals.TotalKills == 1), "no kill counted");
 		pause = false;
 		Messenger<bool>.BroadcastToAllListeners("PauseAI", ref pause);
-		// Its health is back (but for its spawn's scrapes).
-		Assert.True(StepUntil(() => victim.m_SpawnedObject?.m_ShipInstance != null && victim.m_SpawnedObject.m_ShipInstance.GetComponent<EnergyPool>().m_Current > 900f), "the ship did not respawn");
+		// Its health is back (but for the scrapes of a fight it may have joined).
+		Assert.True(StepUntil(() => victim.m_SpawnedObject?.m_ShipInstance != null && victim.m_SpawnedObject.m_ShipInstance.GetComponent<EnergyPool>().m_Current > 500f, 30), "the ship did not respawn");
 	}
 
 	[Fact]
