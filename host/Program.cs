@@ -210,7 +210,8 @@ static class HostProgram
 		return list.Concat(new[] { Constants.Achievements.GoldMedal, Constants.Achievements.CleanFinish, Constants.Achievements.InTheBlack, Constants.Achievements.TopGun,
 			Constants.Achievements.DroneWars, Constants.Achievements.ATOMHound, Constants.Achievements.BronzeMedal, Constants.Achievements.SilverMedal,
 			Constants.Achievements.VictoryMedal, Constants.Achievements.NiceGuy, Constants.Achievements.SkillsToPayTheBills, Constants.Achievements.StayinAlive,
-			Constants.Achievements.FirstWinOfTheDay, Constants.Achievements.BestPractices, Constants.Achievements.PvP }.Select(a => (id: a, type: Achievement.AchievementType.MatchEnd, count: -1)))
+			Constants.Achievements.FirstWinOfTheDay, Constants.Achievements.BestPractices, Constants.Achievements.PvP,
+			Constants.Achievements.Proven, Constants.Achievements.Advanced }.Select(a => (id: a, type: Achievement.AchievementType.MatchEnd, count: -1)))
 			.Select(a => new Achievement { m_Title = a.id.ToString(), m_OptionIndex = a.id, m_AchievementType = a.type,
 				m_KillCount = a.type == Achievement.AchievementType.Kill ? a.count : -1, m_MatchEndCount = a.type == Achievement.AchievementType.MatchEnd ? a.count : -1,
 				// The serializer's empty arrays.

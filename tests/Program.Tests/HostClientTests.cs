@@ -260,6 +260,7 @@ public class HostClientTests : IDisposable
 		Messenger<string>.AddListener(watcher, "TutorialSequenceActivated", (ref string step) => steps.Add(step));
 		Assert.True(StepUntil(() => Account().Find(172, 0) != null, 40), "the tutorial was not completed");
 		Assert.Equal(new[] { "Step0", "Step1", "Step2" }, steps);
+		Assert.True(StepUntil(() => Account().Find((int)Constants.Achievements.Proven, 0)?.Progress == GameApi.Server.ProgressCompleted), "its achievement was not kept");
 	}
 
 	[Fact]
@@ -271,7 +272,7 @@ public class HostClientTests : IDisposable
 		bool ready = true;
 		Messenger<bool>.BroadcastToAllListeners(MsgKeys.SetReadyForMatch, ref ready);
 		Assert.True(StepUntil(() => Application.loadedLevelName == "Zone-MOBA"), "advanced training did not load");
-		Assert.True(StepUntil(() => Account().Find(172, 0) != null, 60, 0.5f), "advanced training did not complete");
+		Assert.True(StepUntil(() => Account().Find((int)Constants.Achievements.Advanced, 0)?.Progress == GameApi.Server.ProgressCompleted, 60, 0.5f), "advanced training did not complete");
 	}
 
 	/// <summary>The adventure map's button for the first stage's first challenge (act 1, stage 1, difficulty 0); its star.</summary>
