@@ -2015,6 +2015,8 @@ public class NetworkObject : uLink.MonoBehaviour
 
         // Check if we have all the clients ready to go - as long as the World Timer says we can, because it takes some time to spool up the world.
         // If we don't have all the clients, then we'll just queue, and wait for the existing ones to finish connecting
+        // A player who comes before the world's spool-up pause is due pauses it now, so the match waits for all its players.
+        if (IsInvoking("PauseGameWorld")) { CancelInvoke("PauseGameWorld"); PauseGameWorld(); }
         if (Time.timeScale > 0.0f)
         {
             FinishPlayerToServer(container, viewID);
@@ -3974,6 +3976,8 @@ public class NetworkObject : uLink.MonoBehaviour
 
     private void SetUpClientPOIManager(uLink.NetworkPlayer ClientNetworkPlayer)
     {
+        // A player let in before the server's own setup is due gets it set up now.
+        if (IsInvoking("SetUpServerPOIManager")) { CancelInvoke("SetUpServerPOIManager"); SetUpServerPOIManager(); }
         NetworkManager.RPC(networkView, "RPCSetUpClientPOIManager", ClientNetworkPlayer, POIManager.GetPOIManagerGameObject().GetComponent<uLink.NetworkView>().viewID);
     }
 

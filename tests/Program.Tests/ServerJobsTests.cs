@@ -91,7 +91,7 @@ public class ServerJobsTests : IDisposable
 	/// The server's start as the lobby drives it: the first scene (as the host builds it), the lobby's version check
 	/// and the server's login, LoadZone (the zone gets what its scene holds), then BeginMatch with one listed player.
 	/// </summary>
-	NetworkObject StartMatch(float matchTime, out int gamePort, bool useLobby = true, string zone = "Zone-MOBA")
+	NetworkObject StartMatch(float matchTime, out int gamePort, bool useLobby = true, string zone = "Zone-MOBA", bool paused = true)
 	{
 		int lobbyPort = FreePort(), port = gamePort = FreePort();
 		File.WriteAllLines(Path.Combine(m_Dir, "serverconfig.txt"), new[] { "Lobby=" + useLobby.ToString().ToLower(), "LobbyIP=127.0.0.1", "LobbyPort=" + lobbyPort, "ApiHost=" + m_Api.Url, "Watchdog=false", "UseULinkFrameRateFix=false" });
@@ -148,7 +148,7 @@ public class ServerJobsTests : IDisposable
 		Assert.True(StepUntil(() => !string.IsNullOrEmpty(lobby.m_AckZone)), "no BeginMatchAck");
 		Assert.Equal("Zone-MOBA", lobby.m_AckZone);
 		// The world waits, paused, for the listed players.
-		Assert.True(StepUntil(() => Time.timeScale == 0), "the world was not paused");
+		Assert.True(!paused || StepUntil(() => Time.timeScale == 0), "the world was not paused");
 		return server;
 	}
 
@@ -185,6 +185,15 @@ public class ServerJobsTests : IDisposable
 		}
 		// A player whose connection drops is marked disconnected.
 		Assert.True(StepUntil(() => server.GetPlayerNodeFromUserID(7).IsDisconnected()), "the dropped player was not marked");
+	}
+
+	[Fact]
+	public void APlayerWhoLogsInBeforeTheWorldsFirstSecondIsAddedOnceTheMatchStarts()
+	{
+		int gamePort;
+		NetworkObject server = StartMatch(600, out gamePort, paused: false);
+		using (WireClient player = Join(server, gamePort))
+			Assert.True(StepUntil(() => server.GetPlayerNodeFromUserID(7).m_SpawnedObject?.m_ShipInstance != null && Time.timeScale == 1), "no ship spawned");
 	}
 
 	[Fact]
