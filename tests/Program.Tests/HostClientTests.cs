@@ -117,9 +117,9 @@ public class HostClientTests : IDisposable
 	public void BotsSpawnOnTheirSideAndSteerByThePatrolPointToTheOtherSide()
 	{
 		// Where each bot is first seen (the bots fly off as the others spawn), and the bots seen steering for the patrol
-		// point and for the other side (or, where an enemy is in sight, for that enemy).
+		// point (or, where an enemy is in sight, for that enemy).
 		Dictionary<AIControl, Vector3> spawned = new Dictionary<AIControl, Vector3>();
-		HashSet<AIControl> patrolled = new HashSet<AIControl>(), crossing = new HashSet<AIControl>();
+		HashSet<AIControl> patrolled = new HashSet<AIControl>();
 		Transform live = null;
 		Action seen = () =>
 		{
@@ -128,7 +128,6 @@ public class HostClientTests : IDisposable
 				spawned.TryAdd(b, b.transform.position);
 				Messenger<Transform>.Broadcast(b.gameObject, "GetLiveTarget", ref live, true);
 				if (Target(b)?.name == "AIPatrol" && (float)Get(b.GetComponent<Thruster>(), "m_Thrust") > 0 || live != null) patrolled.Add(b);
-				if ((int)Get(b, "m_PatrolIndex") == 1 && Target(b)?.name != "AIPatrol") crossing.Add(b);
 			}
 		};
 		EngineDriver.FrameStarted += seen;
@@ -138,7 +137,8 @@ public class HostClientTests : IDisposable
 		Assert.Equal(9, bots.Length);
 		foreach (AIControl bot in bots)
 			Assert.Equal(bot.GetComponent<Spawnable>().m_Team == 0 ? -1 : 1, Math.Sign(spawned[bot].x));
-		bool steered = StepUntil(() => bots.All(patrolled.Contains) && bots.Any(crossing.Contains), 20);
+		// Each bot still flying has set out a hundred units toward the other side (where the fights between them begin).
+		bool steered = StepUntil(() => bots.All(patrolled.Contains) && bots.All(b => !b || Math.Sign(spawned[b].x) * (spawned[b].x - b.transform.position.x) > 100f), 20);
 		EngineDriver.FrameStarted -= seen;
 		Assert.True(steered, "the bots do not steer by the patrol point to the other side");
 	}
