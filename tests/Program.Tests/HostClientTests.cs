@@ -134,11 +134,11 @@ public class HostClientTests : IDisposable
 		GameObject ship = SinglePlayerMatch();
 		seen();
 		AIControl[] bots = spawned.Keys.Where(b => b.gameObject != ship).ToArray();
-		Assert.Equal(9, bots.Length);
+		Assert.True(bots.Length >= 9, "the bots did not spawn"); // a side's nine, and any shot down and back already
 		foreach (AIControl bot in bots)
 			Assert.Equal(bot.GetComponent<Spawnable>().m_Team == 0 ? -1 : 1, Math.Sign(spawned[bot].x));
 		// Each bot still flying has set out a hundred units toward the other side (where the fights between them begin).
-		bool steered = StepUntil(() => bots.All(patrolled.Contains) && bots.All(b => !b || Math.Sign(spawned[b].x) * (spawned[b].x - b.transform.position.x) > 100f), 20);
+		bool steered = StepUntil(() => bots.All(b => !b || patrolled.Contains(b) && Math.Sign(spawned[b].x) * (spawned[b].x - b.transform.position.x) > 100f), 20);
 		EngineDriver.FrameStarted -= seen;
 		Assert.True(steered, "the bots do not steer by the patrol point to the other side");
 	}
@@ -165,6 +165,7 @@ public class HostClientTests : IDisposable
 		// projectile, with less health than a shot takes.
 		bool pause = true;
 		Messenger<bool>.BroadcastToAllListeners("PauseAI", ref pause);
+		StepUntil(() => UnityEngine.Object.FindObjectsOfType<Projectile>().Length == 0, 3); // the shots fired before end
 		GameObject enemy = UnityEngine.Object.FindObjectsOfType<Spawnable>().First(s => s.m_Team != me.Metrics.Team).gameObject;
 		PlayerNode victim = Node(enemy);
 		int slot = 2;
