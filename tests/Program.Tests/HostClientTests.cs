@@ -165,8 +165,8 @@ public class HostClientTests : IDisposable
 		// projectile, with less health than a shot takes.
 		bool pause = true;
 		Messenger<bool>.BroadcastToAllListeners("PauseAI", ref pause);
-		StepUntil(() => UnityEngine.Object.FindObjectsOfType<Projectile>().Length == 0, 3); // the shots fired before end
-		GameObject enemy = UnityEngine.Object.FindObjectsOfType<Spawnable>().First(s => s.m_Team != me.Metrics.Team).gameObject;
+		ship.transform.position = new Vector3(0f, 3000f, 0f); // away from the fight, where no other ship or shot is
+		GameObject enemy = UnityEngine.Object.FindObjectsOfType<Spawnable>().First(s => s.m_Team != me.Metrics.Team && s.GetComponent<EnergyPool>().m_Current > 0f).gameObject;
 		PlayerNode victim = Node(enemy);
 		int slot = 2;
 		bool fire = true, ignoreCheck = false;
