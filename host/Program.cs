@@ -155,7 +155,10 @@ static class HostProgram
 		("Act\\d+-BG$", "LoadSubMap", new[] { "LoadSubMap" }),
 		("Act\\d+-BG$", "TutorialManager", new[] { "TutorialManager" }),
 		("Act\\d+-\\d+$", "StageStart", new[] { "TutorialPopup" }),
-		("Act\\d+-\\d+$", "StageEnd", new[] { "TutorialPopup" }),
+		("Act\\d+-\\d+$", "StageEnd", new[] { "UIPanel", "TutorialPopup" }),
+		// The end step's Continue (the game's generic button) and the stage's scoreboard, whose Continue returns to the menu.
+		("Act\\d+-\\d+$", "StageContinue", new[] { "UIButton", "PrefabLoaderButton" }),
+		("Act\\d+-\\d+$", "Scoreboard", new[] { "UIPanel", "PanelScoreboard", "UIButton" }),
 		("Act\\d+-\\d+$", "Chest", new[] { "BoostCollectable" }),
 		("Zone-Capture", "GameMode", new[] { "GameModeCapture" }),
 		("Zone-Capture", "CapturePoint", new[] { "uLinkNetworkView|uLink.NetworkView", "CapturePoint" }),
@@ -193,6 +196,10 @@ static class HostProgram
 		("Act\\d+-\\d+$", "StageStart", "m_MaxTimeToDismiss", 10f),
 		("Act\\d+-\\d+$", "StageEnd", "m_SequenceID", "StageEnd"), ("Act\\d+-\\d+$", "StageEnd", "m_SendAdventureComplete", true),
 		("Act\\d+-\\d+$", "StageEnd", "m_GenericActivationEvent", "TutorialPrevPopupDismissed"),
+		// Its Continue sends what the end step waits for; the scoreboard's button calls its Continue.
+		("Act\\d+-\\d+$", "StageContinue", "scriptWithMethodToInvoke", typeof(PrefabLoaderButton)), ("Act\\d+-\\d+$", "StageContinue", "methodToInvoke", "OnPress"),
+		("Act\\d+-\\d+$", "StageContinue", "m_MessageToSendOnPress", "AdventureCompleteContinue"),
+		("Act\\d+-\\d+$", "Scoreboard", "scriptWithMethodToInvoke", typeof(PanelScoreboard)), ("Act\\d+-\\d+$", "Scoreboard", "methodToInvoke", "Continue"),
 		// The networked prefabs a client maps spawned objects back to (NetworkHints).
 		("Zone-", "NetworkObject", "m_PrefabList", s_ships), ("Zone-", "GameMode", "m_VisibilityTrigger", VisibilityTrigger()),
 		("Zone-", "InputHandlerManager", "m_InputHandlerPrefabToAttach", Controls()), ("Zone-", "Main Camera", "tag", "MainCamera"),
@@ -394,7 +401,8 @@ static class HostProgram
 				}
 	}
 
-	// An enum by its member's name, scene objects' transforms by their names, an engine component's setting by its property.
+	// An enum by its member's name, scene objects' transforms by their names, a reference by the type of its object's
+	// component, an engine component's setting by its property.
 	static void SetField(Component c, string field, object value)
 	{
 		if (field == "tag") { c.gameObject.tag = (string)value; return; }
@@ -402,6 +410,7 @@ static class HostProgram
 		FieldInfo f = c.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 		if (f != null && f.FieldType.IsEnum && value is string s) f.SetValue(c, Enum.Parse(f.FieldType, s));
 		else if (f != null && f.FieldType == typeof(Transform[]) && value is string[] names) f.SetValue(c, names.Select(n => GameObject.Find(n).transform).ToArray());
+		else if (f != null && value is Type type) f.SetValue(c, c.GetComponent(type));
 		else if (f != null) f.SetValue(c, value);
 		else if (c.GetType().Namespace == "UnityEngine") c.GetType().GetProperty(field)?.SetValue(c, value);
 	}

@@ -362,7 +362,7 @@ public class HostClientTests : IDisposable
 	}
 
 	[Fact]
-	public void AStageStartedFromTheAdventureMapCompletesAndShowsItsStar()
+	public void AStageStartedFromTheAdventureMapCompletesContinuesByItsScoreboardToTheMenuAndShowsItsStar()
 	{
 		Returning();
 		StartClient();
@@ -376,6 +376,12 @@ public class HostClientTests : IDisposable
 		Assert.True(StepUntil(() => EngineDriver.Levels.Contains("Act1-1") && UnityEngine.Object.FindObjectOfType<Player>() != null), "the stage did not load or the ship did not spawn");
 		Assert.NotNull(ChallengeManager.ActiveChallenge);
 		Assert.True(StepUntil(() => Account().Find(81, 80)?.Progress == GameApi.Server.ProgressCompleted, 30), "the stage was not completed");
+		// The end step's Continue shows the stage's scoreboard, whose Continue returns to the menu.
+		Press(GameObject.Find("StageContinue").GetComponent<UIButton>());
+		bool shown = false;
+		Assert.True(StepUntil(() => { Messenger<bool>.BroadcastToAllListeners("IsScoreboardVisible", ref shown); return shown; }), "the scoreboard did not show");
+		Press(GameObject.Find("Scoreboard").GetComponent<UIButton>());
+		Assert.True(StepUntil(() => Application.loadedLevelName == "UI - Main Menu" && UnityEngine.Object.FindObjectOfType<MainMenuManager>() != null), "the menu did not come back");
 
 		StartClient();
 		Menu();
