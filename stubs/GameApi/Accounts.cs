@@ -63,6 +63,8 @@ namespace GameApi
 		/// <summary>What forge/forgeoption took of each option, which an auto-forge may refund.</summary>
 		[JsonIgnore] public Dictionary<int, int> ForgeSpent = new Dictionary<int, int>();
 		[JsonIgnore] public int Matches, Wins, Kills, Deaths, TotalScore;
+		/// <summary>Deaths by the kind (Stats.OpponentType) a match's metrics name them.</summary>
+		[JsonIgnore] public Dictionary<string, int> DeathsBy = new Dictionary<string, int>();
 
 		/// <summary>The handle's first word and the rest, as the friends answer's first and last names.</summary>
 		[JsonIgnore] public string FirstName { get { return Handle.Split( ' ', 2 )[0]; } }

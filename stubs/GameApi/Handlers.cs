@@ -54,8 +54,8 @@ namespace GameApi
 				["adventure/stagechest"] = StageChest,
 				["adventure/stagerewardcheck"] = r => { Account a = Acc( r ); GrantEarned( a, Option( r.Int( "option" ) ), null ); return Ok( new { UserOptions = a.Options } ); },
 				["adventure/actrewardcheck"] = r => { Account a = Acc( r ); GrantEarned( a, null, Option( r.Int( "actOptionID" ) ) ); return Ok( new { UserOptions = a.Options } ); },
-				["adventure/awakerestingoption"] = r => Ok( new { OptionIDAwoken = r.Int( "restingOptionID" ) } ),
-				["adventure/requestawakerestingoption"] = r => Ok( new { OptionIDAwoken = r.Int( "restingOptionID" ) } ),
+				["adventure/awakerestingoption"] = r => Awaken( r, true ),
+				["adventure/requestawakerestingoption"] = r => Awaken( r, false ),
 				["games/dragon/shopdetail"] = ShopDetail,
 				["games/dragon/playerstats"] = PlayerStats,
 				["games/dragon/playermatches"] = PlayerMatches,
@@ -202,10 +202,12 @@ namespace GameApi
 				break;
 			case 2:
 				JObject batch = (JObject)ReadPayload( r.Get( "oBatch" ) ) ?? new JObject { [r.Get( "optionID", "0" )] = 1 };
+				// Every entry is checked before any is granted: all or none.
+				foreach( JProperty entry in batch.Properties() )
+					if( (string)Option( int.Parse( entry.Name ) )["Type"] != "achievement" )
+						throw new ApiError( 2, "Option " + entry.Name + " is not an achievement" );
 				foreach( JProperty entry in batch.Properties() ) {
 					JObject option = Option( int.Parse( entry.Name ) );
-					if( (string)option["Type"] != "achievement" )
-						throw new ApiError( 2, "Option " + entry.Name + " is not an achievement" );
 					UserOpt uo = a.Find( int.Parse( entry.Name ), 0 );
 					if( uo == null || !uo.Unlocked )
 						igc += Num( option, "IgcReward" );
@@ -487,7 +489,8 @@ namespace GameApi
 
 		/// <summary>
 		/// Keeps the stage's progress: a star for the difficulty's challenge; pays the stage's IgcReward the first time
-		/// and the XP its "xp" extra names each time. Then grants the rewards earned (GrantEarned) and names them in ExtraRewards.
+		/// and the XP its "xp" extra names each time. Then grants the rewards earned (GrantEarned) and names them in ExtraRewards,
+		/// and the ship and weapon used (ShipOptionID, WeaponOptionID) rest for 24 hours.
 		/// </summary>
 		private JObject StageComplete( Request r )
 		{
@@ -503,6 +506,14 @@ namespace GameApi
 			a.XP += xp;
 			SetLevel( a );
 			List<int> rewards = GrantEarned( a, stage, m_Options.GetValueOrDefault( (int)Num( stage, "ParentOptionID" ) ) );
+			foreach( int used in new[] { r.Int( "ShipOptionID" ), r.Int( "WeaponOptionID" ) } )
+				if( m_Options.TryGetValue( used, out JObject item ) && ((string)item["Type"] == "ship" || (string)item["Type"] == "weapon") ) {
+					UserOpt resting = a.FindOrAdd( used, 0 );
+					JObject data = JObject.Parse( string.IsNullOrEmpty( resting.Data ) ? "{}" : resting.Data );
+					data["AdventureLastUsed"] = DateTime.UtcNow;
+					data["AdventureRestingFinished"] = DateTime.UtcNow.AddHours( 24 );
+					resting.Data = data.ToString( Formatting.None );
+				}
 			return Ok( new { AlreadyComplete = already, XpReward = xp, IgcReward = igc, UpdatedData = uo.Data, ExtraRewards = rewards, ExtraIgc = (int)rewards.Sum( id => Num( Option( id ), "IgcReward" ) ) } );
 		}
 
@@ -580,6 +591,31 @@ namespace GameApi
 			return Ok();
 		}
 
+		/// <summary>
+		/// Ends the rest of a ship or weapon a completed stage used (its data's AdventureLastUsed and
+		/// AdventureRestingFinished, as PanelShipThumbnail reads them): paid, for the awaken option 4588's
+		/// premium-currency price, or once the rest is over.
+		/// </summary>
+		private JObject Awaken( Request r, bool paid )
+		{
+			Account a = Acc( r );
+			int optionID = r.Int( "restingOptionID" );
+			UserOpt uo = a.Find( optionID, 0 );
+			JObject data = JObject.Parse( string.IsNullOrEmpty( uo?.Data ) ? "{}" : uo.Data );
+			if( data["AdventureRestingFinished"] == null )
+				throw new ApiError( 2, "Option " + optionID + " is not resting" );
+			double cost = paid ? Num( Option( 4588 ), "PcCost" ) : 0;
+			if( !paid && (DateTime)data["AdventureRestingFinished"] > DateTime.UtcNow )
+				throw new ApiError( 18, "Option " + optionID + " is still resting" );
+			if( a.PcBalance < cost )
+				throw new ApiError( 3, "Not enough premium currency" );
+			a.PcBalance -= cost;
+			data.Remove( "AdventureLastUsed" );
+			data.Remove( "AdventureRestingFinished" );
+			uo.Data = data.ToString( Formatting.None );
+			return Ok( new { OptionIDAwoken = optionID } );
+		}
+
 		/// <summary>A continue costs option 4513's premium-currency price from the account's balance.</summary>
 		private JObject StageContinue( Request r )
 		{
@@ -600,7 +636,8 @@ namespace GameApi
 		private JObject PlayerStats( Request r )
 		{
 			Account a = Acc( r, "endAccountID" );
-			return Ok( new { Stats = new { a.EndAccountID, KillsPlayer = a.Kills, DeathsTotal = a.Deaths, DeathsPlayer = a.Deaths, a.Matches, a.Wins, a.TotalScore,
+			return Ok( new { Stats = new { a.EndAccountID, KillsPlayer = a.Kills, DeathsTotal = a.Deaths, DeathsPlayer = a.DeathsBy.GetValueOrDefault( "Player" ),
+				DeathsAI = a.DeathsBy.GetValueOrDefault( "AI" ), DeathsStructures = a.DeathsBy.GetValueOrDefault( "Structure" ), a.Matches, a.Wins, a.TotalScore,
 				KdRatio = KdRatio( a ), WinRatio = WinRatio( a ), AvgScore = AvgScore( a ) } } );
 		}
 
@@ -655,8 +692,8 @@ namespace GameApi
 		}
 
 		/// <summary>
-		/// The game server's match record: rewards, rating, player kills and all deaths (its Metrics, as MetricsData's
-		/// KdRatio counts them) go to the players' accounts. Server agent only.
+		/// The game server's match record: rewards, rating, player kills and all deaths, kept by the kind the Metrics name
+		/// them (MetricsData's KdRatio counts them all), go to the players' accounts. Server agent only.
 		/// </summary>
 		private JObject SaveMatch( Request r )
 		{
@@ -676,7 +713,10 @@ namespace GameApi
 				a.Wins += (int)p["Team"] == (int)match["WinningTeam"] ? 1 : 0;
 				a.TotalScore += (int)p["Score"];
 				a.Kills += (int?)(p["Metrics"] as JObject)?["Kills"]?["Player"] ?? 0;
-				a.Deaths += ((p["Metrics"] as JObject)?["Deaths"] as JObject)?.Properties().Sum( d => (int)d.Value ) ?? 0;
+				foreach( JProperty d in ((p["Metrics"] as JObject)?["Deaths"] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>() ) {
+					a.Deaths += (int)d.Value;
+					a.DeathsBy[d.Name] = a.DeathsBy.GetValueOrDefault( d.Name ) + (int)d.Value;
+				}
 				SetLevel( a );
 			}
 			return Ok();

@@ -188,6 +188,59 @@ public class ClientJobsTests : IDisposable
 	}
 
 	[Fact]
+	public void ABatchOfAchievementsIsGrantedAllOrNone()
+	{
+		// With batching on, the achievements earned go out together on the API's next update.
+		m_Client.m_UseBatching = true;
+		int index = 0;
+		bool first = true;
+		foreach (int id in new[] { 61, 4343 })
+		{
+			int achievement = id;
+			Messenger<int, int, bool>.BroadcastToAllListeners("DrameLor:RequestOfflineAchievement", ref achievement, ref index, ref first);
+		}
+		// The forge construct is no achievement: the batch is refused whole.
+		Assert.True(RunUntil(() => Logged("SendBatchedOfflineAchievementsAsync")));
+		Assert.Null(Owned(61));
+		int again = 61;
+		Messenger<int, int, bool>.BroadcastToAllListeners("DrameLor:RequestOfflineAchievement", ref again, ref index, ref first);
+		Assert.True(RunUntil(() => Owned(61)?.Unlocked == true));
+		Assert.Equal(1200, Server().IgcBalance);
+	}
+
+	[Fact]
+	public void AStagesShipAndWeaponRestUntilWokenForPremiumCurrency()
+	{
+		// Stage 1-1 completed with the Ember and the Fireball, as the stage's end reports it.
+		int act = 1, stage = 1, difficulty = 0, challenge = 0, ship = 1, weapon = 6;
+		bool isShip = true, isWeapon = false;
+		Messenger<int, int, int, int, int, int>.BroadcastToAllListeners("DrameLor:RequestStageComplete", ref act, ref stage, ref difficulty, ref challenge, ref ship, ref weapon);
+		// Resting as the ship thumbnail reads it from the client's options.
+		Func<int, bool> resting = id =>
+		{
+			QuavaVoAPIModels.UserOption uo = null;
+			Messenger<int, QuavaVoAPIModels.UserOption>.BroadcastToAllListeners("DrameLor:GetUserOption", ref id, ref uo);
+			QuavaVoAPIModels.ShipExtraData data = uo?.DeserializeData<QuavaVoAPIModels.ShipExtraData>();
+			return data != null && data.AdventureLastUsed != DateTime.MinValue && data.AdventureRestingFinished != DateTime.MaxValue;
+		};
+		Assert.True(RunUntil(() => resting(1) && resting(6)), "the stage's ship and weapon do not rest");
+
+		// Before its rest is over the Ember wakes only for the awaken option's premium currency, which it lacks.
+		Messenger<int, bool>.BroadcastToAllListeners("DrameLor:RequestWakeUpRestingOption", ref ship, ref isShip);
+		Messenger<int, bool>.BroadcastToAllListeners("DrameLor:WakeUpRestingOption", ref ship, ref isShip);
+		Assert.True(RunUntil(() => Logged("RequestWakeUpRestingOptionElapsedError") && Logged("RequestWakeUpRestingOptionError")));
+		Server().PcBalance = 1;
+		Messenger<int, bool>.BroadcastToAllListeners("DrameLor:WakeUpRestingOption", ref ship, ref isShip);
+		Assert.True(RunUntil(() => !resting(1)));
+		Assert.Equal(0, Server().PcBalance);
+
+		// The Fireball's rest over, the elapsed wake-up ends it.
+		Owned(6).Data = "{\"AdventureLastUsed\":\"2020-01-01T00:00:00Z\",\"AdventureRestingFinished\":\"2020-01-02T00:00:00Z\"}";
+		Messenger<int, bool>.BroadcastToAllListeners("DrameLor:RequestWakeUpRestingOption", ref weapon, ref isWeapon);
+		Assert.True(RunUntil(() => !resting(6)));
+	}
+
+	[Fact]
 	public void TutorialCompletionIsSavedAsAnOption()
 	{
 		TutorialManager.SetTutorialActive(true, TutorialManager.Type.BASIC);
@@ -240,7 +293,7 @@ public class ClientJobsTests : IDisposable
 	}
 
 	[Fact]
-	public void NewsAndLeaderboardAnswerTheirCallbacks()
+	public void NewsLeaderboardAndPlayerStatsAnswerTheirCallbacks()
 	{
 		// A match the game server saved (as MetricsAPI.FinishMatch hands it on): account 7 lost it with 3 player kills
 		// and 2 deaths; account 8 never played.
@@ -257,14 +310,19 @@ public class ClientJobsTests : IDisposable
 		Assert.True(RunUntil(() => saved.finished));
 		m_Client.m_Agent = EndGamesAPI.Agent.UNITY_WEB_OR_EDITOR;
 
-		object news = null, leaders = null;
+		object news = null, leaders = null, stats = null;
 		string category = "unity_featured";
 		int? max = 5, newsID = null;
 		int lifetime = 0;
-		QuavaVoAPIModels.ResponseDelegate onNews = r => news = r, onLeaders = r => leaders = r;
+		long me = -1;
+		QuavaVoAPIModels.ResponseDelegate onNews = r => news = r, onLeaders = r => leaders = r, onStats = r => stats = r;
 		Messenger<string, int?, int?, int, QuavaVoAPIModels.ResponseDelegate>.BroadcastToAllListeners("DrameLor:GetNewsByCategory", ref category, ref max, ref newsID, ref lifetime, ref onNews);
 		Messenger<QuavaVoAPIModels.ResponseDelegate>.BroadcastToAllListeners("DrameLor:LoadDragonLeaderboard", ref onLeaders);
-		Assert.True(RunUntil(() => news != null && leaders != null));
+		Messenger<long, int, QuavaVoAPIModels.ResponseDelegate>.BroadcastToAllListeners("DrameLor:LoadDragonPlayerStats", ref me, ref lifetime, ref onStats);
+		Assert.True(RunUntil(() => news != null && leaders != null && stats != null));
+		// The deaths by their kind: one by a player, one by the AI.
+		QuavaVoAPIModels.PlayerStats mine = ((QuavaVoAPIModels.PlayerStatsResponse)stats).Stats;
+		Assert.Equal((1, 1, 2), (mine.DeathsPlayer, mine.DeathsAI, mine.DeathsTotal));
 
 		Assert.Equal("Welcome", ((QuavaVoAPIModels.NewsList)news).NewsItems[0].Subject);
 		QuavaVoAPIModels.Leader leader = Assert.Single(((QuavaVoAPIModels.LeaderboardResponse)leaders).Leaders);
@@ -407,10 +465,9 @@ public class ClientJobsTests : IDisposable
 		return go.GetComponent<T>();
 	}
 
-	[Fact]
-	public void StoreBuyButtonBuysThroughThePurchaseDialog()
+	/// <summary>The menu with its purchase panel prefab: the confirm dialog with its texts, icons and buttons.</summary>
+	static void PurchaseMenu()
 	{
-		// The menu's purchase panel prefab: the confirm dialog with its texts, icons and buttons.
 		GameObject prefab = EngineDriver.Prefab("PurchasePanel", typeof(UIPanel), typeof(ConfirmPurchase), typeof(PurchaseDialogListener));
 		ConfirmPurchase confirm = prefab.GetComponent<ConfirmPurchase>();
 		confirm.m_Cost = Child<SpriteText>(prefab, "PurchaseCost");
@@ -424,7 +481,12 @@ public class ClientJobsTests : IDisposable
 		menu.AddComponent<UIPanelManager>();
 		menu.AddComponent<MainMenuManager>().m_UIPanels[(int)MainMenuManager.Menu.Purchase] = new MainMenuManager.PanelEntry { prefabPanel = prefab.GetComponent<UIPanel>() };
 		menu.SetActive(true);
+	}
 
+	[Fact]
+	public void StoreBuyButtonBuysThroughThePurchaseDialog()
+	{
+		PurchaseMenu();
 		// A store tile for option 2 (500 game currency) and its game-currency buy button.
 		GameObject tileGo = new GameObject("Tile");
 		tileGo.SetActive(false);
@@ -452,6 +514,30 @@ public class ClientJobsTests : IDisposable
 		Assert.Equal(500, Server().IgcBalance);
 		Assert.True(Owned(2).Unlocked);
 		Assert.True(RunUntil(() => dialog == null));
+	}
+
+	[Fact]
+	public void TheAutoForgeButtonOffersItsItemForRealMoney()
+	{
+		PurchaseMenu();
+		// The forge screen's auto-forge button, shown for a loadout not yet forged, with no auto-forge item held.
+		GameObject go = new GameObject("ForgeManager");
+		go.SetActive(false);
+		ForgeManager forge = go.AddComponent<ForgeManager>();
+		forge.m_AutoForgeButton = new GameObject("AutoForge").AddComponent<UIButton>();
+		forge.m_AutoForgeOptionID = 4344;
+		go.SetActive(true);
+		forge.m_AutoForgeButton.gameObject.SetActive(true);
+		EngineDriver.Step(0.02f);
+
+		Press(forge.m_AutoForgeButton);
+		ConfirmPurchase shown = UnityEngine.Object.FindObjectOfType<PurchaseDialogListener>().GetComponent<ConfirmPurchase>();
+		Assert.Equal("$0.99", shown.m_Cost.Text);
+		// Real money is the page's to take: accepting buys nothing here.
+		EngineDriver.Step(0.02f);
+		Press(shown.m_AcceptButton);
+		Assert.True(RunUntil(() => UnityEngine.Object.FindObjectOfType<PurchaseDialogListener>() == null));
+		Assert.Null(Owned(4344));
 	}
 
 	[Fact]

@@ -392,9 +392,13 @@ public class HostClientTests : IDisposable
 		Assert.Equal(90, MissionManager.GetCurrentMission()?.Option.OptionID);
 		Assert.DoesNotContain("Zone-Tutorial", EngineDriver.Levels);
 
-		// Done, and claimed as the mission dialog claims it: its reward is paid, and not again on a fresh start.
+		// Done: saved unpaid; then claimed as the mission dialog claims it: its reward is paid, and not again on a fresh start.
 		double reward = MissionManager.GetCurrentMission().Option.IgcReward;
+		bool saved = false;
+		Messenger<long>.AddListener(new GameObject("Saved"), "DrameLor:UserOptionsSaved", (ref long id) => saved = true);
 		MissionManager.CompleteMission(90);
+		Assert.True(StepUntil(() => saved && Account().Find(90, 0) != null), "the completion was not saved");
+		Assert.Equal(1000, Account().IgcBalance);
 		MissionManager.ClaimCurrentReward();
 		Assert.True(StepUntil(() => Account().Find(90, 0)?.Unlocked == true), "the claim was not saved");
 		Assert.Equal(1000 + reward, Account().IgcBalance);
