@@ -74,6 +74,11 @@ static class HostProgram
 		new AIPlayerDefinitions.Def { Name = "Frost", ShipType = 1, WeaponType = 1 }, new AIPlayerDefinitions.Def { Name = "Storm", ShipType = 2, WeaponType = 2 },
 		new AIPlayerDefinitions.Def { Name = "Shadow", ShipType = 3, WeaponType = 0 } };
 	internal static readonly AIPlayerSpawner.SSpawnable[] s_botSlots = Enumerable.Range(0, 5).Select(i => new AIPlayerSpawner.SSpawnable()).ToArray();
+	// The forge (the lobby's ForgeDefinition and the forge screen's): gamedata's war marks are its elements, forged an hour
+	// each; both forged earn a forge construct.
+	internal static readonly ForgeDefinition.ElementDefinition[] s_forgeElements = { new ForgeDefinition.ElementDefinition { Name = "E1", OptionID = 127, Prereqs = new string[0] },
+		new ForgeDefinition.ElementDefinition { Name = "E2", OptionID = 128, Prereqs = new string[0] } };
+	internal static readonly ForgeDefinition.RewardDefinition[] s_forgeRewards = { new ForgeDefinition.RewardDefinition { Name = "R1", OptionID = 4343, RequiresAllPrereqs = true, Prereqs = new[] { "E1", "E2" } } };
 
 	// The inspector values a real scene holds where the code can't work without them, set on every scene component
 	// with that field (an enum by its member's name). The rest keep the serializer's defaults.
@@ -90,7 +95,7 @@ static class HostProgram
 			("m_GameInfoLoading", "PRELOAD"), ("m_OptionsLoading", "PRELOAD"), ("m_UserLoading", "PRELOAD"),
 			("m_UseZoneOverride", true), ("m_StartZoneOverride", "UI - Main Menu"), ("m_DailyRewardOptionID", 190),
 			("m_TestUserToken", "test-token"), ("m_SaveUserOptionsRemotely", true), ("m_ScenesToPreload", new[] { "UI - Main Menu" }),
-			("m_ChallengeList", Challenges()), ("m_ShipPrefabs", s_ships), ("m_WeaponPrefabs", s_weapons), ("m_AvatarPrefabs", s_avatars), ("m_Definitions", s_bots) },
+			("m_ChallengeList", Challenges()), ("m_LoadDefaultLoadout", false), ("m_ShipPrefabs", s_ships), ("m_WeaponPrefabs", s_weapons), ("m_AvatarPrefabs", s_avatars), ("m_Definitions", s_bots) },
 		// The server gives the web API its settings itself (SetApiHost, as the anonymous account), so EndGamesAPI waits.
 		// It saves its players' options to their accounts (the achievements a match earns; DoUpdate's server branch).
 		["server"] = new (string, object)[] { ("m_Agent", "Server"), ("m_WaitForExternalSettings", true), ("m_AutoConnect", true),
@@ -101,10 +106,7 @@ static class HostProgram
 		["lobby"] = new (string, object)[] { ("m_TestEndAccountIDs", new[] { 1000 }), ("m_MaxLobbyConnections", 1024),
 			("m_GameInfoLoading", "PRELOAD"), ("m_OptionsLoading", "PRELOAD"), ("m_UserLoading", "PRELOAD"),
 			("m_ShipPrefabs", s_ships), ("m_WeaponPrefabs", s_weapons), ("m_AvatarPrefabs", s_avatars), ("m_Definitions", s_bots),
-			// The forge: gamedata's war marks are its elements, forged an hour each; both forged earn a forge construct.
-			("m_MinutesToUpgrade", 60f), ("m_Elements", new[] { new ForgeDefinition.ElementDefinition { Name = "E1", OptionID = 127, Prereqs = new string[0] },
-				new ForgeDefinition.ElementDefinition { Name = "E2", OptionID = 128, Prereqs = new string[0] } }),
-			("m_Rewards", new[] { new ForgeDefinition.RewardDefinition { Name = "R1", OptionID = 4343, RequiresAllPrereqs = true, Prereqs = new[] { "E1", "E2" } } }),
+			("m_MinutesToUpgrade", 60f), ("m_Elements", s_forgeElements), ("m_Rewards", s_forgeRewards),
 			("m_LobbyQueueName", "Lobby"), ("m_InstancerQueueName", "Instancer") },
 		["instancer"] = new (string, object)[] { ("m_LobbyQueueName", "Lobby"), ("m_InstancerQueueName", "Instancer") },
 	};
@@ -136,6 +138,16 @@ static class HostProgram
 		return controls;
 	}
 
+	// A forge node's looks (its state objects, cloned under it): locked, unlocked (a button that forges it), forging (a button
+	// that finishes it now with a forge ingot) and forged, each on a ForgeElementUI.
+	static readonly GameObject[] s_forgeStates = new[] { ("Locked", ""), ("Unlocked", "Forge"), ("Forging", "FinishNow"), ("Forged", "") }.Select(st =>
+	{
+		GameObject state = EngineDriver.Prefab("Forge " + st.Item1, typeof(ForgeElementUI), typeof(UIButton));
+		state.GetComponent<UIButton>().scriptWithMethodToInvoke = state.GetComponent<ForgeElementUI>();
+		state.GetComponent<UIButton>().methodToInvoke = st.Item2;
+		return state;
+	}).ToArray();
+
 	// Scenes are not written: a zone that loads gets the objects its scene would hold, by level-name prefix; their
 	// references (NetworkObject.m_GameMode) are wired as the first scene's are.
 	static readonly (string prefix, string name, string[] components)[] s_zones =
@@ -165,7 +177,15 @@ static class HostProgram
 		// A match zone's sides, one a team (s_zoneInspector): its bots' spawner and the team's spawn area; a patrol point between.
 		.. new[] { "Zone-MOBA", "Zone-Capture", "Zone-Survival", "Zone-Towers", "Zone-ARAM" }.SelectMany(p => new[] { (p, "AIPlayerSpawner0", new[] { "AIPlayerSpawner", "ZoneGrid", "UnityEngine.BoxCollider" }),
 			(p, "AIPlayerSpawner1", new[] { "AIPlayerSpawner", "ZoneGrid", "UnityEngine.BoxCollider" }), (p, "AIPatrol", new[] { "UnityEngine.Transform" }) }),
-		("Zone-", "NetworkObject", new[] { "uLinkNetworkView|uLink.NetworkView", "NetworkObject", "ChatManager", "ConcedeHandler" }),
+		// The forge screen, which ForgeManager.OnActivateForge loads for the weapon chosen: the lobby's forge, a node of each
+		// element and reward, the auto-forge and exit buttons and the client's lobby link, in the forge (s_zoneInspector). No game server.
+		("Zone-Forge", "ForgeDefinition", new[] { "ForgeDefinition" }),
+		("Zone-Forge", "ForgeManager", new[] { "ForgeManager" }),
+		("Zone-Forge", "AutoForge", new[] { "UIButton" }),
+		("Zone-Forge", "Quit", new[] { "UIButton" }),
+		.. s_forgeElements.Concat<ForgeDefinition.BaseDefinition>(s_forgeRewards).Select(e => ("Zone-Forge", e.Name, new[] { "ForgeElement" })),
+		("Zone-Forge", "NetworkLobby", new[] { "uLinkNetworkP2P|uLink.NetworkP2P", "NetworkLobbySettings", "NetworkLobby_Client" }),
+		("Zone-(?!Forge)", "NetworkObject", new[] { "uLinkNetworkView|uLink.NetworkView", "NetworkObject", "ChatManager", "ConcedeHandler" }),
 		("Zone-", "POIManager", new[] { "POIManager" }),
 		// The user's controls: InputHandlerManager gives the local player's ship an InputHandler, which reads the keys
 		// while the scene's camera (tagged MainCamera) is there.
@@ -176,7 +196,7 @@ static class HostProgram
 	];
 	// The inspector values of a zone's objects, by level-name prefix and object name.
 	static readonly (string prefix, string name, string field, object value)[] s_zoneInspector =
-	{
+	[
 		("Zone-Tutorial", "OfflineListener", "m_ForceOfflineMode", true),
 		// The tutorials' completion achievements (the menu checks Proven for the basic one and Advanced for advanced
 		// training); advanced training's bots spawn.
@@ -208,7 +228,17 @@ static class HostProgram
 		("Zone-", "AIPatrol", "position", new Vector3(0f, 100f, 0f)),
 		// An entry for each of gamedata's achievements, new with each load as a scene's are.
 		("Zone-", "AchievementList", "m_AchievementList", (Func<object>)Achievements),
-	};
+		// The forge screen: the lobby's forge, the auto-forge button (gamedata's auto-forge option), the exit, each node's
+		// entry, looks (ForgeElement's state objects) and prereqs' nodes, and its lobby link, which connects from the forge.
+		("Zone-Forge", "ForgeDefinition", "m_MinutesToUpgrade", 60f), ("Zone-Forge", "ForgeDefinition", "m_Elements", s_forgeElements),
+		("Zone-Forge", "ForgeDefinition", "m_Rewards", s_forgeRewards),
+		("Zone-Forge", "ForgeManager", "m_AutoForgeButton", "AutoForge"), ("Zone-Forge", "ForgeManager", "m_AutoForgeOptionID", 4344),
+		("Zone-Forge", "Quit", "scriptWithMethodToInvoke", "ForgeManager"), ("Zone-Forge", "Quit", "methodToInvoke", "OnQuit"),
+		.. s_forgeElements.Concat<ForgeDefinition.BaseDefinition>(s_forgeRewards).SelectMany(e => new[] { "m_LockedState", "m_UnlockedState", "m_ForgeingState", "m_ForgedState" }
+			.Select((f, i) => ("Zone-Forge", e.Name, f, (object)s_forgeStates[i])).Concat(new (string, string, string, object)[] { ("Zone-Forge", e.Name, "m_ElementName", e.Name),
+			("Zone-Forge", e.Name, "m_IsForgebale", true), ("Zone-Forge", e.Name, "m_RequiredElements", e.Prereqs), ("Zone-Forge", e.Name, "m_RequireAllElements", e.RequiresAllPrereqs) })),
+		("Zone-Forge", "NetworkLobby", "m_AutoConnect", true), ("Zone-Forge", "NetworkLobby", "m_currentState", "InForge"),
+	];
 	// gamedata's achievements: the match end's (MetricsManager.DoMatchEndAchievements grants them by ID), each match or
 	// at a count of matches (the option's AchievementAmount), and two won by kills.
 	static Achievement[] Achievements()
@@ -245,6 +275,8 @@ static class HostProgram
 		("MainMenuManager", new[] { "UIPanelManager", "MainMenuManager" }),
 		// Its Start puts the game back online (the tutorial's OfflineListener forced offline mode).
 		("OfflineManager", new[] { "OfflineManager" }),
+		// The menu's Forge buttons (ActivateForge) load the forge screen for their weapon through it; it loads no loadout itself.
+		("ForgeManager", new[] { "ForgeManager" }),
 	};
 
 	static int Main(string[] args)
@@ -394,7 +426,7 @@ static class HostProgram
 				}
 	}
 
-	// An enum by its member's name, scene objects' transforms by their names, an engine component's setting by its property.
+	// An enum by its member's name, scene objects' transforms and components by their objects' names, an engine component's setting by its property.
 	static void SetField(Component c, string field, object value)
 	{
 		if (field == "tag") { c.gameObject.tag = (string)value; return; }
@@ -402,6 +434,8 @@ static class HostProgram
 		FieldInfo f = c.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 		if (f != null && f.FieldType.IsEnum && value is string s) f.SetValue(c, Enum.Parse(f.FieldType, s));
 		else if (f != null && f.FieldType == typeof(Transform[]) && value is string[] names) f.SetValue(c, names.Select(n => GameObject.Find(n).transform).ToArray());
+		else if (f != null && f.FieldType == typeof(GameObject[]) && value is string[] objects) f.SetValue(c, objects.Select(GameObject.Find).ToArray());
+		else if (f != null && typeof(Component).IsAssignableFrom(f.FieldType) && value is string name) f.SetValue(c, GameObject.Find(name).GetComponent(f.FieldType));
 		else if (f != null) f.SetValue(c, value);
 		else if (c.GetType().Namespace == "UnityEngine") c.GetType().GetProperty(field)?.SetValue(c, value);
 	}

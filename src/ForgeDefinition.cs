@@ -645,8 +645,8 @@ public class ForgeDefinition : MonoBehaviour
 				}
 			}
 
-			// Only entries that were absent are reported as modified.
-			if(!forgeLoadout.Entries.ContainsKey(pair.Key))
+			// Entries that were absent or still forging are reported as modified.
+			if(!forgeLoadout.Entries.ContainsKey(pair.Key) || !string.IsNullOrEmpty(forgeLoadout.Entries[pair.Key]))
 			{
 				modifiedEntries.Add(pair.Key);
 			}

@@ -368,11 +368,13 @@ public class ClientJobsTests : IDisposable
 	}
 
 	[Fact]
-	public void AutoForgeRefundsTheElementsTheForgeTook()
+	public void AutoForgeRefundsTheElementsTheForgeTookAndReportsEveryEntryFinished()
 	{
-		// The forge's tree (two elements of 128), with one bought and spent on the Fireball's first entry.
+		// The forge's tree (two elements of 128, forged an hour each), with one bought and spent on the Fireball's first entry,
+		// which is still forging.
 		Purchase(128, EndGamesAPI.CurrencyType.IGC);
 		ForgeDefinition forge = new GameObject("Forge").AddComponent<ForgeDefinition>();
+		forge.m_MinutesToUpgrade = 60f;
 		forge.m_Elements = new[] { new ForgeDefinition.ElementDefinition { Name = "E1", OptionID = 128, Prereqs = new string[0] },
 			new ForgeDefinition.ElementDefinition { Name = "E2", OptionID = 128, Prereqs = new string[0] } };
 		long id = Account;
@@ -384,8 +386,9 @@ public class ClientJobsTests : IDisposable
 
 		// Without an auto-forge item it is unpaid: nothing refunded.
 		Dictionary<string, int> unlocks = null;
+		List<string> finished = null;
 		Messenger<long, int, Dictionary<string, int>, List<string>>.AddListener(forge.gameObject, "AutoForgeComplete",
-			(ref long a, ref int o, ref Dictionary<string, int> u, ref List<string> m) => unlocks = u);
+			(ref long a, ref int o, ref Dictionary<string, int> u, ref List<string> m) => { unlocks = u; finished = m; });
 		Assert.True(forge.FinishAllRemainingUpgrades(Account, weapon, true));
 		Assert.True(RunUntil(() => Logged("RequestAutoForgeLoadoutError")));
 		Assert.Equal(0, Owned(128).Count);
@@ -398,6 +401,8 @@ public class ClientJobsTests : IDisposable
 		Assert.Equal(1, Owned(128).Count);
 		Assert.Equal(1, unlocks["128"]);
 		Assert.Equal(0, Owned(4344).Count);
+		// The entries the lobby's ForgeDelta reports finished: the one still forging too.
+		Assert.Equal(new[] { "E1", "E2" }, finished);
 	}
 
 	static T Child<T>(GameObject parent, string name) where T : Component

@@ -327,6 +327,50 @@ public class HostClientTests : IDisposable
 		}
 	}
 
+	/// <summary>The lobby the forge screen's client reaches (the test's): checks each link's version as it connects, and keeps
+	/// the forge requests it gets and the link they came by.</summary>
+	public class ForgeTestLobby : ClientMatchTestLobby
+	{
+		[NonSerialized] public List<string> m_Forge = new List<string>();
+		protected override void OnEnable() { } // another program's: it answers none of the client's messages (IsConnectedToLobby)
+		void uLink_OnPeerConnected(uLink.NetworkPeer peer) { SendToPeer("VersionCheck", peer, m_Settings.m_LobbyVersion); }
+		void Got(string request, uLink.NetworkP2PMessageInfo info) { m_Forge.Add(request); m_Joined = info.sender; }
+		[RPC] void RequestForgeLoadout(int weapon, uLink.NetworkP2PMessageInfo info) { Got("RequestForgeLoadout " + weapon, info); }
+		[RPC] void RequestUpgradeForgeElement(int weapon, string entry, uLink.NetworkP2PMessageInfo info) { Got("RequestUpgradeForgeElement " + weapon + " " + entry, info); }
+		[RPC] void RequestFinishForgeElement(int weapon, string entry, uLink.NetworkP2PMessageInfo info) { Got("RequestFinishForgeElement " + weapon + " " + entry, info); }
+		[RPC] void CompleteAutoForge(long account, int weapon, uLink.NetworkP2PMessageInfo info) { Got("CompleteAutoForge " + weapon, info); }
+	}
+
+	static ForgeElement ForgeNode(string entry) { return UnityEngine.Object.FindObjectsOfType<ForgeElement>().Single(e => e.m_ElementName == entry); }
+
+	[Fact]
+	public void TheForgeButtonOpensItsWeaponsForgeWhoseButtonsForgeFinishAndAutoForgeAndWhoseExitReturnsToTheMenu()
+	{
+		Returning();
+		foreach (int item in new[] { 4342, 4344 }) m_Api.GetAccount(1001).Grant(item, 0, GameApi.Server.ProgressPurchased); // a forge ingot and an auto-forge, bought
+		int port = StartClient().OfType<NetworkLobbySettings>().Single().m_DefaultLobbyPort;
+		EndGamesAPI.m_GameInfo.PlatformSettings.MPServerIP = "127.0.0.1:" + port; // the lobby's address, as game info names it
+		ForgeTestLobby lobby = ULinkTestLobby.Open<ForgeTestLobby>(port);
+		MenuStarted();
+		// The Forge button of the Ice Lance's thumbnail; the forge screen's lobby link logs in and asks for its loadout.
+		bool show = true;
+		int weapon = 7;
+		Messenger<bool, int>.BroadcastToAllListeners("ActivateForge", ref show, ref weapon);
+		Assert.True(StepUntil(() => Application.loadedLevelName == "Zone-Forge" && lobby.m_Forge.Count == 1), "the forge did not open or asked for no loadout");
+		lobby.SendToPeer("ForgeLoadout", lobby.m_Joined, 7, "");
+		// The first element's node: forged, then (once forging) finished now; then auto-forge and the exit.
+		Assert.True(StepUntil(() => ForgeNode("E1").ElementState == ForgeElement.State.UNLOCKED), "the node did not unlock");
+		Press(ForgeNode("E1").GetComponentInChildren<UIButton>());
+		Assert.True(StepUntil(() => lobby.m_Forge.Count == 2), "the element was not forged");
+		lobby.SendToPeer("ForgeDelta", lobby.m_Joined, 7, new[] { "E1:1/" + TimeSpan.FromHours(1).Ticks });
+		Assert.True(StepUntil(() => ForgeNode("E1").ElementState == ForgeElement.State.FORGING), "the node is not forging");
+		Press(ForgeNode("E1").GetComponentInChildren<UIButton>());
+		Press(GameObject.Find("AutoForge").GetComponent<UIButton>());
+		Press(GameObject.Find("Quit").GetComponent<UIButton>());
+		Assert.True(StepUntil(() => Application.loadedLevelName == "UI - Main Menu" && UnityEngine.Object.FindObjectOfType<MainMenuManager>() != null), "the exit did not return to the menu");
+		Assert.Equal(new[] { "RequestForgeLoadout 7", "RequestUpgradeForgeElement 7 E1", "RequestFinishForgeElement 7 E1", "CompleteAutoForge 7" }, lobby.m_Forge);
+	}
+
 	[Fact]
 	public void TheTutorialsStepsRunInOrderAndItsLastCompletesIt()
 	{
