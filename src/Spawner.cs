@@ -136,8 +136,8 @@ public abstract class Spawner : MonoBehaviour
 
 	/// <summary>
 	/// On a server a prefab with a network view is made on every peer; anything else is made
-	/// here only (through the pool). The new object gets this spawner's team and learns who
-	/// spawned it.
+	/// here only, a fresh instance (a pooled one would keep what its last user added or
+	/// removed). The new object gets this spawner's team and learns who spawned it.
 	/// </summary>
 	public GameObject SpawnPrefab(Spawnable prefab, Vector3 position, Quaternion rotation)
 	{
@@ -153,7 +153,7 @@ public abstract class Spawner : MonoBehaviour
 		}
 		else
 		{
-			spawnable = GameObjectPoolManager.Instantiate(prefab.gameObject, position, rotation).GetComponent<Spawnable>();
+			spawnable = Object.Instantiate(prefab, position, rotation) as Spawnable;
 		}
 		if (null == spawnable)
 		{

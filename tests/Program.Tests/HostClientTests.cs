@@ -205,6 +205,27 @@ public class HostClientTests : IDisposable
 	}
 
 	[Fact]
+	public void AfterEachDeathTheUsersKeysFlyItsNewShipAndEveryShipHoldsOneBotAtMost()
+	{
+		GameObject ship = SinglePlayerMatch();
+		int shipType = Node(ship).Metrics.ShipType;
+		float empty = -100000f;
+		EnergyPool.Type health = EnergyPool.Type.HEALTH;
+		for (int death = 0; death < 2; death++)
+		{
+			// A bot flying the user's ship type is shot down first, then the user.
+			GameObject bot = UnityEngine.Object.FindObjectsOfType<AIControl>().Select(b => b.gameObject).First(b => b != ship && Node(b)?.Metrics.ShipType == shipType && b.GetComponent<EnergyPool>().m_Current > 0f);
+			Messenger<EnergyPool.Type, float>.Broadcast(bot, "AddEnergy", ref health, ref empty);
+			StepUntil(() => false, 0.1);
+			GameObject old = ship;
+			Messenger<EnergyPool.Type, float>.Broadcast(old, "AddEnergy", ref health, ref empty);
+			Assert.True(StepUntil(() => (ship = UnityEngine.Object.FindObjectOfType<InputHandler>()?.m_GameObjectToControl) != null && ship != old, 30), "the user's keys have no ship after a death");
+			Assert.True(Node(ship).m_IsMe && ship.GetComponent<Player>(), "the user's keys fly another's ship");
+		}
+		Assert.All(UnityEngine.Object.FindObjectsOfType<Spawnable>(), s => Assert.True(s.GetComponents<AIControl>().Length <= 1, s.name + " holds more than one AIControl"));
+	}
+
+	[Fact]
 	public void AGameCurrencyPurchaseAndTheFriendsLoadComplete()
 	{
 		StartClient();
