@@ -2489,9 +2489,23 @@ public class NetworkLobby_Client : NetworkLobbyPeer
 	}
 
 	// The skins of the local player (-1 when not in a room or not chosen), like the types above.
-	void OnGetLobbyShipSkin( ref int skinType ) { PlayerInfo player; skinType = m_PlayerInfoList.TryGetValue( m_OurID, out player ) ? player.SelectedShipSkin : -1; }
-	void OnGetLobbyWeaponSkin( ref int skinType ) { PlayerInfo player; skinType = m_PlayerInfoList.TryGetValue( m_OurID, out player ) ? player.SelectedWeaponSkin : -1; }
-	void OnGetLobbyAvatarSkin( ref int skinType ) { PlayerInfo player; skinType = m_PlayerInfoList.TryGetValue( m_OurID, out player ) ? player.SelectedAvatarSkin : -1; }
+	void OnGetLobbyShipSkin( ref int skinType )
+	{
+		PlayerInfo player;
+		skinType = m_PlayerInfoList.TryGetValue( m_OurID, out player ) ? player.SelectedShipSkin : -1;
+	}
+
+	void OnGetLobbyWeaponSkin( ref int skinType )
+	{
+		PlayerInfo player;
+		skinType = m_PlayerInfoList.TryGetValue( m_OurID, out player ) ? player.SelectedWeaponSkin : -1;
+	}
+
+	void OnGetLobbyAvatarSkin( ref int skinType )
+	{
+		PlayerInfo player;
+		skinType = m_PlayerInfoList.TryGetValue( m_OurID, out player ) ? player.SelectedAvatarSkin : -1;
+	}
 
 	void OnGetLobbyAvatarType( ref int avatarType )
 	{

@@ -2016,7 +2016,11 @@ public class NetworkObject : uLink.MonoBehaviour
         // Check if we have all the clients ready to go - as long as the World Timer says we can, because it takes some time to spool up the world.
         // If we don't have all the clients, then we'll just queue, and wait for the existing ones to finish connecting
         // A player who comes before the world's spool-up pause is due pauses it now, so the match waits for all its players.
-        if (IsInvoking("PauseGameWorld")) { CancelInvoke("PauseGameWorld"); PauseGameWorld(); }
+        if (IsInvoking("PauseGameWorld"))
+        {
+            CancelInvoke("PauseGameWorld");
+            PauseGameWorld();
+        }
         if (Time.timeScale > 0.0f)
         {
             FinishPlayerToServer(container, viewID);
@@ -3880,16 +3884,19 @@ public class NetworkObject : uLink.MonoBehaviour
                 playerNode?.UpdateForgeLoadout(Params.ForgeLoadout);
 
                 QuavaVoAPIModels.UserDiscipline disciplineMuted;
-                if (EndGamesAPIUtilities.GetUserDisciplined(uid, QuavaVoAPIModels.UserDiscipline.Action.MUTED, out disciplineMuted))
+                if (null != playerNode && EndGamesAPIUtilities.GetUserDisciplined(uid, QuavaVoAPIModels.UserDiscipline.Action.MUTED, out disciplineMuted))
                 {
-                    playerNode?.m_MutedUntil = new DateTime?(disciplineMuted.DisciplineEndDate);
+                    playerNode.m_MutedUntil = new DateTime?(disciplineMuted.DisciplineEndDate);
                 }
 
                 // Get the "Honor" count for specific honors on entering a match - other honors locked for the match because they are tracked after the match
-                playerNode?.Metrics.HonorFriendly = EndGamesAPIUtilities.GetOptionCount(uid, 258);
-                playerNode?.Metrics.HonorHelpful =  EndGamesAPIUtilities.GetOptionCount(uid, 260);
-                playerNode?.Metrics.HonorOpponent = EndGamesAPIUtilities.GetOptionCount(uid, 261);
-                playerNode?.Metrics.HonorTeamwork = EndGamesAPIUtilities.GetOptionCount(uid, 259);
+                if (null != playerNode)
+                {
+                    playerNode.Metrics.HonorFriendly = EndGamesAPIUtilities.GetOptionCount(uid, 258);
+                    playerNode.Metrics.HonorHelpful =  EndGamesAPIUtilities.GetOptionCount(uid, 260);
+                    playerNode.Metrics.HonorOpponent = EndGamesAPIUtilities.GetOptionCount(uid, 261);
+                    playerNode.Metrics.HonorTeamwork = EndGamesAPIUtilities.GetOptionCount(uid, 259);
+                }
 
                 AddPlayerToServer(playerNode, Params, PlayerOptions, false);
             }
@@ -3977,7 +3984,11 @@ public class NetworkObject : uLink.MonoBehaviour
     private void SetUpClientPOIManager(uLink.NetworkPlayer ClientNetworkPlayer)
     {
         // A player let in before the server's own setup is due gets it set up now.
-        if (IsInvoking("SetUpServerPOIManager")) { CancelInvoke("SetUpServerPOIManager"); SetUpServerPOIManager(); }
+        if (IsInvoking("SetUpServerPOIManager"))
+        {
+            CancelInvoke("SetUpServerPOIManager");
+            SetUpServerPOIManager();
+        }
         NetworkManager.RPC(networkView, "RPCSetUpClientPOIManager", ClientNetworkPlayer, POIManager.GetPOIManagerGameObject().GetComponent<uLink.NetworkView>().viewID);
     }
 
