@@ -1,7 +1,5 @@
 // The client's EndGamesAPI against the GameApi web API stand-in, started here on a free port.
 using System;
-using System.IO;
-using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 using static QuavaVoAPIModels;
@@ -76,55 +74,6 @@ public class GameApiTests : IDisposable
 		// 5 left is short of the 25 it costs.
 		Assert.Equal(EndGamesAPI.PurchaseResponse.FAILED, Purchase(4342, EndGamesAPI.CurrencyType.PC));
 		Assert.Equal(5, m_Server.GetAccount(AccountID).PcBalance);
-	}
-
-	[Fact]
-	public void AStageIsPlayedWhereTheAccountMayAndEachChestOpensOnce()
-	{
-		// A data copy with a second stage that costs premium currency and needs a mission done first.
-		JObject data = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "gamedata.json")));
-		((JArray)data["Options"]).Add(JObject.Parse("{ 'OptionID': 82, 'Type': 'stage', 'ParentOptionID': 80, 'PcCost': 50, 'Extra': 'act=1|stage=2|prereq=4539|xp=70|chest=127' }"));
-		string file = Path.GetTempFileName();
-		File.WriteAllText(file, data.ToString());
-		m_Server.Dispose();
-		m_Server = new GameApi.Server("http://127.0.0.1:" + FreePort() + "/game_api/", file);
-		m_Server.Start();
-		File.Delete(file);
-		StartClient();
-		Assert.True(RunUntil(() => UserLoaded() && m_OptionsLoaded), "account not loaded");
-		StageCompleteResponse done = null;
-		StageChestResponse chest = null;
-		Messenger<StageCompleteResponse>.AddListener(m_Api.gameObject, "StageCompleteResponse", (ref StageCompleteResponse r) => done = r);
-		Messenger<StageChestResponse>.AddListener(m_Api.gameObject, "StageChestResponse", (ref StageChestResponse r) => chest = r);
-		GlobalSettings.sAdventureAct = 1;
-		GlobalSettings.sAdventureStage = 2;
-		try
-		{
-			// Neither bought nor its mission done: refused, nothing paid or unlocked.
-			TutorialPopup.SendAdventureComplete();
-			Assert.True(RunUntil(() => done != null));
-			Assert.False(done.success);
-			Assert.False(m_Server.GetAccount(AccountID).Find(82, 80)?.Unlocked ?? false);
-
-			// Bought, and the mission done: the stage's XP; its chest opens once.
-			m_Server.GetAccount(AccountID).Grant(82, 80, GameApi.Server.ProgressPurchased);
-			m_Server.GetAccount(AccountID).Grant(4539, 0, GameApi.Server.ProgressCompleted);
-			done = null;
-			TutorialPopup.SendAdventureComplete();
-			Assert.True(RunUntil(() => done != null));
-			Assert.Equal(70, done.XpReward);
-			Assert.Equal(70, m_Server.GetAccount(AccountID).XP);
-			new GameObject("Chest").AddComponent<BoostCollectable>();
-			Assert.True(RunUntil(() => chest != null));
-			Assert.Equal(new[] { 127 }, chest.RewardOptionIDs);
-			Assert.Equal(1, m_Server.GetAccount(AccountID).Find(127, 0).Count);
-			chest = null;
-			new GameObject("Chest").AddComponent<BoostCollectable>();
-			Assert.True(RunUntil(() => chest != null));
-			Assert.True(chest.AlreadyOpened);
-			Assert.Equal(1, m_Server.GetAccount(AccountID).Find(127, 0).Count);
-		}
-		finally { GlobalSettings.sAdventureAct = GlobalSettings.sAdventureStage = 0; }
 	}
 
 	[Fact]

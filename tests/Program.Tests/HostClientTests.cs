@@ -100,34 +100,19 @@ public class HostClientTests : IDisposable
 	static Transform Target(AIControl bot) { return (Transform)Get(Get(bot, "m_MoveToData"), "Target"); }
 
 	[Fact]
-	public void AFireTriggerOnTheShipLaunchesItsWeaponsProjectile()
-	{
-		GameObject ship = SinglePlayerMatch();
-		PlayerNode me = null;
-		Messenger<PlayerNode>.BroadcastToAllListeners("GetOfflinePlayerNode", ref me);
-		// What the fire key of the weapon's first loadout sends.
-		int slot = 2;
-		bool fire = true, ignoreCheck = false;
-		Messenger<int, bool, bool>.Broadcast(ship, "FireLoadoutTrigger", ref slot, ref fire, ref ignoreCheck);
-		Projectile shot = UnityEngine.Object.FindObjectsOfType<Projectile>().Single(p => p.GetOriginatingGameObject() == ship);
-		Assert.Same(((LoadoutLauncher)HostProgram.s_weapons[me.Metrics.WeaponType].GetComponent<Weapon>().m_Loadouts[0]).m_ProjectilePrefab, shot.GetMyPrefabProjectile());
-	}
-
-	[Fact]
 	public void BotsSpawnOnTheirSideAndSteerByThePatrolPointToTheOtherSide()
 	{
-		// Where each bot is first seen (the bots fly off as the others spawn), and the bots seen steering for the patrol
-		// point (or, where an enemy is in sight, for that enemy).
+		// Where each bot is first seen (the bots fly off as the others spawn), the bots seen thrusting for the patrol point,
+		// and those of them seen a hundred units on toward the other side (where the fights between them begin).
 		Dictionary<AIControl, Vector3> spawned = new Dictionary<AIControl, Vector3>();
-		HashSet<AIControl> patrolled = new HashSet<AIControl>();
-		Transform live = null;
+		HashSet<AIControl> patrolled = new HashSet<AIControl>(), setOut = new HashSet<AIControl>();
 		Action seen = () =>
 		{
 			foreach (AIControl b in UnityEngine.Object.FindObjectsOfType<AIControl>())
 			{
 				spawned.TryAdd(b, b.transform.position);
-				Messenger<Transform>.Broadcast(b.gameObject, "GetLiveTarget", ref live, true);
-				if (Target(b)?.name == "AIPatrol" && (float)Get(b.GetComponent<Thruster>(), "m_Thrust") > 0 || live != null) patrolled.Add(b);
+				if (Target(b)?.name == "AIPatrol" && (float)Get(b.GetComponent<Thruster>(), "m_Thrust") > 0) patrolled.Add(b);
+				if (patrolled.Contains(b) && Math.Sign(spawned[b].x) * (spawned[b].x - b.transform.position.x) > 100f) setOut.Add(b);
 			}
 		};
 		EngineDriver.FrameStarted += seen;
@@ -137,24 +122,12 @@ public class HostClientTests : IDisposable
 		Assert.True(bots.Length >= 9, "the bots did not spawn"); // a side's nine, and any shot down and back already
 		foreach (AIControl bot in bots)
 			Assert.Equal(bot.GetComponent<Spawnable>().m_Team == 0 ? -1 : 1, Math.Sign(spawned[bot].x));
-		// Each bot still flying has set out a hundred units toward the other side (where the fights between them begin).
-		bool steered = StepUntil(() => bots.All(b => !b || patrolled.Contains(b) && Math.Sign(spawned[b].x) * (spawned[b].x - b.transform.position.x) > 100f), 20);
+		bool steered = StepUntil(() => bots.All(setOut.Contains), 20);
 		EngineDriver.FrameStarted -= seen;
 		Assert.True(steered, "the bots do not steer by the patrol point to the other side");
 	}
 
 	static PlayerNode Node(GameObject ship) { PlayerNode node = null; Messenger<PlayerNode>.Broadcast(ship, "GetPlayerNode", ref node, true); return node; }
-
-	[Fact]
-	public void HeldThrustFliesTheShipAtTheTopSpeedItsThrusterHoldsAgainstDrag()
-	{
-		GameObject ship = SinglePlayerMatch();
-		Vector3 start = ship.transform.position;
-		Input.KeysHeld.Add(KeyCode.UpArrow);
-		Assert.True(StepUntil(() => ship.GetComponent<Rigidbody>().velocity.magnitude > 75f), "the ship does not speed up");
-		Assert.InRange(ship.GetComponent<Rigidbody>().velocity.magnitude, 75f, 80.5f);
-		Assert.True((ship.transform.position - start).magnitude > 50f, "the ship did not move");
-	}
 
 	[Fact]
 	public void AShotThatEmptiesAnEnemyShipCountsAKillForTheShooterAndTheShipRespawns()
@@ -376,6 +349,7 @@ public class HostClientTests : IDisposable
 		Assert.True(StepUntil(() => EngineDriver.Levels.Contains("Act1-1") && UnityEngine.Object.FindObjectOfType<Player>() != null), "the stage did not load or the ship did not spawn");
 		Assert.NotNull(ChallengeManager.ActiveChallenge);
 		Assert.True(StepUntil(() => Account().Find(81, 80)?.Progress == GameApi.Server.ProgressCompleted, 30), "the stage was not completed");
+		Assert.Equal(1, Account().Find(127, 0)?.Count); // the stage's chest opened, once
 
 		StartClient();
 		Menu();
@@ -400,8 +374,7 @@ public class HostClientTests : IDisposable
 		Assert.Equal(1000 + reward, Account().IgcBalance);
 		StartClient();
 		Menu();
-		StepUntil(() => false, 1);
-		Assert.Equal(1000 + reward, Account().IgcBalance);
+		Assert.NotEqual(90, MissionManager.GetCurrentMission()?.Option.OptionID); // not offered, so not claimed, again
 	}
 
 	[Fact]

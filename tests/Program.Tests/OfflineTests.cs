@@ -115,7 +115,7 @@ public class OfflineTests : IDisposable
 		float elapsed = 60;
 		Messenger<int, float>.BroadcastToAllListeners(MsgKeys.SendMatchRewardResponse, ref response, ref elapsed);
 		Assert.True(StepUntil(() => m_Api.GetAccount(7).MatchToken == null), "no SINGLE_PLAYER_FINISH");
-		// The reward screen's XP for one minute: 5, and 25 more for a win.
-		Assert.Contains(m_Api.GetAccount(7).XP - xp, new[] { 5, 30 });
+		// The time ran out with no team the winner: the reward screen's XP for one minute, 5, and not a win's 25 more.
+		Assert.Equal(5, m_Api.GetAccount(7).XP - xp);
 	}
 }
