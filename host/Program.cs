@@ -90,7 +90,8 @@ static class HostProgram
 			("m_GameInfoLoading", "PRELOAD"), ("m_OptionsLoading", "PRELOAD"), ("m_UserLoading", "PRELOAD"),
 			("m_UseZoneOverride", true), ("m_StartZoneOverride", "UI - Main Menu"), ("m_DailyRewardOptionID", 190),
 			("m_TestUserToken", "test-token"), ("m_SaveUserOptionsRemotely", true), ("m_ScenesToPreload", new[] { "UI - Main Menu" }),
-			("m_ChallengeList", Challenges()), ("m_ShipPrefabs", s_ships), ("m_WeaponPrefabs", s_weapons), ("m_AvatarPrefabs", s_avatars), ("m_Definitions", s_bots) },
+			("m_ChallengeList", Challenges()), ("m_ShipPrefabs", s_ships), ("m_WeaponPrefabs", s_weapons), ("m_AvatarPrefabs", s_avatars), ("m_Definitions", s_bots),
+			("m_UIPanels", (Func<object>)MenuPanels) },
 		// The server gives the web API its settings itself (SetApiHost, as the anonymous account), so EndGamesAPI waits.
 		// It saves its players' options to their accounts (the achievements a match earns; DoUpdate's server branch).
 		["server"] = new (string, object)[] { ("m_Agent", "Server"), ("m_WaitForExternalSettings", true), ("m_AutoConnect", true),
@@ -115,6 +116,25 @@ static class HostProgram
 	{
 		return new[] { ("finish", typeof(ChallengeBase)), ("time", typeof(ChallengeTime)), ("require", typeof(ChallengeRequire)) }
 			.Select(c => new ChallengeManager.ChallengeEntry { label = c.Item1, challenge = (ChallengeBase)EngineDriver.Prefab("Challenge-" + c.Item1, c.Item2).GetComponent(c.Item2) }).ToArray();
+	}
+
+	// The menu's popups that its PopupDirector asks for (MainMenuManager.m_UIPanels, by Menu: a blank panel prefab each, its
+	// entry new with each load as a scene's are): the tutorials' completion panels and the level-up panel, whose
+	// DisplayLevelPrefab brings it in with a blank info object for each of gamedata's levels (1-6, by level).
+	static readonly (MainMenuManager.Menu menu, UIPanel panel)[] s_menuPanels = { (MainMenuManager.Menu.BasicTutorialComplete, Panel("BasicTutorialComplete")),
+		(MainMenuManager.Menu.AdvTutorialComplete, Panel("AdvTutorialComplete")), (MainMenuManager.Menu.LevelUp, Panel("LevelUp", typeof(DisplayLevelPrefab))) };
+	static UIPanel Panel(string name, params Type[] components)
+	{
+		GameObject panel = EngineDriver.Prefab(name, components.Prepend(typeof(UIPanel)).ToArray());
+		if (panel.GetComponent<DisplayLevelPrefab>() is DisplayLevelPrefab levels)
+			levels.LevelInfoPrefabList = Enumerable.Range(0, 7).Select(i => { GameObject info = EngineDriver.Prefab(name + " Level " + i); info.transform.parent = panel.transform; return info; }).ToArray();
+		return panel.GetComponent<UIPanel>();
+	}
+	static MainMenuManager.PanelEntry[] MenuPanels()
+	{
+		MainMenuManager.PanelEntry[] entries = new MainMenuManager.PanelEntry[Enum.GetValues(typeof(MainMenuManager.Menu)).Length];
+		foreach (var (menu, panel) in s_menuPanels) entries[(int)menu] = new MainMenuManager.PanelEntry { prefabPanel = panel };
+		return entries;
 	}
 
 	// A ship's visibility trigger (GameMode.m_VisibilityTrigger): a trigger sphere of the bots' detect range that lists the
@@ -167,6 +187,9 @@ static class HostProgram
 			(p, "AIPlayerSpawner1", new[] { "AIPlayerSpawner", "ZoneGrid", "UnityEngine.BoxCollider" }), (p, "AIPatrol", new[] { "UnityEngine.Transform" }) }),
 		("Zone-", "NetworkObject", new[] { "uLinkNetworkView|uLink.NetworkView", "NetworkObject", "ChatManager", "ConcedeHandler" }),
 		("Zone-", "POIManager", new[] { "POIManager" }),
+		// It answers the player mode (multiplayer online where its game mode takes more than one player), the game mode and
+		// the killing-spree threshold from the zone's game mode.
+		("Zone-", "Arbiter", new[] { "Arbiter" }),
 		// The user's controls: InputHandlerManager gives the local player's ship an InputHandler, which reads the keys
 		// while the scene's camera (tagged MainCamera) is there.
 		("Zone-", "InputHandlerManager", new[] { "InputHandlerManager" }),
@@ -195,6 +218,8 @@ static class HostProgram
 		("Act\\d+-\\d+$", "StageEnd", "m_GenericActivationEvent", "TutorialPrevPopupDismissed"),
 		// The networked prefabs a client maps spawned objects back to (NetworkHints).
 		("Zone-", "NetworkObject", "m_PrefabList", s_ships), ("Zone-", "GameMode", "m_VisibilityTrigger", VisibilityTrigger()),
+		// A match takes the lobby's match size (lobbyconfig.txt's MaxClientsForMatch).
+		("Zone-", "GameMode", "m_MaximumPlayers", 8),
 		("Zone-", "InputHandlerManager", "m_InputHandlerPrefabToAttach", Controls()), ("Zone-", "Main Camera", "tag", "MainCamera"),
 		// A bots' spawner looks for bots due every second and has a slot for each of a side's five bots (blank entries:
 		// each bot gets a plain AIControl). Its bots fly by the patrol point to the other side; the sides lie apart, each
@@ -245,6 +270,8 @@ static class HostProgram
 		("MainMenuManager", new[] { "UIPanelManager", "MainMenuManager" }),
 		// Its Start puts the game back online (the tutorial's OfflineListener forced offline mode).
 		("OfflineManager", new[] { "OfflineManager" }),
+		// It picks the popup a return to the menu shows (MainMenuManager's OnReturnToMainMenu).
+		("PopupDirector", new[] { "PopupDirector" }),
 	};
 
 	static int Main(string[] args)

@@ -312,6 +312,26 @@ public class HostClientTests : IDisposable
 	}
 
 	[Fact]
+	public void AtAnOnlineMatchsEndTheClientShowsOnlyTheServersScoreboard()
+	{
+		using (ClientMatchTests.WireServer server = new ClientMatchTests.WireServer())
+		{
+			Match(server);
+			List<string> shown = new List<string>();
+			GameObject scoreboard = new GameObject("Scoreboard");
+			Messenger<int, string, string>.AddListener(scoreboard, MsgKeys.DisplayVictoryOrDefeat, (ref int team, ref string stats, ref string data) => shown.Add(stats));
+			Messenger.AddListener(scoreboard, "StoreOfflineStats", () => shown.Add("offline end"));
+			// The match's time runs out on the client as on the server, which then ends the match with its scoreboard.
+			NetworkObject zone = UnityEngine.Object.FindObjectOfType<NetworkObject>();
+			server.RPC(zone.networkView.viewID, "RPCSetGameTime", 0f);
+			Assert.True(StepUntil(() => zone.m_GameMode.m_GameOver), "the client's match time did not run out");
+			server.RPC(zone.networkView.viewID, "RPCMatchOver", "[\"server\"]", "", 1, 42L, true);
+			Assert.True(StepUntil(() => shown.Count > 0 && Time.timeSinceLevelLoad > 3), "no scoreboard");
+			Assert.Equal(new[] { "[\"server\"]" }, shown);
+		}
+	}
+
+	[Fact]
 	public void HeldThrustAndFireKeysReachTheShip()
 	{
 		using (ClientMatchTests.WireServer server = new ClientMatchTests.WireServer())
@@ -327,8 +347,16 @@ public class HostClientTests : IDisposable
 		}
 	}
 
+	/// <summary>The player leaves the match's end for the menu (the scoreboard's Continue): does the menu show that popup?</summary>
+	static bool BackInTheMenuShows(MainMenuManager.Menu popup)
+	{
+		UserPressedExit.LoadScene("Zone-Startup");
+		MainMenuManager menu = null;
+		return StepUntil(() => (menu = UnityEngine.Object.FindObjectOfType<MainMenuManager>()) && menu.m_OpenedPopups.Contains(menu.SpecificPanel(popup, false)));
+	}
+
 	[Fact]
-	public void TheTutorialsStepsRunInOrderAndItsLastCompletesIt()
+	public void TheTutorialsStepsRunInOrderAndItsLastCompletesItAndTheMenuShowsItsCompletion()
 	{
 		StartClient();
 		List<string> steps = new List<string>();
@@ -338,10 +366,11 @@ public class HostClientTests : IDisposable
 		Assert.True(StepUntil(() => Account().Find(172, 0) != null, 40), "the tutorial was not completed");
 		Assert.Equal(new[] { "Step0", "Step1", "Step2" }, steps);
 		Assert.True(StepUntil(() => Account().Find((int)Constants.Achievements.Proven, 0)?.Progress == GameApi.Server.ProgressCompleted), "its achievement was not kept");
+		Assert.True(BackInTheMenuShows(MainMenuManager.Menu.BasicTutorialComplete), "no tutorial-complete panel");
 	}
 
 	[Fact]
-	public void AdvancedTrainingCompletesAtItsMatchsEnd()
+	public void AdvancedTrainingCompletesAtItsMatchsEndAndTheMenuShowsItsCompletion()
 	{
 		m_Api.GetAccount(1001).Grant(94, 0, GameApi.Server.ProgressCompleted); // basic training passed, the tutorial not marked
 		StartClient();
@@ -350,6 +379,7 @@ public class HostClientTests : IDisposable
 		Messenger<bool>.BroadcastToAllListeners(MsgKeys.SetReadyForMatch, ref ready);
 		Assert.True(StepUntil(() => Application.loadedLevelName == "Zone-MOBA"), "advanced training did not load");
 		Assert.True(StepUntil(() => Account().Find((int)Constants.Achievements.Advanced, 0)?.Progress == GameApi.Server.ProgressCompleted, 60, 0.5f), "advanced training did not complete");
+		Assert.True(BackInTheMenuShows(MainMenuManager.Menu.AdvTutorialComplete), "no advanced-training-complete panel");
 	}
 
 	/// <summary>The adventure map's button for the first stage's first challenge (act 1, stage 1, difficulty 0); its star.</summary>
