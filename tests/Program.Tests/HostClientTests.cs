@@ -326,7 +326,7 @@ public class HostClientTests : IDisposable
 			server.RPC(zone.networkView.viewID, "RPCSetGameTime", 0f);
 			Assert.True(StepUntil(() => zone.m_GameMode.m_GameOver), "the client's match time did not run out");
 			server.RPC(zone.networkView.viewID, "RPCMatchOver", "[\"server\"]", "", 1, 42L, true);
-			Assert.True(StepUntil(() => shown.Count > 0 && Time.timeSinceLevelLoad > 3), "no scoreboard");
+			Assert.True(StepUntil(() => shown.Contains("[\"server\"]")), "no scoreboard");
 			Assert.Equal(new[] { "[\"server\"]" }, shown);
 		}
 	}
