@@ -165,6 +165,10 @@ static class HostProgram
 		// A match zone's sides, one a team (s_zoneInspector): its bots' spawner and the team's spawn area; a patrol point between.
 		.. new[] { "Zone-MOBA", "Zone-Capture", "Zone-Survival", "Zone-Towers", "Zone-ARAM" }.SelectMany(p => new[] { (p, "AIPlayerSpawner0", new[] { "AIPlayerSpawner", "ZoneGrid", "UnityEngine.BoxCollider" }),
 			(p, "AIPlayerSpawner1", new[] { "AIPlayerSpawner", "ZoneGrid", "UnityEngine.BoxCollider" }), (p, "AIPatrol", new[] { "UnityEngine.Transform" }) }),
+		// Each side's core in the modes won by destroying the other side's (s_zoneInspector): its team, its health, a collider
+		// that projectiles hit (its KillTag names it a base) and its KillGameOver, whose destruction ends the match.
+		.. new[] { "Core0", "Core1" }.Select(c => ("Zone-(MOBA|Capture|Towers|ARAM)", c,
+			new[] { "uLinkNetworkView|uLink.NetworkView", "Spawnable", "EnergyPool", "UnityEngine.SphereCollider", "KillTag", "KillGameOver" })),
 		("Zone-", "NetworkObject", new[] { "uLinkNetworkView|uLink.NetworkView", "NetworkObject", "ChatManager", "ConcedeHandler" }),
 		("Zone-", "POIManager", new[] { "POIManager" }),
 		// The user's controls: InputHandlerManager gives the local player's ship an InputHandler, which reads the keys
@@ -206,6 +210,13 @@ static class HostProgram
 		("Zone-", "AIPlayerSpawner0", "m_Patrols", new[] { "AIPatrol" }), ("Zone-", "AIPlayerSpawner0", "m_PatrolDistance", 30f),
 		("Zone-", "AIPlayerSpawner1", "m_Patrols", new[] { "AIPatrol" }), ("Zone-", "AIPlayerSpawner1", "m_PatrolDistance", 30f),
 		("Zone-", "AIPatrol", "position", new Vector3(0f, 100f, 0f)),
+		// A side's core stands behind its spawn area, its KillGameOver naming the other side the winner; where there are
+		// cores, a side's bots fly for the other side's.
+		("Zone-", "Core0", "m_Team", 0), ("Zone-", "Core0", "m_WinningTeam", 1), ("Zone-", "Core0", "position", new Vector3(-400f, 0f, 0f)),
+		("Zone-", "Core1", "m_Team", 1), ("Zone-", "Core1", "m_WinningTeam", 0), ("Zone-", "Core1", "position", new Vector3(400f, 0f, 0f)),
+		("Zone-", "Core0", "m_Max", 20000f), ("Zone-", "Core0", "m_Current", 20000f), ("Zone-", "Core0", "radius", 20f), ("Zone-", "Core0", "m_KillTagType", "DotaBase"),
+		("Zone-", "Core1", "m_Max", 20000f), ("Zone-", "Core1", "m_Current", 20000f), ("Zone-", "Core1", "radius", 20f), ("Zone-", "Core1", "m_KillTagType", "DotaBase"),
+		("Zone-(MOBA|Capture|Towers|ARAM)", "AIPlayerSpawner0", "m_Targets", new[] { "Core1" }), ("Zone-(MOBA|Capture|Towers|ARAM)", "AIPlayerSpawner1", "m_Targets", new[] { "Core0" }),
 		// An entry for each of gamedata's achievements, new with each load as a scene's are.
 		("Zone-", "AchievementList", "m_AchievementList", (Func<object>)Achievements),
 	};

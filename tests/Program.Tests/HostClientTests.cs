@@ -90,9 +90,9 @@ public class HostClientTests : IDisposable
 		MenuStarted().JoinGameBox_SinglePlayer();
 		bool ready = true;
 		Messenger<bool>.BroadcastToAllListeners(MsgKeys.SetReadyForMatch, ref ready);
-		// The ships seen (a bot may be shot down before the last one spawns).
+		// The ships seen (a bot may be shot down before the last one spawns), not the zone's cores.
 		HashSet<Spawnable> ships = new HashSet<Spawnable>();
-		Assert.True(StepUntil(() => { ships.UnionWith(UnityEngine.Object.FindObjectsOfType<Spawnable>()); return ships.Count >= 10 && UnityEngine.Object.FindObjectOfType<InputHandler>(); }, 20), "the ships did not spawn");
+		Assert.True(StepUntil(() => { ships.UnionWith(UnityEngine.Object.FindObjectsOfType<Spawnable>().Where(s => s.m_CanBePlayer)); return ships.Count >= 10 && UnityEngine.Object.FindObjectOfType<InputHandler>(); }, 20), "the ships did not spawn");
 		Assert.Equal("Zone-MOBA", Application.loadedLevelName);
 		return UnityEngine.Object.FindObjectOfType<InputHandler>().m_GameObjectToControl; // the user's controls steer the local player's ship
 	}
@@ -166,7 +166,7 @@ public class HostClientTests : IDisposable
 		bool pause = true;
 		Messenger<bool>.BroadcastToAllListeners("PauseAI", ref pause);
 		ship.transform.position = new Vector3(0f, 3000f, 0f); // away from the fight, where no other ship or shot is
-		GameObject enemy = UnityEngine.Object.FindObjectsOfType<Spawnable>().First(s => s.m_Team != me.Metrics.Team && s.GetComponent<EnergyPool>().m_Current > 0f).gameObject;
+		GameObject enemy = UnityEngine.Object.FindObjectsOfType<Spawnable>().First(s => s.m_CanBePlayer && s.m_Team != me.Metrics.Team && s.GetComponent<EnergyPool>().m_Current > 0f).gameObject;
 		PlayerNode victim = Node(enemy);
 		int slot = 2;
 		bool fire = true, ignoreCheck = false;
@@ -180,6 +180,32 @@ public class HostClientTests : IDisposable
 		Messenger<bool>.BroadcastToAllListeners("PauseAI", ref pause);
 		// Its health is back (but for the scrapes of a fight it may have joined).
 		Assert.True(StepUntil(() => victim.m_SpawnedObject?.m_ShipInstance != null && victim.m_SpawnedObject.m_ShipInstance.GetComponent<EnergyPool>().m_Current > 500f, 30), "the ship did not respawn");
+	}
+
+	[Fact]
+	public void AShotThatDestroysTheEnemyCoreWinsTheMatchForTheShootersSide()
+	{
+		GameObject ship = SinglePlayerMatch();
+		PlayerNode me = Node(ship);
+		// The bots hold their fire; the other side's core, a shot's range ahead of the fired projectile, with less health
+		// than a shot takes.
+		bool pause = true;
+		Messenger<bool>.BroadcastToAllListeners("PauseAI", ref pause);
+		ship.transform.position = new Vector3(0f, 3000f, 0f);
+		int slot = 2;
+		bool fire = true, ignoreCheck = false;
+		Messenger<int, bool, bool>.Broadcast(ship, "FireLoadoutTrigger", ref slot, ref fire, ref ignoreCheck);
+		Projectile shot = UnityEngine.Object.FindObjectsOfType<Projectile>().Single(p => p.GetOriginatingGameObject() == ship);
+		GameObject core = GameObject.Find("Core" + (1 - me.Metrics.Team));
+		core.transform.position = shot.transform.position + shot.GetComponent<Rigidbody>().velocity.normalized * 30f;
+		core.GetComponent<EnergyPool>().m_Current = 50f;
+		bool over = false;
+		Assert.True(StepUntil(() => { Messenger<bool>.BroadcastToAllListeners("IsGameOver", ref over); return over; }), "the match did not end");
+		int winner = -1;
+		Messenger<int>.BroadcastToAllListeners(MsgKeys.GetWinningTeam, ref winner);
+		Assert.Equal(me.Metrics.Team, winner);
+		// The winner's Victory Medal reaches the account.
+		Assert.True(StepUntil(() => Account().Find((int)Constants.Achievements.VictoryMedal, 0)?.Unlocked == true), "the win was not sent");
 	}
 
 	[Fact]
