@@ -102,17 +102,17 @@ public class HostClientTests : IDisposable
 	[Fact]
 	public void BotsSpawnOnTheirSideAndSteerByThePatrolPointToTheOtherSide()
 	{
-		// Where each bot is first seen (the bots fly off as the others spawn), the bots seen thrusting for the patrol point,
+		// Where and on which team each bot is first seen (the bots fly off as the others spawn), the bots seen thrusting for the patrol point,
 		// and those of them seen a hundred units on toward the other side (where the fights between them begin).
-		Dictionary<AIControl, Vector3> spawned = new Dictionary<AIControl, Vector3>();
+		Dictionary<AIControl, (Vector3 at, int team)> spawned = new Dictionary<AIControl, (Vector3, int)>();
 		HashSet<AIControl> patrolled = new HashSet<AIControl>(), setOut = new HashSet<AIControl>();
 		Action seen = () =>
 		{
 			foreach (AIControl b in UnityEngine.Object.FindObjectsOfType<AIControl>())
 			{
-				spawned.TryAdd(b, b.transform.position);
+				spawned.TryAdd(b, (b.transform.position, b.GetComponent<Spawnable>().m_Team));
 				if (Target(b)?.name == "AIPatrol" && (float)Get(b.GetComponent<Thruster>(), "m_Thrust") > 0) patrolled.Add(b);
-				if (patrolled.Contains(b) && Math.Sign(spawned[b].x) * (spawned[b].x - b.transform.position.x) > 100f) setOut.Add(b);
+				if (patrolled.Contains(b) && Math.Sign(spawned[b].at.x) * (spawned[b].at.x - b.transform.position.x) > 100f) setOut.Add(b);
 			}
 		};
 		EngineDriver.FrameStarted += seen;
@@ -121,8 +121,9 @@ public class HostClientTests : IDisposable
 		AIControl[] bots = spawned.Keys.Where(b => b.gameObject != ship).ToArray();
 		Assert.True(bots.Length >= 9, "the bots did not spawn"); // a side's nine, and any shot down and back already
 		foreach (AIControl bot in bots)
-			Assert.Equal(bot.GetComponent<Spawnable>().m_Team == 0 ? -1 : 1, Math.Sign(spawned[bot].x));
-		bool steered = StepUntil(() => bots.All(setOut.Contains), 20);
+			Assert.Equal(spawned[bot].team == 0 ? -1 : 1, Math.Sign(spawned[bot].at.x));
+		// Each bot still flying sets out, and most of them: one shot down first (by the other side's bots come for its core) is let go.
+		bool steered = StepUntil(() => bots.All(b => setOut.Contains(b) || b == null) && setOut.Count(bots.Contains) > bots.Length / 2, 20);
 		EngineDriver.FrameStarted -= seen;
 		Assert.True(steered, "the bots do not steer by the patrol point to the other side");
 	}
