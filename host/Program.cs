@@ -246,7 +246,7 @@ static class HostProgram
 		// Its Continue sends what the end step waits for; the scoreboard's button calls its Continue.
 		("Act\\d+-\\d+$", "StageContinue", "scriptWithMethodToInvoke", typeof(PrefabLoaderButton)), ("Act\\d+-\\d+$", "StageContinue", "methodToInvoke", "OnPress"),
 		("Act\\d+-\\d+$", "StageContinue", "m_MessageToSendOnPress", "AdventureCompleteContinue"),
-		("Act\\d+-\\d+$", "Scoreboard", "scriptWithMethodToInvoke", typeof(PanelScoreboard)), ("Act\\d+-\\d+$", "Scoreboard", "methodToInvoke", "Continue"),
+		("(Act\\d+-\\d+$|Zone-)", "Scoreboard", "scriptWithMethodToInvoke", typeof(PanelScoreboard)), ("(Act\\d+-\\d+$|Zone-)", "Scoreboard", "methodToInvoke", "Continue"),
 		// The networked prefabs a client maps spawned objects back to (NetworkHints).
 		("Zone-", "NetworkObject", "m_PrefabList", s_ships), ("Zone-", "GameMode", "m_VisibilityTrigger", VisibilityTrigger()),
 		// A match takes the lobby's match size (lobbyconfig.txt's MaxClientsForMatch).
@@ -269,6 +269,11 @@ static class HostProgram
 		("Zone-", "Core0", "m_Max", 20000f), ("Zone-", "Core0", "m_Current", 20000f), ("Zone-", "Core0", "radius", 20f), ("Zone-", "Core0", "m_KillTagType", "DotaBase"),
 		("Zone-", "Core1", "m_Max", 20000f), ("Zone-", "Core1", "m_Current", 20000f), ("Zone-", "Core1", "radius", 20f), ("Zone-", "Core1", "m_KillTagType", "DotaBase"),
 		("Zone-(MOBA|Capture|Towers|ARAM)", "AIPlayerSpawner0", "m_Targets", new[] { "Core1" }), ("Zone-(MOBA|Capture|Towers|ARAM)", "AIPlayerSpawner1", "m_Targets", new[] { "Core0" }),
+		// A match's end (s_matchEnd): each result panel's Continue and the reward screen's buttons, which it reads too.
+		.. new[] { "Victory", "Defeat" }.SelectMany(p => new (string, string, string, object)[] { ("Zone-", p, "scriptWithMethodToInvoke", typeof(PanelVictoryOrDefeat)), ("Zone-", p, "methodToInvoke", "OnDisplayMatchEndScoreboard") }),
+		.. new[] { "Skip", "BattleMark", "EpicWarMark" }.SelectMany(b => new (string, string, string, object)[] { ("Zone-", b, "scriptWithMethodToInvoke", "RewardSelect"), ("Zone-", b, "methodToInvoke", b) }),
+		("Zone-", "Defeat", "isVictory", false),
+		("Zone-", "RewardSelect", "m_BattleMarkButton", "BattleMark"), ("Zone-", "RewardSelect", "m_EpicWarMarkButton", "EpicWarMark"),
 		// An entry for each of gamedata's achievements, new with each load as a scene's are.
 		("Zone-", "AchievementList", "m_AchievementList", (Func<object>)Achievements),
 		// The forge screen: the lobby's forge, the auto-forge button (gamedata's auto-forge option), the exit, each node's
@@ -311,6 +316,18 @@ static class HostProgram
 		("Act\\d+-BG$", "Offline", new[] { "OfflineListener", "AchievementList", "LivesSpawner" }),
 		("Act\\d+-BG$", "OfflineNetworkObject", new[] { "OfflineNetworkObject" }),
 	};
+	// A match zone's end on the client (the offline match's game mode or the server's RPCMatchOver shows its result): the
+	// victory and defeat panels, whose Continue brings in the reward screen, whose buttons answer it (the answer finishes
+	// the match) and show the summary (its match end advances the current mission) and the scoreboard, whose Continue
+	// returns to the menu (s_zoneInspector).
+	static readonly (string prefix, string name, string[] components)[] s_matchEnd =
+	[
+		.. new[] { "Victory", "Defeat" }.Select(p => ("Zone-(MOBA|Capture|Survival|Towers|ARAM)", p, new[] { "UIPanel", "PanelVictoryOrDefeat", "UIButton" })),
+		("Zone-(MOBA|Capture|Survival|Towers|ARAM)", "RewardSelect", new[] { "PanelRewardSelect", "UIPanel" }),
+		.. new[] { "Skip", "BattleMark", "EpicWarMark" }.Select(b => ("Zone-(MOBA|Capture|Survival|Towers|ARAM)", b, new[] { "UIButton" })),
+		("Zone-(MOBA|Capture|Survival|Towers|ARAM)", "Summary", new[] { "UIPanelManager", "UIPanel", "PanelSummary" }),
+		("Zone-(MOBA|Capture|Survival|Towers|ARAM)", "Scoreboard", new[] { "UIPanel", "PanelScoreboard", "UIButton" }),
+	];
 	// The client's menu scene ("UI - Main Menu"), which QuavaVoStartup loads once the account and options are in and a
 	// match leaves to: its objects are built as it loads, where none is left from an earlier load.
 	static readonly (string name, string[] components)[] s_menuScene =
@@ -390,8 +407,8 @@ static class HostProgram
 			if (role == "client" && level == "UI - Main Menu") { BuildFirst(true); return; }
 			// The offline part is built once the zone's own objects woke (an OfflineListener may force offline mode).
 			List<Component> zone = new List<Component>();
-			foreach (var table in new[] { s_zones, s_offlineZones })
-				if (table == s_zones || IsOffline())
+			foreach (var table in new[] { s_zones, s_matchEnd, s_offlineZones })
+				if (table == s_zones || (table == s_matchEnd ? role == "client" : IsOffline()))
 					EngineDriver.BuildScene(gos =>
 					{
 						foreach (GameObject go in gos) foreach (Component c in go.GetComponents<Component>())

@@ -358,9 +358,9 @@ public class PanelSummary : MonoBehaviour
             PlayerShipListUI.SShipInfo info3 = null;
             Messenger<int, PlayerShipListUI.SShipInfo>.BroadcastToAllListeners(MsgKeys.GetWeaponInfoFromIndex, ref localNode.Metrics.WeaponType, ref info3);
             AssignMastery(this._WeaponMastery, info3, this._matchEnd.xpEarned);
+            // Then forward end game data to the online server
+            MissionManager.MatchEnd(localNode, this._matchEnd, _victory, localNode.Metrics.UnlockedAchievements);
         }
-		// Then forward end game data to the online server
-        MissionManager.MatchEnd(localNode, this._matchEnd, _victory, localNode.Metrics.UnlockedAchievements);
 	}
 
     private void UpdateStoredXpPostRewardSelect()

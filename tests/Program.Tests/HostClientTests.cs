@@ -36,7 +36,7 @@ public class HostClientTests : IDisposable
 	{
 		ForgetEndGamesAPI();
 		foreach (var (type, field) in new[] { (typeof(QuavaVoStartup), "m_Init"), (typeof(QuavaVoStartup), "m_LoadedGlobalSettings"), (typeof(MissionManager), "m_Init"),
-			(typeof(LocalizationManager), "s_Init"), (typeof(MetricsAPI), "s_Init"), (typeof(ProfanityFilter), "m_Init"), (typeof(OfflineManager), "m_IsOfflineMode"), (typeof(ActOnDisable), "m_IsApplicationQuitting") })
+			(typeof(LocalizationManager), "s_Init"), (typeof(MetricsAPI), "s_Init"), (typeof(ProfanityFilter), "m_Init"), (typeof(OfflineManager), "m_IsOfflineMode"), (typeof(ActOnDisable), "m_IsApplicationQuitting"), (typeof(OfflineListener), "sm_IsServer") })
 			type.GetField(field, Any).SetValue(null, false);
 		typeof(MissionManager).GetField("m_CurrentMission", Any).SetValue(null, null);
 		typeof(MissionManager).GetField("m_PreviousMissionID", Any).SetValue(null, 0);
@@ -160,6 +160,7 @@ public class HostClientTests : IDisposable
 	{
 		GameObject ship = SinglePlayerMatch();
 		PlayerNode me = Node(ship);
+		int xp = Account().XP;
 		// The bots hold their fire; the other side's core, a shot's range ahead of the fired projectile, with less health
 		// than a shot takes.
 		bool pause = true;
@@ -179,6 +180,17 @@ public class HostClientTests : IDisposable
 		Assert.Equal(me.Metrics.Team, winner);
 		// The winner's Victory Medal reaches the account.
 		Assert.True(StepUntil(() => Account().Find((int)Constants.Achievements.VictoryMedal, 0)?.Unlocked == true), "the win was not sent");
+		// The victory's Continue brings in the reward screen, whose choice finishes the match as a win (its 25 XP); the
+		// summary advanced the First Win mission, and the scoreboard's Continue returns to the menu.
+		Press(GameObject.Find("Victory").GetComponent<UIButton>());
+		Press(GameObject.Find("Skip").GetComponent<UIButton>());
+		Assert.True(StepUntil(() => Account().MatchToken == null), "the match did not finish");
+		Assert.True(Account().XP - xp >= 25, "no win's XP");
+		Assert.True(StepUntil(() => Account().Find(90, 0)?.Data?.Contains("\"Completed\":true") == true), "the First Win mission did not advance");
+		bool shown = false;
+		Assert.True(StepUntil(() => { Messenger<bool>.BroadcastToAllListeners("IsScoreboardVisible", ref shown); return shown; }), "the scoreboard did not show");
+		Press(GameObject.Find("Scoreboard").GetComponent<UIButton>());
+		Assert.True(StepUntil(() => Application.loadedLevelName == "UI - Main Menu" && UnityEngine.Object.FindObjectOfType<MainMenuManager>() != null), "the menu did not come back");
 	}
 
 	[Fact]
