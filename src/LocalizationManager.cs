@@ -172,7 +172,7 @@ public class LocalizationManager : MonoBehaviour {
 		{ "UImainmenuassets_percentForged", "{0}% Forged" },
 		{ "UImainmenuassets_Rejoin", "Rejoin" },
 		{ "UIMainMenuAssets_RerollsRemaining", "{0} Rerolls Remaining" },
-		{ "UIMainMenuAssets_Restock", "Restock" },
+		{ "UImainmenuassets_Restock", "Restock" },
 		{ "UIMainMenuAssets_SellBackDragonConfirm", "Sell this dragon back for {0}?" },
 		{ "UImainmenuassets_Shop", "Shop" },
 		{ "UImainmenuassets_TeamisFull", "Team is Full" },
