@@ -269,11 +269,12 @@ static class HostProgram
 		("Zone-", "Core0", "m_Max", 20000f), ("Zone-", "Core0", "m_Current", 20000f), ("Zone-", "Core0", "radius", 20f), ("Zone-", "Core0", "m_KillTagType", "DotaBase"),
 		("Zone-", "Core1", "m_Max", 20000f), ("Zone-", "Core1", "m_Current", 20000f), ("Zone-", "Core1", "radius", 20f), ("Zone-", "Core1", "m_KillTagType", "DotaBase"),
 		("Zone-(MOBA|Capture|Towers|ARAM)", "AIPlayerSpawner0", "m_Targets", new[] { "Core1" }), ("Zone-(MOBA|Capture|Towers|ARAM)", "AIPlayerSpawner1", "m_Targets", new[] { "Core0" }),
-		// A match's end (s_matchEnd): each result panel's Continue and the reward screen's buttons, which it reads too.
+		// A match's end (s_matchEnd): each result panel's Continue and the reward screen's buttons, which it reads too, and its XP and IGC texts.
 		.. new[] { "Victory", "Defeat" }.SelectMany(p => new (string, string, string, object)[] { ("Zone-", p, "scriptWithMethodToInvoke", typeof(PanelVictoryOrDefeat)), ("Zone-", p, "methodToInvoke", "OnDisplayMatchEndScoreboard") }),
 		.. new[] { "Skip", "BattleMark", "EpicWarMark" }.SelectMany(b => new (string, string, string, object)[] { ("Zone-", b, "scriptWithMethodToInvoke", "RewardSelect"), ("Zone-", b, "methodToInvoke", b) }),
 		("Zone-", "Defeat", "isVictory", false),
 		("Zone-", "RewardSelect", "m_BattleMarkButton", "BattleMark"), ("Zone-", "RewardSelect", "m_EpicWarMarkButton", "EpicWarMark"),
+		("Zone-", "RewardSelect", "m_XpReward", "XpReward"), ("Zone-", "RewardSelect", "m_IgcReward", "IgcReward"),
 		// An entry for each of gamedata's achievements, new with each load as a scene's are.
 		("Zone-", "AchievementList", "m_AchievementList", (Func<object>)Achievements),
 		// The forge screen: the lobby's forge, the auto-forge button (gamedata's auto-forge option), the exit, each node's
@@ -324,6 +325,7 @@ static class HostProgram
 	[
 		.. new[] { "Victory", "Defeat" }.Select(p => ("Zone-(MOBA|Capture|Survival|Towers|ARAM)", p, new[] { "UIPanel", "PanelVictoryOrDefeat", "UIButton" })),
 		("Zone-(MOBA|Capture|Survival|Towers|ARAM)", "RewardSelect", new[] { "PanelRewardSelect", "UIPanel" }),
+		.. new[] { "XpReward", "IgcReward" }.Select(t => ("Zone-(MOBA|Capture|Survival|Towers|ARAM)", t, new[] { "SpriteText" })),
 		.. new[] { "Skip", "BattleMark", "EpicWarMark" }.Select(b => ("Zone-(MOBA|Capture|Survival|Towers|ARAM)", b, new[] { "UIButton" })),
 		("Zone-(MOBA|Capture|Survival|Towers|ARAM)", "Summary", new[] { "UIPanelManager", "UIPanel", "PanelSummary" }),
 		("Zone-(MOBA|Capture|Survival|Towers|ARAM)", "Scoreboard", new[] { "UIPanel", "PanelScoreboard", "UIButton" }),

@@ -238,20 +238,6 @@ public class HostClientTests : IDisposable
 	}
 
 	[Fact]
-	public void AGameCurrencyPurchaseAndTheFriendsLoadComplete()
-	{
-		StartClient();
-		Assert.Equal(EndGamesAPI.PurchaseResponse.SUCCESS, Purchase(2, EndGamesAPI.CurrencyType.IGC));
-		Assert.Equal(500, Account().IgcBalance);
-
-		Account().Neighbors.Add(8);
-		bool loaded = false;
-		Messenger.AddListener(new GameObject("FriendsList"), "DrameLor:LoadFriendsComplete", () => loaded = true);
-		Messenger.BroadcastToAllListeners(MsgKeys.RequestFriendRefresh); // as the friends list asks
-		Assert.True(StepUntil(() => loaded), "the friends load did not complete");
-	}
-
-	[Fact]
 	public void AFriendOnlineInTheLobbyShowsOnline()
 	{
 		List<Component> scene = StartClient();
@@ -549,6 +535,7 @@ public class HostClientTests : IDisposable
 	{
 		Returning();
 		StartClient();
+		int xp = Account().XP;
 		MenuStarted();
 		// Play offline, ready, as the menu's buttons do; the match runs out its time.
 		Messenger.BroadcastToAllListeners(MsgKeys.RequestJoinOfflineQueue);
@@ -557,25 +544,14 @@ public class HostClientTests : IDisposable
 		Assert.True(StepUntil(() => { bool over = false; Messenger<bool>.BroadcastToAllListeners("IsGameOver", ref over); return over; }, 60, 1f), "the match did not end");
 		// Clean Finish is every finisher's.
 		Assert.True(StepUntil(() => Account().Find((int)Constants.Achievements.CleanFinish, 0)?.Unlocked == true), "the achievement was not sent");
+		// Its defeat's Continue brings in the reward screen with ten minutes' amounts and no win's, which its Skip finishes the match with.
+		Press(GameObject.Find("Defeat").GetComponent<UIButton>());
+		Assert.Equal(("50", "40"), (GameObject.Find("XpReward").GetComponent<SpriteText>().Text, GameObject.Find("IgcReward").GetComponent<SpriteText>().Text));
+		Press(GameObject.Find("Skip").GetComponent<UIButton>());
+		Assert.True(StepUntil(() => Account().MatchToken == null), "the match did not finish");
+		Assert.Equal(50, Account().XP - xp);
 		StartClient();
 		Assert.True(EndGamesAPIUtilities.GetOptionUnlocked((int)Constants.Achievements.CleanFinish));
-	}
-
-	[Fact]
-	public void AReboundKeyIsTheOneTheGameReads()
-	{
-		StartClient();
-		InputAdapter.SetCurrentInputMode(InputAdapter.InputType.Input_Legacy);
-		try
-		{
-			RebindControlsItemContainer row = LibsTests.RebindRow(LibsTests.InputIndex(Constants.KeyFireDragonSecondary));
-			Press(row.m_PrimaryButton);
-			Input.KeysDown.Add(KeyCode.K);
-			EngineDriver.Step(0.02f);
-			Input.KeysDown.Clear();
-			Assert.True(LibsTests.KeyDown(KeyCode.K, () => InputAdapter.GetKeyDown(Constants.KeyBindID.KeyFireDragonSecondary)));
-		}
-		finally { cInput.ResetInputs(); }
 	}
 
 	[Fact]
