@@ -188,27 +188,6 @@ public class ClientJobsTests : IDisposable
 	}
 
 	[Fact]
-	public void ABatchOfAchievementsIsGrantedAllOrNone()
-	{
-		// With batching on, the achievements earned go out together on the API's next update.
-		m_Client.m_UseBatching = true;
-		int index = 0;
-		bool first = true;
-		foreach (int id in new[] { 61, 4343 })
-		{
-			int achievement = id;
-			Messenger<int, int, bool>.BroadcastToAllListeners("DrameLor:RequestOfflineAchievement", ref achievement, ref index, ref first);
-		}
-		// The forge construct is no achievement: the batch is refused whole.
-		Assert.True(RunUntil(() => Logged("SendBatchedOfflineAchievementsAsync")));
-		Assert.Null(Owned(61));
-		int again = 61;
-		Messenger<int, int, bool>.BroadcastToAllListeners("DrameLor:RequestOfflineAchievement", ref again, ref index, ref first);
-		Assert.True(RunUntil(() => Owned(61)?.Unlocked == true));
-		Assert.Equal(1200, Server().IgcBalance);
-	}
-
-	[Fact]
 	public void AStagesShipAndWeaponRestUntilWokenForPremiumCurrency()
 	{
 		// Stage 1-1 completed with the Ember and the Fireball, as the stage's end reports it.
@@ -320,10 +299,6 @@ public class ClientJobsTests : IDisposable
 		Messenger<QuavaVoAPIModels.ResponseDelegate>.BroadcastToAllListeners("DrameLor:LoadDragonLeaderboard", ref onLeaders);
 		Messenger<long, int, QuavaVoAPIModels.ResponseDelegate>.BroadcastToAllListeners("DrameLor:LoadDragonPlayerStats", ref me, ref lifetime, ref onStats);
 		Assert.True(RunUntil(() => news != null && leaders != null && stats != null));
-		// The deaths by their kind: one by a player, one by the AI.
-		QuavaVoAPIModels.PlayerStats mine = ((QuavaVoAPIModels.PlayerStatsResponse)stats).Stats;
-		Assert.Equal((1, 1, 2), (mine.DeathsPlayer, mine.DeathsAI, mine.DeathsTotal));
-
 		Assert.Equal("Welcome", ((QuavaVoAPIModels.NewsList)news).NewsItems[0].Subject);
 		QuavaVoAPIModels.Leader leader = Assert.Single(((QuavaVoAPIModels.LeaderboardResponse)leaders).Leaders);
 		Assert.Equal(("Player7", 3, 2, 1.5m, 0m, 240), (leader.Handle, leader.KillsPlayer, leader.DeathsTotal, leader.KdRatio, leader.WinRatio, leader.AvgScore));

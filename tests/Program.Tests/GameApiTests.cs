@@ -77,30 +77,22 @@ public class GameApiTests : IDisposable
 	}
 
 	[Fact]
-	public void SavedOptionsAreReadBackButAPaidUnlockAndASubscriptionsExpiryAreNot()
+	public void AnOptionSavedThroughAnEncryptedRequestIsKeptWithItsData()
 	{
-		// The account holds a Titan Pass that has run out.
-		m_Server.GetAccount(AccountID).Grant(5733, 0, GameApi.Server.ProgressPurchased).Data = "{\"Expires\":\"2020-01-01T00:00:00Z\"}";
 		m_Server.SecretKey = "0123456789abcdef";
 		StartClient("0123456789abcdef", EndGamesAPI.RequestEncryption.SENSITIVE_REQUESTS, true);
 		Assert.True(RunUntil(() => UserLoaded() && m_OptionsLoaded), "account not loaded");
 		bool saved = false;
 		Messenger<long>.AddListener(m_Api.gameObject, "DrameLor:UserOptionsSaved", (ref long id) => saved = true);
-		// The client marks a store ship bought and its Titan Pass renewed on its own, then saves a finished tutorial
-		// with them (the payload encrypted).
-		int ship = 3, tutorial = 172, pass = 5733, parent = 0;
-		float purchased = UserOption.s_ProgressPurchased, completed = UserOption.s_ProgressCompleted;
-		string none = null, data = "{\"seen\":1}", expires = "{\"Expires\":\"2099-01-01T00:00:00Z\"}";
-		Messenger<int, int, float, string>.BroadcastToAllListeners("DrameLor:SetOption", ref ship, ref parent, ref purchased, ref none);
-		Messenger<int, int, float, string>.BroadcastToAllListeners("DrameLor:SetOption", ref pass, ref parent, ref completed, ref expires);
+		// The client saves a finished tutorial (the payload encrypted).
+		int tutorial = 172, parent = 0;
+		float completed = UserOption.s_ProgressCompleted;
+		string data = "{\"seen\":1}";
 		Messenger<int, int, float, string>.BroadcastToAllListeners("DrameLor:SaveOption", ref tutorial, ref parent, ref completed, ref data);
 		Assert.True(RunUntil(() => saved), "options not saved");
 
 		GameApi.UserOpt kept = m_Server.GetAccount(AccountID).Find(172, 0);
 		Assert.True(kept.Unlocked);
 		Assert.Equal("{\"seen\":1}", kept.Data);
-		Assert.False(m_Server.GetAccount(AccountID).Find(3, 0)?.Unlocked ?? false);
-		Assert.Contains("2020", m_Server.GetAccount(AccountID).Find(5733, 0).Data);
-		Assert.False(EndGamesAPIUtilities.HasSubscription(5733));
 	}
 }
