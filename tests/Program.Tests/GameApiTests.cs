@@ -77,7 +77,7 @@ public class GameApiTests : IDisposable
 	}
 
 	[Fact]
-	public void AnOptionSavedThroughAnEncryptedRequestIsKeptWithItsData()
+	public void AnOptionSavedThroughAnEncryptedRequestIsReadBackWithItsData()
 	{
 		m_Server.SecretKey = "0123456789abcdef";
 		StartClient("0123456789abcdef", EndGamesAPI.RequestEncryption.SENSITIVE_REQUESTS, true);
@@ -91,8 +91,11 @@ public class GameApiTests : IDisposable
 		Messenger<int, int, float, string>.BroadcastToAllListeners("DrameLor:SaveOption", ref tutorial, ref parent, ref completed, ref data);
 		Assert.True(RunUntil(() => saved), "options not saved");
 
-		GameApi.UserOpt kept = m_Server.GetAccount(AccountID).Find(172, 0);
-		Assert.True(kept.Unlocked);
-		Assert.Equal("{\"seen\":1}", kept.Data);
+		// A fresh start reads it back (the answers encrypted too).
+		m_OptionsLoaded = false;
+		StartClient("0123456789abcdef", EndGamesAPI.RequestEncryption.SENSITIVE_REQUESTS, true);
+		Assert.True(RunUntil(() => m_OptionsLoaded), "options not loaded");
+		Assert.True(EndGamesAPIUtilities.GetOption(172, out Option kept) && kept.UserValues.Unlocked);
+		Assert.Equal("{\"seen\":1}", kept.UserValues.Data);
 	}
 }
