@@ -168,6 +168,10 @@ static class HostProgram
 		return state;
 	}).ToArray();
 
+	// A purchase dialog's parts (ConfirmPurchase's fields, less their "m_"): its cost and item texts, currency icons and buttons.
+	static readonly (string, string)[] s_purchaseParts = { ("Cost", "SpriteText"), ("Item", "SpriteText"), ("BangPic", "PackedSprite"), ("CreditsPic", "PackedSprite"),
+		("AcceptButton", "UIButton"), ("CancelButton", "UIButton") };
+
 	// Scenes are not written: a zone that loads gets the objects its scene would hold, by level-name prefix; their
 	// references (NetworkObject.m_GameMode) are wired as the first scene's are.
 	static readonly (string prefix, string name, string[] components)[] s_zones =
@@ -210,6 +214,9 @@ static class HostProgram
 		("Zone-Forge", "ForgeManager", new[] { "ForgeManager" }),
 		("Zone-Forge", "AutoForge", new[] { "UIButton" }),
 		("Zone-Forge", "Quit", new[] { "UIButton" }),
+		// Its purchase panel, which answers ForgeManager's auto-forge offer: the confirm dialog (kept after dismissal), its texts, icons and buttons.
+		("Zone-Forge", "Purchase", new[] { "UIPanel", "ConfirmPurchase", "PurchaseDialogListener" }),
+		.. s_purchaseParts.Select(p => ("Zone-Forge", "Purchase" + p.Item1, new[] { p.Item2 })),
 		.. s_forgeElements.Concat<ForgeDefinition.BaseDefinition>(s_forgeRewards).Select(e => ("Zone-Forge", e.Name, new[] { "ForgeElement" })),
 		("Zone-Forge", "NetworkLobby", new[] { "uLinkNetworkP2P|uLink.NetworkP2P", "NetworkLobbySettings", "NetworkLobby_Client" }),
 		("Zone-(?!Forge)", "NetworkObject", new[] { "uLinkNetworkView|uLink.NetworkView", "NetworkObject", "ChatManager", "ConcedeHandler" }),
@@ -282,6 +289,7 @@ static class HostProgram
 		("Zone-Forge", "ForgeDefinition", "m_Rewards", s_forgeRewards),
 		("Zone-Forge", "ForgeManager", "m_AutoForgeButton", "AutoForge"), ("Zone-Forge", "ForgeManager", "m_AutoForgeOptionID", 4344),
 		("Zone-Forge", "Quit", "scriptWithMethodToInvoke", "ForgeManager"), ("Zone-Forge", "Quit", "methodToInvoke", "OnQuit"),
+		("Zone-Forge", "Purchase", "m_DestroyOnDismiss", false), .. s_purchaseParts.Select(p => ("Zone-Forge", "Purchase", "m_" + p.Item1, (object)("Purchase" + p.Item1))),
 		.. s_forgeElements.Concat<ForgeDefinition.BaseDefinition>(s_forgeRewards).SelectMany(e => new[] { "m_LockedState", "m_UnlockedState", "m_ForgeingState", "m_ForgedState" }
 			.Select((f, i) => ("Zone-Forge", e.Name, f, (object)s_forgeStates[i])).Concat(new (string, string, string, object)[] { ("Zone-Forge", e.Name, "m_ElementName", e.Name),
 			("Zone-Forge", e.Name, "m_IsForgebale", true), ("Zone-Forge", e.Name, "m_RequiredElements", e.Prereqs), ("Zone-Forge", e.Name, "m_RequireAllElements", e.RequiresAllPrereqs) })),

@@ -229,6 +229,14 @@ public class ClientJobsTests : IDisposable
 		Messenger<int, bool>.BroadcastToAllListeners("DrameLor:RequestWakeUpRestingOption", ref ship, ref isShip);
 		Messenger<int, bool>.BroadcastToAllListeners("DrameLor:WakeUpRestingOption", ref ship, ref isShip);
 		Assert.True(RunUntil(() => Logged("RequestWakeUpRestingOptionElapsedError") && Logged("RequestWakeUpRestingOptionError")));
+		// Its thumbnail's wake-up button offers the restock of premium currency.
+		string buttons = null;
+		Messenger<string, MonoBehaviour, string, string, string, string>.AddListener(new GameObject("MessageBox"), "MessageBoxCustom",
+			(ref string id, ref MonoBehaviour invoker, ref string accept, ref string cancel, ref string text, ref string b) => buttons = b);
+		PanelShipThumbnail thumbnail = new GameObject("Thumbnail").AddComponent<PanelShipThumbnail>();
+		thumbnail.restingPriceLabel = new GameObject("Price").AddComponent<SpriteText>();
+		thumbnail.SendMessage("OnAwakeEquipmentButtonPressed");
+		Assert.Equal("Restock|OK", buttons);
 		Server().PcBalance = 1;
 		Messenger<int, bool>.BroadcastToAllListeners("DrameLor:WakeUpRestingOption", ref ship, ref isShip);
 		Assert.True(RunUntil(() => !resting(1)));
@@ -519,30 +527,6 @@ public class ClientJobsTests : IDisposable
 		Assert.Equal(500, Server().IgcBalance);
 		Assert.True(Owned(2).Unlocked);
 		Assert.True(RunUntil(() => dialog == null));
-	}
-
-	[Fact]
-	public void TheAutoForgeButtonOffersItsItemForRealMoney()
-	{
-		PurchaseMenu();
-		// The forge screen's auto-forge button, shown for a loadout not yet forged, with no auto-forge item held.
-		GameObject go = new GameObject("ForgeManager");
-		go.SetActive(false);
-		ForgeManager forge = go.AddComponent<ForgeManager>();
-		forge.m_AutoForgeButton = new GameObject("AutoForge").AddComponent<UIButton>();
-		forge.m_AutoForgeOptionID = 4344;
-		go.SetActive(true);
-		forge.m_AutoForgeButton.gameObject.SetActive(true);
-		EngineDriver.Step(0.02f);
-
-		Press(forge.m_AutoForgeButton);
-		ConfirmPurchase shown = UnityEngine.Object.FindObjectOfType<PurchaseDialogListener>().GetComponent<ConfirmPurchase>();
-		Assert.Equal("$0.99", shown.m_Cost.Text);
-		// Real money is the page's to take: accepting buys nothing here.
-		EngineDriver.Step(0.02f);
-		Press(shown.m_AcceptButton);
-		Assert.True(RunUntil(() => UnityEngine.Object.FindObjectOfType<PurchaseDialogListener>() == null));
-		Assert.Null(Owned(4344));
 	}
 
 	[Fact]

@@ -400,7 +400,7 @@ public class HostClientTests : IDisposable
 	public void TheForgeButtonOpensItsWeaponsForgeWhoseButtonsForgeFinishAndAutoForgeAndWhoseExitReturnsToTheMenu()
 	{
 		Returning();
-		foreach (int item in new[] { 4342, 4344 }) m_Api.GetAccount(1001).Grant(item, 0, GameApi.Server.ProgressPurchased); // a forge ingot and an auto-forge, bought
+		m_Api.GetAccount(1001).Grant(4342, 0, GameApi.Server.ProgressPurchased); // a forge ingot, bought
 		int port = StartClient().OfType<NetworkLobbySettings>().Single().m_DefaultLobbyPort;
 		EndGamesAPI.m_GameInfo.PlatformSettings.MPServerIP = "127.0.0.1:" + port; // the lobby's address, as game info names it
 		ForgeTestLobby lobby = ULinkTestLobby.Open<ForgeTestLobby>(port);
@@ -418,6 +418,14 @@ public class HostClientTests : IDisposable
 		lobby.SendToPeer("ForgeDelta", lobby.m_Joined, 7, new[] { "E1:1/" + TimeSpan.FromHours(1).Ticks });
 		Assert.True(StepUntil(() => ForgeNode("E1").ElementState == ForgeElement.State.FORGING), "the node is not forging");
 		Press(ForgeNode("E1").GetComponentInChildren<UIButton>());
+		// Auto-forge without the item offers it for real money, whose Accept buys nothing; once bought (the lobby has the client reload), it forges.
+		Press(GameObject.Find("AutoForge").GetComponent<UIButton>());
+		ConfirmPurchase offer = UnityEngine.Object.FindObjectOfType<ConfirmPurchase>();
+		Assert.Equal(("$0.99", "Auto Forge"), (offer.m_Cost.Text, offer.m_Item.Text));
+		Press(offer.m_AcceptButton);
+		m_Api.GetAccount(1001).Grant(4344, 0, GameApi.Server.ProgressPurchased);
+		lobby.SendToPeer("ReloadUserOptions", lobby.m_Joined);
+		Assert.True(StepUntil(() => EndGamesAPIUtilities.GetOptionCount(4344) > 0), "the bought auto-forge was not loaded");
 		Press(GameObject.Find("AutoForge").GetComponent<UIButton>());
 		Press(GameObject.Find("Quit").GetComponent<UIButton>());
 		Assert.True(StepUntil(() => Application.loadedLevelName == "UI - Main Menu" && UnityEngine.Object.FindObjectOfType<MainMenuManager>() != null), "the exit did not return to the menu");
