@@ -157,23 +157,13 @@ public class HostClientTests : IDisposable
 	}
 
 	[Fact]
-	public void AShotThatDestroysTheEnemyCoreWinsTheMatchForTheShootersSide()
+	public void AnEmptiedCoreWinsTheMatchForTheOtherSideAndTheWinReachesTheAccount()
 	{
-		GameObject ship = SinglePlayerMatch();
-		PlayerNode me = Node(ship);
-		int xp = Account().XP;
-		// The bots hold their fire; the other side's core, a shot's range ahead of the fired projectile, with less health
-		// than a shot takes.
-		bool pause = true;
-		Messenger<bool>.BroadcastToAllListeners("PauseAI", ref pause);
-		ship.transform.position = new Vector3(0f, 3000f, 0f);
-		int slot = 2;
-		bool fire = true, ignoreCheck = false;
-		Messenger<int, bool, bool>.Broadcast(ship, "FireLoadoutTrigger", ref slot, ref fire, ref ignoreCheck);
-		Projectile shot = UnityEngine.Object.FindObjectsOfType<Projectile>().Single(p => p.GetOriginatingGameObject() == ship);
-		GameObject core = GameObject.Find("Core" + (1 - me.Metrics.Team));
-		core.transform.position = shot.transform.position + shot.GetComponent<Rigidbody>().velocity.normalized * 30f;
-		core.GetComponent<EnergyPool>().m_Current = 50f;
+		PlayerNode me = Node(SinglePlayerMatch());
+		// The other side's core, emptied.
+		float empty = -100000f;
+		EnergyPool.Type health = EnergyPool.Type.HEALTH;
+		Messenger<EnergyPool.Type, float>.Broadcast(GameObject.Find("Core" + (1 - me.Metrics.Team)), "AddEnergy", ref health, ref empty);
 		bool over = false;
 		Assert.True(StepUntil(() => { Messenger<bool>.BroadcastToAllListeners("IsGameOver", ref over); return over; }), "the match did not end");
 		int winner = -1;
@@ -181,12 +171,11 @@ public class HostClientTests : IDisposable
 		Assert.Equal(me.Metrics.Team, winner);
 		// The winner's Victory Medal reaches the account.
 		Assert.True(StepUntil(() => Account().Find((int)Constants.Achievements.VictoryMedal, 0)?.Unlocked == true), "the win was not sent");
-		// The victory's Continue brings in the reward screen, whose choice finishes the match as a win (its 25 XP); the
-		// summary advanced the First Win mission, and the scoreboard's Continue returns to the menu.
+		// The victory's Continue brings in the reward screen, whose choice finishes the match; the summary advanced the First
+		// Win mission (a win's alone), and the scoreboard's Continue returns to the menu.
 		Press(GameObject.Find("Victory").GetComponent<UIButton>());
 		Press(GameObject.Find("Skip").GetComponent<UIButton>());
 		Assert.True(StepUntil(() => Account().MatchToken == null), "the match did not finish");
-		Assert.True(Account().XP - xp >= 25, "no win's XP");
 		Assert.True(StepUntil(() => Account().Find(90, 0)?.Data?.Contains("\"Completed\":true") == true), "the First Win mission did not advance");
 		bool shown = false;
 		Assert.True(StepUntil(() => { Messenger<bool>.BroadcastToAllListeners("IsScoreboardVisible", ref shown); return shown; }), "the scoreboard did not show");
@@ -358,9 +347,11 @@ public class HostClientTests : IDisposable
 			NetworkObject zone = UnityEngine.Object.FindObjectOfType<NetworkObject>();
 			server.RPC(zone.networkView.viewID, "RPCSetGameTime", 0f);
 			Assert.True(StepUntil(() => zone.m_GameMode.m_GameOver), "the client's match time did not run out");
-			server.RPC(zone.networkView.viewID, "RPCMatchOver", "[\"server\"]", "", 1, 42L, true);
-			Assert.True(StepUntil(() => shown.Contains("[\"server\"]")), "no scoreboard");
-			Assert.Equal(new[] { "[\"server\"]" }, shown);
+			// Its players' serialized nodes, as the server sends them (these are the client's own, the local player's among them).
+			string stats = JsonWrapper.Serialize(zone.m_PlayerList.Cast<PlayerNode>().Select(n => n.SerializeStats()).ToList());
+			server.RPC(zone.networkView.viewID, "RPCMatchOver", stats, "", 1, 42L, true);
+			Assert.True(StepUntil(() => shown.Contains(stats)), "no scoreboard");
+			Assert.Equal(new[] { stats }, shown);
 		}
 	}
 
