@@ -322,11 +322,11 @@ static class HostProgram
 	// returns to the menu (s_zoneInspector).
 	static readonly (string prefix, string name, string[] components)[] s_matchEnd =
 	[
-		.. new[] { "Victory", "Defeat" }.Select(p => ("Zone-(MOBA|Capture|Survival|Towers|ARAM)", p, new[] { "UIPanel", "PanelVictoryOrDefeat", "UIButton" })),
-		("Zone-(MOBA|Capture|Survival|Towers|ARAM)", "RewardSelect", new[] { "PanelRewardSelect", "UIPanel" }),
-		.. new[] { "Skip", "BattleMark", "EpicWarMark" }.Select(b => ("Zone-(MOBA|Capture|Survival|Towers|ARAM)", b, new[] { "UIButton" })),
-		("Zone-(MOBA|Capture|Survival|Towers|ARAM)", "Summary", new[] { "UIPanelManager", "UIPanel", "PanelSummary" }),
-		("Zone-(MOBA|Capture|Survival|Towers|ARAM)", "Scoreboard", new[] { "UIPanel", "PanelScoreboard", "UIButton" }),
+		.. new[] { "Victory", "Defeat" }.Select(p => ("Zone-(MOBA|Capture|Survival|Towers|ARAM|Tutorial)", p, new[] { "UIPanel", "PanelVictoryOrDefeat", "UIButton" })),
+		("Zone-(MOBA|Capture|Survival|Towers|ARAM|Tutorial)", "RewardSelect", new[] { "PanelRewardSelect", "UIPanel" }),
+		.. new[] { "Skip", "BattleMark", "EpicWarMark" }.Select(b => ("Zone-(MOBA|Capture|Survival|Towers|ARAM|Tutorial)", b, new[] { "UIButton" })),
+		("Zone-(MOBA|Capture|Survival|Towers|ARAM|Tutorial)", "Summary", new[] { "UIPanelManager", "UIPanel", "PanelSummary" }),
+		("Zone-(MOBA|Capture|Survival|Towers|ARAM|Tutorial)", "Scoreboard", new[] { "UIPanel", "PanelScoreboard", "UIButton" }),
 	];
 	// The client's menu scene ("UI - Main Menu"), which QuavaVoStartup loads once the account and options are in and a
 	// match leaves to: its objects are built as it loads, where none is left from an earlier load.

@@ -424,10 +424,11 @@ public class HostClientTests : IDisposable
 		Assert.Equal(new[] { "RequestForgeLoadout 7", "RequestUpgradeForgeElement 7 E1", "RequestFinishForgeElement 7 E1", "CompleteAutoForge 7" }, lobby.m_Forge);
 	}
 
-	/// <summary>The player leaves the match's end for the menu (the scoreboard's Continue): does the menu show that popup?</summary>
+	/// <summary>The player leaves the match's end for the menu by its result panel's Continue (a tutorial's end names no
+	/// winner: the defeat panel), whose reward screen loads the menu (no offline match was registered): does it show that popup?</summary>
 	static bool BackInTheMenuShows(MainMenuManager.Menu popup)
 	{
-		UserPressedExit.LoadScene("Zone-Startup");
+		Press(GameObject.Find("Defeat").GetComponent<UIButton>());
 		MainMenuManager menu = null;
 		return StepUntil(() => (menu = UnityEngine.Object.FindObjectOfType<MainMenuManager>()) && menu.m_OpenedPopups.Contains(menu.SpecificPanel(popup, false)));
 	}
