@@ -1099,7 +1099,7 @@ public class AIControl : uLink.MonoBehaviour
 			//evaluate if it's valid
 			int Team = -1;
 			Messenger<int>.Broadcast( testObject, "GetTeam", ref Team, true );
-			if( Team != m_Team ) //non-friendly
+			if( Team != m_Team && Team != -1 ) //non-friendly
 			{
 				float weight = Projectile.GetTargetDistribution( m_TargetWeights, testObject );
 				if( weight <= 0 )
