@@ -614,8 +614,8 @@ public class AIPlayerSpawner : Spawner
 			else
 				meAI.enabled	= true;
 
-			// Always copies the first spawn's AI template.
-			if(m_PlayerSpawns.Length > 0)
+			// Copies the first spawn's AI template when one is assigned.
+			if(m_PlayerSpawns.Length > 0 && null != m_PlayerSpawns[0].AIPrefab)
 				Utilities.CopyComponents(m_PlayerSpawns[0].AIPrefab.gameObject, meObj, false );
 
 			// turn on dragon mode last
