@@ -962,8 +962,8 @@ public class AchievementTrigger : MonoBehaviour
 			if (null != Victim)
 			{
 				m_Achievement.SetState(Victim.GetInstanceID(), m_Achievement.m_DamageTime);
-				// Negated so that an energy loss is stored as a positive amount.
-				m_Achievement.AddHistoricDamage(-EnergyDelta, m_Achievement.m_DamageTime);
+				// Stored as a magnitude so that an energy loss or gain is a positive amount.
+				m_Achievement.AddHistoricDamage(Mathf.Abs(EnergyDelta), m_Achievement.m_DamageTime);
 
 				// When m_DamageContinuousTime is set, progress comes from UpdateDamageAchievement
 				// instead of from here.
@@ -1172,7 +1172,7 @@ public class AchievementTrigger : MonoBehaviour
 				// States are keyed by the instigator, so the multi-count here means distinct
 				// attackers.
 				m_Achievement.SetState(Instigator.GetInstanceID(), m_Achievement.m_DamagedTime);
-				m_Achievement.AddHistoricDamage(-EnergyDelta, m_Achievement.m_DamagedTime);
+				m_Achievement.AddHistoricDamage(Mathf.Abs(EnergyDelta), m_Achievement.m_DamagedTime);
 				
 				if ((m_Achievement.m_DamagedMultiCount <= 1 || m_Achievement.GetStatesCount() >= m_Achievement.m_DamagedMultiCount) && 
 					m_Achievement.m_DamagedContinuousTime < 0.0f)
