@@ -81,6 +81,12 @@ public class ActStageList : MonoBehaviour
 		
 			Messenger.RemoveListener(gameObject, "DrameLor:LoadOptionsComplete", OnLoadOptionsComplete);
 			Messenger.RemoveListener(gameObject, "DrameLor:LoadUserInfoComplete", OnLoadUserOptionsComplete);
+
+			if (m_BuildingScrollList)
+			{
+				CancelBuildScrollList();
+				m_OptionsLoaded = false;
+			}
 		}
 	}
 	

@@ -178,6 +178,12 @@ public class ShipThumbnailContainer: MonoBehaviour
 			Messenger<PanelPackThumbnail.PackType>.RemoveListener(gameObject, "PackThumbnailClicked", OnPackThumbnailClicked);
 			Messenger<PanelPackThumbnail.PackType>.RemoveListener(gameObject, "OnDoneHatching", OnDoneHatching);
 			Messenger<QuavaVoAPIModels.AwakenOptionResponse>.RemoveListener(gameObject, "AwakenOptionResponse", OnAwakenResting);
+
+			if (m_BuildingScrollList)
+			{
+				CancelBuildScrollList();
+				m_OptionsLoaded = false;
+			}
 		}
 	}
 	
