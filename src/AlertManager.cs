@@ -136,7 +136,7 @@ public class AlertManager : MonoBehaviour
 		// DoAlert runs while the alert is still at index 0. ProcessPendingAlerts only drops
 		// UnderAttack and Summon types, which sit after it, so RemoveAt(0) removes this same
 		// alert.
-		if (pendingAlerts.Count > 0)
+		while (pendingAlerts.Count > 0 && null == currentDisplayedAlert)
 		{
 			Alert newDisplayAlert = pendingAlerts[0];
 			DoAlert(newDisplayAlert);
