@@ -60,6 +60,7 @@ public class BasicEffect : MonoBehaviour
 
     private float m_TimeSincePlay = 0.0f;
     private Lightning m_LightningComponent;
+    private Transform m_DefaultLightningTarget;
     private LineRenderer m_LineRendererComponent;
     private static bool m_IsApplicationQuitting = false;
     private static int s_AnimClipSeed = 0;
@@ -163,6 +164,10 @@ public class BasicEffect : MonoBehaviour
         }
 
         m_LightningComponent = GetComponentInChildren<Lightning>();
+        if (null != m_LightningComponent)
+        {
+            m_DefaultLightningTarget = m_LightningComponent.targetTransform;
+        }
         m_LineRendererComponent = GetComponentInChildren<LineRenderer>();
 
         m_BasicEffectPriorities = GetComponentsInChildren<BasicEffectPriority>();
@@ -314,14 +319,10 @@ public class BasicEffect : MonoBehaviour
         m_SourceRenderer = m_SourceGameObject.transform.root.GetComponent<Renderer>();
         m_SourceGameObjectExists = true;
             
-        if (null != TargetGameObject)
-        {
-            this.m_TargetGameObject = TargetGameObject;
-            m_TargetGameObjectExists = true;
-        }
+        this.m_TargetGameObject = TargetGameObject;
+        m_TargetGameObjectExists = (null != TargetGameObject);
 
-        // Requires a target from this call or from an earlier Play, because m_TargetGameObject is
-        // not cleared between plays.
+        // Requires a target from this call.
         if (UseTargetGameObjectPosition)
         {
             transform.position = m_TargetGameObject.transform.position;
@@ -562,6 +563,10 @@ public class BasicEffect : MonoBehaviour
         if (null != m_TargetGameObject && null != m_LightningComponent)
         {
             m_LightningComponent.targetTransform = m_TargetGameObject.transform;
+        }
+        else if (null != m_LightningComponent)
+        {
+            m_LightningComponent.targetTransform = m_DefaultLightningTarget;
         }
     }
 
