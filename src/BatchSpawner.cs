@@ -252,6 +252,7 @@ public class BatchSpawner : Spawner
 		// empty message name turns it off.
 		if (    m_NumSpawnablesAlive <= 0
 		     && m_NumBatchesToSpawn <= 0
+		     && m_NumBatchesToSpawn != -1
 		     && m_MessageSentWhenSpawnerEmpty != null
 		     && m_MessageSentWhenSpawnerEmpty.Length > 0
 		     )
