@@ -262,14 +262,18 @@ public class BoostThumbnailContainer : UIListItemContainer
 
 	private void ClearScrollList()
 	{
-		PanelBoostThumbnail[] allPanelBoostThumbnails = m_ScrollList.GetComponentsInChildren<PanelBoostThumbnail>( true );
+		Component searchRoot = ( null != m_ScrollList ) ? (Component)m_ScrollList : this;
+		PanelBoostThumbnail[] allPanelBoostThumbnails = searchRoot.GetComponentsInChildren<PanelBoostThumbnail>( true );
 		foreach ( PanelBoostThumbnail thumbnail in allPanelBoostThumbnails )
 		{
 			thumbnail.transform.parent = null;
 			Destroy( thumbnail.gameObject );
 		}
 
-		m_ScrollList.ClearList( false );
+		if ( null != m_ScrollList )
+		{
+			m_ScrollList.ClearList( false );
+		}
 	}
 
 
