@@ -49,7 +49,7 @@ public class ButtonHotkeyListener : MonoBehaviour
 		// Every Update runs before any LateUpdate, so all attempts for the frame are recorded
 		// before this check. Example: Escape buttons with priorities 0 and 2 are both visible;
 		// only the priority-2 button fires.
-		if ( m_HighestPriority == m_PriorityIndex )
+		if ( m_HighestPriority == m_PriorityIndex && null != GetComponent<Renderer>() && GetComponent<Renderer>().isVisible == true )
 		{
 			ActivateButton();
 		}
