@@ -45,7 +45,7 @@ public class CameraBlurPanel : MonoBehaviour {
 				
 				m_BlurPanelInstance.transform.position = Vector3.zero;
 				m_BlurPanelInstance.transform.rotation = Quaternion.identity;
-				m_BlurPanelInstance.transform.localScale = Vector3.zero;
+				m_BlurPanelInstance.transform.localScale = Vector3.one;
 			}
 			else {
 				m_BlurPanelInstance.SetActive(true);
