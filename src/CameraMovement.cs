@@ -22,6 +22,7 @@ public class CameraMovement : MonoBehaviour
 
     private GameObject m_CameraAnimDummyObj;
     private bool m_CameraAnimIsRelative;
+    private bool m_CameraAnimWatched;
 
     private bool m_CameraIsMoving;
 
@@ -85,6 +86,14 @@ public class CameraMovement : MonoBehaviour
         if (m_CameraIsMoving)
         {
             StartCoroutine("UpdateCameraMovement");
+        }
+        if (m_Shaking)
+        {
+            StartCoroutine(ShakeRoutine());
+        }
+        if (null != m_CameraAnimDummyObj && m_CameraAnimWatched)
+        {
+            StartCoroutine("UpdateCameraAnim");
         }
     }
 
@@ -359,6 +368,7 @@ public class CameraMovement : MonoBehaviour
 
             // Infinite clips get no watcher. They keep driving the camera until another
             // PlayCameraAnim replaces them.
+            m_CameraAnimWatched = !p.infinite;
             if (!p.infinite)
             {
                 StartCoroutine("UpdateCameraAnim");
