@@ -227,7 +227,7 @@ public class CapitalShieldsPool :MonoBehaviour
   public float ApplyDirectDamage(float damageAmount)
   {
     float DeltaFluid = m_DamageDeflection * damageAmount;
-    if (DeltaFluid > 0)
+    if (DeltaFluid < 0)
     {
       TryToAlterPool(ref DeltaFluid, string.Empty);
     }

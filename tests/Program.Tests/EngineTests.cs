@@ -157,6 +157,16 @@ public class EngineTests : System.IDisposable
 
 		Assert.True(StepUntil(() => fired == null || !fired.gameObject.activeInHierarchy, 2), "the projectile hit nothing");
 		Assert.Equal(700f, enemy.GetComponent<EnergyPool>().m_Current);
+		// In the enemy's place a base whose capital shields take the deflected tenth of the hit and its hull nothing.
+		enemy.transform.position = new Vector3(0f, 500f, 0f);
+		GameObject core = Body("Core", new Vector3(30f, 0f, 0f), 2f, typeof(Spawnable), typeof(CapitalShieldsPool), typeof(EnergyPool));
+		core.GetComponent<Spawnable>().m_Team = core.GetComponent<CapitalShieldsPool>().m_TeamID = 1;
+		core.GetComponent<CapitalShieldsPool>().m_DecayAmount = 0f;
+		fired = Object.Instantiate(prefab, shooter.transform.position, Quaternion.identity).GetComponent<Projectile>();
+		fired.OnFired(null, shooter);
+		Assert.True(StepUntil(() => fired == null || !fired.gameObject.activeInHierarchy, 2), "the projectile hit nothing");
+		Assert.Equal(970f, core.GetComponent<CapitalShieldsPool>().m_Current);
+		Assert.Equal(core.GetComponent<EnergyPool>().m_Max, core.GetComponent<EnergyPool>().m_Current);
 	}
 
 	[Fact]
