@@ -32,7 +32,7 @@ public class ChaseMouse : MonoBehaviour {
 		while(true) {
 			// A raycast happens only when the pointer has moved, so a pointer held still never
 			// starts a new search.
-			if(lastMousePos != Input.mousePosition) {
+			if(lastMousePos != Input.mousePosition && !searching) {
 				lastMousePos = Input.mousePosition;
 				Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);
                 RaycastHit hit;
