@@ -342,7 +342,7 @@ public class ChatLog : MonoBehaviour
 				chatLines[i].SetTextCharacterSize( this.m_characterSize );
 			}
 		
-			chatLines = this.m_NotifyScrollList.GetComponentsInChildren<ChatLineContainer>( true );
+			chatLines = ( null != this.m_NotifyScrollList ) ? this.m_NotifyScrollList.GetComponentsInChildren<ChatLineContainer>( true ) : new ChatLineContainer[0];
 			
 			for( int i=0; i<chatLines.Length; ++i )
 			{
@@ -358,7 +358,7 @@ public class ChatLog : MonoBehaviour
 				listItemContainers[i].FindOuterEdges();
 			}
 			
-			UIListItemContainer[] listNotificationItemContainers = this.m_NotifyScrollList.GetComponentsInChildren<UIListItemContainer>( true );
+			UIListItemContainer[] listNotificationItemContainers = ( null != this.m_NotifyScrollList ) ? this.m_NotifyScrollList.GetComponentsInChildren<UIListItemContainer>( true ) : new UIListItemContainer[0];
 			
 			for( int i=0; i<listNotificationItemContainers.Length; ++i )
 			{
@@ -366,7 +366,10 @@ public class ChatLog : MonoBehaviour
 			}
 			
 			this.m_ChatScrollList.RepositionItems();
-			this.m_NotifyScrollList.RepositionItems();
+			if( null != this.m_NotifyScrollList )
+			{
+				this.m_NotifyScrollList.RepositionItems();
+			}
 		}
 	}
 
