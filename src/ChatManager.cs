@@ -375,9 +375,9 @@ public class ChatManager : uLink.MonoBehaviour
 
         // <!--------- DEVELOPER ONLY COMMANDS BELOW THIS POINT -----------!>
 
-        if (!UnityEngine.Application.isEditor && userInfo != null && !userInfo.IsDeveloper)
+        if (!UnityEngine.Application.isEditor && (userInfo == null || !userInfo.IsDeveloper))
         {
-            // A non-developer user record outside the editor ends here with false, so the caller
+            // A missing or non-developer user record outside the editor ends here with false, so the caller
             // sends the text as ordinary chat.
             return false;
         }
