@@ -245,6 +245,10 @@ public class Collectable : ActOnDisable
 	/// <returns><c>true</c> if applied; <c>false</c> if denied.</returns>
 	protected virtual bool Collect(GameObject Collector)
 	{
+		// A pickup that is already collected cannot be claimed again.
+		if (m_IsCollected)
+			return false;
+		
 		//Check if this collectible is "personal"
 		bool cIsForMe = false;
 		if(m_ForAccountID != -1)
