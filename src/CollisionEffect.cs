@@ -40,6 +40,8 @@ public class CollisionEffect : BasicEffect
 		if (!Play(SourceGameObject))
 			return false;
 
+		PlayDamage(CollidingGameObject, CollisionMagnitude);
+
 		return true;
 	}
 	
