@@ -128,7 +128,7 @@ public class ContentTrigger : MonoBehaviour
 				fireTrigger = true;
 		}
 
-		if (fireTrigger)
+		if (fireTrigger && !m_TriggerFired)
 			FireTrigger(m_OneShotTrigger);
 	}
 
