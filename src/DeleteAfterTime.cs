@@ -11,9 +11,14 @@ public class DeleteAfterTime : MonoBehaviour
         TimeLeft = TimeToDelete;
     }
 
+    private void OnEnable()
+    {
+        TimeLeft = TimeToDelete;
+    }
+
     private void Update()
     {
-        // Returns the object to the pool once TimeToDelete seconds have passed since Start.
+        // Returns the object to the pool once TimeToDelete seconds have passed since it was enabled.
         TimeLeft -= Time.deltaTime;
         if (TimeLeft <= 0f)
         {
