@@ -59,7 +59,7 @@ public class DropOnDeath : uLink.MonoBehaviour
 			if (dropChance > m_ChanceToDrop)		
 				continue;
 			
-			Quaternion dropRotation = new Quaternion();		
+			Quaternion dropRotation = Quaternion.identity;		
 			if (m_InheritRotation == true)
 			{
 				dropRotation = DestroyedSpawnableGameObject.transform.rotation;

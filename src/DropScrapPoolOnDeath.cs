@@ -74,7 +74,7 @@ public class DropScrapPoolOnDeath : uLink.MonoBehaviour
 	
 	private void Drop(GameObject DestroyedSpawnableGameObject, int DestroyingTeam)
 	{	
-		Quaternion DropRotation = new Quaternion();		
+		Quaternion DropRotation = Quaternion.identity;		
 		if (m_InheritRotation == true)
 		{
 			DropRotation = DestroyedSpawnableGameObject.transform.rotation;
