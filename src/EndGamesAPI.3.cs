@@ -602,7 +602,7 @@ public partial class EndGamesAPI : MonoBehaviour {
 
         // A failed ban is logged and not retried, and OnBannedPlayer is broadcast only on success.
         DrameLorRequest apiReq = new DrameLorRequest("account/AddDisciplineLog", parameters, postData) { MaxTries = 1 };
-        yield return StartCoroutine(ApiGet(apiReq));
+        yield return StartCoroutine(ApiPost(apiReq));
 
         try {
             DrameLorResponse response = apiReq.Deserialize<DrameLorResponse>();
