@@ -440,6 +440,9 @@ public partial class EndGamesAPI : MonoBehaviour {
     /// </summary>
     IEnumerator RequestUpdateForgeLoadout(long endAccountID, int optionID, string loadout)
     {
+        if (endAccountID < 0)
+            endAccountID = m_LocalUserID;
+
         QuavaVoAPIModels.UserForgeLoadout uLoadout = null;
         string originalLoadout = string.Empty;
         UpdateUserForgeLoadoutLocally(endAccountID, optionID, loadout, out uLoadout, out originalLoadout);
@@ -494,6 +497,9 @@ public partial class EndGamesAPI : MonoBehaviour {
     /// </summary>
     IEnumerator RequestAutoForgeLoadout(long endAccountID, int optionID, string loadout, Dictionary<int, int> unlocks, List<string> modified)
     {
+        if (endAccountID < 0)
+            endAccountID = m_LocalUserID;
+
         QuavaVoAPIModels.UserForgeLoadout uLoadout = null;
         string originalLoadout = string.Empty;
         UpdateUserForgeLoadoutLocally(endAccountID, optionID, loadout, out uLoadout, out originalLoadout);
