@@ -152,6 +152,7 @@ public class EnergyPool : MonoBehaviour
 	private void Init()
 	{
 		m_PlayerNode = null;
+		m_IsDead = false;
 		
 		// Also runs on pooled reuse, so energy returns to its spawn value, capped by the current
 		// max.
@@ -315,7 +316,10 @@ public class EnergyPool : MonoBehaviour
 					m_RegenerationTimer.Reset();
 				}
 			}
-			
+		}
+		
+		if( !uLink.Network.isClient || uLink.Network.status != uLink.NetworkStatus.Connected )
+		{
 			UpdateProjectileTimers();
 		}
 		
@@ -792,9 +796,11 @@ public class EnergyPool : MonoBehaviour
 					// so it applies nothing.
 					if( !uLink.Network.isServerOrCellServer)
 					{
-						float delta = newCurrent - m_Current;
+						float before = m_Current;
 						
-						AlterEnergy(delta);
+						m_Current = newCurrent;
+						UpdateDamageEffects(before);
+						SendEnergyAlteredNotification();
 					}
 				}
 			}
