@@ -330,7 +330,7 @@ public class ForgeDefinition : MonoBehaviour
 
 			return true;
 		}
-		return true;
+		return false;
 	}
 
 	//Checks if ForgeLoadout entry has prereqs fulfilled
