@@ -176,9 +176,9 @@ public class FriendsManager : MonoBehaviour {
             }
 
             // cache EndAccountID for this friend
-            if ((friendInfo.Record.EndAccountID > 0) && (!_EndAccountIDMap.ContainsKey(accountID)))
+            if ((friendInfo.Record.EndAccountID > 0) && (!_EndAccountIDMap.ContainsKey(friendInfo.Record.EndAccountID)))
             {
-                _EndAccountIDMap.Add(accountID, friendInfo.Record.PlatformUserID);
+                _EndAccountIDMap.Add(friendInfo.Record.EndAccountID, friendInfo.Record.PlatformUserID);
             }
   
             // only send an update if something has changed
@@ -189,7 +189,7 @@ public class FriendsManager : MonoBehaviour {
                 friendInfo.CanBeInvited = canBeInvited;
 
                 // send update
-                SendFriendStatusUpdate(new long[] { accountID });
+                SendFriendStatusUpdate(new long[] { friendInfo.Record.EndAccountID });
             }
         }
     }
