@@ -103,7 +103,11 @@ public class GA_Archive
 
                 // The message must decode to a JSON array of objects. Each object becomes one item
                 // stamped with the current Time.time, not the time it was archived.
-                ArrayList messageArray = (ArrayList)GA_MiniJSON.JsonDecode(message);
+                ArrayList messageArray = GA_MiniJSON.JsonDecode(message) as ArrayList;
+                if(messageArray == null)
+                {
+                    continue;
+                }
 
                 foreach(Hashtable currentMessage in messageArray)
                 {
