@@ -329,10 +329,13 @@ public class GameMode : uLink.MonoBehaviour
         // There is no player list in the lobby scene
         if (null == PlayerList) return;
         
-        // Every listed player is counted under its current team, including any still at -1.
+        // Every listed player is counted under its current team, except any still at -1.
         Dictionary<int, int> TeamToPlayerCount = new Dictionary<int, int>();
         foreach (PlayerNode P in PlayerList)
         {
+            if (-1 == P.Metrics.Team)
+                continue;
+
             if (TeamToPlayerCount.ContainsKey(P.Metrics.Team))
                 TeamToPlayerCount[P.Metrics.Team]++;
             else

@@ -214,6 +214,24 @@ public class ServerJobsTests : IDisposable
 		}
 	}
 
+	/// <summary>A player the lobby gave no team joins the smaller team, wherever the player list holds the player.</summary>
+	[Fact]
+	public void APlayerWithoutATeamJoinsTheSmallerTeam()
+	{
+		PlayerNode newcomer = new PlayerNode();
+		ArrayList list = new ArrayList { newcomer };
+		foreach (int team in new[] { 0, 0, 1 })
+			list.Add(new PlayerNode { Metrics = { Team = team } });
+		EngineDriver.BuildScene(gos => Messenger<ArrayList>.AddListener(gos[0], "GetPlayerList", (ref ArrayList l) => l = list),
+			("GameMode", new[] { typeof(GameModeDOTA) }));
+		for (int i = 0; i < 20; i++)
+		{
+			newcomer.Metrics.Team = -1;
+			Messenger<PlayerNode>.BroadcastToAllListeners("NewPlayerCreated", ref newcomer);
+			Assert.Equal(1, newcomer.Metrics.Team);
+		}
+	}
+
 	/// <summary>Each zone's server starts its mode, and networks its POIManager (whose view each joining player is given).</summary>
 	[Fact]
 	public void AZoneOfEachModeStartsItsModeAndNetworksItsPOIManager()
