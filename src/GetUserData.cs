@@ -11,7 +11,8 @@ public class GetUserData : MonoBehaviour
 		// in before Handle is read.
 		Messenger<UserRecord>.BroadcastToAllListeners("DrameLor:GetUserInfo", 
 													  ref userInfo);	
-		SetText(userInfo.Handle);
+		if( null != userInfo )
+			SetText(userInfo.Handle);
 	}
 
 	void SetText(string Text)
