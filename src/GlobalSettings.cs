@@ -165,7 +165,7 @@ public class GlobalSettings : MonoBehaviour
 	{
 		// Only the first instance becomes mySelf and persists across scenes. Later copies are
 		// destroyed only when not in play mode.
-		if( false == s_Init )
+		if( null == mySelf )
 		{
 			mySelf = this;
 			DontDestroyOnLoad( this.gameObject);
@@ -1083,8 +1083,11 @@ public class GlobalSettings : MonoBehaviour
 			s_LoadedFromApi = true;
 			RefreshSettings( true );
 		}
-		catch
+		catch (System.Exception ex)
 		{
+			Debug.LogError("Error loading player prefs from api: " + ex.Message);
+			s_RefreshingSettings = false;
+			s_ForceRefresh = false;
 		}
 	}
 
