@@ -288,7 +288,7 @@ public class Hardpoints : uLink.MonoBehaviour
 
         for (int i = index; i >= 0; --i)
         {
-            if (index < m_TierLoadouts.Length && m_TierLoadouts[i] != null)
+            if (i < m_TierLoadouts.Length && m_TierLoadouts[i] != null)
             {
                 m_ActiveTierLoadout[i] = UnityEngine.Object.Instantiate(m_TierLoadouts[i]) as Loadout;
                 m_ActiveTierLoadout[i].transform.parent = gameObject.transform;
