@@ -297,10 +297,12 @@ public class HasTooltip : MonoBehaviour
 				break;
 
 			case HideMethod.ENABLE:
+				m_TooltipInstance.SetActive(true);
 				Utilities.HideAllRecursively(m_TooltipInstance, false);
 				break;
 
 			case HideMethod.ALPHA:
+				m_TooltipInstance.SetActive(true);
 				Utilities.SetAlphaOnParentAndChildrenButtonsSpritesAndText(m_TooltipInstance, 1.0f);
 				break;
 
