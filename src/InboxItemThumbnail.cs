@@ -215,7 +215,7 @@ public class InboxItemThumbnail : MonoBehaviour
 		{
 			JavaScriptCommunicator.SocialRequest request = null;
 			int replyOptionID;
-			if (action == EndGamesAPI.SocialRequestAction.Accept && m_MyRequest.data.ContainsKey("reply") && int.TryParse(m_MyRequest.data["reply"].ToString(), out replyOptionID))
+			if (action == EndGamesAPI.SocialRequestAction.AcceptAndSend && m_MyRequest.data.ContainsKey("reply") && int.TryParse(m_MyRequest.data["reply"].ToString(), out replyOptionID))
 				request = JavaScriptCommunicator.GetSocialRequest(replyOptionID);
 			
 			
