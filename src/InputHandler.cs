@@ -838,7 +838,7 @@ public class InputHandler : MonoBehaviour
       Vector3 shipPos = m_GameObjectToControl.transform.position;
 
       // build a plane based on the location of the ship, facing the camera
-      Plane aimPlane = new Plane(new Vector3(0f, 0f, 1f), shipPos.z);
+      Plane aimPlane = new Plane(new Vector3(0f, 0f, 1f), shipPos);
       Ray mouseRay = Camera.main.ScreenPointToRay(m_LastMousePosition);
 
       float rayCastDistance;
@@ -896,8 +896,8 @@ public class InputHandler : MonoBehaviour
          if (2 == range.Length)
          {
             TouchRange tr = new TouchRange();
-            tr.maxRange = float.Parse(range[0]);
-            tr.thrustPercent = float.Parse(range[1]);
+            tr.maxRange = float.Parse(range[0], System.Globalization.CultureInfo.InvariantCulture);
+            tr.thrustPercent = float.Parse(range[1], System.Globalization.CultureInfo.InvariantCulture);
             touchRanges.Add(tr);
          }
       }
