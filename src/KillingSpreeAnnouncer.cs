@@ -113,6 +113,7 @@ public class KillingSpreeAnnouncer : uLink.MonoBehaviour
     {
         if (null != m_AnnouncePanel)
             m_AnnouncePanel.BringIn();
+        BasicEffect.StopEffect(ref m_AnnounceEffectInstance);
         m_AnnounceEffectInstance = BasicEffect.PlayEffect(gameObject, m_AnnounceEffect, null, false, -2, false);
         // Each new announcement restarts the full show time.
         m_AnnounceShowTimer.Reset();
