@@ -936,17 +936,17 @@ public static class EndGamesAPIUtilities
         {
             if (option.HasExtra("reward"))
             {
-                multipliers.XP = multipliers.IGC = float.Parse(option.GetExtra("reward"));
+                multipliers.XP = multipliers.IGC = float.Parse(option.GetExtra("reward"), System.Globalization.CultureInfo.InvariantCulture);
             }
 
             if (option.HasExtra("xpreward"))
             {
-                multipliers.XP = float.Parse(option.GetExtra("xpreward"));
+                multipliers.XP = float.Parse(option.GetExtra("xpreward"), System.Globalization.CultureInfo.InvariantCulture);
             }
 
             if (option.HasExtra("igcreward"))
             {
-                multipliers.IGC = float.Parse(option.GetExtra("igcreward"));
+                multipliers.IGC = float.Parse(option.GetExtra("igcreward"), System.Globalization.CultureInfo.InvariantCulture);
             }
         }
         return multipliers;

@@ -383,15 +383,14 @@ public class LivesSpawner : Spawner
 
             //0. ally
             EndGamesAPIUtilities.GetOption(allyOption, out Opt, Locale.xx);
-            if (Opt != null)
+            if (Opt != null && Opt.Extras != null)
             {
-                // Both extras must be present and parseable. float.Parse throws otherwise, and
-                // everything after it in this method is skipped for this spawn.
-                Opt.Extras.TryGetValue("damage", out dmgData);
-                Opt.Extras.TryGetValue("resistance", out resData);
-
-                damageOffset = float.Parse(dmgData);
-                resOffset = float.Parse(resData);
+                // A missing extra leaves its offset at 0. float.Parse throws on an unparseable
+                // value, and everything after it in this method is skipped for this spawn.
+                if (Opt.Extras.TryGetValue("damage", out dmgData))
+                    damageOffset = float.Parse(dmgData, System.Globalization.CultureInfo.InvariantCulture);
+                if (Opt.Extras.TryGetValue("resistance", out resData))
+                    resOffset = float.Parse(resData, System.Globalization.CultureInfo.InvariantCulture);
 
                 // Ally damage and resistance are only sent to the ship on mobile.
                 if (PlatformExtraInfo.IsMobile(true))
@@ -409,7 +408,7 @@ public class LivesSpawner : Spawner
                 {
                     if (Opt.Extras.TryGetValue("damage0", out dmgData))
                     {
-                        damageOffset_perShip = float.Parse(dmgData);
+                        damageOffset_perShip = float.Parse(dmgData, System.Globalization.CultureInfo.InvariantCulture);
                         Debug.LogWarning("--- found damage offset of dragon0 [" + damageOffset_perShip + "] ---");
                         loadoutIndex = 0;
                         // Ship damage0/damage1 go to loadout indices 0 and 1. Weapon
@@ -418,16 +417,18 @@ public class LivesSpawner : Spawner
                     }
                     if (Opt.Extras.TryGetValue("damage1", out dmgData))
                     {
-                        damageOffset_perShip = float.Parse(dmgData);
+                        damageOffset_perShip = float.Parse(dmgData, System.Globalization.CultureInfo.InvariantCulture);
                         Debug.LogWarning("--- found damage offset of dragon1 [" + damageOffset_perShip + "] ---");
                         loadoutIndex = 1;
                         Messenger<float, int>.Broadcast(Spawnable, "AddDamageIncreaseByLoadoutIndex", ref damageOffset_perShip, ref loadoutIndex, true);
                     }
                     if (Opt.Extras.TryGetValue("resistance", out resData))
                     {
-                        resOffset_perShip = float.Parse(resData);
+                        resOffset_perShip = float.Parse(resData, System.Globalization.CultureInfo.InvariantCulture);
                         resOffset += resOffset_perShip;
                         Debug.LogWarning("--- found resistance offset of dragon [" + resOffset_perShip + "] ---");
+                        EnergyPool.Type energyType = EnergyPool.Type.HEALTH;
+                        Messenger<EnergyPool.Type, float>.Broadcast(Spawnable, "AddDamageAdjust", ref energyType, ref resOffset_perShip, true);
                     }
                 }
             }
@@ -439,23 +440,25 @@ public class LivesSpawner : Spawner
                 {
                     if (Opt.Extras.TryGetValue("damage0", out dmgData))
                     {
-                        damageOffset_perShip = float.Parse(dmgData);
+                        damageOffset_perShip = float.Parse(dmgData, System.Globalization.CultureInfo.InvariantCulture);
                         Debug.LogWarning("--- found damage offset of weapon0 [" + damageOffset_perShip + "] ---");
                         loadoutIndex = 2;
                         Messenger<float, int>.Broadcast(Spawnable, "AddDamageIncreaseByLoadoutIndex", ref damageOffset_perShip, ref loadoutIndex, true);
                     }
                     if (Opt.Extras.TryGetValue("damage1", out dmgData))
                     {
-                        damageOffset_perShip = float.Parse(dmgData);
+                        damageOffset_perShip = float.Parse(dmgData, System.Globalization.CultureInfo.InvariantCulture);
                         Debug.LogWarning("--- found damage offset of weapon1 [" + damageOffset_perShip + "] ---");
                         loadoutIndex = 3;
                         Messenger<float, int>.Broadcast(Spawnable, "AddDamageIncreaseByLoadoutIndex", ref damageOffset_perShip, ref loadoutIndex, true);
                     }
                     if (Opt.Extras.TryGetValue("resistance", out resData))
                     {
-                        resOffset_perShip = float.Parse(resData);
+                        resOffset_perShip = float.Parse(resData, System.Globalization.CultureInfo.InvariantCulture);
                         resOffset += resOffset_perShip;
                         Debug.LogWarning("--- found resistance offset of weapon [" + resOffset_perShip + "] ---");
+                        EnergyPool.Type energyType = EnergyPool.Type.HEALTH;
+                        Messenger<EnergyPool.Type, float>.Broadcast(Spawnable, "AddDamageAdjust", ref energyType, ref resOffset_perShip, true);
                     }
                 }
             }

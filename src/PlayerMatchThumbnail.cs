@@ -185,7 +185,7 @@ public class PlayerMatchThumbnail : MonoBehaviour
 			if(EndGamesAPIUtilities.GetOption( rewardOptionID, out option )
             && option.HasExtra("reward") )
 				{
-					return float.Parse(option.GetExtra("reward"));
+					return float.Parse(option.GetExtra("reward"), System.Globalization.CultureInfo.InvariantCulture);
 				}
 		}
 		return 0.0f;

@@ -75,7 +75,7 @@ public class TechManager : MonoBehaviour
 						parsedTech.m_Message = extraPair[1];
 						break;
 					case "val":
-						parsedTech.m_Value = float.Parse( extraPair[1] );
+						parsedTech.m_Value = float.Parse( extraPair[1], System.Globalization.CultureInfo.InvariantCulture );
 						break;
 					case "icon":
 						parsedTech.m_Icon = extraPair[1];
