@@ -80,6 +80,7 @@ public class LobbyVoteStatusScrollList : MonoBehaviour
             m_MapVoteTimeRemaining.m_ShowText = true;
             m_MapVoteTimeRemaining.SetTimer(m_MapVoteTimer);
             m_MapVoteTimeRemaining.RefreshValueFromTimer();
+            m_MapVoteTimeRemaining.Hide(false);
         }
     }
 	
@@ -116,6 +117,7 @@ public class LobbyVoteStatusScrollList : MonoBehaviour
             m_MapVoteTimeRemaining.m_ShowText = m_MapVoteTimer != null;
             m_MapVoteTimeRemaining.SetTimer(m_MapVoteTimer);
             m_MapVoteTimeRemaining.RefreshValueFromTimer();
+            m_MapVoteTimeRemaining.Hide(false);
         }
 		
 		// Maps with no Option are skipped. A map with 3 votes shows as "Name(3)".
@@ -123,10 +125,10 @@ public class LobbyVoteStatusScrollList : MonoBehaviour
         {
             LobbyVoteStatusContainer container = null;
 			
-            container = Instantiate(m_LobbyVoteContainerPrefab) as LobbyVoteStatusContainer;
             Option option;
             if (EndGamesAPIUtilities.GetOption(m_MapIDs[i], out option))
             {
+                container = Instantiate(m_LobbyVoteContainerPrefab) as LobbyVoteStatusContainer;
                 string labelText = option.Name + "(" + m_NumVotes[i].ToString() + ")";
                 if (container.m_VoteStatusText != null)
                 {
