@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 
@@ -19,11 +20,11 @@ public class LocaleOverrides
     public float m_LineSpacing = 1.1f;
 
     private OverrideState currentState = new OverrideState();
+    // The offset applied to each text, since one override can serve many texts.
+    private Dictionary<SpriteText, OverrideState> appliedStates = new Dictionary<SpriteText, OverrideState>();
 
     public void ApplyOverrides(SpriteText spriteText)
     {
-        currentState = new OverrideState();
-
         if (LocalizationManager.CurrentLocale != m_Locale)
         {
             return;
@@ -80,14 +81,20 @@ public class LocaleOverrides
             Vector3 position = spriteText.transform.position;
 
             // Remove the previous state
-            float deltaX = m_PositionOffset.x - currentState.Position.x;
-            float deltaY = m_PositionOffset.y - currentState.Position.y;
+            OverrideState applied;
+            if (!appliedStates.TryGetValue(spriteText, out applied))
+            {
+                applied = new OverrideState();
+            }
+            float deltaX = m_PositionOffset.x - applied.Position.x;
+            float deltaY = m_PositionOffset.y - applied.Position.y;
 
             spriteText.transform.position = new Vector3(position.x + deltaX, position.y + deltaY, position.z);
         }
 
-        // Records the applied offset, so the next SetOverrides adds only the change.
+        // Records the applied offset, so the next SetOverrides on this text adds only the change.
         currentState = new OverrideState(this);
+        appliedStates[spriteText] = currentState;
     }
 
     private bool OverridesHaveChanged()
