@@ -65,7 +65,7 @@ public class LockPosition : MonoBehaviour
         // Each state change negates the signs once: a locked X of 2 becomes -2 when the camera
         // rotates and returns to 2 when it stops. Z is never flipped.
         m_PositionY *= -1;
-        transform.localScale = new Vector3(transform.localScale.x * -1, transform.localScale.y * -1);
+        transform.localScale = new Vector3(transform.localScale.x * -1, transform.localScale.y * -1, transform.localScale.z);
 
         // Update the variable
         m_IsRotated = _isCameraRotated;
