@@ -516,7 +516,7 @@ public class MainMenuManager : MonoBehaviour
 	//---------------------------------------------------------------------------------------------
 	private void OnRequestFriendEndorsement(ref string friendID)
 	{
-		OpenSendRequestMenu( 177 );
+		OpenSendRequestMenu( 174 );
 		// The target is set after the panel is requested, so a newly created panel receives it.
 		Messenger<string>.BroadcastToAllListeners( "SetSendRequestTarget", ref friendID );		// Have your way with the request panel
 	}
