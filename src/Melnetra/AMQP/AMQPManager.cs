@@ -276,18 +276,24 @@ namespace Melnetra.AMQP {
      Debug.LogError("[AMQP] Connection error3: " + e.Message + ", Stack Trace: " + e.StackTrace);
     }
 
+    if (m_State == ConnectionState.CONNECTING && null != m_OnConnectionFailed) {
+     m_OnConnectionFailed();
+     m_OnConnectionFailed = null;
+    }
+
     while (null != m_Connection && m_Connection.IsOpen) {
      yield return new WaitForEndOfFrame();
     }
 
     Debug.LogError("[AMQP] Connection Lost: " + (null == m_Connection ? null : m_Connection.CloseReason));
 
-    if (m_State == ConnectionState.DISCONNECTING) {
-     break;
-    }
     // A refused connect leaves no open connection to wait on, so pause before the retry
     // instead of spinning inside one frame.
     yield return new WaitForSeconds(1f);
+
+    if (m_State == ConnectionState.DISCONNECTING) {
+     break;
+    }
    }
 
    Debug.LogError("[AMQP] Disconnected.");
@@ -427,14 +433,14 @@ namespace Melnetra.AMQP {
   }
 
   /// <summary>
-  /// Acts only from CONNECTED. Setting DISCONNECTING before Close tells OpenConnection and
+  /// Acts only from CONNECTED or CONNECTING. Setting DISCONNECTING before Close tells OpenConnection and
   /// _StartConsumer not to reconnect.
   /// </summary>
   void CloseConnection() {
-   if (m_State == ConnectionState.CONNECTED) {
+   if (m_State == ConnectionState.CONNECTED || m_State == ConnectionState.CONNECTING) {
     Debug.Log("[AMQP] Close Connection");
     m_State = ConnectionState.DISCONNECTING;
-    if (null != m_Connection) {
+    if (null != m_Connection && m_Connection.IsOpen) {
      m_Connection.Close();
     }
    }
