@@ -27,9 +27,9 @@ namespace Melnetra.Utils
 					return false;
 				}
 
-				// File.Open with only a mode asks for read/write access and no sharing. A
-				// read-only file, or one held open elsewhere, makes this return false.
-				using (Stream reader = File.Open(path, FileMode.Open)) {
+				// File.Open asks for read access only and allows sharing, so a read-only
+				// file, or one held open elsewhere, can still be read.
+				using (Stream reader = File.Open(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)) {
 					bytes = new byte[reader.Length];
 					reader.Read(bytes, 0, (int)reader.Length);
 				}
@@ -80,8 +80,9 @@ namespace Melnetra.Utils
                 // Do not wait for the child process to exit before
                 // reading to the end of its redirected stream.
                 // Read the output stream first and then wait.
+                var stdErrTask = process.StandardError.ReadToEndAsync();
                 stdOutput = process.StandardOutput.ReadToEnd();
-                stdErr = process.StandardError.ReadToEnd();
+                stdErr = stdErrTask.Result;
                 process.WaitForExit();
             }
             catch (Exception e) { 
