@@ -550,7 +550,7 @@ public class MetricsManager
 			UnlockedAchievements.Add(key, data);
 		}
 		
-		AddScore_Achievement(data);
+		AddScore_Achievement(new UnlockedAchievement() { OptionID = data.OptionID, Count = 1, IgcValue = igcValue });
 	}	
 	
 	public void DoMatchEndAchievements(int winningTeam, GameObject listener, ArrayList playerList, bool checkFirstWinOfTheDay, bool isPvP)
