@@ -50,7 +50,10 @@ public class NetherGateHealthBar : MonoBehaviour
 	private void OnNetherGateInitialized(ref int teamID, ref float maxHP)
 	{
 		// This covers a gate whose Start runs after this bar's Start.
-		UpdateDisplay(maxHP, maxHP);
+		if (m_TeamID != (int)TEAM.ID.NONE && teamID == m_TeamID)
+		{
+			UpdateDisplay(maxHP, maxHP);
+		}
 	}
 	
 	private void UpdateDisplay(float currentGateHP, float maxGateHP)
