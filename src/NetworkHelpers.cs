@@ -242,9 +242,9 @@ public class NetworkHelpers
 		if (stream.isWriting)
 		{ 
 			float NormalizedValue = (FloatValue-Min)/(Max-Min);
-			// Maps Min..Max onto -32767..32768. The midpoint writes 0 and reads back just under
+			// Maps Min..Max onto -32767..32767, with the top end held at 32767. The midpoint writes 0 and reads back just under
 			// itself.
-			short ShortValue = (short) (NormalizedValue*65535.0f - 32767.0f);
+			short ShortValue = (short) Mathf.Min(NormalizedValue*65535.0f - 32767.0f, 32767.0f);
 			stream.Serialize(ref ShortValue);
 		}
 		else
