@@ -1036,7 +1036,7 @@ public class NetworkHints : uLink.MonoBehaviour
 		// We don't use the delta time method, but we COULD
 		int NumSteps = (int)(SimulationTime / Time.fixedDeltaTime) + 1;
 
-		double fudgedTime = SimulationTime - (NumSteps * Time.fixedDeltaTime);
+		double fudgedTime = SimulationTime - ((NumSteps - 1) * Time.fixedDeltaTime);
 
 		if (NumSteps >= 100)
 		{
@@ -1445,10 +1445,16 @@ public class NetworkHints : uLink.MonoBehaviour
 	}
 
 	[RPC]
-	void FWS( int LoadoutSlotIndexOut, bool FireTrigger, float z ) // SERVER
+	void FWS( int LoadoutSlotIndexOut, bool FireTrigger, float z, uLink.NetworkMessageInfo info ) // SERVER
 	{
 		// Rotate ourselves to where client reports its rotation to reduce snapping
 		if (uLink.Network.isServerOrCellServer) {
+
+			if (info.sender != uLink.Network.player &&
+				(m_PlayerNode == null || info.sender != m_PlayerNode.m_NetworkPlayer)) {
+				Debug.LogWarning("Client Sent Fire For Object It Does Not Own: " + info.sender);
+				return;
+			}
 
 			if( null == m_LiveTarget && !m_SwivelMode)
 			{
@@ -1780,8 +1786,14 @@ public class NetworkHints : uLink.MonoBehaviour
 	}
 
 	[RPC]
-	protected void UT(uLink.NetworkViewID NViewIDTarget)
+	protected void UT(uLink.NetworkViewID NViewIDTarget, uLink.NetworkMessageInfo info)
 	{
+		if (uLink.Network.isServerOrCellServer && info.sender != uLink.Network.player &&
+			(m_PlayerNode == null || info.sender != m_PlayerNode.m_NetworkPlayer))
+		{
+			Debug.LogWarning("Client Sent Target For Object It Does Not Own: " + info.sender);
+			return;
+		}
 		if (uLink.Network.isServerOrCellServer || m_PlayerNode == null || !m_PlayerNode.m_IsMe)
 		{
 			GameObject objTarget = null;
@@ -1807,8 +1819,14 @@ public class NetworkHints : uLink.MonoBehaviour
 	}
 
 	[RPC]
-	protected void SM(bool Active)
+	protected void SM(bool Active, uLink.NetworkMessageInfo info)
 	{
+		if (uLink.Network.isServerOrCellServer && info.sender != uLink.Network.player &&
+			(m_PlayerNode == null || info.sender != m_PlayerNode.m_NetworkPlayer))
+		{
+			Debug.LogWarning("Client Sent Swivel For Object It Does Not Own: " + info.sender);
+			return;
+		}
 		if (uLink.Network.isServerOrCellServer || m_PlayerNode == null || !m_PlayerNode.m_IsMe)
 		{
 			m_SwivelMode = Active;
