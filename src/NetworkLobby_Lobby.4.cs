@@ -296,7 +296,6 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
 
         foreach (ClientInfo cachedClient in room.Clients)
         {
-            cachedClient.Ready = true;
             if (client != cachedClient)
             {
                 RPCtoPeer("AddPlayer", client.Peer, cachedClient.ID, cachedClient.Username, cachedClient.Ready, cachedClient.SelectedShip[0], cachedClient.SelectedSkin[0], cachedClient.SelectedShip[1], cachedClient.SelectedSkin[1], cachedClient.SelectedShip[2], cachedClient.SelectedSkin[2], cachedClient.SelectedOps, cachedClient.SelectedBoosts, cachedClient.Team, cachedClient.GetMasteryLevel(SelectionType.Ship), cachedClient.GetMasteryLevel(SelectionType.Weapon), cachedClient.GetCurrentShipTier());
