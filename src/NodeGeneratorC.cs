@@ -186,8 +186,8 @@ public class NodeGeneratorC : MonoBehaviour{
 		startTime = Time.realtimeSinceStartup;
 		//------------------------
 		
-		int rowLength = (int)(area.widthX/gridSize);
-		int columnLength = (int)(area.widthZ/gridSize);
+		int rowLength = (int)Mathf.Ceil(area.widthX/gridSize);
+		int columnLength = (int)Mathf.Ceil(area.widthZ/gridSize);
 		
 		nodeID=0;
 		foreach(Node srcNode in nodeGraph){
@@ -330,6 +330,7 @@ public class NodeGeneratorC : MonoBehaviour{
 				//*vertical run - from origin toward top of the map
 				while(true){
 					if(nodeCount1 == 0){
+						if((X+1) >= nodeGraph.Length){break;}
 						Vector3 ppC = (nodeGraph[X+1].pos - nodeGraph[X].pos).normalized;
 						startSlope = ppC.y;
 					}
@@ -359,6 +360,7 @@ public class NodeGeneratorC : MonoBehaviour{
 					if(nodeCount2 == 0){
 						// Slope reference for the strip-to-strip step, measured from the start
 						// node to the cell one strip over.
+						if((X+rowLength) >= nodeGraph.Length){break;}
 						Vector3 ppC = (nodeGraph[X+rowLength].pos - startNode.pos).normalized;
 						startSlope = ppC.y;
 					}
@@ -574,8 +576,8 @@ public class NodeGeneratorC : MonoBehaviour{
 		if(connectDiagonalNeighbour){return;}
 		
 		//then erode other corner one by one
-		int rowLength = (int)(area.widthX/gridSize);
-		int columnLength = (int)(area.widthZ/gridSize);
+		int rowLength = (int)Mathf.Ceil(area.widthX/gridSize);
+		int columnLength = (int)Mathf.Ceil(area.widthZ/gridSize);
 		
 		int I=0;
 		foreach(Node node in nodeGraph){

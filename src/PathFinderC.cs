@@ -86,7 +86,7 @@ public class PathFinderC : MonoBehaviour
 		float gridSize = NodeGeneratorC.GetGridSize();
 		bool[] walkableNodeList = NodeGeneratorC.GetWalkableList();
 		
-		int gridNumberZ = (int)(gridArea.widthZ / gridSize);
+		int gridNumberZ = (int)Mathf.Ceil(gridArea.widthZ / gridSize);
 		
 		if (point.x >= gridArea.startX && point.x <= gridArea.startX + gridArea.widthX && point.z >= gridArea.startZ && point.z <= gridArea.startZ + gridArea.widthZ)
 		{
@@ -115,7 +115,7 @@ public class PathFinderC : MonoBehaviour
 		float gridSize = NodeGeneratorC.GetGridSize();
 		Node[] nodeGraph = NodeGeneratorC.GetNodeGraph();
 		
-		int gridNumberZ = (int)(gridArea.widthZ / gridSize);
+		int gridNumberZ = (int)Mathf.Ceil(gridArea.widthZ / gridSize);
 		
 		if (point.x >= gridArea.startX && point.x <= gridArea.startX + gridArea.widthX && point.z >= gridArea.startZ && point.z <= gridArea.startZ + gridArea.widthZ)
 		{
@@ -141,8 +141,8 @@ public class PathFinderC : MonoBehaviour
 		float gridSize = NodeGeneratorC.GetGridSize();
 		Node[] nodeGraph = NodeGeneratorC.GetNodeGraph();
 		
-		int gridNumberZ = (int)(gridArea.widthZ / gridSize);
-		int gridNumberX = (int)(gridArea.widthX / gridSize);
+		int gridNumberZ = (int)Mathf.Ceil(gridArea.widthZ / gridSize);
+		int gridNumberX = (int)Mathf.Ceil(gridArea.widthX / gridSize);
 		
 		if (point.x >= gridArea.startX && point.x <= gridArea.startX + gridArea.widthX && point.z >= gridArea.startZ && point.z <= gridArea.startZ + gridArea.widthZ)
 		{
@@ -199,7 +199,7 @@ public class PathFinderC : MonoBehaviour
 		float gridSize = NodeGeneratorC.GetGridSize();
 		Node[] nodeGraph = NodeGeneratorC.GetNodeGraph();
 		
-		int gridNumberZ = (int)(gridArea.widthZ / gridSize);
+		int gridNumberZ = (int)Mathf.Ceil(gridArea.widthZ / gridSize);
 		
 		iteration *= 2;
 		// Moves ID to the ring's corner. For iteration 0 (still 0 after doubling) that is ID - 1 -
