@@ -343,7 +343,7 @@ static class HostProgram
 	static readonly (string name, string[] components)[] s_menuScene =
 	{
 		("MainMenuManager", new[] { "UIPanelManager", "MainMenuManager" }),
-		// Its Start puts the game back online (the tutorial's OfflineListener forced offline mode).
+		// Its Awake puts the game back online (the tutorial's OfflineListener forced offline mode).
 		("OfflineManager", new[] { "OfflineManager" }),
 		// The menu's Forge buttons (ActivateForge) load the forge screen for their weapon through it; it loads no loadout itself.
 		("ForgeManager", new[] { "ForgeManager" }),

@@ -1,5 +1,6 @@
 using UnityEngine;
 
+[DefaultExecutionOrder( -100 )]
 public class OfflineManager : MonoBehaviour
 {
     /// <summary>
@@ -17,9 +18,9 @@ public class OfflineManager : MonoBehaviour
         m_IsOfflineMode = offline;
     }
 
-    void Start()
+    void Awake()
     {
-        // Any OfflineManager that starts puts the game back to online mode.
+        // Any OfflineManager that wakes puts the game back to online mode.
         m_IsOfflineMode = false;
     }
 }

@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 
@@ -44,7 +45,9 @@ namespace UnityEngine
 			}
 			setup?.Invoke(made.ToArray());
 			foreach (GameObject go in made) go.m_constructing = false;
-			foreach (GameObject go in made) if (Object.Alive(go) && go.activeInHierarchy) go.Activate();
+			// Woken as Unity orders scripts: a lower [DefaultExecutionOrder] first (stable otherwise).
+			foreach (GameObject go in made.OrderBy(g => g.m_components.OfType<MonoBehaviour>().Select(c => c.GetType().GetCustomAttribute<DefaultExecutionOrder>()?.order ?? 0).DefaultIfEmpty().Min()))
+				if (Object.Alive(go) && go.activeInHierarchy) go.Activate();
 			return made.ToArray();
 		}
 

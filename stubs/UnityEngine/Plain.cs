@@ -315,6 +315,7 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Field)] public sealed partial class SerializeField : Attribute { }
 	[AttributeUsage(AttributeTargets.Class)] public sealed partial class ExecuteInEditMode : Attribute { }
 	[AttributeUsage(AttributeTargets.Class)] public sealed partial class AddComponentMenu : Attribute { public AddComponentMenu(string menuName) { } }
+	[AttributeUsage(AttributeTargets.Class)] public sealed partial class DefaultExecutionOrder : Attribute { public readonly int order; public DefaultExecutionOrder(int order) { this.order = order; } }
 	[AttributeUsage(AttributeTargets.Field)] public sealed partial class RangeAttribute : Attribute { public readonly float min, max; public RangeAttribute(float min, float max) { this.min = min; this.max = max; } }
 	// Unity's built-in networking marks remotely callable methods with [RPC]; uLink finds them by this attribute and by name.
 	[AttributeUsage(AttributeTargets.Method)] public sealed partial class RPC : Attribute { }

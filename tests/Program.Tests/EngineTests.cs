@@ -14,12 +14,14 @@ public class EngineTests : System.IDisposable
 	public void Dispose() { Reset(); }
 
 	[Fact]
-	public void OfflineManagerStartPutsTheGameBackOnline()
+	public void OfflineManagerWakePutsTheGameBackOnline()
 	{
-		OfflineManager.SetOfflineMode(true);
-		new GameObject("Offline").AddComponent<OfflineManager>();
-		Assert.True(OfflineManager.IsOfflineMode());
+		// A forced OfflineListener in the same scene wakes after it and keeps offline mode through the Starts.
+		EngineDriver.BuildScene(gos => gos[0].GetComponent<OfflineListener>().m_ForceOfflineMode = true,
+			("Listener", new[] { typeof(OfflineListener) }), ("Offline", new[] { typeof(OfflineManager) }));
 		EngineDriver.Step(0.02f);
+		Assert.True(OfflineManager.IsOfflineMode());
+		new GameObject("Offline").AddComponent<OfflineManager>();
 		Assert.False(OfflineManager.IsOfflineMode());
 	}
 
