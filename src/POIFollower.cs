@@ -161,6 +161,7 @@ public class POIFollower : MonoBehaviour
     public void Awake()
     {
         m_InitialOffset = transform.localPosition;
+        m_DesiredOffset = m_InitialOffset;
         m_DesiredRotation = transform.rotation;
 
         m_AudioListener = (m_AudioListenerRelativeToPOI) ? gameObject.GetComponent<AudioListener>() : null;
@@ -213,7 +214,7 @@ public class POIFollower : MonoBehaviour
         UpdateCameraZoom();
 
         // Starting from the desired offset avoids sliding in from the Awake position on the first
-        // frame. With no waypoints m_DesiredOffset is still zero, so the offset becomes zero.
+        // frame. With no waypoints m_DesiredOffset still holds the Awake offset, which is kept.
         m_InitialOffset = m_DesiredOffset;
 
         //The m_IsRotated won't be set yet on startup - its possible that we actually startup in the right position
@@ -359,6 +360,7 @@ public class POIFollower : MonoBehaviour
             // to the original view.
             m_DesiredRotation = Quaternion.AngleAxis(180, Vector3.forward) * m_DesiredRotation;
             m_InitialOffset.y *= -1;
+            m_DesiredOffset.y *= -1;
         }
         
         //set whether we are rotated shortly from now
