@@ -124,7 +124,7 @@ public class POIManager : uLink.MonoBehaviour
             if (!HasPrimaryTeamPOIs) { bIncludeSecondaryPOIs = true; }
 
             // Find currActivePOIGameObject's index in the array
-            int currFromIndex = 0;
+            int currFromIndex = (null != currActivePOIGameObject) ? 0 : -1;
             if (null != currActivePOIGameObject)
             {
                 foreach (POI poi in TeamPOIArray)
@@ -140,7 +140,7 @@ public class POIManager : uLink.MonoBehaviour
             // Loop through array search for next non-NULL game object
             int nextIndex = (currFromIndex + 1) % TeamPOIArray.Count;
             // Stops on wrapping back to the current index, so the current POI is never reselected.
-            // With a single POI nothing changes.
+            // With a single POI that is already active nothing changes.
             while (nextIndex != currFromIndex)
             {
                 // Have primary POIs?  If no, force all POIs
