@@ -190,7 +190,7 @@ public class PanelActChallengeButton : MonoBehaviour
 		GlobalSettings.sAdventureStage = stage;
 		GlobalSettings.sAdventureDifficulty = difficulty;
 		GlobalSettings.sAdventureChallenge = challenge;
-		GlobalSettings.sAdventureRequiredOptions = null;
+		GlobalSettings.sAdventureRequiredOptions = prereqs;
 	}
 
 	
