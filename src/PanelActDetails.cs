@@ -101,9 +101,9 @@ public class PanelActDetails : PanelUtility
 			}
 		}
 		
-		if(null != m_100StarReward && actOption.HasExtra("r75"))
+		if(null != m_100StarReward && actOption.HasExtra("r100"))
 		{
-			string val = actOption.GetExtra("r75");
+			string val = actOption.GetExtra("r100");
 			int rewardOptionID = int.Parse(val);
 			QuavaVoAPIModels.Option option;
 			int tier;
