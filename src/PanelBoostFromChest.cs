@@ -17,7 +17,7 @@ public class PanelBoostFromChest : NewItemList
     
     /// <summary>
     /// Only a non-empty reward list opens the panel and pauses the game. Each boost id becomes a
-    /// string key with count 1, so rewards {4, 9} give {"4":1, "9":1}.
+    /// string key counting its listings, so rewards {4, 9, 4} give {"4":2, "9":1}.
     /// </summary>
     private void OnGotBoostsFromChest(ref int[] rewards)
     {
@@ -32,7 +32,8 @@ public class PanelBoostFromChest : NewItemList
 
             for (int i = 0; i < rewards.Length; i++)
             {
-                itemsUnlocked.Add(rewards[i].ToString(), 1);
+                string key = rewards[i].ToString();
+                itemsUnlocked[key] = itemsUnlocked.ContainsKey(key) ? itemsUnlocked[key] + 1 : 1;
             }
 
             if (itemsUnlocked.Count > 0)
