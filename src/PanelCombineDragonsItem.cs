@@ -88,7 +88,7 @@ public class PanelCombineDragonsItem : MonoBehaviour
 		switch (tier)
 		{
 		case 1:
-			if (value.HasExtra("sellback"))
+			if (value != null && value.HasExtra("sellback"))
 			{
 				flag = true;
 			}
@@ -98,7 +98,7 @@ public class PanelCombineDragonsItem : MonoBehaviour
 		{
 			QuavaVoAPIModels.Option value2 = null;
 			Messenger<int, QuavaVoAPIModels.Option>.BroadcastToAllListeners("DrameLor:GetOption", ref parentOptionID, ref value2);
-			if (value2 != null && value2.HasExtra("sellback") && value.HasExtra("sellback"))
+			if (value2 != null && value2.HasExtra("sellback") && value != null && value.HasExtra("sellback"))
 			{
 				flag = true;
 			}
