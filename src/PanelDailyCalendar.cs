@@ -88,6 +88,8 @@ public class PanelDailyCalendar : PanelUtility
 
     private void RefreshUI()
     {
+        if (m_UserData == null)
+            return;
         StartCoroutine(RefreshUIAsync());
     }
 
