@@ -142,8 +142,8 @@ public class PanelHUDTeam : MonoBehaviour
       {
          return;
       }
-      // only care about ourselves
-      if (node.Metrics.Team != m_LocalTeamID)
+      // only care about opponents when their player kills count as our deaths
+      if (node.Metrics.Team != m_LocalTeamID && m_DeathCountMethod != CountMethod.PLAYER_ON_PLAYER)
       {
          return;
       }
@@ -163,8 +163,8 @@ public class PanelHUDTeam : MonoBehaviour
       {
          return;
       }
-      // only care about ourselves
-      if (node.Metrics.Team != m_LocalTeamID)
+      // only care about opponents when their deaths count as our kills
+      if (node.Metrics.Team != m_LocalTeamID && m_KillCountMethod != CountMethod.ALL)
       {
          return;
       }
