@@ -100,9 +100,9 @@ public class PanelInbox : PanelUtility
 		{
 			return;
 		}
-		// Counted before the placeholder ask request is added, so that placeholder never adds to
+		// The placeholder ask request is left out of the count, so that placeholder never adds to
 		// the reported size or the InboxCount broadcast.
-		m_InboxItemCount = m_InboxRequests.Count;
+		m_InboxItemCount = m_InboxRequests.Count - (m_InboxRequests.ContainsKey("askfriend") ? 1 : 0);
 		// The placeholder uses the fixed key "askfriend". Once added, the inbox is no longer
 		// empty, so it is added at most once while it stays.
 		if (m_InboxRequests.Count == 0 && !m_IsVisible)
