@@ -304,6 +304,7 @@ public class PanelLoading : PanelUtility
 		{
             toChange.statusText.Text = curStatus.ToString();
             toChange.status = curStatus;
+            loadedPlayers[playerID] = toChange;
         }
 	}
 }
