@@ -173,8 +173,8 @@ public class PanelLordEdit : PanelUtility
         if (null != m_EditName)
         {
             string text = m_EditName.Text;
-            // Only a non-empty name that differs from the loaded handle is validated here.
-            if (!string.IsNullOrEmpty(text) && text != m_StrName && !ValidateName(ref text))
+            // Only a name that differs from the loaded handle is validated here.
+            if (text != m_StrName && !ValidateName(ref text))
             {
                 MonoBehaviour script = this;
                 string acceptFunc = string.Empty;
@@ -386,6 +386,8 @@ public class PanelLordEdit : PanelUtility
             {
                 name = name.Substring(startPos);
             }
+            if (string.IsNullOrEmpty(name))
+                return false;
 
             return (!ProfanityFilter.ContainsProfanity(name, false));
         }

@@ -154,9 +154,13 @@ public class ClientJobsTests : IDisposable
 		Assert.True(RunUntil(() => Server().Handle == "Renamed"));
 		Assert.Equal(700, Server().IgcBalance);
 
+		// An empty name is refused before the rename is offered: the first box has no accept, so nothing is paid or posted.
+		string firstAccept = null;
+		Messenger<string, MonoBehaviour, string, string, string, string>.AddListener(new GameObject("Refusal"), "MessageBoxCustom",
+			(ref string id, ref MonoBehaviour invoker, ref string accept, ref string cancel, ref string text, ref string buttons) => firstAccept ??= accept);
 		panel.m_EditName.Text = string.Empty;
 		Press(panel.m_BtnContinue);
-		Assert.True(RunUntil(() => Logged("SaveUserInfoError")));
+		Assert.Equal(string.Empty, firstAccept);
 		Assert.Equal("Renamed", Server().Handle);
 	}
 
