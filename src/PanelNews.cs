@@ -93,7 +93,7 @@ public class PanelNews : PanelUtility
 		GoTo(next); 
 	}
 	public void GoTo(int index) { 
-		if (null == m_PageTemplate || m_News == null) { return; }
+		if (null == m_PageTemplate || m_News == null || m_News.NewsItems.Count == 0) { return; }
 		if (index < 0 || index >= m_News.NewsItems.Count) { index = 0; }
 		// Clears any pending auto-cycle so that only one Next timer is ever queued.
 		CancelInvoke("Next");
