@@ -240,7 +240,11 @@ public class PanelOpsThumbnailBackflip : PanelUtility
 					controlsAreDirty = true;
 				}
 
-				selectionSlot = index;
+				if (selectionSlot != index)
+				{
+					selectionSlot = index;
+					controlsAreDirty = true;
+				}
 
 				break;
 			}
