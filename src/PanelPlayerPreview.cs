@@ -433,7 +433,7 @@ public class PanelPlayerPreview : MonoBehaviour
 	{
 		// A weapon type is applied to a built visual only once an avatar type is also set.
 		// Otherwise, in full-weapon mode, the weapon prefab is built as the visual instead.
-		if (null != this.m_ShipVisual && this.m_CurrentAvatarType != -1 && this.m_CurrentWeaponType != -1 && !this.m_ShipDownloading)
+		if (!this.m_DisplayFullWeapon && null != this.m_ShipVisual && this.m_CurrentAvatarType != -1 && this.m_CurrentWeaponType != -1 && !this.m_ShipDownloading)
 		{
 			Messenger<int>.Broadcast(this.m_ShipVisual, "SetUserWeaponType", ref this.m_CurrentWeaponType);
 		}
