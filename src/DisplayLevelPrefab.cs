@@ -249,7 +249,7 @@ public class DisplayLevelPrefab : MonoBehaviour
 	void ClosePanel()
 	{
 		// Posts only when the checkbox is in state 0 and a feed option is set.
-		if (null != m_SendToFacebookCheck && m_SendToFacebookCheck.StateNum == 0 && m_FacebookFeedOptionID != 0)
+		if (null != m_SendToFacebookCheck && m_SendToFacebookCheck.StateNum == 0 && m_FacebookFeedOptionID != 0 && EndGamesAPIUtilities.GetCanPostStream(-1, m_FacebookFeedOptionID))
 		{
 			JavaScriptCommunicator.PostToFeed(m_FacebookFeedOptionID, null);
 		}

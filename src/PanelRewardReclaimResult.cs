@@ -48,10 +48,11 @@ public class PanelRewardReclaimResult : MonoBehaviour
 		//----SHOW CUSTOM FEED 
 		if(null != m_SendToFacebookCheck && 
 		     m_SendToFacebookCheck.StateNum == 0 &&
-		     0 != m_FacebookFeedOptionID)
+		     0 != m_FacebookFeedOptionID &&
+		     EndGamesAPIUtilities.GetCanPostStream(-1, m_FacebookFeedOptionID))
 		{
-			// Posting needs the toggle in state 0 and a non-zero option ID. An ID of 0 turns
-			// posting off.
+			// Posting needs the toggle in state 0, a non-zero option ID and the feed option to be
+			// postable. An ID of 0 turns posting off.
 			JavaScriptCommunicator.PostToFeed(m_FacebookFeedOptionID, null);
 		}
 

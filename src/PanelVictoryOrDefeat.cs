@@ -173,7 +173,7 @@ public class PanelVictoryOrDefeat : MonoBehaviour
 	public void OnDisplayMatchEndScoreboard()
 	{
 		// If post to Facebook is enabled, send it off.
-		if (isVictory && null != m_SendToFacebookCheck && m_SendToFacebookCheck.StateNum == 0 && m_FacebookFeedOptionID != 0)
+		if (isVictory && null != m_SendToFacebookCheck && m_SendToFacebookCheck.StateNum == 0 && m_FacebookFeedOptionID != 0 && EndGamesAPIUtilities.GetCanPostStream(-1, m_FacebookFeedOptionID))
 		{
             // Posts only from a victory instance, with the toggle at state 0 and a nonzero option
             // id.
