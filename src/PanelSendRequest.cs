@@ -369,7 +369,7 @@ public class PanelSendRequest : PanelUtility
             }
         }
         // Leaving any list drops the recipient. Remove ignores a key that is not there.
-        m_SendToIDList.Remove( entry.Record.PlatformUserID );
+        if ( null != entry.Record.PlatformUserID ) m_SendToIDList.Remove( entry.Record.PlatformUserID );
 
         entry.List = list;
 
