@@ -330,7 +330,7 @@ public class PanelShipThumbnail : MonoBehaviour
 	
 	void LateUpdate()
 	{
-		if (!hasRolloverPopup)
+		if (isMouseOver && !hasRolloverPopup)
 		{
 			CheckIfMouseExited();
 		}
