@@ -56,7 +56,7 @@ public class PanelSkinSelector : MonoBehaviour
 			
 			m_ShipIndex = selection;
 			
-			int numSkins = 1;
+			int numSkins = 0;
 			int numAvailableSkins = 1; // start at 1 to always have one in the scroll list.
 			
 			QuavaVoAPIModels.Option skinOption = null;
