@@ -117,6 +117,12 @@ public class PanelTitanPass : PanelUtility
             m_TitanPass.Dismiss();
         }
 
+        // Close the Free To Play Panel if open.
+        if (null != m_FreeToPlay)
+        {
+            m_FreeToPlay.Dismiss();
+        }
+
 	    // Requests menu None through the display-menu message.
 	    var requestedMenu = MainMenuManager.Menu.None;
 	    Messenger<MainMenuManager.Menu>.BroadcastToAllListeners(MsgKeys.DisplayMenu, ref requestedMenu);
