@@ -86,7 +86,7 @@ public class PanelVictoryOrDefeat : MonoBehaviour
 				victoryOffset = 2;
 			}
 
-			if (null != m_EndMessageText && m_EndMessagesByTeam.Length > localTeam)
+			if (null != m_EndMessageText && localTeam >= 0 && m_EndMessagesByTeam.Length > localTeam + victoryOffset)
 			{
 				Utilities.UpdateTextOnParentAndChildren(m_EndMessageText, 
 				                                        m_EndMessagesByTeam[localTeam + victoryOffset]);

@@ -177,10 +177,10 @@ public class ClientMatchTests : IDisposable
 		{
 			NetworkObject client = BeginMatch(server);
 			Login(server, client);
-			// The zone's defeat panel (the local player has no team yet: any winner is a defeat) with its continue
-			// button, and the reward choice it leads to.
-			GameObject[] ui = EngineDriver.BuildScene(gos => gos[0].GetComponent<PanelVictoryOrDefeat>().isVictory = false,
-				("PanelDefeat", new[] { typeof(UIPanel), typeof(PanelVictoryOrDefeat) }), ("Continue", new[] { typeof(SpriteText) }), ("PanelRewardSelect", new[] { typeof(UIPanel), typeof(PanelRewardSelect) }));
+			// The zone's defeat panel (the local player has no team yet: any winner is a defeat) with its end message and
+			// continue button, and the reward choice it leads to.
+			GameObject[] ui = EngineDriver.BuildScene(gos => { PanelVictoryOrDefeat panel = gos[0].GetComponent<PanelVictoryOrDefeat>(); panel.isVictory = panel.m_VictoryPanel = false; panel.m_EndMessageText = gos[0].GetComponent<SpriteText>(); },
+				("PanelDefeat", new[] { typeof(UIPanel), typeof(PanelVictoryOrDefeat), typeof(SpriteText) }), ("Continue", new[] { typeof(SpriteText) }), ("PanelRewardSelect", new[] { typeof(UIPanel), typeof(PanelRewardSelect) }));
 			PanelVictoryOrDefeat defeat = ui[0].GetComponent<PanelVictoryOrDefeat>();
 			defeat.m_ContinueButton = ui[1];
 			long finished = 0;
