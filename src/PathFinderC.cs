@@ -37,7 +37,7 @@ public class PathFinderC : MonoBehaviour
 		// under 0.01 s of search time was recorded since the last Update.
 		if (queue.Count > 0 && !searching && pathFinder.thisFrameSearchedTime < 0.01f )
 		{
-			if (NodeGeneratorC.GetGraphType() == _GraphType.Theta || NodeGeneratorC.GetGraphType() == _GraphType.Grid)
+			if (NodeGeneratorC.GetGraphType() == _GraphType.Theta || NodeGeneratorC.GetGraphType() == _GraphType.Grid || NodeGeneratorC.GetGraphType() == _GraphType.Line)
 			{
 				QueueItem q = queue[0];
 				
@@ -122,9 +122,9 @@ public class PathFinderC : MonoBehaviour
 			int posX = (int)((point.x - gridArea.startX) / gridSize);
 			int posZ = (int)((point.z - gridArea.startZ) / gridSize);
 			int ID = posX * gridNumberZ + posZ;
-			point.y = nodeGraph[ID].pos.y;
 			if (ID > 0 && ID < nodeGraph.Length)
 			{
+				point.y = nodeGraph[ID].pos.y;
 				if (nodeGraph[ID].walkable == true)
 				{
 					return true;
@@ -148,7 +148,7 @@ public class PathFinderC : MonoBehaviour
 		{
 			int posX = (int)((point.x - gridArea.startX) / gridSize);
 			int posZ = (int)((point.z - gridArea.startZ) / gridSize);
-			int ID = posX * gridNumberZ + posZ;
+			int ID = Mathf.Min(posX, gridNumberX - 1) * gridNumberZ + Mathf.Min(posZ, gridNumberZ - 1);
 			
 			// A walkable cell under the point is returned without any distance check.
 			if (nodeGraph[ID].walkable == true)
@@ -621,6 +621,10 @@ public class PathFinderC : MonoBehaviour
 		{
 			Node start = GetNearestNodeLine(startPoint);
 			Node end = GetNearestNodeLine(endPoint);
+			if (start == null)
+				start = GetNearestNodeBruteForce(startPoint);
+			if (end == null)
+				end = GetNearestNodeBruteForce(endPoint);
 			
 			if (start.section != end.section)
 			{
@@ -710,6 +714,8 @@ public class PathFinderC : MonoBehaviour
 		
 		while (true)
 		{
+			if (currentANode == endANode)
+				break;
 			closeList.Add(currentANode);
 			// The listState marks stay on the shared graph nodes until ResetA runs after the
 			// callback.
@@ -769,9 +775,12 @@ public class PathFinderC : MonoBehaviour
 			// parent-facing border of the final ANode.
 			p.Add(endPos);
 			
-			Node lastNode = GetNearestNodeFromNeighbourANode(endPos, currentANode, currentANode.parent);
+			Node lastNode = null;
+			if (currentANode.parent != null)
+				lastNode = GetNearestNodeFromNeighbourANode(endPos, currentANode, currentANode.parent);
 			
-			p.Add(lastNode.pos);
+			if (lastNode != null)
+				p.Add(lastNode.pos);
 			
 			while (currentANode.parent != null)
 			{
