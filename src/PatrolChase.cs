@@ -49,7 +49,12 @@ public class PatrolChase : MonoBehaviour
 			}
 		} else {
 			// if chasing the enemy target
-			Move(target.position);
+			if(target) {
+				Move(target.position);
+			} else {
+				state = _State.Patroling;
+				ResumePatrol();
+			}
 		}
 		
 		if(!target) return;
