@@ -76,7 +76,7 @@ public class PlatformExtraInfo : MonoBehaviour
 
 	/// <summary>
 	/// Precedence: the test platform (test mode on, useTestMode true, not AUTO), then
-	/// s_PlatformOverride whenever it is not AUTO, then the detected platform.
+	/// s_PlatformOverride whenever it is neither UNKNOWN nor AUTO, then the detected platform.
 	/// </summary>
 	public static Platform GetPlatform( bool useTestMode = true )
 	{
@@ -90,7 +90,7 @@ public class PlatformExtraInfo : MonoBehaviour
 		{
 			return s_TestPlatform;
 		}
-		else if( s_PlatformOverride != Platform.AUTO )
+		else if( ( s_PlatformOverride != Platform.AUTO ) && ( s_PlatformOverride != Platform.UNKNOWN ) )
 		{
 			return s_PlatformOverride;
 		}
