@@ -128,6 +128,7 @@ public class PopupDirector : MonoBehaviour
         
         //get unclaimed matches
         sortedUnclaimedMatches.Clear();
+        matchIDsForLeveling = new List<long>();
         // Example: current 900 and next 1000 give xpLeft 100.
         int xpLeft = userRecord.NextLvlXP - userRecord.CurrentLvlXP;
         foreach (QuavaVoAPIModels.PlayerMatch match in response.Matches)
