@@ -126,6 +126,11 @@ public static class ProfanityFilter
                 // search/replace both strings at the same time
                 input = input.Remove(substringStart, substringLength);
                 input = input.Insert(substringStart, value);
+
+                // rinput gets the same edit so later word positions stay aligned.
+                rinput = rinput.Remove(substringStart, substringLength);
+                rinput = rinput.Insert(substringStart, value);
+                index = substringStart + value.Length;
             }
 
             // Steps past the separator that ended the word, or past the end.
