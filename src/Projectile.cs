@@ -151,6 +151,7 @@ public class Projectile : uLink.MonoBehaviour
 
         m_SpeedAdjustPercent = 0f;
         m_RotateAdjustPercent = 0f;
+        m_AOEPulseFrequencyAdjust = 1f;
         m_ParentProjectile = null;
         m_OnFiredComplete = false;
 
@@ -887,7 +888,7 @@ public class Projectile : uLink.MonoBehaviour
         float returnDamage = 0f;
         if( m_AreaOfEffectFrequency > 0f )
         {
-            returnDamage = m_AreaOfEffectEnergyDamage * (m_Lifetime/m_AreaOfEffectFrequency);
+            returnDamage = m_AreaOfEffectEnergyDamage / m_AreaOfEffectFrequency;
         }
         return returnDamage;
     }
