@@ -178,6 +178,9 @@ public static class QuavaVoAPIImageHelpers
 
     public static string FormatURL(string url, NameValueCollection args)
     {
+        if (args.Count == 0)
+            return url;
+
         // The URL must contain a '.'. Otherwise LastIndexOf returns -1 and Substring throws.
         string baseUrl = url.Substring(0, url.LastIndexOf('.'));
 
@@ -191,8 +194,8 @@ public static class QuavaVoAPIImageHelpers
             sb.Append(args[key]);
         }
 
-        // Drops the leading "-". args must hold at least one entry, because Remove throws on an
-        // empty builder.
+        // Drops the leading "-". args holds at least one entry here, so the builder is not
+        // empty.
         sb.Remove(0, 1);
 
         return string.Format("{0}._{1}_{2}", baseUrl, sb, Path.GetExtension(url));
