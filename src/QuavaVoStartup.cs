@@ -405,6 +405,10 @@ public class QuavaVoStartup : MonoBehaviour
 				OnUserInfoLoaded();
 			}
 		}
+		else if (!ShouldLoadTutorial())
+		{
+			CheckPreloads();
+		}
         
         StartCoroutine(FinishStart());
     }		
