@@ -45,6 +45,10 @@ public class RebindControlsScrollList : MonoBehaviour
 				{
 					m_KeysScrollList.AddItem(newContainer);
 				}
+				else
+				{
+					Destroy(newContainer.gameObject);
+				}
 			}
 		}
 	}
