@@ -32,7 +32,10 @@ public class ScaleToShipSize : MonoBehaviour
 		if(m_FollowShip != null)
 		{
 			m_ship = m_FollowShip.m_FollowObject;
-			m_Collider = m_ship.GetComponent<Collider>();
+			if(m_ship != null)
+			{
+				m_Collider = m_ship.GetComponent<Collider>();
+			}
 		}
 		else if(m_FollowXY != null && m_FollowXY.m_FollowTarget != null)
 		{
