@@ -228,7 +228,7 @@ public class Scenario : MonoBehaviour
 		// Lets look for a collect objective to update
 		foreach(ScenarioObjective so in m_Objectives)
 		{
-			if( !so.m_Locked && ScenarioObjective.ObjectiveTypeEnum.Collect == so.m_Type)
+			if( !so.m_Locked && ScenarioObjective.ObjectiveTypeEnum.Collect == so.m_Type && so.m_CurrentCount < so.m_RequiredCount)
 			{
 				UpdateObjectiveStatus(so, ScrapChanged);
 			}
@@ -263,7 +263,7 @@ public class Scenario : MonoBehaviour
 		// Lets look for a deliver objective to update
 		foreach(ScenarioObjective so in m_Objectives)
 		{
-			if(!so.m_Locked && ScenarioObjective.ObjectiveTypeEnum.Deliver == so.m_Type)
+			if(!so.m_Locked && ScenarioObjective.ObjectiveTypeEnum.Deliver == so.m_Type && so.m_CurrentCount < so.m_RequiredCount)
 			{
 				UpdateObjectiveStatus(so, ScrapChanged);
 			}
