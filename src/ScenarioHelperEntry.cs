@@ -53,6 +53,7 @@ public class ScenarioHelperEntry : MonoBehaviour {
 	void Start () 
 	{
 		// Register function Callbacks to Event Functions here
+		Messenger<string, int>.RemoveListener( this.gameObject, "CompleteObjective", OnCompleteObjective);
 		Messenger<string, int>.AddListener( this.gameObject, "CompleteObjective", OnCompleteObjective);
 	}
 	
