@@ -360,10 +360,12 @@ public class SceneBundleManager : MonoBehaviour
 
         if (gameRecord != null)
         {
-            if (Instance.m_UsingPrimarySceneBundle)
+            // As in PreloadSceneCoroutine, a primary bundle skipped as already local is not in the cache.
+            if (Instance.m_UsingPrimarySceneBundle && !Instance.m_SkipPrimaryIfAlreadyExists)
             {
                 // The primary bundle is marked separately because no scene entry has to name it.
-                Caching.MarkAsUsed(GetAssetBundlePath(gameRecord, Instance.m_PrimarySceneBundleName), 0);
+                string primaryName = Instance.m_PrimarySceneBundleName;
+                Caching.MarkAsUsed(GetAssetBundlePath(gameRecord, primaryName), Hash128.Parse(primaryName.Substring(primaryName.Length - 32)));
             }
 
             for (int i = 0; i < Instance.m_BundleInfos.Length; ++i)
@@ -371,7 +373,10 @@ public class SceneBundleManager : MonoBehaviour
                 string bundleName = Instance.m_BundleInfos[i].BundleName;
                 string path = GetAssetBundlePath(gameRecord, bundleName);
 
-                Caching.MarkAsUsed(path, 0);
+                if (!Instance.m_SkipPrimaryIfAlreadyExists || bundleName != Instance.m_PrimarySceneBundleName)
+                {
+                    Caching.MarkAsUsed(path, Hash128.Parse(bundleName.Substring(bundleName.Length - 32)));
+                }
             }
         }
     }
