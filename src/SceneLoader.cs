@@ -85,6 +85,8 @@ public class SceneLoader:MonoBehaviour
         else
         {
             Application.LoadLevel(SceneLoaded);
+            // The synchronous load completes at the end of this frame, so wait one frame.
+            yield return null;
         }
         LoadLevelUtility.isLoadingLevel = false;
 
