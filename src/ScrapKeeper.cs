@@ -66,7 +66,7 @@ public class ScrapKeeper : MonoBehaviour
 
         // On reaching or passing the target, the value snaps to it and the repeating update stops;
         // the settled value becomes the start of the next animation.
-        if ((m_DiffCargo > 0 && currentProgressToNext >= m_TargetCargoAmount) || (m_DiffCargo < 0 && currentProgressToNext <= m_TargetCargoAmount))
+        if ((m_DiffCargo >= 0 && currentProgressToNext >= m_TargetCargoAmount) || (m_DiffCargo < 0 && currentProgressToNext <= m_TargetCargoAmount))
         {
             m_CurrentCargoAmount = m_TargetCargoAmount;
             currentProgressToNext = m_TargetCargoAmount;
@@ -106,7 +106,7 @@ public class ScrapKeeper : MonoBehaviour
     {
         int currentProgressToNext = (int)(m_CurrentDepotAmount + ((m_DiffDepot) * ((Time.time - m_DepotTime) / m_TimeToFill)));
 
-        if ((m_DiffDepot > 0 && currentProgressToNext >= m_TargetDepotAmount) || (m_DiffDepot < 0 && currentProgressToNext <= m_TargetDepotAmount))
+        if ((m_DiffDepot >= 0 && currentProgressToNext >= m_TargetDepotAmount) || (m_DiffDepot < 0 && currentProgressToNext <= m_TargetDepotAmount))
         {
             m_CurrentDepotAmount = m_TargetDepotAmount;
             currentProgressToNext = m_TargetDepotAmount;
