@@ -563,6 +563,7 @@ public class ShipThumbnailContainer: MonoBehaviour
 			{
 				container = obj.AddComponent<UIListItemContainer>();
 			}
+			m_Containers.Add(container);
 			
 			container.ScanChildren();
 
