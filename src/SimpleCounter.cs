@@ -40,6 +40,12 @@ public class SimpleCounter : MonoBehaviour
 
 	private void TriggerCounter()
 	{
+		// A one-shot counter that has fired is inactive, and changes that still reach it fire nothing.
+		if (m_OneShot && !gameObject.activeSelf)
+		{
+			return;
+		}
+		
 		if (null != m_TriggerToFire)
 		{
 			m_TriggerToFire.FireTrigger (m_TriggerToFire.m_OneShotTrigger);
@@ -49,7 +55,7 @@ public class SimpleCounter : MonoBehaviour
 		// counter can fire again.
 		if (m_OneShot)
 		{
-			gameObject.SetActive (true);
+			gameObject.SetActive (false);
 		}
 		else
 		{
@@ -80,6 +86,7 @@ public class SimpleCounter : MonoBehaviour
 	// Use this for initialization
 	void Start ()
 	{
+		m_CurrentValue = m_StartingValue;
 	}
 	
 	// Update is called once per frame
