@@ -894,7 +894,7 @@ public class Spawnable : ActOnDisable
 
   private void OnGetEnergySteal(ref float[] increase)
   {
-    increase = m_EnergyStealAddition;
+    increase = (float[])m_EnergyStealAddition.Clone();
     List<StatusEffectEnergyDeltaAdjust> effects = null;
     //HACK: this message isn't really meant for consumption outside status effects but needs to be public, 'GetModified' offers some protection from mistake
     Messenger<List<StatusEffectEnergyDeltaAdjust>>.Broadcast(gameObject, "GetModifiedEnergyDeltaAdjustEffects", ref effects, true);
