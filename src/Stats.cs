@@ -24,6 +24,7 @@ public class Stats : MonoBehaviour {
 	private GameObject	m_AbovePlayerDisplay		= null;
 	private int			m_KillingSpreeThreshold		= -1;
 	private bool		m_DontRecord				= false;
+	private bool		m_WasOnKillingSpree			= false;
 	
 	// How is gold counted?
 	public enum GoldCollectType {
@@ -271,9 +272,17 @@ public class Stats : MonoBehaviour {
 			}
 			
 			if (IsKiller) {
+				// Remember the spree state before this kill is counted.
+				m_WasOnKillingSpree = m_StatsNode != null && GetIsOnKillingSpree();
+				
 				// Add to metrics...
 				if (m_StatsNode != null) {
 					m_StatsNode.Metrics.AddKill(DepletedGameObject, Instigator, GetProjectileFromObject(ProjectileGameObject), DepletedPlayerNode);
+				}
+				
+				// Taunts and spree announcements for killing another player.
+				if (GetOpponentType(DepletedGameObject, this.gameObject, DepletedPlayerNode, m_StatsNode) == OpponentType.Player) {
+					OnKilledOtherPlayer(DepletedGameObject, ProjectileGameObject);
 				}
 				
 				// Send the notification.
@@ -326,9 +335,10 @@ public class Stats : MonoBehaviour {
 		int ShipType = -1;
 		Messenger<int>.Broadcast(OtherPlayerGameObject, "GetCurrentShipOptionID", ref ShipType, true);
 			
-			bool	WasOnKillingSpree	= GetIsOnKillingSpree();
+			bool	WasOnKillingSpree	= m_WasOnKillingSpree;
 			
-			if (Network.isServerOrCellServer && m_StatsNode.m_SpawnedObject != null) {
+			// A bot's spawned object (AIPlayerSpawner) has no network view to name it by.
+			if (Network.isServerOrCellServer && m_StatsNode.m_SpawnedObject != null && m_StatsNode.m_SpawnedObject.m_NView != null) {
 				// We killed a player, so show a killing taunt.
 				NetworkManager.RPC(this.networkView, "RPCPlayKillTaunt", RPCMode.Others, new object[]{m_StatsNode.m_SpawnedObject.m_NView.viewID});
 				
