@@ -5,6 +5,7 @@ public class StatusBanner : MonoBehaviour
 	/// <summary>
 	/// Both handlers do nothing while this is null.
 	/// </summary>
+	[SerializeField]
 	private SpriteText m_StatusText = null;
 	
 	public virtual void OnEnable()
