@@ -46,11 +46,11 @@ public class StatusEffectEnergyDeltaAdjust : StatusEffect
 			{
 				// The larger absolute delta decides, so -0.3 beats +0.2. Equal magnitudes fall
 				// through to life steal and then to remaining time.
-				if(Mathf.Abs(m_DeltaAdjust) > Mathf.Abs(OtherEffectEnergy.m_DeltaAdjust))
+				if(Mathf.Abs(m_DeltaAdjust) < Mathf.Abs(OtherEffectEnergy.m_DeltaAdjust))
 				{
 					return CompareResult.Replace;
 				}
-				else if(Mathf.Abs(m_DeltaAdjust) < Mathf.Abs(OtherEffectEnergy.m_DeltaAdjust))
+				else if(Mathf.Abs(m_DeltaAdjust) > Mathf.Abs(OtherEffectEnergy.m_DeltaAdjust))
 				{
 					return CompareResult.Ignore;
 				}
