@@ -116,8 +116,6 @@ public class StatusEffectList : MonoBehaviour
 
 		}
 
-		ResultCount += CeaseFireList.Count;
-
 		for( int CeaseFireIndex = 0; CeaseFireIndex < CeaseFireList.Count; CeaseFireIndex++ )
 		{
 			CeaseFireList[CeaseFireIndex].CeaseFire();
