@@ -29,6 +29,7 @@ public class StoreItemListGenerator : MonoBehaviour
 	private UIScrollList _scrollList;
 	private int _itemCount;
 	private bool _initialized;
+	private bool _building;
 	private int _lastRef = 0;
 	
 	private Dictionary<IUIListObject, Item> _items = new Dictionary<IUIListObject, Item>();
@@ -45,9 +46,9 @@ public class StoreItemListGenerator : MonoBehaviour
 
 	private void OnEnable()
 	{
-		// Before the first non-empty load, each enable attempts a build. After it, enabling only
-		// recomputes the clipping rect and keeps the existing entries.
-		if (!_initialized)
+		// Before the first non-empty load, or while a started build has not finished, each enable
+		// attempts a build. After it, enabling only recomputes the clipping rect and keeps the existing entries.
+		if (!_initialized || _building)
 			// give api a second to init
 			Invoke("OnOptionsLoaded",0.001f);
 		else
@@ -143,6 +144,7 @@ public class StoreItemListGenerator : MonoBehaviour
 		// after its yield, destroys its unplaced entry and stops, so two rebuilds never interleave
 		// entries.
 		int curRef = ++_lastRef;
+		_building = true;
 		
 		List<Option> sortedOptions = new List<Option>();
 		
@@ -242,5 +244,6 @@ public class StoreItemListGenerator : MonoBehaviour
 		
 		// Scan the scrolllist container for new children:
 		Utilities.ScanChildrenUpward(_scrollList.transform);
+		_building = false;
 	}
 }
