@@ -500,6 +500,9 @@ public class StoreItemThumbnail : MonoBehaviour
 		// Before Start this only stores the ID, and Start then does the loading.
 		if(started)
 		{
+			if( optionID != -1 )
+				Load();
+			
 			bool loaded = false;
 			Messenger<bool>.BroadcastToAllListeners("DrameLor:IsUserLoaded", ref loaded);
 			if(loaded)
