@@ -141,6 +141,8 @@ public class StoreItemThumbnailContainer : MonoBehaviour
 
     protected List<UIListItemContainer> m_Containers = new List<UIListItemContainer>();
 
+    private List<UIListItemContainer> m_PendingItems = new List<UIListItemContainer>();
+
     [System.Serializable]
     public class ThumbnailSortParams
     {
@@ -195,6 +197,12 @@ public class StoreItemThumbnailContainer : MonoBehaviour
             if (m_IsEnabled == true)
             {
                 m_IsEnabled = false;
+
+                if (m_BuildingScrollList == true)
+                {
+                    CancelBuildScrollList();
+                    m_OptionsLoaded = false;
+                }
 
                 Messenger.RemoveListener(this.gameObject, "DrameLor:LoadOptionsComplete", this.OnLoadOptionsComplete);
                 Messenger.RemoveListener(this.gameObject, "DrameLor:LoadUserInfoComplete", this.OnLoadUserOptionsComplete);
@@ -482,6 +490,14 @@ public class StoreItemThumbnailContainer : MonoBehaviour
             // passes a single argument, which is why the list and position are packed into an
             // object array.
             StopCoroutine("BuildScrollList");
+            foreach (UIListItemContainer pending in m_PendingItems)
+            {
+                if (pending != null)
+                {
+                    Destroy(pending.gameObject);
+                }
+            }
+            m_PendingItems.Clear();
             QuavaVoStartup.DecrementLoadingCount();
             m_BuildingScrollList = false;
         }
@@ -503,7 +519,8 @@ public class StoreItemThumbnailContainer : MonoBehaviour
         // store back the list position
         float ScrollPosition = (float)args[1];
 
-        List<IUIListObject> itemsToAdd = new List<IUIListObject>();
+        List<UIListItemContainer> itemsToAdd = m_PendingItems;
+        itemsToAdd.Clear();
 
         // 1 wide, so just yield once per item count for timing spread
         if (m_ThumbnailsPerRow <= 1)
