@@ -147,6 +147,7 @@ public class SurfaceComboPack : MonoBehaviour
 
 	private void OnShowBetaSeasonPack()
 	{
+		Init();
 		m_OptionIDShowing = SurfaceItems.s_BetaSeasonComboPack;
 
 		// Unhide special items
