@@ -209,7 +209,7 @@ public class SurfaceNewRotation : MonoBehaviour
 			}
 			
 			// Items the user already owns become display-only.
-			if(isUnlocked)
+			if(isUnlocked && PST != null)
 			{
 				PST.SetForDisplayOnly(true);
 			}
@@ -317,6 +317,9 @@ public class SurfaceNewRotation : MonoBehaviour
 				}
 				numWeapons++;
 			}
+			
+			if(PST == null)
+				continue;
 			
 			if(isUnlocked)
 			{
