@@ -22,8 +22,11 @@ public class TechButton : UIButton
 		Vector3 pos = holder.position;
 		// Nudged toward the camera on z so the icon sits in front of its holder.
 		pos.z += -0.01f;
-		m_InstantiatedIcon = Instantiate( iconPrefab.gameObject, pos, holder.rotation ) as GameObject;
-		m_InstantiatedIcon.transform.parent = holder.transform;
+		if( null != iconPrefab )
+		{
+			m_InstantiatedIcon = Instantiate( iconPrefab.gameObject, pos, holder.rotation ) as GameObject;
+			m_InstantiatedIcon.transform.parent = holder.transform;
+		}
 		
 		// The tier is shown as a Roman numeral. For example, 3 becomes "III".
 		Utilities.UpdateTextOnParentAndChildren( m_TierNumeral, Utilities.ToRoman( tier ) );
