@@ -84,7 +84,7 @@ public class TechStoreItem : DraroVikStoreItem
 			
 			Utilities.UpdateTextOnParentAndChildren(m_TechTierNumeral, Utilities.ToRoman(tech.m_Tier));
 			
-			Utilities.UpdateTextOnParentAndChildren(m_Description, option.Description);
+			Utilities.UpdateTextOnParentAndChildren(m_Description, (option != null) ? option.Description : string.Empty);
 		}
 		else if(option != null)
 		{
