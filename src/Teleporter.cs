@@ -21,7 +21,7 @@ public class Teleporter : uLink.MonoBehaviour
 		
 	public virtual void OnTriggerEnter(Collider other)
 	{
-        if (exit == last) return;
+        if (transform == last) return;
 		
 		if (m_onlyTeleportPlayers)
 		{
@@ -38,7 +38,7 @@ public class Teleporter : uLink.MonoBehaviour
 
 	public virtual void OnTriggerExit(Collider other)
 	{
-        if (exit == last)
+        if (transform == last)
 		{
             last = null;
 		}
@@ -46,11 +46,15 @@ public class Teleporter : uLink.MonoBehaviour
 
     protected void TeleportToExit(Collider other)
 	{
-        last = transform;
-		
 		if(exit == null)
 		{
 			return;	
+		}
+
+		Teleporter exitTeleporter = exit.GetComponent<Teleporter>();
+		if (exitTeleporter != null)
+		{
+			exitTeleporter.last = exit;
 		}
 
 		float delay = 0.0f;

@@ -172,6 +172,29 @@ public class EngineTests : System.IDisposable
 	}
 
 	[Fact]
+	public void AShipTeleportedToALinkedTeleporterStaysThereUntilItLeavesAndEntersAgain()
+	{
+		// Two trigger spheres 100 apart, each the other's exit; the ship is put into the first.
+		Teleporter a = new GameObject("TeleporterA", typeof(SphereCollider), typeof(Teleporter)).GetComponent<Teleporter>();
+		Teleporter b = new GameObject("TeleporterB", typeof(SphereCollider), typeof(Teleporter)).GetComponent<Teleporter>();
+		b.transform.position = new Vector3(100f, 0f, 0f);
+		foreach (Teleporter t in new[] { a, b }) { t.GetComponent<SphereCollider>().isTrigger = true; t.GetComponent<SphereCollider>().radius = 5f; }
+		a.exit = b.transform;
+		b.exit = a.transform;
+		GameObject ship = Body("Ship", new Vector3(-50f, 0f, 0f), 2f);
+		EngineDriver.Step(0.02f);
+		ship.transform.position = Vector3.zero;
+		for (int i = 0; i < 10; i++) EngineDriver.Step(0.02f);
+		Assert.Equal(100f, ship.transform.position.x);
+		// Once out of the exit, entering it again sends the ship back.
+		ship.transform.position = new Vector3(50f, 0f, 0f);
+		EngineDriver.Step(0.02f);
+		ship.transform.position = new Vector3(100f, 0f, 0f);
+		for (int i = 0; i < 10; i++) EngineDriver.Step(0.02f);
+		Assert.Equal(0f, ship.transform.position.x);
+	}
+
+	[Fact]
 	public void ABotsVisibilityTriggerFindsAnEnemyAndItsAIControlTakesItAsItsTarget()
 	{
 		// The bot's ship carries a visibility trigger of radius 100 (its prefab's); an enemy ship comes within it.
