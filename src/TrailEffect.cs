@@ -113,7 +113,7 @@ public class TrailEffect : BasicEffect
 	{
 		m_FadeState = FadeState.FadedOut;
 		m_FadeTimer.Elapse();
-		UpdateTrail();
+		UpdateTrailParameters();
 	}
 
 	/// <summary>
