@@ -480,12 +480,14 @@ public class TutorialPopup : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Undoes what SpecialStart applied, and does nothing if SpecialStart never found a ship.
+	/// Undoes what SpecialStart applied. If SpecialStart never found a ship, it only cancels the
+	/// pending retry.
 	/// </summary>
 	public void SpecialEnd()
 	{
 		if ( !m_SpecialStarted )
 		{
+			CancelInvoke( "SpecialStart" );
 		} // do not end the special if it never ran
 		else
 		{
@@ -717,6 +719,7 @@ public class TutorialPopup : MonoBehaviour
 			else
 			{
 				m_IsActive = false;
+				m_DismissPreTriggered = false;
 				
 				m_TutorialManager.DeactivateSequence( m_SequenceID );
 				

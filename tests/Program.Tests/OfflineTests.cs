@@ -54,4 +54,29 @@ public class OfflineTests : IDisposable
 		HashSet<string> sequences = null;
 		Assert.True(Messenger<HashSet<string>>.BroadcastToAllListeners("GetActiveTutorialSequences", ref sequences));
 	}
+
+	[Fact]
+	public void AStepDismissedBeforeThePlayersShipIsThereLocksNoControlsWhenTheShipComes()
+	{
+		// A step that locks the controls is turned on and dismissed while no player ship answers; the ship comes after.
+		TutorialManager.SetTutorialActive(true, TutorialManager.Type.BASIC);
+		GameObject ship = null;
+		bool locked = false;
+		GameObject[] scene = EngineDriver.BuildScene(gos =>
+		{
+			TutorialPopup popup = gos[1].GetComponent<TutorialPopup>();
+			popup.m_SequenceID = "Step0";
+			popup.m_LockControls = true;
+			popup.m_MinTimeBeforeDismiss = 0;
+			popup.m_GenericDismissEvent = "Step0Done";
+			Messenger<GameObject>.AddListener(gos[2], "GetPlayerShip", (ref GameObject s) => s = ship);
+			Messenger<bool>.AddListener(gos[2], "SetPlayerControlsLocked", (ref bool l) => locked |= l);
+		}, ("TutorialManager", new[] { typeof(TutorialManager) }), ("Step0", new[] { typeof(TutorialPopup) }), ("Player", new Type[0]));
+		string step = "Step0";
+		Messenger<string>.BroadcastToAllListeners("TutorialNextEvent", ref step);
+		EngineDriver.Step(0.02f);
+		Messenger.BroadcastToAllListeners("Step0Done");
+		ship = scene[2];
+		Assert.False(StepUntil(() => locked, 0.5), "the dismissed step locked the controls");
+	}
 }
