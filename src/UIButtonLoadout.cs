@@ -617,6 +617,7 @@ public class UIButtonLoadout : UIButton
 		
 		m_IconLoaded = false;
 		m_TooltipLoaded = false;		
+		m_ConvertedMobileFont = false;
 	}	
 	
 	private void OnControlPreferencesChanged( ref bool NewState )
@@ -806,7 +807,8 @@ public class UIButtonLoadout : UIButton
 		if (m_ConvertedMobileFont == true)
 			return;
 		
-		// The flag is set before the loop, so the conversion runs at most once for this button.
+		// The flag is set before the loop, so the conversion runs at most once until the loadout is
+		// unloaded.
 		m_ConvertedMobileFont = true;
 		SpriteText[] Texts = m_MyTooltip.GetComponentsInChildren<SpriteText>();
 		for (int x = 0; x < Texts.Length; x++)

@@ -396,6 +396,7 @@ public class UIButtonShipUpgrade : UIButton
 		m_MyUpgradePackage = null;
 		m_IconLoaded = false;
 		m_TooltipLoaded = false;
+		m_ConvertedMobileFont = false;
 	}
 
 	void	OnPlayerUpgradePointsAltered(ref int Upgrades)
