@@ -241,7 +241,7 @@ public class UIGamepadManager : MonoBehaviour
 			
 		//Show the button as pressed  
 		skipInputPolling = true;
-		uiManager.blockInput = true;
+		if (uiManager != null){ uiManager.blockInput = true; }
 		button.SetControlState(UIButton.CONTROL_STATE.ACTIVE);
 		
 		//Wait the designated amount of time
@@ -257,15 +257,15 @@ public class UIGamepadManager : MonoBehaviour
 		//Replace the sound
 		button.soundOnClick = clickSound_saved;
 		skipInputPolling = false;
-		uiManager.blockInput = false;
+		if (uiManager != null){ uiManager.blockInput = false; }
 	}
 	
 	private void HandleTap(AutoSpriteControlBase control){
 	
 		if (control == null){	return;}
 		
-		// Repeat buttons get PRESS here and RELEASE when Fire1 comes up in Update. Other buttons
-		// get a delayed TAP.
+		// Repeat buttons get PRESS here and RELEASE when Fire1 or their hotkey comes up in Update.
+		// Other buttons get a delayed TAP.
 		if (control is UIButton){
 			UIButton asButton = (UIButton)control;
 			if (asButton.repeat){
@@ -433,6 +433,8 @@ public class UIGamepadManager : MonoBehaviour
 			// Hotkeys fire on button down whichever control has focus.
 			if (Input.GetButtonDown(hotkeys[i].trigger)){
 				HandleTap(hotkeys[i].control);
+			} else if (Input.GetButtonUp(hotkeys[i].trigger) && hotkeys[i].control is UIButton && ((UIButton)hotkeys[i].control).repeat){
+				ReleaseButton((UIButton)hotkeys[i].control);
 			}
 		}
 		
@@ -603,7 +605,9 @@ public class UIGamepadManager : MonoBehaviour
 	
 	public void PanelClosed()
 	{
-		m_ShowingPanels.Pop();	
+		CompassReturnStack stackEntry = m_ShowingPanels.Pop();
+		activeCompass = stackEntry.previousCompass;
+		activeControl = stackEntry.previousControl;
 	}
 	
 }
