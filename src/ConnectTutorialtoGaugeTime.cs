@@ -58,15 +58,15 @@ public class ConnectTutorialtoGaugeTime : MonoBehaviour
         {
             // Shows only the largest nonzero unit. With a format of "00", 95 s shows "01m" and 30
             // s shows ":30".
-            if (t.Minutes <= 0)
+            if (t.TotalMinutes < 1)
             {
                 m_SpriteText.Text = string.Format(":{0:" + m_FormatString + "}", t.Seconds);
             }
-            else if (t.Hours <= 0)
+            else if (t.TotalHours < 1)
             {
                 m_SpriteText.Text = string.Format("{0:" + m_FormatString + "}m", t.Minutes);
             }
-            else if (t.Days <= 0)
+            else if (t.TotalDays < 1)
             {
                 m_SpriteText.Text = string.Format("{0:" + m_FormatString + "}h", t.Hours);
             }

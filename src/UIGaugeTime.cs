@@ -160,6 +160,7 @@ public class UIGaugeTime : UIGaugeNumber
 		else
 		{
 			// Show nothing
+			bool wasCounting = m_Value > 0.0f;
 			m_Value = 0;
 			m_MaxValue = 0;
 			
@@ -171,8 +172,11 @@ public class UIGaugeTime : UIGaugeNumber
 			{
 				m_Renderer.enabled =false;
 			}
-			// Plays on every call made while the timer is not running.
-			BasicEffect.PlayEffect(gameObject, m_ElapseEffect);
+			// Plays once, on the first call made after the timer stops running.
+			if (wasCounting)
+			{
+				BasicEffect.PlayEffect(gameObject, m_ElapseEffect);
+			}
 		}
 		
 		UpdateDisplay();
@@ -248,15 +252,15 @@ public class UIGaugeTime : UIGaugeNumber
 				{
 					// Cooldown mode shows only the largest unit: 45 s gives ":45", 125 s gives
 					// "02m", 3700 s gives "01h", and days are not padded.
-					if(ts.Minutes <= 0)
+					if(ts.TotalMinutes < 1)
 					{
 						m_SpriteText.Text = string.Format(":{0:" + m_FormatString + "}", ts.Seconds);	
 					}
-					else if(ts.Hours <= 0)
+					else if(ts.TotalHours < 1)
 					{
 						m_SpriteText.Text = string.Format("{0:" + m_FormatString + "}m", ts.Minutes);
 					}
-					else if(ts.Days <= 0)
+					else if(ts.TotalDays < 1)
 					{
 						m_SpriteText.Text = string.Format("{0:" + m_FormatString + "}h", ts.Hours);
 					}
