@@ -223,9 +223,9 @@ public class UIScrollListButton : MonoBehaviour
 			bool showButton = true;
 			
 			if ((m_MinScrollListItemIndex == currentScrollListItemIndex) && (m_Direction == Direction.Backward))
-				showButton = true;
+				showButton = false;
 			else if ((m_MaxScrollListItemIndex == currentScrollListItemIndex) && (m_Direction == Direction.Forward))
-				showButton = true;
+				showButton = false;
 			
 			// Hide is only called when the visible state actually changes.
 			if (showButton == m_Button.IsHidden())
