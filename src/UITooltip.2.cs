@@ -28,7 +28,7 @@ public class UITooltip_Loadout_Ghost_Field : UITooltip_Loadout
                 // the movement adjust, so this tooltip depends on that order in the projectile
                 // prefab.
                 energyAdjust = (StatusEffectEnergyDeltaAdjust)projectile.m_TargetStatusEffects[0];
-                movementAdjust = (StatusEffectMovementAdjust)projectile.m_TargetStatusEffects[1];
+                movementAdjust = (projectile.m_TargetStatusEffects.Length > 1) ? (StatusEffectMovementAdjust)projectile.m_TargetStatusEffects[1] : null;
             }
             // Enumerating a Transform yields only its direct children. The loop stops at the first
             // child that carries a Projectile, and only that projectile's first status effect is
@@ -322,12 +322,12 @@ public class UITooltip_Loadout_Heal : UITooltip_Loadout
                 if (null == loadoutHeal || LoadoutInstance.m_IsPlaceholder) { return "---"; }
                 return loadoutHeal.m_StaticHeal.ToString("F0");
             case UITooltip.StatFields.Text_Stats2:
-                if (null == launcher.m_ProjectilePrefab || LoadoutInstance.m_IsPlaceholder) { return "---"; }
+                if (null == launcher || null == launcher.m_ProjectilePrefab || LoadoutInstance.m_IsPlaceholder) { return "---"; }
                 // Healing is stored as negative area damage, so it is negated for display: -50
                 // shows "50".
                 return (-launcher.m_ProjectilePrefab.m_AreaOfEffectEnergyDamage).ToString("F0");
             case UITooltip.StatFields.Text_Stats3:
-                if (null == launcher.m_ProjectilePrefab || LoadoutInstance.m_IsPlaceholder) { return "---"; }
+                if (null == launcher || null == launcher.m_ProjectilePrefab || LoadoutInstance.m_IsPlaceholder) { return "---"; }
                 return launcher.m_ProjectilePrefab.m_AreaOfEffectRadius.ToString("F0");
         }
         return base.GetTooltipStatString(LoadoutInstance, EnumIndex);
