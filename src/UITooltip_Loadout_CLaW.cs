@@ -46,7 +46,7 @@ public class UITooltip_Loadout_CLaW : UITooltip_Loadout
 			}
 			return loadoutLauncher.m_ProjectilePrefab.m_Lifetime.ToString("G4") + LocalizationManager.Translate("Tooltip_s", null, new object[0]);
 		case UITooltip.StatFields.Text_Stats3:
-			if (!(null != loadoutLauncher.m_ProjectilePrefab) || LoadoutInstance.m_IsPlaceholder || null == loadoutLauncher2.m_ProjectilePrefab.GetComponent<BoxCollider>())
+			if (!(null != loadoutLauncher2.m_ProjectilePrefab) || LoadoutInstance.m_IsPlaceholder || null == loadoutLauncher2.m_ProjectilePrefab.GetComponent<BoxCollider>())
 			{
 				return "---";
 			}
@@ -62,7 +62,7 @@ public class UITooltip_Loadout_CLaW : UITooltip_Loadout
 			}
 			return loadoutLauncher.m_MaxCharges.ToString("F0");
 		case UITooltip.StatFields.Text_Stats5:
-			if (!(null != loadoutLauncher.m_ProjectilePrefab) || LoadoutInstance.m_IsPlaceholder || null == loadoutLauncher2.m_ProjectilePrefab.GetComponent<BoxCollider>())
+			if (!(null != loadoutLauncher2.m_ProjectilePrefab) || LoadoutInstance.m_IsPlaceholder || null == loadoutLauncher2.m_ProjectilePrefab.GetComponent<BoxCollider>())
 			{
 				return "---";
 			}
@@ -70,7 +70,7 @@ public class UITooltip_Loadout_CLaW : UITooltip_Loadout
 			Vector3 size2 = component3.size;
 			return size2.y.ToString("F1");
 		case UITooltip.StatFields.Text_Stats6:
-			if (!(null != loadoutLauncher.m_ProjectilePrefab) || LoadoutInstance.m_IsPlaceholder || null == loadoutLauncher2.m_ProjectilePrefab.GetComponent<BoxCollider>() || null == loadoutLauncher2.m_ProjectilePrefab.m_SpawnStickyProjectile)
+			if (!(null != loadoutLauncher2.m_ProjectilePrefab) || LoadoutInstance.m_IsPlaceholder || null == loadoutLauncher2.m_ProjectilePrefab.GetComponent<BoxCollider>() || null == loadoutLauncher2.m_ProjectilePrefab.m_SpawnStickyProjectile)
 			{
 				return "---";
 			}
