@@ -29,10 +29,10 @@ public class UITooltip_Loadout_CallOfKine : UITooltip_Loadout
 				{
 					loadoutLauncher2 = (LoadoutLauncher)hardpoints.m_LoadoutPrefabs[0];
 				}
-				if (loadoutLauncher2 != null)
+				if (loadoutLauncher2 != null && loadoutLauncher2.m_ProjectilePrefab != null)
 				{
 					loadoutLauncher = Utilities.GetComponentInChildren<LoadoutLauncher>(loadoutLauncher2.m_ProjectilePrefab.gameObject, true);
-					if (loadoutLauncher != null)
+					if (loadoutLauncher != null && loadoutLauncher.m_ProjectilePrefab != null)
 					{
 						projectile2 = loadoutLauncher.m_ProjectilePrefab.m_SpawnStickyProjectile;
 					}
@@ -48,7 +48,7 @@ public class UITooltip_Loadout_CallOfKine : UITooltip_Loadout
 		switch (EnumIndex)
 		{
 		case UITooltip.StatFields.Text_Stats1:
-			if (null == loadoutLauncher.m_ProjectilePrefab)
+			if (null == loadoutLauncher || null == loadoutLauncher.m_ProjectilePrefab)
 			{
 				return "---";
 			}

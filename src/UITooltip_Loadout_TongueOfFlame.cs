@@ -11,12 +11,12 @@ public class UITooltip_Loadout_TongueOfFlame : UITooltip_Loadout
 		LoadoutLauncher loadoutLauncher = (LoadoutLauncher)LoadoutInstance;
 		LoadoutLauncher loadoutLauncher2 = null;
 		Projectile projectile = null;
-		if (loadoutLauncher != null)
+		if (loadoutLauncher != null && loadoutLauncher.m_ProjectilePrefab != null)
 		{
 			// The inner launcher is looked up under the outer launcher's projectile. The sticky
 			// projectile used by Stats2 and Stats3 is spawned by that inner launcher's projectile.
 			loadoutLauncher2 = Utilities.GetComponentInChildren<LoadoutLauncher>(loadoutLauncher.m_ProjectilePrefab.gameObject, true);
-			if (loadoutLauncher2 != null)
+			if (loadoutLauncher2 != null && loadoutLauncher2.m_ProjectilePrefab != null)
 			{
 				projectile = loadoutLauncher2.m_ProjectilePrefab.m_SpawnStickyProjectile;
 			}
