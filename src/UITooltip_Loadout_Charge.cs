@@ -23,7 +23,7 @@ public class UITooltip_Loadout_Charge : UITooltip_Loadout
 		float num = 0f;
 		if (loadoutLauncher != null && loadoutLauncher.m_ProjectilePrefab != null && loadoutLauncher.m_ProjectilePrefab.m_TargetStatusEffects.Length > 0 && loadoutLauncher.m_ProjectilePrefab.m_TargetStatusEffects[0] != null)
 		{
-			StatusEffectMovementAdjust statusEffectMovementAdjust = (StatusEffectMovementAdjust)loadoutLauncher.m_ProjectilePrefab.m_TargetStatusEffects[0];
+			StatusEffectMovementAdjust statusEffectMovementAdjust = loadoutLauncher.m_ProjectilePrefab.m_TargetStatusEffects[0] as StatusEffectMovementAdjust;
 			if (statusEffectMovementAdjust != null)
 			{
 				// Converts the fraction to a percent, so 0.3 becomes 30.
@@ -33,13 +33,13 @@ public class UITooltip_Loadout_Charge : UITooltip_Loadout
 		switch (EnumIndex)
 		{
         case UITooltip.StatFields.Text_Stats1:
-			if (loadoutLauncher.m_IsPlaceholder || null == loadoutLauncher.m_ProjectilePrefab)
+			if (null == loadoutLauncher || loadoutLauncher.m_IsPlaceholder || null == loadoutLauncher.m_ProjectilePrefab)
 			{
 				return "---";
 			}
 			return loadoutLauncher.m_ProjectilePrefab.m_Lifetime.ToString("G4") + LocalizationManager.Translate("Tooltip_s", null, new object[0]);
 		case UITooltip.StatFields.Text_Stats2:
-			if (loadoutLauncher.m_IsPlaceholder)
+			if (null == loadoutLauncher || loadoutLauncher.m_IsPlaceholder)
 			{
 				return "---";
 			}
