@@ -55,6 +55,10 @@ public class UITooltip_Loadout_Death_Mark : UITooltip_Loadout
                 // damage times the scale. Example: lifetime 3 and frequency 1 give 3 ticks, and
                 // base 10 with scale 2 gives 10 + 20 + 40 = 70.
                 int TickCount = Mathf.FloorToInt(AuraPulse.m_Lifetime / AuraPulse.m_AreaOfEffectFrequency);
+                if (TickCount <= 0)
+                {
+                    return (0f).ToString("F0");
+                }
                 float[] Damages = new float[TickCount];
                 Damages[0] = AuraPulse.m_AreaOfEffectEnergyDamage;
                 float TotalDamage = Damages[0];
