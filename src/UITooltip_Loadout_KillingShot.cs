@@ -32,11 +32,11 @@ public class UITooltip_Loadout_KillingShot : UITooltip_Loadout
         switch (EnumIndex)
         {
             case StatFields.Text_Stats1:
-                return (null == LauncherInstance.m_ProjectilePrefab || MultiInstance.m_IsPlaceholder ? "---" : LauncherInstance.m_ProjectilePrefab.m_EnergyDamage.ToString("F0"));
+                return (null == LauncherInstance || null == LauncherInstance.m_ProjectilePrefab || MultiInstance.m_IsPlaceholder ? "---" : LauncherInstance.m_ProjectilePrefab.m_EnergyDamage.ToString("F0"));
             case StatFields.Text_Stats2:
                 // The lifetime is rounded to whole seconds with no unit appended, so 1.6 shows
                 // "2".
-                return (null == LauncherInstance.m_ProjectilePrefab || MultiInstance.m_IsPlaceholder ? "---" : LauncherInstance.m_ProjectilePrefab.m_Lifetime.ToString("F0"));
+                return (null == LauncherInstance || null == LauncherInstance.m_ProjectilePrefab || MultiInstance.m_IsPlaceholder ? "---" : LauncherInstance.m_ProjectilePrefab.m_Lifetime.ToString("F0"));
             default:
                 return base.GetTooltipStatString(MultiInstance, EnumIndex);
         }
