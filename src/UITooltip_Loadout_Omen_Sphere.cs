@@ -21,7 +21,7 @@ public class UITooltip_Loadout_Omen_Sphere : UITooltip_Loadout
 					if (null == component){
 						component = transform.GetComponent<LoadoutLauncher>();
 						if (null != component) { lpProjectileMine = component.m_ProjectilePrefab;
-							Hardpoints hardpoints = lpProjectileMine.GetComponent<Hardpoints>();
+							Hardpoints hardpoints = null == lpProjectileMine ? null : lpProjectileMine.GetComponent<Hardpoints>();
 							if (null != hardpoints){
 								// The shrapnel comes from the first prefab loadout on the mine's
 								// hardpoints.
