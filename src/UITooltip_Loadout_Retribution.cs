@@ -34,7 +34,7 @@ public class UITooltip_Loadout_Retribution : UITooltip_Loadout
 				continue;
 			}
 
-			for(int i = 0; i < singleLauncher.m_BuildUpProjectilePrefab.Length; ++i)
+			for(int i = 0; i < singleLauncher.m_BuildUpProjectilePrefab.Length && i < buildUpProjectiles.Length; ++i)
 			{
 				buildUpProjectiles[i] = singleLauncher.m_BuildUpProjectilePrefab[i];
 			}
