@@ -31,7 +31,7 @@ public class UITooltip_Loadout_Eclipse : UITooltip_Loadout
 						if( null != LauncherEclipse)
 						{
 							EclipseProjectile = LauncherEclipse.m_ProjectilePrefab;
-							Hardpoints EclipseProjectileHardpoints = EclipseProjectile.GetComponent<Hardpoints>();
+							Hardpoints EclipseProjectileHardpoints = (null != EclipseProjectile) ? EclipseProjectile.GetComponent<Hardpoints>() : null;
 							if( null != EclipseProjectileHardpoints )
 							{
 							// The parasite launcher is hardpoint loadout 0 on the eclipse

@@ -42,8 +42,7 @@ public class UITooltip_Loadout_Mindbreaker : UITooltip_Loadout
 				{
 					ProjectileInstance = LauncherInstance.m_ProjectilePrefab;
 					
-					// Requires the launcher's projectile prefab to be set.
-					Hardpoints ProjectileHardpointsInstance = ProjectileInstance.GetComponent<Hardpoints>();
+					Hardpoints ProjectileHardpointsInstance = (null != ProjectileInstance) ? ProjectileInstance.GetComponent<Hardpoints>() : null;
 					
 					if (null != ProjectileHardpointsInstance)
 					{

@@ -29,7 +29,7 @@ public class UITooltip_Loadout_SolarFlare : UITooltip_Loadout
 				if (null != loadoutLauncher)
 				{
 					projectilePrefab = loadoutLauncher.m_ProjectilePrefab;
-					Hardpoints component = projectilePrefab.GetComponent<Hardpoints>();
+					Hardpoints component = (null != projectilePrefab) ? projectilePrefab.GetComponent<Hardpoints>() : null;
 					if (null != component)
 					{
 						LoadoutLauncher prefabLoadout = (LoadoutLauncher)component.GetPrefabLoadout(0);
