@@ -30,8 +30,11 @@ public class UITooltip_Loadout_TailStrike : UITooltip_Loadout
 				if (null != loadoutLauncher)
 				{
 					projectile = loadoutLauncher.m_ProjectilePrefab;
-					statusEffectMovementAdjust2 = (StatusEffectMovementAdjust)projectile.m_TargetStatusEffects[0];
-					projectile2 = projectile.m_SpawnStickyProjectile;
+					if (null != projectile)
+					{
+						statusEffectMovementAdjust2 = (StatusEffectMovementAdjust)projectile.m_TargetStatusEffects[0];
+						projectile2 = projectile.m_SpawnStickyProjectile;
+					}
 				}
 			}
 			if (!(null == statusEffectMovementAdjust))
