@@ -64,6 +64,9 @@ public class UserPressedSceneLoad : MonoBehaviour
 				
 				++m_SceneLoadIndex;
 			}
+			
+			if( m_SceneLoadIndex >= m_SceneEntries.Length )
+				m_SceneLoadIndex = 0;
 		}
 		
 		Messenger.BroadcastToAllListeners( "NewSceneLoading");
