@@ -460,7 +460,7 @@ public class UsesAssetBundle : MonoBehaviour
 			    }
 
                 // Lightmap Near
-                if(null != curLM.nearAssets[lm] && !string.IsNullOrEmpty(curLM.nearAssets[lm].file))
+                if(null != curLM.nearAssets && lm < curLM.nearAssets.Length && null != curLM.nearAssets[lm] && !string.IsNullOrEmpty(curLM.nearAssets[lm].file))
                 {
                     lightmaps[lm].lightmapNear = LoadAssetFromBundle<Texture2D>( curLM.nearAssets[lm] );
 			    }
