@@ -222,7 +222,7 @@ public class WebUIImage : MonoBehaviour
 	
 	private void SetImage(Texture2D texture, bool wasCached)
 	{
-		if (System.Object.ReferenceEquals(this, null))
+		if (this == null)
 			return;
 		
 		// Stopping any running fade lets a new image restart it.
