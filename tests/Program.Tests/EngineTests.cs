@@ -14,12 +14,14 @@ public class EngineTests : System.IDisposable
 	public void Dispose() { Reset(); }
 
 	[Fact]
-	public void OfflineManagerStartPutsTheGameBackOnline()
+	public void OfflineManagerWakePutsTheGameBackOnline()
 	{
-		OfflineManager.SetOfflineMode(true);
-		new GameObject("Offline").AddComponent<OfflineManager>();
-		Assert.True(OfflineManager.IsOfflineMode());
+		// A forced OfflineListener in the same scene wakes after it and keeps offline mode through the Starts.
+		EngineDriver.BuildScene(gos => gos[0].GetComponent<OfflineListener>().m_ForceOfflineMode = true,
+			("Listener", new[] { typeof(OfflineListener) }), ("Offline", new[] { typeof(OfflineManager) }));
 		EngineDriver.Step(0.02f);
+		Assert.True(OfflineManager.IsOfflineMode());
+		new GameObject("Offline").AddComponent<OfflineManager>();
 		Assert.False(OfflineManager.IsOfflineMode());
 	}
 
@@ -157,6 +159,39 @@ public class EngineTests : System.IDisposable
 
 		Assert.True(StepUntil(() => fired == null || !fired.gameObject.activeInHierarchy, 2), "the projectile hit nothing");
 		Assert.Equal(700f, enemy.GetComponent<EnergyPool>().m_Current);
+		// In the enemy's place a base whose capital shields take the deflected tenth of the hit and its hull nothing.
+		enemy.transform.position = new Vector3(0f, 500f, 0f);
+		GameObject core = Body("Core", new Vector3(30f, 0f, 0f), 2f, typeof(Spawnable), typeof(CapitalShieldsPool), typeof(EnergyPool));
+		core.GetComponent<Spawnable>().m_Team = core.GetComponent<CapitalShieldsPool>().m_TeamID = 1;
+		core.GetComponent<CapitalShieldsPool>().m_DecayAmount = 0f;
+		fired = Object.Instantiate(prefab, shooter.transform.position, Quaternion.identity).GetComponent<Projectile>();
+		fired.OnFired(null, shooter);
+		Assert.True(StepUntil(() => fired == null || !fired.gameObject.activeInHierarchy, 2), "the projectile hit nothing");
+		Assert.Equal(970f, core.GetComponent<CapitalShieldsPool>().m_Current);
+		Assert.Equal(core.GetComponent<EnergyPool>().m_Max, core.GetComponent<EnergyPool>().m_Current);
+	}
+
+	[Fact]
+	public void AShipTeleportedToALinkedTeleporterStaysThereUntilItLeavesAndEntersAgain()
+	{
+		// Two trigger spheres 100 apart, each the other's exit; the ship is put into the first.
+		Teleporter a = new GameObject("TeleporterA", typeof(SphereCollider), typeof(Teleporter)).GetComponent<Teleporter>();
+		Teleporter b = new GameObject("TeleporterB", typeof(SphereCollider), typeof(Teleporter)).GetComponent<Teleporter>();
+		b.transform.position = new Vector3(100f, 0f, 0f);
+		foreach (Teleporter t in new[] { a, b }) { t.GetComponent<SphereCollider>().isTrigger = true; t.GetComponent<SphereCollider>().radius = 5f; }
+		a.exit = b.transform;
+		b.exit = a.transform;
+		GameObject ship = Body("Ship", new Vector3(-50f, 0f, 0f), 2f);
+		EngineDriver.Step(0.02f);
+		ship.transform.position = Vector3.zero;
+		for (int i = 0; i < 10; i++) EngineDriver.Step(0.02f);
+		Assert.Equal(100f, ship.transform.position.x);
+		// Once out of the exit, entering it again sends the ship back.
+		ship.transform.position = new Vector3(50f, 0f, 0f);
+		EngineDriver.Step(0.02f);
+		ship.transform.position = new Vector3(100f, 0f, 0f);
+		for (int i = 0; i < 10; i++) EngineDriver.Step(0.02f);
+		Assert.Equal(0f, ship.transform.position.x);
 	}
 
 	[Fact]
