@@ -1,4 +1,4 @@
-// The Messenger bus's listener delegates, one per argument count (Messenger.cs to Messenger.7.cs).
+// The Messenger bus's listener delegates, one per argument count (Messenger.cs and Messenger.OneArgument.cs to Messenger.SixArguments.cs).
 // Every argument is passed by ref, so each listener sees the changes made by the ones before it and
 // the broadcaster sees them all afterwards: a broadcast can also be a query.
 public delegate void Callback();
