@@ -9,8 +9,8 @@ using UnityEngine;
 
 /// <summary>
 /// The game's shared helpers. This part: logging, component and hierarchy lookups, collisions,
-/// math, time and text, local saves and persistent files, hashes. Utilities.2.cs holds the EZ GUI
-/// hierarchy helpers, Utilities.3.cs the game data lookups.
+/// math, time and text, local saves and persistent files, hashes. Utilities.EZGUI.cs holds the EZ GUI
+/// hierarchy helpers, Utilities.GameData.cs the game data lookups.
 /// </summary>
 public static partial class Utilities
 {
