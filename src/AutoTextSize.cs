@@ -23,7 +23,7 @@ public class AutoTextSize : MonoBehaviour
 	{
 		if(null == _SpriteText)
 		{
-			_SpriteText = (SpriteText)GetComponent<SpriteText>();
+			_SpriteText = GetComponent<SpriteText>();
 		}
 	}
 	

@@ -113,17 +113,17 @@ public class EnergyPool : MonoBehaviour
 		// safeguard against the ratios being misconfigured
 		m_MediumDamageRatio = Mathf.Max( m_MediumDamageRatio, m_HighDamageRatio );
 		
-		m_Aggro = this.gameObject.GetComponent<AggroList>() as AggroList;
+		m_Aggro = this.gameObject.GetComponent<AggroList>();
 		
-		m_Projectile = this.gameObject.GetComponent<Projectile>() as Projectile;
+		m_Projectile = this.gameObject.GetComponent<Projectile>();
 		
-		m_CapitalShields = GetComponent<CapitalShieldsPool>() as CapitalShieldsPool;
+		m_CapitalShields = GetComponent<CapitalShieldsPool>();
 		
-		m_NetherGate = GetComponent<NetherGate>() as NetherGate;
+		m_NetherGate = GetComponent<NetherGate>();
 		
-		m_NetworkView = this.GetComponent<uLink.NetworkView>() as uLink.NetworkView;
+		m_NetworkView = this.GetComponent<uLink.NetworkView>();
 		
-		m_NetworkHints = this.GetComponent<NetworkHints>() as NetworkHints;
+		m_NetworkHints = this.GetComponent<NetworkHints>();
 		
 		if( null == gameObject.GetComponent<EnergyPoolRPCHandler>() && null != m_NetworkView )
 		{			

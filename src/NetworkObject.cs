@@ -566,7 +566,7 @@ public class NetworkObject : uLink.MonoBehaviour
     {
         // This function is for UNIT TESTS
         string ServerIP = "???";
-        NetworkServerIP netIP = GetComponent<NetworkServerIP>() as NetworkServerIP;
+        NetworkServerIP netIP = GetComponent<NetworkServerIP>();
         if (null != netIP)
         {
             ServerIP = netIP.GetServerIP();
@@ -741,8 +741,8 @@ public class NetworkObject : uLink.MonoBehaviour
         Messenger<int, Ship>.BroadcastToAllListeners(MsgKeys.GetShipFromIndex, ref player.Metrics.ShipType, ref tempShip);
         if (null != tempShip)
         {
-            ScrapPool scrapPool = tempShip.GetComponent<ScrapPool>() as ScrapPool;
-            Stats playerStats = tempShip.GetComponent<Stats>() as Stats;
+            ScrapPool scrapPool = tempShip.GetComponent<ScrapPool>();
+            Stats playerStats = tempShip.GetComponent<Stats>();
             if ( (null != scrapPool) &&
                  (null != playerStats) &&
                  (player.Metrics.Level < playerStats.m_MaxLevel) )
@@ -763,8 +763,8 @@ public class NetworkObject : uLink.MonoBehaviour
         {
             return;
         }
-        ScrapPool ScrapPool = TempShip.GetComponent<ScrapPool>() as ScrapPool;
-        Stats PlayerStats = TempShip.GetComponent<Stats>() as Stats;
+        ScrapPool ScrapPool = TempShip.GetComponent<ScrapPool>();
+        Stats PlayerStats = TempShip.GetComponent<Stats>();
         if (!(null != ScrapPool && null != PlayerStats) || player.Metrics.Level >= PlayerStats.m_MaxLevel)
             return;
 
@@ -1310,7 +1310,7 @@ public class NetworkObject : uLink.MonoBehaviour
         if (null == newObj)
             return;
 
-        NetworkOneOff netOneOff = newObj.GetComponent<NetworkOneOff>() as NetworkOneOff;
+        NetworkOneOff netOneOff = newObj.GetComponent<NetworkOneOff>();
         if (null != netOneOff)
         {
             netOneOff.SetUniqueID(UniqueID);
@@ -1420,7 +1420,7 @@ public class NetworkObject : uLink.MonoBehaviour
         }
         else if (null != Instigator)
         {
-            sPlayer = Instigator.GetComponent<Spawnable>() as Spawnable;
+            sPlayer = Instigator.GetComponent<Spawnable>();
         }
 
         if (null == sPlayer && InstigatorPlayerNode == null)
@@ -1732,7 +1732,7 @@ public class NetworkObject : uLink.MonoBehaviour
 
         if (string.IsNullOrEmpty(ip))
         {
-            NetworkServerIP netIP = GetComponent<NetworkServerIP>() as NetworkServerIP;
+            NetworkServerIP netIP = GetComponent<NetworkServerIP>();
             ip = (null != netIP) ? netIP.GetServerIP() : "127.0.0.1";
         }
 
@@ -2200,8 +2200,8 @@ public class NetworkObject : uLink.MonoBehaviour
 
         if (playerNode.m_SpawnedObject != null && (null != playerNode.m_SpawnedObject.m_ShipInstance))
         {
-            Hardpoints ShipHardpoints = playerNode.m_SpawnedObject.m_ShipInstance.GetComponent<Hardpoints>() as Hardpoints;
-            Stats PlayerStats = playerNode.m_SpawnedObject.m_ShipInstance.GetComponent<Stats>() as Stats;
+            Hardpoints ShipHardpoints = playerNode.m_SpawnedObject.m_ShipInstance.GetComponent<Hardpoints>();
+            Stats PlayerStats = playerNode.m_SpawnedObject.m_ShipInstance.GetComponent<Stats>();
             if (null == PlayerStats)
             {
                 return;
@@ -2469,7 +2469,7 @@ public class NetworkObject : uLink.MonoBehaviour
             {
                 PlayerPosition = playerNode.m_SpawnedObject.m_ShipInstance.gameObject.transform.position;
 
-                Hardpoints ShipHardpoints = playerNode.m_SpawnedObject.m_ShipInstance.GetComponent<Hardpoints>() as Hardpoints;
+                Hardpoints ShipHardpoints = playerNode.m_SpawnedObject.m_ShipInstance.GetComponent<Hardpoints>();
                 if (null != ShipHardpoints && ShipHardpoints.UpgradeLoadout(Loadout, true))
                 {
                     shouldContinue = true;
@@ -2508,7 +2508,7 @@ public class NetworkObject : uLink.MonoBehaviour
         {
             PlayerPosition = playerNode.m_SpawnedObject.m_ShipInstance.gameObject.transform.position;
 
-            Hardpoints ShipHardpoints = playerNode.m_SpawnedObject.m_ShipInstance.GetComponent<Hardpoints>() as Hardpoints;
+            Hardpoints ShipHardpoints = playerNode.m_SpawnedObject.m_ShipInstance.GetComponent<Hardpoints>();
             if (null != ShipHardpoints)
             {
                 ShipHardpoints.UpgradeLoadout(Loadout, true);
@@ -2603,7 +2603,7 @@ public class NetworkObject : uLink.MonoBehaviour
             {
                 PlayerPosition = playerNode.m_SpawnedObject.m_ShipInstance.gameObject.transform.position;
 
-                Hardpoints ShipHardpoints = playerNode.m_SpawnedObject.m_ShipInstance.GetComponent<Hardpoints>() as Hardpoints;
+                Hardpoints ShipHardpoints = playerNode.m_SpawnedObject.m_ShipInstance.GetComponent<Hardpoints>();
                 if (null != ShipHardpoints)
                 {
                     shouldContinue = ShipHardpoints.UpgradeShipUpgradePackage(true);
@@ -2652,7 +2652,7 @@ public class NetworkObject : uLink.MonoBehaviour
         {
             PlayerPosition = playerNode.m_SpawnedObject.m_ShipInstance.gameObject.transform.position;
 
-            Hardpoints ShipHardpoints = playerNode.m_SpawnedObject.m_ShipInstance.GetComponent<Hardpoints>() as Hardpoints;
+            Hardpoints ShipHardpoints = playerNode.m_SpawnedObject.m_ShipInstance.GetComponent<Hardpoints>();
             if (null != ShipHardpoints)
             {
                 ShipHardpoints.UpgradeShipUpgradePackage(true);
@@ -3254,7 +3254,7 @@ public class NetworkObject : uLink.MonoBehaviour
         if (uLink.Network.isClient && (uLink.Network.status == uLink.NetworkStatus.Connected) )
         {
             // All clients can disable this
-            Collector collector = playerNode.m_SpawnedObject.m_ShipInstance.GetComponent<Collector>() as Collector;
+            Collector collector = playerNode.m_SpawnedObject.m_ShipInstance.GetComponent<Collector>();
             if (null != collector)
             {
                 Destroy( collector );
@@ -3262,7 +3262,7 @@ public class NetworkObject : uLink.MonoBehaviour
         }
         else
         {
-            ScrapPool scrapPool = playerNode.m_SpawnedObject.m_ShipInstance.GetComponent<ScrapPool>() as ScrapPool;
+            ScrapPool scrapPool = playerNode.m_SpawnedObject.m_ShipInstance.GetComponent<ScrapPool>();
             if (null != scrapPool)
             {
                 scrapPool.SetDoNetworkUpdates();
@@ -3281,7 +3281,7 @@ public class NetworkObject : uLink.MonoBehaviour
         {
             playerNode.m_IsMe = (false);
 
-            InputHandler inputHandler = playerNode.m_SpawnedObject.m_ShipInstance.GetComponent<InputHandler>() as InputHandler;
+            InputHandler inputHandler = playerNode.m_SpawnedObject.m_ShipInstance.GetComponent<InputHandler>();
             if (null != inputHandler)
             {
                 Destroy(inputHandler);
@@ -3290,12 +3290,12 @@ public class NetworkObject : uLink.MonoBehaviour
             if (!uLink.Network.isServerOrCellServer)
             {
                 // All clients can disable this
-                Player player = playerNode.m_SpawnedObject.m_ShipInstance.GetComponent<Player>() as Player;
+                Player player = playerNode.m_SpawnedObject.m_ShipInstance.GetComponent<Player>();
                 if (null != player)
                 {
                     Destroy(player);
                 }
-                AchievementLoader loader = playerNode.m_SpawnedObject.m_ShipInstance.GetComponent<AchievementLoader>() as AchievementLoader;
+                AchievementLoader loader = playerNode.m_SpawnedObject.m_ShipInstance.GetComponent<AchievementLoader>();
                 if (null != loader)
                 {
                     Destroy(loader);
@@ -3318,7 +3318,7 @@ public class NetworkObject : uLink.MonoBehaviour
         else if (!uLink.Network.isServerOrCellServer)
         {
             playerNode.m_IsMe = (true);
-            NetworkHints net = playerNode.m_SpawnedObject.m_ShipInstance.GetComponent<NetworkHints>() as NetworkHints;
+            NetworkHints net = playerNode.m_SpawnedObject.m_ShipInstance.GetComponent<NetworkHints>();
             if (null != net)
             {
                 net.SetIsLocalClient(true);
@@ -3471,7 +3471,7 @@ public class NetworkObject : uLink.MonoBehaviour
             return;
         }
 
-        Hardpoints ship = shipObj.GetComponent<Hardpoints>() as Hardpoints;
+        Hardpoints ship = shipObj.GetComponent<Hardpoints>();
         if (null != ship)
         {
             Loadout loadout = ship.GetLoadout(HardpointSlotIndex);
@@ -3651,8 +3651,8 @@ public class NetworkObject : uLink.MonoBehaviour
 
     private void ApplyPreExistingShipUpgrades(PlayerNode entry, GameObject Ship)
     {
-        Stats PlayerStats = Ship.GetComponent<Stats>() as Stats;
-        Hardpoints StoredShipHardpoints = Ship.GetComponent<Hardpoints>() as Hardpoints;
+        Stats PlayerStats = Ship.GetComponent<Stats>();
+        Hardpoints StoredShipHardpoints = Ship.GetComponent<Hardpoints>();
         if (null != StoredShipHardpoints && null != PlayerStats)
         {
             // Apply loadout upgrades
@@ -3792,7 +3792,7 @@ public class NetworkObject : uLink.MonoBehaviour
                         {
                             playerNode.m_SpawnedObject.m_ShipInstance.Broadcast("PrepareForSilentDeath");
                             uLink.Network.Destroy( playerNode.m_SpawnedObject.m_ShipInstance.gameObject );
-                            AIControl aiController = (playerNode.m_SpawnedObject.m_ShipInstance.GetComponent<AIControl>() as AIControl);
+                            AIControl aiController = playerNode.m_SpawnedObject.m_ShipInstance.GetComponent<AIControl>();
                             if (aiController)
                             {
                                 Destroy(aiController);
@@ -3944,7 +3944,7 @@ public class NetworkObject : uLink.MonoBehaviour
 
     private int GetCachedPrefabIndexFromObject(GameObject ServerObject)
     {
-        NetworkHints NetHint = ServerObject.GetComponent<NetworkHints>() as NetworkHints;
+        NetworkHints NetHint = ServerObject.GetComponent<NetworkHints>();
         if ( null != NetHint)
         {
             return NetHint.GetPrefabIndex();
