@@ -107,7 +107,7 @@ public class BatchSpawner : Spawner
 		{
 			if(Level > m_TutorialLevelOffset)
 			{
-				m_BatchLevelScalar = m_BatchSizePerLevel*(Level-(int)m_TutorialLevelOffset);
+				m_BatchLevelScalar = m_BatchSizePerLevel*(Level-m_TutorialLevelOffset);
 			}
 			else{
 				m_BatchLevelScalar = 0;

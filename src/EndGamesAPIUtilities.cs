@@ -687,7 +687,7 @@ public static class EndGamesAPIUtilities
         // choices is left as written.
         str = System.Text.RegularExpressions.Regex.Replace(str, "{gender:([^}]*)}", delegate(System.Text.RegularExpressions.Match match)
         {
-            string[] genders = ((System.Text.RegularExpressions.Group)match.Groups[1]).ToString().Split(new char[] { '|' });
+            string[] genders = match.Groups[1].ToString().Split(new char[] { '|' });
             string v = match.ToString();
             if (genders.Length == 3)
             {

@@ -563,7 +563,7 @@ public class MissionManager : MonoBehaviour {
 		case MissionType.COLLECT:
 			if (m_CurrentMission.MatchValue == "gold")
 			{
-				m_CurrentMission.Data.Progress += (int)player.Metrics.Totals.AtomCollected;
+				m_CurrentMission.Data.Progress += player.Metrics.Totals.AtomCollected;
 			}
 			else if (m_CurrentMission.MatchValue == "crystal")
 			{

@@ -1451,7 +1451,7 @@ public class NetworkObject : uLink.MonoBehaviour
         {
             foreach (var assist in assists)
             {
-                PlayerNode player = assist.DamagerPlayer as PlayerNode;
+                PlayerNode player = assist.DamagerPlayer;
                 Spawnable damager = (null != assist.Damager) ? assist.Damager.GetComponent<Spawnable>() : null;
 
                 if ((null == damager) && (null == player))

@@ -350,7 +350,7 @@ public class PanelActIntro : PanelUtility
 	/* Show MessageBox that this act is locked*/
 	private void OnLockedButtonPressed()
 	{
-		MonoBehaviour sender = this as MonoBehaviour;
+		MonoBehaviour sender = this;
 		string title = string.Empty;
 		string okText = string.Empty;
 		string format = "MessageBox_YesNo";

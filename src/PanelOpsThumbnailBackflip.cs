@@ -435,7 +435,7 @@ public class PanelOpsThumbnailBackflip : PanelUtility
 		{
 			// With no user record, the op counts as not owned and the user as not a developer.
 			isUserOwned = (currentUser.Lvl >= GetOpLevelRequirement());
-			isUserDev = (bool)currentUser.IsDeveloper;
+			isUserDev = currentUser.IsDeveloper;
 		}
 
 		if (isUserOwned != isOwned)

@@ -394,7 +394,7 @@ public class UITooltip_Loadout_Hoarfrost : UITooltip_Loadout
         Projectile projectile = (null != thisLauncher) ? thisLauncher.m_ProjectilePrefab : null;
         Hardpoints hardpoint = (null != projectile) ? projectile.GetComponent<Hardpoints>() : null;
         // The explicit cast throws if the hardpoint's first loadout prefab is not a LoadoutMulti.
-        LoadoutMulti loadout = (null != hardpoint) ? (LoadoutMulti)(Loadout)(hardpoint.m_LoadoutPrefabs[0]) : null;
+        LoadoutMulti loadout = (null != hardpoint) ? (LoadoutMulti)hardpoint.m_LoadoutPrefabs[0] : null;
         LoadoutLauncher[] launchers = (null != loadout) ? loadout.GetComponentsInChildren<LoadoutLauncher>(true) : null;
         Projectile spawnedProjectile = null;
         if (null != launchers)

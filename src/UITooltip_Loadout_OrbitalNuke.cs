@@ -8,7 +8,7 @@ public class UITooltip_Loadout_OrbitalNuke : UITooltip_Loadout
             // if none is found the stats handled here show dashes.
             LoadoutLauncher[] launchers = LoadoutInstance.GetComponentsInChildren<LoadoutLauncher>(true);
             LoadoutLauncher lpLoadoutGun = launchers.Length == 0 ? null : launchers[0];
-            Projectile lpProjectile = null != lpLoadoutGun ? (Projectile)lpLoadoutGun.m_ProjectilePrefab : null;
+            Projectile lpProjectile = null != lpLoadoutGun ? lpLoadoutGun.m_ProjectilePrefab : null;
             switch (EnumIndex){
             case UITooltip.StatFields.Text_Stats1:
                 if (null == lpProjectile || LoadoutInstance.m_IsPlaceholder) return "---";
