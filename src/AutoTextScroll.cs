@@ -245,11 +245,10 @@ public class AutoTextScroll : MonoBehaviour
 		if(null != obj)
 		{
 			// Passing true includes inactive children, so hidden labels are reset too.
-			AutoTextScroll[] lAutoTextScrollLst = obj.GetComponentsInChildren<AutoTextScroll>(true);
-			AutoTextScroll[] lAutoTextScrollList = lAutoTextScrollLst;
-            foreach (AutoTextScroll lATextScr in lAutoTextScrollList)
+			AutoTextScroll[] lAutoTextScrollList = obj.GetComponentsInChildren<AutoTextScroll>(true);
+            foreach (AutoTextScroll lAutoTextScroll in lAutoTextScrollList)
             {
-                lATextScr.Reset();
+                lAutoTextScroll.Reset();
             }
 		}
 	}

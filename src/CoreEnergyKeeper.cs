@@ -121,9 +121,8 @@ public class CoreEnergyKeeper : EnergyKeeper
         }
         bool flag = false;
         KillTag[] array = Object.FindObjectsOfType(typeof(KillTag)) as KillTag[];
-        KillTag[] array2 = array;
         float Current;
-        foreach (KillTag killTag in array2)
+        foreach (KillTag killTag in array)
         {
             if (killTag.m_KillTagType == KillTag.KillTagType.DotaBase)
             {

@@ -324,10 +324,9 @@ public class PanelPlayerPreview : MonoBehaviour
 			if (null != component && component._referencesBroken)
 			{
 				Renderer[] componentsInChildren = this.m_ShipVisual.GetComponentsInChildren<Renderer>();
-				Renderer[] array = componentsInChildren;
-				for (int i = 0; i < array.Length; i++)
+				for (int i = 0; i < componentsInChildren.Length; i++)
 				{
-					Renderer renderer = array[i];
+					Renderer renderer = componentsInChildren[i];
 					renderer.enabled = false;
 				}
 				this.m_ShipDownloading = true;
@@ -343,31 +342,27 @@ public class PanelPlayerPreview : MonoBehaviour
 	public static void DestroyShipGameplayComponents(GameObject obj)
 	{
 		ActOnDisable[] componentsInChildren = obj.GetComponentsInChildren<ActOnDisable>(true);
-		ActOnDisable[] array = componentsInChildren;
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < componentsInChildren.Length; i++)
 		{
-			ActOnDisable actOnDisable = array[i];
+			ActOnDisable actOnDisable = componentsInChildren[i];
 			actOnDisable.OnPrepareForSilentDeath();
 		}
 		DropOnDeath[] componentsInChildren2 = obj.GetComponentsInChildren<DropOnDeath>(true);
-		DropOnDeath[] array2 = componentsInChildren2;
-		for (int i = 0; i < array2.Length; i++)
+		for (int i = 0; i < componentsInChildren2.Length; i++)
 		{
-			DropOnDeath obj2 = array2[i];
+			DropOnDeath obj2 = componentsInChildren2[i];
 			UnityEngine.Object.Destroy(obj2);
 		}
 		Loadout[] componentsInChildren3 = obj.GetComponentsInChildren<Loadout>(true);
-		Loadout[] array3 = componentsInChildren3;
-		for (int i = 0; i < array3.Length; i++)
+		for (int i = 0; i < componentsInChildren3.Length; i++)
 		{
-			Loadout obj3 = array3[i];
+			Loadout obj3 = componentsInChildren3[i];
 			UnityEngine.Object.Destroy(obj3);
 		}
 		PlayBasicEffectEvent[] componentsInChildren4 = obj.GetComponentsInChildren<PlayBasicEffectEvent>(true);
-		PlayBasicEffectEvent[] array4 = componentsInChildren4;
-		for (int i = 0; i < array4.Length; i++)
+		for (int i = 0; i < componentsInChildren4.Length; i++)
 		{
-			PlayBasicEffectEvent playBasicEffectEvent = array4[i];
+			PlayBasicEffectEvent playBasicEffectEvent = componentsInChildren4[i];
 			playBasicEffectEvent.BasicEffectEvent = null;
 		}
 		UnityEngine.Object.Destroy(obj.GetComponent<Player>());
@@ -404,10 +399,9 @@ public class PanelPlayerPreview : MonoBehaviour
 				return;
 			}
 			Renderer[] componentsInChildren = this.m_ShipVisual.GetComponentsInChildren<Renderer>();
-			Renderer[] array = componentsInChildren;
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < componentsInChildren.Length; i++)
 			{
-				Renderer renderer = array[i];
+				Renderer renderer = componentsInChildren[i];
 				renderer.enabled = true;
 			}
 		}
@@ -472,10 +466,9 @@ public class PanelPlayerPreview : MonoBehaviour
 			if (null != component && component._referencesBroken)
 			{
 				Renderer[] componentsInChildren = this.m_ShipVisual.GetComponentsInChildren<Renderer>();
-				Renderer[] array = componentsInChildren;
-				for (int i = 0; i < array.Length; i++)
+				for (int i = 0; i < componentsInChildren.Length; i++)
 				{
-					Renderer renderer = array[i];
+					Renderer renderer = componentsInChildren[i];
 					renderer.enabled = false;
 				}
 				this.m_ShipDownloading = true;

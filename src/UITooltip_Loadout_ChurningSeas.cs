@@ -15,8 +15,7 @@ public class UITooltip_Loadout_ChurningSeas : UITooltip_Loadout
 			// The search includes the projectile itself and its inactive children. The last one
 			// with negative area damage wins.
 			Projectile[] componentsInChildren = projectile.GetComponentsInChildren<Projectile>(true);
-			Projectile[] array = componentsInChildren;
-			foreach (Projectile projectile3 in array)
+			foreach (Projectile projectile3 in componentsInChildren)
 			{
 				if (projectile3.m_AreaOfEffectEnergyDamage < 0f)
 				{

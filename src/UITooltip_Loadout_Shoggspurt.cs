@@ -18,10 +18,9 @@ public class UITooltip_Loadout_Shoggspurt :  UITooltip_Loadout
 			// Searches the projectile prefab's own children, inactive included, for a launcher
 			// whose name contains "Pool" (case-sensitive). The last match wins.
 			LoadoutLauncher[] componentsInChildren = projectile.GetComponentsInChildren<LoadoutLauncher>(true);
-			LoadoutLauncher[] loadoutLauncherArray = componentsInChildren;
-			for (int i = 0; i < loadoutLauncherArray.Length; i++)
+			for (int i = 0; i < componentsInChildren.Length; i++)
 			{
-				LoadoutLauncher loadoutLauncher1 = loadoutLauncherArray[i];
+				LoadoutLauncher loadoutLauncher1 = componentsInChildren[i];
 				if (!(null == loadoutLauncher1.m_ProjectilePrefab) && loadoutLauncher1.name.Contains("Pool"))
 				{
 					projectile1 = loadoutLauncher1.m_ProjectilePrefab;

@@ -12,15 +12,14 @@ public class UITooltip_Loadout_SkyFire :UITooltip_Loadout
 		LoadoutMulti loadoutMulti = (LoadoutMulti)LoadoutInstance;
 		LoadoutLauncher[] componentsInChildren = loadoutMulti.GetComponentsInChildren<LoadoutLauncher>(true);
 		Projectile projectilePrefab = null;
-		LoadoutLauncher[] loadoutLauncherArray = componentsInChildren;
 		int num = 0;
 		// Takes the first child launcher that has a projectile prefab, so a leading launcher
 		// without one does not blank the tooltip.
-		while (num < loadoutLauncherArray.Length)
+		while (num < componentsInChildren.Length)
 		{
-			if (loadoutLauncherArray[num].m_ProjectilePrefab != null)
+			if (componentsInChildren[num].m_ProjectilePrefab != null)
 			{
-				projectilePrefab = loadoutLauncherArray[num].m_ProjectilePrefab;
+				projectilePrefab = componentsInChildren[num].m_ProjectilePrefab;
 				break;
 			}
 			else
