@@ -85,13 +85,11 @@ public class PanelConcede : PanelUtility
 	/// </summary>
 	public void ShowVotingObjects(bool votingEnabled)
 	{
-		GameObject[] array = _ObjectsVisibleWhenVoting;
-		foreach (GameObject nextObject in array)
+		foreach (GameObject nextObject in _ObjectsVisibleWhenVoting)
 		{
 			Utilities.HideParentAndChildrenButtonsSpritesAndText(nextObject, !votingEnabled);
 		}
-		GameObject[] array2 = _ObjectsVisibleWhenNotVoting;
-		foreach (GameObject nextObject2 in array2)
+		foreach (GameObject nextObject2 in _ObjectsVisibleWhenNotVoting)
 		{
 			Utilities.HideParentAndChildrenButtonsSpritesAndText(nextObject2, votingEnabled);
 		}

@@ -193,8 +193,7 @@ public class PanelInLobby : PanelUtility
 
 	public void SetColorForAnimatedClockPieces(Color newColor)
 	{
-		SimpleSprite[] clockSprites = _ClockSprites;
-		foreach (SimpleSprite simpleSprite in clockSprites)
+		foreach (SimpleSprite simpleSprite in _ClockSprites)
 		{
 			simpleSprite.Color = newColor;
 		}

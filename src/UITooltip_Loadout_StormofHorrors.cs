@@ -15,8 +15,7 @@ public class UITooltip_Loadout_StormofHorrors : UITooltip_Loadout
 		Projectile projectile2 = null;
 		if (array != null && array.Length != 0)
 		{
-			Projectile[] array2 = array;
-			foreach (Projectile projectile3 in array2)
+			foreach (Projectile projectile3 in array)
 			{
 				if (projectile3 != projectile && null != projectile3.m_SpawnStickyProjectile)
 				{
