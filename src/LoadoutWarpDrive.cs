@@ -247,7 +247,7 @@ public class LoadoutWarpDrive : Loadout
 		if(null == shipCollider)
 			return;
 
-		// BUG FIX 1652: Make the cast artificially larger to avoid checking
+		// Make the cast artificially larger to avoid checking
 		// with the edge of the Warner's collider coinciding with the
 		// collider of the target
 		float offset = 1.0f;
