@@ -785,12 +785,12 @@ public class MetricsManager
 		Debug.Log("Winning Team: " + winningTeam + ", Match Duration: " + gameDuration + ", Player Count: " + Players.Count);
 		
 		int[] teamRatings = new int[2];		// [0] and [1] == team number
-		int[] womenAndChildren = new int[2];
+		int[] teamPlayerCounts = new int[2];
 		int[] leaverSum = new int[2];
-		int[] booheySum = new int[2];
+		int[] stayerSum = new int[2];
 		float[] teamPortions = new float[2];
 		
-		List<PlayerRatingInfo>[] idx = new List<PlayerRatingInfo>[2] { new List<PlayerRatingInfo>(), new List<PlayerRatingInfo>() };
+		List<PlayerRatingInfo>[] teamRatingInfos = new List<PlayerRatingInfo>[2] { new List<PlayerRatingInfo>(), new List<PlayerRatingInfo>() };
 		
 		foreach(PlayerNode player in Players)
 		{
@@ -802,7 +802,7 @@ public class MetricsManager
 			if (!player.m_IsBot)
 			{
 				// Humans without API info or with a zero rating are skipped entirely. They are not
-				// in idx, so their RatingDelta is not overwritten at the end.
+				// in teamRatingInfos, so their RatingDelta is not overwritten at the end.
 				if (userInfo == null)
 				{
 					Debug.LogError("Missing Player API Info (" + player.Metrics.EndAccountID + ")");
@@ -815,28 +815,27 @@ public class MetricsManager
 				}
 			}
 			
-			PlayerRatingInfo felchApple = new PlayerRatingInfo( );
-			felchApple.userInfo = userInfo;
-			felchApple.playerNode = player;
+			PlayerRatingInfo ratingInfo = new PlayerRatingInfo( );
+			ratingInfo.userInfo = userInfo;
+			ratingInfo.playerNode = player;
 			
-			int apple = (!player.m_IsBot ? userInfo.Rating : sm_BotRating);
+			int playerRating = (!player.m_IsBot ? userInfo.Rating : sm_BotRating);
 			
-			felchApple.rating = apple;
+			ratingInfo.rating = playerRating;
 
-			int noFelch = apple;
 
 
 			// Fraction of the match the player was connected, clamped at 0. For example, duration
 			// 600 and DisconnectTime 150 give 0.75. A DisconnectTime of 0 gives 1.0.
-			float loser = Mathf.Max(gameDuration - player.Metrics.DisconnectTime, 0);
-			felchApple.connectionPercent = loser / gameDuration;
+			float connectedTime = Mathf.Max(gameDuration - player.Metrics.DisconnectTime, 0);
+			ratingInfo.connectionPercent = connectedTime / gameDuration;
 			
-			if (felchApple.connectionPercent < 1.0f)
+			if (ratingInfo.connectionPercent < 1.0f)
 			{
 				// A partly connected player counts toward the team average at a rating lerped
 				// toward sm_BotRating. For example, real 1400, bot 600 and 50% connected give
 				// 1000.
-				felchApple.rating = (int)Mathf.Lerp(sm_BotRating, noFelch, felchApple.connectionPercent);
+				ratingInfo.rating = (int)Mathf.Lerp(sm_BotRating, playerRating, ratingInfo.connectionPercent);
 			}
 			
 			// Losers take a larger share (toward 5) and winners a smaller share (toward 0) as the connection time nears 0
@@ -844,114 +843,114 @@ public class MetricsManager
 			{
 				// A fully connected player weighs 1 on either side. At 0% connection, a loser
 				// weighs 5 and a winner weighs 0.
-				felchApple.ratingPortion = Mathf.Lerp(5, 1, felchApple.connectionPercent);
+				ratingInfo.ratingPortion = Mathf.Lerp(5, 1, ratingInfo.connectionPercent);
 			}
 			else
 			{
-				felchApple.ratingPortion = Mathf.Lerp(0, 1, felchApple.connectionPercent);
+				ratingInfo.ratingPortion = Mathf.Lerp(0, 1, ratingInfo.connectionPercent);
 			}
 			
 			// Team must be 0 or 1 here, since these arrays have length 2. Any other value throws.
-			teamPortions[player.Metrics.Team] += felchApple.ratingPortion;
+			teamPortions[player.Metrics.Team] += ratingInfo.ratingPortion;
 			
 			if (player.IsDisconnected() && player.Metrics.DisconnectTime > PlayerNode.sm_DisconnectRewardExpirationTime)
 			{
 				leaverSum[player.Metrics.Team]++;
-				felchApple.leaver = true;
+				ratingInfo.leaver = true;
 			}
 			else
 			{
-				booheySum[player.Metrics.Team]++;
-				felchApple.leaver = false;
+				stayerSum[player.Metrics.Team]++;
+				ratingInfo.leaver = false;
 			}
 
-			teamRatings[player.Metrics.Team]		+= felchApple.rating;
-			womenAndChildren[player.Metrics.Team]	++;
+			teamRatings[player.Metrics.Team]		+= ratingInfo.rating;
+			teamPlayerCounts[player.Metrics.Team]	++;
 			
-			Debug.Log("Player " + player.Metrics.EndAccountID + " (" + player.Metrics.Team + ") R:" + felchApple.rating + "/" + noFelch + ", %:" + felchApple.connectionPercent + ", L:" + felchApple.leaver + ", Disc:" + player.Metrics.DisconnectTime);
+			Debug.Log("Player " + player.Metrics.EndAccountID + " (" + player.Metrics.Team + ") R:" + ratingInfo.rating + "/" + playerRating + ", %:" + ratingInfo.connectionPercent + ", L:" + ratingInfo.leaver + ", Disc:" + player.Metrics.DisconnectTime);
 			
-			idx[player.Metrics.Team].Add(felchApple);
+			teamRatingInfos[player.Metrics.Team].Add(ratingInfo);
 		}
 		
 		for (int i = 0; i < teamRatings.Length; i++)
 		{
 			// The average uses integer division, so it truncates. A team with no counted players
 			// falls back to cDefaultRating (1200).
-			teamRatings[i] = (womenAndChildren[i] == 0 ? cDefaultRating : teamRatings[i] / womenAndChildren[i]);
+			teamRatings[i] = (teamPlayerCounts[i] == 0 ? cDefaultRating : teamRatings[i] / teamPlayerCounts[i]);
 		}
 		
-		Debug.Log("Rating Avg: (0) " + teamRatings[0] + " / " + womenAndChildren[0] + ", (1) " + teamRatings[1] + " / " + womenAndChildren[1]);
+		Debug.Log("Rating Avg: (0) " + teamRatings[0] + " / " + teamPlayerCounts[0] + ", (1) " + teamRatings[1] + " / " + teamPlayerCounts[1]);
 		
-		int[] poodle = new int[2];
-		int[] moreStupid = new int[2];
+		int[] perPlayerDelta = new int[2];
+		int[] teamDelta = new int[2];
 		
 		for (int i = 0; i < teamRatings.Length; i++)
 		{
-			int otherDumbIndex = (i == 0 ? 1 : 0);
+			int otherIndex = (i == 0 ? 1 : 0);
 			
 			// This is a team-average Elo update with K = 10 per player, scaled by team size. Equal
 			// averages give e = 0.5. The winner gets r = 5, which means +20 for a team of 4, and
 			// the loser gets -5, or -20.
-			float e = GetExpectedRatingScore(teamRatings[i], teamRatings[otherDumbIndex]);
+			float e = GetExpectedRatingScore(teamRatings[i], teamRatings[otherIndex]);
 			float a = GetActualRatingScore(i == winningTeam, -1 == winningTeam);
 			
 			float K = 10;
 			
 			float r = K * (a - e);
 			
-			poodle[i] = Mathf.RoundToInt(r);
-			moreStupid[i] = poodle[i] * womenAndChildren[i];
+			perPlayerDelta[i] = Mathf.RoundToInt(r);
+			teamDelta[i] = perPlayerDelta[i] * teamPlayerCounts[i];
 			
-			Debug.Log("Rating Sum: (" + i + ") E:" + e + ", A:" + a + ", K" + K + ", R:" + r + ", D:" + poodle[i] + " => " + moreStupid[i]);
+			Debug.Log("Rating Sum: (" + i + ") E:" + e + ", A:" + a + ", K" + K + ", R:" + r + ", D:" + perPlayerDelta[i] + " => " + teamDelta[i]);
 		}
 		
 		// This check only logs. Processing continues with both deltas as computed.
-		if (poodle[0] != -poodle[1])
+		if (perPlayerDelta[0] != -perPlayerDelta[1])
 		{
-			Debug.LogError("Bad Rating Formula!  " + poodle[0] + " vs " + poodle[1]);
+			Debug.LogError("Bad Rating Formula!  " + perPlayerDelta[0] + " vs " + perPlayerDelta[1]);
 		}
 
-		for (int i = 0; i < moreStupid.Length; i++)
+		for (int i = 0; i < teamDelta.Length; i++)
 		{
 			// LOSING TEAM MATH
-			if (moreStupid[i] < 0)
+			if (teamDelta[i] < 0)
 			{
-				int extraLove = moreStupid[i];
+				int leftoverSum = teamDelta[i];
 				
-				foreach(PlayerRatingInfo link in idx[i])
+				foreach(PlayerRatingInfo link in teamRatingInfos[i])
 				{
 					// A player's share of the team total is their portion over the team's summed
 					// portions. Equal portions split the total evenly.
-					float idiotDivisor = link.ratingPortion / teamPortions[i];
+					float portionShare = link.ratingPortion / teamPortions[i];
 					
-					link.ratingDeltaPreRounding = idiotDivisor * moreStupid[i];
+					link.ratingDeltaPreRounding = portionShare * teamDelta[i];
 					link.ratingDelta = Mathf.RoundToInt(link.ratingDeltaPreRounding);
 					
 					// Every loser loses at least one point, even when their weighted share rounds
-					// to zero. This can push the team sum past moreStupid[i], which the
+					// to zero. This can push the team sum past teamDelta[i], which the
 					// redistribution below then corrects.
 					if (link.ratingDelta == 0)
 					{
 						link.ratingDelta = -1;
 					}
 					
-					// extraLove ends as the team total minus the sum of the rounded deltas. It is
+					// leftoverSum ends as the team total minus the sum of the rounded deltas. It is
 					// zero only when rounding lost nothing.
-					extraLove -= link.ratingDelta;
+					leftoverSum -= link.ratingDelta;
 					
-					Debug.Log("PRating " + link.playerNode.Metrics.EndAccountID + ": P:" + link.ratingPortion + ", %:" + idiotDivisor + ", Dp:" + link.ratingDeltaPreRounding + ", D:" + link.ratingDelta);
+					Debug.Log("PRating " + link.playerNode.Metrics.EndAccountID + ": P:" + link.ratingPortion + ", %:" + portionShare + ", Dp:" + link.ratingDeltaPreRounding + ", D:" + link.ratingDelta);
 				}
 				
 				// Redistribute remainders
-				Debug.Log("Leftover Sum (Team " + i + "): " + extraLove);
+				Debug.Log("Leftover Sum (Team " + i + "): " + leftoverSum);
 				
-				if (extraLove != 0)
+				if (leftoverSum != 0)
 				{
 					List<PlayerRatingInfo> sortedList = new List<PlayerRatingInfo>();
-					foreach(PlayerRatingInfo link in idx[i])
+					foreach(PlayerRatingInfo link in teamRatingInfos[i])
 					{
 						// Only eligible rating deltas
-						if (link.ratingDeltaPreRounding < poodle[i])
+						if (link.ratingDeltaPreRounding < perPlayerDelta[i])
 						{
 							sortedList.Add(link);
 						}
@@ -961,28 +960,28 @@ public class MetricsManager
 					{
 						Debug.LogWarning("Had invalid number of players in sum redistribution calculation");
 					}
-					else if (extraLove > 0)
+					else if (leftoverSum > 0)
 					{
 						// A positive remainder is handed back one point at a time. It starts with
 						// the biggest loser (lowest ratingDelta) and breaks ties toward the higher
-						// Score. A player drops out once their delta reaches poodle[i], and any
+						// Score. A player drops out once their delta reaches perPlayerDelta[i], and any
 						// points still left after everyone drops out are discarded.
 						sortedList.Sort(delegate(PlayerRatingInfo a, PlayerRatingInfo b) { int result = a.ratingDelta.CompareTo(b.ratingDelta); return (result != 0 ? result : b.playerNode.Metrics.Score.CompareTo(a.playerNode.Metrics.Score)); });
 						
 						int index = 0;
-						while (extraLove-- > 0)
+						while (leftoverSum-- > 0)
 						{
 							sortedList[index].ratingDelta++;
 							Debug.Log("Add Point To " + sortedList[index].playerNode.Metrics.EndAccountID + " (now " + sortedList[index].ratingDelta + ")");
 							
-							if (sortedList[index].ratingDelta >= poodle[i])
+							if (sortedList[index].ratingDelta >= perPlayerDelta[i])
 							{
 								// At the point where we can't take anymore, remove and no more
 								sortedList.RemoveAt(index);
 								
 								if (sortedList.Count == 0)
 								{
-									Debug.Log("No More Players To Give Points To (" + extraLove + " remaining)");
+									Debug.Log("No More Players To Give Points To (" + leftoverSum + " remaining)");
 									break;
 								}
 							}
@@ -997,14 +996,14 @@ public class MetricsManager
 							}
 						}
 					}
-					else if (extraLove < 0)
+					else if (leftoverSum < 0)
 					{
 						// A negative remainder is taken one point at a time in round-robin. It
 						// starts with the biggest loser and, on ties, the lower Score.
 						sortedList.Sort(delegate(PlayerRatingInfo a, PlayerRatingInfo b) { int result = a.ratingDelta.CompareTo(b.ratingDelta); return (result != 0 ? result : a.playerNode.Metrics.Score.CompareTo(b.playerNode.Metrics.Score)); });
 						
 						int index = 0;
-						while (extraLove++ < 0)
+						while (leftoverSum++ < 0)
 						{
 							sortedList[index].ratingDelta--;
 							Debug.Log("Remove Point From " + sortedList[index].playerNode.Metrics.EndAccountID + " (now " + sortedList[index].ratingDelta + ")");
@@ -1017,7 +1016,7 @@ public class MetricsManager
 					}
 				}
 				
-				foreach(PlayerRatingInfo link in idx[i])
+				foreach(PlayerRatingInfo link in teamRatingInfos[i])
 				{
 					// Bots have no userInfo. They are computed against sm_BotRating but never
 					// written back. The result is truncated to short.
@@ -1033,63 +1032,63 @@ public class MetricsManager
 				}
 			}
 			// WINNING TEAM MATH
-			else if (moreStupid[i] > 0)
+			else if (teamDelta[i] > 0)
 			{
-				int extraLove = moreStupid[i];
+				int leftoverSum = teamDelta[i];
 				
-				foreach(PlayerRatingInfo link in idx[i])
+				foreach(PlayerRatingInfo link in teamRatingInfos[i])
 				{
-					float idiotDivisor = link.ratingPortion / teamPortions[i];
+					float portionShare = link.ratingPortion / teamPortions[i];
 					
-					link.ratingDeltaPreRounding = idiotDivisor * moreStupid[i];
+					link.ratingDeltaPreRounding = portionShare * teamDelta[i];
 					link.ratingDelta = Mathf.RoundToInt(link.ratingDeltaPreRounding);
 					
-					extraLove -= link.ratingDelta;
+					leftoverSum -= link.ratingDelta;
 					
-					Debug.Log("PRating " + link.playerNode.Metrics.EndAccountID + ": P:" + link.ratingPortion + ", %:" + idiotDivisor + ", Dp:" + link.ratingDeltaPreRounding + ", D:" + link.ratingDelta);
+					Debug.Log("PRating " + link.playerNode.Metrics.EndAccountID + ": P:" + link.ratingPortion + ", %:" + portionShare + ", Dp:" + link.ratingDeltaPreRounding + ", D:" + link.ratingDelta);
 				}
 				
 				// Redistribute remainders
-				Debug.Log("Leftover Sum (Team " + i + "): " + extraLove);
+				Debug.Log("Leftover Sum (Team " + i + "): " + leftoverSum);
 				
-				if (extraLove > 0)
+				if (leftoverSum > 0)
 				{
 					// Winners' leftover points go to non-leavers first, higher Score first,
 					// cycling round-robin. Leavers sort last.
-					idx[i].Sort(delegate(PlayerRatingInfo a, PlayerRatingInfo b) { if (a.leaver && !b.leaver) { return 1; } else if (b.leaver && !a.leaver) { return -1; } else { return b.playerNode.Metrics.Score.CompareTo(a.playerNode.Metrics.Score); } });
+					teamRatingInfos[i].Sort(delegate(PlayerRatingInfo a, PlayerRatingInfo b) { if (a.leaver && !b.leaver) { return 1; } else if (b.leaver && !a.leaver) { return -1; } else { return b.playerNode.Metrics.Score.CompareTo(a.playerNode.Metrics.Score); } });
 					
 					int index = 0;
-					while (extraLove-- > 0)
+					while (leftoverSum-- > 0)
 					{
-						idx[i][index].ratingDelta++;
-						Debug.Log("Add Point To " + idx[i][index].playerNode.Metrics.EndAccountID + " (now " + idx[i][index].ratingDelta + ")");
+						teamRatingInfos[i][index].ratingDelta++;
+						Debug.Log("Add Point To " + teamRatingInfos[i][index].playerNode.Metrics.EndAccountID + " (now " + teamRatingInfos[i][index].ratingDelta + ")");
 						
-						if (++index >= idx[i].Count)
+						if (++index >= teamRatingInfos[i].Count)
 						{
 							index = 0;
 						}
 					}
 				}
-				else if (extraLove < 0)
+				else if (leftoverSum < 0)
 				{
 					// On the winning side, a shortfall is taken from leavers first, then from the
 					// lowest Score.
-					idx[i].Sort(delegate(PlayerRatingInfo a, PlayerRatingInfo b) { if (a.leaver && !b.leaver) { return -1; } else if (b.leaver && !a.leaver) { return 1; } else { return a.playerNode.Metrics.Score.CompareTo(b.playerNode.Metrics.Score); } });
+					teamRatingInfos[i].Sort(delegate(PlayerRatingInfo a, PlayerRatingInfo b) { if (a.leaver && !b.leaver) { return -1; } else if (b.leaver && !a.leaver) { return 1; } else { return a.playerNode.Metrics.Score.CompareTo(b.playerNode.Metrics.Score); } });
 					
 					int index = 0;
-					while (extraLove++ < 0)
+					while (leftoverSum++ < 0)
 					{
-						idx[i][index].ratingDelta--;
-						Debug.Log("Remove Point From " + idx[i][index].playerNode.Metrics.EndAccountID + " (now " + idx[i][index].ratingDelta + ")");
+						teamRatingInfos[i][index].ratingDelta--;
+						Debug.Log("Remove Point From " + teamRatingInfos[i][index].playerNode.Metrics.EndAccountID + " (now " + teamRatingInfos[i][index].ratingDelta + ")");
 						
-						if (++index >= idx[i].Count)
+						if (++index >= teamRatingInfos[i].Count)
 						{
 							index = 0;
 						}
 					}
 				}
 				
-				foreach(PlayerRatingInfo link in idx[i])
+				foreach(PlayerRatingInfo link in teamRatingInfos[i])
 				{
 					short originalRating = (short)(link.userInfo == null ? sm_BotRating : link.userInfo.Rating); // Doh, if a Bot dies...
 					short finalRating = (short)(originalRating + link.ratingDelta);			
@@ -1103,7 +1102,7 @@ public class MetricsManager
 			}
 		}	
 		
-		foreach(List<PlayerRatingInfo> group in idx)
+		foreach(List<PlayerRatingInfo> group in teamRatingInfos)
 		{
 			foreach(PlayerRatingInfo card in group)
 			{
