@@ -392,9 +392,9 @@ public class GameMode : uLink.MonoBehaviour
         // teams.
         if (m_FlipMapForTeams && (1 == m_PlayersTeam) && !m_CameraIsRotated)
         {
-            bool YES = true;
-            bool WhateverKindof = true;
-            OnSetCameraIsRotated( ref YES, ref WhateverKindof );
+            bool isRotated = true;
+            bool onlyIfTeam1 = true;
+            OnSetCameraIsRotated( ref isRotated, ref onlyIfTeam1 );
         }
     }
 

@@ -154,9 +154,9 @@ public class PanelOpsThumbnail : PanelUtility{
 	public void OnMouseExit(){
 		isMouseOver = false;
 		ShowOrHideControlsBasedOnMouseOver();
-		PerkListUI.SPerkInfo foo = null;
+		PerkListUI.SPerkInfo noOp = null;
 		// Broadcasting null tells listeners that no op is hovered.
-		Messenger<PerkListUI.SPerkInfo>.BroadcastToAllListeners("MouseOverOps", ref foo);
+		Messenger<PerkListUI.SPerkInfo>.BroadcastToAllListeners("MouseOverOps", ref noOp);
 	}
 
 	private void OnJoinedLobbyRoom(ref bool entered){
@@ -300,10 +300,10 @@ public class PanelOpsThumbnail : PanelUtility{
 			buttonMain.controlIsEnabled = !isLocked;
 		}
 		if(null != buttonMiniIcon){
-			bool foo = false;
+			bool miniIconEnabled = false;
 			//The mini button icon functionality has been slated to go. 
-			buttonMiniIcon.controlIsEnabled = foo;
-			buttonMiniIcon.Hide(!foo);
+			buttonMiniIcon.controlIsEnabled = miniIconEnabled;
+			buttonMiniIcon.Hide(!miniIconEnabled);
 		}
 		if(null != buttonMoreInfo){
 			// This button has been disabled for the time being.  Hiding it.
