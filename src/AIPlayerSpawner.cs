@@ -752,7 +752,7 @@ public class AIPlayerSpawner : Spawner
 						// adjust for any respawn time reduction
 						respawnTime				   -= (respawnTime * respawnTimeReduction);													// per skill (certification etc)
 						
-						respawnTime					= Mathf.Max((float)(respawnTime * m_RespawnTimeAdjust), (float)0.0f);						// global multiplier
+						respawnTime					= Mathf.Max(respawnTime * m_RespawnTimeAdjust, 0.0f);						// global multiplier
 	                                                        
 						prefabInfo.playerRecord.m_ReadyForRespawnTime		= Time.time + respawnTime;
 					}
