@@ -119,65 +119,65 @@ public class PanelPlayerPreview : MonoBehaviour
 
 	/// <summary>
 	/// Rebuilding the ship or weapon visual discards what was applied to it. Hence a ship change
-	/// cascades into flag3 and flag4, and each type visual runs before its skin.
+	/// cascades into avatarChanged and weaponChanged, and each type visual runs before its skin.
 	/// </summary>
 	private void UpdatePreview(NetworkLobby_Client.PlayerInfo info)
 	{
-		bool flag = this.SetString(info.Username, ref this.m_CurrentPlayerName);
-		bool flag2 = this.SetInt(info.SelectedShip, ref this.m_CurrentShipType);
-		bool flag3 = flag2 | this.SetInt(info.SelectedAvatar, ref this.m_CurrentAvatarType);
-		bool flag4 = flag3 | this.SetInt(info.SelectedWeapon, ref this.m_CurrentWeaponType);
-		bool flag5 = this.SetInt(info.SelectedShipSkin, ref this.m_CurrentShipSkin);
-		bool flag6 = this.SetInt(info.SelectedAvatarSkin, ref this.m_CurrentAvatarSkin);
-		bool flag7 = this.SetInt(info.SelectedWeaponSkin, ref this.m_CurrentWeaponSkin);
-		bool flag8 = this.SetInt(info.ShipTier, ref this.m_CurrentShipTier);
-		if (flag2)
+		bool nameChanged = this.SetString(info.Username, ref this.m_CurrentPlayerName);
+		bool shipChanged = this.SetInt(info.SelectedShip, ref this.m_CurrentShipType);
+		bool avatarChanged = shipChanged | this.SetInt(info.SelectedAvatar, ref this.m_CurrentAvatarType);
+		bool weaponChanged = avatarChanged | this.SetInt(info.SelectedWeapon, ref this.m_CurrentWeaponType);
+		bool shipSkinChanged = this.SetInt(info.SelectedShipSkin, ref this.m_CurrentShipSkin);
+		bool avatarSkinChanged = this.SetInt(info.SelectedAvatarSkin, ref this.m_CurrentAvatarSkin);
+		bool weaponSkinChanged = this.SetInt(info.SelectedWeaponSkin, ref this.m_CurrentWeaponSkin);
+		bool shipTierChanged = this.SetInt(info.ShipTier, ref this.m_CurrentShipTier);
+		if (shipChanged)
 		{
 			this.UpdateShipTypeVisual();
 		}
-		if (flag2 || flag5)
+		if (shipChanged || shipSkinChanged)
 		{
 			this.UpdateShipSkinVisual();
 		}
-		if (flag3)
+		if (avatarChanged)
 		{
 			this.UpdateAvatarTypeVisual();
 		}
-		if (flag3 || flag6)
+		if (avatarChanged || avatarSkinChanged)
 		{
 			this.UpdateAvatarSkinVisual();
 		}
-		if (flag4)
+		if (weaponChanged)
 		{
 			this.UpdateWeaponTypeVisual();
 		}
-		if (flag4 || flag7)
+		if (weaponChanged || weaponSkinChanged)
 		{
 			this.UpdateWeaponSkinVisual();
 		}
-		if (flag2 || flag8)
+		if (shipChanged || shipTierChanged)
 		{
 			this.UpdateShipTierVisual();
 		}
-		if (flag)
+		if (nameChanged)
 		{
 			this.UpdatePlayerName();
 		}
-		if (flag2)
+		if (shipChanged)
 		{
 			this.UpdateShipName();
 		}
-		if (flag3)
+		if (avatarChanged)
 		{
 			this.UpdateAvatarName();
 		}
-		if (flag4)
+		if (weaponChanged)
 		{
 			this.UpdateWeaponName();
 		}
 		// Rotation from dragging is kept across skin and tier changes and is reset only when the
 		// ship itself changes.
-		if (flag2 && null != this.m_ShipHolder)
+		if (shipChanged && null != this.m_ShipHolder)
 		{
 			this.m_ShipHolder.localRotation = this.m_OriginalRotation;
 		}
@@ -341,28 +341,28 @@ public class PanelPlayerPreview : MonoBehaviour
 	/// </summary>
 	public static void DestroyShipGameplayComponents(GameObject obj)
 	{
-		ActOnDisable[] componentsInChildren = obj.GetComponentsInChildren<ActOnDisable>(true);
-		for (int i = 0; i < componentsInChildren.Length; i++)
+		ActOnDisable[] actOnDisables = obj.GetComponentsInChildren<ActOnDisable>(true);
+		for (int i = 0; i < actOnDisables.Length; i++)
 		{
-			ActOnDisable actOnDisable = componentsInChildren[i];
+			ActOnDisable actOnDisable = actOnDisables[i];
 			actOnDisable.OnPrepareForSilentDeath();
 		}
-		DropOnDeath[] componentsInChildren2 = obj.GetComponentsInChildren<DropOnDeath>(true);
-		for (int i = 0; i < componentsInChildren2.Length; i++)
+		DropOnDeath[] dropOnDeaths = obj.GetComponentsInChildren<DropOnDeath>(true);
+		for (int i = 0; i < dropOnDeaths.Length; i++)
 		{
-			DropOnDeath obj2 = componentsInChildren2[i];
-			UnityEngine.Object.Destroy(obj2);
+			DropOnDeath dropOnDeath = dropOnDeaths[i];
+			UnityEngine.Object.Destroy(dropOnDeath);
 		}
-		Loadout[] componentsInChildren3 = obj.GetComponentsInChildren<Loadout>(true);
-		for (int i = 0; i < componentsInChildren3.Length; i++)
+		Loadout[] loadouts = obj.GetComponentsInChildren<Loadout>(true);
+		for (int i = 0; i < loadouts.Length; i++)
 		{
-			Loadout obj3 = componentsInChildren3[i];
-			UnityEngine.Object.Destroy(obj3);
+			Loadout loadout = loadouts[i];
+			UnityEngine.Object.Destroy(loadout);
 		}
-		PlayBasicEffectEvent[] componentsInChildren4 = obj.GetComponentsInChildren<PlayBasicEffectEvent>(true);
-		for (int i = 0; i < componentsInChildren4.Length; i++)
+		PlayBasicEffectEvent[] effectEvents = obj.GetComponentsInChildren<PlayBasicEffectEvent>(true);
+		for (int i = 0; i < effectEvents.Length; i++)
 		{
-			PlayBasicEffectEvent playBasicEffectEvent = componentsInChildren4[i];
+			PlayBasicEffectEvent playBasicEffectEvent = effectEvents[i];
 			playBasicEffectEvent.BasicEffectEvent = null;
 		}
 		UnityEngine.Object.Destroy(obj.GetComponent<Player>());
