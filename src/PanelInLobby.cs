@@ -211,15 +211,15 @@ public class PanelInLobby : PanelUtility
 			SetReadyEnabled(enabled: false);
 			// The next-map labels are hidden during the tutorial or when an adventure map name is
 			// set.
-			bool flag = TutorialManager.IsTutorialActive();
-			bool flag2 = !string.IsNullOrEmpty(GlobalSettings.sAdventureMapName);
+			bool tutorialActive = TutorialManager.IsTutorialActive();
+			bool adventureMapSet = !string.IsNullOrEmpty(GlobalSettings.sAdventureMapName);
 			if (_nextMapLabel != null)
 			{
-				Utilities.HideAllRecursively(_nextMapLabel.gameObject, flag | flag2);
+				Utilities.HideAllRecursively(_nextMapLabel.gameObject, tutorialActive | adventureMapSet);
 			}
 			if (_nextMapTitle != null)
 			{
-				Utilities.HideAllRecursively(_nextMapTitle.gameObject, flag | flag2);
+				Utilities.HideAllRecursively(_nextMapTitle.gameObject, tutorialActive | adventureMapSet);
 			}
 		}
 		// Runs after CancelCountdown, whose handler unhides the panel, so the panel ends up hidden
