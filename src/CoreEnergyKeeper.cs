@@ -119,10 +119,10 @@ public class CoreEnergyKeeper : EnergyKeeper
         {
             teamID = ((m_TeamID != 0) ? ((m_LocalTeamID != 0) ? 0 : 1) : m_LocalTeamID);
         }
-        bool flag = false;
-        KillTag[] array = Object.FindObjectsOfType(typeof(KillTag)) as KillTag[];
+        bool foundCore = false;
+        KillTag[] killTags = Object.FindObjectsOfType(typeof(KillTag)) as KillTag[];
         float Current;
-        foreach (KillTag killTag in array)
+        foreach (KillTag killTag in killTags)
         {
             if (killTag.m_KillTagType == KillTag.KillTagType.DotaBase)
             {
@@ -130,13 +130,13 @@ public class CoreEnergyKeeper : EnergyKeeper
                 Messenger<int>.Broadcast(killTag.gameObject, "GetTeam", ref TeamID);
                 if (TeamID == teamID)
                 {
-                    flag = true;
+                    foundCore = true;
                     MonitorObject(killTag.gameObject);
                     break;
                 }
             }
         }
-        if (!flag)
+        if (!foundCore)
         {
             // Retries every 0.01 s with no limit until a DotaBase with a matching team exists.
             // Only then is the panel first set.
