@@ -26,32 +26,32 @@ public static class Messenger<Type1, Type2, Type3, Type4, Type5, Type6>
 	/// </summary>
 	public static bool Broadcast(UnityEngine.GameObject GameObject, string EventName, ref Type1 Argument1, ref Type2 Argument2, ref Type3 Argument3, ref Type4 Argument4, ref Type5 Argument5, ref Type6 Argument6, bool ignoreChildren)
 	{
-		bool flag = false;
-		MessengerInternal.GameObjectEvents gameObjectEvent;
-		Delegate item;
-		if (MessengerInternal.s_EventRegistry.TryGetValue(GameObject, out gameObjectEvent) && gameObjectEvent.map.TryGetValue(EventName.GetHashCode(), out item))
+		bool bSuccess = false;
+		MessengerInternal.GameObjectEvents events;
+		Delegate del;
+		if (MessengerInternal.s_EventRegistry.TryGetValue(GameObject, out events) && events.map.TryGetValue(EventName.GetHashCode(), out del))
 		{
-			Callback<Type1, Type2, Type3, Type4, Type5, Type6> typeType = item as Callback<Type1, Type2, Type3, Type4, Type5, Type6>;
+			Callback<Type1, Type2, Type3, Type4, Type5, Type6> callback = del as Callback<Type1, Type2, Type3, Type4, Type5, Type6>;
 			// A delegate stored under this name with another signature makes the broadcast throw
 			// rather than skip it.
-			if (typeType == null)
+			if (callback == null)
 			{
 				throw new Exception("Broadcasting message " + EventName + " but listeners have a different signature than the broadcaster.");
 			}
-			typeType(ref Argument1, ref Argument2, ref Argument3, ref Argument4, ref Argument5, ref Argument6);
-			flag = true;
+			callback(ref Argument1, ref Argument2, ref Argument3, ref Argument4, ref Argument5, ref Argument6);
+			bSuccess = true;
 		}
 		// Recurses through the whole hierarchy, since the overload used sets ignoreChildren to
 		// false. Child results are dropped, so the return value covers only this object.
 		if (!ignoreChildren)
 		{
-			Transform transforms = GameObject.transform;
-			for (int i = 0; i < transforms.childCount; i++)
+			Transform transform = GameObject.transform;
+			for (int i = 0; i < transform.childCount; i++)
 			{
-				Messenger<Type1, Type2, Type3, Type4, Type5, Type6>.Broadcast(transforms.GetChild(i).gameObject, EventName, ref Argument1, ref Argument2, ref Argument3, ref Argument4, ref Argument5, ref Argument6);
+				Messenger<Type1, Type2, Type3, Type4, Type5, Type6>.Broadcast(transform.GetChild(i).gameObject, EventName, ref Argument1, ref Argument2, ref Argument3, ref Argument4, ref Argument5, ref Argument6);
 			}
 		}
-		return flag;
+		return bSuccess;
 	}
 
 	public static bool Broadcast(UnityEngine.GameObject GameObject, string EventName, ref Type1 Argument1, ref Type2 Argument2, ref Type3 Argument3, ref Type4 Argument4, ref Type5 Argument5, ref Type6 Argument6)
@@ -61,19 +61,19 @@ public static class Messenger<Type1, Type2, Type3, Type4, Type5, Type6>
 
 	public static bool BroadcastToAllListeners(string EventName, ref Type1 Argument1, ref Type2 Argument2, ref Type3 Argument3, ref Type4 Argument4, ref Type5 Argument5, ref Type6 Argument6)
 	{
-		bool flag = false;
+		bool broadcastSuccessful = false;
 		System.Delegate[] delegates = null;
-		// Only the first num entries are invoked. The result is true whenever an array comes back,
-		// even if num is zero.
-		int num = MessengerInternal.OnBroadcastToAll(EventName, ref delegates);
+		// Only the first numDelegates entries are invoked. The result is true whenever an array comes back,
+		// even if numDelegates is zero.
+		int numDelegates = MessengerInternal.OnBroadcastToAll(EventName, ref delegates);
 		if (delegates != null)
 		{
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < numDelegates; i++)
 			{
 				(delegates[i] as Callback<Type1, Type2, Type3, Type4, Type5, Type6>)(ref Argument1, ref Argument2, ref Argument3, ref Argument4, ref Argument5, ref Argument6);
 			}
-			flag = true;
+			broadcastSuccessful = true;
 		}
-		return flag;
+		return broadcastSuccessful;
 	}
 }
