@@ -57,30 +57,30 @@ public class PanelCombineDragons : PanelUtility
 	/// </summary>
 	private void Populate(int shipOptionID)
 	{
-		int[] array = new int[4];
-		for (int i = 0; i < array.Length; i++)
+		int[] tierCounts = new int[4];
+		for (int i = 0; i < tierCounts.Length; i++)
 		{
-			array[i] = 0;
+			tierCounts[i] = 0;
 		}
-		QuavaVoAPIModels.UserOption value = null;
+		QuavaVoAPIModels.UserOption userOption = null;
 		// Set before any lookup because OnOptionsUpdated and CombineDragon later act on this id.
 		m_ShowingOptionID = shipOptionID;
-		Messenger<int, QuavaVoAPIModels.UserOption>.BroadcastToAllListeners("DrameLor:GetUserOption", ref shipOptionID, ref value);
-		if (value != null)
+		Messenger<int, QuavaVoAPIModels.UserOption>.BroadcastToAllListeners("DrameLor:GetUserOption", ref shipOptionID, ref userOption);
+		if (userOption != null)
 		{
-			QuavaVoAPIModels.UserOption value2 = null;
-			array[0] = value.Count;
-			if (value.Children != null && value.Children.TryGetValue(m_Tier2Option, out value2))
+			QuavaVoAPIModels.UserOption tierOption = null;
+			tierCounts[0] = userOption.Count;
+			if (userOption.Children != null && userOption.Children.TryGetValue(m_Tier2Option, out tierOption))
 			{
-				array[1] = value2.Count;
+				tierCounts[1] = tierOption.Count;
 			}
-			if (value.Children != null && value.Children.TryGetValue(m_Tier3Option, out value2))
+			if (userOption.Children != null && userOption.Children.TryGetValue(m_Tier3Option, out tierOption))
 			{
-				array[2] = value2.Count;
+				tierCounts[2] = tierOption.Count;
 			}
-			if (value.Children != null && value.Children.TryGetValue(m_Tier4Option, out value2))
+			if (userOption.Children != null && userOption.Children.TryGetValue(m_Tier4Option, out tierOption))
 			{
-				array[3] = value2.Count;
+				tierCounts[3] = tierOption.Count;
 			}
 		}
 		// One PlayerInfo is reused for all four previews. ShipTier is changed just before each
@@ -95,7 +95,7 @@ public class PanelCombineDragons : PanelUtility
 		Messenger<int, int>.BroadcastToAllListeners(MsgKeys.GetShipIndexFromID, ref m_ShowingOptionID, ref player.SelectedShip);
 		if (m_CombineTier1 != null)
 		{
-			int count = array[0];
+			int count = tierCounts[0];
 			player.ShipTier = 1;
 			// Tier 1 has no parent and passes 0. Tiers 2 to 4 name the base option as their
 			// parent.
@@ -105,7 +105,7 @@ public class PanelCombineDragons : PanelUtility
 		}
 		if (m_CombineTier2 != null)
 		{
-			int count2 = array[1];
+			int count2 = tierCounts[1];
 			player.ShipTier = 2;
 			m_CombineTier2.SetOption(m_Tier2Option, shipOptionID, player.ShipTier, count2);
 			string container2 = "tier2";
@@ -113,7 +113,7 @@ public class PanelCombineDragons : PanelUtility
 		}
 		if (m_CombineTier3 != null)
 		{
-			int count3 = array[2];
+			int count3 = tierCounts[2];
 			player.ShipTier = 3;
 			m_CombineTier3.SetOption(m_Tier3Option, shipOptionID, player.ShipTier, count3);
 			string container3 = "tier3";
@@ -121,69 +121,69 @@ public class PanelCombineDragons : PanelUtility
 		}
 		if (m_CombineTier4 != null)
 		{
-			int count4 = array[3];
+			int count4 = tierCounts[3];
 			player.ShipTier = 4;
 			m_CombineTier4.SetOption(m_Tier4Option, shipOptionID, player.ShipTier, count4);
 			string container4 = "tier4";
 			Messenger<string, NetworkLobby_Client.PlayerInfo>.BroadcastToAllListeners("ShowPlayerPreview", ref container4, ref player);
 		}
-		Ship value3 = null;
-		Messenger<int, Ship>.BroadcastToAllListeners(MsgKeys.GetShipFromID, ref m_ShowingOptionID, ref value3);
-		if (null != value3)
+		Ship ship = null;
+		Messenger<int, Ship>.BroadcastToAllListeners(MsgKeys.GetShipFromID, ref m_ShowingOptionID, ref ship);
+		if (null != ship)
 		{
-			Hardpoints component = value3.GetComponent<Hardpoints>();
-			if (null != component)
+			Hardpoints hardpoints = ship.GetComponent<Hardpoints>();
+			if (null != hardpoints)
 			{
 				// Upgrade text builds up by tier. Tier 2 lists loadout 0, tier 3 lists loadouts 0
 				// and 1, and tier 4 lists loadouts 0 to 2. With loadout texts A, B and C, the
 				// labels read "A", "A\nB" and "A\nB\nC". Empty parts add no blank line.
-				string text = (component.m_TierLoadouts.Length != 0) ? GetTierUpgradeText(component.m_TierLoadouts[0]) : string.Empty;
-				string text2 = (component.m_TierLoadouts.Length <= 1) ? string.Empty : GetTierUpgradeText(component.m_TierLoadouts[1]);
-				string text3 = (component.m_TierLoadouts.Length <= 2) ? string.Empty : GetTierUpgradeText(component.m_TierLoadouts[2]);
-				string text4 = string.Empty;
-				if (!string.IsNullOrEmpty(text))
+				string tier2Text = (hardpoints.m_TierLoadouts.Length != 0) ? GetTierUpgradeText(hardpoints.m_TierLoadouts[0]) : string.Empty;
+				string tier3Text = (hardpoints.m_TierLoadouts.Length <= 1) ? string.Empty : GetTierUpgradeText(hardpoints.m_TierLoadouts[1]);
+				string tier4Text = (hardpoints.m_TierLoadouts.Length <= 2) ? string.Empty : GetTierUpgradeText(hardpoints.m_TierLoadouts[2]);
+				string upgradeText = string.Empty;
+				if (!string.IsNullOrEmpty(tier2Text))
 				{
-					text4 = text;
+					upgradeText = tier2Text;
 				}
-				if (null != m_Tier2UpgradeText && m_Tier2UpgradeText.Text != text4)
+				if (null != m_Tier2UpgradeText && m_Tier2UpgradeText.Text != upgradeText)
 				{
-					m_Tier2UpgradeText.Text = text4;
+					m_Tier2UpgradeText.Text = upgradeText;
 				}
-				if (!string.IsNullOrEmpty(text4))
+				if (!string.IsNullOrEmpty(upgradeText))
 				{
-					text4 += "\n";
+					upgradeText += "\n";
 				}
-				if (!string.IsNullOrEmpty(text2))
+				if (!string.IsNullOrEmpty(tier3Text))
 				{
-					text4 += text2;
+					upgradeText += tier3Text;
 				}
-				if (null != m_Tier3UpgradeText && m_Tier3UpgradeText.Text != text4)
+				if (null != m_Tier3UpgradeText && m_Tier3UpgradeText.Text != upgradeText)
 				{
-					m_Tier3UpgradeText.Text = text4;
+					m_Tier3UpgradeText.Text = upgradeText;
 				}
-				if (!string.IsNullOrEmpty(text4))
+				if (!string.IsNullOrEmpty(upgradeText))
 				{
-					text4 += "\n";
+					upgradeText += "\n";
 				}
-				if (!string.IsNullOrEmpty(text3))
+				if (!string.IsNullOrEmpty(tier4Text))
 				{
-					text4 += text3;
+					upgradeText += tier4Text;
 				}
-				if (null != m_Tier4UpgradeText && m_Tier4UpgradeText.Text != text4)
+				if (null != m_Tier4UpgradeText && m_Tier4UpgradeText.Text != upgradeText)
 				{
-					m_Tier4UpgradeText.Text = text4;
+					m_Tier4UpgradeText.Text = upgradeText;
 				}
 			}
 		}
-		QuavaVoAPIModels.Option value4 = null;
+		QuavaVoAPIModels.Option option = null;
 	    // If the option lookup fails, the method returns and the title keeps its previous text.
-	    if (!EndGamesAPIUtilities.GetOption(shipOptionID, out value4, ENDGames.Localization.Locale.xx))
+	    if (!EndGamesAPIUtilities.GetOption(shipOptionID, out option, ENDGames.Localization.Locale.xx))
 	    {
 	        return;
 	    }
 		if (m_PanelTitleText != null)
 		{
-			m_PanelTitleText.Text = LocalizationManager.Translate("UIMainMenuAssets_PanelCombineDragonTitle", null, value4.Name);
+			m_PanelTitleText.Text = LocalizationManager.Translate("UIMainMenuAssets_PanelCombineDragonTitle", null, option.Name);
 		}
 	}
  
@@ -343,9 +343,9 @@ public class PanelCombineDragons : PanelUtility
 		MonoBehaviour obj = this;
 		string message = "ConfirmedCombineTier1";
 		string positiveText = string.Empty;
-		string text = LocalizationManager.Translate("UIMainMenuAssets_EvolveRequiredNumTier1", null);
-		string text2 = string.Format("{0}|{1}", LocalizationManager.Translate("UImainmenuassets_Yes", null), LocalizationManager.Translate("UImainmenuassets_No", null));
-		Messenger<string, MonoBehaviour, string, string, string, string>.BroadcastToAllListeners("MessageBoxCustom", ref container, ref obj, ref message, ref positiveText, ref text, ref text2);
+		string localizedText = LocalizationManager.Translate("UIMainMenuAssets_EvolveRequiredNumTier1", null);
+		string buttonText = string.Format("{0}|{1}", LocalizationManager.Translate("UImainmenuassets_Yes", null), LocalizationManager.Translate("UImainmenuassets_No", null));
+		Messenger<string, MonoBehaviour, string, string, string, string>.BroadcastToAllListeners("MessageBoxCustom", ref container, ref obj, ref message, ref positiveText, ref localizedText, ref buttonText);
 	}
  
 	private void ConfirmedCombineTier1()
