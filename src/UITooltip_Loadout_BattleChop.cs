@@ -12,21 +12,21 @@ public class UITooltip_Loadout_BattleChop : UITooltip_Loadout
 		Projectile projectile = ((!(null != loadoutLauncher)) ? null : loadoutLauncher.m_ProjectilePrefab);
 		// The heal lives on the loadout fired when another dies, and that loadout must be a
 		// LoadoutMulti.
-		LoadoutMulti value = ((!(null != loadoutLauncher && null != loadoutLauncher.m_FireOnOthersDeath.LoadoutToFire)) ? null : ((LoadoutMulti)loadoutLauncher.m_FireOnOthersDeath.LoadoutToFire));
+		LoadoutMulti loadoutMulti = ((!(null != loadoutLauncher && null != loadoutLauncher.m_FireOnOthersDeath.LoadoutToFire)) ? null : ((LoadoutMulti)loadoutLauncher.m_FireOnOthersDeath.LoadoutToFire));
 		LoadoutHeal loadoutHeal = null;
-		float num = 0f;
-		if (null != value)
+		float healPercent = 0f;
+		if (null != loadoutMulti)
 		{
 			// The first LoadoutHeal among its direct children wins. Its fraction becomes a
 			// percent, so 0.25 gives 25.
-			foreach (Transform item in value.transform)
+			foreach (Transform item in loadoutMulti.transform)
 			{
 				if (null == loadoutHeal)
 				{
 					loadoutHeal = item.GetComponent<LoadoutHeal>();
 					if (null != loadoutHeal)
 					{
-						num = loadoutHeal.m_PercentageHeal * 100f;
+						healPercent = loadoutHeal.m_PercentageHeal * 100f;
 					}
 				}
 			}
@@ -49,7 +49,7 @@ public class UITooltip_Loadout_BattleChop : UITooltip_Loadout
 				return "---";
 			}
 			// With no heal found the value stays 0, so this slot shows "0%" rather than dashes.
-			return num.ToString("G4") + "%";
+			return healPercent.ToString("G4") + "%";
 		}
 		}
 		return base.GetTooltipStatString(LoadoutInstance, EnumIndex);

@@ -12,19 +12,19 @@ public class UITooltip_Loadout_SkyFire :UITooltip_Loadout
 		LoadoutMulti loadoutMulti = (LoadoutMulti)LoadoutInstance;
 		LoadoutLauncher[] componentsInChildren = loadoutMulti.GetComponentsInChildren<LoadoutLauncher>(true);
 		Projectile projectilePrefab = null;
-		int num = 0;
+		int launcherIndex = 0;
 		// Takes the first child launcher that has a projectile prefab, so a leading launcher
 		// without one does not blank the tooltip.
-		while (num < componentsInChildren.Length)
+		while (launcherIndex < componentsInChildren.Length)
 		{
-			if (componentsInChildren[num].m_ProjectilePrefab != null)
+			if (componentsInChildren[launcherIndex].m_ProjectilePrefab != null)
 			{
-				projectilePrefab = componentsInChildren[num].m_ProjectilePrefab;
+				projectilePrefab = componentsInChildren[launcherIndex].m_ProjectilePrefab;
 				break;
 			}
 			else
 			{
-				num++;
+				launcherIndex++;
 			}
 		}
 		Projectile spawnStickyProjectile = (null == projectilePrefab ? null : projectilePrefab.m_SpawnStickyProjectile);
