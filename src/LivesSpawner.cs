@@ -180,10 +180,10 @@ public class LivesSpawner : Spawner
                 metadata.Metrics.Rating = record.Rating;
             }
 
-			metadata.Metrics.HonorFriendly = EndGamesAPIUtilities.GetOptionCount(258);
-			metadata.Metrics.HonorHelpful = EndGamesAPIUtilities.GetOptionCount(260);
-			metadata.Metrics.HonorOpponent = EndGamesAPIUtilities.GetOptionCount(261);
-			metadata.Metrics.HonorTeamwork = EndGamesAPIUtilities.GetOptionCount(259);
+			metadata.Metrics.HonorFriendly = EndGamesAPIUtilities.GetOptionCount((int)Constants.Options.HonorFriendly);
+			metadata.Metrics.HonorHelpful = EndGamesAPIUtilities.GetOptionCount((int)Constants.Options.HonorHelpful);
+			metadata.Metrics.HonorOpponent = EndGamesAPIUtilities.GetOptionCount((int)Constants.Options.HonorOpponent);
+			metadata.Metrics.HonorTeamwork = EndGamesAPIUtilities.GetOptionCount((int)Constants.Options.HonorTeamwork);
 
 			metadata.Metrics.Handle = handle;
 

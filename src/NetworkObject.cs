@@ -3892,10 +3892,10 @@ public class NetworkObject : uLink.MonoBehaviour
                 // Get the "Honor" count for specific honors on entering a match - other honors locked for the match because they are tracked after the match
                 if (null != playerNode)
                 {
-                    playerNode.Metrics.HonorFriendly = EndGamesAPIUtilities.GetOptionCount(uid, 258);
-                    playerNode.Metrics.HonorHelpful =  EndGamesAPIUtilities.GetOptionCount(uid, 260);
-                    playerNode.Metrics.HonorOpponent = EndGamesAPIUtilities.GetOptionCount(uid, 261);
-                    playerNode.Metrics.HonorTeamwork = EndGamesAPIUtilities.GetOptionCount(uid, 259);
+                    playerNode.Metrics.HonorFriendly = EndGamesAPIUtilities.GetOptionCount(uid, (int)Constants.Options.HonorFriendly);
+                    playerNode.Metrics.HonorHelpful =  EndGamesAPIUtilities.GetOptionCount(uid, (int)Constants.Options.HonorHelpful);
+                    playerNode.Metrics.HonorOpponent = EndGamesAPIUtilities.GetOptionCount(uid, (int)Constants.Options.HonorOpponent);
+                    playerNode.Metrics.HonorTeamwork = EndGamesAPIUtilities.GetOptionCount(uid, (int)Constants.Options.HonorTeamwork);
                 }
 
                 AddPlayerToServer(playerNode, Params, PlayerOptions, false);

@@ -98,7 +98,7 @@ public class PanelHonorManager : MonoBehaviour
    /// </summary>
    void HonorFriendly()
    {
-      int honorReason = 258;
+      int honorReason = (int)Constants.Options.HonorFriendly;
       // These are passed by ref, so a listener writing to them would change m_EndAccountID and
       // MetricsAPI.s_MatchID themselves.
       Messenger<long, long, int>.BroadcastToAllListeners("DrameLor:RequestHonorPlayer", ref m_EndAccountID, ref MetricsAPI.s_MatchID, ref honorReason);
@@ -107,21 +107,21 @@ public class PanelHonorManager : MonoBehaviour
 
    void HonorHelpful()
    {
-      int honorReason = 260;
+      int honorReason = (int)Constants.Options.HonorHelpful;
       Messenger<long, long, int>.BroadcastToAllListeners("DrameLor:RequestHonorPlayer", ref m_EndAccountID, ref MetricsAPI.s_MatchID, ref honorReason);
       OnDismissHonorPanel();
    }
 
    void HonorOpponent()
    {
-      int honorReason = 261;
+      int honorReason = (int)Constants.Options.HonorOpponent;
       Messenger<long, long, int>.BroadcastToAllListeners("DrameLor:RequestHonorPlayer", ref m_EndAccountID, ref MetricsAPI.s_MatchID, ref honorReason);
       OnDismissHonorPanel();
    }
 
    void HonorTeamwork()
    {
-      int honorReason = 259;
+      int honorReason = (int)Constants.Options.HonorTeamwork;
       Messenger<long, long, int>.BroadcastToAllListeners("DrameLor:RequestHonorPlayer", ref m_EndAccountID, ref MetricsAPI.s_MatchID, ref honorReason);
       OnDismissHonorPanel();
    }
