@@ -1447,7 +1447,7 @@ public class MainMenuManager : MonoBehaviour
 	{
 		// Either option counts as having played the basic tutorial. Passing it needs option 94
 		// alone.
-		return PlayerHasOption( 172, true ) || PlayerHasOption( 94, true );
+		return PlayerHasOption( (int)Constants.Options.BasicTutorialComplete, true ) || PlayerHasOption( 94, true );
 	}
 
 	//-------------------------------------------------------------
@@ -1459,7 +1459,7 @@ public class MainMenuManager : MonoBehaviour
 	//-------------------------------------------------------------
 	private bool PlayerHasPassedAdvTutorial()
 	{
-		return PlayerHasOption( 173, true );
+		return PlayerHasOption( (int)Constants.Achievements.Advanced, true );
 	}
 
 	//-------------------------------------------------------------

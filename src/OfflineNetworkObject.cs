@@ -87,7 +87,7 @@ public class OfflineNetworkObject : MonoBehaviour
         {
             case RegisterOffline.ONLY_TUTORIAL_FIRST_TIME:
                 // This isn't the first time we've played the tutorial
-                if (EndGamesAPIUtilities.GetHasOption(172) ||
+                if (EndGamesAPIUtilities.GetHasOption((int)Constants.Options.BasicTutorialComplete) ||
                     EndGamesAPIUtilities.GetHasOption(94))
                 {
                     retVal = false;

@@ -146,7 +146,7 @@ public class PanelMessageBoxJoinGame : PanelUtility
         QuavaVoAPIModels.Option advCompleteUserOption = null;
         // The reward objects are visible only when the user is loaded and does not hold option
         // 173.
-        if (bIsLoaded && !EndGamesAPIUtilities.GetHasOption(173, out advCompleteUserOption))
+        if (bIsLoaded && !EndGamesAPIUtilities.GetHasOption((int)Constants.Achievements.Advanced, out advCompleteUserOption))
         {
             SetAdvRewardObjectsVisible(true);
         }

@@ -360,9 +360,9 @@ public class PanelOptions : MonoBehaviour
 			Messenger<bool>.BroadcastToAllListeners( "DrameLor:IsUserLoaded", ref isUserLoaded );
 			
 			if( isUserLoaded &&
-              !EndGamesAPIUtilities.GetHasOption( 172 ) &&
+              !EndGamesAPIUtilities.GetHasOption( (int)Constants.Options.BasicTutorialComplete ) &&
               !EndGamesAPIUtilities.GetHasOption(  94 ) &&
-              !EndGamesAPIUtilities.GetHasOption( 4538 ) )
+              !EndGamesAPIUtilities.GetHasOption( (int)Constants.Missions.Act01 ) )
 			{
 				return true;
 			}
