@@ -460,23 +460,23 @@ public class MainMenuManager : MonoBehaviour
 	//---------------------------------------------------------------------------------------------
 	private void RequestEndorsement()
 	{
-		OpenSendRequestMenu( 174 );
+		OpenSendRequestMenu( (int)Constants.Requests.EndorsementRequest );
 	}
 	//---------------------------------------------------------------------------------------------
 	private void RequestIgc()
 	{
-		OpenSendRequestMenu( 177 );
+		OpenSendRequestMenu( (int)Constants.Requests.IgcRequest );
 	}
 	//---------------------------------------------------------------------------------------------
 	private void RequestForgeElement()
 	{
-		OpenSendRequestMenu( 4349 );
+		OpenSendRequestMenu( (int)Constants.Requests.ForgeElementReqeust );
 	}
 
 	//---------------------------------------------------------------------------------------------
 	private void RequestFriend()
 	{
-		OpenSendRequestMenu( 175 );
+		OpenSendRequestMenu( (int)Constants.Requests.FriendInvite );
 	}
 
 	//---------------------------------------------------------------------------------------------
@@ -557,7 +557,7 @@ public class MainMenuManager : MonoBehaviour
 	//---------------------------------------------------------------------------------------------
 	private void OnReturningFromMatch()
 	{
-		OpenSendRequestMenu( 105 ); // Used to be request platinum.
+		OpenSendRequestMenu( (int)Constants.Requests.IgcGift ); // Used to be request platinum.
 		Messenger<QuavaVoAPIModels.UserRecord>.BroadcastToAllListeners( "OnReturningFromMatch", ref m_CurrentUserRecord );	// Pop-up Director!
 	}
 

@@ -13,7 +13,7 @@ public class PanelForgeCurrencies : MonoBehaviour
 	
 	private void RequestForgeElement()
 	{
-        this.OpenSendRequestMenu(4349);
+        this.OpenSendRequestMenu((int)Constants.Requests.ForgeElementReqeust);
 	}
 	
 	private void OpenSendRequestMenu(int requestType)

@@ -452,7 +452,7 @@ public class PanelSendRequest : PanelUtility
         }
 
         // Request type 175 lists only friends who are not app users.
-        if( m_CurrentType == 175 && entry.Record.IsAppUser )
+        if( m_CurrentType == (int)Constants.Requests.FriendInvite && entry.Record.IsAppUser )
         {
             return false;
         }
