@@ -881,7 +881,7 @@ public class InputHandler : MonoBehaviour
    protected void ParseSettings()
    {
       QuavaVoAPIModels.Option resOption = null;
-      if (!EndGamesAPIUtilities.GetOption(4537, out resOption, ENDGames.Localization.Locale.xx) || !resOption.HasExtra("touchthrust"))
+      if (!EndGamesAPIUtilities.GetOption((int)Constants.Options.Settings, out resOption, ENDGames.Localization.Locale.xx) || !resOption.HasExtra("touchthrust"))
          return;
 
       List<TouchRange> touchRanges = new List<TouchRange>();

@@ -283,7 +283,7 @@ public class PlayerNode{
 			bool valid = false;
 			switch(option)
 			{
-			case 280:
+			case (int)Constants.Options.Founder:
 				valid = true;
 				break;
 			}
