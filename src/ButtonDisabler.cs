@@ -53,7 +53,7 @@ public class ButtonDisabler : MonoBehaviour
 			bool isUserLoaded = false;
 			Messenger<bool>.BroadcastToAllListeners( "DrameLor:IsUserLoaded", ref isUserLoaded );
 
-			if ( isUserLoaded == false || EndGamesAPIUtilities.GetHasOption( (int)Constants.Options.BasicTutorialComplete ) || EndGamesAPIUtilities.GetHasOption( 94 ) )
+			if ( isUserLoaded == false || EndGamesAPIUtilities.GetHasOption( (int)Constants.Options.BasicTutorialComplete ) || EndGamesAPIUtilities.GetHasOption( (int)Constants.Achievements.Proven ) )
 			{
 				return;
 			}

@@ -1447,13 +1447,13 @@ public class MainMenuManager : MonoBehaviour
 	{
 		// Either option counts as having played the basic tutorial. Passing it needs option 94
 		// alone.
-		return PlayerHasOption( (int)Constants.Options.BasicTutorialComplete, true ) || PlayerHasOption( 94, true );
+		return PlayerHasOption( (int)Constants.Options.BasicTutorialComplete, true ) || PlayerHasOption( (int)Constants.Achievements.Proven, true );
 	}
 
 	//-------------------------------------------------------------
 	private bool PlayerHasPassedBasicTutorial()
 	{
-		return PlayerHasOption( 94, true );
+		return PlayerHasOption( (int)Constants.Achievements.Proven, true );
 	}
 
 	//-------------------------------------------------------------

@@ -88,7 +88,7 @@ public class OfflineNetworkObject : MonoBehaviour
             case RegisterOffline.ONLY_TUTORIAL_FIRST_TIME:
                 // This isn't the first time we've played the tutorial
                 if (EndGamesAPIUtilities.GetHasOption((int)Constants.Options.BasicTutorialComplete) ||
-                    EndGamesAPIUtilities.GetHasOption(94))
+                    EndGamesAPIUtilities.GetHasOption((int)Constants.Achievements.Proven))
                 {
                     retVal = false;
                 }

@@ -361,7 +361,7 @@ public class PanelOptions : MonoBehaviour
 			
 			if( isUserLoaded &&
               !EndGamesAPIUtilities.GetHasOption( (int)Constants.Options.BasicTutorialComplete ) &&
-              !EndGamesAPIUtilities.GetHasOption(  94 ) &&
+              !EndGamesAPIUtilities.GetHasOption( (int)Constants.Achievements.Proven ) &&
               !EndGamesAPIUtilities.GetHasOption( (int)Constants.Missions.Act01 ) )
 			{
 				return true;

@@ -921,8 +921,8 @@ public class QuavaVoStartup : MonoBehaviour
 
 	private bool PlayerHasPlayedTutorial()
 	{
-		return EndGamesAPIUtilities.GetHasOption(172) ||
-				EndGamesAPIUtilities.GetHasOption(94);
+		return EndGamesAPIUtilities.GetHasOption((int)Constants.Options.BasicTutorialComplete) ||
+				EndGamesAPIUtilities.GetHasOption((int)Constants.Achievements.Proven);
 	}
 
 	private void LoadProgressUpdate(float progress, bool complete)
