@@ -15,8 +15,7 @@ public class UITooltip_Loadout_AshBurst : UITooltip_Loadout
 		// The loadout must be a LoadoutLauncher, because the explicit cast throws for any other
 		// type.
 		LoadoutLauncher loadoutLauncher = (LoadoutLauncher)LoadoutInstance;
-		UITooltip.StatFields statFields = EnumIndex;
-		switch (statFields)
+		switch (EnumIndex)
 		{
 		case UITooltip.StatFields.Text_Stats1:
 		{

@@ -36,8 +36,7 @@ public class UITooltip_Loadout_AstarothsEcho : UITooltip_Loadout
 				}
 			}
 		}
-		UITooltip.StatFields statFields = EnumIndex;
-		if (statFields == UITooltip.StatFields.Text_Stats1)
+		if (EnumIndex == UITooltip.StatFields.Text_Stats1)
 		{
 			if (!LoadoutInstance.m_IsPlaceholder && null != projectile)
 			{

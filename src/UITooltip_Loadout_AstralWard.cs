@@ -12,8 +12,7 @@ public class UITooltip_Loadout_AstralWard : UITooltip_Loadout
 		Projectile projectile = ((!(null != loadoutLauncher)) ? null : loadoutLauncher.m_ProjectilePrefab);
 		// The ward's height comes from a BoxCollider found somewhere under the projectile prefab.
 		BoxCollider boxCollider = ((!(null != projectile)) ? null : Utilities.GetComponentInChildren<BoxCollider>(projectile.gameObject, true));
-		UITooltip.StatFields statFields = EnumIndex;
-		switch (statFields)
+		switch (EnumIndex)
 		{
 		case UITooltip.StatFields.Text_Stats1:
 		{

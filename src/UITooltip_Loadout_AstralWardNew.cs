@@ -21,8 +21,7 @@ public class UITooltip_Loadout_AstralWardNew : UITooltip_Loadout
 			statusEffectMovementAdjust = (StatusEffectMovementAdjust)projectile.m_TargetStatusEffects[0];
 			statusEffectEnergyDeltaAdjust = (StatusEffectEnergyDeltaAdjust)projectile.m_TargetStatusEffects[1];
 		}
-		UITooltip.StatFields statFields = EnumIndex;
-		switch (statFields)
+		switch (EnumIndex)
 		{
 		case UITooltip.StatFields.Text_Stats1:
 		{

@@ -13,8 +13,7 @@ public class UITooltip_Loadout_AuraOfAuthority : UITooltip_Loadout
 		// Only the first originator effect is read, and it must be an energy delta adjust. 0.15
 		// shows as "15%".
 		StatusEffectEnergyDeltaAdjust statusEffectEnergyDeltaAdjust = ((!(null != loadoutStatusEffect) || loadoutStatusEffect.m_StatusEffectsOriginator.Length <= 0) ? null : ((StatusEffectEnergyDeltaAdjust)loadoutStatusEffect.m_StatusEffectsOriginator[0]));
-		UITooltip.StatFields statFields = EnumIndex;
-		if (statFields == UITooltip.StatFields.Text_Stats1)
+		if (EnumIndex == UITooltip.StatFields.Text_Stats1)
 		{
 			if (!LoadoutInstance.m_IsPlaceholder && null != statusEffectEnergyDeltaAdjust)
 			{

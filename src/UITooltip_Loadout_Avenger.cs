@@ -24,8 +24,7 @@ public class UITooltip_Loadout_Avenger : UITooltip_Loadout
 			firstEffects[i] = (StatusEffectEnergyDeltaAdjust)loadoutStatusEffect.m_BuildUpEffectsOriginator[i].Effects[0];
 			secondEffects[i] = (StatusEffectEnergyDeltaAdjust)loadoutStatusEffect.m_BuildUpEffectsOriginator[i].Effects[1];
 		}
-		UITooltip.StatFields statFields = EnumIndex;
-		switch (statFields)
+		switch (EnumIndex)
 		{
 		case UITooltip.StatFields.Text_Stats1:
 		{

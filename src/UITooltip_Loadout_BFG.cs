@@ -14,8 +14,7 @@ public class UITooltip_Loadout_BFG : UITooltip_Loadout
 		}
 		// The loadout must be a LoadoutLauncher, otherwise the cast throws.
 		LoadoutLauncher loadoutLauncher = (LoadoutLauncher)LoadoutInstance;
-		UITooltip.StatFields statFields = EnumIndex;
-		switch (statFields)
+		switch (EnumIndex)
 		{
 		case UITooltip.StatFields.Text_Stats1:
 		{

@@ -13,8 +13,7 @@ public class UITooltip_Loadout_BalladOfPower : UITooltip_Loadout
 		// The damage over time comes from the sticky projectile spawned by the launched one. The
 		// radius stays on the launched projectile.
 		Projectile projectile2 = ((!(null != projectile)) ? null : projectile.m_SpawnStickyProjectile);
-		UITooltip.StatFields statFields = EnumIndex;
-		switch (statFields)
+		switch (EnumIndex)
 		{
 		case UITooltip.StatFields.Text_Stats1:
 		{

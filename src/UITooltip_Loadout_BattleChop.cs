@@ -31,8 +31,7 @@ public class UITooltip_Loadout_BattleChop : UITooltip_Loadout
 				}
 			}
 		}
-		UITooltip.StatFields statFields = EnumIndex;
-		switch (statFields)
+		switch (EnumIndex)
 		{
 		case UITooltip.StatFields.Text_Stats1:
 		{

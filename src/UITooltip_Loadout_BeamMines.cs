@@ -15,8 +15,7 @@ public class UITooltip_Loadout_BeamMines : UITooltip_Loadout
 		Hardpoints hardpoints = ((!(loadoutLauncher != null) || !(loadoutLauncher.m_ProjectilePrefab != null)) ? null : loadoutLauncher.m_ProjectilePrefab.GetComponent<Hardpoints>());
 		LoadoutLauncher loadoutLauncher2 = ((!(hardpoints != null) || hardpoints.m_LoadoutPrefabs.Length <= 0) ? null : ((LoadoutLauncher)hardpoints.m_LoadoutPrefabs[0]));
 		Projectile projectile = ((!(null != loadoutLauncher2)) ? null : loadoutLauncher2.m_ProjectilePrefab);
-		UITooltip.StatFields statFields = EnumIndex;
-		switch (statFields)
+		switch (EnumIndex)
 		{
 		case UITooltip.StatFields.Text_Stats1:
 		{

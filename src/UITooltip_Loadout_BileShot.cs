@@ -10,8 +10,7 @@ public class UITooltip_Loadout_BileShot : UITooltip_Loadout
 		}
 		LoadoutLauncher loadoutLauncher = (LoadoutLauncher)LoadoutInstance;
 		Projectile projectile = ((!(null != loadoutLauncher)) ? null : loadoutLauncher.m_ProjectilePrefab);
-		UITooltip.StatFields statFields = EnumIndex;
-		switch (statFields)
+		switch (EnumIndex)
 		{
 		case UITooltip.StatFields.Text_Stats1:
 		{

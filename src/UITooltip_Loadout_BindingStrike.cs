@@ -17,8 +17,7 @@ public class UITooltip_Loadout_BindingStrike : UITooltip_Loadout
 			// non-empty list must start with a movement adjust.
 			statusEffectMovementAdjust = ((projectile.m_TargetStatusEffects.Length <= 0) ? null : ((StatusEffectMovementAdjust)projectile.m_TargetStatusEffects[0]));
 		}
-		UITooltip.StatFields statFields = EnumIndex;
-		switch (statFields)
+		switch (EnumIndex)
 		{
 		case UITooltip.StatFields.Text_Stats1:
 		{

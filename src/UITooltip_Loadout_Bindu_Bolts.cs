@@ -41,8 +41,7 @@ public class UITooltip_Loadout_Bindu_Bolts : UITooltip_Loadout
 				}
 			}
 		}
-		UITooltip.StatFields statFields = EnumIndex;
-		switch (statFields)
+		switch (EnumIndex)
 		{
 		case UITooltip.StatFields.Text_Stats1:
 		{

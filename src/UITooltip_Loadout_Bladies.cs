@@ -9,8 +9,7 @@ public class UITooltip_Loadout_Bladies : UITooltip_Loadout
 			return null;
 		}
 		LoadoutLauncher loadoutLauncher = (LoadoutLauncher)LoadoutInstance;
-		UITooltip.StatFields statFields = EnumIndex;
-		switch (statFields)
+		switch (EnumIndex)
 		{
 		case UITooltip.StatFields.Text_Stats1:
 		{

@@ -13,8 +13,7 @@ public class UITooltip_Loadout_BlastWall : UITooltip_Loadout
 		// The wall's energy comes from the EnergyPool on the projectile's own object. A pool on a
 		// child object is not found.
 		EnergyPool energyPool = ((!(null != projectile)) ? null : projectile.GetComponent<EnergyPool>());
-		UITooltip.StatFields statFields = EnumIndex;
-		switch (statFields)
+		switch (EnumIndex)
 		{
 		case UITooltip.StatFields.Text_Stats1:
 		{

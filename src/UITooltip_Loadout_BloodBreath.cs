@@ -43,8 +43,7 @@ public class UITooltip_Loadout_BloodBreath : UITooltip_Loadout
 				projectile2 = component.m_ProjectilePrefab;
 			}
 		}
-		UITooltip.StatFields statFields = EnumIndex;
-		switch (statFields)
+		switch (EnumIndex)
 		{
 		case UITooltip.StatFields.Text_Stats1:
 		{

@@ -12,8 +12,7 @@ public class UITooltip_Loadout_BloodSacrifice : UITooltip_Loadout
 		// Takes the first LoadoutLauncher anywhere under the loadout, inactive children included.
 		LoadoutLauncher loadoutLauncher = ((componentsInChildren.Length != 0) ? componentsInChildren[0] : null);
 		Projectile projectile = ((!(null != loadoutLauncher)) ? null : loadoutLauncher.m_ProjectilePrefab);
-		UITooltip.StatFields statFields = EnumIndex;
-		switch (statFields)
+		switch (EnumIndex)
 		{
 		case UITooltip.StatFields.Text_Stats1:
 		{
