@@ -378,7 +378,7 @@ public class LivesSpawner : Spawner
             float damageOffset_perShip = 0;
             float resOffset_perShip = 0;
             int loadoutIndex = 0;
-            int allyOption = 4446;
+            int allyOption = (int)Constants.Options.AdventureDifficultyAdjustMobile;
             QuavaVoAPIModels.Option Opt = null;
 
             //0. ally

@@ -509,14 +509,14 @@ public class MainMenuManager : MonoBehaviour
 	//---------------------------------------------------------------------------------------------
 	private void OnRequestFriendGift(ref string friendID)
 	{
-		OpenSendRequestMenu( 105 ); // Used to be request platinum.
+		OpenSendRequestMenu( (int)Constants.Requests.IgcGift ); // Used to be request platinum.
 		Messenger<string>.BroadcastToAllListeners( "SetSendRequestTarget", ref friendID );		// Have your way with the request panel
 	}
 
 	//---------------------------------------------------------------------------------------------
 	private void OnRequestFriendEndorsement(ref string friendID)
 	{
-		OpenSendRequestMenu( 174 );
+		OpenSendRequestMenu( (int)Constants.Requests.EndorsementRequest );
 		// The target is set after the panel is requested, so a newly created panel receives it.
 		Messenger<string>.BroadcastToAllListeners( "SetSendRequestTarget", ref friendID );		// Have your way with the request panel
 	}

@@ -134,7 +134,7 @@ public class PopupDirector : MonoBehaviour
         foreach (QuavaVoAPIModels.PlayerMatch match in response.Matches)
         {
             // Matches with this reward option are left out of the claim and the XP total.
-            if (match.RewardOptionID == 128)
+            if (match.RewardOptionID == (int)Constants.Options.EpicWarMark)
                 continue;
 
             PreviousMatchInfo matchInfo = new PreviousMatchInfo();
