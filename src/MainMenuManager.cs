@@ -460,23 +460,23 @@ public class MainMenuManager : MonoBehaviour
 	//---------------------------------------------------------------------------------------------
 	private void RequestEndorsement()
 	{
-		OpenSendRequestMenu( 174 );
+		OpenSendRequestMenu( (int)Constants.Requests.EndorsementRequest );
 	}
 	//---------------------------------------------------------------------------------------------
 	private void RequestIgc()
 	{
-		OpenSendRequestMenu( 177 );
+		OpenSendRequestMenu( (int)Constants.Requests.IgcRequest );
 	}
 	//---------------------------------------------------------------------------------------------
 	private void RequestForgeElement()
 	{
-		OpenSendRequestMenu( 4349 );
+		OpenSendRequestMenu( (int)Constants.Requests.ForgeElementReqeust );
 	}
 
 	//---------------------------------------------------------------------------------------------
 	private void RequestFriend()
 	{
-		OpenSendRequestMenu( 175 );
+		OpenSendRequestMenu( (int)Constants.Requests.FriendInvite );
 	}
 
 	//---------------------------------------------------------------------------------------------
@@ -509,14 +509,14 @@ public class MainMenuManager : MonoBehaviour
 	//---------------------------------------------------------------------------------------------
 	private void OnRequestFriendGift(ref string friendID)
 	{
-		OpenSendRequestMenu( 105 ); // Used to be request platinum.
+		OpenSendRequestMenu( (int)Constants.Requests.IgcGift ); // Used to be request platinum.
 		Messenger<string>.BroadcastToAllListeners( "SetSendRequestTarget", ref friendID );		// Have your way with the request panel
 	}
 
 	//---------------------------------------------------------------------------------------------
 	private void OnRequestFriendEndorsement(ref string friendID)
 	{
-		OpenSendRequestMenu( 174 );
+		OpenSendRequestMenu( (int)Constants.Requests.EndorsementRequest );
 		// The target is set after the panel is requested, so a newly created panel receives it.
 		Messenger<string>.BroadcastToAllListeners( "SetSendRequestTarget", ref friendID );		// Have your way with the request panel
 	}
@@ -557,7 +557,7 @@ public class MainMenuManager : MonoBehaviour
 	//---------------------------------------------------------------------------------------------
 	private void OnReturningFromMatch()
 	{
-		OpenSendRequestMenu( 105 ); // Used to be request platinum.
+		OpenSendRequestMenu( (int)Constants.Requests.IgcGift ); // Used to be request platinum.
 		Messenger<QuavaVoAPIModels.UserRecord>.BroadcastToAllListeners( "OnReturningFromMatch", ref m_CurrentUserRecord );	// Pop-up Director!
 	}
 
@@ -1447,19 +1447,19 @@ public class MainMenuManager : MonoBehaviour
 	{
 		// Either option counts as having played the basic tutorial. Passing it needs option 94
 		// alone.
-		return PlayerHasOption( 172, true ) || PlayerHasOption( 94, true );
+		return PlayerHasOption( (int)Constants.Options.BasicTutorialComplete, true ) || PlayerHasOption( (int)Constants.Achievements.Proven, true );
 	}
 
 	//-------------------------------------------------------------
 	private bool PlayerHasPassedBasicTutorial()
 	{
-		return PlayerHasOption( 94, true );
+		return PlayerHasOption( (int)Constants.Achievements.Proven, true );
 	}
 
 	//-------------------------------------------------------------
 	private bool PlayerHasPassedAdvTutorial()
 	{
-		return PlayerHasOption( 173, true );
+		return PlayerHasOption( (int)Constants.Achievements.Advanced, true );
 	}
 
 	//-------------------------------------------------------------

@@ -87,8 +87,8 @@ public class OfflineNetworkObject : MonoBehaviour
         {
             case RegisterOffline.ONLY_TUTORIAL_FIRST_TIME:
                 // This isn't the first time we've played the tutorial
-                if (EndGamesAPIUtilities.GetHasOption(172) ||
-                    EndGamesAPIUtilities.GetHasOption(94))
+                if (EndGamesAPIUtilities.GetHasOption((int)Constants.Options.BasicTutorialComplete) ||
+                    EndGamesAPIUtilities.GetHasOption((int)Constants.Achievements.Proven))
                 {
                     retVal = false;
                 }
