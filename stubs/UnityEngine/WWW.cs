@@ -127,7 +127,6 @@ namespace UnityEngine
 	public sealed partial class Caching
 	{
 		public static long maximumAvailableDiskSpace { get; set; } = long.MaxValue;
-		public static bool MarkAsUsed(string url, int version) { return true; }
 		public static bool MarkAsUsed(string url, Hash128 hash) { return true; }
 	}
 }
