@@ -249,7 +249,7 @@ public class PanelScoreboard : PanelUtility
             // is looked up.
             Messenger<ArrayList>.BroadcastToAllListeners( "RefreshPlayersStats", ref m_PlayerStats );
 
-            PlayerNode playerNode = StatsKeeper.GetPlayerNode(m_LocalPlayer.EndAccountID, m_PlayerStats);
+            PlayerNode playerNode = m_LocalPlayer == null ? null : StatsKeeper.GetPlayerNode(m_LocalPlayer.EndAccountID, m_PlayerStats);
             if (playerNode != null )
             {
                 m_AchievementTable.CreateRows( playerNode.Metrics.UnlockedAchievements, playerNode.Metrics.ShipOptionID );

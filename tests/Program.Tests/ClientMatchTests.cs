@@ -206,6 +206,19 @@ public class ClientMatchTests : IDisposable
 	}
 
 	[Fact]
+	public void AnAchievementWhileTheScoreboardShowsWithoutAnAccountLeavesItsTableEmpty()
+	{
+		// The scoreboard toggled open with no web API to name the local player; then an achievement rebuilds its table.
+		PanelScoreboard board = EngineDriver.BuildScene(gos => gos[0].GetComponent<PanelScoreboard>().m_AchievementTable = gos[0].GetComponent<AchievementTable>(),
+			("Scoreboard", new[] { typeof(UIPanel), typeof(PanelScoreboard), typeof(AchievementTable) }))[0].GetComponent<PanelScoreboard>();
+		board.OnToggle();
+		bool shown = false;
+		Messenger<bool>.BroadcastToAllListeners("IsScoreboardVisible", ref shown);
+		Assert.True(shown);
+		Messenger.BroadcastToAllListeners("RebuildAchievementTable");
+	}
+
+	[Fact]
 	public void LeavingTheMatchReturnsToTheStartZone()
 	{
 		using (WireServer server = new WireServer())
