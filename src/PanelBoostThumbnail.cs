@@ -250,14 +250,12 @@ public class PanelBoostThumbnail : PanelUtility
 	// ------------------------------------------------------------------------
 	private void OnSetBoostsSelection(ref int[] boosts, ref bool isLocalPlayer)
 	{
-		// The count is cleared before the local-player check, so a message about another player
-		// also leaves it at zero.
-		m_NumEquipped = 0;
-
 		if (!isLocalPlayer)
 		{
 			return;
 		}
+
+		m_NumEquipped = 0;
 
 		bool equipped = false;
 		// A boost listed in several slots is counted once per slot: {4, 4} with boostIndex 4 gives

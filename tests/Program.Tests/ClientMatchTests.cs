@@ -219,6 +219,23 @@ public class ClientMatchTests : IDisposable
 	}
 
 	[Fact]
+	public void ABoostTileWhoseOnlyCopyIsEquippedStaysLockedWhenATeammateChoosesBoosts()
+	{
+		// The lobby room's tile of boost 4, one copy owned; the room reports the local player's boosts, then a teammate's.
+		PanelBoostThumbnail tile = EngineDriver.BuildScene(gos => { PanelBoostThumbnail t = gos[0].GetComponent<PanelBoostThumbnail>(); t.boostIndex = 4; t.numOwned = 1; t.overlayLocked = gos[0].GetComponent<PackedSprite>(); },
+			("Boost", new[] { typeof(PanelBoostThumbnail), typeof(PackedSprite) }))[0].GetComponent<PanelBoostThumbnail>();
+		foreach (bool local in new[] { true, false })
+		{
+			int[] boosts = { local ? 4 : 5 };
+			bool isLocal = local;
+			Messenger<int[], bool>.BroadcastToAllListeners(MsgKeys.SetBoostsSelection, ref boosts, ref isLocal);
+			EngineDriver.Step(0.02f);
+		}
+		tile.RefreshControls();
+		Assert.False(tile.overlayLocked.IsHidden());
+	}
+
+	[Fact]
 	public void LeavingTheMatchReturnsToTheStartZone()
 	{
 		using (WireServer server = new WireServer())
