@@ -127,5 +127,7 @@ public class PanelAvatars : PanelUtility
         playerPreview.SelectedAvatarSkin = -1;
         playerPreview.ShipMasteryLevel = 0;
         playerPreview.WeaponMasteryLevel = 0;  
+
+        Messenger<NetworkLobby_Client.PlayerInfo>.BroadcastToAllListeners(MsgKeys.LobbyPlayerUpdated, ref playerPreview);
     }
 }

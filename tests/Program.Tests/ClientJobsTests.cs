@@ -555,6 +555,20 @@ public class ClientJobsTests : IDisposable
 	}
 
 	[Fact]
+	public void AnAvatarChosenInTheAvatarsPanelShowsInThePlayerPreview()
+	{
+		// The menu's avatars panel, open outside a lobby room, its player preview and the avatars' list (0: avatar 10, owned).
+		GameObject[] gos = EngineDriver.BuildScene(gos => gos[2].GetComponent<PlayerShipListUI>().m_AvatarInfo = new[] { new PlayerShipListUI.SShipInfo { optionID = 10 } },
+			("Avatars", new[] { typeof(PanelAvatars) }), ("Preview", new[] { typeof(PanelPlayerPreview) }), ("Avatar list", new[] { typeof(PlayerShipListUI) }));
+		EngineDriver.Step(0.02f);
+		gos[0].GetComponent<PanelAvatars>().OnBringInStart(null);
+		// The avatars' thumbnails choose avatar 0.
+		int avatar = 0;
+		Messenger<int>.BroadcastToAllListeners("SetLobbyAvatarType", ref avatar);
+		Assert.Equal(0, Get(gos[1].GetComponent<PanelPlayerPreview>(), "m_CurrentAvatarType"));
+	}
+
+	[Fact]
 	public void SelectionQueriesAnswerWhatTheLobbyRoomSelected()
 	{
 		GameObject go = new GameObject("Lobby");
