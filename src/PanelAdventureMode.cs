@@ -68,14 +68,10 @@ public class PanelAdventureMode : PanelUtility
     {
         base.OnDismissStart(EZTFinished);
         
-        // The lists swap roles here. PanelsToRemove comes back only outside the lobby, while
-        // PanelsToRemoveExceptInLobby always comes back.
-        if (!m_InLobby)
+        // Both lists come back, whatever the lobby state was when the panel was brought in.
+        foreach (UIPanel panel in PanelsToRemove)
         {
-            foreach (UIPanel panel in PanelsToRemove)
-            {
-                panel.BringIn();
-            }
+            panel.BringIn();
         }
 
         foreach (UIPanel panel in PanelsToRemoveExceptInLobby)

@@ -569,6 +569,21 @@ public class ClientJobsTests : IDisposable
 	}
 
 	[Fact]
+	public void TheAdventurePanelOpenedAndClosedInALobbyRoomGivesBackThePanelsItHid()
+	{
+		// The adventure panel and a menu panel it hides; the player has joined a lobby room.
+		GameObject[] gos = EngineDriver.BuildScene(gos => { gos[0].GetComponent<PanelAdventureMode>().PanelsToRemove = new[] { gos[1].GetComponent<UIPanel>() }; gos[1].GetComponent<UIPanel>().deactivateAllOnDismiss = true; },
+			("Adventure", new[] { typeof(UIPanel), typeof(PanelAdventureMode) }), ("Menu", new[] { typeof(UIPanel) }));
+		EngineDriver.Step(0.02f);
+		bool joined = true;
+		Messenger<bool>.BroadcastToAllListeners(MsgKeys.JoinedLobbyRoom, ref joined);
+		gos[0].GetComponent<UIPanel>().BringIn();
+		Assert.False(gos[1].activeSelf);
+		gos[0].GetComponent<UIPanel>().Dismiss();
+		Assert.True(gos[1].activeSelf);
+	}
+
+	[Fact]
 	public void SelectionQueriesAnswerWhatTheLobbyRoomSelected()
 	{
 		GameObject go = new GameObject("Lobby");
