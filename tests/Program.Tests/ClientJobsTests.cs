@@ -555,6 +555,35 @@ public class ClientJobsTests : IDisposable
 	}
 
 	[Fact]
+	public void AnAvatarChosenInTheAvatarsPanelShowsInThePlayerPreview()
+	{
+		// The menu's avatars panel, open outside a lobby room, its player preview and the avatars' list (0: avatar 10, owned).
+		GameObject[] gos = EngineDriver.BuildScene(gos => gos[2].GetComponent<PlayerShipListUI>().m_AvatarInfo = new[] { new PlayerShipListUI.SShipInfo { optionID = 10 } },
+			("Avatars", new[] { typeof(PanelAvatars) }), ("Preview", new[] { typeof(PanelPlayerPreview) }), ("Avatar list", new[] { typeof(PlayerShipListUI) }));
+		EngineDriver.Step(0.02f);
+		gos[0].GetComponent<PanelAvatars>().OnBringInStart(null);
+		// The avatars' thumbnails choose avatar 0.
+		int avatar = 0;
+		Messenger<int>.BroadcastToAllListeners("SetLobbyAvatarType", ref avatar);
+		Assert.Equal(0, Get(gos[1].GetComponent<PanelPlayerPreview>(), "m_CurrentAvatarType"));
+	}
+
+	[Fact]
+	public void TheAdventurePanelOpenedAndClosedInALobbyRoomGivesBackThePanelsItHid()
+	{
+		// The adventure panel and a menu panel it hides; the player has joined a lobby room.
+		GameObject[] gos = EngineDriver.BuildScene(gos => { gos[0].GetComponent<PanelAdventureMode>().PanelsToRemove = new[] { gos[1].GetComponent<UIPanel>() }; gos[1].GetComponent<UIPanel>().deactivateAllOnDismiss = true; },
+			("Adventure", new[] { typeof(UIPanel), typeof(PanelAdventureMode) }), ("Menu", new[] { typeof(UIPanel) }));
+		EngineDriver.Step(0.02f);
+		bool joined = true;
+		Messenger<bool>.BroadcastToAllListeners(MsgKeys.JoinedLobbyRoom, ref joined);
+		gos[0].GetComponent<UIPanel>().BringIn();
+		Assert.False(gos[1].activeSelf);
+		gos[0].GetComponent<UIPanel>().Dismiss();
+		Assert.True(gos[1].activeSelf);
+	}
+
+	[Fact]
 	public void SelectionQueriesAnswerWhatTheLobbyRoomSelected()
 	{
 		GameObject go = new GameObject("Lobby");
