@@ -178,23 +178,20 @@ public class PanelTech : PanelUtility
 	}
 
 	/// <summary>
-	/// Only the first update for m_AdditionalOption counts; if none is in the list, count stays 0
-	/// and the page count drops to 1.
+	/// Only the first update for m_AdditionalOption counts; if none is in the list, the page count
+	/// is left as it is.
 	/// </summary>
 	void OnOptionUpdate(ref QuavaVoAPIModels.UserOptionUpdateList optionList)
 	{
-		int count = 0;
 		for (int i = 0; i < optionList.Updates.Count; ++i)
 		{
 			QuavaVoAPIModels.UserOption userOption = optionList.Updates[i].UserOption;
 			if (userOption.OptionID == m_AdditionalOption)
 			{
-				count = userOption.Count;
+				UpdateMaxPageCount(userOption.Count);
 				break;
 			}
 		}
-
-		UpdateMaxPageCount(count);
 	}
 
 	/// <summary>

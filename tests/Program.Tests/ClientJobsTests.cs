@@ -124,6 +124,20 @@ public class ClientJobsTests : IDisposable
 	}
 
 	[Fact]
+	public void ABoughtTechPageStaysOpenAfterAnotherPurchase()
+	{
+		// The lobby's tech panel; an extra page bought, then Frost: the second page still opens.
+		PanelTech panel = new GameObject("PanelTech").AddComponent<PanelTech>();
+		EngineDriver.Step(0.02f);
+		Server().IgcBalance = 2000;
+		Purchase(331, EndGamesAPI.CurrencyType.IGC);
+		Purchase(2, EndGamesAPI.CurrencyType.IGC);
+		int page = 1;
+		Messenger<int>.BroadcastToAllListeners("TechPageSelected", ref page);
+		Assert.Equal(1, GlobalSettings.GetLastTechPage());
+	}
+
+	[Fact]
 	public void OptionsAreSavedAndReadBack()
 	{
 		GlobalSettings.SetProfanityFilterEnabled(false);
