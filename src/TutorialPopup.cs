@@ -864,7 +864,7 @@ public class TutorialPopup : MonoBehaviour
 	
 	protected void OnDestroyedEvent( ref GameObject Destroyed, ref GameObject Instigator, ref PlayerNode InstigatorPlayerNode, ref GameObject Projectile )
 	{
-		if ( ( null == m_Conditions ) || !m_Conditions.AnythingCanKill )
+		if ( ( !m_IsActive ) || ( null == m_Conditions ) || !m_Conditions.AnythingCanKill )
 		{
 			return;
 		}

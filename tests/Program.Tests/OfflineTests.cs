@@ -79,4 +79,26 @@ public class OfflineTests : IDisposable
 		ship = scene[2];
 		Assert.False(StepUntil(() => locked, 0.5), "the dismissed step locked the controls");
 	}
+
+	[Fact]
+	public void AKillBeforeAStepTurnsOnDoesNotCountForIt()
+	{
+		// A step that needs two of a prefab destroyed by anyone; one is destroyed before the step turns on.
+		TutorialManager.SetTutorialActive(true, TutorialManager.Type.BASIC);
+		GameObject prefab = new GameObject("Target");
+		GameObject[] scene = EngineDriver.BuildScene(gos =>
+		{
+			TutorialPopup popup = gos[1].GetComponent<TutorialPopup>();
+			popup.m_SequenceID = "Step0";
+			popup.m_MissionText = gos[1].GetComponent<SpriteText>();
+			popup.m_Conditions.AnythingCanKill = true;
+			popup.m_Conditions.PlayerHasToKillThisManyOfTheAbove = 2;
+			gos[2].GetComponent<PrefabPointer>().m_Prefab = prefab;
+			popup.m_Conditions.PlayerHasToKillOneOfThese = new[] { gos[2].GetComponent<PrefabPointer>() };
+		}, ("TutorialManager", new[] { typeof(TutorialManager) }), ("Step0", new[] { typeof(TutorialPopup), typeof(SpriteText) }), ("Target1", new[] { typeof(PrefabPointer) }));
+		Messenger<GameObject>.BroadcastToAllListeners(MsgKeys.DestroyedMissionObject, ref scene[2]);
+		string step = "Step0";
+		Messenger<string>.BroadcastToAllListeners("TutorialNextEvent", ref step);
+		Assert.Equal("0/2", scene[1].GetComponent<SpriteText>().Text);
+	}
 }
