@@ -124,6 +124,10 @@ public class Achievement {
 			m_States.Add(new State(VictimInstanceID, TimeToExpire));
 		}
 
+		public void ClearStates() {
+			m_States.Clear();
+		}
+
 		/// <summary>
 		/// Walks backwards so RemoveAt never shifts an entry not yet visited. Expiry is strict
 		/// (&lt; 0): with 0.5 left and DeltaTime 0.5 the hit stays at 0.0 and goes on the next

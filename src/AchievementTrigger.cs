@@ -1319,10 +1319,15 @@ public class AchievementTrigger : MonoBehaviour
 				}
 			}
 
-			// Awards once at least m_HitVictimCount victims satisfy all groups.
+			// Awards once at least m_HitVictimCount victims satisfy all groups. The hits are used
+			// up by the award, so a repeatable achievement needs new hits to be awarded again.
 			if (VictimIDs.Count >= m_Achievement.m_HitVictimCount)
 			{
 				DoAchievement();
+				foreach (Achievement.HitGroup Group in m_Achievement.m_HitGroups)
+				{
+					Group.ClearStates();
+				}
 			}
 		}
 	}

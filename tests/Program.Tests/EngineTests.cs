@@ -242,4 +242,22 @@ public class EngineTests : System.IDisposable
 		Assert.True(ai.DirectPath(new Vector3(0f, -20f, 0f), new Vector3(100f, -20f, 0f), null));
 		Assert.True(ai.DirectPath(new Vector3(0f, 21f, 0f), new Vector3(100f, 21f, 0f), blocking.transform));
 	}
+
+	[Fact]
+	public void ARepeatableHitAchievementIsAwardedOnceForOneHit()
+	{
+		// A repeatable achievement won by one hit; one hit, then frames while the hit is still live.
+		Achievement hit = new Achievement { m_AchievementType = Achievement.AchievementType.Hit, m_HitTime = 1f, m_HitGroups = new[] { new Achievement.HitGroup() } };
+		new GameObject("Achievements").AddComponent<AchievementList>().m_AchievementList = new[] { hit };
+		QuavaVoAPIModels.UserOption progress = new QuavaVoAPIModels.UserOption();
+		AchievementTrigger trigger = new GameObject("Player").AddComponent<AchievementTrigger>();
+		trigger.InitDynamic(new PlayerNode(), hit, new QuavaVoAPIModels.Option { IsRepeatable = true }, progress);
+		EngineDriver.Step(0.02f);
+		GameObject shot = new GameObject("Shot"), victim = new GameObject("Victim"), me = trigger.gameObject;
+		shot.SetActive(false);
+		Projectile projectile = shot.AddComponent<Projectile>();
+		Messenger<GameObject, GameObject, Projectile>.Broadcast(me, "AchieveHit", ref victim, ref me, ref projectile);
+		for (int i = 0; i < 10; i++) EngineDriver.Step(0.02f);
+		Assert.Equal(1, progress.Count);
+	}
 }
