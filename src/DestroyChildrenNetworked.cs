@@ -26,6 +26,7 @@ public class DestroyChildrenNetworked : uLink.MonoBehaviour
     /// </summary>
     bool m_ServerReady = false;
     bool m_Started     = false;
+    bool m_Killed      = false;
 
     void OnEnable()
     {
@@ -74,7 +75,8 @@ public class DestroyChildrenNetworked : uLink.MonoBehaviour
         }
 
         // Debug mode forces processing whatever the kill condition.
-        if (m_DebugEnable || !killSetting)
+        m_Killed = !m_DebugEnable && killSetting;
+        if (!m_Killed)
         {
             Debug.Log("Enabling " + gameObject.name + ":" + m_KillCondition.ToString());
             ProcessNetworkedObjects();
@@ -99,8 +101,12 @@ public class DestroyChildrenNetworked : uLink.MonoBehaviour
     void OnServerStarted()
     {
         // We are the server, so now that this is set, we need to process our network views
+        // unless Start's kill decision says destroy
         m_ServerReady = true;
-        ProcessNetworkedObjects();
+        if (!m_Killed)
+        {
+            ProcessNetworkedObjects();
+        }
     }
 
     void ProcessNetworkedObjects()

@@ -223,6 +223,24 @@ public class EngineTests : System.IDisposable
 	}
 
 	[Fact]
+	public void DestroyChildrenNetworkedLeavesAClientOnlyObjectsChildrenAloneWhenTheServerStartsAfterIt()
+	{
+		// On a server (its zone answers GetServerZone) an object kept only on clients, with an inactive child.
+		GameObject zone = new GameObject("ServerSelectZone");
+		Messenger<string>.AddListener(zone, "GetServerZone", (ref string name) => name = "Zone-MOBA");
+		GameObject root = new GameObject("ClientOnly");
+		GameObject child = new GameObject("Child");
+		child.transform.parent = root.transform;
+		child.SetActive(false);
+		DestroyChildrenNetworked kill = root.AddComponent<DestroyChildrenNetworked>();
+		kill.m_KillCondition = DestroyChildrenNetworked.KillObjects.Destroy_On_Server;
+		kill.m_DestroyDisabledChildren = false;
+		EngineDriver.Step(0.02f);
+		Messenger.Broadcast(root, "ServerStarted");
+		Assert.False(child.activeSelf);
+	}
+
+	[Fact]
 	public void AIControlsDirectPathIsBlockedOnlyByRocksOnItsNavigatorsBlockingLayers()
 	{
 		// A 1-wide rock on layer 8 (blocking) at y 20, one on layer 9 at y -20; the ship sweeps a 4-wide path past each.
