@@ -50,10 +50,10 @@ public class DestroyChildrenNetworked : uLink.MonoBehaviour
 
         Messenger<string>.BroadcastToAllListeners("GetServerZone", ref sceneName);
 
-        // An empty zone name is taken to mean this is the server.
+        // Only the server's ServerSelectZone answers, so an empty zone name means this is a client.
         if (sceneName.Length == 0)
         {
-            // we are the server - other kill condition kills us
+            // we are the client - Destroy_On_Client kills us
             if (m_KillCondition == KillObjects.Destroy_On_Client)
             {
                 killSetting = true;
@@ -61,7 +61,7 @@ public class DestroyChildrenNetworked : uLink.MonoBehaviour
         }
         else
         {
-            // we are the client - other kill condition kills us
+            // we are the server - Destroy_On_Server kills us
             if (m_KillCondition == KillObjects.Destroy_On_Server)
             {
                 killSetting = true;
