@@ -11,8 +11,8 @@ public class DragonCombinerCameraController : MonoBehaviour {
 
 	public void OnEnable()
 	{
-		// FindObjectsOfType only returns active objects, so inactive listeners reach this list
-		// through the register message instead.
+		// FindObjectsOfType only returns active objects, so listeners made inactive after their
+		// Awake reach this list through the register message instead.
 		DragonCombinerListener[] lListeners = FindObjectsOfType(typeof(DragonCombinerListener)) as DragonCombinerListener[];
 		if (lListeners != null)
 		{

@@ -7,15 +7,10 @@ public class DragonCombinerListener : MonoBehaviour {
 
 	public bool InvertListener = false;
 	
+	// Registers in Awake, so a listener hidden before its first frame (which runs no Start) is
+	// still reached, as is a controller that was enabled before this object existed.
 	void Awake()
 	{
-	}
-
-	// Use this for initialization
-	void Start () 
-	{
-		// Registering in Start also reaches a controller that was enabled before this object
-		// existed.
 		DragonCombinerListener lNewListener = this;
 		Messenger<DragonCombinerListener>.BroadcastToAllListeners("RegisterDragonCombinerListener", ref lNewListener);		
 	}

@@ -241,6 +241,20 @@ public class EngineTests : System.IDisposable
 	}
 
 	[Fact]
+	public void ADragonCombinerListenerHiddenBeforeItsFirstFrameIsShownWhenTheCombineStarts()
+	{
+		new GameObject("Combiner", typeof(DragonCombinerCameraController));
+		GameObject shown = new GameObject("ShownDuringCombine", typeof(DragonCombinerListener));
+		shown.SetActive(false);
+		EngineDriver.Step(0.02f);
+		int tier = 1, option = 0;
+		Messenger<int, int>.BroadcastToAllListeners(MsgKeys.StartDragonCombiner, ref tier, ref option);
+		Assert.True(shown.activeSelf);
+		Messenger.BroadcastToAllListeners(MsgKeys.EndDragonCombiner);
+		Assert.False(shown.activeSelf);
+	}
+
+	[Fact]
 	public void AIControlsDirectPathIsBlockedOnlyByRocksOnItsNavigatorsBlockingLayers()
 	{
 		// A 1-wide rock on layer 8 (blocking) at y 20, one on layer 9 at y -20; the ship sweeps a 4-wide path past each.
