@@ -54,12 +54,11 @@ public class ParticleOptimizer : MonoBehaviour
 				// It acts only when the state flips, so children are not re-scanned every tick.
 				if(withinRenderDistance != m_WithinRenderDistance)
 				{
-					m_WithinRenderDistance = withinRenderDistance;
-
 					// Hiding always applies, but showing waits for the effect priority to allow
-					// play, if one is present.
+					// play, if one is present; till then the flip is not recorded, so a later tick shows it.
 					if (!withinRenderDistance || null == m_EffectPriority || m_EffectPriority.ShouldPlay)
 					{
+						m_WithinRenderDistance = withinRenderDistance;
 						SetEnabled(m_WithinRenderDistance);
 					}
 				}

@@ -255,6 +255,26 @@ public class EngineTests : System.IDisposable
 	}
 
 	[Fact]
+	public void AParticleOptimizerShowsAnEffectBackInRangeOnceItsPriorityLetsItPlay()
+	{
+		new GameObject("Camera", typeof(Camera)).tag = "MainCamera";
+		GameObject fx = new GameObject("Effect", typeof(ParticleEmitter), typeof(MeshRenderer), typeof(BasicEffectPriority), typeof(ParticleOptimizer));
+		BasicEffectPriority priority = fx.GetComponent<BasicEffectPriority>();
+		priority.m_HighPriority = priority.m_LocalPlayerOnly = true;
+		fx.transform.position = new Vector3(1000f, 0f, 0f);
+		for (int i = 0; i < 50; i++) EngineDriver.Step(0.02f);
+		Assert.False(fx.GetComponent<ParticleEmitter>().enabled);
+		// Back in range while the effect is another player's, then played as the local player's.
+		priority.OnPlay(false);
+		fx.transform.position = Vector3.zero;
+		for (int i = 0; i < 50; i++) EngineDriver.Step(0.02f);
+		priority.OnPlay(true);
+		for (int i = 0; i < 50; i++) EngineDriver.Step(0.02f);
+		Assert.True(fx.GetComponent<ParticleEmitter>().enabled);
+		Assert.True(fx.GetComponent<MeshRenderer>().enabled);
+	}
+
+	[Fact]
 	public void AIControlsDirectPathIsBlockedOnlyByRocksOnItsNavigatorsBlockingLayers()
 	{
 		// A 1-wide rock on layer 8 (blocking) at y 20, one on layer 9 at y -20; the ship sweeps a 4-wide path past each.
