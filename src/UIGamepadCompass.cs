@@ -78,12 +78,12 @@ public class UIGamepadCompass : MonoBehaviour
 			{
 				switch(dir)
 				{
-					// In horizontal lists RIGHT goes to the previous index and LEFT to the next.
+					// In horizontal lists RIGHT goes to the next index and LEFT to the previous.
 					case UIGamepadManager.GAMEPAD_DIRECTION.RIGHT:
-						toReturn = GetNextListItem(-1);
+						toReturn = GetNextListItem(1);
 						break;
 					case UIGamepadManager.GAMEPAD_DIRECTION.LEFT:
-						toReturn = GetNextListItem(1);
+						toReturn = GetNextListItem(-1);
 						break;
 				}
 			}

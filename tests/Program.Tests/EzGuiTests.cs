@@ -90,6 +90,21 @@ public class EzGuiTests : System.IDisposable
 	}
 
 	[Fact]
+	public void GamepadRightInAHorizontalListFocusesTheNextItem()
+	{
+		Make("Gamepad").AddComponent<UIGamepadManager>();
+		UIScrollList list = Make("List").AddComponent<UIScrollList>();
+		list.orientation = UIScrollList.ORIENTATION.HORIZONTAL;
+		UIListButton[] items = new UIListButton[3];
+		for (int i = 0; i < 3; i++) list.AddItem(items[i] = Make("Item" + i).AddComponent<UIListButton>());
+		UIGamepadCompass compass = list.gameObject.AddComponent<UIGamepadCompass>();
+		compass.scrollList = list;
+		UIGamepadManager.instance.GetUIGamepadInfo(list.gameObject).lastHoveredListButton = items[1];
+		Assert.Same(items[2].gameObject, compass.GetNext(UIGamepadManager.GAMEPAD_DIRECTION.RIGHT));
+		Assert.Same(items[0].gameObject, compass.GetNext(UIGamepadManager.GAMEPAD_DIRECTION.LEFT));
+	}
+
+	[Fact]
 	public void LoadingPanelDismissedOnHideLoadingAnnouncesTheEndAndGoes()
 	{
 		GameObject go = Make("Loading");
