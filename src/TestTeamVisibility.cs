@@ -137,7 +137,8 @@ public class TestTeamVisibility : MonoBehaviour
 	{
 		if ( !uLink.Network.isServerOrCellServer )
 		{
-			Color DesiredColor = PlayerNode.GetRelativeTeamColor( m_Team == m_PlayersTeam );
+			// Not visible (no viewers, and not always visible): a clear color, so it is not shown.
+			Color DesiredColor = Visible ? PlayerNode.GetRelativeTeamColor( m_Team == m_PlayersTeam ) : Color.clear;
 			GameObject NodeObject = ( null != FollowObject ) ? FollowObject : gameObject;
 			
 			if ( DesiredColor != m_ColorLastFrame )

@@ -275,6 +275,30 @@ public class EngineTests : System.IDisposable
 	}
 
 	[Fact]
+	public void AnEnemysRadarColourShowsOnlyWhileAShipOfTheLocalTeamIsNearIt()
+	{
+		// An enemy ship with a radar blip and its visibility trigger of radius 100; the local team is 0.
+		GameObject enemy = Body("Enemy", Vector3.zero, 2f, typeof(Spawnable));
+		enemy.GetComponent<Spawnable>().m_Team = 1;
+		GameObject blip = new GameObject("Blip", typeof(MeshRenderer), typeof(ChangeMaterialColor));
+		blip.transform.parent = enemy.transform;
+		TestTeamVisibility vis = new GameObject("Visibility", typeof(SphereCollider), typeof(TestTeamVisibility)).GetComponent<TestTeamVisibility>();
+		vis.GetComponent<SphereCollider>().isTrigger = true;
+		vis.GetComponent<SphereCollider>().radius = 100f;
+		vis.FollowObject = enemy;
+		GameObject ally = Body("Ally", new Vector3(500f, 0f, 0f), 2f, typeof(Spawnable));
+		ally.GetComponent<Spawnable>().m_Team = 0;
+		EngineDriver.Step(0.02f);
+		int localTeam = 0;
+		Messenger<int>.Broadcast(vis.gameObject, "SetLocalTeam", ref localTeam);
+		for (int i = 0; i < 50; i++) EngineDriver.Step(0.02f);
+		Assert.Equal(Color.clear, blip.GetComponent<Renderer>().material.GetColor("_TintColor"));
+		ally.transform.position = new Vector3(50f, 0f, 0f);
+		for (int i = 0; i < 50; i++) EngineDriver.Step(0.02f);
+		Assert.Equal(Color.red, blip.GetComponent<Renderer>().material.GetColor("_TintColor"));
+	}
+
+	[Fact]
 	public void AIControlsDirectPathIsBlockedOnlyByRocksOnItsNavigatorsBlockingLayers()
 	{
 		// A 1-wide rock on layer 8 (blocking) at y 20, one on layer 9 at y -20; the ship sweeps a 4-wide path past each.
