@@ -26,6 +26,7 @@ public class DestroyChildrenNetworked : uLink.MonoBehaviour
     /// </summary>
     bool m_ServerReady = false;
     bool m_Started     = false;
+    bool m_Killed      = false;
 
     void OnEnable()
     {
@@ -49,10 +50,10 @@ public class DestroyChildrenNetworked : uLink.MonoBehaviour
 
         Messenger<string>.BroadcastToAllListeners("GetServerZone", ref sceneName);
 
-        // An empty zone name is taken to mean this is the server.
+        // Only the server's ServerSelectZone answers, so an empty zone name means this is a client.
         if (sceneName.Length == 0)
         {
-            // we are the server - other kill condition kills us
+            // we are the client - Destroy_On_Client kills us
             if (m_KillCondition == KillObjects.Destroy_On_Client)
             {
                 killSetting = true;
@@ -60,7 +61,7 @@ public class DestroyChildrenNetworked : uLink.MonoBehaviour
         }
         else
         {
-            // we are the client - other kill condition kills us
+            // we are the server - Destroy_On_Server kills us
             if (m_KillCondition == KillObjects.Destroy_On_Server)
             {
                 killSetting = true;
@@ -74,7 +75,8 @@ public class DestroyChildrenNetworked : uLink.MonoBehaviour
         }
 
         // Debug mode forces processing whatever the kill condition.
-        if (m_DebugEnable || !killSetting)
+        m_Killed = !m_DebugEnable && killSetting;
+        if (!m_Killed)
         {
             Debug.Log("Enabling " + gameObject.name + ":" + m_KillCondition.ToString());
             ProcessNetworkedObjects();
@@ -99,8 +101,12 @@ public class DestroyChildrenNetworked : uLink.MonoBehaviour
     void OnServerStarted()
     {
         // We are the server, so now that this is set, we need to process our network views
+        // unless Start's kill decision says destroy
         m_ServerReady = true;
-        ProcessNetworkedObjects();
+        if (!m_Killed)
+        {
+            ProcessNetworkedObjects();
+        }
     }
 
     void ProcessNetworkedObjects()

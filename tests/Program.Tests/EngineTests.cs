@@ -223,6 +223,82 @@ public class EngineTests : System.IDisposable
 	}
 
 	[Fact]
+	public void DestroyChildrenNetworkedLeavesAClientOnlyObjectsChildrenAloneWhenTheServerStartsAfterIt()
+	{
+		// On a server (its zone answers GetServerZone) an object kept only on clients, with an inactive child.
+		GameObject zone = new GameObject("ServerSelectZone");
+		Messenger<string>.AddListener(zone, "GetServerZone", (ref string name) => name = "Zone-MOBA");
+		GameObject root = new GameObject("ClientOnly");
+		GameObject child = new GameObject("Child");
+		child.transform.parent = root.transform;
+		child.SetActive(false);
+		DestroyChildrenNetworked kill = root.AddComponent<DestroyChildrenNetworked>();
+		kill.m_KillCondition = DestroyChildrenNetworked.KillObjects.Destroy_On_Server;
+		kill.m_DestroyDisabledChildren = false;
+		EngineDriver.Step(0.02f);
+		Messenger.Broadcast(root, "ServerStarted");
+		Assert.False(child.activeSelf);
+	}
+
+	[Fact]
+	public void ADragonCombinerListenerHiddenBeforeItsFirstFrameIsShownWhenTheCombineStarts()
+	{
+		new GameObject("Combiner", typeof(DragonCombinerCameraController));
+		GameObject shown = new GameObject("ShownDuringCombine", typeof(DragonCombinerListener));
+		shown.SetActive(false);
+		EngineDriver.Step(0.02f);
+		int tier = 1, option = 0;
+		Messenger<int, int>.BroadcastToAllListeners(MsgKeys.StartDragonCombiner, ref tier, ref option);
+		Assert.True(shown.activeSelf);
+		Messenger.BroadcastToAllListeners(MsgKeys.EndDragonCombiner);
+		Assert.False(shown.activeSelf);
+	}
+
+	[Fact]
+	public void AParticleOptimizerShowsAnEffectBackInRangeOnceItsPriorityLetsItPlay()
+	{
+		new GameObject("Camera", typeof(Camera)).tag = "MainCamera";
+		GameObject fx = new GameObject("Effect", typeof(ParticleEmitter), typeof(MeshRenderer), typeof(BasicEffectPriority), typeof(ParticleOptimizer));
+		BasicEffectPriority priority = fx.GetComponent<BasicEffectPriority>();
+		priority.m_HighPriority = priority.m_LocalPlayerOnly = true;
+		fx.transform.position = new Vector3(1000f, 0f, 0f);
+		for (int i = 0; i < 50; i++) EngineDriver.Step(0.02f);
+		Assert.False(fx.GetComponent<ParticleEmitter>().enabled);
+		// Back in range while the effect is another player's, then played as the local player's.
+		priority.OnPlay(false);
+		fx.transform.position = Vector3.zero;
+		for (int i = 0; i < 50; i++) EngineDriver.Step(0.02f);
+		priority.OnPlay(true);
+		for (int i = 0; i < 50; i++) EngineDriver.Step(0.02f);
+		Assert.True(fx.GetComponent<ParticleEmitter>().enabled);
+		Assert.True(fx.GetComponent<MeshRenderer>().enabled);
+	}
+
+	[Fact]
+	public void AnEnemysRadarColourShowsOnlyWhileAShipOfTheLocalTeamIsNearIt()
+	{
+		// An enemy ship with a radar blip and its visibility trigger of radius 100; the local team is 0.
+		GameObject enemy = Body("Enemy", Vector3.zero, 2f, typeof(Spawnable));
+		enemy.GetComponent<Spawnable>().m_Team = 1;
+		GameObject blip = new GameObject("Blip", typeof(MeshRenderer), typeof(ChangeMaterialColor));
+		blip.transform.parent = enemy.transform;
+		TestTeamVisibility vis = new GameObject("Visibility", typeof(SphereCollider), typeof(TestTeamVisibility)).GetComponent<TestTeamVisibility>();
+		vis.GetComponent<SphereCollider>().isTrigger = true;
+		vis.GetComponent<SphereCollider>().radius = 100f;
+		vis.FollowObject = enemy;
+		GameObject ally = Body("Ally", new Vector3(500f, 0f, 0f), 2f, typeof(Spawnable));
+		ally.GetComponent<Spawnable>().m_Team = 0;
+		EngineDriver.Step(0.02f);
+		int localTeam = 0;
+		Messenger<int>.Broadcast(vis.gameObject, "SetLocalTeam", ref localTeam);
+		for (int i = 0; i < 50; i++) EngineDriver.Step(0.02f);
+		Assert.Equal(Color.clear, blip.GetComponent<Renderer>().material.GetColor("_TintColor"));
+		ally.transform.position = new Vector3(50f, 0f, 0f);
+		for (int i = 0; i < 50; i++) EngineDriver.Step(0.02f);
+		Assert.Equal(Color.red, blip.GetComponent<Renderer>().material.GetColor("_TintColor"));
+	}
+
+	[Fact]
 	public void AIControlsDirectPathIsBlockedOnlyByRocksOnItsNavigatorsBlockingLayers()
 	{
 		// A 1-wide rock on layer 8 (blocking) at y 20, one on layer 9 at y -20; the ship sweeps a 4-wide path past each.
