@@ -96,8 +96,8 @@ public class PathSmoothing : MonoBehaviour
 		// bends the path only near the corner.
 		if (distToFirst > g*2) {
 			var first = (p[1]-p[0]).normalized;
-			np.Add (p[0] + first*g*2);
 			np.Add (p[0] + first*g*1);
+			np.Add (p[0] + first*g*2);
 		}
 		for (int i=1;i<p.Count-1;i++) {			
 			float distToPrev = Vector3.Distance(p[i], p[i-1]);

@@ -242,4 +242,30 @@ public class EngineTests : System.IDisposable
 		Assert.True(ai.DirectPath(new Vector3(0f, -20f, 0f), new Vector3(100f, -20f, 0f), null));
 		Assert.True(ai.DirectPath(new Vector3(0f, 21f, 0f), new Vector3(100f, 21f, 0f), blocking.transform));
 	}
+
+	[Fact]
+	public void APathFoundRoundAWallRunsOnFromItsStartWithoutTurningBack()
+	{
+		// Waypoints at (0,0), (0,20) and (20,20) in x and z round a wall that blocks the straight way; grid size 1.
+		Transform waypoints = new GameObject("Waypoints").transform;
+		foreach (Vector3 at in new[] { Vector3.zero, new Vector3(0f, 0f, 20f), new Vector3(20f, 0f, 20f) })
+		{
+			Transform point = new GameObject("Waypoint").transform;
+			point.position = at;
+			point.parent = waypoints;
+		}
+		GameObject wall = new GameObject("Wall", typeof(BoxCollider));
+		wall.transform.position = new Vector3(10f, 0f, 8f);
+		wall.GetComponent<BoxCollider>().size = new Vector3(12f, 4f, 12f);
+		NodeGeneratorC generator = new GameObject("PathFinder").AddComponent<NodeGeneratorC>();
+		generator.graphType = _GraphType.Line;
+		generator.waypoint = waypoints;
+		EngineDriver.Step(0.02f);
+
+		List<Vector3> path = null;
+		PathFinderC.GetPath(new Vector3(0f, 0f, -1f), new Vector3(21f, 0f, 20f), p => path = p);
+		Assert.True(StepUntil(() => path != null), "no path came back");
+		for (int i = 2; i < path.Count; i++)
+			Assert.True(Vector3.Dot(path[i - 1] - path[i - 2], path[i] - path[i - 1]) >= 0f, "the path turns back at " + i + ": " + string.Join(" ", path));
+	}
 }
