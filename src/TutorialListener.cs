@@ -266,18 +266,17 @@ public class TutorialListener : MonoBehaviour
             return;
         }
 
-        // The exit message goes out for any collider leaving while m_InTrigger is set. The flag
-        // clears only when a Player leaves.
-        if (!string.IsNullOrEmpty(m_TriggerExitBroadcastMessage))
-        {
-            BroadcastExitTriggerMessage();
-        }
-
+        // Only a Player leaving clears the flag and sends the exit message.
         Player player = other.gameObject.GetComponent<Player>();
 
         if (null != player)
         {
             m_InTrigger = false;
+
+            if (!string.IsNullOrEmpty(m_TriggerExitBroadcastMessage))
+            {
+                BroadcastExitTriggerMessage();
+            }
         }
     }
 

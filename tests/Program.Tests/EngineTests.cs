@@ -268,4 +268,36 @@ public class EngineTests : System.IDisposable
 		for (int i = 2; i < path.Count; i++)
 			Assert.True(Vector3.Dot(path[i - 1] - path[i - 2], path[i] - path[i - 1]) >= 0f, "the path turns back at " + i + ": " + string.Join(" ", path));
 	}
+
+	[Fact]
+	public void ATutorialTriggerSendsItsExitMessageOnlyWhenThePlayerLeaves()
+	{
+		TutorialManager.SetTutorialActive(true, TutorialManager.Type.BASIC);
+		try
+		{
+			// A trigger box that announces the player's entry and exit; a rock passes through it while the player is inside.
+			GameObject trigger = new GameObject("Trigger", typeof(BoxCollider));
+			trigger.GetComponent<BoxCollider>().isTrigger = true;
+			trigger.GetComponent<BoxCollider>().size = new Vector3(10f, 10f, 10f);
+			TutorialListener listener = trigger.AddComponent<TutorialListener>();
+			listener.m_TriggerEnterBroadcastMessage = "EnteredArea";
+			listener.m_TriggerExitBroadcastMessage = "LeftArea";
+			int left = 0;
+			Messenger.AddListener(trigger, "LeftArea", () => left++);
+			GameObject player = Body("Player", new Vector3(50f, 0f, 0f), 1f, typeof(Player));
+			GameObject rock = Body("Rock", new Vector3(-50f, 0f, 0f), 1f);
+			EngineDriver.Step(0.02f);
+			player.transform.position = Vector3.zero;
+			EngineDriver.Step(0.02f);
+			rock.transform.position = Vector3.zero;
+			EngineDriver.Step(0.02f);
+			rock.transform.position = new Vector3(-50f, 0f, 0f);
+			EngineDriver.Step(0.02f);
+			Assert.Equal(0, left);
+			player.transform.position = new Vector3(50f, 0f, 0f);
+			EngineDriver.Step(0.02f);
+			Assert.Equal(1, left);
+		}
+		finally { TutorialManager.SetTutorialActive(false); }
+	}
 }
