@@ -31,7 +31,7 @@ public class UITooltip_Loadout_RegenMana : UITooltip_Loadout
 				return "---";
 			}
 			
-			return aoeLauncher.m_ProjectilePrefab.m_Lifetime.ToString( "F0" );
+			return aoeLauncher.m_ProjectilePrefab.m_AreaOfEffectRadius.ToString( "F0" );
 		}
 		
 		case UITooltip.StatFields.Text_Stats3: // Duration

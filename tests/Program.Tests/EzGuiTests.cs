@@ -117,4 +117,21 @@ public class EzGuiTests : System.IDisposable
 			Messenger.RemoveListener(listener, MsgKeys.LoadingFinished, onFinished);
 		}
 	}
+
+	[Fact]
+	public void RegenManaTooltipShowsItsAreaRadiusAsTheRadius()
+	{
+		// The launcher's projectile restores mana within 30 for 8 seconds; the tooltip's second stat is the radius.
+		Projectile projectile = EngineDriver.Prefab("RegenManaAura", typeof(Projectile)).GetComponent<Projectile>();
+		projectile.m_AreaOfEffectRadius = 30f;
+		projectile.m_Lifetime = 8f;
+		LoadoutLauncher launcher = EngineDriver.Prefab("RegenMana", typeof(LoadoutLauncher)).GetComponent<LoadoutLauncher>();
+		launcher.m_ProjectilePrefab = projectile;
+		GameObject tooltip = Make("Tooltip");
+		GameObject radius = Make("Text_Stats2");
+		radius.transform.parent = tooltip.transform;
+		radius.AddComponent<SpriteText>();
+		tooltip.AddComponent<UITooltip_Loadout_RegenMana>().UpdateTooltipValues(launcher);
+		Assert.Equal("30", radius.GetComponent<SpriteText>().Text);
+	}
 }
