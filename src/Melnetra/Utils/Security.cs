@@ -109,16 +109,26 @@ namespace Melnetra.Utils
         /// <param name="saltLength">The salt length - if too long passwords that are long, but contain few different characters, will share a lot of common
         /// characters between them - effectively VERY salty.</param>
         /// <returns>The hashed and salted version of the string</returns>
-        public static string HashAndSaltString(string str, HashAlgorithms algorithm = HashAlgorithms.SHA256, int saltLength = 6)
+        public static string HashAndSaltString(string str, HashAlgorithms algorithm = HashAlgorithms.SHA256, int saltLength = 32)
         {
-            // The salt is cut from a 32-character MD5 hex string starting at offset 12, so a
-            // saltLength above 20 throws.
-            var salt = GetUniqueHash().Substring(12, saltLength);
-            var hash = ComputeHash(salt + str, algorithm);
+            // The salt is saltLength random lowercase hex characters; the default 32 hold 128 bits.
+            var salt = RandomNumberGenerator.GetHexString(saltLength, true);
+            var hash = ComputeStretchedHash(str, salt, algorithm);
             // The insert point depends on the input length, so str must be no longer than the
             // hash, which is 64 hex characters for SHA256. With SHA256, an 8-character str and a
-            // 6-character salt, the salt goes in at 56 and the result has 70 characters.
+            // 32-character salt, the salt goes in at 56 and the result has 96 characters.
             return hash.Insert(hash.Length - str.Length, salt);
+        }
+
+        /// <summary>
+        /// PBKDF2 of str with the salt, giving as many bytes as the algorithm's hash, in lowercase hex. MD5, which
+        /// PBKDF2 does not take, derives with SHA256.
+        /// </summary>
+        private static string ComputeStretchedHash(string str, string salt, HashAlgorithms algorithm)
+        {
+            HashAlgorithmName name = algorithm == HashAlgorithms.MD5 ? HashAlgorithmName.SHA256 : new HashAlgorithmName(algorithm.ToString());
+            byte[] hash = Rfc2898DeriveBytes.Pbkdf2(StringUtils.StringToBytes(str), StringUtils.StringToBytes(salt), 600000, name, ComputeHash(new byte[0], algorithm).Length);
+            return StringUtils.BytesToHexString(hash).ToLower();
         }
 
         /// <summary>
@@ -132,18 +142,18 @@ namespace Melnetra.Utils
         /// <param name="algorithm">The algorithm to use</param>
         /// <param name="saltLength">The length of the salt</param>
         /// <returns></returns>
-        public static bool VerifySaltedHash(string str, string hash, HashAlgorithms algorithm = HashAlgorithms.SHA256, int saltLength = 6)
+        public static bool VerifySaltedHash(string str, string hash, HashAlgorithms algorithm = HashAlgorithms.SHA256, int saltLength = 32)
         {
-            // Algorithm and saltLength must match the values used when hashing. For a 70-character
-            // hash, an 8-character str and salt 6, the salt starts at 56.
+            // Algorithm and saltLength must match the values used when hashing. For a 96-character
+            // hash, an 8-character str and salt 32, the salt starts at 56.
             int saltPos = hash.Length - saltLength - str.Length;
             string salt = hash.Substring(saltPos, saltLength);
             hash = hash.Remove(saltPos, saltLength);            
 
-            var newHash = Security.ComputeHash(salt + str, algorithm);
+            var newHash = ComputeStretchedHash(str, salt, algorithm);
 
-            // The comparison is ordinal and case-sensitive. It works because ComputeHash always
-            // returns lowercase.
+            // The comparison is ordinal and case-sensitive. It works because ComputeStretchedHash
+            // always returns lowercase.
             return string.Equals(newHash, hash);
         }
 
