@@ -336,4 +336,62 @@ public class EngineTests : System.IDisposable
 		for (int i = 0; i < 10; i++) EngineDriver.Step(0.02f);
 		Assert.Equal(1, progress.Count);
 	}
+
+	[Fact]
+	public void APathFoundRoundAWallRunsOnFromItsStartWithoutTurningBack()
+	{
+		// Waypoints at (0,0), (0,20) and (20,20) in x and z round a wall that blocks the straight way; grid size 1.
+		Transform waypoints = new GameObject("Waypoints").transform;
+		foreach (Vector3 at in new[] { Vector3.zero, new Vector3(0f, 0f, 20f), new Vector3(20f, 0f, 20f) })
+		{
+			Transform point = new GameObject("Waypoint").transform;
+			point.position = at;
+			point.parent = waypoints;
+		}
+		GameObject wall = new GameObject("Wall", typeof(BoxCollider));
+		wall.transform.position = new Vector3(10f, 0f, 8f);
+		wall.GetComponent<BoxCollider>().size = new Vector3(12f, 4f, 12f);
+		NodeGeneratorC generator = new GameObject("PathFinder").AddComponent<NodeGeneratorC>();
+		generator.graphType = _GraphType.Line;
+		generator.waypoint = waypoints;
+		EngineDriver.Step(0.02f);
+
+		List<Vector3> path = null;
+		PathFinderC.GetPath(new Vector3(0f, 0f, -1f), new Vector3(21f, 0f, 20f), p => path = p);
+		Assert.True(StepUntil(() => path != null), "no path came back");
+		for (int i = 2; i < path.Count; i++)
+			Assert.True(Vector3.Dot(path[i - 1] - path[i - 2], path[i] - path[i - 1]) >= 0f, "the path turns back at " + i + ": " + string.Join(" ", path));
+	}
+
+	[Fact]
+	public void ATutorialTriggerSendsItsExitMessageOnlyWhenThePlayerLeaves()
+	{
+		TutorialManager.SetTutorialActive(true, TutorialManager.Type.BASIC);
+		try
+		{
+			// A trigger box that announces the player's entry and exit; a rock passes through it while the player is inside.
+			GameObject trigger = new GameObject("Trigger", typeof(BoxCollider));
+			trigger.GetComponent<BoxCollider>().isTrigger = true;
+			trigger.GetComponent<BoxCollider>().size = new Vector3(10f, 10f, 10f);
+			TutorialListener listener = trigger.AddComponent<TutorialListener>();
+			listener.m_TriggerEnterBroadcastMessage = "EnteredArea";
+			listener.m_TriggerExitBroadcastMessage = "LeftArea";
+			int left = 0;
+			Messenger.AddListener(trigger, "LeftArea", () => left++);
+			GameObject player = Body("Player", new Vector3(50f, 0f, 0f), 1f, typeof(Player));
+			GameObject rock = Body("Rock", new Vector3(-50f, 0f, 0f), 1f);
+			EngineDriver.Step(0.02f);
+			player.transform.position = Vector3.zero;
+			EngineDriver.Step(0.02f);
+			rock.transform.position = Vector3.zero;
+			EngineDriver.Step(0.02f);
+			rock.transform.position = new Vector3(-50f, 0f, 0f);
+			EngineDriver.Step(0.02f);
+			Assert.Equal(0, left);
+			player.transform.position = new Vector3(50f, 0f, 0f);
+			EngineDriver.Step(0.02f);
+			Assert.Equal(1, left);
+		}
+		finally { TutorialManager.SetTutorialActive(false); }
+	}
 }
