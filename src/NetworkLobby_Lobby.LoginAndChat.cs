@@ -76,8 +76,11 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase {
 				continue;
 			}
 
-			clientInfo.Username = userRecord.Handle;
-			clientInfo.IsPremium = userRecord.PremiumUser;
+			if(userRecord != null)
+			{
+				clientInfo.Username = userRecord.Handle;
+				clientInfo.IsPremium = userRecord.PremiumUser;
+			}
 
 			for (int i = 0; i < (int)SelectionType.Size; ++i)
 			{
@@ -103,7 +106,7 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase {
 			flags.Masteries = true;
 			flags.Disciplines = true;
 
-			flags.Platform = userRecord.Platform;
+			flags.Platform = (userRecord != null) ? userRecord.Platform : clientInfoList[0].Platform;
 
 			Messenger<long, LoadAccountFlags>.BroadcastToAllListeners("DrameLor:LoadAccount", ref EndAccountID, ref flags);
 		}

@@ -241,6 +241,18 @@ namespace Program.Tests
 			Assert.True(StepUntil(() => ((IDictionary)Get(m_Lobby, "m_EmptyServerList")).Count == 1), "the server was not listed");
 		}
 
+		[Fact]
+		public void AnAccountLoadThatFindsNoRecordStillEndsAListedClientsWait()
+		{
+			Client(401);
+			object record = LobbyClient(401);
+			Set(record, "UserInfoWaitCounter", 1); // as a purchase notice leaves it while the account reloads
+			long id = 401;
+			Messenger<long>.BroadcastToAllListeners("DrameLor:UnloadUser", ref id); // the web API's copy holds no record now
+			Call(m_Lobby, "OnLoadUserInfo", id);
+			Assert.Equal(0, Get(record, "UserInfoWaitCounter"));
+		}
+
 		/// <summary>The leader, in the PVP pre-room, invites the friend, who accepts (the invite box's Yes).</summary>
 		void Party(NetworkLobby_Client leader, NetworkLobby_Client friend, long leaderID, long friendID)
 		{
