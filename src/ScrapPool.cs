@@ -432,10 +432,10 @@ public class ScrapPool : uLink.MonoBehaviour
         int previousCurrent = m_CurrentScrapInCargo;
         int previousDeposited = m_Deposited;
 
-        // Both values travel as 16-bit shorts, so they must stay within -32768..32767 to arrive
-        // unchanged.
+        // The cargo travels as a 16-bit short, so it must stay within -32768..32767 to arrive
+        // unchanged; the deposit, which a high level's depot takes past that, travels as an int.
         short current = (short)m_CurrentScrapInCargo;
-        short deposited = (short)m_Deposited;
+        int deposited = m_Deposited;
         
         stream.Serialize(ref current);
         stream.Serialize(ref deposited);
