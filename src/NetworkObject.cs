@@ -2848,10 +2848,10 @@ public class NetworkObject : uLink.MonoBehaviour
                         WeaponSkinType = RestrictedPlayerData.SelectedWeaponSkin;
                         AvatarType = RestrictedPlayerData.SelectedAvatar;
                         AvatarSkinType = RestrictedPlayerData.SelectedAvatarSkin;
-                        Perk1 = RestrictedPlayerData.SelectedOps[0];
-                        Perk2 = RestrictedPlayerData.SelectedOps[1];
-                        Boost1 = RestrictedPlayerData.SelectedBoosts[0];
-                        Boost2 = RestrictedPlayerData.SelectedBoosts[1];
+                        Perk1 = ((null != RestrictedPlayerData.SelectedOps) && (RestrictedPlayerData.SelectedOps.Length > 0)) ? RestrictedPlayerData.SelectedOps[0] : -1;
+                        Perk2 = ((null != RestrictedPlayerData.SelectedOps) && (RestrictedPlayerData.SelectedOps.Length > 1)) ? RestrictedPlayerData.SelectedOps[1] : -1;
+                        Boost1 = ((null != RestrictedPlayerData.SelectedBoosts) && (RestrictedPlayerData.SelectedBoosts.Length > 0)) ? RestrictedPlayerData.SelectedBoosts[0] : -1;
+                        Boost2 = ((null != RestrictedPlayerData.SelectedBoosts) && (RestrictedPlayerData.SelectedBoosts.Length > 1)) ? RestrictedPlayerData.SelectedBoosts[1] : -1;
                         TechString = RestrictedPlayerData.SelectedTech;
                         Team = RestrictedPlayerData.Team;
                         ShipMasteryLevel = RestrictedPlayerData.ShipMasteryLevel;

@@ -197,6 +197,18 @@ public class ServerJobsTests : IDisposable
 	}
 
 	[Fact]
+	public void AListedPlayerWithNoOpsOrBoostsIsAdded()
+	{
+		int gamePort;
+		NetworkObject server = StartMatch(600, out gamePort);
+		NetworkLobbyBase.ServerPlayerInfo listed = ((NetworkLobbyBase.ServerPlayerInfo[])Get(server, "m_RestrictedPlayerList"))[0];
+		listed.SelectedOps = null;
+		listed.SelectedBoosts = new int[0];
+		using (WireClient player = Join(server, gamePort))
+			Assert.Equal(-1, server.GetPlayerNodeFromUserID(7).m_Perks[0].Index);
+	}
+
+	[Fact]
 	public void WithoutALobbyAnyLoginJoinsAndStartsTheMatch()
 	{
 		int gamePort;
