@@ -16,11 +16,10 @@ public class TeamScrapUIListener : MonoBehaviour
 	{
 		_progressBar = GetComponent<UIProgressBar>();
 
-		// Setting position places this at the world origin, not at the parent, because position is
-		// in world space.
+		// The effect plays from this UI element: the origin sits at its parent's own position.
 		_effectOriginPoint = new GameObject( "TeamScrapUIListenerFXObj" );
 		_effectOriginPoint.transform.parent = transform;
-		_effectOriginPoint.transform.position = Vector3.zero;
+		_effectOriginPoint.transform.localPosition = Vector3.zero;
 	}
 
 	private void OnEnable()

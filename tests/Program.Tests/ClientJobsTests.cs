@@ -69,6 +69,23 @@ public class ClientJobsTests : IDisposable
 	GameApi.UserOpt Owned(int optionID, int parent = 0) { return Server().Find(optionID, parent); }
 
 	[Fact]
+	public void TheLocalPlayersDepositPlaysTheTeamBarsEffectAtTheBar()
+	{
+		BasicEffect fx = new GameObject("DepositFX").AddComponent<BasicEffect>();
+		fx.m_DontCache = fx.m_DoNotCull = true;
+		GameObject bar = new GameObject("TeamBar");
+		bar.transform.position = new Vector3(30, 20, 0);
+		TeamScrapUIListener listener = bar.AddComponent<TeamScrapUIListener>();
+		listener._team = 1;
+		listener._activeEventObjs = new GameObject[0];
+		listener._localPlayerDepositFX = fx;
+		int deposited = 10, threshold = 100, team = 1;
+		PlayerNode me = new PlayerNode { m_IsMe = true };
+		Messenger<int, int, int, PlayerNode>.Broadcast(bar, "TeamScrapDepositUpdate", ref deposited, ref threshold, ref team, ref me);
+		Assert.Contains(UnityEngine.Object.FindObjectsOfType<BasicEffect>(), e => e != fx && e.transform.position == bar.transform.position);
+	}
+
+	[Fact]
 	public void SellBackRefunds()
 	{
 		Purchase(2, EndGamesAPI.CurrencyType.IGC);
