@@ -209,6 +209,19 @@ public class ServerJobsTests : IDisposable
 	}
 
 	[Fact]
+	public void AShipsStateCarriesADepositPastAShortsRange()
+	{
+		ScrapPool pool = new GameObject("Ship").AddComponent<ScrapPool>();
+		pool.m_Deposited = 40000; // under a level 7 depot's 64000
+		uLink.BitStream bit = new uLink.BitStream(null, 0, 0, true, false);
+		uLink.NetworkMessageInfo info = null;
+		Assert.True(pool.SubSerializeNetworkView(ref bit, ref info, true));
+		uLink.BitStream sent = new uLink.BitStream(bit._data, 0, bit._data.Length * 8, false, false);
+		sent.Read<int>(); // the cargo
+		Assert.Equal(40000, sent.Read<int>());
+	}
+
+	[Fact]
 	public void WithoutALobbyAnyLoginJoinsAndStartsTheMatch()
 	{
 		int gamePort;
