@@ -71,6 +71,8 @@ public class ClientJobsTests : IDisposable
 	[Fact]
 	public void TheLocalPlayersDepositPlaysTheTeamBarsEffectAtTheBar()
 	{
+		LoadLevelUtility.isLoadingLevel = false; // as a new process starts: no level loading
+		typeof(LoadLevelUtility).GetField("s_LoadFrame", Any).SetValue(null, -1);
 		BasicEffect fx = new GameObject("DepositFX").AddComponent<BasicEffect>();
 		fx.m_DontCache = fx.m_DoNotCull = true;
 		GameObject bar = new GameObject("TeamBar");
